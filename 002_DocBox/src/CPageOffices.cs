@@ -1,0 +1,313 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Diagnostics;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using System.Diagnostics.CodeAnalysis;
+using System.Windows.Forms.VisualStyles;
+
+
+//----------------------------------------------------------------------------//
+//                                                                            //
+//                                  CPageOffices                              //
+//                                                                            //
+//----------------------------------------------------------------------------//
+partial class CPageOffices : CPage
+{
+  public static CPageOffices m_pInstance;
+  public CPanel m_pLayout;
+  public CDataGridView m_pDataGrid;
+  public ContextMenuStrip m_pMenu;
+
+  public CPageOffices()
+  {
+    try
+    {
+      // Only the first page built registers itself and wires its layout and handlers. A later
+      // construction returns an object with no controls and no subscriptions.
+      if(m_pInstance != null)
+      {
+        return;
+      }
+
+      m_pInstance = this;
+
+      BackColor = Color.White;
+      Text = CTranslator.Translate(CT.T("PageOffices") + "_" + "4D3481AD", "Poslovalnice");
+      // The handler is attached to the manager window rather than to this page, so F1 and F2 reach
+      // it wherever focus is. OnKeyDown filters by the selected page.
+      CWndManager.Instance.KeyDown += new KeyEventHandler(OnKeyDown);
+
+      m_pLayout = new CPanel();
+      m_pLayout.Initialize(CT.T("<table>") +
+                           CT.T("<tr height=\"*\">") +
+                           CT.T("<td width=\"*\" id=\"pDataGrid\">") +
+                           CT.T("</td>") + 
+                           CT.T("</tr>") + 
+                           CT.T("</table>"));
+      Controls.Add(m_pLayout);
+
+      m_pMenu = new ContextMenuStrip();
+
+      CToolStripMenuItem pItem = new CToolStripMenuItem();
+      pItem.Name = "EndOfStudy";
+      pItem.Text = CTranslator.Translate(CT.T("PageOffices") + "_" + "4D4BF0D4", "Konec učenja");
+      pItem.Submit += new MenuEventHandler(OnSubmit);
+      m_pMenu.Items.Add(pItem);
+
+      m_pDataGrid = new CDataGridView();
+      m_pDataGrid.AllowUserToAddRows = false;
+      m_pDataGrid.AllowUserToDeleteRows = false;
+      m_pDataGrid.AllowUserToResizeRows = false;
+      // Cells are not edited in place. Changes go through Add and Update.
+      m_pDataGrid.ReadOnly = true;
+      m_pDataGrid.ContextMenuStrip = m_pMenu;
+      m_pDataGrid.DoubleClick += new EventHandler(OnDoubleClick);
+      m_pLayout["pDataGrid"].Controls.Add(m_pDataGrid);
+
+      // Hidden key columns carry the company and office ids with each row, while only the names
+      // are shown.
+      CDataGridViewTextBoxColumn pCompanyId = new CDataGridViewTextBoxColumn("iCompany", "iCompany", typeof(int), null);
+      pCompanyId.Visible = false;
+      m_pDataGrid.Columns.Add(pCompanyId);
+      
+      CDataGridViewTextBoxColumn pOfficeId = new CDataGridViewTextBoxColumn("iOffice", "iOffice", typeof(int), null);
+      pOfficeId.Visible = false;
+      m_pDataGrid.Columns.Add(pOfficeId);
+
+      CDataGridViewTextBoxColumn pCompany = new CDataGridViewTextBoxColumn("sCompany", CTranslator.Translate(CT.T("PageOffices") + "_" + "COMPANY", "Podjetje"), typeof(string), null);
+      pCompany.Width = 200;
+      m_pDataGrid.Columns.Add(pCompany);
+      
+      CDataGridViewTextBoxColumn pTitle = new CDataGridViewTextBoxColumn("sTitle", CTranslator.Translate(CT.T("PageOffices") + "_" + "OFFICE", "Poslovalnica"), typeof(string), null);
+      pTitle.Width = 280;
+      m_pDataGrid.Columns.Add(pTitle);
+
+      CPanel pPanel = new CPanel();
+      pPanel.Initialize(CT.T("<table bgcolor=\"#808080\">") +
+                        CT.T("<tr height=\"*\">") +
+                        CT.T("<td width=\"*\" id=\"pShortcuts\">") +
+                        CT.T("</td>") +
+                        CT.T("</tr>") +
+                        CT.T("</table>"));
+      // The shortcut bar is not added to this page's controls. It is handed over through
+      // m_pShortcutsContainer.
+      m_pShortcutsContainer = pPanel;
+
+      FlowLayoutPanel pShortcutsLayout = new FlowLayoutPanel();
+      pShortcutsLayout.Dock = DockStyle.Fill;
+      pPanel["pShortcuts"].Controls.Add(pShortcutsLayout);
+
+      // These buttons only label the keys. F1 and F2 are acted on in OnKeyDown, so changing a key
+      // here needs the matching change there.
+      CWndManager.Instance.AddShortcutButton(pShortcutsLayout, Keys.F1, CTranslator.Translate(CT.T("PageOffices") + "_" + "ADDLOWER", "dodaj"));
+      CWndManager.Instance.AddShortcutButton(pShortcutsLayout, Keys.F2, CTranslator.Translate(CT.T("PageOffices") + "_" + "UPDATELOWER", "popravi"));
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
+
+  private void Destroy()
+  {
+    try
+    {
+
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
+
+  // Lastnosti //
+
+  public static CPageOffices Instance
+  {
+    get
+    {
+      try
+      {
+        if(m_pInstance == null)
+        {
+          m_pInstance = new CPageOffices();
+        }
+      }
+      catch(Exception e)
+      {
+        string s;
+
+        s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug(s);
+        CDebug.Write(s);
+        CDebug.SendMail("Debug report", s);
+        CDebug.Show(s, CDebug.Error);
+      }
+
+      return m_pInstance;
+    }
+  }
+
+  // Dogodki //
+
+  public override void InitializeButtons()
+  {
+    try
+    {
+      // The base setup runs first. Then the three toolbar buttons that OnSubmit answers to are
+      // shown.
+      base.InitializeButtons();
+
+      CWndManager.Instance.m_pToolbarButtons.Controls["Add"].Show();
+      CWndManager.Instance.m_pToolbarButtons.Controls["Delete"].Show();
+      CWndManager.Instance.m_pToolbarButtons.Controls["Update"].Show();
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
+  public void OnKeyDown(object a, KeyEventArgs b)
+  {
+    try
+    {
+      // Every page shares the manager's KeyDown. A key already handled elsewhere is skipped, and
+      // this page acts only while it is the selected page of its parent.
+      if((b.Handled == true) || (m_pParent == null) || (m_pParent.SelectedPage != this))
+      {
+        return;
+      }
+
+      switch(b.KeyCode)
+      {
+      case Keys.F1:
+      {
+        Add();
+        // Marking the key handled makes later subscribers that check Handled leave it alone.
+        b.Handled = true;
+        break;
+      }
+      case Keys.F2:
+      {
+        Update();
+        b.Handled = true;
+        break;
+      }
+      }
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
+  public override void OnSubmit(object a, EventArgs b)
+  {
+    try
+    {
+      // The toolbar buttons are shared by all pages, so clicks are acted on only while this page
+      // is selected.
+      if((m_pParent == null) || (m_pParent.SelectedPage != this))
+      {
+        return;
+      }
+
+      // Separate ifs compare the sender against each toolbar button. A sender that matches none,
+      // such as the context menu item, does nothing here, and base.OnSubmit always runs
+      // afterwards.
+      if(a == CWndManager.Instance.m_pToolbarButtons.Controls["Add"])
+      {
+        Add();
+      }
+      if(a == CWndManager.Instance.m_pToolbarButtons.Controls["Delete"])
+      {
+        Delete();
+      }
+      if(a == CWndManager.Instance.m_pToolbarButtons.Controls["Update"])
+      {
+        Update();
+      }
+
+      base.OnSubmit(a, b);
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
+  public void OnDoubleClick(object a, EventArgs b)
+  {
+    try
+    {
+      // Only a double-click on the grid itself opens Update.
+      if(a == m_pDataGrid)
+      {
+        Update();
+      }
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
+
+  // Metode //
+
+  protected override void Dispose(bool b)
+  {
+    // Destroy runs only on explicit disposal. The finally block lets base.Dispose run even if
+    // Destroy throws.
+    if(!b)
+    {
+      base.Dispose(false);
+    }
+    else
+    {
+      try
+      {
+        Destroy();
+      }
+      finally
+      {
+        base.Dispose(true);
+      }
+    }
+  }
+}

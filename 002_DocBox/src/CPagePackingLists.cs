@@ -1,0 +1,361 @@
+#pragma warning disable
+using System.Windows.Forms;
+using System;
+using System.Diagnostics;
+using System.ComponentModel;
+using System.Xml;
+
+partial class CPagePackingLists : CPage {
+  public static new CPagePackingLists m_pInstance;
+    public CPanel m_pLayout;
+  public CDataGridView m_pDataGrid;
+  public CComboBox m_pCompany;
+  public CComboBox m_pOffice;
+  public CDateTimePicker m_pFromDate;
+  public CDateTimePicker m_pToDate;
+  public CTextBox m_pPartnerSearch;
+  public ValueType m_iPartner;
+    public ContextMenuStrip m_pMenu;
+  public CPagePackingLists() {
+    try {
+      // A second construction returns here with no controls built, so obtain the page through
+      // Instance rather than with new.
+      if (CPagePackingLists.m_pInstance != null) {
+        return;
+      }
+      CPagePackingLists.m_pInstance = this;
+      this.BackColor = System.Drawing.Color.White;
+      this.Text = CTranslator.Translate("PagePackingLists" + "_" + "4BBF1D76", "Fakt. dobav.");
+      // The subscription happens only once, because the constructor body runs only for the first
+      // instance.
+      CWndManager.Instance.KeyDown += new KeyEventHandler(this.OnKeyDown);
+      this.m_pLayout = new CPanel();
+      // The id attributes must match the keys used with the layout indexer below, such as
+      // pDataGrid and pCompany. Translated labels are escaped because they are inserted into
+      // markup.
+      this.m_pLayout.Initialize("<table><tr height=\"*\"><td width=\"240px\"><table><tr height=\"22px\"><td width=\"*\">" + CXml.Escape(CTranslator.Translate("PagePackingLists" + "_" + "COMPANY", "Podjetje")) + "</td><td width=\"140px\" id=\"pCompany\"></td></tr><tr height=\"22px\"><td width=\"*\">" + CXml.Escape(CTranslator.Translate("PagePackingLists" + "_" + "OFFICE", "Poslovalnica")) + "</td><td width=\"140px\" id=\"pOffice\"></td></tr><tr height=\"21px\"><td width=\"*\">" + CXml.Escape(CTranslator.Translate("PagePackingLists" + "_" + "PARTNER", "Partner")) + "</td><td width=\"140px\" id=\"pPartnerSearch\"></td></tr><tr height=\"22px\"><td width=\"*\">" + CXml.Escape(CTranslator.Translate("PagePackingLists" + "_" + "DATEFROM", "Datum od")) + "</td><td width=\"140px\" id=\"pFromDate\"></td></tr><tr height=\"22px\"><td width=\"*\">" + CXml.Escape(CTranslator.Translate("PagePackingLists" + "_" + "DATETO", "Datum do")) + "</td><td width=\"140px\" id=\"pToDate\"></td></tr></table></td><td width=\"*\" id=\"pDataGrid\"></td></tr></table>");
+      this.Controls.Add((Control) this.m_pLayout);
+      this.m_pMenu = new ContextMenuStrip();
+      this.m_pMenu.Opening += new CancelEventHandler(this.OnOpening);
+      CToolStripMenuItem toolStripMenuItem = new CToolStripMenuItem();
+      // This Name is the key OnOpening uses to find the item. If it is renamed, that lookup
+      // returns null and opening the menu throws.
+      toolStripMenuItem.Name = "PrintDocument";
+      toolStripMenuItem.Text = CTranslator.Translate("PagePackingLists" + "_" + "4BBF1D07", "Ponovni tisk");
+      toolStripMenuItem.Submit += new MenuEventHandler(this.OnSubmit);
+      this.m_pMenu.Items.Add((ToolStripItem) toolStripMenuItem);
+      CToolStripMenuItem toolStripMenuItem1 = new CToolStripMenuItem();
+      // The same applies here: OnOpening finds this item by its Name.
+      toolStripMenuItem1.Name = "SendMail";
+      toolStripMenuItem1.Text = CTranslator.Translate("PagePackingLists" + "_" + "4E3076EE", "Pošlji na e-mail");
+      toolStripMenuItem1.DropDownOpening += new EventHandler(this.OnDropDownOpening);
+      this.m_pMenu.Items.Add((ToolStripItem) toolStripMenuItem1);
+      this.ContextMenuStrip = this.m_pMenu;
+      this.m_pDataGrid = new CDataGridView();
+      this.m_pDataGrid.AllowUserToAddRows = false;
+      this.m_pDataGrid.AllowUserToDeleteRows = false;
+      this.m_pDataGrid.AllowUserToResizeRows = false;
+      this.m_pDataGrid.DoubleClick += new EventHandler(this.OnDoubleClick);
+      this.m_pDataGrid.ReadOnly = true;
+      this.m_pDataGrid.m_bSummary = true;
+      this.m_pDataGrid.MultiSelect = true;
+      this.m_pLayout["pDataGrid"].Controls.Add((Control) this.m_pDataGrid);
+      // iComputer, iSequence and pXmlDocument are carried in each row but hidden from the user.
+      CDataGridViewTextBoxColumn cDataGridViewTextBoxColumn = new CDataGridViewTextBoxColumn("iComputer", "iComputer", typeof (int), (string) null);
+      cDataGridViewTextBoxColumn.Visible = false;
+      this.m_pDataGrid.Columns.Add((DataGridViewColumn) cDataGridViewTextBoxColumn);
+      CDataGridViewTextBoxColumn cDataGridViewTextBoxColumn1 = new CDataGridViewTextBoxColumn("iSequence", "iSequence", typeof (int), (string) null);
+      cDataGridViewTextBoxColumn1.Visible = false;
+      this.m_pDataGrid.Columns.Add((DataGridViewColumn) cDataGridViewTextBoxColumn1);
+      CDataGridViewTextBoxColumn cDataGridViewTextBoxColumn2 = new CDataGridViewTextBoxColumn("pXmlDocument", "pXmlDocument", typeof (string), (string) null);
+      cDataGridViewTextBoxColumn2.Visible = false;
+      this.m_pDataGrid.Columns.Add((DataGridViewColumn) cDataGridViewTextBoxColumn2);
+      CDataGridViewTextBoxColumn cDataGridViewTextBoxColumn3 = new CDataGridViewTextBoxColumn("sDocument", CTranslator.Translate("PagePackingLists" + "_" + "4BBF2548", "Račun"), typeof (string), (string) null);
+      cDataGridViewTextBoxColumn3.m_bMarked = true;
+      cDataGridViewTextBoxColumn3.Width = 100;
+      this.m_pDataGrid.Columns.Add((DataGridViewColumn) cDataGridViewTextBoxColumn3);
+      CDataGridViewTextBoxColumn cDataGridViewTextBoxColumn4 = new CDataGridViewTextBoxColumn("pCreated", CTranslator.Translate("PagePackingLists" + "_" + "DATE", "Datum"), typeof (DateTime), "dd.MM.yyyy HH:mm:ss");
+      cDataGridViewTextBoxColumn4.Width = 120;
+      this.m_pDataGrid.Columns.Add((DataGridViewColumn) cDataGridViewTextBoxColumn4);
+      CDataGridViewTextBoxColumn cDataGridViewTextBoxColumn5 = new CDataGridViewTextBoxColumn("iCompany", CTranslator.Translate("PagePackingLists" + "_" + "4E0497BE", "Podjetje"), typeof (string), (string) null);
+      cDataGridViewTextBoxColumn5.Width = 120;
+      this.m_pDataGrid.Columns.Add((DataGridViewColumn) cDataGridViewTextBoxColumn5);
+      CDataGridViewTextBoxColumn cDataGridViewTextBoxColumn6 = new CDataGridViewTextBoxColumn("iOffice", CTranslator.Translate("PagePackingLists" + "_" + "4E0497C1", "Poslovalnica"), typeof (string), (string) null);
+      cDataGridViewTextBoxColumn6.Width = 120;
+      this.m_pDataGrid.Columns.Add((DataGridViewColumn) cDataGridViewTextBoxColumn6);
+      CDataGridViewTextBoxColumn cDataGridViewTextBoxColumn7 = new CDataGridViewTextBoxColumn("sPartner", CTranslator.Translate("PagePackingLists" + "_" + "PARTNER", "Partner"), typeof (string), (string) null);
+      cDataGridViewTextBoxColumn7.Width = 120;
+      this.m_pDataGrid.Columns.Add((DataGridViewColumn) cDataGridViewTextBoxColumn7);
+      CDataGridViewTextBoxColumn cDataGridViewTextBoxColumn8 = new CDataGridViewTextBoxColumn("sPaymentType", CTranslator.Translate("PagePackingLists" + "_" + "4C8616FB", "Tip plačila"), typeof (string), (string) null);
+      cDataGridViewTextBoxColumn8.Width = 100;
+      this.m_pDataGrid.Columns.Add((DataGridViewColumn) cDataGridViewTextBoxColumn8);
+      CDataGridViewTextBoxColumn cDataGridViewTextBoxColumn9 = new CDataGridViewTextBoxColumn("iTotal", CTranslator.Translate("PagePackingLists" + "_" + "4BBF2551", "Vrednost"), typeof (decimal), "N2");
+      cDataGridViewTextBoxColumn9.Width = 75;
+      cDataGridViewTextBoxColumn9.m_bSummary = true;
+      this.m_pDataGrid.Columns.Add((DataGridViewColumn) cDataGridViewTextBoxColumn9);
+      this.m_pCompany = new CComboBox();
+      this.m_pLayout["pCompany"].Controls.Add((Control) this.m_pCompany);
+      // The company and office handlers are attached before the combos are filled, which is why
+      // InitializePage mutes them while filling.
+      this.m_pCompany.ValueChanged += new EventHandler(this.OnValueChanged);
+      this.m_pOffice = new CComboBox();
+      this.m_pLayout["pOffice"].Controls.Add((Control) this.m_pOffice);
+      this.m_pOffice.ValueChanged += new EventHandler(this.OnValueChanged);
+      this.m_pPartnerSearch = new CTextBox(typeof (string));
+      this.m_pLayout["pPartnerSearch"].Controls.Add((Control) this.m_pPartnerSearch);
+      this.m_pPartnerSearch.m_bSelectAll = true;
+      this.m_pPartnerSearch.ValueChanged += new EventHandler(this.OnValueChanged);
+      this.m_pFromDate = new CDateTimePicker();
+      this.m_pLayout["pFromDate"].Controls.Add((Control) this.m_pFromDate);
+      // The range starts on the first day of the current month at midnight. For example, if today
+      // is the 17th, it starts on the 1st at 00:00:00.
+      DateTime dateTime = DateTime.Now;
+      int year = DateTime.Now.Year;
+      DateTime dateTime1 = new DateTime(year, dateTime.Month, 1, 0, 0, 0);
+      this.m_pFromDate.Value = dateTime1;
+      // The handler is attached after the default is assigned, so setting the initial value does
+      // not trigger a reload during construction.
+      this.m_pFromDate.ValueChanged += new EventHandler(this.OnValueChanged);
+      this.m_pToDate = new CDateTimePicker();
+      this.m_pLayout["pToDate"].Controls.Add((Control) this.m_pToDate);
+      DateTime now1 = DateTime.Now;
+      DateTime dateTime2 = DateTime.Now;
+      DateTime now2 = DateTime.Now;
+      DateTime dateTime3 = DateTime.Now;
+      // The range ends on the last day of the current month at 23:59:59. DaysInMonth gives 30 for
+      // April and 29 for February in a leap year.
+      DateTime dateTime4 = new DateTime(dateTime3.Year, now2.Month, DateTime.DaysInMonth(dateTime2.Year, now1.Month), 23, 59, 59);
+      this.m_pToDate.Value = dateTime4;
+      this.m_pToDate.ValueChanged += new EventHandler(this.OnValueChanged);
+      CPanel cPanel = new CPanel();
+      cPanel.Initialize("<table bgcolor=\"#808080\"><tr height=\"*\"><td width=\"*\" id=\"pShortcuts\"></td></tr></table>");
+      this.m_pShortcutsContainer = cPanel;
+      FlowLayoutPanel flowLayoutPanel = new FlowLayoutPanel();
+      flowLayoutPanel.Dock = DockStyle.Fill;
+      cPanel["pShortcuts"].Controls.Add((Control) flowLayoutPanel);
+      CWndManager.Instance.AddShortcutButton((Control) flowLayoutPanel, Keys.F1, CTranslator.Translate("PagePackingLists" + "_" + "ADDLOWER", "dodaj"));
+      return;
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      // Every handler in this class reports errors the same way: the message, its stack trace,
+      // then the current stack. The report is logged, mailed and shown, and the exception is
+      // swallowed so the caller continues.
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  void Cleanup() {
+    try {
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  /// <summary>
+  /// The instance is created lazily on first access. The constructor registers itself, so later
+  /// calls return the same object.
+  /// </summary>
+  public new static CPagePackingLists Instance {
+    get {
+      try {
+        if (CPagePackingLists.m_pInstance == null) {
+          CPagePackingLists.m_pInstance = new CPagePackingLists();
+        }
+      } catch (Exception exception1) {
+        Exception exception = exception1;
+        string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+        string str = string.Concat(message);
+        CDebug.Debug(str);
+        CDebug.Write(str);
+        CDebug.SendMail("Debug report", str);
+        CDebug.Show(str, CDebug.Error);
+      }
+      return CPagePackingLists.m_pInstance;
+    }
+  }
+  public override void InitializePage() {
+    try {
+      // Events are muted while the combos are filled, so each programmatic change does not fire
+      // OnValueChanged and reload the grid. The grid is loaded once, after events are back on.
+      this.m_pCompany.m_bEventsDisabled = true;
+      this.m_pOffice.m_bEventsDisabled = true;
+      this.m_pFromDate.m_bEventsDisabled = true;
+      this.m_pToDate.m_bEventsDisabled = true;
+      this.InitializeCompanies();
+      this.InitializeOffices();
+      this.m_pCompany.m_bEventsDisabled = false;
+      this.m_pOffice.m_bEventsDisabled = false;
+      this.m_pFromDate.m_bEventsDisabled = false;
+      this.m_pToDate.m_bEventsDisabled = false;
+      this.InitializeDataGrid();
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  public override void InitializeButtons() {
+    try {
+      base.InitializeButtons();
+      // These controls are looked up by name, and OnSubmit compares the sender against the same
+      // names.
+      CWndManager.Instance.m_pToolbarButtons.Controls["Add"].Show();
+      CWndManager.Instance.m_pToolbarButtons.Controls["Print"].Show();
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  public void Add() {
+    try {
+      // ShowDialog blocks until the dialog closes. The grid is then reloaded whatever the dialog
+      // returned, so a newly added packing list appears.
+      CWndAddPackingList.Instance.ShowDialog();
+      this.InitializeDataGrid();
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  public void InitializePartner() {
+    try {
+      // The partner text is cleared with events muted, so the change does not fire OnValueChanged
+      // as if the user had typed. A null m_iPartner leaves the field empty and only reloads the
+      // grid.
+      this.m_pPartnerSearch.m_bEventsDisabled = true;
+      this.m_pPartnerSearch.m_pValue = null;
+      this.m_pPartnerSearch.m_bEventsDisabled = false;
+      // m_iPartner is boxed, and null means no partner is chosen.
+      if (this.m_iPartner != null) {
+        CCommunicationDocument cCommunicationDocument = new CCommunicationDocument();
+        cCommunicationDocument["Packet"].AppendChild(cCommunicationDocument.CreateElement("GetPartners"));
+        cCommunicationDocument["Packet"]["GetPartners"].SetAttribute("iPartner", CXml.ObjToXml(this.m_iPartner));
+        // This call is synchronous and blocks the UI thread for up to the session timeouts. If the
+        // reply is not a CCommunicationDocument, the cast yields null and the next line throws.
+        // The catch reports it, the partner field stays cleared and the grid is not reloaded.
+        CCommunicationDocument cCommunicationDocument1 = CManager.Send(CManager.m_pSession, cCommunicationDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        XmlElement item = cCommunicationDocument1["Packet"]["Partner"];
+        // A reply without a Partner element or an sTitle attribute throws here and is reported the
+        // same way.
+        string str = CXml.XmlToObj(typeof (string), item.Attributes["sTitle"].Value) as string;
+        this.m_pPartnerSearch.m_bEventsDisabled = true;
+        this.m_pPartnerSearch.m_pValue = str;
+        this.m_pPartnerSearch.m_bEventsDisabled = false;
+      }
+      this.InitializeDataGrid();
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str1 = string.Concat(message);
+      CDebug.Debug(str1);
+      CDebug.Write(str1);
+      CDebug.SendMail("Debug report", str1);
+      CDebug.Show(str1, CDebug.Error);
+    }
+  }
+  public override void OnSubmit(object pSender, EventArgs pEventArgs) {
+    try {
+      // Toolbar buttons are shared by every page, so submits are ignored unless this page is the
+      // selected one. The base handler is skipped too in that case.
+      if (this.m_pParent == null || this.m_pParent.SelectedPage != this) {
+        return;
+      }
+      // The sender is matched by reference against the toolbar controls, and the two checks are
+      // independent.
+      if (pSender == CWndManager.Instance.m_pToolbarButtons.Controls["Add"]) {
+        this.Add();
+      }
+      if (pSender == CWndManager.Instance.m_pToolbarButtons.Controls["Print"]) {
+        this.PrintDocument();
+      }
+      base.OnSubmit(pSender, pEventArgs);
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  public void OnDoubleClick(object pSender, EventArgs pEventArgs) {
+    try {
+      // Only a double-click on the grid itself reprints.
+      if (pSender == this.m_pDataGrid) {
+        this.PrintDocument();
+      }
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  public void OnOpening(object pSender, CancelEventArgs pEventArgs) {
+    try {
+      if (pSender == this.m_pMenu) {
+        bool visible;
+        bool flag = false;
+        visible = false;
+        // Both menu items are shown only when exactly one row is selected and a current row
+        // exists. With several rows or none, the items are hidden.
+        if (this.m_pDataGrid.SelectedRows.Count > 0 && this.m_pDataGrid.CurrentRow != null && this.m_pDataGrid.SelectedRows.Count == 1) {
+          flag = true;
+          visible = true;
+        }
+        (this.m_pMenu.Items["PrintDocument"] as CToolStripMenuItem).Visible = visible;
+        (this.m_pMenu.Items["SendMail"] as CToolStripMenuItem).Visible = flag;
+      }
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  /// <summary>
+  /// The try/finally makes base disposal run even if Cleanup throws.
+  /// </summary>
+  protected override void Dispose(bool bDisposing) {
+    if (bDisposing) {
+      try {
+        this.Cleanup();
+      } finally {
+        base.Dispose(true);
+      }
+    } else {
+      base.Dispose(false);
+    }
+    return;
+  }
+}

@@ -1,0 +1,286 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Timers;
+using System.Windows.Forms;
+using System.Management;
+using System.Web.Services.Protocols;
+using System.Web;
+
+internal partial class CPageTickets:CPage
+{
+    // Singleton
+    public static CPageTickets m_pInstance;
+
+    public CPanel m_pLayout;
+
+    public CCheckBox m_pEnabled;
+    public CComboBox m_pPrinterTitle;
+
+    public CButton m_pImport;
+
+    public CButton m_pTest;
+    public CButton m_pTestBorders;
+
+    public CDataGridView m_pTemplates;
+    public CDataGridView m_pPlaces;
+
+    public bool m_bEventsDisabled;
+
+    /// <summary>
+    /// Only the first instance builds controls. A later constructor call returns early with an
+    /// empty page, so callers should go through Instance.
+    /// </summary>
+    public CPageTickets()
+    {
+        // Set to true on both exits; the finally block disposes only if the catch block itself
+        // throws.
+        bool vDispose = false;
+        try
+        {
+            // Singleton
+            if (m_pInstance!=null)
+            {
+                vDispose = true;
+                return;
+            }
+            // Registered before the layout is built, so a failure while building still leaves this
+            // page as the instance.
+            m_pInstance = this;
+
+            // Attributes
+            BackColor = Color.White;
+            Text = CTranslator.Translate(("PageTickets" + "_" + "4FFFFBB2"), "Vstopnice");
+
+            // Layout
+            m_pLayout = new CPanel();
+            // Cell ids such as bEnabled, sPrinterTitle, sTemplate, pTemplates and pPlaces are
+            // looked up below to place controls. Renaming one here breaks that lookup.
+            m_pLayout.Initialize(
+
+                "<table>" +
+
+                    "<tr height=\"22px\">" +
+                        "<td width=\"140px\">" + CTranslator.Translate(("PageTickets" + "_" + "4FFEE574"), "Vklopljen") + "</td>" +
+                        "<td width=\"200px\" id=\"bEnabled\"></td>" +
+                    "</tr>" +
+
+                    // Fake property
+                    "<tr height=\"15px\"></tr>" +
+
+                    "<tr height=\"*\" id=\"pSettingsContainer\">" +
+                        "<td width=\"*\">" +
+                            "<table>" +
+
+                                "<tr height=\"250px\">" +
+                                    "<td width=\"130px\" id=\"pTemplates\"></td>" +
+                                    "<td width=\"*\">" +
+                                        "<table>" +
+
+                                            "<tr height=\"22px\">" +
+                                                "<td width=\"140px\">" + CXml.Escape(CTranslator.Translate(("PageTickets" + "_" + "4FFFFBC5"), "Tiskalnik")) + "</td>" +
+                                                "<td width=\"200px\" id=\"sPrinterTitle\"></td>" +
+                                            "</tr>" +
+
+                                            "<tr height=\"20px\">" +
+                                                "<td width=\"140px\" style=\"font-weight: bold\">" + CXml.Escape(CTranslator.Translate(("PageTickets" + "_" + "4FFFFC01"), "Predloga")) + "</td>" +
+                                                "<td width=\"*\" id=\"pTemplateName\"></td>" +
+                                            "</tr>" +
+
+                                            "<tr height=\"*\">" +
+                                                "<td width=\"*\" style=\"border: 1px solid gray\" id=\"sTemplate\"></td>" +
+                                            "</tr>" +
+
+                                            "<tr height=\"29px\">" +
+                                                "<td width=\"70px\" id=\"pImport\" style=\"padding-top: 1px;\"></td>" +
+                                                "<td width=\"80px\" id=\"pTest\" style=\"padding-left: 1px; padding-top: 1px;\"></td>" +
+                                                "<td width=\"80px\" id=\"pTestBorders\" style=\"padding-left: 1px; padding-top: 1px;\"></td>" +
+                                            "</tr>" +
+
+                                        "</table>" +
+                                    "</td>" +
+                                "</tr>" +
+
+                                "<tr height=\"20px\">" +
+                                "</tr>" +
+
+                                "<tr height=\"*\">" +
+                                    "<td width=\"*\" id=\"pPlaces\"></td>" +
+                                "</tr>" +
+
+                            "</table>" +
+                        "</td>" +
+                    "</tr>" +
+
+
+                "</table>"
+
+                );
+            Controls.Add(m_pLayout);
+
+            // Enabled
+            m_pEnabled = new CCheckBox();
+            m_pLayout["bEnabled"].Controls.Add(m_pEnabled);
+            // The enable switch and the printer choice both report changes through OnValueChanged.
+            m_pEnabled.ValueChanged += OnValueChanged;
+
+            // PrinterTitle
+            m_pPrinterTitle = new CComboBox();
+            m_pPrinterTitle.ValueChanged += OnValueChanged;
+            m_pLayout["sPrinterTitle"].Controls.Add(m_pPrinterTitle);
+
+            // Template
+            m_pLayout["sTemplate"].Label.Text = null;
+            m_pLayout["sTemplate"].Label.Dock = DockStyle.None;
+            // A monospaced font keeps template text aligned character by character.
+            m_pLayout["sTemplate"].Label.Font = new Font("Courier New", 10);
+            // An auto-sized label inside an auto-scrolling cell lets long or wide templates scroll
+            // instead of being clipped.
+            m_pLayout["sTemplate"].Label.AutoSize = true;
+            m_pLayout["sTemplate"].m_bAutoScroll = true;
+
+            // Import
+            m_pImport = new CButton();
+            m_pImport.Text = CTranslator.Translate(("PageTickets" + "_" + "50000608"), "Uvoz predloge");
+            m_pImport.Submit += OnSubmit;
+            m_pLayout["pImport"].Controls.Add(m_pImport);
+
+            // Test
+            m_pTest = new CButton();
+            m_pTest.Text = CTranslator.Translate(("PageTickets" + "_" + "51A613F4"), "Izvedi test tiska vstopnice");
+            m_pTest.Submit += OnSubmit;
+            m_pLayout["pTest"].Controls.Add(m_pTest);
+
+            // TestBorders
+            m_pTestBorders = new CButton();
+            m_pTestBorders.Text = CTranslator.Translate(("PageTickets" + "_" + "51A61411"), "Izvedi test tiska z obrobo");
+            m_pTestBorders.Submit += OnSubmit;
+            m_pLayout["pTestBorders"].Controls.Add(m_pTestBorders);
+
+            // Templates
+            m_pTemplates = new CDataGridView();
+            m_pTemplates.AllowUserToAddRows = false;
+            m_pTemplates.AllowUserToDeleteRows = false;
+            m_pTemplates.AllowUserToResizeRows = false;
+            m_pTemplates.ReadOnly = true;
+            // Both grids share OnSelectionChanged, so the handler has to tell them apart by
+            // sender.
+            m_pTemplates.SelectionChanged += OnSelectionChanged;
+            m_pLayout["pTemplates"].Controls.Add(m_pTemplates);
+            CDataGridViewTextBoxColumn vITemplateColumn = new CDataGridViewTextBoxColumn("iTemplate", "iTemplate", typeof(int), null);
+            // The template id travels in a hidden column; only the title is shown.
+            vITemplateColumn.Visible = false;
+            m_pTemplates.Columns.Add(vITemplateColumn);
+            CDataGridViewTextBoxColumn vSTitleColumn = new CDataGridViewTextBoxColumn("sTitle", CTranslator.Translate(("PageTickets" + "_" + "53353EE2"), "Predloga"), typeof(string), null);
+            vSTitleColumn.Width = 100;
+            m_pTemplates.Columns.Add(vSTitleColumn);
+
+            // Places
+            m_pPlaces = new CDataGridView();
+            m_pPlaces.AllowUserToAddRows = false;
+            m_pPlaces.AllowUserToDeleteRows = false;
+            m_pPlaces.AllowUserToResizeRows = false;
+            // The grid itself is editable, but the title and cipher columns are read-only, leaving
+            // the template column as the only editable cell. Edits there raise OnCellValueChanged.
+            m_pPlaces.ReadOnly = false;
+            m_pPlaces.SelectionChanged += OnSelectionChanged;
+            m_pPlaces.CellValueChanged += OnCellValueChanged;
+            m_pLayout["pPlaces"].Controls.Add(m_pPlaces);
+            CDataGridViewTextBoxColumn vIPlaceColumn = new CDataGridViewTextBoxColumn("iPlace", "iPlace", typeof(int), null);
+            vIPlaceColumn.Visible = false;
+            m_pPlaces.Columns.Add(vIPlaceColumn);
+            CDataGridViewTextBoxColumn vSTitlePlaceColumn = new CDataGridViewTextBoxColumn("sTitle", CTranslator.Translate(("PageTickets" + "_" + "533559EB"), "Prostor"), typeof(string), null);
+            vSTitlePlaceColumn.Width = 240;
+            vSTitlePlaceColumn.ReadOnly = true;
+            m_pPlaces.Columns.Add(vSTitlePlaceColumn);
+            CDataGridViewTextBoxColumn vSCipherPlaceColumn = new CDataGridViewTextBoxColumn("sCipher", CTranslator.Translate(("PageTickets" + "_" + "506BF68C"), "Šifra"), typeof(string), null);
+            vSCipherPlaceColumn.Width = 80;
+            vSCipherPlaceColumn.ReadOnly = true;
+            m_pPlaces.Columns.Add(vSCipherPlaceColumn);
+            // Int-typed and given the same name as the hidden iTemplate column in m_pTemplates.
+            CDataGridViewTextBoxColumn vITemplateColumPlace = new CDataGridViewTextBoxColumn("iTemplate", CTranslator.Translate(("PageTickets" + "_" + "533559F8"), "Predloga"), typeof(int), null);
+            vITemplateColumPlace.Width = 160;
+            vITemplateColumPlace.ReadOnly = false;
+            m_pPlaces.Columns.Add(vITemplateColumPlace);
+
+            // Return
+            vDispose = true;
+            return;
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+            vDispose = true;
+            return;
+
+        }
+        finally
+        {
+            if (!vDispose) base.Dispose(true);
+        }
+    }
+
+    private void ReleaseResources()
+    {
+        try
+        {
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Hides the base Instance and creates the page on first use. If construction fails, the error
+    /// is reported and the current m_pInstance is returned, which may be null or only partly built.
+    /// </summary>
+    new public static CPageTickets Instance
+    {
+        get
+        {
+            try { if (m_pInstance == null) m_pInstance = new CPageTickets(); }
+            catch (Exception vException)
+            {
+                String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+                CDebug.Debug(vStack);
+                CDebug.Write(vStack);
+                CDebug.SendMail("Debug report", vStack);
+                CDebug.Show(vStack, CDebug.Error);
+            }
+            return m_pInstance;
+        }
+    }
+
+    /// <summary>
+    /// The finally block makes base.Dispose(true) run even if ReleaseResources throws.
+    /// </summary>
+    protected override void Dispose(bool vDispose)
+    {
+        if (vDispose)
+        {
+            try
+            {
+                ReleaseResources();
+            }
+            finally
+            {
+                base.Dispose(true);
+            }
+        }
+        else
+        {
+            base.Dispose(false);
+        }
+    }
+}

@@ -1,0 +1,824 @@
+using System;
+using System.Web;
+using System.Collections;
+using System.ComponentModel; // CancelEventArgs
+using System.Diagnostics;
+using System.Windows.Forms;
+using System.Xml;
+using System.Drawing;
+
+internal partial class CWndPayment : CWindow
+{
+    /// <summary>
+    /// Payment window: one grid row per payment method, the numeric keypad, action buttons, loyalty
+    /// data and prepayment options. Only the first construction builds anything.
+    /// </summary>
+    public CWndPayment() : base()
+    {
+        try
+        {
+            if (m_pInstance != null)
+            {
+                return;
+            }
+
+            // Set before building, so Instance returns this object even if a later step throws.
+            m_pInstance = this;
+
+            this.AllowDrop = true;
+
+            /////////
+            /////////
+            /////////
+
+            XmlElement pSettings = COptions.m_pOptions["Options"]["WndPayment"];
+            // Each missing size setting gets a default and is saved once. Later openings use the
+            // stored values, which OnResize keeps up to date.
+            if (pSettings.HasAttribute("bMaximized") == false)
+            {
+                pSettings.SetAttribute("bMaximized", CXml.ObjToXml(false));
+                COptions.SaveOptions();
+            }
+            if (pSettings.HasAttribute("iWidth") == false)
+            {
+                pSettings.SetAttribute("iWidth", CXml.ObjToXml(757));
+                COptions.SaveOptions();
+            }
+            if (pSettings.HasAttribute("iHeight") == false)
+            {
+                pSettings.SetAttribute("iHeight", CXml.ObjToXml(465));
+                COptions.SaveOptions();
+            }
+
+            bool bMaximized = COptions.m_pOptions.SelectBool("Options/WndPayment/@bMaximized");
+            int iWidth = COptions.m_pOptions.SelectInt("Options/WndPayment/@iWidth");
+            int iHeight = COptions.m_pOptions.SelectInt("Options/WndPayment/@iHeight");
+
+            // The saved size is centred on the primary screen. For example, a 1920 px wide screen
+            // and an iWidth of 757 give a left edge of (1920 - 757) / 2 = 581.
+            SetBounds(((CBase)this).x((Screen.PrimaryScreen.Bounds.Width - iWidth) / 2), ((CBase)this).y((Screen.PrimaryScreen.Bounds.Height - iHeight) / 2), iWidth, iHeight);
+
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.WindowState = bMaximized == true ? FormWindowState.Maximized : FormWindowState.Normal;
+
+            /////////
+            /////////
+            /////////
+
+            this.BackColor = Color.White;
+
+            // The cashier page supplies the amount due, the payment term and the basket used
+            // below. The window depends on it throughout.
+            m_pPageCashier = (CPageCashier)Pos.FindOrCreatePage(typeof(CPageCashier), null);
+
+            CEventHandler.DoubleBuffered(this, true);
+
+            this.Resize += OnResize;
+
+            this.Load += OnLoad;
+
+            this.FormClosing += OnClosing;
+
+            this.Shown += OnShown;
+
+            // Lets the form see F12 before the focused control does, so F12 finishes the payment
+            // from any field.
+            this.KeyPreview = true;
+            this.KeyUp += OnKeyUp;
+
+            this.ClientSize = new Size(757, 465);
+            base.Text = CTranslator.Translate("WndPayment_4EF45A96", "Plačilo");
+
+            // A new window starts with no fast payment and with zero paid and zero change.
+            m_iFastPayment = null;
+            m_iPayment = 0;
+            m_iPayback = 0;
+
+            m_pLayout = new CPanel();
+
+            // EUR and USD are shown as a translated currency name. Any other code is shown as the
+            // code itself.
+            string sCurrency = CCashier.m_pCashier.m_pCurrency.m_pValueXml.GetAttribute("sCode");
+            if (CDatabase.CmpString(sCurrency, "EUR") == 0)
+            {
+                sCurrency = CTranslator.Translate("WndPayment_4EF45AE7", "evro");
+            }
+            else if (CDatabase.CmpString(sCurrency, "USD") == 0)
+            {
+                sCurrency = CTranslator.Translate("WndPayment_4EF45AB1", "dolar");
+            }
+
+            m_pLayout.Initialize(
+                "<table color=\"Gainsboro\" style=\"border-color: Silver; border-width: 1px\">" +
+
+                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
+                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
+                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
+                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
+                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
+
+                "  <tr height=\"50px\">" +
+                "   <td width=\"3.5em\">&#160;</td>" +
+                "   <td width=\"*\">" +
+                "    <table><tr><td width=\"14em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\">" + CXml.Escape(CTranslator.Translate("WndPayment_4EF456FD", "Znesek za plačilo:")) + "</a></font></td>" +
+                "    <td width=\"9.2em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\" id=\"pPaymentAmount\" horizontalalignment=\"right\">" + m_pPageCashier.m_pPayment.m_pValue.m_pControl.m_pControl.Text.Replace(" ", "&#160;") + "</a></font></td>" +
+                "    <td width=\"*\"></td></tr>" +
+
+                "    <tr><td width=\"14em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\">" + CXml.Escape(CTranslator.Translate("WndPayment_4EF457BF", "Znesek plačila:")) + "</a></font></td>" +
+                "    <td width=\"9.2em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\" id=\"pPayment\" horizontalalignment=\"right\">0.00</a></font></td>" +
+                "    <td width=\"*\"></td></tr>" +
+
+                "    <tr><td width=\"14em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\">" + CXml.Escape(CTranslator.Translate("WndPayment_4EF456C9", "Vračilo:")) + "</a></font></td>" +
+                "    <td width=\"9.2em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\" id=\"pPayback\" horizontalalignment=\"right\">0.00&#160;" + sCurrency + "</a></font></td>" +
+                "    <td width=\"*\"></td></tr></table>" +
+                "   </td>" +
+                "   <td width=\"3.5em\">&#160;</td>" +
+                "   <td width=\"4.5em\">&#160;</td>" +
+                "   <td width=\"4.5em\">&#160;</td>" +
+                "  </tr>" +
+
+                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
+                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
+                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
+                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
+                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
+
+                "  <tr height=\"1.1em\">" +
+                "   <td width=\"3.5em\">&#160;</td>" +
+                "   <td width=\"*\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a color=\"Blue\"><u>" + CXml.Escape(m_pPageCashier.m_pPayment.m_pValue.m_pControl.m_pControl.ReadOnly == true ? CTranslator.Translate("WndPayment_4EF45A69", "Opis vrste plačila") : CTranslator.Translate("WndPayment_4EF45B34", "Opis vrste plačila (kliknite tukaj za potrjevanje plačila in zaključitev)")) + "</u></a></font></td>" +
+                "   <td width=\"3.5em\">&#160;</td>" +
+                "   <td width=\"4.5em\">&#160;</td>" +
+                "   <td width=\"4.5em\">&#160;</td>" +
+                "  </tr>" +
+
+                "  <tr height=\"*\" id=\"pBody\">" +
+                "   <td width=\"*\" colspan=\"4\" rowspan=\"2\">" +
+                "    <table>" +
+                "     <tr height=\"*\"><td width=\"*\"></td></tr>" +
+                "     <tr height=\"*\"><td width=\"*\" id=\"pPaymentsContainer\"></td></tr>" +
+                "     <tr height=\"*\"><td width=\"*\"></td></tr>" +
+                "    </table>" +
+                "   </td>" +
+                "   <td width=\"4.2em\" style=\"padding-left: 5px\" id=\"pNumericKeypadContainer\"></td>" +
+                "  </tr>" +
+
+                "  <tr height=\"*\" id=\"pRightColumn\">" +
+                "   <td width=\"4.2em\" style=\"padding-left: 5px\">" +
+                "    <table height=\"*\" width=\"100%\">" +
+                "     <tr height=\"*\"><td width=\"*\" id=\"pFinish\"></td></tr>" +
+                "     <tr height=\"*\"><td width=\"*\" id=\"pCashDrawer\"></td></tr>" +
+                "     <tr height=\"*\"><td width=\"*\" id=\"pDiscount\"></td></tr>" +
+                "     <tr height=\"*\"><td width=\"*\" id=\"pSourceDocument\"></td></tr>" +
+                "     <tr height=\"*\"><td width=\"*\" id=\"pNotice\"></td></tr>" +
+                "    </table>" +
+                "   </td>" +
+                "  </tr>" +
+
+                "  <tr height=\"0.33em\">" +
+                "    <td colspan=\"5\" height=\"0.1em\"></td>" +
+                "  </tr>" +
+
+                "  <tr height=\"4px\">" +
+                "    <td width=\"*\" colspan=\"5\" height=\"4px\"></td>" +
+                "  </tr>" +
+
+                "</table>"
+                );
+
+            // The amount due stays in the layout but hidden, so its cell keeps its space while
+            // only the paid amount and the change are visible.
+            m_pLayout["pPaymentAmount"].Hide();
+
+            this.Controls.Add(m_pLayout);
+
+            //////////////////////////////
+            // Datagrid.
+            //////////////////////////////
+
+            m_pDataGrid = new CDataGridView();
+            // Entering a cell starts editing at once, so typed digits go straight into the amount.
+            m_pDataGrid.EditMode = DataGridViewEditMode.EditOnEnter;
+
+            m_pDataGrid.AllowDrop = true;
+
+            m_pLayout["pPaymentsContainer"].Controls.Add(m_pDataGrid);
+
+            // The grid takes its background colour from the pBody row around it.
+            m_pDataGrid.m_pBackgroundColorControl = this.m_pLayout["pBody"];
+
+            m_pDataGrid.AllowUserToResizeColumns = false;
+            m_pDataGrid.AllowUserToResizeRows = false;
+
+            // Rows are not deleted with the Delete key, so a key press while editing an amount
+            // cannot remove a payment line.
+            m_pDataGrid.DeleteMode = DataGridViewDeleteMode.DeleteOnMenuOrButton;
+
+            CEventHandler.DoubleBuffered(m_pDataGrid, true);
+
+            DataGridViewCellStyle pCellStyle = new DataGridViewCellStyle();
+            pCellStyle.Alignment = DataGridViewContentAlignment.MiddleLeft;
+            pCellStyle.Font = CTranslator.Font(CEditPayment.DefaultFontSizeS());
+            m_pDataGrid.Columns.Add("iPaymentTerm", CTranslator.Translate("WndPayment_4EF4574C", "Plačilo"));
+            m_pDataGrid.Columns["iPaymentTerm"].ReadOnly = true;
+            m_pDataGrid.Columns["iPaymentTerm"].SortMode = DataGridViewColumnSortMode.NotSortable;
+            // Column widths are measured from runs of the digit 8, a wide digit: 23 for the
+            // payment method, 11 for the amount and 8 for the currency. This keeps the columns
+            // fitting their content at the current font size.
+            m_pDataGrid.Columns["iPaymentTerm"].Width = CGraphics.MeasureString("88888888888888888888888", CTranslator.Font(CEditPayment.DefaultFontSizeS())).Width;
+            m_pDataGrid.Columns["iPaymentTerm"].DefaultCellStyle = pCellStyle;
+
+            pCellStyle = new DataGridViewCellStyle();
+            pCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
+            pCellStyle.Font = CTranslator.Font(CEditPayment.DefaultFontSizeS());
+            m_pDataGrid.Columns.Add("iAmount", CTranslator.Translate("WndPayment_4EF456E0", "Znesek"));
+            m_pDataGrid.Columns["iAmount"].SortMode = DataGridViewColumnSortMode.NotSortable;
+            m_pDataGrid.Columns["iAmount"].Width = CGraphics.MeasureString("88888888888", CTranslator.Font(CEditPayment.DefaultFontSizeS())).Width;
+            m_pDataGrid.Columns["iAmount"].DefaultCellStyle = pCellStyle;
+
+            // This style object is also assigned to iAmountDisplay below. A change to it affects
+            // both columns.
+            pCellStyle = new DataGridViewCellStyle();
+            pCellStyle.Alignment = DataGridViewContentAlignment.MiddleLeft;
+            pCellStyle.Font = CTranslator.Font(CEditPayment.DefaultFontSizeS());
+            m_pDataGrid.Columns.Add("rDirectAmount", CTranslator.Translate("WndPayment_4EF45B1F", "Valuta plačila"));
+            m_pDataGrid.Columns["rDirectAmount"].ReadOnly = true;
+            m_pDataGrid.Columns["rDirectAmount"].SortMode = DataGridViewColumnSortMode.NotSortable;
+            m_pDataGrid.Columns["rDirectAmount"].Width = CGraphics.MeasureString("88888888", CTranslator.Font(CEditPayment.DefaultFontSizeS())).Width;
+            m_pDataGrid.Columns["rDirectAmount"].DefaultCellStyle = pCellStyle;
+
+            m_pDataGrid.Columns.Add("iAmountDisplay", CTranslator.Translate("WndPayment_4EF45846", "Vložen znesek"));
+            m_pDataGrid.Columns["iAmountDisplay"].DefaultCellStyle = pCellStyle;
+
+            pCellStyle = new DataGridViewCellStyle();
+            pCellStyle.Alignment = DataGridViewContentAlignment.MiddleLeft;
+            pCellStyle.Font = CTranslator.Font(CEditPayment.DefaultFontSizeS());
+            m_pDataGrid.Columns.Add("iNotice", CTranslator.Translate("WndPayment_4EF456BE", "Opis"));
+            m_pDataGrid.Columns["iNotice"].SortMode = DataGridViewColumnSortMode.NotSortable;
+            m_pDataGrid.Columns["iNotice"].DefaultCellStyle = pCellStyle;
+
+            // Dirty state, value, cell entry and default values are handled by members of this
+            // class. They keep the payment rows and the currency display in step.
+            m_pDataGrid.CurrentCellDirtyStateChanged += OnCurrentCellDirtyStateChanged;
+            m_pDataGrid.CellValueChanged += OnValueChanged;
+            m_pDataGrid.CellEnter += OnCellEnter;
+            m_pDataGrid.DefaultValuesNeeded += OnDefaultValuesNeeded;
+
+            // Row 0 always exists and starts with the cashier's payment term and the full amount
+            // due. SelectDefaultPayment depends on this row being there.
+            m_pDataGrid.Rows.Add();
+            m_pDataGrid.Rows[0].DefaultCellStyle.BackColor = Color.White;
+            m_pDataGrid.Rows[0].DefaultCellStyle.ForeColor = Color.Black;
+            PaymentTerms.SetOrDefault(m_pPageCashier.m_pPayment.m_pValue.m_pPaymentTerm, m_pDataGrid.Rows[0], false);
+            SetAmount(m_pDataGrid.Rows[0], m_pPageCashier.m_pPayment.m_pValue.m_pValue);
+
+            // Without an explicit receipt payment term, cash is used.
+            if (m_pReceiptPaymentTerm.m_pValue == null)
+            {
+                m_pReceiptPaymentTerm.m_pValue = PaymentTerms.m_pCash;
+            }
+
+            //////////////////////////////
+            // Numeric keypad.
+            //////////////////////////////
+
+            CNumericKeypad pNumericKeypad = new CNumericKeypad();
+            // Keypad presses are routed through OnKeypadKeyDown, so the grid gets digits from
+            // touch input as well as from the keyboard.
+            m_pLayout["pNumericKeypadContainer"].Controls.Add(pNumericKeypad);
+            pNumericKeypad.OnKeyDown += OnKeypadKeyDown;
+
+            //////////////////////////////
+            // Finish.
+            //////////////////////////////
+
+            m_pFinish = new CButton();
+            m_pFinish.Text = CTranslator.Translate("WndPayment_4EF45767", "Zaključi");
+            m_pFinish.ToolTip = CTranslator.Translate("WndPayment_4EF458F6", "<b><#FF0000>F12</></> Izvedba plačila in zaključitev dokumenta");
+            // F12 is also handled directly in OnKeyUp.
+            m_pFinish.m_pKey = Keys.F12;
+            m_pLayout["pFinish"].Controls.Add(m_pFinish);
+
+            m_pFinish.Submit += OnSubmit;
+
+            //////////////////////////////
+            // Cash drawer.
+            //////////////////////////////
+
+            m_pCashDrawer = new CButton();
+            m_pCashDrawer.Text = CTranslator.Translate("WndPayment_4EF458C1", "Odpri predalnik");
+            m_pCashDrawer.ToolTip = null;
+            m_pLayout["pCashDrawer"].Controls.Add(m_pCashDrawer);
+
+            m_pCashDrawer.Submit += OnSubmit;
+
+            // Must run after m_pCashDrawer exists, since it sets up that button.
+            InitCashDrawer();
+
+            //////////////////////////////
+            // LoyaltESystem.
+            //////////////////////////////
+
+            m_pLoyaltESystemLayout = null;
+
+            // Loyalty data is gathered only when a customer is attached to the receipt.
+            if (CCashier.m_pCashier.GetCustomer() != null)
+            {
+                // Looks up the customer's transaction partner in the company data by id. If the
+                // partner is not found, the customer's own XML is used instead.
+                XmlElement pTSP = CProforms.m_pCompany.SelectSingleNode("UfTransactionPartners/TransactionPartner[@iId='" + CCashier.m_pCashier.GetCustomer().m_pValueXml.GetAttribute("iTransactionPartnerId") + "']") as XmlElement;
+                if (pTSP == null)
+                {
+                    pTSP = CCashier.m_pCashier.GetCustomer().m_pValueXml;
+                }
+                if (LoyaltESystem.ShouldShow(pTSP) == true)
+                {
+                    try
+                    {
+                        // A failure here is logged and shown as an error box, but the window still
+                        // opens. The rate passed is 1.0 and both currency arguments are the price
+                        // list's currency.
+                        LoyaltESystem.StartTransaction(this.m_pPageCashier.m_pPage.m_iId, CCashier.GetPriceList().m_pValueXml.GetAttribute("iVdId"), CCashier.GetPriceList().m_pValueXml.GetAttribute("sNumber"), CCashier.GetPriceList().m_pValueXml.GetAttribute("sCurrencyCode"), CCashier.GetPriceList().m_pValueXml.GetAttribute("sCurrencyCode"), 1.0d, null, CPageCashier.SumGrossWithout(m_pPageCashier.m_pBasket, false, true, true), CPageCashier.SumGross(m_pPageCashier.m_pBasket, true, true, true), null);
+                        LoyaltESystem.AddDataToShow(pTSP);
+                    }
+                    catch (Exception pException)
+                    {
+                        CDebug.Write(pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+                        CWindow.ErrorBox(CTranslator.Translate("WndPayment_4EF4597E", "Napaka: Sistem za zvestobo kupcev je vrnil napako") + ":\n" + System.Environment.NewLine + pException.Message);
+                    }
+
+
+                    // Errors stored by the loyalty system are reported once and then cleared, so
+                    // the next window does not report them again.
+                    if (String.IsNullOrWhiteSpace(LoyaltESystem.m_sError) == false)
+                    {
+                        string sMessage = LoyaltESystem.m_sError;
+                        CDebug.Write(sMessage);
+                        CDebug.SendMail("Debug report", sMessage);
+                        CDebug.Show(sMessage, CDebug.Error);
+
+                        LoyaltESystem.m_sError = null;
+                    }
+
+                    // These checks only add text for display. They do not stop the payment.
+                    if (LoyaltESystem.m_bCheckQueryCompanyStatusOnline(pTSP) == true)
+                    {
+                        LoyaltESystem.SetDataForShow(pTSP, CTranslator.Translate("WndPayment_4F1B538A", "K tej stranki je v LoyaltEKartica prijavljena podrejena enota, ki ni v uporabi. To pomeni, da se nakupi v tej enoti ne beležijo v sistemu zvestobe strank."));
+                    }
+
+                    if (LoyaltESystem.m_bCheckQueryTransactionFailure(pTSP) == true)
+                    {
+                        LoyaltESystem.SetDataForShow(pTSP, CTranslator.Translate("WndPayment_4F2EE997", "K tej stranki je v LoyaltEKartica prijavljena podrejena enota, od katere se zadnjič pri zaključku nakupa zvestobnih točk niso dobili odgovora s sistema LoyaltESystem."));
+                    }
+
+                    LoyaltESystem.CheckLoyaltECardMessages(pTSP);
+                }
+            }
+
+            //////////////////////////////
+            // This should be at bottom.
+            //////////////////////////////
+
+            if (m_pReceiptPaymentTerm != null)
+            {
+                ((CEditPayment)m_pDataGrid.Rows[0].Cells["iAmount"]).m_pReceiptPaymentTerm = m_pReceiptPaymentTerm;
+
+                // The receipt payment term is handed to the first row only once. Clearing it stops
+                // the next window from reusing it.
+                m_pReceiptPaymentTerm = null;
+            }
+
+            // When the first row already has a direct currency amount, the height goes down one
+            // pixel and back up. This raises Resize twice, so the layout runs again and the stored
+            // size is rewritten.
+            if (((CBase)m_pDataGrid.Rows[0].Cells["iAmount"])["rDirectAmount"].m_pValue != CMath.m_pZero)
+            {
+                this.Height--;
+                this.Height++;
+            }
+
+            //////////////////////////////
+            // Discounts.
+            //////////////////////////////
+
+            m_pDiscount = new CButton();
+            m_pDiscount.Text = CTranslator.Translate("WndPayment_4EF454C2", "Popusti");
+            m_pDiscount.ToolTip = CTranslator.Translate("WndPayment_4EF45A8E", "<b><#FF0000>F3</></> Dodajanje dogovorjenega popusta");
+            // F3, F4 and F2 open discounts, the source document and the notice. Each key sits on
+            // its button through m_pKey.
+            m_pDiscount.m_pKey = Keys.F3;
+            m_pLayout["pDiscount"].Controls.Add(m_pDiscount);
+
+            m_pDiscount.Submit += OnSubmit;
+
+            //////////////////////////////
+            // Source document.
+            //////////////////////////////
+
+            m_pSourceDocument = new CButton();
+            m_pSourceDocument.Text = CTranslator.Translate("WndPayment_4EF45B19", "Izvorni dokument");
+            m_pSourceDocument.ToolTip = CTranslator.Translate("WndPayment_4EF45B61", "<b><#FF0000>F4</></> Dodajanje povezave na izvorni dokument");
+            m_pSourceDocument.m_pKey = Keys.F4;
+            m_pLayout["pSourceDocument"].Controls.Add(m_pSourceDocument);
+
+            m_pSourceDocument.Submit += OnSubmit;
+
+            //////////////////////////////
+            // Notice.
+            //////////////////////////////
+
+            m_pNotice = new CButton();
+            m_pNotice.Text = CTranslator.Translate("WndPayment_4EF45A54", "Opis");
+            m_pNotice.ToolTip = CTranslator.Translate("WndPayment_4EF45A7A", "<b><#FF0000>F2</></> Dodajanje opisa plačila");
+            m_pNotice.m_pKey = Keys.F2;
+            m_pLayout["pNotice"].Controls.Add(m_pNotice);
+
+            m_pNotice.Submit += OnSubmit;
+
+            //////////////////////////////
+            // Pictures.
+            //////////////////////////////
+
+            Pos.SetPictureIfExists(CProforms.m_pSkin.m_pPictures, m_pFinish, "WndPayment/Enabled/m_pFinish.bmp", "WndPayment/Disabled/m_pFinish.bmp", "WndPayment/Focus/m_pFinish.bmp", "WndPayment/Down/m_pFinish.bmp");
+            Pos.SetPictureIfExists(CProforms.m_pSkin.m_pPictures, m_pCashDrawer, "WndPayment/Enabled/m_pCashDrawer.bmp", "WndPayment/Disabled/m_pCashDrawer.bmp", "WndPayment/Focus/m_pCashDrawer.bmp", "WndPayment/Down/m_pCashDrawer.bmp");
+            Pos.SetPictureIfExists(CProforms.m_pSkin.m_pPictures, m_pDiscount, "WndPayment/Enabled/m_pDiscount.bmp", "WndPayment/Disabled/m_pDiscount.bmp", "WndPayment/Focus/m_pDiscount.bmp", "WndPayment/Down/m_pDiscount.bmp");
+            Pos.SetPictureIfExists(CProforms.m_pSkin.m_pPictures, m_pSourceDocument, "WndPayment/Enabled/m_pSourceDocument.bmp", "WndPayment/Disabled/m_pSourceDocument.bmp", "WndPayment/Focus/m_pSourceDocument.bmp", "WndPayment/Down/m_pSourceDocument.bmp");
+            Pos.SetPictureIfExists(CProforms.m_pSkin.m_pPictures, m_pNotice, "WndPayment/Enabled/m_pNotice.bmp", "WndPayment/Disabled/m_pNotice.bmp", "WndPayment/Focus/m_pNotice.bmp", "WndPayment/Down/m_pNotice.bmp");
+
+            //////////////////////////////
+            // Menu.
+            //////////////////////////////
+
+            m_pMenu = new CToolStripDropDownMenu();
+            CToolStripMenuItem pSubmenu = new CToolStripMenuItem(CTranslator.Translate("WndPayment_4EF45711", "Podatki"));
+
+            CTranslator.Translate(pSubmenu);
+            pSubmenu.DropDownItemClicked += OnSubmit;
+            pSubmenu.m_pMenu = m_pMenu;
+            {
+                CToolStripMenuItem pMenu = new CToolStripMenuItem(CTranslator.Translate("WndPayment_4EF45843", "Prikaz osnovne valute za vnos"));
+                // OnSubmit matches menu items on Name. Renaming an item here stops its toggle from
+                // working.
+                pMenu.Name = "DisplayMoveValue";
+                CTranslator.Translate(pMenu);
+                pSubmenu.DropDownItems.Add(pMenu);
+
+                pMenu = new CToolStripMenuItem(CTranslator.Translate("WndPayment_4EF45863", "Prikaz pladilnega dne"));
+                pMenu.Name = "DisplayCashDrawer";
+                CTranslator.Translate(pMenu);
+                pSubmenu.DropDownItems.Add(pMenu);
+            }
+            m_pMenu.Items.Add(pSubmenu);
+
+            //////////////////////////////
+            // Prepayment (AdvanceProforms).
+            //////////////////////////////
+
+            if ((m_pPageCashier.m_pPage.m_pDocument.m_iTypesPrepayment != null) && ((m_pPageCashier.m_pPage.m_pDocument.m_iType == null && (m_pPageCashier.m_pPage.m_pDocument.m_iTypesPrepayment & (int)CDocument.DocumentTypes.AdvanceProform) != 0) || m_pPageCashier.m_pPage.m_pDocument.m_iType == (int)CDocument.DocumentTypes.AdvanceProform))
+            {
+                // The prepayment buttons appear in two cases. One is when the document type is not
+                // set yet but AdvanceProform is among its allowed prepayment types. The other is
+                // when the document is already an AdvanceProform. If m_iTypesPrepayment is null,
+                // they never appear.
+                m_pPrepaymentPaidDateButton = new CButton();
+                m_pPrepaymentPaidDateButton.Text = CTranslator.Translate("", "Datum predplačila");
+                m_pPrepaymentPaidDateButton.ToolTip = CTranslator.Translate("", "<b><#FF0000>F6</></> Določitev datuma plačila");
+                m_pPrepaymentPaidDateButton.m_pKey = Keys.F6;
+                m_pLayout["pRightColumn"].Controls.Add(m_pPrepaymentPaidDateButton);
+                m_pPrepaymentPaidDateButton.Submit += OnSubmit;
+                Pos.SetPictureIfExists(CProforms.m_pSkin.m_pPictures, m_pPrepaymentPaidDateButton, "WndPayment/Enabled/m_pPrepaymentPaidDateButton.bmp", "WndPayment/Disabled/m_pPaySpecific.bmp", "WndPayment/Focus/m_pPrepaymentPaidDateButton.bmp", "WndPayment/Down/m_pPrepaymentPaidDateButton.bmp");
+
+                DateTime ts = DateTime.Now;
+                // The date is rebuilt from a "day. month. year" string, so no time of day is
+                // passed to _StringToDate.
+                m_pPrepaymentPaidDate = CCashier.m_pCashier._StringToDate(ts.Day + ". " + ts.Month + ". " + ts.Year);
+
+                m_pPrepaymentServicedButton = new CButton();
+                m_pPrepaymentServicedButton.Text = CTranslator.Translate("", "Podatek obračunan za predplačila");
+                m_pPrepaymentServicedButton.ToolTip = CTranslator.Translate("", "<b><#FF0000>F7</></> Določitev, da je podatek za DDv obračunan za čas predplačil");
+                m_pPrepaymentServicedButton.m_pKey = Keys.F7;
+                m_pLayout["pRightColumn"].Controls.Add(m_pPrepaymentServicedButton);
+                m_pPrepaymentServicedButton.Submit += OnSubmit;
+                Pos.SetPictureIfExists(CProforms.m_pSkin.m_pPictures, m_pPrepaymentServicedButton, "WndPayment/Enabled/m_pPrepaymentServicedButton.bmp", "WndPayment/Disabled/m_pPaySpecific.bmp", "WndPayment/Focus/m_pPrepaymentServicedButton.bmp", "WndPayment/Down/m_pPrepaymentServicedButton.bmp");
+
+                // By default the data is treated as calculated for the prepayment period.
+                m_pPrepaymentServiced = true;
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    void ReleaseResources()
+    {
+        try
+        {
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    public static CWndPayment Instance
+    {
+        get
+        {
+            try
+            {
+                if (m_pInstance == null) m_pInstance = new CWndPayment();
+            }
+            catch (Exception pException)
+            {
+                string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+                CDebug.Debug(sMessage);
+                CDebug.Write(sMessage);
+                CDebug.SendMail("Debug report", sMessage);
+                CDebug.Show(sMessage, CDebug.Error);
+            }
+
+            return m_pInstance;
+        }
+    }
+
+    /// <summary>
+    /// Puts the cursor on the amount of the first payment row. With no rows, nothing is selected.
+    /// </summary>
+    public void SelectDefaultPayment()
+    {
+        try
+        {
+            if (m_pDataGrid.Rows.Count > 0)
+            {
+                m_pDataGrid.CurrentCell = m_pDataGrid.Rows[0].Cells["iAmount"];
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Integer amount cells receive a truncated value, for example 12.75 becomes 12. All other
+    /// cells get the decimal unchanged.
+    /// </summary>
+    public static void SetAmount(DataGridViewRow pRow, decimal iAmount)
+    {
+        if (pRow.Cells["iAmount"].ValueType == typeof(System.Int32))
+        {
+            pRow.Cells["iAmount"].Value = (int)iAmount;
+        }
+        else
+        {
+            pRow.Cells["iAmount"].Value = iAmount;
+        }
+    }
+
+    /// <summary>
+    /// Selection waits until the window is shown, when the grid can take focus.
+    /// </summary>
+    public void OnShown(object pSource, EventArgs pArgs)
+    {
+        try
+        {
+            SelectDefaultPayment();
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// F12 finishes the payment from anywhere in the window. On failure, editing resumes in the
+    /// grid. On success, setting DialogResult closes the modal window with OK.
+    /// </summary>
+    public void OnKeyUp(object pSource, KeyEventArgs pArgs)
+    {
+        try
+        {
+            Keys iKey = pArgs.KeyCode;
+
+            switch (iKey)
+            {
+                case Keys.F12:
+                    pArgs.SuppressKeyPress = true;
+                    pArgs.Handled = true;
+
+                    if (FinishPayment() ==false)
+                    {
+                        m_pDataGrid.BeginEdit(true);
+                    }
+                    else
+                    {
+                        DialogResult = DialogResult.OK;
+                    }
+
+                    break;
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    public void OnCellEnter(object pSource, DataGridViewCellEventArgs pArgs)
+    {
+        try
+        {
+            // Entering a cell can happen with no current row, and then there is nothing to update.
+            if (m_pDataGrid.CurrentRow == null) return;
+
+            InitializeCurrencies();
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// A cell whose edit cannot be committed blocks closing, so an unfinished amount is not lost.
+    /// The fast payment is cleared even when closing is cancelled.
+    /// </summary>
+    public void OnClosing(object pSource, CancelEventArgs pArgs)
+    {
+        try
+        {
+            if (m_pDataGrid.EndEdit() == false)
+            {
+                pArgs.Cancel = true;
+            }
+
+            m_iFastPayment = null;
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+
+    }
+
+    /// <summary>
+    /// Each toggle stores the opposite of the item's current check state, saves the options and
+    /// reruns OnLoad with null arguments.
+    /// </summary>
+    public void OnSubmit(object pSource, MenuEventArgs pArgs)
+    {
+        try
+        {
+            CToolStripMenuItem pItem = pArgs.m_pItem;
+
+            if (pItem.Name == "DisplayMoveValue")
+            {
+                byte bValue;
+
+                if (pItem.Checked == false) bValue = 1;
+                else bValue = 0;
+
+                COptions.m_pOptions["Options"]["WndPayment"].SetAttribute("bDisplayMoveValue", CXml.ObjToXml(CXml.ObjToXml(bValue != 0)));
+                COptions.SaveOptions();
+
+                OnLoad(null, null);
+            }
+            if (pItem.Name == "DisplayCashDrawer")
+            {
+                byte bValue;
+
+                if (pItem.Checked == false) bValue = 1;
+                else bValue = 0;
+
+                COptions.m_pOptions["Options"]["WndPayment"].SetAttribute("bDisplayCashDrawer", CXml.ObjToXml(CXml.ObjToXml(bValue != 0)));
+                COptions.SaveOptions();
+
+                OnLoad(null, null);
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Every resize saves the options. The size is stored only while not maximized, so restoring a
+    /// maximized window brings back its last normal size.
+    /// </summary>
+    public void OnResize(object pSource, EventArgs pArgs)
+    {
+        try
+        {
+            bool bMaximized = ((FormWindowState.Maximized == WindowState) ? true : false);
+
+            COptions.m_pOptions["Options"]["WndPayment"].SetAttribute("bMaximized", CXml.ObjToXml(bMaximized));
+            if (bMaximized == false)
+            {
+                COptions.m_pOptions["Options"]["WndPayment"].SetAttribute("iWidth", CXml.ObjToXml(Width));
+                COptions.m_pOptions["Options"]["WndPayment"].SetAttribute("iHeight", CXml.ObjToXml(Height));
+            }
+
+            COptions.SaveOptions();
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// With Disposing false, only the base class runs; ReleaseResources is skipped.
+    /// </summary>
+    protected override void Dispose(bool Disposing)
+    {
+        if (Disposing == true)
+        {
+            try
+            {
+                ReleaseResources();
+            }
+            finally
+            {
+                base.Dispose(Disposing);
+            }
+        }
+        else
+        {
+            base.Dispose(Disposing);
+        }
+    }
+
+    public static CWndPayment m_pInstance;
+    public CPageCashier m_pPageCashier;
+
+    /// <summary>
+    /// Boxed nullable value; null means no fast payment was requested.
+    /// </summary>
+    public ValueType m_iFastPayment;
+    public decimal m_iPayment;
+
+    public CDataGridView m_pDataGrid;
+    public CPanel m_pLayout;
+
+    public decimal m_iPayback;
+
+    public ArrayList m_aShortcuts;
+    public CTouchKeyboard m_pTouchKeypad;
+    public CPaymentTerm m_pReceiptPaymentTerm;
+
+    public CButton m_pDiscount;
+    public CButton m_pSourceDocument;
+    public CButton m_pNotice;
+    public ContextMenuStrip m_pMenu;
+
+    public CButton m_pFinish;
+    public CButton m_pCashDrawer;
+
+    public CPanel m_pLoyaltESystemLayout;
+
+    public CButton m_pPrepaymentPaidDateButton;
+    /// <summary>
+    /// Boxed value set only when the prepayment buttons are created; otherwise it stays null.
+    /// </summary>
+    public ValueType m_pPrepaymentPaidDate;
+    public CButton m_pPrepaymentServicedButton;
+    public ValueType m_pPrepaymentServiced;
+};

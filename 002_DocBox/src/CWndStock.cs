@@ -1,0 +1,306 @@
+using System;
+using System.Data.SqlClient;
+using System.Drawing;
+using System.Windows.Forms;
+using System.Collections;
+
+using Microsoft.Win32;
+
+using TSControlLibrary;
+
+/// <summary>
+/// Povzetek za CWndStock.
+/// </summary>
+partial class CWndStock : CWindow
+{
+    public static CWndStock m_pInstance;
+
+    public ValueType m_iItem;
+    public Hashtable m_pItems;
+    public bool m_bItemsInRows;
+
+    public CPanel m_pLayout;
+    public CDataGridView m_pDataGrid;
+
+    public CWndStock()
+    {
+		try
+		{
+			// Only the first window constructed becomes the shared instance. Any later one returns
+			// here with no size, handlers, layout or grid, so obtain the window through Instance.
+			if (m_pInstance != null)
+			{
+				return;
+			}
+
+			// This is assigned before the layout is built, so if a later step throws, the partly
+			// built window is still the one Instance returns.
+			m_pInstance = this;
+
+			///
+			/// me
+			///
+			Size = new System.Drawing.Size(700, 500);
+			Text = null;
+			Load += new EventHandler(OnLoad);
+			Shown += new EventHandler(OnShown);
+			KeyDown += new KeyEventHandler(OnKeyDown);
+			Closing += new System.ComponentModel.CancelEventHandler(OnClosing);
+
+			///
+			/// layout
+			///
+			m_pLayout = new CPanel();
+			m_pLayout.Initialize(""
+				+ "<table cellpadding=\"0\" cellspacing=\"0\">"
+				+ "	<tr height=\"*\">"
+				+ "		<td width=\"*\" id=\"pDataGrid\" valign=\"top\"></td>"
+				+ "	</tr>"
+				+ "	<tr height=\"30px\" id=\"pStatus\">"
+				+ "		<td width=\"*\" bgcolor=\"#808080\" style=\"padding: 2px\">"
+				+ "			<table bgcolor=\"#808080\">"
+				+ "				<tr height=\"*\">"
+				+ "					<td width=\"*\" style=\"padding-left: 5px; padding-right: 5px; font-size: 15px;\" id=\"pShortcuts\"></td>"
+				+ "				</tr>"
+				+ "			</table>"
+				+ "		</td>"
+				+ "	</tr>"
+				+ "</table>");
+			Controls.Add(m_pLayout);
+
+			///
+			/// shortcuts
+			///
+			CPanel pButtons = new CPanel();
+			pButtons.Initialize(""
+				+ "<table bgcolor=\"#808080\">"
+				+ "	<tr height=\"*\">"
+				+ "		<td width=\"*\" id=\"pShortcutsLeft\"></td>"
+				+ "		<td width=\"200px\" id=\"pShortcutsRight\"></td>"
+				+ "	</tr>"
+				+ "</table>");
+			// Cells are looked up by the id given in the markup, so the id strings here and in
+			// Initialize must match.
+			m_pLayout["pShortcuts"].Controls.Add(pButtons);
+
+			FlowLayoutPanel pShortcutsLeft = new FlowLayoutPanel();
+			pShortcutsLeft.Dock = DockStyle.Fill;
+			pButtons["pShortcutsLeft"].Controls.Add(pShortcutsLeft);
+
+			FlowLayoutPanel pShortcutsRight = new FlowLayoutPanel();
+			pShortcutsRight.Dock = DockStyle.Fill;
+			pShortcutsRight.FlowDirection = FlowDirection.RightToLeft;
+			pButtons["pShortcutsRight"].Controls.Add(pShortcutsRight);
+
+			/// pShortcutsLeft
+			AddShortcutButton(pShortcutsLeft, Keys.Escape, CTranslator.Translate("WndStock" + "_" + "4DF5FF99", "zapri"));
+
+			///
+			/// grids
+			///
+			m_pDataGrid = new CDataGridView();
+			m_pDataGrid.AllowUserToAddRows = false;
+			m_pDataGrid.AllowUserToDeleteRows = false;
+			m_pDataGrid.AllowUserToResizeRows = false;
+			m_pDataGrid.ReadOnly = true;
+			m_pDataGrid.m_bSummary = true;
+			m_pDataGrid.MultiSelect = true;
+			m_pLayout["pDataGrid"].Controls.Add(m_pDataGrid);
+
+			CDataGridViewTextBoxColumn piItem = new CDataGridViewTextBoxColumn(
+				"iItem", "iItem", typeof(int), null);
+			piItem.Visible = false;
+			// Setting Frozen also freezes every column to its left, so iItem and sCipher must stay
+			// first to remain pinned while sTitle scrolls.
+			piItem.Frozen = true;
+			m_pDataGrid.Columns.Add(piItem);
+
+			CDataGridViewTextBoxColumn psCipher = new CDataGridViewTextBoxColumn(
+				"sCipher", CTranslator.Translate("WndStock" + "_" + "CIPHER", "Šifra"), typeof(string), null);
+			psCipher.m_bMarked = true;
+			psCipher.Width = 100;
+			psCipher.m_bSortable = true;
+			psCipher.Frozen = true;
+			m_pDataGrid.Columns.Add(psCipher);
+
+			CDataGridViewTextBoxColumn psTitle = new CDataGridViewTextBoxColumn(
+				"sTitle", CTranslator.Translate("WndStock" + "_" + "4BBF25C0", "Naziv"), typeof(string), null);
+			psTitle.Width = 120;
+			psTitle.m_bSortable = true;
+			m_pDataGrid.Columns.Add(psTitle);
+		}
+		catch (Exception e)
+		{
+			// The exception is logged, mailed and shown, then swallowed, so construction always
+			// returns.
+			string sMessage = e.Message
+				+ "(" + e.StackTrace
+				+ ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace
+				;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+    }
+
+    /// <summary>
+    /// Safe getter/setter for Instance
+    /// </summary>
+    public static CWndStock Instance
+    {
+        get
+        {
+			try
+			{
+				// Created on first use and reused on every later call.
+				if (m_pInstance == null)
+				{
+					m_pInstance = new CWndStock();
+				}
+			}
+			catch (Exception e)
+			{
+				string sMessage = e.Message
+					+ "(" + e.StackTrace
+					+ ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace
+					;
+
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+
+            return m_pInstance;
+        }
+    }
+
+	public void OnKeyDown(Object oSender, KeyEventArgs e)
+	{
+		try
+		{
+			switch (e.KeyCode)
+			{
+			case Keys.Escape:
+				{
+					// With ShowDialog, setting DialogResult closes the window. Callers get Abort,
+					// not Cancel, for Escape.
+					DialogResult = DialogResult.Abort;
+	                e.Handled = true;
+				}
+				break;
+
+			default:
+				break;
+			}
+		}
+		catch (Exception e1)
+		{
+			string sMessage = e1.Message
+				+ "(" + e1.StackTrace
+				+ ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace
+				;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+    public void OnLoad(Object sender, EventArgs e)
+    {
+		try
+		{
+			// The progress window covers InitializeDataGrid and is hidden again in OnShown.
+			CWndProgress.Show();
+
+			InitializeDataGrid();
+		}
+		catch (Exception e1)
+		{
+			string sMessage = e1.Message
+				+ "(" + e1.StackTrace
+				+ ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace
+				;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+    }
+
+    public void OnShown(Object sender, EventArgs e)
+    {
+		try
+		{
+			CWndProgress.Hide();
+
+			Activate();
+		}
+		catch (Exception e1)
+		{
+			string sMessage = e1.Message
+				+ "(" + e1.StackTrace
+				+ ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace
+				;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+    }
+
+	public void OnClosing(Object sender, System.ComponentModel.CancelEventArgs e)
+	{
+		try
+		{
+			// These are cleared on every close so the item selection from one showing does not
+			// carry into the next use of the shared instance. m_bItemsInRows goes back to true.
+			m_iItem = null;
+			m_pItems = null;
+			m_bItemsInRows = true;
+		}
+		catch (Exception e1)
+		{
+			string sMessage = e1.Message
+				+ "(" + e1.StackTrace
+				+ ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace
+				;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+    /// <summary>
+    /// Izvede se ko upravitelj zahteva izpraznitev
+    /// predmeta
+    /// </summary>
+    /// <param name="bDispose"></param>
+    protected override void Dispose(bool bDispose)
+    {
+        if (bDispose)
+        {
+			try
+			{
+			}
+			finally
+			{
+				// calls System.Windows.Forms.Form
+				base.Dispose(true);
+			}
+        }
+        else
+        {
+			// calls System.Windows.Forms.Form
+			base.Dispose(false);
+        }
+    }
+}

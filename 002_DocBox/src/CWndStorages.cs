@@ -1,0 +1,316 @@
+using System;
+using System.Windows.Forms;
+using System.Data.SqlClient;
+
+partial class CWndStorages : CWindow
+{
+    static public CWndStorages m_pInstance = null;
+    public System.ValueType m_iStorage = null;
+    public System.ValueType m_iCashier = null;
+    public System.ValueType m_iOffice = null;
+    public CPanel m_pLayout;
+    public CDataGridView m_pDataGrid;
+    public CButton m_pAbort;
+
+    public  CWndStorages()
+    {
+        try
+        {
+            if(m_pInstance != null)
+                return;
+            m_pInstance = this;
+
+            this.Size = new System.Drawing.Size
+            (
+                600,
+                400
+            );
+            this.Text = CTranslator.Translate("WndStorages" + "_" + "STORAGES", "Skladišča");
+            this.StartPosition = FormStartPosition.CenterScreen;
+            this.FormBorderStyle = FormBorderStyle.Sizable;
+            this.Load += new EventHandler(OnLoad);
+            this.Shown += new EventHandler(OnShown);
+            this.Closing += new System.ComponentModel.CancelEventHandler(OnClosing);
+            this.KeyDown += new KeyEventHandler(OnKeyDown);
+            this.KeyPreview = true;
+
+            m_pLayout = new CPanel();
+            m_pLayout.Initialize
+            (
+                @"<table>
+                    <tr height=""*"">
+                        <td id=""pDataGrid"" width=""*""></td>
+                    </tr>
+                    <tr height=""30px"" id=""pStatus"">
+                        <td width=""*"" bgcolor=""#808080"" style=""padding: 2px"">
+                            <table bgcolor=""#808080"">
+                                <tr height=""*"">
+                                    <td width=""*"" style=""padding-left: 5px; padding-right: 5px; font-size: 15px;"" id=""pShortcuts""></td>
+                                </tr>
+                            </table>
+                        </td>
+                    </tr>
+                </table>"
+            );
+            this.Controls.Add(m_pLayout);
+
+            //* shortcuts *//
+            CPanel oControl;
+            oControl = new CPanel();
+            oControl.Initialize
+            (
+                @"<table bgcolor=""#808080"">
+                    <tr height=""*"">
+                        <td width=""*"" id=""pShortcutsLeft""></td>
+                        <td width=""200px"" id=""pShortcutsRight""></td>
+                    </tr>
+                </table>"
+            );
+
+            m_pLayout["pShortcuts"].Controls.Add(oControl);
+
+            var oFlowLayoutLeft = new FlowLayoutPanel();
+            oFlowLayoutLeft.Dock = DockStyle.Fill;
+            oControl["pShortcutsLeft"].Controls.Add(oFlowLayoutLeft);
+            var oFlowLayoutRight = new FlowLayoutPanel();
+            oFlowLayoutRight.Dock = DockStyle.Fill;
+            oFlowLayoutRight.FlowDirection = FlowDirection.RightToLeft;
+            oControl["pShortcutsRight"].Controls.Add(oFlowLayoutRight);
+
+            m_pAbort = AddShortcutButton(oFlowLayoutLeft, Keys.Escape, CTranslator.Translate("WndStorages" + "_" + "CANCELLOWER", "prekliči"));
+            AddShortcutButton(oFlowLayoutRight, Keys.Enter, CTranslator.Translate("WndStorages" + "_" + "SUBMITLOWER", "potrdi"));
+            //* shortcuts *//
+
+            m_pDataGrid = new CDataGridView();
+            m_pDataGrid.Dock = DockStyle.Fill;
+            m_pDataGrid.AllowUserToAddRows = false;
+            m_pDataGrid.AllowUserToDeleteRows = false;
+            m_pDataGrid.AllowUserToResizeRows = false;
+            m_pDataGrid.ReadOnly = true;
+            m_pDataGrid.DoubleClick += new EventHandler(OnDoubleClick);
+            m_pLayout["pDataGrid"].Controls.Add(m_pDataGrid);
+
+            CDataGridViewTextBoxColumn cs;
+            cs = new CDataGridViewTextBoxColumn("iStorage", "iStorage", typeof(int), null);
+            cs.Visible = false;
+            m_pDataGrid.Columns.Add(cs);
+
+            cs = new CDataGridViewTextBoxColumn("sCompany", CTranslator.Translate("WndStorages" + "_" + "COMPANY", "Podjetje"), typeof(string), null);
+            cs.Width = 160;
+            m_pDataGrid.Columns.Add(cs);
+
+            cs = new CDataGridViewTextBoxColumn("sOffice", CTranslator.Translate("WndStorages" + "_" + "OFFICE", "Poslovalnica"), typeof(string), null);
+            cs.Width = 160;
+            m_pDataGrid.Columns.Add(cs);
+
+            cs = new CDataGridViewTextBoxColumn("sStorage", CTranslator.Translate("WndStorages" + "_" + "STORAGE", "Skladišče"), typeof(string), null);
+            cs.Width = 160;
+            m_pDataGrid.Columns.Add(cs);
+
+            cs = new CDataGridViewTextBoxColumn("sId", CTranslator.Translate("WndStorages" + "_" + "4BBF277E", "ID skl."), typeof(string), null);
+            cs.Width = 100;
+            cs.m_bSortable = true;
+            m_pDataGrid.Columns.Add(cs);
+        }
+        catch(Exception e)
+        {
+            string s = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+    }
+    private void Cleanup()
+    {
+        try
+        {
+        }
+        catch(Exception e)
+        {
+            string s = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+    }
+    static public CWndStorages Instance
+    {
+        get
+        {
+            try
+            {
+                if(m_pInstance == null)
+                    m_pInstance = new CWndStorages();
+            }
+            catch(Exception e)
+            {
+                string s = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+                CDebug.Debug(s);
+                CDebug.Write(s);
+                CDebug.SendMail("Debug report", s);
+                CDebug.Show(s, CDebug.Error);
+            }
+            return m_pInstance;
+        }
+    }
+    public void  Submit()
+    {
+        try
+        {
+            if(m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndStorages" + "_" + "STORAGENOTSELECTED", "Skladišče ni izbrano."), CDebug.Error);
+                return;
+            }
+            this.DialogResult = DialogResult.OK;
+        }
+        catch(Exception e)
+        {
+            string s = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+    }
+    public void  OnLoad(object  oS, EventArgs e)
+    {
+        try
+        {
+            this.InitializeDataGrid(); // Moram klicati na load, ker imajo grids vchasih tezave, ce se updajta, preden je forma dejansko prikazana (.visible = true)
+            this.CenterToScreen(); // Moram klicati sele na loadu, ker se pri shown vcasih ze prej prikaze (zato da prej updatam data in ne vidim tega). Sele ko se potem forma prikaze (.visible = true) se centrira, ker se takrat sele lahko izracuna njen position
+        }
+        catch(Exception ex)
+        {
+            string s = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+    }
+    public void  OnShown(object  oS, EventArgs e)
+    {
+        try
+        {
+        }
+        catch(Exception ex)
+        {
+            string s = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+    }
+    public void  OnValueChanged(object  oS, EventArgs e)
+    {
+        try
+        {
+        }
+        catch(Exception ex)
+        {
+            string s = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+    }
+    public void  OnKeyDown(object  oS, KeyEventArgs e)
+    {
+        try
+        {
+            switch(e.KeyCode)
+            {
+                case Keys.Escape:
+                    this.DialogResult = DialogResult.Abort;
+                    e.Handled = true;
+                    break;
+                case Keys.Enter:
+                    this.Submit();
+                    e.Handled = true;
+                    break;
+                case Keys.PageUp:
+                case Keys.PageDown:
+                case Keys.Up:
+                case Keys.Down:
+                    m_pDataGrid.ForceOnKeyDown(e);
+                    e.Handled = true;
+                    break;
+                case Keys.Home:
+                    if(m_pDataGrid.Rows.Count > 0)
+                        m_pDataGrid.CurrentCell = m_pDataGrid["sCipher", 0];
+                    e.Handled = true;
+                    break;
+                case Keys.End:
+                    if(m_pDataGrid.Rows.Count > 0)
+                        m_pDataGrid.CurrentCell = m_pDataGrid["sCipher", m_pDataGrid.Rows.Count - 1];
+                    e.Handled = true;
+                    break;
+            }
+        }
+        catch(Exception ex)
+        {
+            string s = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+    }
+    public void  OnDoubleClick(object  oS, EventArgs e)
+    {
+        try
+        {
+            if(oS == m_pDataGrid)
+                this.Submit();
+            return;
+        }
+        catch(Exception ex)
+        {
+            string s = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+    }
+    public void OnClosing(object oS, System.ComponentModel.CancelEventArgs e)
+    {
+        try
+        {
+            m_iStorage = null;
+            m_iCashier = null;
+            m_iOffice = null;
+        }
+        catch(Exception ex)
+        {
+            string s = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+    }
+    protected override void Dispose(bool bDisposing)
+    {
+        if(bDisposing)
+        {
+            try
+            {
+                this.Cleanup();
+            }
+            finally
+            {
+                base.Dispose(true);
+            }
+        }
+        else
+            base.Dispose(false);
+
+        return;
+    }
+}

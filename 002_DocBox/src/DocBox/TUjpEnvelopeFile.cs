@@ -1,0 +1,43 @@
+using System.Security.Cryptography.X509Certificates;
+
+namespace DocBox
+{
+	/// <summary>
+	/// TUjpEnvelopeFile
+	/// </summary>
+	internal class TUjpEnvelopeFile : TFile
+	{
+		#region TContent
+
+		/// <summary>
+		/// Content of TUjpEnvelopeFile file.
+		/// </summary>
+		public class TContent
+		{
+			/// <summary>XML envelope with all UJP attributes.</summary>
+			public TUjpEnvelope UjpEnvelope;
+		}
+
+		#endregion
+
+		#region Public Variables
+		
+		/// <summary>Content</summary>
+		public TContent Content;
+
+		#endregion
+
+		#region Constructor & Destructor
+		
+		/// <summary>
+		/// Constructor
+		/// </summary>
+		public TUjpEnvelopeFile()
+		{
+			// Content is created empty; its UjpEnvelope stays null until a caller assigns it.
+			Content = new TContent();
+		}
+		
+		#endregion
+	}
+}

@@ -1,0 +1,9 @@
+using System.Web;
+using System.Windows.Forms;
+using System.Management;
+using System.ServiceProcess;
+using System.Security;
+using System.Web.Services;
+using System.Data.SqlClient;
+using SHDocVw;
+using Microsoft.JScript;
