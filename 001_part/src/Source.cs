@@ -12,7 +12,7 @@ internal class Module
     /// Returns 0 after a stop command, and 1 on bad arguments, an unknown type or any display
     /// failure.
     /// </summary>
-    static internal int main(string[] aArgs)
+    static internal int Main(string[] aArgs)
     {
         System.Collections.Generic.Dictionary<string, string> dArguments = new System.Collections.Generic.Dictionary<string, string> ();
         if (aArgs != null)
