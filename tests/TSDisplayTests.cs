@@ -53,13 +53,14 @@ public class TSDisplayTests
         Directory.CreateDirectory(sDir);
         string sA = Path.Combine(sDir, "A"), sB = Path.Combine(sDir, "B");
         Process pSocat = Start("socat", "pty,raw,echo=0,link=" + sA + " pty,raw,echo=0,link=" + sB);
+        Process pDisplay = null;
         try
         {
             for (int i = 0; i < 200 && !(File.Exists(sA) && File.Exists(sB)); i++)
                 Thread.Sleep(10);
             using (FileStream pDevice = new FileStream(sB, FileMode.Open, FileAccess.Read))
             {
-                Process pDisplay = Start("mono", Path.Combine(Bin, "TSDisplay.exe") + " --portname=" + sA + " --type=PartnerCD7220", true);
+                pDisplay = Start("mono", Path.Combine(Bin, "TSDisplay.exe") + " --portname=" + sA + " --type=PartnerCD7220", true);
                 Send(0, (byte)'A', (byte)'p', (byte)'p', (byte)'l', (byte)'e');
                 Send(0, (byte)'P', (byte)'e', (byte)'a', (byte)'r');
                 byte[] aBuffer = new byte[9];
@@ -80,6 +81,8 @@ public class TSDisplayTests
         }
         finally
         {
+            if (pDisplay != null && !pDisplay.HasExited)
+                pDisplay.Kill();
             pSocat.Kill();
             Directory.Delete(sDir, true);
         }

@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 //================================================================================================================================
 //===                                                               *** Customer display class wrapper.
 //================================================================================================================================
-internal class CDisplay
+internal partial class CDisplay
 {
     //==========================  EXPORTED GLOBAL ENUMS
     public enum Type
@@ -109,10 +109,13 @@ internal class CDisplay
         return false;
     }
 
+    partial void OnDie(); // the client's own release (CDisplay.Client.cs)
+
     public void Die()
     {
         try
         {
+            OnDie();
             if (m_pSerialPort != null)
             {
                 if (m_pSerialPort.IsOpen)

@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Text;
 using System.Runtime.InteropServices;
-using CommonLibrary;
 internal partial class CAccessControl
 {
     public class TEntry

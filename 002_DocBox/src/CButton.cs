@@ -40,6 +40,52 @@ internal class CButton:Control
 	
 	public object m_pData;
 	
+	/// <summary>
+	/// The keyboard key that does the same as this button in its window, recorded with the button.
+	/// </summary>
+	public Keys m_pKey=Keys.None;
+	
+	private string p_sToolTip;
+	private System.Windows.Forms.ToolTip p_pToolTip;
+	
+	/// <summary>
+	/// Hint shown while the mouse rests on the button. The text may carry the markup of the
+	/// translations ("<b><#FF0000>F12</></> text"); the tags are dropped for the plain tooltip.
+	/// null or "" removes the hint.
+	/// </summary>
+	public string ToolTip
+	{
+		get
+		{
+			return p_sToolTip;
+		}
+		set
+		{
+			try{
+				p_sToolTip=value;
+				if(value==null || value.Equals(""))
+				{
+					if(p_pToolTip!=null)
+						p_pToolTip.SetToolTip(this,null);
+					return;
+				}
+				if(p_pToolTip==null)
+					p_pToolTip=new System.Windows.Forms.ToolTip();
+				string sText=System.Text.RegularExpressions.Regex.Replace(value,"<[^>]*>","");
+				p_pToolTip.SetToolTip(this,sText);
+			}catch(Exception ex)
+			{
+				string sErrorMessage;
+
+				sErrorMessage=ex.Message+"("+ex.StackTrace+")\n"+"\nSTACK TRACE: \n"+Environment.StackTrace;
+				CDebug.Debug(sErrorMessage);
+				CDebug.Write(sErrorMessage);
+				CDebug.SendMail("Debug report",sErrorMessage);
+				CDebug.Show(sErrorMessage,CDebug.Error);
+			}
+		}
+	}
+	
 	public bool m_bEventsDisabled=false;
 	
 	private EventHandler _Submit;

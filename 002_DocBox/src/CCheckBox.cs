@@ -79,6 +79,34 @@ internal class CCheckBox : CheckBox
       }
       return pResult;
     }
+    set
+    {
+      try
+      {
+        // null, and anything that does not convert to a bool, clears the box.
+        Boolean bChecked = false;
+        if( value is Boolean )
+        {
+          bChecked = (Boolean)value;
+        }
+        else if( value is IConvertible && !( value is String ) )
+        {
+          bChecked = Convert.ToBoolean( value );
+        }
+        else if( value is String )
+        {
+          Boolean.TryParse( (String)value, out bChecked );
+        }
+        Checked = bChecked;
+      } catch( Exception ex )
+      {
+        String sErrorMessage = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug( sErrorMessage );
+        CDebug.Write( sErrorMessage );
+        CDebug.SendMail( "Debug report", sErrorMessage );
+        CDebug.Show( sErrorMessage, CDebug.Error );
+      }
+    }
   }
 
   #region Events

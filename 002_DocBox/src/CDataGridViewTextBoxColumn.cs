@@ -58,6 +58,20 @@ class CDataGridViewTextBoxColumn : DataGridViewTextBoxColumn
 		}
 	}
 
+	/// <summary>
+	/// Column without a format of its own.
+	/// </summary>
+	public CDataGridViewTextBoxColumn(string sName, string sText, Type pValueType) : this(sName, sText, pValueType, null)
+	{
+	}
+
+	/// <summary>
+	/// Text column without a format of its own.
+	/// </summary>
+	public CDataGridViewTextBoxColumn(string sName, string sText) : this(sName, sText, typeof(string), null)
+	{
+	}
+
 	public CDataGridViewTextBoxColumn()
 	{
 		try

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Net;
 using System.Net.Mail;
 using System.Runtime.InteropServices;
-using CommonLibrary;
 internal class CDebug
 {
     /// <summary>

@@ -99,7 +99,7 @@ partial class CExchangeRates
 			
 			string sContent;
 
-			sContent=pWebClient.DownloadString("http://www.cbbh.ba/index.php?id=4");
+			sContent=pWebClient.DownloadString(m_sCentralBankBosniaAddress + "/index.php?id=4");
 			// The rate list is found through a link on the index page, not at a fixed address.
 			int iIndex = sContent.IndexOf("/files/kursna/");
 			if (iIndex < 0)
@@ -111,7 +111,7 @@ partial class CExchangeRates
 			// exactly this length; a shorter tail makes Substring throw, and the outer catch
 			// returns null.
 			string sFileName = sContent.Substring(iIndex, ("/files/kursna/0000/kursna000").Length);
-			sContent = pWebClient.DownloadString(string.Format("http://www.cbbh.ba{0}.csv", sFileName));
+			sContent = pWebClient.DownloadString(string.Format("{0}{1}.csv", m_sCentralBankBosniaAddress, sFileName));
 			
 			// CRLF and lone CR both become LF; the empty lines this creates are skipped below.
 			sContent=sContent.Replace("\r", "\n");

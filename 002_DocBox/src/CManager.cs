@@ -18,7 +18,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.ComponentModel;
 
-using TSOffice;
 
 internal partial class CManager : IDisposable
 {
@@ -288,7 +287,11 @@ internal partial class CManager : IDisposable
       // Application.Run with no form keeps the message loop alive until Application.Exit. It runs
       // only after a successful login.
       if (CWndManager.Instance.Login(bUpgrade, true))
+      {
+        m_bMessageLoop = true;
         Application.Run();
+        m_bMessageLoop = false;
+      }
 
       if (bUpgrade)
       {

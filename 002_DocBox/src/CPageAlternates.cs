@@ -4,7 +4,6 @@ using System.Xml.XPath;
 using System.Windows.Forms;
 using System.Drawing;
 
-using Ts;
 
 
 

@@ -73,7 +73,7 @@ partial class CPageCountries : CPage
 			pColumn10.m_bSortable=true;
 			m_pDataGrid.Columns.Add(pColumn10);
 
-			CDataGridViewTextBoxColumn pColumn11=new CDataGridViewTextBoxColumn("sTitle",CTranslator.Translate("PageCountries_4D248E30","Država"),typeof(int),null);
+			CDataGridViewTextBoxColumn pColumn11=new CDataGridViewTextBoxColumn("sTitle",CTranslator.Translate("PageCountries_4D248E30","Država"),typeof(string),null);
 			pColumn11.Width=220;
 			pColumn11.m_bSortable=true;
 			m_pDataGrid.Columns.Add(pColumn11);
@@ -271,6 +271,49 @@ partial class CPageCountries : CPage
 						break;
 					}
 			}
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	public void Delete()
+	{
+		String __st = "";
+		try
+		{
+			if(m_pDataGrid.CurrentRow==null)
+			{
+				CDebug.Show(CTranslator.Translate("PageCountries_4D248E98","Država ni izbrana."),CDebug.Error);
+				return;
+			}
+			String sCountry=m_pDataGrid.CurrentRow.Cells["sCountry"].Value as string;
+
+			// Answering no, or closing the question, leaves the registry untouched.
+			if(CDebug.Question(CTranslator.Translate("PageCountries_DELETEQUESTION","Ali ste prepričani, da želite izbrisati državo?"),CDebug.Warning,false)==false)
+				return;
+
+			CCommunicationDocument pDocument2=new CCommunicationDocument();
+			pDocument2["Packet"].AppendChild(pDocument2.CreateElement("DeleteCountry"));
+			pDocument2["Packet"]["DeleteCountry"].SetAttribute("sCountry",CXml.ObjToXml(sCountry));
+			CCommunicationDocument pDocument3=CManager.Send(CManager.m_pSession,pDocument2,
+				CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,
+				true,false,true,false) as CCommunicationDocument;
+			// Send has already reported a failed request, and the list stays as it was.
+			if(pDocument3==null)
+				return;
+
+			// The grid is reloaded, and the current cell goes to the row that now stands where the
+			// deleted one was.
+			int iIndex=m_pDataGrid.CurrentRow.Index;
+			InitializePage();
+			if(m_pDataGrid.Rows.Count>0)
+				m_pDataGrid.CurrentCell=m_pDataGrid["sTitle",Math.Min(iIndex,m_pDataGrid.Rows.Count-1)];
 		}
 		catch(Exception e)
 		{

@@ -5,7 +5,6 @@ using System.Xml;
 using System.Drawing;
 using Microsoft.Win32;
 
-using CyviDex.Net;
 
 internal partial class CPageDocBoxSettings : CPage
 {

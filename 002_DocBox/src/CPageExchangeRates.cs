@@ -3,7 +3,6 @@ using System.Collections;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml; 
-using Mercury.Forms.Controls;
 
 partial class CPageExchangeRates : CPage
 {

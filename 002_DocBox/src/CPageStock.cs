@@ -11,20 +11,12 @@ using System.Xml;
 using  SHDocVw;
 using Microsoft.JScript;
 
-using TSClientCommon.POS;
-using TSClientCommon.POS.Stock;
 
-using TSClientCommon.POS.Text.Printing;
 
-using TSClientCommon.POS.Variables;
 
-using TSClientCommon.POS.Window;
 
-using TSClientCommon.POS.Window.Page;
 
-using TSClientCommon.POS.Window.Panel;
 
-using TSClientCommon.POS.Window.Panel.Element;
 
 
 internal partial class CPageStock : CPage

@@ -11,7 +11,6 @@ using System.Management;
 using System.Drawing;
 using System.ServiceProcess;
 using Microsoft.Win32;
-using WellaRix.Properties;
 
 partial class CPageTaxClauses : CPage
 {

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Crownwood.Magic.Docking;
 
 partial class CPageValueChange : CPage
 {

@@ -1772,6 +1772,23 @@ class CPanel : Panel {
             }
         }
 
+        /// <summary>
+        /// Hides the table, row or cell, the same as setting m_bVisible to false.
+        /// </summary>
+        public void Hide() {
+            try {
+                m_bVisible = false;
+            }
+            catch(Exception ePx) {
+                string sMessage = string.Concat(ePx.Message, "(", ePx.StackTrace, ")\n\nSTACK TRACE: \n",
+                                                Environment.StackTrace);
+                CDebug.Debug(sMessage);
+                CDebug.Write(sMessage);
+                CDebug.SendMail("Debug report", sMessage);
+                CDebug.Show(sMessage, CDebug.Error);
+            }
+        }
+
         public decimal m_iHeight {
             get {
                 try {

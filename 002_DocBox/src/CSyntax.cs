@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using CommonLibrary;
 internal class CSyntax
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Net.Mail;
-using CommonLibrary;
 internal class CSystem
 {
     public enum OS

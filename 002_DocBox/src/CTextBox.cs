@@ -117,6 +117,39 @@ class CTextBox : TextBox {
             // null means no valid value, an unsupported type, or an unexpected error.
             return pValue;
         }
+        set {
+            try
+            {
+                // The value is written as text in the form the getter reads back: null gives an
+                // empty box, a string is shown as given, and numbers use p_sFormat (when set) and
+                // the sl-SI culture, so decimals come out with a comma.
+                String sText;
+                if (value == null) {
+                    sText = "";
+                }
+                else
+                if (value is String) {
+                    sText = (String)value;
+                }
+                else
+                if (value is IFormattable) {
+                    sText = ((IFormattable)value).ToString(String.IsNullOrEmpty(p_sFormat) ? null : p_sFormat, new CultureInfo("sl-SI"));
+                }
+                else {
+                    sText = value.ToString();
+                }
+                if (Text != sText) {
+                    Text = sText;
+                }
+            }
+            catch (Exception e) {
+                String sMsg = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+                CDebug.Debug(sMsg);
+                CDebug.Write(sMsg);
+                CDebug.SendMail("Debug report", sMsg);
+                CDebug.Show(sMsg, CDebug.Error);
+            }
+        }
     }
 
     //--------------------------------------------------------------------------

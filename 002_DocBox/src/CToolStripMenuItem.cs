@@ -13,12 +13,35 @@ class MenuEventArgs : System.EventArgs {
 class CToolStripMenuItem : ToolStripMenuItem
 {
     public object m_pData;
+    /// <summary>
+    /// The menu this item was put in, for handlers that need to reach it from the item.
+    /// </summary>
+    public ContextMenuStrip m_pMenu;
 
     public CToolStripMenuItem()
     {
         try
         {
             Click += new System.EventHandler(OnClick);
+        }
+        catch (Exception e)
+        {
+            String s = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Item with its text already set; otherwise the same as the parameterless constructor.
+    /// </summary>
+    public CToolStripMenuItem(string sText) : this()
+    {
+        try
+        {
+            Text = sText;
         }
         catch (Exception e)
         {

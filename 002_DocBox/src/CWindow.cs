@@ -89,7 +89,7 @@ partial class CWindow : Form
 
         try
         {
-            a_pResult = new CPictureBox();
+            a_pResult = new CToolbarButton();
             a_pResult.Margin = new Padding(0, 0, 1, 0);
             a_pResult.Size = a_pSize;
             a_pResult.Image = a_pImage;
@@ -428,6 +428,57 @@ partial class CWindow : Form
             CDebug.Write(a_sError);
             CDebug.SendMail("Debug report", a_sError);
             CDebug.Show(a_sError, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Default handling of the window's buttons. A shortcut button carries its key in m_pData, and
+    /// the key is passed to the window's own key handling as KeyDown or KeyUp, as recorded in
+    /// m_pSendSettings when the button was made (SendType.None sends nothing). Derived windows
+    /// handle their other buttons first and then call this.
+    /// </summary>
+    public virtual void OnSubmit(object a_pSource, EventArgs a_pEvent)
+    {
+        try
+        {
+            var a_pButton = a_pSource as CButton;
+            if (a_pButton == null || !(a_pButton.m_pData is Keys)) return;
+
+            var a_iSendType = SendType.KeyDown;
+            if (this.m_pSendSettings.ContainsKey(a_pButton))
+                a_iSendType = this.m_pSendSettings[a_pButton];
+
+            var a_pKeyEvent = new KeyEventArgs((Keys)a_pButton.m_pData);
+            if (a_iSendType == SendType.KeyDown)
+                this.ForceOnKeyDown(a_pKeyEvent);
+            else if (a_iSendType == SendType.KeyUp)
+                this.ForceOnKeyUp(a_pKeyEvent);
+        }
+        catch (Exception a_pException)
+        {
+            var a_sError = a_pException.Message + "(" + a_pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(a_sError);
+            CDebug.Write(a_sError);
+            CDebug.SendMail("Debug report", a_sError);
+            CDebug.Show(a_sError, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Shows a_sMessage to the user as an error.
+    /// </summary>
+    public static void ErrorBox(string a_sMessage)
+    {
+        try
+        {
+            CDebug.Show(a_sMessage, CDebug.Error);
+        }
+        catch (Exception a_pException)
+        {
+            var a_sError = a_pException.Message + "(" + a_pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(a_sError);
+            CDebug.Write(a_sError);
+            CDebug.SendMail("Debug report", a_sError);
         }
     }
 

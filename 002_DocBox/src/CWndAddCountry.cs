@@ -363,4 +363,81 @@ partial class CWndAddCountry : CWindow
 			CDebug.Show(__st,CDebug.Error);
 		}
 	}
+
+	public void OnKeyDown(Object pSender,KeyEventArgs pArguments)
+	{
+		String __st = "";
+		try
+		{
+			// The "potrdi" shortcut button reaches this handler as F12 through CWindow.OnSubmit.
+			switch(pArguments.KeyCode)
+			{
+			case Keys.F12: Submit(); pArguments.Handled=true; break;
+			case Keys.Escape: DialogResult=DialogResult.Cancel; pArguments.Handled=true; break;
+			}
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Saves the country: AddCountry in add mode, UpdateCountry in edit mode, both with sCountry
+	/// and sTitle. On success m_sCountry holds the saved code, so the caller can find the row, and
+	/// the dialog closes with OK. On any failure the dialog stays open.
+	/// </summary>
+	public void Submit()
+	{
+		String __st = "";
+		try
+		{
+			String sCountry=m_pCountry.m_pValue as string;
+			String sTitle=m_pTitle.m_pValue as string;
+
+			if(sCountry==null || sCountry.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddCountry_COUNTRYEMPTY","Država ni izbrana."),CDebug.Error);
+				m_pCountry.Focus();
+				return;
+			}
+			if(sTitle!=null)
+				sTitle=sTitle.Trim();
+			if(sTitle==null || sTitle.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddCountry_TITLEEMPTY","Naziv ni vnešen."),CDebug.Error);
+				m_pTitle.Focus();
+				return;
+			}
+
+			// The combo is enabled only in add mode, see OnLoad.
+			String sCommand=(m_sCountry==null) ? "AddCountry" : "UpdateCountry";
+
+			CCommunicationDocument pDocument2=new CCommunicationDocument();
+			pDocument2["Packet"].AppendChild(pDocument2.CreateElement(sCommand));
+			pDocument2["Packet"][sCommand].SetAttribute("sCountry",CXml.ObjToXml(sCountry));
+			pDocument2["Packet"][sCommand].SetAttribute("sTitle",CXml.ObjToXml(sTitle));
+			CCommunicationDocument pDocument3=CManager.Send(CManager.m_pSession,pDocument2,
+				CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,
+				true,false,true,false) as CCommunicationDocument;
+			// Send has already reported the failure; the entered values stay for another try.
+			if(pDocument3==null)
+				return;
+
+			m_sCountry=sCountry;
+			DialogResult=DialogResult.OK;
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
 }

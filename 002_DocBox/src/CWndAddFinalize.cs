@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Management;
 
-using Ts;
 
 //
 ///CWndAddFinalize

@@ -12,7 +12,6 @@ using System.Security;
 using System.Runtime.InteropServices;
 using System.Web.Services;
 using System.Data.SqlClient;
-using SHDocVw;
 using Microsoft.JScript;
 /// <summary>
 /// Modal dialog that edits one cost centre. Callers set the public m_s fields, or call Reset,

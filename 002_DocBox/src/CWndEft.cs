@@ -3,8 +3,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Text;
 
-using CyviDex;
-using CyviDex.Net;
 
 /// <summary>
 /// A modal dialog that runs one card-terminal transaction. The caller sets the public fields before

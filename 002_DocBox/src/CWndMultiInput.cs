@@ -11,7 +11,6 @@ using System.Diagnostics;
 using System.Web.Services;
 using System.Security.Cryptography;
 using Microsoft.Win32;
-using SHDocVw;
 
 
 internal partial class CWndMultiInput : CWindow

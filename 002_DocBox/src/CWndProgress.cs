@@ -124,6 +124,7 @@ class CWndProgress : CWindow
         {
             m_pThread = new System.Threading.Thread(CreateInstance);
             m_pThread.Name = "CWndProgress";
+            m_pThread.IsBackground = true;
             m_pThread.Start();
 
             while (true)

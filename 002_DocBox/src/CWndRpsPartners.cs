@@ -14,7 +14,6 @@ using System.Web.Services;
 using System.Data.SqlClient;
 using System.Net;
 using System.IO;
-using SHDocVw;
 using Microsoft.JScript;
 partial class CWndRpsPartners : CWindow {
 

@@ -6,7 +6,6 @@ using System.Collections;
 
 using Microsoft.Win32;
 
-using TSControlLibrary;
 
 /// <summary>
 /// Povzetek za CWndStock.

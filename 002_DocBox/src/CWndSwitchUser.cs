@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Mercury.Forms.Controls;
 
 class CWndSwitchUser : CWindow
 {

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using Crownwood.Magic.Docking;
 
 partial class CWndUsers : CWindow
 {

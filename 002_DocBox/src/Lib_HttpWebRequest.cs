@@ -196,17 +196,9 @@ class CSlidingStream : System.IO.Stream
 				}
 				// Retrieve next byte from cache queue that contains data to be send back to CHttpWebResponse::GetResponseStream stream.
 				byte iChar = this.m_pPendingSegments.Dequeue();
-				if (iToSkip < iOffset)
-				{
-					// We must skip these bytes. Ignore them.
-					iToSkip++;
-				}
-				else
-				{
-					// Copy into output buffer.
-					aBuffer[iRead] = iChar;
-					iRead++;
-				}
+				// Copy into output buffer, from iOffset on (XmlTextReader reads with an offset).
+				aBuffer[iOffset + iRead] = iChar;
+				iRead++;
 			}
 
 			if (this.m_pPendingSegments.Count == 0) // No more bytes availble. We will end up waiting in CSlidingStream::Read > m_pDataAvailableResetEvent.WaitOne() until new bytes are added to m_pPendingSegments queue.

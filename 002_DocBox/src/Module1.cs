@@ -17,6 +17,11 @@ using System.Windows.Forms;
 using System.Management;
 internal class Module1
 {
+    // Win32 constants for GetScrollPos/SetScrollPos (vertical bar) and the left-button double
+    // click message.
+    public const int SB_VERT = 1;
+    public const int WM_LBUTTONDBLCLK = 0x0203;
+
     [DllImport("kernel32.dll", EntryPoint = "LoadLibrary", SetLastError = true)]
     public static extern int LoadLibrary([MarshalAs(UnmanagedType.LPStr)] string lpLibFileName);
 
@@ -203,7 +208,7 @@ internal class Module1
     /// before the process exits.
     /// </summary>
     [STAThread]
-    internal static int main(string[] aArgs)
+    internal static int Main(string[] aArgs)
     {
         string sMessage;
         try

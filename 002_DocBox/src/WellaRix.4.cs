@@ -5,5 +5,4 @@ using System.ServiceProcess;
 using System.Security;
 using System.Web.Services;
 using System.Data.SqlClient;
-using SHDocVw;
 using Microsoft.JScript;

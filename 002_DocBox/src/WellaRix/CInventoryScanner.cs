@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.IO.Ports;
 
-namespace WellaRix
-{
     /// <summary>
     /// Drives one transfer from a stock-counting scanner on a worker thread. Transaction starts it,
     /// Die asks it to stop, and every outcome is reported through Response rather than by
@@ -619,4 +617,3 @@ namespace WellaRix
         }
         #endregion
     } // class 
-} // namespace

@@ -5,7 +5,6 @@ using System.Management;
 using System.Windows.Forms;
 using System.Drawing;
 
-namespace WellaRix {
     /// <summary>
     /// Single shared modal input window. Its public fields describe the current request, and
     /// SetDefaults resets them.
@@ -218,6 +217,7 @@ namespace WellaRix {
                 m_pEnter.m_pBorderColor = ColorTranslator.FromHtml("#565656");
 
                 m_pSubmit.Text = CTranslator.Translate("WndInput" + "_" + "SUBMITLOWER", "potrdi");
+                m_pSubmit.Submit -= OnSubmit; // AddShortcutButton already wired it; keep one handler
                 m_pSubmit.Submit += OnSubmit;
                 m_pSubmit.BackColor = ColorTranslator.FromHtml("#16D535");
                 m_pSubmit.m_pBorderColor = ColorTranslator.FromHtml("#565656");
@@ -256,6 +256,145 @@ namespace WellaRix {
                 CDebug.Write(sMessage);
                 CDebug.SendMail("Debug report", sMessage);
                 CDebug.Show(sMessage, CDebug.Error);
+            }
+        }
+        /// <summary>
+        /// Checks the entry and closes the window with OK. Dates come from the date picker, every
+        /// other type from the text box, parsed as m_pType. An empty or unparsable number is
+        /// refused unless m_bAllowNull is set, in which case an empty box gives null.
+        /// </summary>
+        public void Submit() {
+            try {
+                if (m_pType == typeof(DateTime)) {
+                    m_pValue = m_pDateTimePicker.Value;
+                    DialogResult = DialogResult.OK;
+                    return;
+                }
+
+                string sText = m_pInput.Text;
+                object pValue = m_pInput.m_pValue;
+
+                if (m_pType != typeof(string) && pValue == null) {
+                    if (m_bAllowNull && sText.Trim().Equals("")) {
+                        m_pValue = null;
+                        DialogResult = DialogResult.OK;
+                        return;
+                    }
+                    CDebug.Show(CTranslator.Translate("WndInput" + "_" + "INVALIDVALUE", "Vnesena vrednost ni pravilna."), CDebug.Error);
+                    m_pInput.Focus();
+                    m_pInput.SelectAll();
+                    return;
+                }
+
+                if (m_pType == typeof(string) && m_bAllowNull && sText.Equals("")) {
+                    pValue = null;
+                }
+
+                m_pValue = pValue;
+                DialogResult = DialogResult.OK;
+            }
+            catch (Exception err) {
+                string sMessage = err.Message + "(" + err.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+                CDebug.Debug(sMessage);
+                CDebug.Write(sMessage);
+                CDebug.SendMail("Debug report", sMessage);
+                CDebug.Show(sMessage, CDebug.Error);
+            }
+        }
+        /// <summary>
+        /// Lays the window out for the current request each time it is shown: the description, the
+        /// text box (or the date picker for DateTime), the keypad for numbers or when
+        /// m_bForceKeypad is set, otherwise the keyboard, and Enter or submit depending on
+        /// m_bEnterSubmit. The size follows the rows shown unless m_bCustomSize is set.
+        /// </summary>
+        public void OnLoad(object sender, EventArgs e) {
+            try {
+                if (!m_bVisibleChangedAttached) {
+                    // Load may come only with the first showing, so later showings of the shared
+                    // window are laid out from VisibleChanged.
+                    VisibleChanged += OnVisibleChanged;
+                    m_bVisibleChangedAttached = true;
+                }
+                InitializeScreen();
+            }
+            catch (Exception err) {
+                string sMessage = err.Message + "(" + err.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+                CDebug.Debug(sMessage);
+                CDebug.Write(sMessage);
+                CDebug.SendMail("Debug report", sMessage);
+                CDebug.Show(sMessage, CDebug.Error);
+            }
+        }
+        bool m_bVisibleChangedAttached;
+        void OnVisibleChanged(object sender, EventArgs e) {
+            try {
+                if (Visible && (p_pValue != m_pValue || p_pType != m_pType)) InitializeScreen();
+            }
+            catch (Exception err) {
+                string sMessage = err.Message + "(" + err.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+                CDebug.Debug(sMessage);
+                CDebug.Write(sMessage);
+                CDebug.SendMail("Debug report", sMessage);
+                CDebug.Show(sMessage, CDebug.Error);
+            }
+        }
+        void InitializeScreen() {
+            // The request the screen was laid out for.
+            p_pValue = m_pValue;
+            p_pType = m_pType;
+
+            bool bDate = m_pType == typeof(DateTime);
+            bool bNumber = m_pType == typeof(int) || m_pType == typeof(decimal) || m_pType == typeof(short) || m_pType == typeof(double) || m_pType == typeof(byte);
+            bool bKeypad = m_pTouchKeypad != null && !bDate && (bNumber || m_bForceKeypad);
+            bool bKeyboard = m_pTouchKeyboard != null && !bDate && !bKeypad;
+
+            m_pLayout["pDescription"].Label.Text = m_sDescription ?? "";
+
+            m_pLayout["pInputContainer"].m_bVisible = !bDate;
+            m_pLayout["pDateTimeContainer"].m_bVisible = bDate;
+            m_pLayout["pTouchKeypadContainer"].m_bVisible = bKeypad;
+            m_pLayout["pTouchKeyboardContainer"].m_bVisible = bKeyboard;
+
+            if (bDate) {
+                m_pDateTimePicker.m_bEventsDisabled = true;
+                m_pDateTimePicker.Format = m_bTime ? DateTimePickerFormat.Time : DateTimePickerFormat.Short;
+                m_pDateTimePicker.ShowUpDown = m_bTime;
+                m_pDateTimePicker.Value = m_pValue is DateTime ? (DateTime)m_pValue : DateTime.Now;
+                m_pDateTimePicker.m_bEventsDisabled = false;
+            }
+            else {
+                m_pInput.m_bEventsDisabled = true;
+                m_pInput.Multiline = m_bMultiLine;
+                m_pInput.ScrollBars = m_bMultiLine ? ScrollBars.Vertical : ScrollBars.None;
+                m_pInput.AcceptsReturn = m_bMultiLine && !m_bEnterSubmit;
+                m_pInput.m_pType = m_pType;
+                m_pInput.m_bCapsLock = m_bCapsLock;
+                m_pInput.m_pValue = m_pValue;
+                m_pInput.m_bEventsDisabled = false;
+                m_pInput.SelectAll();
+            }
+
+            // Enter closes the window only while m_bEnterSubmit is set; otherwise the separate
+            // submit button confirms.
+            m_pEnter.Visible = m_bEnterSubmit;
+            m_pSubmit.Visible = !m_bEnterSubmit;
+
+            if (!m_bCustomSize) {
+                int iHeight = 40 + 30;
+                if (bDate) iHeight += 50;
+                else iHeight += m_bMultiLine ? 200 : 50;
+                if (bKeypad) iHeight += 230;
+                int iWidth = 400;
+                if (bKeyboard) {
+                    // The keyboard row is 55% of the whole height.
+                    iHeight = (int)(iHeight / 0.45m);
+                    iWidth = 800;
+                }
+                else if (m_bMultiLine) {
+                    iWidth = 600;
+                }
+                ClientSize = new Size(iWidth, iHeight);
+                CenterToScreen();
             }
         }
         void OnShown(object sender, EventArgs e) {
@@ -322,4 +461,3 @@ namespace WellaRix {
 
     }
 
-}

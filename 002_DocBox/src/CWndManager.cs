@@ -1,0 +1,788 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.Windows.Forms;
+
+/// <summary>
+/// Main window of the program, a singleton. A menu opens the pages, a tab control hosts the open
+/// ones, the toolbar (Add, Update, Delete, Print, Book) and the shortcut bar at the bottom are
+/// shared by all pages and belong to the selected one, and the status bar shows the logged-in user.
+/// Closing the window ends the program.
+/// </summary>
+partial class CWndManager : CWindow
+{
+	public static CWndManager m_pInstance;
+
+	/// <summary>
+	/// Result of the last Upgrade. In --upgrade mode Main turns it into the exit code for the
+	/// packet installer.
+	/// </summary>
+	public static bool m_bUpgraded;
+
+	public CPanel m_pLayout;
+	public MenuStrip m_pMenu;
+	public CTabControl m_pTabControl;
+
+	/// <summary>
+	/// True while the window covers the whole screen without a border. Pages keep separate
+	/// positions for both modes (Positions/FullScreen and Positions/Normal).
+	/// </summary>
+	public bool m_bFullScreen;
+
+	/// <summary>
+	/// Checks once a minute whether the date has changed since m_pDate.
+	/// </summary>
+	public System.Windows.Forms.Timer m_pDateTimer;
+	public DateTime m_pDate;
+
+	public bool m_bClosing;
+
+	/// <summary>
+	/// Returns the page a menu item opens, usually the page's Instance.
+	/// </summary>
+	public delegate CPage PageCreator();
+
+	public delegate void DateChangedEventHandler(object pSender, DateChangedEventArgs pArguments);
+
+	/// <summary>
+	/// Raised when the date changes while the program runs (at midnight or when the system clock
+	/// is set), so that date-dependent data such as tax rates are reloaded.
+	/// </summary>
+	public event DateChangedEventHandler DateChanged;
+
+	/// <summary>
+	/// Raised after m_bFullScreen has changed and the window has taken the new size.
+	/// </summary>
+	public event EventHandler FullScreenToggled;
+
+	public class DateChangedEventArgs : EventArgs
+	{
+	}
+
+	public CWndManager()
+	{
+		bool bCreated=false;
+
+		try
+		{
+			if(m_pInstance!=null)
+			{
+				bCreated=true;
+				return;
+			}
+			// Set before anything else is built, because pages built later call back into
+			// Instance (AddShortcutButton, KeyDown).
+			m_pInstance=this;
+
+			Text="TS Manager"+" "+CManager.Version();
+			Size=new Size(1024,740);
+			MinimumSize=new Size(800,500);
+			MinimizeBox=true;
+			MaximizeBox=true;
+			WindowState=FormWindowState.Maximized;
+			FormClosed+=OnClosed;
+
+			m_pLayout=new CPanel();
+			m_pLayout.Initialize(
+				"<table>"+
+					"<tr height=\"36px\"><td width=\"*\" bgcolor=\"#F0F0F0\" style=\"padding: 2px\" id=\"pToolbar\"></td></tr>"+
+					"<tr height=\"*\"><td width=\"*\" style=\"padding: 2px\" id=\"pPages\"></td></tr>"+
+					"<tr height=\"30px\" id=\"pStatus\"><td width=\"*\" bgcolor=\"#808080\" style=\"padding: 2px\">"+
+						"<table bgcolor=\"#808080\">"+
+							"<tr height=\"*\">"+
+								"<td width=\"*\" style=\"padding-left: 5px; padding-right: 5px; font-size: 15px;\" id=\"pShortcuts\"></td>"+
+								"<td width=\"250px\" align=\"right\" valign=\"absmiddle\" style=\"padding-right: 5px; font-size: 13px; font-weight: bold; color: #FFFFFF\" id=\"pUsername\"></td>"+
+							"</tr>"+
+						"</table>"+
+					"</td></tr>"+
+				"</table>");
+			Controls.Add(m_pLayout);
+
+			// Added after the layout, so that docking gives the menu its height first and the
+			// layout fills the rest.
+			m_pMenu=new MenuStrip();
+			m_pMenu.Dock=DockStyle.Top;
+			Controls.Add(m_pMenu);
+			MainMenuStrip=m_pMenu;
+
+			//toolbar
+
+			m_pToolbarButtons.Dock=DockStyle.Fill;
+			m_pToolbarButtons.FlowDirection=FlowDirection.LeftToRight;
+			m_pToolbarButtons.WrapContents=false;
+			m_pToolbarButtons.BackColor=Color.Transparent;
+			m_pLayout["pToolbar"].Controls.Add(m_pToolbarButtons);
+
+			// Pages look the buttons up by these names and show the ones they use.
+			CreateToolbarButton("Add","add.gif.b64",CTranslator.Translate("WndManager_ADD","Dodaj"),"F1");
+			CreateToolbarButton("Update","update.gif.b64",CTranslator.Translate("WndManager_UPDATE","Popravi"),"F2");
+			CreateToolbarButton("Delete","delete.gif.b64",CTranslator.Translate("WndManager_DELETE","Izbriši"),null);
+			CreateToolbarButton("Print","print.gif.b64",CTranslator.Translate("WndManager_PRINT","Natisni"),null);
+			CreateToolbarButton("Book","book.gif.b64",CTranslator.Translate("WndManager_BOOK","Knjiži"),"F12");
+
+			//pages
+
+			m_pTabControl=new CTabControl();
+			m_pTabControl.PageSelected+=OnPageSelected;
+			m_pTabControl.PageRemoved+=OnPageRemoved;
+			m_pLayout["pPages"].Controls.Add(m_pTabControl);
+
+			//shortcuts
+
+			// The selected page's shortcut bar is shown in this cell (CWindow.InitializeShortcuts).
+			m_pShortcuts=m_pLayout["pShortcuts"];
+
+			//date
+
+			m_pDate=DateTime.Today;
+			m_pDateTimer=new System.Windows.Forms.Timer();
+			m_pDateTimer.Interval=60000;
+			m_pDateTimer.Tick+=OnTick;
+			m_pDateTimer.Enabled=true;
+
+			bCreated=true;
+		}
+		catch(Exception e)
+		{
+			string sMessage=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report",sMessage);
+			CDebug.Show(sMessage,CDebug.Error);
+			bCreated=true;
+		}
+		finally
+		{
+			if(!bCreated)
+				Dispose(true);
+		}
+	}
+
+	//--------------------
+
+	public static CWndManager Instance
+	{
+		get
+		{
+			String __st = "";
+
+			try
+			{
+				if(m_pInstance==null)
+					m_pInstance=new CWndManager();
+			}
+			catch(Exception e)
+			{
+				__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+				CDebug.Debug(__st);
+				CDebug.Write(__st);
+				CDebug.SendMail("Debug report",__st);
+				CDebug.Show(__st,CDebug.Error);
+			}
+
+			return m_pInstance;
+		}
+	}
+
+	/// <summary>
+	/// Creates one toolbar button (CWindow.AddToolbarButton, hidden until a page shows it). The
+	/// picture is the resource image with the title written beside it, so the button can be read
+	/// even when the image is missing or blank.
+	/// </summary>
+	public void CreateToolbarButton(String sId,String sResource,String sTitle,String sShortcut)
+	{
+		String __st = "";
+		try
+		{
+			Image pIcon=null;
+			try
+			{
+				pIcon=CImage.FromStream(CResources.GetBase64Resource(sResource,"RCDATA"));
+			}
+			catch(Exception e)
+			{
+				// A missing image leaves only the title on the button.
+				CDebug.Debug("CWndManager: toolbar image "+sResource+" not loaded ["+e.Message+"].");
+			}
+
+			Font pFont=new Font("Arial",12,FontStyle.Regular,GraphicsUnit.Pixel);
+			Size pTextSize=TextRenderer.MeasureText(sTitle,pFont);
+			int iIconWidth=(pIcon!=null) ? Math.Min(pIcon.Width,24) : 0;
+			int iHeight=30;
+			int iWidth=6+iIconWidth+(iIconWidth>0 ? 4 : 0)+pTextSize.Width+6;
+
+			Bitmap pImage=new Bitmap(iWidth,iHeight);
+			using(Graphics pGraphics=Graphics.FromImage(pImage))
+			{
+				pGraphics.Clear(ColorTranslator.FromHtml("#F0F0F0"));
+				pGraphics.DrawRectangle(new Pen(ColorTranslator.FromHtml("#A0A0A0")),0,0,iWidth-1,iHeight-1);
+				if(pIcon!=null)
+				{
+					int iIconHeight=Math.Min(pIcon.Height,24);
+					pGraphics.DrawImage(pIcon,new Rectangle(6,(iHeight-iIconHeight)/2,iIconWidth,iIconHeight));
+				}
+				TextRenderer.DrawText(pGraphics,sTitle,pFont,new Point(6+iIconWidth+(iIconWidth>0 ? 4 : 0),(iHeight-pTextSize.Height)/2),Color.Black);
+			}
+
+			String sToolTip=sTitle;
+			if(sShortcut!=null)
+				sToolTip+=" ("+sShortcut+")";
+
+			Control pButton=AddToolbarButton(sId,pImage,pImage.Size,sToolTip);
+			if(pButton!=null)
+			{
+				pButton.Margin=new Padding(0,0,3,0);
+				pButton.Cursor=Cursors.Hand;
+			}
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	//--------------------menu
+
+	/// <summary>
+	/// Rebuilds the main menu. A page is added to its group with one AddMenuPage line. bReload is
+	/// true when server registries that menu entries may be built from have changed (companies,
+	/// cashiers, languages) and false when only local options changed; none of the pages in the
+	/// build yet has such entries, so both build the same menu.
+	/// </summary>
+	public void InitializeMenu(bool bReload)
+	{
+		String __st = "";
+		try
+		{
+			m_pMenu.SuspendLayout();
+			m_pMenu.Items.Clear();
+
+			ToolStripMenuItem pProgram=AddMenuGroup("Program",CTranslator.Translate("WndManager_PROGRAM","Program"));
+			ToolStripMenuItem pRegistries=AddMenuGroup("Registries",CTranslator.Translate("WndManager_REGISTRIES","Šifranti"));
+			ToolStripMenuItem pSettings=AddMenuGroup("Settings",CTranslator.Translate("WndManager_SETTINGS","Nastavitve"));
+
+			//program
+
+			ToolStripMenuItem pFullScreen=AddMenuCommand(pProgram,"FullScreen",CTranslator.Translate("WndManager_FULLSCREEN","Celozaslonski način"));
+			pFullScreen.Checked=m_bFullScreen;
+			pProgram.DropDownItems.Add(new ToolStripSeparator());
+			AddMenuCommand(pProgram,"Exit",CTranslator.Translate("WndManager_EXIT","Izhod"));
+
+			//registries
+
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_COUNTRIES","Države"),delegate { return CPageCountries.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_EXCHANGERATES","Tečajnica"),delegate { return CPageExchangeRates.Instance; });
+
+			//settings
+
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_GISPRESTIGE","Gis Prestige"),delegate { return CPageGisPrestige.Instance; });
+
+			// A group without entries is not shown.
+			for(int i=0;i<m_pMenu.Items.Count;i++)
+			{
+				ToolStripMenuItem pGroup=m_pMenu.Items[i] as ToolStripMenuItem;
+				if(pGroup!=null)
+					pGroup.Visible=pGroup.DropDownItems.Count>0;
+			}
+
+			m_pMenu.ResumeLayout();
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Adds a top-level menu group; sName is the key in m_pMenu.Items.
+	/// </summary>
+	public ToolStripMenuItem AddMenuGroup(String sName,String sTitle)
+	{
+		String __st = "";
+		try
+		{
+			CToolStripMenuItem pItem=new CToolStripMenuItem();
+			pItem.Name=sName;
+			pItem.Text=sTitle;
+			m_pMenu.Items.Add(pItem);
+			return pItem;
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Adds an entry that opens (or brings to the front) the page pCreator returns.
+	/// </summary>
+	public ToolStripMenuItem AddMenuPage(ToolStripMenuItem pGroup,String sTitle,PageCreator pCreator)
+	{
+		String __st = "";
+		try
+		{
+			CToolStripMenuItem pItem=new CToolStripMenuItem();
+			pItem.Text=sTitle;
+			pItem.m_pData=pCreator;
+			pItem.Submit+=new MenuEventHandler(OnSubmit);
+			pGroup.DropDownItems.Add(pItem);
+			return pItem;
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Adds an entry handled by the window itself; OnSubmit tells it by sName.
+	/// </summary>
+	public ToolStripMenuItem AddMenuCommand(ToolStripMenuItem pGroup,String sName,String sTitle)
+	{
+		String __st = "";
+		try
+		{
+			CToolStripMenuItem pItem=new CToolStripMenuItem();
+			pItem.Name=sName;
+			pItem.Text=sTitle;
+			pItem.Submit+=new MenuEventHandler(OnSubmit);
+			pGroup.DropDownItems.Add(pItem);
+			return pItem;
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+		return null;
+	}
+
+	public void OnSubmit(Object pSender,MenuEventArgs pArguments)
+	{
+		String __st = "";
+		try
+		{
+			CToolStripMenuItem pItem=pArguments.m_pItem;
+			if(pItem==null)
+				return;
+
+			if(pItem.m_pData is PageCreator)
+			{
+				CPage pPage=(pItem.m_pData as PageCreator)();
+				if(pPage!=null)
+					SelectPage(pPage);
+				return;
+			}
+
+			switch(pItem.Name)
+			{
+			case "FullScreen": SetFullScreen(!m_bFullScreen); break;
+			case "Exit": Close(); break;
+			}
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	//--------------------pages
+
+	/// <summary>
+	/// Opens pPage in a tab if it is not open yet and selects it. OnPageSelected then initializes
+	/// it.
+	/// </summary>
+	public void SelectPage(CPage pPage)
+	{
+		String __st = "";
+		try
+		{
+			if(pPage==null)
+				return;
+
+			if(!m_pTabControl.ContainsPage(pPage))
+				m_pTabControl.AddPage(pPage,false);
+			m_pTabControl.SelectPage(pPage);
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Every selection, from the menu or from a tab, loads the page again, sets up the toolbar
+	/// for it and shows its shortcut bar.
+	/// </summary>
+	public void OnPageSelected(Object pSender,EventArgs pArguments)
+	{
+		String __st = "";
+		try
+		{
+			CPage pPage=pSender as CPage;
+			if(pPage==null)
+				return;
+
+			pPage.InitializePage();
+			pPage.InitializeButtons();
+			ShowShortcuts(pPage.m_pShortcutsContainer);
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// When the selected tab is closed the last open page is selected; with no page left the
+	/// toolbar and the shortcut bar are emptied.
+	/// </summary>
+	public void OnPageRemoved(Object pSender,EventArgs pArguments)
+	{
+		String __st = "";
+		try
+		{
+			if(m_pTabControl.SelectedPage!=null)
+				return;
+
+			int iCount=m_pTabControl.m_pPagesContainer.Controls.Count;
+			if(iCount>0)
+			{
+				SelectPage(m_pTabControl.m_pPagesContainer.Controls[iCount-1] as CPage);
+				return;
+			}
+
+			HideButtons();
+			ShowShortcuts(null);
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Shows pShortcutsContainer alone in the shortcut cell; null hides every bar.
+	/// </summary>
+	public void ShowShortcuts(Control pShortcutsContainer)
+	{
+		String __st = "";
+		try
+		{
+			if(pShortcutsContainer!=null)
+			{
+				InitializeShortcuts(pShortcutsContainer);
+				pShortcutsContainer.Show();
+				return;
+			}
+
+			for(int i=0;i<m_pShortcuts.Controls.Count;i++)
+				m_pShortcuts.Controls[i].Hide();
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Hides every toolbar button. CPage.InitializeButtons calls it before a page shows its own.
+	/// </summary>
+	public void HideButtons()
+	{
+		String __st = "";
+		try
+		{
+			for(int i=0;i<m_pToolbarButtons.Controls.Count;i++)
+				m_pToolbarButtons.Controls[i].Hide();
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Toolbar buttons and the shortcut buttons the pages create here all end in this handler.
+	/// CWindow turns a shortcut button into its key, which the pages handle on KeyDown; then the
+	/// selected page gets the click itself, to compare with the toolbar buttons and its own
+	/// buttons.
+	/// </summary>
+	public override void OnSubmit(Object pSender,EventArgs pArguments)
+	{
+		String __st = "";
+		try
+		{
+			base.OnSubmit(pSender,pArguments);
+
+			CPage pPage=m_pTabControl.SelectedPage as CPage;
+			if(pPage!=null)
+				pPage.OnSubmit(pSender,pArguments);
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	//--------------------window
+
+	public void SetFullScreen(bool bFullScreen)
+	{
+		String __st = "";
+		try
+		{
+			m_bFullScreen=bFullScreen;
+
+			// The window state is reset first, so that a maximized window takes the new border.
+			WindowState=FormWindowState.Normal;
+			FormBorderStyle=m_bFullScreen ? FormBorderStyle.None : FormBorderStyle.Sizable;
+			WindowState=FormWindowState.Maximized;
+
+			ToolStripMenuItem pProgram=m_pMenu.Items["Program"] as ToolStripMenuItem;
+			if(pProgram!=null && pProgram.DropDownItems["FullScreen"] is ToolStripMenuItem)
+				(pProgram.DropDownItems["FullScreen"] as ToolStripMenuItem).Checked=m_bFullScreen;
+
+			if(FullScreenToggled!=null)
+				FullScreenToggled(this,new EventArgs());
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	public void OnTick(Object pSender,EventArgs pArguments)
+	{
+		String __st = "";
+		try
+		{
+			if(DateTime.Today==m_pDate)
+				return;
+
+			m_pDate=DateTime.Today;
+			if(DateChanged!=null)
+				DateChanged(this,new DateChangedEventArgs());
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Main runs Application.Run() without a form, so closing this window has to end the program.
+	/// When CManager.Die itself closes the window (Application.Exit), it is not called again.
+	/// </summary>
+	public void OnClosed(Object pSender,FormClosedEventArgs pArguments)
+	{
+		String __st = "";
+		try
+		{
+			m_pDateTimer.Enabled=false;
+
+			if(m_bClosing || pArguments.CloseReason==CloseReason.ApplicationExitCall)
+				return;
+			m_bClosing=true;
+
+			CManager.Die(true);
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	//--------------------login
+
+	/// <summary>
+	/// Logs a user in and shows the window. The session opened at start with --username is used
+	/// as it is; otherwise the login dialog asks (also when another user is added or switched to
+	/// from CWndSwitchUser). In upgrade mode the upgrade runs after the login and false is
+	/// returned, because no message loop is to follow. Returns false when the login is cancelled
+	/// or fails.
+	/// </summary>
+	public bool Login(bool bUpgrade,bool bSwitchUser)
+	{
+		String __st = "";
+		try
+		{
+			TSession pSession=null;
+
+			// A session that is set but not yet among the logged-in ones comes from the command
+			// line.
+			if(CManager.m_pSession!=null && !CManager.m_pSessions.ContainsValue(CManager.m_pSession))
+			{
+				pSession=CManager.m_pSession;
+			}
+			else
+			{
+				CWndLogin.Instance.InitializeScreen();
+				if(CWndLogin.Instance.ShowDialog()!=DialogResult.OK)
+					return false;
+				pSession=CWndLogin.Instance.m_pSession;
+			}
+
+			if(!CManager.Instance.Login(pSession,bSwitchUser))
+				return false;
+
+			if(bUpgrade)
+			{
+				m_bUpgraded=Upgrade(false);
+				// Clean up only; Main returns the exit code for the installer.
+				CManager.Die(false);
+				return false;
+			}
+
+			(m_pLayout["pUsername"].Label as Label).Text=CManager.m_pSession.m_sTitle;
+
+			InitializeMenu(true);
+
+			if(!Visible)
+				Show();
+			Activate();
+
+			// After a switch the open page is loaded again for the new user.
+			CPage pPage=m_pTabControl.SelectedPage as CPage;
+			if(pPage!=null)
+				SelectPage(pPage);
+
+			return true;
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Brings this workstation's local state up to the installed version after the packet
+	/// installer has replaced the program files: the options file gets every element the new
+	/// version reads, with its defaults (CManager.AddOptions), and is written back. With bSilent
+	/// (the unattended first try from Main) nothing is shown; when it fails, Main lets a user log
+	/// in and Login calls it again with messages. Sets and returns m_bUpgraded.
+	/// </summary>
+	public static bool Upgrade(bool bSilent)
+	{
+		String __st = "";
+		try
+		{
+			m_bUpgraded=false;
+
+			if(COptions.m_pOptions==null || COptions.m_pOptions["Options"]==null)
+			{
+				if(!bSilent)
+					CDebug.Show(CTranslator.Translate("WndManager_UPGRADEOPTIONS","Nastavitev ni mogoče prebrati, nadgradnja ni uspela."),CDebug.Error);
+				return false;
+			}
+
+			CManager.AddOptions();
+			if(!COptions.SaveOptions())
+			{
+				if(!bSilent)
+					CDebug.Show(CTranslator.Translate("WndManager_UPGRADESAVE","Nastavitev ni mogoče shraniti, nadgradnja ni uspela."),CDebug.Error);
+				return false;
+			}
+
+			m_bUpgraded=true;
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			if(!bSilent)
+			{
+				CDebug.SendMail("Debug report",__st);
+				CDebug.Show(__st,CDebug.Error);
+			}
+		}
+		return m_bUpgraded;
+	}
+
+	protected override void Dispose(bool bDisposing)
+	{
+		if(bDisposing)
+		{
+			try
+			{
+				if(m_pDateTimer!=null)
+					m_pDateTimer.Dispose();
+			}
+			finally
+			{
+				base.Dispose(true);
+			}
+		}
+		else
+		{
+			base.Dispose(false);
+		}
+	}
+}

@@ -1,0 +1,653 @@
+// Stands in for the application server of WellaRix.exe (002_DocBox); the original server is not in
+// the tree. This file answers one request Packet (/tmp/ana/PROTOCOL.md): it checks the session,
+// runs each command element in order and puts the answers of all of them in the reply Packet.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Security.Cryptography;
+using System.Text.RegularExpressions;
+using System.Xml;
+
+internal class CServiceHandler
+{
+	public const string LOGIN_ERROR = "Napačno uporabniško ime ali geslo.";
+
+	private class TSession
+	{
+		public string m_sCipher;
+		public string m_sUsername;
+		public string m_sComputer;
+		public bool m_bAdmin;
+		public bool m_bServiceUser;
+	}
+
+	private CServiceStore m_pStore;
+	private Dictionary<string, TSession> m_pSessions = new Dictionary<string, TSession>(StringComparer.Ordinal);
+	private object m_pLock = new object();
+
+	public CServiceHandler(CServiceStore pStore)
+	{
+		m_pStore = pStore;
+	}
+
+	public static XmlDocument NewPacket()
+	{
+		XmlDocument pDocument = new XmlDocument();
+		pDocument.AppendChild(pDocument.CreateXmlDeclaration("1.0", "utf-8", null));
+		pDocument.AppendChild(pDocument.CreateElement("Packet"));
+		return pDocument;
+	}
+
+	public static XmlDocument ErrorPacket(string sMessage)
+	{
+		XmlDocument pDocument = NewPacket();
+		AppendError(pDocument, sMessage);
+		return pDocument;
+	}
+
+	private static void AppendError(XmlDocument pReply, string sMessage)
+	{
+		XmlElement pError = pReply.CreateElement("Error");
+		pError.SetAttribute("sMessage", sMessage);
+		pReply.DocumentElement.AppendChild(pError);
+	}
+
+	private static List<XmlElement> ChildElements(XmlElement pParent)
+	{
+		List<XmlElement> aChildren = new List<XmlElement>();
+		foreach (XmlNode pNode in pParent.ChildNodes)
+			if (pNode is XmlElement)
+				aChildren.Add((XmlElement)pNode);
+		return aChildren;
+	}
+
+	/// <summary>
+	/// Answers one request. The list of command names is returned for the log line.
+	/// </summary>
+	public XmlDocument Handle(XmlDocument pRequest, string sRemoteAddress, out string sCommands)
+	{
+		sCommands = "";
+		lock (m_pLock)
+		{
+			XmlElement pPacket = pRequest.DocumentElement;
+			if (pPacket == null || pPacket.Name != "Packet")
+				return ErrorPacket("Zahteva ni paket (Packet).");
+
+			List<XmlElement> aCommands = ChildElements(pPacket);
+			bool bNeedsSession = aCommands.Count == 0;
+			for (int i = 0; i < aCommands.Count; i++)
+			{
+				if (aCommands[i].Name != "Login" && aCommands[i].Name != "GetActivationCode")
+					bNeedsSession = true;
+				// The log line names each run of equal commands once: "AddPartner x400,GetPartners".
+				int iRun = 1;
+				while (i + 1 < aCommands.Count && aCommands[i + 1].Name == aCommands[i].Name)
+				{
+					i++;
+					iRun++;
+				}
+				sCommands += (sCommands == "" ? "" : ",") + aCommands[i].Name + (iRun > 1 ? " x" + iRun : "");
+			}
+
+			TSession pSession = null;
+			string sCipher = pPacket.GetAttribute("sCipher");
+			if (sCipher != "")
+				m_pSessions.TryGetValue(sCipher, out pSession);
+			if (bNeedsSession && pSession == null)
+				return ErrorPacket(sCipher == "" ? "Seja ni odprta. Prijavite se." : "Seja ni veljavna. Prijavite se ponovno.");
+
+			XmlDocument pReply = NewPacket();
+			bool bChanged = false;
+			foreach (XmlElement pCommand in aCommands)
+			{
+				try
+				{
+					Execute(pPacket, pCommand, pReply, sRemoteAddress, ref bChanged);
+				}
+				catch (Exception e)
+				{
+					AppendError(pReply, pCommand.Name + ": " + e.Message);
+				}
+			}
+			if (bChanged)
+				m_pStore.Save();
+			return pReply;
+		}
+	}
+
+	private void Execute(XmlElement pPacket, XmlElement pCommand, XmlDocument pReply, string sRemoteAddress, ref bool bChanged)
+	{
+		string sName = pCommand.Name;
+		string sTable;
+
+		switch (sName)
+		{
+			case "Login":
+				Login(pPacket, pCommand, pReply, sRemoteAddress, ref bChanged);
+				return;
+			case "GetActivationCode":
+				GetActivationCode(pPacket, pReply, ref bChanged);
+				return;
+			case "GetSettings":
+				GetKeyed(pCommand, pReply, "TSettings", "Setting", new string[] { "sValue", "aValue" });
+				return;
+			case "GetData":
+				GetKeyed(pCommand, pReply, "TData", "Data", null);
+				return;
+			case "SetSettings":
+				SetKeyed(pCommand, pReply, "TSettings", "Setting", ref bChanged);
+				return;
+			case "SetData":
+				SetKeyed(pCommand, pReply, "TData", "Data", ref bChanged);
+				return;
+			case "GetServices":
+				{
+					// CPageServices reads Packet/Services/Service.
+					XmlElement pServices = pReply.CreateElement("Services");
+					pReply.DocumentElement.AppendChild(pServices);
+					Get(pCommand, pServices, "TServices", "Services");
+					return;
+				}
+		}
+
+		if (sName.StartsWith("Get") && (sTable = m_pStore.TableOfPlural(sName.Substring(3))) != null)
+		{
+			Get(pCommand, pReply.DocumentElement, sTable, sName.Substring(3));
+			return;
+		}
+		if (sName.StartsWith("Add") && (sTable = m_pStore.TableOfSingular(sName.Substring(3))) != null)
+		{
+			Add(pCommand, pReply, sTable, sName.Substring(3));
+			bChanged = true;
+			return;
+		}
+		if (sName.StartsWith("Update") && (sTable = m_pStore.TableOfSingular(sName.Substring(6))) != null)
+		{
+			Update(pCommand, pReply, sTable, sName.Substring(6));
+			bChanged = true;
+			return;
+		}
+		if (sName.StartsWith("Delete") && (sTable = m_pStore.TableOfSingular(sName.Substring(6))) != null)
+		{
+			Delete(pCommand, pReply, sTable, sName.Substring(6));
+			bChanged = true;
+			return;
+		}
+
+		AppendError(pReply, "Unknown command " + sName + ".");
+	}
+
+	// ---------------------------------------------------------------- login, workstation
+
+	/// <summary>
+	/// The stored Computer whose sUsername/sPassword are the packet's sComputerUsername/sComputerPassword.
+	/// </summary>
+	private XmlElement FindComputer(XmlElement pPacket)
+	{
+		string sUsername = pPacket.GetAttribute("sComputerUsername");
+		string sPassword = pPacket.GetAttribute("sComputerPassword");
+		if (sUsername == "")
+			return null;
+		foreach (XmlElement pComputer in m_pStore.Rows("TComputers"))
+			if (string.Equals(pComputer.GetAttribute("sUsername"), sUsername, StringComparison.OrdinalIgnoreCase) && pComputer.GetAttribute("sPassword") == sPassword)
+				return pComputer;
+		return null;
+	}
+
+	private void Login(XmlElement pPacket, XmlElement pCommand, XmlDocument pReply, string sRemoteAddress, ref bool bChanged)
+	{
+		string sUsername = pCommand.GetAttribute("sUsername");
+		string sPassword = pCommand.GetAttribute("sPassword");
+		bool bService = CServiceStore.SameValue(pCommand.GetAttribute("bService"), "true");
+
+		XmlElement pComputer = null;
+		if (!bService)
+		{
+			pComputer = FindComputer(pPacket);
+			if (pComputer == null)
+			{
+				AppendError(pReply, LOGIN_ERROR);
+				return;
+			}
+		}
+
+		XmlElement pUser = null;
+		if (sUsername != "")
+			foreach (XmlElement pRow in m_pStore.Rows("TUsers"))
+			{
+				if (!string.Equals(pRow.GetAttribute("sUsername"), sUsername, StringComparison.OrdinalIgnoreCase) || pRow.GetAttribute("sPassword") != sPassword)
+					continue;
+				if (bService && !CServiceStore.SameValue(pRow.GetAttribute("bServiceUser"), "true"))
+					continue;
+				pUser = pRow;
+				break;
+			}
+		if (pUser == null)
+		{
+			AppendError(pReply, LOGIN_ERROR);
+			return;
+		}
+
+		TSession pSession = new TSession();
+		pSession.m_sCipher = Guid.NewGuid().ToString("N");
+		pSession.m_sUsername = pUser.GetAttribute("sUsername");
+		pSession.m_bAdmin = CServiceStore.SameValue(pUser.GetAttribute("bAdmin"), "true");
+		pSession.m_bServiceUser = bService;
+		pSession.m_sComputer = pComputer == null ? null : pComputer.GetAttribute("sComputer");
+		m_pSessions[pSession.m_sCipher] = pSession;
+
+		// The last login of the workstation, as GetComputers{bExtendLastInfo} shows it.
+		if (pComputer != null)
+		{
+			pComputer.SetAttribute("pLastLogin", DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
+			pComputer.SetAttribute("pLastAddress", sRemoteAddress ?? "");
+			bChanged = true;
+		}
+
+		XmlElement pElement = pReply.CreateElement("Session");
+		pElement.SetAttribute("sCipher", pSession.m_sCipher);
+		pElement.SetAttribute("sUsername", pSession.m_sUsername);
+		pElement.SetAttribute("sTitle", pUser.GetAttribute("sTitle"));
+		pElement.SetAttribute("bAdmin", pSession.m_bAdmin ? "true" : "false");
+		pElement.SetAttribute("bServiceUser", pSession.m_bServiceUser ? "true" : "false");
+		pReply.DocumentElement.AppendChild(pElement);
+	}
+
+	/// <summary>
+	/// The activation code of the requesting workstation. A workstation that has none yet gets one
+	/// (four digits, as CCommon.GenerateActivationCode makes them), stored on its Computer element.
+	/// </summary>
+	private void GetActivationCode(XmlElement pPacket, XmlDocument pReply, ref bool bChanged)
+	{
+		XmlElement pComputer = FindComputer(pPacket);
+		if (pComputer == null)
+		{
+			AppendError(pReply, "Delovna postaja ni registrirana.");
+			return;
+		}
+		string sCode = pComputer.GetAttribute("sActivationCode");
+		if (sCode == "")
+		{
+			byte[] aRandom = new byte[4];
+			using (RNGCryptoServiceProvider pRandom = new RNGCryptoServiceProvider())
+				pRandom.GetBytes(aRandom);
+			sCode = (1000 + (int)(BitConverter.ToUInt32(aRandom, 0) % 8999)).ToString(CultureInfo.InvariantCulture);
+			pComputer.SetAttribute("sActivationCode", sCode);
+			bChanged = true;
+		}
+		XmlElement pElement = pReply.CreateElement("ActivationCode");
+		pElement.SetAttribute("sCode", sCode);
+		// CManager.ServicePassword and CWndLogin read the code from sActivationCode.
+		pElement.SetAttribute("sActivationCode", sCode);
+		pReply.DocumentElement.AppendChild(pElement);
+	}
+
+	// ---------------------------------------------------------------- settings and data (by sKey)
+
+	/// <summary>
+	/// GetSettings / GetData: the stored Setting / Data elements with the command's sKey (all of them
+	/// without sKey). A missing setting is answered with empty values; a missing Data element is not
+	/// answered at all (CManager.GetData reads "no Data element" as "no data").
+	/// </summary>
+	private void GetKeyed(XmlElement pCommand, XmlDocument pReply, string sTable, string sSingular, string[] aAlways)
+	{
+		string sKey = pCommand.GetAttribute("sKey");
+		bool bFound = false;
+		foreach (XmlElement pRow in m_pStore.Rows(sTable))
+		{
+			if (sKey != "" && pRow.GetAttribute("sKey") != sKey)
+				continue;
+			bFound = true;
+			XmlElement pCopy = pReply.ImportNode(pRow, true) as XmlElement;
+			if (sSingular == "Data")
+			{
+				// CManager reads aData; PROTOCOL.md names aValue: both carry the same bytes.
+				if (!pCopy.HasAttribute("aData"))
+					pCopy.SetAttribute("aData", pCopy.GetAttribute("aValue"));
+				if (!pCopy.HasAttribute("aValue"))
+					pCopy.SetAttribute("aValue", pCopy.GetAttribute("aData"));
+			}
+			if (aAlways != null)
+				foreach (string sAttribute in aAlways)
+					if (!pCopy.HasAttribute(sAttribute))
+						pCopy.SetAttribute(sAttribute, "");
+			pReply.DocumentElement.AppendChild(pCopy);
+		}
+		if (!bFound && sKey != "" && aAlways != null)
+		{
+			XmlElement pElement = pReply.CreateElement(sSingular);
+			pElement.SetAttribute("sKey", sKey);
+			foreach (string sAttribute in aAlways)
+				pElement.SetAttribute(sAttribute, "");
+			pReply.DocumentElement.AppendChild(pElement);
+		}
+	}
+
+	/// <summary>
+	/// SetSettings / SetData: stores the command as the Setting / Data element of its sKey.
+	/// </summary>
+	private void SetKeyed(XmlElement pCommand, XmlDocument pReply, string sTable, string sSingular, ref bool bChanged)
+	{
+		string sKey = pCommand.GetAttribute("sKey");
+		if (sKey == "")
+		{
+			AppendError(pReply, pCommand.Name + ": sKey is missing.");
+			return;
+		}
+		XmlElement pNew = Rename(pCommand, sSingular);
+		XmlElement pOld = null;
+		foreach (XmlElement pRow in m_pStore.Rows(sTable))
+			if (pRow.GetAttribute("sKey") == sKey)
+			{
+				pOld = pRow;
+				break;
+			}
+		if (pOld != null)
+			m_pStore.Table(sTable).ReplaceChild(pNew, pOld);
+		else
+			m_pStore.Table(sTable).AppendChild(pNew);
+		bChanged = true;
+		pReply.DocumentElement.AppendChild(pReply.ImportNode(pNew, true));
+	}
+
+	// ---------------------------------------------------------------- Get<Plural>
+
+	/// <summary>
+	/// Attributes that choose a form of the answer rather than rows; ignored when no stored row of
+	/// the table carries them (bEmptyLanguages, bExtendOffice, sLanguage, iRegion ...).
+	/// </summary>
+	private static bool IsOption(string sAttribute)
+	{
+		if (sAttribute.Length > 1 && sAttribute[0] == 'b' && char.IsUpper(sAttribute[1]))
+			return true;
+		return sAttribute == "sLanguage" || sAttribute == "sAlternateLanguage" || sAttribute == "iRegion";
+	}
+
+	private void Get(XmlElement pCommand, XmlElement pTarget, string sTable, string sPlural)
+	{
+		List<XmlElement> aRows = m_pStore.Rows(sTable);
+
+		// Children named like the rows are answer templates (GetDocuments' Document{...}); children
+		// named Get... are nested requests (GetDocuments' GetOffices/GetCompanies). Other children
+		// are alternatives of a filter: Type{iType=1}, Type{iType=3} keep rows with iType 1 or 3;
+		// KeySearch{sKeySearch="TDocumentsItems.1.2.*"} matches with * as a wildcard.
+		HashSet<string> aTemplates = new HashSet<string>(CServiceStore.SingularsOf(sPlural));
+		foreach (XmlElement pRow in aRows)
+			aTemplates.Add(pRow.Name);
+		Dictionary<string, List<XmlElement>> aGroups = new Dictionary<string, List<XmlElement>>();
+		foreach (XmlElement pChild in ChildElements(pCommand))
+		{
+			if (aTemplates.Contains(pChild.Name) || pChild.Name.StartsWith("Get"))
+				continue;
+			if (!aGroups.ContainsKey(pChild.Name))
+				aGroups[pChild.Name] = new List<XmlElement>();
+			aGroups[pChild.Name].Add(pChild);
+		}
+
+		foreach (XmlElement pRow in aRows)
+		{
+			if (!Matches(pRow, sTable, pCommand, aRows, aGroups))
+				continue;
+			XmlElement pCopy = pTarget.OwnerDocument.ImportNode(pRow, true) as XmlElement;
+			if (sTable == "TDocuments")
+				ExtendDocument(pCommand, pCopy);
+			pTarget.AppendChild(pCopy);
+		}
+	}
+
+	/// <summary>
+	/// The value of a row's attribute; a document without iCompany belongs to the company of its office.
+	/// </summary>
+	private string RowValue(XmlElement pRow, string sTable, string sAttribute)
+	{
+		if (pRow.HasAttribute(sAttribute))
+			return pRow.GetAttribute(sAttribute);
+		if (sTable == "TDocuments" && sAttribute == "iCompany" && pRow.GetAttribute("iOffice") != "")
+		{
+			XmlElement pOffice = FindRow("TOffices", "iOffice", pRow.GetAttribute("iOffice"));
+			if (pOffice != null && pOffice.HasAttribute("iCompany"))
+				return pOffice.GetAttribute("iCompany");
+		}
+		return null;
+	}
+
+	private bool Matches(XmlElement pRow, string sTable, XmlElement pCommand, List<XmlElement> aRows, Dictionary<string, List<XmlElement>> aGroups)
+	{
+		foreach (XmlAttribute pAttribute in pCommand.Attributes)
+		{
+			string sName = pAttribute.Name;
+			string sValue = pAttribute.Value;
+			// An empty value is CXml.ObjToXml(null): nothing chosen, so no filter.
+			if (sValue == "")
+				continue;
+
+			// A date range the rows don't carry as such applies to their creation date.
+			if ((sName == "pFromDate" || sName == "pToDate") && !pRow.HasAttribute(sName))
+			{
+				string sDate = pRow.HasAttribute("pCreated") ? pRow.GetAttribute("pCreated") : pRow.GetAttribute("pDate");
+				if (sDate == "")
+					return false;
+				int iCompare = CServiceStore.CompareDates(sDate, sValue);
+				if (sName == "pFromDate" ? iCompare < 0 : iCompare > 0)
+					return false;
+				continue;
+			}
+
+			if (IsOption(sName) && !aRows.Exists(delegate (XmlElement pOther) { return pOther.HasAttribute(sName); }))
+				continue;
+
+			string sRowValue = RowValue(pRow, sTable, sName);
+			if (sRowValue == null || !CServiceStore.SameValue(sRowValue, sValue))
+				return false;
+		}
+
+		foreach (List<XmlElement> aGroup in aGroups.Values)
+		{
+			bool bAny = false;
+			foreach (XmlElement pAlternative in aGroup)
+			{
+				bool bAll = true;
+				foreach (XmlAttribute pAttribute in pAlternative.Attributes)
+				{
+					if (pAttribute.Value == "")
+						continue;
+					if (!pRow.HasAttribute(pAttribute.Name) || !WildcardMatch(pAttribute.Value, pRow.GetAttribute(pAttribute.Name)))
+					{
+						bAll = false;
+						break;
+					}
+				}
+				if (bAll)
+				{
+					bAny = true;
+					break;
+				}
+			}
+			if (!bAny)
+				return false;
+		}
+		return true;
+	}
+
+	private static bool WildcardMatch(string sPattern, string sValue)
+	{
+		if (sPattern.IndexOf('*') < 0)
+			return CServiceStore.SameValue(sPattern, sValue);
+		return Regex.IsMatch(sValue, "^" + Regex.Escape(sPattern).Replace("\\*", ".*") + "$", RegexOptions.Singleline);
+	}
+
+	/// <summary>
+	/// GetDocuments{bExtendOffice, bExtendCompany, bExtendCashier}: the document's Office, Company
+	/// and Cashier are added to it as child elements.
+	/// </summary>
+	private void ExtendDocument(XmlElement pCommand, XmlElement pDocument)
+	{
+		string sOffice = pDocument.GetAttribute("iOffice");
+		string sCompany = pDocument.GetAttribute("iCompany");
+		XmlElement pOffice = sOffice == "" ? null : FindRow("TOffices", "iOffice", sOffice);
+		if (sCompany == "" && pOffice != null)
+			sCompany = pOffice.GetAttribute("iCompany");
+
+		if (CServiceStore.SameValue(pCommand.GetAttribute("bExtendOffice"), "true") && pOffice != null && pDocument["Office"] == null)
+			pDocument.AppendChild(pDocument.OwnerDocument.ImportNode(pOffice, true));
+		if (CServiceStore.SameValue(pCommand.GetAttribute("bExtendCompany"), "true") && sCompany != "" && pDocument["Company"] == null)
+		{
+			XmlElement pCompany = FindRow("TCompanies", "iCompany", sCompany);
+			if (pCompany != null)
+				pDocument.AppendChild(pDocument.OwnerDocument.ImportNode(pCompany, true));
+		}
+		if (CServiceStore.SameValue(pCommand.GetAttribute("bExtendCashier"), "true") && pDocument.GetAttribute("iCashier") != "" && pDocument["Cashier"] == null)
+		{
+			XmlElement pCashier = FindRow("TCashiers", "iCashier", pDocument.GetAttribute("iCashier"));
+			if (pCashier != null)
+				pDocument.AppendChild(pDocument.OwnerDocument.ImportNode(pCashier, true));
+		}
+	}
+
+	private XmlElement FindRow(string sTable, string sAttribute, string sValue)
+	{
+		foreach (XmlElement pRow in m_pStore.Rows(sTable))
+			if (CServiceStore.SameValue(pRow.GetAttribute(sAttribute), sValue))
+				return pRow;
+		return null;
+	}
+
+	// ---------------------------------------------------------------- Add / Update / Delete<Singular>
+
+	/// <summary>
+	/// A copy of the command element in the data document, renamed to the row name, with its children.
+	/// </summary>
+	private XmlElement Rename(XmlElement pCommand, string sSingular)
+	{
+		XmlDocument pDocument = m_pStore.Document;
+		XmlElement pRow = pDocument.CreateElement(sSingular);
+		foreach (XmlAttribute pAttribute in pCommand.Attributes)
+			pRow.SetAttribute(pAttribute.Name, pAttribute.Value);
+		foreach (XmlNode pChild in pCommand.ChildNodes)
+			pRow.AppendChild(pDocument.ImportNode(pChild, true));
+		return pRow;
+	}
+
+	/// <summary>
+	/// The key of a row as the command names it: Document by iComputer+iSequence (as DeleteDocument
+	/// sends it), Setting and Data by sKey, otherwise s&lt;Singular&gt;, i&lt;Singular&gt; or the
+	/// first attribute.
+	/// </summary>
+	private static string[] KeyOf(XmlElement pElement, string sSingular)
+	{
+		if (sSingular == "Document" && pElement.HasAttribute("iComputer") && pElement.HasAttribute("iSequence"))
+			return new string[] { "iComputer", "iSequence" };
+		if ((sSingular == "Setting" || sSingular == "Data") && pElement.HasAttribute("sKey"))
+			return new string[] { "sKey" };
+		if (pElement.HasAttribute("s" + sSingular))
+			return new string[] { "s" + sSingular };
+		if (pElement.HasAttribute("i" + sSingular))
+			return new string[] { "i" + sSingular };
+		if (pElement.Attributes.Count > 0)
+			return new string[] { pElement.Attributes[0].Name };
+		return new string[0];
+	}
+
+	private List<XmlElement> RowsWithKey(string sTable, string[] aKey, XmlElement pKeySource)
+	{
+		List<XmlElement> aFound = new List<XmlElement>();
+		foreach (XmlElement pRow in m_pStore.Rows(sTable))
+		{
+			bool bSame = true;
+			foreach (string sAttribute in aKey)
+				if (!pRow.HasAttribute(sAttribute) || !CServiceStore.SameValue(pRow.GetAttribute(sAttribute), pKeySource.GetAttribute(sAttribute)))
+				{
+					bSame = false;
+					break;
+				}
+			if (bSame)
+				aFound.Add(pRow);
+		}
+		return aFound;
+	}
+
+	private int NextFree(string sTable, string sAttribute, string sWithinAttribute, string sWithinValue)
+	{
+		int iMax = 0;
+		foreach (XmlElement pRow in m_pStore.Rows(sTable))
+		{
+			if (sWithinAttribute != null && !CServiceStore.SameValue(pRow.GetAttribute(sWithinAttribute), sWithinValue))
+				continue;
+			int iValue;
+			if (int.TryParse(pRow.GetAttribute(sAttribute), NumberStyles.Integer, CultureInfo.InvariantCulture, out iValue) && iValue > iMax)
+				iMax = iValue;
+		}
+		return iMax + 1;
+	}
+
+	private void Add(XmlElement pCommand, XmlDocument pReply, string sTable, string sSingular)
+	{
+		XmlElement pRow = Rename(pCommand, sSingular);
+		string[] aKey;
+
+		if (sSingular == "Document")
+		{
+			// A new document gets the next sequence number of its workstation.
+			if (pRow.GetAttribute("iSequence") == "")
+				pRow.SetAttribute("iSequence", NextFree(sTable, "iSequence", "iComputer", pRow.GetAttribute("iComputer")).ToString(CultureInfo.InvariantCulture));
+			aKey = new string[] { "iComputer", "iSequence" };
+		}
+		else if (sSingular == "Setting" || sSingular == "Data")
+		{
+			if (pRow.GetAttribute("sKey") == "")
+				throw new ArgumentException("sKey is missing.");
+			aKey = new string[] { "sKey" };
+		}
+		else if (pRow.GetAttribute("s" + sSingular) != "")
+			aKey = new string[] { "s" + sSingular };
+		else
+		{
+			if (pRow.GetAttribute("i" + sSingular) == "")
+				pRow.SetAttribute("i" + sSingular, NextFree(sTable, "i" + sSingular, null, null).ToString(CultureInfo.InvariantCulture));
+			aKey = new string[] { "i" + sSingular };
+		}
+
+		if (RowsWithKey(sTable, aKey, pRow).Count > 0)
+			throw new ArgumentException(sSingular + " " + KeyText(aKey, pRow) + " already exists.");
+
+		m_pStore.Table(sTable).AppendChild(pRow);
+		pReply.DocumentElement.AppendChild(pReply.ImportNode(pRow, true));
+	}
+
+	private void Update(XmlElement pCommand, XmlDocument pReply, string sTable, string sSingular)
+	{
+		string[] aKey = KeyOf(pCommand, sSingular);
+		List<XmlElement> aFound = aKey.Length == 0 ? new List<XmlElement>() : RowsWithKey(sTable, aKey, pCommand);
+		if (aFound.Count == 0)
+			throw new ArgumentException(sSingular + " " + KeyText(aKey, pCommand) + " not found.");
+
+		XmlElement pRow = Rename(pCommand, sSingular);
+		m_pStore.Table(sTable).ReplaceChild(pRow, aFound[0]);
+		pReply.DocumentElement.AppendChild(pReply.ImportNode(pRow, true));
+	}
+
+	private void Delete(XmlElement pCommand, XmlDocument pReply, string sTable, string sSingular)
+	{
+		string[] aKey = KeyOf(pCommand, sSingular);
+		if (aKey.Length == 0)
+			throw new ArgumentException("the key of " + sSingular + " is missing.");
+
+		foreach (XmlElement pRow in RowsWithKey(sTable, aKey, pCommand))
+			pRow.ParentNode.RemoveChild(pRow);
+
+		// The items of a deleted document go with it.
+		if (sTable == "TDocuments" && pCommand.GetAttribute("iComputer") != "" && pCommand.GetAttribute("iSequence") != "")
+			foreach (XmlElement pItem in RowsWithKey("TDocumentsItems", new string[] { "iComputer", "iSequence" }, pCommand))
+				pItem.ParentNode.RemoveChild(pItem);
+
+		pReply.DocumentElement.AppendChild(pReply.CreateElement("Deleted"));
+	}
+
+	private static string KeyText(string[] aKey, XmlElement pElement)
+	{
+		string sText = "";
+		foreach (string sAttribute in aKey)
+			sText += (sText == "" ? "" : " ") + sAttribute + "=\"" + pElement.GetAttribute(sAttribute) + "\"";
+		return sText;
+	}
+}
