@@ -116,6 +116,7 @@ internal partial class CManager : IDisposable
 
       if (pArguments.ContainsKey("help"))
       {
+        CDebug.m_pMessageProcessor = new CManager.CMessageProcessor();
         CDebug.Show("Usage: WellaRix.exe\r\n\t[--username=<username>]\r\n\t[--password=<password>]\r\n\t[--debug]\r\n\t[--refreshexchangerates]\r\n\t[--title=<title>]\r\n", CDebug.Error);
         return 0;
       }

@@ -1,10 +1,15 @@
 // Stands in for the application server of WellaRix.exe (002_DocBox); the original server is not in
-// the tree. This file is the console program and its HTTP side (/tmp/ana/PROTOCOL.md): it listens
+// the tree. This file is the console program and its HTTP side (README.md, "Service protocol"): it listens
 // on 127.0.0.1 only, takes one POST per request (plain, chunked and/or gzip/deflate body holding one
 // Packet) and answers 200 with the reply Packet (gzipped when the request accepts gzip).
 //
 // Start: mono Service.exe --port=20000 --data=<folder>
+//
+// The HTTP/1.1 side is a small parser of its own on a TcpListener: Mono's HttpListener answers a
+// chunked request too early when its chunks arrive in separate packets.
 using System;
+using System.Collections.Generic;
+using System.Net.Sockets;
 using System.Globalization;
 using System.IO;
 using System.IO.Compression;
@@ -16,7 +21,7 @@ using System.Xml;
 internal static class CService
 {
 	private static CServiceHandler m_pHandler;
-	private static HttpListener m_pListener;
+	private static TcpListener m_pListener;
 
 	public static int Main(string[] aArguments)
 	{
@@ -47,8 +52,7 @@ internal static class CService
 			m_pHandler = new CServiceHandler(pStore);
 			Console.Error.WriteLine("Service: data in " + pStore.FileName);
 
-			m_pListener = new HttpListener();
-			m_pListener.Prefixes.Add("http://127.0.0.1:" + iPort.ToString(CultureInfo.InvariantCulture) + "/");
+			m_pListener = new TcpListener(IPAddress.Loopback, iPort);
 			m_pListener.Start();
 		}
 		catch (Exception e)
@@ -66,104 +70,153 @@ internal static class CService
 		Console.Out.WriteLine("listening on http://127.0.0.1:" + iPort.ToString(CultureInfo.InvariantCulture) + "/");
 		Console.Out.Flush();
 
-		while (m_pListener.IsListening)
+		while (true)
 		{
-			HttpListenerContext pContext;
+			TcpClient pClient;
 			try
 			{
-				pContext = m_pListener.GetContext();
+				pClient = m_pListener.AcceptTcpClient();
 			}
 			catch (Exception e)
 			{
-				if (!m_pListener.IsListening)
-					break;
 				Console.Error.WriteLine("Service: " + e.Message);
-				continue;
+				break;
 			}
-			ThreadPool.QueueUserWorkItem(Serve, pContext);
+			Thread pThread = new Thread(Serve);
+			pThread.IsBackground = true;
+			pThread.Start(pClient);
 		}
 		return 0;
 	}
 
+	// One line of the request head, without its CRLF.
+	private static string ReadLine(Stream pStream)
+	{
+		StringBuilder pLine = new StringBuilder();
+		while (true)
+		{
+			int iByte = pStream.ReadByte();
+			if (iByte < 0)
+				throw new IOException("Connection closed inside the request.");
+			if (iByte == '\n')
+				return pLine.ToString().TrimEnd('\r');
+			pLine.Append((char)iByte);
+		}
+	}
+
+	private static void ReadExactly(Stream pStream, MemoryStream pBody, int iLength)
+	{
+		byte[] aBuffer = new byte[8192];
+		while (iLength > 0)
+		{
+			int iRead = pStream.Read(aBuffer, 0, Math.Min(aBuffer.Length, iLength));
+			if (iRead <= 0)
+				throw new IOException("Connection closed inside the request body.");
+			pBody.Write(aBuffer, 0, iRead);
+			iLength -= iRead;
+		}
+	}
+
+	private static void Answer(Stream pStream, int iStatus, string sReason, string sHeaders, byte[] aContent)
+	{
+		string sHead = "HTTP/1.1 " + iStatus.ToString(CultureInfo.InvariantCulture) + " " + sReason + "\r\n" + sHeaders +
+			"Content-Length: " + aContent.Length.ToString(CultureInfo.InvariantCulture) + "\r\nConnection: close\r\n\r\n";
+		byte[] aHead = Encoding.ASCII.GetBytes(sHead);
+		pStream.Write(aHead, 0, aHead.Length);
+		pStream.Write(aContent, 0, aContent.Length);
+		pStream.Flush();
+	}
+
 	private static void Serve(object pState)
 	{
-		HttpListenerContext pContext = pState as HttpListenerContext;
-		HttpListenerResponse pResponse = pContext.Response;
+		TcpClient pClient = pState as TcpClient;
 		try
 		{
-			HttpListenerRequest pRequest = pContext.Request;
-			if (pRequest.HttpMethod != "POST")
+			using (pClient)
+			using (NetworkStream pStream = pClient.GetStream())
 			{
-				pResponse.StatusCode = 405;
-				pResponse.AddHeader("Allow", "POST");
-				pResponse.ContentLength64 = 0;
-				pResponse.Close();
-				return;
-			}
-
-			// The listener removes the chunked framing; the content coding is undone here.
-			byte[] aBody;
-			using (MemoryStream pBody = new MemoryStream())
-			{
-				pRequest.InputStream.CopyTo(pBody);
-				aBody = pBody.ToArray();
-			}
-			string sEncoding = (pRequest.Headers["Content-Encoding"] ?? "").Trim().ToLowerInvariant();
-			if (sEncoding == "gzip" || sEncoding == "x-gzip")
-				aBody = Inflate(new GZipStream(new MemoryStream(aBody), CompressionMode.Decompress));
-			else if (sEncoding == "deflate")
-				aBody = Inflate(new DeflateStream(new MemoryStream(aBody), CompressionMode.Decompress));
-
-			XmlDocument pReply;
-			string sCommands = "";
-			XmlDocument pPacket = new XmlDocument();
-			try
-			{
-				pPacket.Load(new MemoryStream(aBody));
-			}
-			catch (Exception e)
-			{
-				pPacket = null;
-				sCommands = "(bad XML: " + e.Message + ")";
-			}
-			if (pPacket == null)
-				pReply = CServiceHandler.ErrorPacket("Zahteva ni veljaven XML.");
-			else
-				pReply = m_pHandler.Handle(pPacket, pRequest.RemoteEndPoint == null ? "" : pRequest.RemoteEndPoint.Address.ToString(), out sCommands);
-
-			byte[] aReply = ToBytes(pReply);
-			string sAccept = (pRequest.Headers["Accept-Encoding"] ?? "").ToLowerInvariant();
-			if (sAccept.Contains("gzip"))
-			{
-				using (MemoryStream pCompressed = new MemoryStream())
+				pClient.ReceiveTimeout = 60000;
+				string[] aRequestLine = ReadLine(pStream).Split(' ');
+				Dictionary<string, string> pHeaders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+				for (string sLine = ReadLine(pStream); sLine != ""; sLine = ReadLine(pStream))
 				{
-					using (GZipStream pZip = new GZipStream(pCompressed, CompressionMode.Compress, true))
-						pZip.Write(aReply, 0, aReply.Length);
-					aReply = pCompressed.ToArray();
+					int iColon = sLine.IndexOf(':');
+					if (iColon > 0)
+						pHeaders[sLine.Substring(0, iColon).Trim()] = sLine.Substring(iColon + 1).Trim();
 				}
-				pResponse.AddHeader("Content-Encoding", "gzip");
+				string sValue;
+				if (aRequestLine[0] != "POST")
+				{
+					Answer(pStream, 405, "Method Not Allowed", "Allow: POST\r\n", new byte[0]);
+					return;
+				}
+
+				// The chunked framing, then the content coding, are undone here.
+				byte[] aBody;
+				using (MemoryStream pBody = new MemoryStream())
+				{
+					if (pHeaders.TryGetValue("Transfer-Encoding", out sValue) && sValue.ToLowerInvariant().Contains("chunked"))
+					{
+						while (true)
+						{
+							string sSize = ReadLine(pStream).Split(';')[0].Trim();
+							int iSize = int.Parse(sSize, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+							if (iSize == 0)
+								break;
+							ReadExactly(pStream, pBody, iSize);
+							ReadLine(pStream);
+						}
+						while (ReadLine(pStream) != "")
+						{
+						}
+					}
+					else if (pHeaders.TryGetValue("Content-Length", out sValue))
+						ReadExactly(pStream, pBody, int.Parse(sValue, CultureInfo.InvariantCulture));
+					aBody = pBody.ToArray();
+				}
+				string sEncoding = (pHeaders.TryGetValue("Content-Encoding", out sValue) ? sValue : "").Trim().ToLowerInvariant();
+				if (sEncoding == "gzip" || sEncoding == "x-gzip")
+					aBody = Inflate(new GZipStream(new MemoryStream(aBody), CompressionMode.Decompress));
+				else if (sEncoding == "deflate")
+					aBody = Inflate(new DeflateStream(new MemoryStream(aBody), CompressionMode.Decompress));
+
+				XmlDocument pReply;
+				string sCommands = "";
+				XmlDocument pPacket = new XmlDocument();
+				try
+				{
+					pPacket.Load(new MemoryStream(aBody));
+				}
+				catch (Exception e)
+				{
+					pPacket = null;
+					sCommands = "(bad XML: " + e.Message + ")";
+				}
+				if (pPacket == null)
+					pReply = CServiceHandler.ErrorPacket("Zahteva ni veljaven XML.");
+				else
+					pReply = m_pHandler.Handle(pPacket, ((IPEndPoint)pClient.Client.RemoteEndPoint).Address.ToString(), out sCommands);
+
+				byte[] aReply = ToBytes(pReply);
+				string sHeaders = "Content-Type: text/xml; charset=utf-8\r\n";
+				if ((pHeaders.TryGetValue("Accept-Encoding", out sValue) ? sValue : "").ToLowerInvariant().Contains("gzip"))
+				{
+					using (MemoryStream pCompressed = new MemoryStream())
+					{
+						using (GZipStream pZip = new GZipStream(pCompressed, CompressionMode.Compress, true))
+							pZip.Write(aReply, 0, aReply.Length);
+						aReply = pCompressed.ToArray();
+					}
+					sHeaders += "Content-Encoding: gzip\r\n";
+				}
+				Answer(pStream, 200, "OK", sHeaders, aReply);
+
+				Console.Error.WriteLine("Service: " + DateTime.Now.ToString("HH:mm:ss", CultureInfo.InvariantCulture) + " " + sCommands + " -> " + Summary(pReply));
 			}
-
-			pResponse.StatusCode = 200;
-			pResponse.SendChunked = false;
-			pResponse.ContentType = "text/xml; charset=utf-8";
-			pResponse.ContentLength64 = aReply.Length;
-			pResponse.OutputStream.Write(aReply, 0, aReply.Length);
-			pResponse.Close();
-
-			Console.Error.WriteLine("Service: " + DateTime.Now.ToString("HH:mm:ss", CultureInfo.InvariantCulture) + " " + sCommands + " -> " + Summary(pReply));
 		}
 		catch (Exception e)
 		{
 			Console.Error.WriteLine("Service: " + e.Message);
-			try
-			{
-				pResponse.StatusCode = 500;
-				pResponse.Close();
-			}
-			catch (Exception)
-			{
-			}
 		}
 	}
 

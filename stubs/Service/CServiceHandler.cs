@@ -1,5 +1,5 @@
 // Stands in for the application server of WellaRix.exe (002_DocBox); the original server is not in
-// the tree. This file answers one request Packet (/tmp/ana/PROTOCOL.md): it checks the session,
+// the tree. This file answers one request Packet (README.md, "Service protocol"): it checks the session,
 // runs each command element in order and puts the answers of all of them in the reply Packet.
 using System;
 using System.Collections.Generic;
@@ -301,7 +301,7 @@ internal class CServiceHandler
 			XmlElement pCopy = pReply.ImportNode(pRow, true) as XmlElement;
 			if (sSingular == "Data")
 			{
-				// CManager reads aData; PROTOCOL.md names aValue: both carry the same bytes.
+				// CManager reads aData; the protocol names aValue: both carry the same bytes.
 				if (!pCopy.HasAttribute("aData"))
 					pCopy.SetAttribute("aData", pCopy.GetAttribute("aValue"));
 				if (!pCopy.HasAttribute("aValue"))

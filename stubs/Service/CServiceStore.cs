@@ -65,7 +65,7 @@ internal class CServiceStore
 	public string FileName { get { return m_sFile; } }
 
 	/// <summary>
-	/// The rows a fresh data file starts with (PROTOCOL.md), so that a login works.
+	/// The rows a fresh data file starts with (README.md, "Service protocol"), so that a login works.
 	/// </summary>
 	private void Seed()
 	{
