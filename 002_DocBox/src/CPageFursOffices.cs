@@ -180,6 +180,272 @@ partial class CPageFursOffices : CPage
 		}		
 	}
 	
+	/// <summary>
+	/// Lists the premises with their company titles, and below them the workstations that no
+	/// premise lists among its Computer children (the row is hidden when there are none). One
+	/// packet asks for the companies, the computers and the premises.
+	/// </summary>
+	public override void InitializePage()
+	{
+		try
+		{
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCompanies"));
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetComputers"));
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetFursOffices"));
+			CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest,
+				CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+				true, false, true, false) as CCommunicationDocument;
+			// Send has already reported a failed request; the page keeps what it showed.
+			if(pReply == null) return;
+			
+			m_pCompanies.Clear();
+			m_pComputers.Clear();
+			System.Collections.Generic.List<string> aComputers = new System.Collections.Generic.List<string>();
+			for(System.Xml.XmlElement pElement = pReply["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement)
+			{
+				if(pElement.Name == "Company")
+					m_pCompanies[pElement.GetAttribute("iCompany")] = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+				else if(pElement.Name == "Computer")
+				{
+					m_pComputers[ComputerKey(pElement)] = pElement;
+					aComputers.Add(ComputerKey(pElement));
+				}
+			}
+			
+			m_pDataGrid.Rows.Clear();
+			Hashtable pLinked = new Hashtable();
+			System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+			for(System.Xml.XmlElement pElement = pReply["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement)
+			{
+				if(pElement.Name != "FursOffice") continue;
+				
+				for(System.Xml.XmlElement pComputer = pElement.FirstChild as System.Xml.XmlElement; pComputer != null; pComputer = pComputer.NextSibling as System.Xml.XmlElement)
+					if(pComputer.Name == "Computer")
+						pLinked[ComputerKey(pComputer)] = true;
+				
+				bool bLocked = true.Equals(CXml.XmlToObj(typeof(bool), pElement.GetAttribute("bLocked")));
+				DataGridViewRow pRow = new DataGridViewRow();
+				pRow.CreateCells(m_pDataGrid,
+					CXml.XmlToObj(typeof(int), pElement.GetAttribute("iFursOffice")),
+					pElement,
+					m_pCompanies[pElement.GetAttribute("iCompany")] as string,
+					CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string,
+					CXml.XmlToObj(typeof(string), pElement.GetAttribute("sBusinessPremiseID")) as string,
+					bLocked ? CTranslator.Translate("PageFursOffices_YES", "da") : "",
+					CXml.XmlToObj(typeof(string), pElement.GetAttribute("sAddress")) as string,
+					CXml.XmlToObj(typeof(string), pElement.GetAttribute("sCity")) as string);
+				aRows.Add(pRow);
+			}
+			m_pDataGrid.Rows.AddRange(aRows.ToArray());
+			
+			System.Text.StringBuilder pNonLinked = new System.Text.StringBuilder();
+			foreach(string sKey in aComputers)
+				if(pLinked[sKey] == null)
+					pNonLinked.Append(ComputerTitle(m_pComputers[sKey] as System.Xml.XmlElement)).Append("\r\n");
+			m_pLayout["pNonLinkedComputers"].TextBox.Text = pNonLinked.ToString();
+			m_pLayout["pNonLinkedComputersContainer"].m_bVisible = pNonLinked.Length > 0;
+		}
+		catch(Exception e)
+		{
+			string s					= e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+		}
+	}
+	
+	/// <summary>
+	/// The key a premise's Computer child shares with the workstation: "iComputer=.." when the
+	/// element carries iComputer, otherwise "sComputer=..".
+	/// </summary>
+	public static string ComputerKey(System.Xml.XmlElement pComputer)
+	{
+		if(pComputer.GetAttribute("iComputer") != "")
+			return "iComputer=" + pComputer.GetAttribute("iComputer");
+		return "sComputer=" + pComputer.GetAttribute("sComputer");
+	}
+	
+	/// <summary>
+	/// A workstation's title, or its name or username when it has none.
+	/// </summary>
+	public static string ComputerTitle(System.Xml.XmlElement pComputer)
+	{
+		if(pComputer == null) return "";
+		if(pComputer.GetAttribute("sTitle") != "") return pComputer.GetAttribute("sTitle");
+		if(pComputer.GetAttribute("sComputer") != "") return pComputer.GetAttribute("sComputer");
+		return pComputer.GetAttribute("sUsername");
+	}
+	
+	public void SelectFursOffice(ValueType iFursOffice)
+	{
+		try
+		{
+			if(iFursOffice == null) return;
+			for(int i = 0; i < m_pDataGrid.Rows.Count; i++)
+				if(iFursOffice.Equals(m_pDataGrid.Rows[i].Cells["iFursOffice"].Value))
+				{
+					m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", i];
+					break;
+				}
+		}
+		catch(Exception e)
+		{
+			string s					= e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+		}
+	}
+	
+	public void Add()
+	{
+		try
+		{
+			// A null key opens the dialog empty; after a save it holds the new premise's key.
+			CWndAddFursOffice.Instance.m_iFursOffice = null;
+			if(CWndAddFursOffice.Instance.ShowDialog() == DialogResult.OK)
+			{
+				InitializePage();
+				SelectFursOffice(CWndAddFursOffice.Instance.m_iFursOffice);
+			}
+		}
+		catch(Exception e)
+		{
+			string s					= e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+		}
+	}
+	
+	public new void Update()
+	{
+		try
+		{
+			if(m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageFursOffices_NOTSELECTED", "Poslovni prostor ni izbran."), CDebug.Error);
+				return;
+			}
+			ValueType iFursOffice = m_pDataGrid.CurrentRow.Cells["iFursOffice"].Value as ValueType;
+			
+			CWndAddFursOffice.Instance.m_iFursOffice = iFursOffice;
+			if(CWndAddFursOffice.Instance.ShowDialog() == DialogResult.OK)
+			{
+				InitializePage();
+				SelectFursOffice(iFursOffice);
+			}
+		}
+		catch(Exception e)
+		{
+			string s					= e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+		}
+	}
+	
+	/// <summary>
+	/// Deletes the current premise. A locked premise (already registered with FURS) is refused:
+	/// it can only be closed there.
+	/// </summary>
+	public void Delete()
+	{
+		try
+		{
+			if(m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageFursOffices_NOTSELECTED", "Poslovni prostor ni izbran."), CDebug.Error);
+				return;
+			}
+			ValueType iFursOffice = m_pDataGrid.CurrentRow.Cells["iFursOffice"].Value as ValueType;
+			System.Xml.XmlElement pFursOffice = m_pDataGrid.CurrentRow.Cells["pXmlFursOffice"].Value as System.Xml.XmlElement;
+			if(pFursOffice != null && true.Equals(CXml.XmlToObj(typeof(bool), pFursOffice.GetAttribute("bLocked"))))
+			{
+				CDebug.Show(CTranslator.Translate("PageFursOffices_LOCKED", "Poslovni prostor je zaklenjen in ga ni mogoče izbrisati."), CDebug.Error);
+				return;
+			}
+			
+			if(CDebug.Question(CTranslator.Translate("PageFursOffices_DELETEQUESTION", "Ali ste prepričani, da želite izbrisati poslovni prostor?"), CDebug.Warning, false) == false) return;
+			
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("DeleteFursOffice"));
+			pRequest["Packet"]["DeleteFursOffice"].SetAttribute("iFursOffice", CXml.ObjToXml(iFursOffice));
+			CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest,
+				CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+				true, false, true, false) as CCommunicationDocument;
+			if(pReply == null) return;
+			
+			int iIndex = m_pDataGrid.CurrentRow.Index;
+			InitializePage();
+			if(m_pDataGrid.Rows.Count > 0)
+				m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+		}
+		catch(Exception e)
+		{
+			string s					= e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+		}
+	}
+	
+	/// <summary>
+	/// The "interni akt": the internal act that fixes the labels of the business premises and of
+	/// the electronic devices (workstations, by their unique ID) in them, per company, as the
+	/// listed premises stand. It is written as text to the application's temp folder and opened
+	/// with the program the system has for text files.
+	/// </summary>
+	public void PrintInternalNotice()
+	{
+		try
+		{
+			// The page's hashtables and rows hold what the last load brought.
+			InitializePage();
+			
+			System.Text.StringBuilder pText = new System.Text.StringBuilder();
+			Hashtable pDone = new Hashtable();
+			for(int i = 0; i < m_pDataGrid.Rows.Count; i++)
+			{
+				System.Xml.XmlElement pFirst = m_pDataGrid.Rows[i].Cells["pXmlFursOffice"].Value as System.Xml.XmlElement;
+				string sCompany = pFirst.GetAttribute("iCompany");
+				if(pDone[sCompany] != null) continue;
+				pDone[sCompany] = true;
+				
+				pText.Append(CTranslator.Translate("PageFursOffices_INTERNALNOTICETITLE", "INTERNI AKT O DOLOČITVI OZNAK POSLOVNIH PROSTOROV IN ELEKTRONSKIH NAPRAV")).Append("\r\n\r\n");
+				pText.Append(CTranslator.Translate("PageFursOffices_5672D3DC", "Podjetje")).Append(": ").Append(m_pCompanies[sCompany] as string).Append("\r\n\r\n");
+				
+				for(int j = i; j < m_pDataGrid.Rows.Count; j++)
+				{
+					System.Xml.XmlElement pFursOffice = m_pDataGrid.Rows[j].Cells["pXmlFursOffice"].Value as System.Xml.XmlElement;
+					if(pFursOffice.GetAttribute("iCompany") != sCompany) continue;
+					
+					pText.Append(CTranslator.Translate("PageFursOffices_564B0F99", "Naziv poslovnega prostora")).Append(": ").Append(pFursOffice.GetAttribute("sTitle")).Append("\r\n");
+					pText.Append(CTranslator.Translate("PageFursOffices_564B0F82", "Oznaka poslovnega prostora")).Append(": ").Append(pFursOffice.GetAttribute("sBusinessPremiseID")).Append("\r\n");
+					pText.Append(CTranslator.Translate("PageFursOffices_564BB1DF", "Naslov")).Append(": ").Append(pFursOffice.GetAttribute("sAddress")).Append(", ").Append(pFursOffice.GetAttribute("sCity")).Append("\r\n");
+					pText.Append(CTranslator.Translate("PageFursOffices_DEVICES", "Elektronske naprave")).Append(":\r\n");
+					for(System.Xml.XmlElement pComputer = pFursOffice.FirstChild as System.Xml.XmlElement; pComputer != null; pComputer = pComputer.NextSibling as System.Xml.XmlElement)
+					{
+						if(pComputer.Name != "Computer") continue;
+						System.Xml.XmlElement pStored = m_pComputers[ComputerKey(pComputer)] as System.Xml.XmlElement;
+						string sDevice = (pStored != null && pStored.GetAttribute("iUniqueId") != "") ? pStored.GetAttribute("iUniqueId") : ComputerTitle(pStored != null ? pStored : pComputer);
+						pText.Append("  - ").Append(CTranslator.Translate("PageFursOffices_DEVICEID", "Oznaka naprave")).Append(": ").Append(sDevice).Append(" (").Append(ComputerTitle(pStored != null ? pStored : pComputer)).Append(")\r\n");
+					}
+					pText.Append("\r\n");
+				}
+				pText.Append(CTranslator.Translate("PageFursOffices_DATE", "Datum")).Append(": ").Append(DateTime.Today.ToString("dd.MM.yyyy")).Append("\r\n\r\n\r\n");
+			}
+			
+			if(pText.Length == 0)
+			{
+				CDebug.Show(CTranslator.Translate("PageFursOffices_NOOFFICES", "Ni vnešenih poslovnih prostorov."), CDebug.Error);
+				return;
+			}
+			
+			string sFolder = CManager.m_sAppFolder + "/data/temp";
+			System.IO.Directory.CreateDirectory(sFolder);
+			string sFile = sFolder + "/" + "InterniAkt_" + DateTime.Now.ToString("yyyyMMddHHmmss") + ".txt";
+			System.IO.File.WriteAllText(sFile, pText.ToString(), System.Text.Encoding.UTF8);
+			System.Diagnostics.Process.Start(sFile);
+		}
+		catch(Exception e)
+		{
+			string s					= e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+		}
+	}
+	
 	/******************************/
 	/**Private Part****************/
 	/******************************/	
@@ -213,6 +479,28 @@ partial class CPageFursOffices : CPage
 	{
 		try
 		{
+		}
+		catch(Exception x)
+		{
+			string s = x.Message + "(" + x.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+		}
+	}
+	
+	public override void OnSubmit(object sender, EventArgs e)
+	{
+		try
+		{
+			// The toolbar and the page's own buttons are shared with every page, so only the
+			// selected page acts.
+			if(m_pParent == null || m_pParent.SelectedPage != this) return;
+			
+			if(sender == CWndManager.Instance.m_pToolbarButtons.Controls["Add"]) Add();
+			if(sender == CWndManager.Instance.m_pToolbarButtons.Controls["Delete"]) Delete();
+			if(sender == CWndManager.Instance.m_pToolbarButtons.Controls["Update"]) Update();
+			if(sender == m_pInternalNotice) PrintInternalNotice();
+			
+			base.OnSubmit(sender, e);
 		}
 		catch(Exception x)
 		{

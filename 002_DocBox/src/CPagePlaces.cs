@@ -198,6 +198,166 @@ partial class CPagePlaces : CPage
         }
     }
 
+    // Metoda naloži prostore v tabelo.
+    public override void InitializePage()
+    {
+        try
+        {
+            // Zahtevaj vse prostore.
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPlaces"));
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+            // Send has already reported a failed request; the grid keeps what it showed.
+            if (pReply == null)
+                return;
+
+            this.m_pDataGrid.Rows.Clear();
+
+            // Elements other than Place are skipped; rows are added in one batch.
+            System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+            for (System.Xml.XmlElement pElement = pReply["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement)
+            {
+                if (pElement.Name != "Place")
+                    continue;
+
+                DataGridViewRow pRow = new DataGridViewRow();
+                pRow.CreateCells(this.m_pDataGrid,
+                    CXml.XmlToObj(typeof(int), pElement.GetAttribute("iPlace")),
+                    CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string,
+                    CXml.XmlToObj(typeof(string), pElement.GetAttribute("sCipher")) as string,
+                    CXml.XmlToObj(typeof(string), pElement.GetAttribute("sCustomText")) as string);
+                aRows.Add(pRow);
+            }
+            this.m_pDataGrid.Rows.AddRange(aRows.ToArray());
+            this.m_pDataGrid.Sort(this.m_pDataGrid.Columns["sTitle"], System.ComponentModel.ListSortDirection.Ascending);
+        }
+        catch (Exception e)
+        {
+            string sMessage = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    // Metoda postavi izbiro na vrstico prostora iPlace.
+    public void SelectPlace(ValueType iPlace)
+    {
+        try
+        {
+            if (iPlace == null)
+                return;
+
+            for (int i = 0; i < this.m_pDataGrid.Rows.Count; i++)
+                if (iPlace.Equals(this.m_pDataGrid.Rows[i].Cells["iPlace"].Value))
+                {
+                    this.m_pDataGrid.CurrentCell = this.m_pDataGrid["sTitle", i];
+                    break;
+                }
+        }
+        catch (Exception e)
+        {
+            string sMessage = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    // Metoda dodaja prostor.
+    public void Add()
+    {
+        try
+        {
+            // A null key opens the dialog empty; on save it holds the new place's key.
+            CWndAddPlace.Instance.m_iPlace = null;
+            if (CWndAddPlace.Instance.ShowDialog() == DialogResult.OK)
+            {
+                this.InitializePage();
+                this.SelectPlace(CWndAddPlace.Instance.m_iPlace);
+            }
+        }
+        catch (Exception e)
+        {
+            string sMessage = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    // Metoda spreminja prostor.
+    public new void Update()
+    {
+        try
+        {
+            if (this.m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PagePlaces_" + "NOTSELECTED", "Prostor ni izbran."), CDebug.Error);
+                return;
+            }
+            ValueType iPlace = this.m_pDataGrid.CurrentRow.Cells["iPlace"].Value as ValueType;
+
+            CWndAddPlace.Instance.m_iPlace = iPlace;
+            if (CWndAddPlace.Instance.ShowDialog() == DialogResult.OK)
+            {
+                this.InitializePage();
+                this.SelectPlace(iPlace);
+            }
+        }
+        catch (Exception e)
+        {
+            string sMessage = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    // Metoda briše prostor.
+    public void Delete()
+    {
+        try
+        {
+            if (this.m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PagePlaces_" + "NOTSELECTED", "Prostor ni izbran."), CDebug.Error);
+                return;
+            }
+            ValueType iPlace = this.m_pDataGrid.CurrentRow.Cells["iPlace"].Value as ValueType;
+
+            // Answering no leaves the registry untouched.
+            if (CDebug.Question(CTranslator.Translate("PagePlaces_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati prostor?"), CDebug.Warning, false) == false)
+                return;
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("DeletePlace"));
+            pRequest["Packet"]["DeletePlace"].SetAttribute("iPlace", CXml.ObjToXml(iPlace));
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pReply == null)
+                return;
+
+            // The selection moves to the row that now stands where the deleted one was.
+            int iIndex = this.m_pDataGrid.CurrentRow.Index;
+            this.InitializePage();
+            if (this.m_pDataGrid.Rows.Count > 0)
+                this.m_pDataGrid.CurrentCell = this.m_pDataGrid["sTitle", Math.Min(iIndex, this.m_pDataGrid.Rows.Count - 1)];
+        }
+        catch (Exception e)
+        {
+            string sMessage = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
     // Metoda obravnava osluševalca dogodka OnKeyDown.
     public void OnKeyDown(object oSender, KeyEventArgs e)
     {

@@ -184,6 +184,162 @@ partial class CPageStorages : CPage
         }
     }
 
+    /// <summary>
+    /// Loads every storage with the titles of its company and office. One packet asks for the
+    /// companies, the offices and the storages; a storage without iCompany takes its office's.
+    /// </summary>
+    public override void InitializePage()
+    {
+        try {
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCompanies"));
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetOffices"));
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetStorages"));
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest,
+                CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+                true, false, true, false) as CCommunicationDocument;
+            // Send has already reported a failed request; the grid keeps what it showed.
+            if(pReply == null) return;
+
+            System.Collections.Hashtable pCompanies = new System.Collections.Hashtable();
+            System.Collections.Hashtable pOffices = new System.Collections.Hashtable();
+            System.Collections.Hashtable pOfficesCompanies = new System.Collections.Hashtable();
+            for(System.Xml.XmlElement pElement = pReply["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement) {
+                if(pElement.Name == "Company")
+                    pCompanies[pElement.GetAttribute("iCompany")] = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+                else if(pElement.Name == "Office") {
+                    pOffices[pElement.GetAttribute("iOffice")] = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+                    pOfficesCompanies[pElement.GetAttribute("iOffice")] = pElement.GetAttribute("iCompany");
+                }
+            }
+
+            m_pDataGrid.Rows.Clear();
+            System.Collections.Generic.List<DataGridViewRow> pRows = new System.Collections.Generic.List<DataGridViewRow>();
+            for(System.Xml.XmlElement pElement = pReply["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement) {
+                if(pElement.Name != "Storage") continue;
+
+                string sOffice = pElement.GetAttribute("iOffice");
+                string sCompany = pElement.GetAttribute("iCompany");
+                if(sCompany == "" && pOfficesCompanies[sOffice] != null) sCompany = pOfficesCompanies[sOffice] as string;
+
+                DataGridViewRow pRow = new DataGridViewRow();
+                pRow.CreateCells(m_pDataGrid,
+                    CXml.XmlToObj(typeof(int), pElement.GetAttribute("iStorage")),
+                    CXml.XmlToObj(typeof(int), sCompany),
+                    CXml.XmlToObj(typeof(int), sOffice),
+                    pCompanies[sCompany] as string,
+                    pOffices[sOffice] as string,
+                    CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string,
+                    CXml.XmlToObj(typeof(string), pElement.GetAttribute("sId")) as string
+                );
+                pRows.Add(pRow);
+            }
+            m_pDataGrid.Rows.AddRange(pRows.ToArray());
+        } catch(Exception ex) {
+            string sDesc = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sDesc);
+            CDebug.Write(sDesc);
+            CDebug.SendMail("Debug report", sDesc);
+            CDebug.Show(sDesc, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Makes the row of storage iStorage the current one; nothing changes when it is not listed.
+    /// </summary>
+    public void SelectStorage(ValueType iStorage)
+    {
+        try {
+            if(iStorage == null) return;
+            for(int i = 0; i < m_pDataGrid.Rows.Count; i++)
+                if(iStorage.Equals(m_pDataGrid.Rows[i].Cells["iStorage"].Value)) {
+                    m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", i];
+                    break;
+                }
+        } catch(Exception ex) {
+            string sDesc = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sDesc);
+            CDebug.Write(sDesc);
+            CDebug.SendMail("Debug report", sDesc);
+            CDebug.Show(sDesc, CDebug.Error);
+        }
+    }
+
+    public void Add()
+    {
+        try {
+            // A null key opens the dialog empty; after a save it holds the new storage's key.
+            CWndAddStorage.Instance.m_iStorage = null;
+            if(CWndAddStorage.Instance.ShowDialog() == DialogResult.OK) {
+                InitializePage();
+                SelectStorage(CWndAddStorage.Instance.m_iStorage);
+            }
+        } catch(Exception ex) {
+            string sDesc = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sDesc);
+            CDebug.Write(sDesc);
+            CDebug.SendMail("Debug report", sDesc);
+            CDebug.Show(sDesc, CDebug.Error);
+        }
+    }
+
+    public new void Update()
+    {
+        try {
+            if(m_pDataGrid.CurrentRow == null) {
+                CDebug.Show(CTranslator.Translate("PageStorages_NOTSELECTED", "Skladišče ni izbrano."), CDebug.Error);
+                return;
+            }
+            ValueType iStorage = m_pDataGrid.CurrentRow.Cells["iStorage"].Value as ValueType;
+
+            CWndAddStorage.Instance.m_iStorage = iStorage;
+            if(CWndAddStorage.Instance.ShowDialog() == DialogResult.OK) {
+                InitializePage();
+                SelectStorage(iStorage);
+            }
+        } catch(Exception ex) {
+            string sDesc = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sDesc);
+            CDebug.Write(sDesc);
+            CDebug.SendMail("Debug report", sDesc);
+            CDebug.Show(sDesc, CDebug.Error);
+        }
+    }
+
+    public void Delete()
+    {
+        try {
+            if(m_pDataGrid.CurrentRow == null) {
+                CDebug.Show(CTranslator.Translate("PageStorages_NOTSELECTED", "Skladišče ni izbrano."), CDebug.Error);
+                return;
+            }
+            ValueType iStorage = m_pDataGrid.CurrentRow.Cells["iStorage"].Value as ValueType;
+
+            // Answering no leaves the registry untouched.
+            if(CDebug.Question(CTranslator.Translate("PageStorages_DELETEQUESTION", "Ali ste prepričani, da želite izbrisati skladišče?"), CDebug.Warning, false) == false) return;
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("DeleteStorage"));
+            pRequest["Packet"]["DeleteStorage"].SetAttribute("iStorage", CXml.ObjToXml(iStorage));
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest,
+                CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+                true, false, true, false) as CCommunicationDocument;
+            if(pReply == null) return;
+
+            // The selection moves to the row that now stands where the deleted one was.
+            int iIndex = m_pDataGrid.CurrentRow.Index;
+            InitializePage();
+            if(m_pDataGrid.Rows.Count > 0)
+                m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+        } catch(Exception ex) {
+            string sDesc = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sDesc);
+            CDebug.Write(sDesc);
+            CDebug.SendMail("Debug report", sDesc);
+            CDebug.Show(sDesc, CDebug.Error);
+        }
+    }
+
     public void OnKeyDown(object sender, KeyEventArgs e)
     {
         try {

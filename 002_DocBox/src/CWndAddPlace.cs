@@ -266,6 +266,84 @@ partial class CWndAddPlace : CWindow
     }
 
 
+    public void OnKeyDown(Object oSender, KeyEventArgs e)
+    {
+        try
+        {
+            // The "potrdi" shortcut button reaches this handler as F12 through CWindow.OnSubmit.
+            switch (e.KeyCode)
+            {
+                case Keys.F12: Submit(); e.Handled = true; break;
+                case Keys.Escape: DialogResult = DialogResult.Cancel; e.Handled = true; break;
+            }
+        }
+        catch (Exception oException)
+        {
+            string sMessage = oException.Message + "(" + oException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Saves the place: AddPlace when m_iPlace is null, otherwise UpdatePlace with that key, both
+    /// with sTitle, sCipher and sCustomText. On success m_iPlace holds the saved key and the dialog
+    /// closes with OK; on any failure it stays open with the entered values.
+    /// </summary>
+    public void Submit()
+    {
+        try
+        {
+            string sTitle = m_pTitle.m_pValue as string;
+            string sCipher = m_pCipher.m_pValue as string;
+            string sCustomText = m_pCustomText.m_pValue as string;
+
+            if (sTitle != null)
+                sTitle = sTitle.Trim();
+            if (sTitle == null || sTitle.Equals(""))
+            {
+                CDebug.Show(CTranslator.Translate("WndAddPlace" + "_" + "TITLEEMPTY", "Naziv ni vnešen."), CDebug.Error);
+                m_pTitle.Focus();
+                return;
+            }
+            if (sCipher != null)
+                sCipher = sCipher.Trim();
+
+            string sCommand = (m_iPlace == null) ? "AddPlace" : "UpdatePlace";
+
+            XmlDocument pPacket = new CCommunicationDocument();
+            pPacket["Packet"].AppendChild(pPacket.CreateElement(sCommand));
+            if (m_iPlace != null)
+                pPacket["Packet"][sCommand].SetAttribute("iPlace", CXml.ObjToXml(m_iPlace));
+            pPacket["Packet"][sCommand].SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+            pPacket["Packet"][sCommand].SetAttribute("sCipher", CXml.ObjToXml(sCipher));
+            pPacket["Packet"][sCommand].SetAttribute("sCustomText", CXml.ObjToXml(sCustomText));
+
+            pPacket = CManager.Send(CManager.m_pSession, pPacket, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported the failure.
+            if (pPacket == null)
+                return;
+
+            // The reply is the stored place; a new one carries the key the service gave it.
+            XmlElement pPlace = pPacket["Packet"]["Place"];
+            if (pPlace != null && pPlace.GetAttribute("iPlace") != "")
+                m_iPlace = CXml.XmlToObj(typeof(int), pPlace.GetAttribute("iPlace")) as ValueType;
+
+            DialogResult = DialogResult.OK;
+        }
+        catch (Exception oException)
+        {
+            string sMessage = oException.Message + "(" + oException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+
     ////
 
 

@@ -276,6 +276,9 @@ partial class CWndManager : CWindow
 
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_COUNTRIES","Države"),delegate { return CPageCountries.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_EXCHANGERATES","Tečajnica"),delegate { return CPageExchangeRates.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_STORAGES","Skladišča"),delegate { return CPageStorages.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_FURSOFFICES","FURS poslovni prostori"),delegate { return CPageFursOffices.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PLACES","Prostori"),delegate { return CPagePlaces.Instance; });
 
 			//settings
 

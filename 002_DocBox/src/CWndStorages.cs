@@ -242,12 +242,12 @@ partial class CWndStorages : CWindow
                     break;
                 case Keys.Home:
                     if(m_pDataGrid.Rows.Count > 0)
-                        m_pDataGrid.CurrentCell = m_pDataGrid["sCipher", 0];
+                        m_pDataGrid.CurrentCell = m_pDataGrid["sStorage", 0];
                     e.Handled = true;
                     break;
                 case Keys.End:
                     if(m_pDataGrid.Rows.Count > 0)
-                        m_pDataGrid.CurrentCell = m_pDataGrid["sCipher", m_pDataGrid.Rows.Count - 1];
+                        m_pDataGrid.CurrentCell = m_pDataGrid["sStorage", m_pDataGrid.Rows.Count - 1];
                     e.Handled = true;
                     break;
             }
@@ -268,6 +268,92 @@ partial class CWndStorages : CWindow
             if(oS == m_pDataGrid)
                 this.Submit();
             return;
+        }
+        catch(Exception ex)
+        {
+            string s = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Lists the storages to pick from, with their company and office titles. m_iOffice, when
+    /// set, keeps only that office's storages; m_iCashier, when set, keeps only the storages of
+    /// the cashier's office. The row of m_iStorage, when listed, becomes the current one.
+    /// </summary>
+    public void InitializeDataGrid()
+    {
+        try
+        {
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCompanies"));
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetOffices"));
+            if(m_iCashier != null)
+            {
+                pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCashiers"));
+                pRequest["Packet"]["GetCashiers"].SetAttribute("iCashier", CXml.ObjToXml(m_iCashier));
+            }
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetStorages"));
+            if(m_iOffice != null)
+                pRequest["Packet"]["GetStorages"].SetAttribute("iOffice", CXml.ObjToXml(m_iOffice));
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest,
+                CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+                true, false, true, false) as CCommunicationDocument;
+            m_pDataGrid.Rows.Clear();
+            if(pReply == null)
+                return;
+
+            System.Collections.Hashtable pCompanies = new System.Collections.Hashtable();
+            System.Collections.Hashtable pOffices = new System.Collections.Hashtable();
+            System.Collections.Hashtable pOfficesCompanies = new System.Collections.Hashtable();
+            string sCashierOffice = null;
+            for(System.Xml.XmlElement pElement = pReply["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement)
+            {
+                if(pElement.Name == "Company")
+                    pCompanies[pElement.GetAttribute("iCompany")] = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+                else if(pElement.Name == "Office")
+                {
+                    pOffices[pElement.GetAttribute("iOffice")] = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+                    pOfficesCompanies[pElement.GetAttribute("iOffice")] = pElement.GetAttribute("iCompany");
+                }
+                else if(pElement.Name == "Cashier")
+                    sCashierOffice = pElement.GetAttribute("iOffice");
+            }
+
+            System.Collections.Generic.List<DataGridViewRow> pRows = new System.Collections.Generic.List<DataGridViewRow>();
+            for(System.Xml.XmlElement pElement = pReply["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement)
+            {
+                if(pElement.Name != "Storage")
+                    continue;
+
+                string sOffice = pElement.GetAttribute("iOffice");
+                if(m_iCashier != null && sCashierOffice != null && sCashierOffice != "" && sOffice != sCashierOffice)
+                    continue;
+                string sCompany = pElement.GetAttribute("iCompany");
+                if(sCompany == "" && pOfficesCompanies[sOffice] != null)
+                    sCompany = pOfficesCompanies[sOffice] as string;
+
+                DataGridViewRow pRow = new DataGridViewRow();
+                pRow.CreateCells(m_pDataGrid,
+                    CXml.XmlToObj(typeof(int), pElement.GetAttribute("iStorage")),
+                    pCompanies[sCompany] as string,
+                    pOffices[sOffice] as string,
+                    CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string,
+                    CXml.XmlToObj(typeof(string), pElement.GetAttribute("sId")) as string
+                );
+                pRows.Add(pRow);
+            }
+            m_pDataGrid.Rows.AddRange(pRows.ToArray());
+
+            if(m_iStorage != null)
+                for(int i = 0; i < m_pDataGrid.Rows.Count; i++)
+                    if(m_iStorage.Equals(m_pDataGrid.Rows[i].Cells["iStorage"].Value))
+                    {
+                        m_pDataGrid.CurrentCell = m_pDataGrid["sStorage", i];
+                        break;
+                    }
         }
         catch(Exception ex)
         {
