@@ -156,6 +156,165 @@ partial class CPageTaxClauses : CPage
 		}
 	}
 
+	/// <summary>
+	/// Lists every stored clause (GetTaxClauses), sorted by title.
+	/// </summary>
+	public override void InitializePage()
+	{
+		try
+		{
+			m_pDataGrid.Rows.Clear();
+
+			CCommunicationDocument oRequest = new CCommunicationDocument();
+			oRequest[ "Packet" ].AppendChild( oRequest.CreateElement( "GetTaxClauses" ) );
+			CCommunicationDocument oResponse = CManager.Send( CManager.m_pSession, oRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false ) as CCommunicationDocument;
+			if( oResponse == null )
+				return;
+
+			System.Collections.Generic.List<DataGridViewRow> oRows = new System.Collections.Generic.List<DataGridViewRow>();
+			foreach( System.Xml.XmlNode oNode in oResponse[ "Packet" ].ChildNodes )
+			{
+				System.Xml.XmlElement oClause = oNode as System.Xml.XmlElement;
+				if( oClause == null || oClause.Name != "TaxClause" )
+					continue;
+
+				DataGridViewRow oRow = new DataGridViewRow();
+				oRow.CreateCells( m_pDataGrid,
+					CXml.XmlToObj( typeof( int ), oClause.GetAttribute( "iTaxClause" ) ),
+					CXml.XmlToObj( typeof( string ), oClause.GetAttribute( "sTitle" ) ) as String,
+					CXml.XmlToObj( typeof( string ), oClause.GetAttribute( "sTaxClause" ) ) as String,
+					CXml.XmlToObj( typeof( decimal ), oClause.GetAttribute( "iTaxPercent" ) ) );
+				oRows.Add( oRow );
+			}
+			m_pDataGrid.Rows.AddRange( oRows.ToArray() );
+			m_pDataGrid.Sort( m_pDataGrid.Columns[ "sTitle" ], System.ComponentModel.ListSortDirection.Ascending );
+		}
+		catch( Exception oException )
+		{
+			String sError = oException.Message + "(" + oException.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+
+		}
+
+	}
+
+	/// <summary>
+	/// Reloads the list and puts the current cell on the clause iTaxClause.
+	/// </summary>
+	public void SelectTaxClause( Object iTaxClause )
+	{
+		try
+		{
+			this.InitializePage();
+			for( int i = 0; i < m_pDataGrid.Rows.Count; i++ )
+				if( iTaxClause != null && iTaxClause.Equals( m_pDataGrid.Rows[ i ].Cells[ "iTaxClause" ].Value ) )
+				{
+					m_pDataGrid.CurrentCell = m_pDataGrid[ "sTitle", i ];
+					break;
+				}
+		}
+		catch( Exception oException )
+		{
+			String sError = oException.Message + "(" + oException.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+
+		}
+
+	}
+
+	public void Add()
+	{
+		try
+		{
+			// A null key opens the dialog for a new clause.
+			CWndAddTaxClause.Instance.m_iTaxClause = null;
+			if( CWndAddTaxClause.Instance.ShowDialog() == DialogResult.OK )
+				this.SelectTaxClause( CWndAddTaxClause.Instance.m_iTaxClause );
+		}
+		catch( Exception oException )
+		{
+			String sError = oException.Message + "(" + oException.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+
+		}
+
+	}
+
+	public new void Update()
+	{
+		try
+		{
+			if( m_pDataGrid.CurrentRow == null )
+			{
+				CDebug.Show( CTranslator.Translate( "PageTaxClauses" + "_" + "NOTSELECTED", "Davčna klavzula ni izbrana." ), CDebug.Error );
+				return;
+			}
+			Object iTaxClause = m_pDataGrid.CurrentRow.Cells[ "iTaxClause" ].Value;
+
+			CWndAddTaxClause.Instance.m_iTaxClause = iTaxClause as ValueType;
+			if( CWndAddTaxClause.Instance.ShowDialog() == DialogResult.OK )
+				this.SelectTaxClause( iTaxClause );
+		}
+		catch( Exception oException )
+		{
+			String sError = oException.Message + "(" + oException.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+
+		}
+
+	}
+
+	public void Delete()
+	{
+		try
+		{
+			if( m_pDataGrid.CurrentRow == null )
+			{
+				CDebug.Show( CTranslator.Translate( "PageTaxClauses" + "_" + "NOTSELECTED", "Davčna klavzula ni izbrana." ), CDebug.Error );
+				return;
+			}
+			Object iTaxClause = m_pDataGrid.CurrentRow.Cells[ "iTaxClause" ].Value;
+
+			if( CDebug.Question( CTranslator.Translate( "PageTaxClauses" + "_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati davčno klavzulo?" ), CDebug.Warning, false ) == false )
+				return;
+
+			CCommunicationDocument oRequest = new CCommunicationDocument();
+			oRequest[ "Packet" ].AppendChild( oRequest.CreateElement( "DeleteTaxClause" ) );
+			oRequest[ "Packet" ][ "DeleteTaxClause" ].SetAttribute( "iTaxClause", CXml.ObjToXml( iTaxClause ) );
+			CCommunicationDocument oResponse = CManager.Send( CManager.m_pSession, oRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false ) as CCommunicationDocument;
+			// Send has already reported a failure; the list stays as it was.
+			if( oResponse == null )
+				return;
+
+			int iIndex = m_pDataGrid.CurrentRow.Index;
+			this.InitializePage();
+			if( m_pDataGrid.Rows.Count > 0 )
+				m_pDataGrid.CurrentCell = m_pDataGrid[ "sTitle", Math.Min( iIndex, m_pDataGrid.Rows.Count - 1 ) ];
+		}
+		catch( Exception oException )
+		{
+			String sError = oException.Message + "(" + oException.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+
+		}
+
+	}
+
 	public override void InitializeButtons()
 	{
 		try

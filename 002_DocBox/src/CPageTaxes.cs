@@ -369,6 +369,238 @@ internal partial class CPageTaxes : CPage
     }
 
     /// <summary>
+    /// Fills the region filter from GetRegions and keeps the region chosen before, if it is still
+    /// there. The filter column is shown only when there is more than one region to choose from.
+    /// </summary>
+    public void InitializeRegions()
+    {
+        try
+        {
+            Object pSelected = m_pRegion.m_pValue;
+
+            m_pRegion.m_bEventsDisabled = true;
+            m_pRegion.Items.Clear();
+
+            CCommunicationDocument rCall = new CCommunicationDocument();
+            rCall["Packet"].AppendChild(rCall.CreateElement("GetRegions"));
+            CCommunicationDocument rResult = CManager.Send(CManager.m_pSession, rCall, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (rResult != null)
+            {
+                foreach (System.Xml.XmlNode pNode in rResult["Packet"].ChildNodes)
+                {
+                    System.Xml.XmlElement pRegion = pNode as System.Xml.XmlElement;
+                    if (pRegion == null || pRegion.Name != "Region") continue;
+
+                    m_pRegion.Items.Add(new CComboBoxItem(
+                        CXml.XmlToObj(typeof(Int32), pRegion.GetAttribute("iRegion")),
+                        CXml.XmlToObj(typeof(String), pRegion.GetAttribute("sTitle")) as String));
+                }
+            }
+
+            if (pSelected != null) m_pRegion.m_pValue = pSelected;
+            if (m_pRegion.SelectedIndex < 0 && m_pRegion.Items.Count > 0) m_pRegion.SelectedIndex = 0;
+            m_pRegion.m_bEventsDisabled = false;
+
+            m_pLayout["pSettingsContainer"].m_bVisible = m_pRegion.Items.Count > 1;
+        }
+        catch (Exception exc)
+        {
+            m_pRegion.m_bEventsDisabled = false;
+            String msg = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(msg);
+            CDebug.Write(msg);
+            CDebug.SendMail("Debug report", msg);
+            CDebug.Show(msg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The percent of a Tax element valid on pDate: the starting iPercent, replaced by the DateTax
+    /// child with the latest pFromDate that is not after pDate.
+    /// </summary>
+    public static Object GetPercent(System.Xml.XmlElement pTax, DateTime pDate)
+    {
+        Object iPercent = null;
+        try
+        {
+            iPercent = CXml.XmlToObj(typeof(Decimal), pTax.GetAttribute("iPercent"));
+            DateTime pLatest = DateTime.MinValue;
+            foreach (System.Xml.XmlNode pNode in pTax.ChildNodes)
+            {
+                System.Xml.XmlElement pDateTax = pNode as System.Xml.XmlElement;
+                if (pDateTax == null || pDateTax.Name != "DateTax") continue;
+
+                Object pFromDate = CXml.XmlToObj(typeof(DateTime), pDateTax.GetAttribute("pFromDate"));
+                if (pFromDate == null || (DateTime)pFromDate > pDate || (DateTime)pFromDate < pLatest) continue;
+
+                pLatest = (DateTime)pFromDate;
+                iPercent = CXml.XmlToObj(typeof(Decimal), pDateTax.GetAttribute("iPercent"));
+            }
+        }
+        catch (Exception exc)
+        {
+            String msg = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(msg);
+            CDebug.Write(msg);
+            CDebug.SendMail("Debug report", msg);
+            CDebug.Show(msg, CDebug.Error);
+        }
+        return iPercent;
+    }
+
+    /// <summary>
+    /// Lists the taxes of the chosen region (GetTaxes{iRegion}; no region chosen lists all) with
+    /// the percent valid today, sorted by title.
+    /// </summary>
+    public void InitializeDataGrid()
+    {
+        try
+        {
+            m_pDataGrid.Rows.Clear();
+
+            CCommunicationDocument rCall = new CCommunicationDocument();
+            rCall["Packet"].AppendChild(rCall.CreateElement("GetTaxes"));
+            rCall["Packet"]["GetTaxes"].SetAttribute("iRegion", CXml.ObjToXml(m_pRegion.m_pValue));
+            CCommunicationDocument rResult = CManager.Send(CManager.m_pSession, rCall, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (rResult == null) return;
+
+            System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+            foreach (System.Xml.XmlNode pNode in rResult["Packet"].ChildNodes)
+            {
+                System.Xml.XmlElement pTax = pNode as System.Xml.XmlElement;
+                if (pTax == null || pTax.Name != "Tax") continue;
+
+                DataGridViewRow pRow = new DataGridViewRow();
+                pRow.CreateCells(m_pDataGrid,
+                    CXml.XmlToObj(typeof(Int32), pTax.GetAttribute("iTax")),
+                    CXml.XmlToObj(typeof(String), pTax.GetAttribute("sTitle")) as String,
+                    GetPercent(pTax, DateTime.Now),
+                    CXml.XmlToObj(typeof(Int32), pTax.GetAttribute("iQuorionId")));
+                aRows.Add(pRow);
+            }
+            m_pDataGrid.Rows.AddRange(aRows.ToArray());
+            m_pDataGrid.Sort(m_pDataGrid.Columns["sTitle"], System.ComponentModel.ListSortDirection.Ascending);
+        }
+        catch (Exception exc)
+        {
+            String msg = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(msg);
+            CDebug.Write(msg);
+            CDebug.SendMail("Debug report", msg);
+            CDebug.Show(msg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Reloads the list and puts the current cell on the tax iTax.
+    /// </summary>
+    public void SelectTax(Object iTax)
+    {
+        try
+        {
+            InitializeDataGrid();
+            for (int i = 0; i < m_pDataGrid.Rows.Count; i++)
+                if (iTax != null && iTax.Equals(m_pDataGrid.Rows[i].Cells["iTax"].Value))
+                {
+                    m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", i];
+                    break;
+                }
+        }
+        catch (Exception exc)
+        {
+            String msg = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(msg);
+            CDebug.Write(msg);
+            CDebug.SendMail("Debug report", msg);
+            CDebug.Show(msg, CDebug.Error);
+        }
+    }
+
+    public void Add()
+    {
+        try
+        {
+            // A null iTax opens the dialog for a new tax of the region chosen on the page.
+            CWndAddTax.Instance.m_iTax = null;
+            CWndAddTax.Instance.m_iRegion = m_pRegion.m_pValue as ValueType;
+            CWndAddTax.Instance.m_pRCashiers = m_pRCashiers;
+            if (CWndAddTax.Instance.ShowDialog() == DialogResult.OK)
+                SelectTax(CWndAddTax.Instance.m_iTax);
+        }
+        catch (Exception exc)
+        {
+            String msg = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(msg);
+            CDebug.Write(msg);
+            CDebug.SendMail("Debug report", msg);
+            CDebug.Show(msg, CDebug.Error);
+        }
+    }
+
+    public new void Update()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageTaxes" + "_" + "NOTSELECTED", "Davčna stopnja ni izbrana."), CDebug.Error);
+                return;
+            }
+            Object iTax = m_pDataGrid.CurrentRow.Cells["iTax"].Value;
+
+            CWndAddTax.Instance.m_iTax = iTax as ValueType;
+            CWndAddTax.Instance.m_iRegion = m_pRegion.m_pValue as ValueType;
+            CWndAddTax.Instance.m_pRCashiers = m_pRCashiers;
+            if (CWndAddTax.Instance.ShowDialog() == DialogResult.OK)
+                SelectTax(iTax);
+        }
+        catch (Exception exc)
+        {
+            String msg = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(msg);
+            CDebug.Write(msg);
+            CDebug.SendMail("Debug report", msg);
+            CDebug.Show(msg, CDebug.Error);
+        }
+    }
+
+    public void Delete()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageTaxes" + "_" + "NOTSELECTED", "Davčna stopnja ni izbrana."), CDebug.Error);
+                return;
+            }
+            Object iTax = m_pDataGrid.CurrentRow.Cells["iTax"].Value;
+
+            if (CDebug.Question(CTranslator.Translate("PageTaxes" + "_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati davčno stopnjo?"), CDebug.Warning, false) == false)
+                return;
+
+            CCommunicationDocument rCall = new CCommunicationDocument();
+            rCall["Packet"].AppendChild(rCall.CreateElement("DeleteTax"));
+            rCall["Packet"]["DeleteTax"].SetAttribute("iTax", CXml.ObjToXml(iTax));
+            CCommunicationDocument rResult = CManager.Send(CManager.m_pSession, rCall, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported a failure; the list stays as it was.
+            if (rResult == null) return;
+
+            int iIndex = m_pDataGrid.CurrentRow.Index;
+            InitializeDataGrid();
+            if (m_pDataGrid.Rows.Count > 0)
+                m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+        }
+        catch (Exception exc)
+        {
+            String msg = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(msg);
+            CDebug.Write(msg);
+            CDebug.SendMail("Debug report", msg);
+            CDebug.Show(msg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
     /// Same order as the dialog: ReleaseResources runs inside try, and base disposal always
     /// follows.
     /// </summary>

@@ -344,6 +344,256 @@ internal partial class CWndAddTax:CWindow
         }
     }
 
+    /// <summary>
+    /// The from-date of the grid row that holds the starting percent (shown as "Začetek").
+    /// </summary>
+    public static readonly DateTime m_pStartDate = new DateTime(1970, 1, 1);
+
+    /// <summary>
+    /// Resets the reused window and, when m_iTax is set, loads that tax (GetTaxes{iTax}) with its
+    /// dated percentages (DateTax children).
+    /// </summary>
+    public void OnLoad(object a, EventArgs b)
+    {
+        try
+        {
+            m_pTitle.m_pValue = null;
+            m_pPercent.m_pValue = null;
+            m_pAddDateTaxFromDate.Value = DateTime.Today;
+            m_pAddDateTaxPercent.m_pValue = null;
+            m_pDataGrid.Rows.Clear();
+
+            // Quorion registers number their tax groups from 1; the empty item means none.
+            m_pQuorionId.Items.Clear();
+            m_pQuorionId.Items.Add(new CComboBoxItem(null, ""));
+            for (int i = 1; i <= 8; i++)
+                m_pQuorionId.Items.Add(new CComboBoxItem(i, i.ToString()));
+            m_pQuorionId.m_pValue = null;
+
+            InitializeScreen();
+
+            // The starting percent is the first grid row; OnValueChanged keeps it in step with
+            // the percent box.
+            DataGridViewRow vStart = new DataGridViewRow();
+            vStart.CreateCells(m_pDataGrid, m_pStartDate, null);
+            m_pDataGrid.Rows.Add(vStart);
+
+            if (m_iTax != null)
+            {
+                CCommunicationDocument vRequest = new CCommunicationDocument();
+                vRequest["Packet"].AppendChild(vRequest.CreateElement("GetTaxes"));
+                vRequest["Packet"]["GetTaxes"].SetAttribute("iTax", CXml.ObjToXml(m_iTax));
+                CCommunicationDocument vResponse = CManager.Send(CManager.m_pSession, vRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                System.Xml.XmlElement vTax = vResponse["Packet"]["Tax"];
+
+                m_pTitle.m_pValue = CXml.XmlToObj(typeof(string), vTax.GetAttribute("sTitle")) as string;
+                m_pPercent.m_pValue = CXml.XmlToObj(typeof(decimal), vTax.GetAttribute("iPercent"));
+                m_pQuorionId.m_pValue = CXml.XmlToObj(typeof(int), vTax.GetAttribute("iQuorionId"));
+                if (vTax.GetAttribute("iRegion") != "")
+                    m_iRegion = CXml.XmlToObj(typeof(int), vTax.GetAttribute("iRegion")) as ValueType;
+                m_pDataGrid.Rows[0].Cells["iPercent"].Value = m_pPercent.m_pValue;
+
+                foreach (System.Xml.XmlNode vNode in vTax.ChildNodes)
+                {
+                    System.Xml.XmlElement vDateTax = vNode as System.Xml.XmlElement;
+                    if (vDateTax == null || vDateTax.Name != "DateTax") continue;
+
+                    DataGridViewRow vRow = new DataGridViewRow();
+                    vRow.CreateCells(m_pDataGrid,
+                        CXml.XmlToObj(typeof(DateTime), vDateTax.GetAttribute("pFromDate")),
+                        CXml.XmlToObj(typeof(decimal), vDateTax.GetAttribute("iPercent")));
+                    m_pDataGrid.Rows.Add(vRow);
+                }
+                m_pDataGrid.Sort(m_pDataGrid.Columns["pFromDate"], ListSortDirection.Ascending);
+            }
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+    }
+
+    public void OnKeyDown(object a, KeyEventArgs b)
+    {
+        try
+        {
+            // F3 is the shortcut drawn on the add button of the dated percentages.
+            switch (b.KeyCode)
+            {
+                case Keys.F3: AddDateTax(); b.Handled = true; break;
+                case Keys.F12: Submit(); b.Handled = true; break;
+                case Keys.Escape: DialogResult = DialogResult.Cancel; b.Handled = true; break;
+            }
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+    }
+
+    public void OnValueChanged(object a, EventArgs b)
+    {
+        try
+        {
+            // The starting row of the grid shows the starting percent as it is typed.
+            if (a == m_pPercent)
+                foreach (DataGridViewRow vRow in m_pDataGrid.Rows)
+                    if (m_pStartDate.Equals(vRow.Cells["pFromDate"].Value))
+                        vRow.Cells["iPercent"].Value = m_pPercent.m_pValue;
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Adds the percent valid from the chosen date. A date that already has a percent gets the new
+    /// one instead.
+    /// </summary>
+    public void AddDateTax()
+    {
+        try
+        {
+            DateTime vFromDate = m_pAddDateTaxFromDate.Value.Date;
+            object vPercent = m_pAddDateTaxPercent.m_pValue;
+
+            if (vPercent == null)
+            {
+                CDebug.Show(CTranslator.Translate(("WndAddTax" + "_" + "PERCENTEMPTY"), "Procent ni vnešen."), CDebug.Error);
+                m_pAddDateTaxPercent.Focus();
+                return;
+            }
+            if (vFromDate <= m_pStartDate)
+            {
+                CDebug.Show(CTranslator.Translate(("WndAddTax" + "_" + "DATEWRONG"), "Datum ni pravilen."), CDebug.Error);
+                m_pAddDateTaxFromDate.Focus();
+                return;
+            }
+
+            DataGridViewRow vRow = null;
+            foreach (DataGridViewRow vOther in m_pDataGrid.Rows)
+                if (vFromDate.Equals(vOther.Cells["pFromDate"].Value))
+                    vRow = vOther;
+            if (vRow == null)
+            {
+                vRow = new DataGridViewRow();
+                vRow.CreateCells(m_pDataGrid, vFromDate, vPercent);
+                m_pDataGrid.Rows.Add(vRow);
+            }
+            else
+                vRow.Cells["iPercent"].Value = vPercent;
+
+            m_pDataGrid.Sort(m_pDataGrid.Columns["pFromDate"], ListSortDirection.Ascending);
+            m_pAddDateTaxPercent.m_pValue = null;
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Removes the selected dated percent; the starting percent stays.
+    /// </summary>
+    public void DeleteDateTax()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null) return;
+            if (m_pStartDate.Equals(m_pDataGrid.CurrentRow.Cells["pFromDate"].Value))
+            {
+                CDebug.Show(CTranslator.Translate(("WndAddTax" + "_" + "STARTDELETE"), "Začetnega procenta ni mogoče izbrisati."), CDebug.Error);
+                return;
+            }
+            m_pDataGrid.Rows.Remove(m_pDataGrid.CurrentRow);
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Saves the tax: AddTax without m_iTax, UpdateTax with it; sTitle, the starting iPercent,
+    /// iQuorionId and iRegion, with one DateTax{pFromDate, iPercent} child per dated percent. On
+    /// success m_iTax holds the stored key and the window closes with OK.
+    /// </summary>
+    public void Submit()
+    {
+        try
+        {
+            string vTitle = m_pTitle.m_pValue as string;
+            if (vTitle != null) vTitle = vTitle.Trim();
+            if (vTitle == null || vTitle == "")
+            {
+                CDebug.Show(CTranslator.Translate(("WndAddTax" + "_" + "TITLEEMPTY"), "Opis ni vnešen."), CDebug.Error);
+                m_pTitle.Focus();
+                return;
+            }
+            if (m_pPercent.m_pValue == null)
+            {
+                CDebug.Show(CTranslator.Translate(("WndAddTax" + "_" + "PERCENTEMPTY"), "Procent ni vnešen."), CDebug.Error);
+                m_pPercent.Focus();
+                return;
+            }
+
+            string vCommand = (m_iTax == null) ? "AddTax" : "UpdateTax";
+            CCommunicationDocument vRequest = new CCommunicationDocument();
+            System.Xml.XmlElement vTax = vRequest.CreateElement(vCommand);
+            vRequest["Packet"].AppendChild(vTax);
+            if (m_iTax != null) vTax.SetAttribute("iTax", CXml.ObjToXml(m_iTax));
+            vTax.SetAttribute("sTitle", CXml.ObjToXml(vTitle));
+            vTax.SetAttribute("iPercent", CXml.ObjToXml(m_pPercent.m_pValue));
+            vTax.SetAttribute("iQuorionId", CXml.ObjToXml(m_pQuorionId.m_pValue));
+            vTax.SetAttribute("iRegion", CXml.ObjToXml(m_iRegion));
+            foreach (DataGridViewRow vRow in m_pDataGrid.Rows)
+            {
+                if (m_pStartDate.Equals(vRow.Cells["pFromDate"].Value)) continue;
+                System.Xml.XmlElement vDateTax = vRequest.CreateElement("DateTax");
+                vDateTax.SetAttribute("pFromDate", CXml.ObjToXml(vRow.Cells["pFromDate"].Value));
+                vDateTax.SetAttribute("iPercent", CXml.ObjToXml(vRow.Cells["iPercent"].Value));
+                vTax.AppendChild(vDateTax);
+            }
+
+            CCommunicationDocument vResponse = CManager.Send(CManager.m_pSession, vRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported the failure; the entered values stay for another try.
+            if (vResponse == null) return;
+
+            if (vResponse["Packet"]["Tax"] != null)
+                m_iTax = CXml.XmlToObj(typeof(int), vResponse["Packet"]["Tax"].GetAttribute("iTax")) as ValueType;
+            DialogResult = DialogResult.OK;
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+    }
+
     // Event handlers
 
     public void OnShown(object a, EventArgs b)

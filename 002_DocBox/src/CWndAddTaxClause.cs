@@ -248,6 +248,132 @@ internal partial class CWndAddTaxClause : CWindow
     }
 
     /// <summary>
+    /// Resets the reused window and, when m_iTaxClause is set, loads that clause
+    /// (GetTaxClauses{iTaxClause}).
+    /// </summary>
+    public void OnLoad(Object sender, EventArgs e)
+    {
+        try
+        {
+            m_pTitle.m_pValue = null;
+            m_pTaxClause.m_pValue = null;
+            m_pTaxPercent.m_pValue = null;
+            m_pTaxClauseFromNett.m_pValue = true;
+            m_pInfoTaxes.m_pValue = false;
+            m_pInfoTaxesDescription.m_pValue = null;
+
+            if (m_iTaxClause != null)
+            {
+                CCommunicationDocument rCall = new CCommunicationDocument();
+                rCall["Packet"].AppendChild(rCall.CreateElement("GetTaxClauses"));
+                rCall["Packet"]["GetTaxClauses"].SetAttribute("iTaxClause", CXml.ObjToXml(m_iTaxClause));
+                CCommunicationDocument rResult = CManager.Send(CManager.m_pSession, rCall, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                System.Xml.XmlElement pClause = rResult["Packet"]["TaxClause"];
+
+                m_pTitle.m_pValue = CXml.XmlToObj(typeof(String), pClause.GetAttribute("sTitle")) as String;
+                m_pTaxClause.m_pValue = CXml.XmlToObj(typeof(String), pClause.GetAttribute("sTaxClause")) as String;
+                m_pTaxPercent.m_pValue = CXml.XmlToObj(typeof(Decimal), pClause.GetAttribute("iTaxPercent"));
+                // A clause stored without the choice keeps the first item, lowering the price.
+                if (pClause.GetAttribute("bTaxClauseFromNett") != "")
+                    m_pTaxClauseFromNett.m_pValue = CXml.XmlToObj(typeof(Boolean), pClause.GetAttribute("bTaxClauseFromNett"));
+                m_pInfoTaxes.m_pValue = CXml.XmlToObj(typeof(Boolean), pClause.GetAttribute("bInfoTaxes"));
+                m_pInfoTaxesDescription.m_pValue = CXml.XmlToObj(typeof(String), pClause.GetAttribute("sInfoTaxesDescription")) as String;
+            }
+
+            InitializeScreen();
+        }
+        catch (Exception exc)
+        {
+            String msg = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(msg);
+            CDebug.Write(msg);
+            CDebug.SendMail("Debug report", msg);
+            CDebug.Show(msg, CDebug.Error);
+        }
+    }
+
+    public void OnKeyDown(Object sender, KeyEventArgs e)
+    {
+        try
+        {
+            // The "potrdi" shortcut button reaches this handler as F12 through CWindow.OnSubmit.
+            switch (e.KeyCode)
+            {
+                case Keys.F12: Submit(); e.Handled = true; break;
+                case Keys.Escape: DialogResult = DialogResult.Cancel; e.Handled = true; break;
+            }
+        }
+        catch (Exception exc)
+        {
+            String msg = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(msg);
+            CDebug.Write(msg);
+            CDebug.SendMail("Debug report", msg);
+            CDebug.Show(msg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Saves the clause: AddTaxClause without m_iTaxClause, UpdateTaxClause with it. On success
+    /// m_iTaxClause holds the stored key and the window closes with OK; on failure it stays open.
+    /// </summary>
+    public void Submit()
+    {
+        try
+        {
+            String sTitle = m_pTitle.m_pValue as String;
+            if (sTitle != null) sTitle = sTitle.Trim();
+            if (sTitle == null || sTitle.Equals(""))
+            {
+                CDebug.Show(CTranslator.Translate("WndAddTaxClause" + "_" + "TITLEEMPTY", "Naziv ni vnešen."), CDebug.Error);
+                m_pTitle.Focus();
+                return;
+            }
+            String sTaxClause = m_pTaxClause.m_pValue as String;
+            if (sTaxClause == null || sTaxClause.Trim().Equals(""))
+            {
+                CDebug.Show(CTranslator.Translate("WndAddTaxClause" + "_" + "CLAUSEEMPTY", "Klavzula ni vnešena."), CDebug.Error);
+                m_pTaxClause.Focus();
+                return;
+            }
+            if (m_pTaxPercent.m_pValue == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddTaxClause" + "_" + "PERCENTEMPTY", "DDV % ni vnešen."), CDebug.Error);
+                m_pTaxPercent.Focus();
+                return;
+            }
+
+            String sCommand = (m_iTaxClause == null) ? "AddTaxClause" : "UpdateTaxClause";
+            CCommunicationDocument rCall = new CCommunicationDocument();
+            System.Xml.XmlElement pClause = rCall.CreateElement(sCommand);
+            rCall["Packet"].AppendChild(pClause);
+            if (m_iTaxClause != null) pClause.SetAttribute("iTaxClause", CXml.ObjToXml(m_iTaxClause));
+            pClause.SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+            pClause.SetAttribute("sTaxClause", CXml.ObjToXml(sTaxClause));
+            pClause.SetAttribute("iTaxPercent", CXml.ObjToXml(m_pTaxPercent.m_pValue));
+            pClause.SetAttribute("bTaxClauseFromNett", CXml.ObjToXml(m_pTaxClauseFromNett.m_pValue));
+            pClause.SetAttribute("bInfoTaxes", CXml.ObjToXml(m_pInfoTaxes.m_pValue));
+            // The note belongs to the informative recapitulation and is kept only with it.
+            pClause.SetAttribute("sInfoTaxesDescription", CXml.ObjToXml(m_pInfoTaxes.Checked ? m_pInfoTaxesDescription.m_pValue : null));
+            CCommunicationDocument rResult = CManager.Send(CManager.m_pSession, rCall, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported the failure; the entered values stay for another try.
+            if (rResult == null) return;
+
+            if (rResult["Packet"]["TaxClause"] != null)
+                m_iTaxClause = CXml.XmlToObj(typeof(Int32), rResult["Packet"]["TaxClause"].GetAttribute("iTaxClause")) as ValueType;
+            DialogResult = DialogResult.OK;
+        }
+        catch (Exception exc)
+        {
+            String msg = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(msg);
+            CDebug.Write(msg);
+            CDebug.SendMail("Debug report", msg);
+            CDebug.Show(msg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
     /// Focus is set in Shown, not Load, because a control only accepts focus once the form is
     /// visible.
     /// </summary>

@@ -276,6 +276,8 @@ partial class CWndManager : CWindow
 
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_COUNTRIES","Države"),delegate { return CPageCountries.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_EXCHANGERATES","Tečajnica"),delegate { return CPageExchangeRates.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TAXES","Davčne stopnje"),delegate { return CPageTaxes.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TAXCLAUSES","Davčne klavzule"),delegate { return CPageTaxClauses.Instance; });
 
 			//settings
 
