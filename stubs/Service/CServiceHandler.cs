@@ -539,7 +539,7 @@ internal class CServiceHandler
 			return new string[] { "iComputer", "iSequence" };
 		if ((sSingular == "Setting" || sSingular == "Data") && pElement.HasAttribute("sKey"))
 			return new string[] { "sKey" };
-		if (pElement.HasAttribute("s" + sSingular))
+		if (sSingular != "TaxClause" && pElement.HasAttribute("s" + sSingular))
 			return new string[] { "s" + sSingular };
 		if (pElement.HasAttribute("i" + sSingular))
 			return new string[] { "i" + sSingular };
@@ -598,7 +598,7 @@ internal class CServiceHandler
 				throw new ArgumentException("sKey is missing.");
 			aKey = new string[] { "sKey" };
 		}
-		else if (pRow.GetAttribute("s" + sSingular) != "")
+		else if (sSingular != "TaxClause" && pRow.GetAttribute("s" + sSingular) != "")
 			aKey = new string[] { "s" + sSingular };
 		else
 		{

@@ -13,9 +13,10 @@ using System.Xml;
 internal class CServiceStore
 {
 	/// <summary>
-	/// The tables of CCommon.m_aTables (002_DocBox/src/CCommon.cs), plus TServices for GetServices.
+	/// The tables of CCommon.m_aTables (002_DocBox/src/CCommon.cs), plus TServices for GetServices
+	/// and TTaxClauses for the tax clauses page. A tax clause is keyed by iTaxClause: its sTaxClause is the clause text.
 	/// </summary>
-	public static readonly string[] m_aTables = new string[] { "TSettings", "TComputers", "TCompanies", "TRegions", "TOffices", "TCashiers", "TFursOffices", "TStorages", "TGroups", "TGroupsProperties", "TGroupsPropertiesValues", "TTaxes", "TPayments", "TPaymentsRegions", "TUnits", "TExchangeRates", "TExchangeRatesValues", "TSalesFees", "TCountries", "TUsers", "TItems", "TItemsData", "TItemsRegions", "TTranslations", "TBarcodes", "TPartners", "TPartnersData", "TPartnersCostCenters", "TPartnersCiphers", "TTouchKeyboards", "TPriceActions", "TData", "TPlaces", "TBuyerStats", "TBuyerStatsValues", "TAccounting", "TLanguages", "TFixes", "TArchive", "TLog", "TDocuments", "TDocumentsItems", "TServices" };
+	public static readonly string[] m_aTables = new string[] { "TSettings", "TComputers", "TCompanies", "TRegions", "TOffices", "TCashiers", "TFursOffices", "TStorages", "TGroups", "TGroupsProperties", "TGroupsPropertiesValues", "TTaxes", "TPayments", "TPaymentsRegions", "TUnits", "TExchangeRates", "TExchangeRatesValues", "TSalesFees", "TCountries", "TUsers", "TItems", "TItemsData", "TItemsRegions", "TTranslations", "TBarcodes", "TPartners", "TPartnersData", "TPartnersCostCenters", "TPartnersCiphers", "TTouchKeyboards", "TPriceActions", "TData", "TPlaces", "TBuyerStats", "TBuyerStatsValues", "TAccounting", "TLanguages", "TFixes", "TArchive", "TLog", "TDocuments", "TDocumentsItems", "TServices", "TTaxClauses" };
 
 	private string m_sFile;
 	private XmlDocument m_pDocument;
