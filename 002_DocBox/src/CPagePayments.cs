@@ -351,6 +351,223 @@ internal partial class CPagePayments : CPage
 			CDebug.Show(text, CDebug.Error);
 		}
 	}
+	/// <summary>
+	/// Fills the region box from GetRegions. The settings column with the box is shown only when
+	/// there is more than one region to choose from; the selected region stays selected on reload.
+	/// </summary>
+	public void InitializeRegions()
+	{
+		try
+		{
+			object pSelected = this.m_pRegion.m_pValue;
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetRegions"));
+			CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			this.m_pRegion.m_bEventsDisabled = true;
+			this.m_pRegion.Items.Clear();
+			if (pReply != null)
+			{
+				foreach (System.Xml.XmlNode pRegion in pReply.SelectNodes("Packet/Region"))
+				{
+					this.m_pRegion.Items.Add(new CComboBoxItem(CXml.GetAttribute(pRegion, "iRegion", -1), CXml.GetAttribute(pRegion, "sTitle", "")));
+				}
+			}
+			if (this.m_pRegion.Items.Count > 0)
+			{
+				this.m_pRegion.SelectedIndex = 0;
+				if (pSelected != null)
+				{
+					this.m_pRegion.m_pValue = pSelected;
+				}
+			}
+			this.m_pRegion.m_bEventsDisabled = false;
+			this.m_pLayout["pSettingsContainer"].m_bVisible = this.m_pRegion.Items.Count > 1;
+		}
+		catch (Exception ex)
+		{
+			string text = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(text);
+			CDebug.Write(text);
+			CDebug.SendMail("Debug report", text);
+			CDebug.Show(text, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Lists the payments of the selected region (GetPayments iRegion; all payments when there are
+	/// no regions), in till order.
+	/// </summary>
+	public void InitializeDataGrid()
+	{
+		try
+		{
+			this.m_pDataGrid.Rows.Clear();
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPayments"));
+			if (this.m_pRegion.m_pValue != null)
+			{
+				pRequest["Packet"]["GetPayments"].SetAttribute("iRegion", CXml.ObjToXml(this.m_pRegion.m_pValue));
+			}
+			CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pReply == null)
+			{
+				return;
+			}
+			foreach (System.Xml.XmlNode pPayment in pReply.SelectNodes("Packet/Payment"))
+			{
+				string sValue = CXml.GetAttribute(pPayment, "iValue");
+				string sQuorionId = CXml.GetAttribute(pPayment, "iQuorionId");
+				string sEftCompany = CXml.GetAttribute(pPayment, "iEftCompany");
+				this.m_pDataGrid.AddRow(new object[]
+				{
+					CXml.GetAttribute(pPayment, "iPayment", -1),
+					CXml.GetAttribute(pPayment, "sTitle", ""),
+					CXml.GetAttribute(pPayment, "sCipher", ""),
+					CXml.GetAttribute(pPayment, "iSort", 0),
+					(sQuorionId == null || sQuorionId.Equals("")) ? null : CXml.XmlToObj(typeof(int), sQuorionId),
+					(sValue == null || sValue.Equals("")) ? null : CXml.XmlToObj(typeof(decimal), sValue),
+					CXml.GetAttribute(pPayment, "iType", 0),
+					CXml.GetAttribute(pPayment, "iNumCopies", 1),
+					CXml.GetAttribute(pPayment, "bShowCurrency", false),
+					CXml.GetAttribute(pPayment, "bCashDrawer", false),
+					(sEftCompany == null || sEftCompany.Equals("")) ? null : CXml.XmlToObj(typeof(int), sEftCompany),
+					CXml.GetAttribute(pPayment, "bDefault", false)
+				});
+			}
+			this.m_pDataGrid.Sort(this.m_pDataGrid.Columns["iSort"], System.ComponentModel.ListSortDirection.Ascending);
+		}
+		catch (Exception ex)
+		{
+			string text = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(text);
+			CDebug.Write(text);
+			CDebug.SendMail("Debug report", text);
+			CDebug.Show(text, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Puts the current cell on the row of the payment iPayment, if it is listed.
+	/// </summary>
+	public void SelectPayment(ValueType iPayment)
+	{
+		try
+		{
+			if (iPayment == null)
+			{
+				return;
+			}
+			for (int i = 0; i < this.m_pDataGrid.Rows.Count; i++)
+			{
+				if (this.m_pDataGrid.Rows[i].Cells["iPayment"].Value is int && (int)this.m_pDataGrid.Rows[i].Cells["iPayment"].Value == (int)iPayment)
+				{
+					this.m_pDataGrid.CurrentCell = this.m_pDataGrid["sTitle", i];
+					break;
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			string text = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(text);
+			CDebug.Write(text);
+			CDebug.SendMail("Debug report", text);
+			CDebug.Show(text, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Adds a payment of the selected region through CWndAddPayment (null m_iPayment is add mode).
+	/// </summary>
+	public void Add()
+	{
+		try
+		{
+			CWndAddPayment.Instance.m_iPayment = null;
+			CWndAddPayment.Instance.m_iRegion = this.m_pRegion.m_pValue as ValueType;
+			if (CWndAddPayment.Instance.ShowDialog() == DialogResult.OK)
+			{
+				this.InitializeDataGrid();
+				this.SelectPayment(CWndAddPayment.Instance.m_iPayment);
+			}
+		}
+		catch (Exception ex)
+		{
+			string text = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(text);
+			CDebug.Write(text);
+			CDebug.SendMail("Debug report", text);
+			CDebug.Show(text, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Edits the selected payment in CWndAddPayment.
+	/// </summary>
+	public void Update()
+	{
+		try
+		{
+			if (this.m_pDataGrid.CurrentRow == null || !(this.m_pDataGrid.CurrentRow.Cells["iPayment"].Value is int))
+			{
+				CDebug.Show(CTranslator.Translate("PagePayments_NOTSELECTED", "Plačilo ni izbrano."), CDebug.Error);
+				return;
+			}
+			ValueType iPayment = (int)this.m_pDataGrid.CurrentRow.Cells["iPayment"].Value;
+			CWndAddPayment.Instance.m_iPayment = iPayment;
+			CWndAddPayment.Instance.m_iRegion = this.m_pRegion.m_pValue as ValueType;
+			if (CWndAddPayment.Instance.ShowDialog() == DialogResult.OK)
+			{
+				this.InitializeDataGrid();
+				this.SelectPayment(iPayment);
+			}
+		}
+		catch (Exception ex)
+		{
+			string text = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(text);
+			CDebug.Write(text);
+			CDebug.SendMail("Debug report", text);
+			CDebug.Show(text, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Deletes the selected payment (DeletePayment iPayment) after a question.
+	/// </summary>
+	public void Delete()
+	{
+		try
+		{
+			if (this.m_pDataGrid.CurrentRow == null || !(this.m_pDataGrid.CurrentRow.Cells["iPayment"].Value is int))
+			{
+				CDebug.Show(CTranslator.Translate("PagePayments_NOTSELECTED", "Plačilo ni izbrano."), CDebug.Error);
+				return;
+			}
+			int iPayment = (int)this.m_pDataGrid.CurrentRow.Cells["iPayment"].Value;
+			if (!CDebug.Question(CTranslator.Translate("PagePayments_DELETEQUESTION", "Ali ste prepričani, da želite izbrisati plačilo?"), CDebug.Warning, false))
+			{
+				return;
+			}
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("DeletePayment"));
+			pRequest["Packet"]["DeletePayment"].SetAttribute("iPayment", CXml.ObjToXml(iPayment));
+			CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pReply == null)
+			{
+				return;
+			}
+			int iIndex = this.m_pDataGrid.CurrentRow.Index;
+			this.InitializeDataGrid();
+			if (this.m_pDataGrid.Rows.Count > 0)
+			{
+				this.m_pDataGrid.CurrentCell = this.m_pDataGrid["sTitle", Math.Min(iIndex, this.m_pDataGrid.Rows.Count - 1)];
+			}
+		}
+		catch (Exception ex)
+		{
+			string text = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(text);
+			CDebug.Write(text);
+			CDebug.SendMail("Debug report", text);
+			CDebug.Show(text, CDebug.Error);
+		}
+	}
 	protected override void Dispose(bool bDispose)
 	{
 		if (bDispose)

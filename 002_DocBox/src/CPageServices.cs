@@ -205,12 +205,12 @@ partial class CPageServices : CPage
 							pAllowUpgrade.Name = "AllowUpgrade";
 							pAllowUpgrade.Text = CTranslator.Translate("PageServices" + "_" + "4E15D1BB"  , "Omogoči enkratno nadgradnjo");
 							pAllowUpgrade.Submit += new MenuEventHandler(OnSubmit);
-							((m_pMenu.Items["Upgrade"] as CToolStripMenuItem).DropDownItems.Add(pAllowUpgrade));
+							(m_pMenu.Items["Upgrade"] as CToolStripMenuItem).DropDownItems.Add(pAllowUpgrade);
 							CToolStripMenuItem pDisallowUpgrade = new CToolStripMenuItem();
 							pDisallowUpgrade.Name = "DisallowUpgrade";
 							pDisallowUpgrade.Text = CTranslator.Translate("PageServices" + "_" + "4E15D1B0"  , "Onemogoči nadgradnjo");
 							pDisallowUpgrade.Submit += new MenuEventHandler(OnSubmit);
-							((m_pMenu.Items["Upgrade"] as CToolStripMenuItem).DropDownItems.Add(pDisallowUpgrade));
+							(m_pMenu.Items["Upgrade"] as CToolStripMenuItem).DropDownItems.Add(pDisallowUpgrade);
 						CToolStripMenuItem pDeleteSync = new CToolStripMenuItem();
 						pDeleteSync.Name = "DeleteSync";
                         pDeleteSync.Text =
@@ -645,6 +645,215 @@ partial class CPageServices : CPage
 		}
 
 
+
+		/// <summary>
+		/// Reloads the services now (F5, selecting the page, after a change) with the same request
+		/// the timer sends; UpdateServices restarts the timer.
+		/// </summary>
+		public override void InitializePage()
+		{
+			try
+			{
+				m_pTimer.Stop();
+				UpdateServices(UpdateAsync());
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+		}
+		/// <summary>
+		/// Puts the current cell on the row of the service iService, if it is listed.
+		/// </summary>
+		/// <param name="iService">Key of the service.</param>
+		public void SelectService(ValueType iService)
+		{
+			try
+			{
+				if(iService == null)	return;
+
+				for(int i = 0; i < m_pDataGrid.Rows.Count; i++)
+				{
+					if(m_pDataGrid.Rows[i].Cells["iService"].Value is int && (int)m_pDataGrid.Rows[i].Cells["iService"].Value == (int)iService)
+					{
+						m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", i];
+						break;
+					}
+				}
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+		}
+		/// <summary>
+		/// Adds a service through CWndAddService (a null m_iService is add mode), then reloads and
+		/// selects the new service.
+		/// </summary>
+		public void Add()
+		{
+			try
+			{
+				CWndAddService.Instance.m_iService = null;
+				if(CWndAddService.Instance.ShowDialog() == DialogResult.OK)
+				{
+					InitializePage();
+					SelectService(CWndAddService.Instance.m_iService);
+				}
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+		}
+		/// <summary>
+		/// Edits the selected service in CWndAddService, then reloads and selects it again.
+		/// </summary>
+		public void Update()
+		{
+			try
+			{
+				if(m_pDataGrid.CurrentRow == null || !(m_pDataGrid.CurrentRow.Cells["iService"].Value is int))
+				{
+					CDebug.Show(CTranslator.Translate("PageServices" + "_" + "NOTSELECTED", "Servis ni izbran."), CDebug.Error);
+					return;
+				}
+				ValueType iService = (int)m_pDataGrid.CurrentRow.Cells["iService"].Value;
+
+				CWndAddService.Instance.m_iService = iService;
+				if(CWndAddService.Instance.ShowDialog() == DialogResult.OK)
+				{
+					InitializePage();
+					SelectService(iService);
+				}
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+		}
+		/// <summary>
+		/// Deletes the selected service (DeleteService iService) after a question, then reloads.
+		/// </summary>
+		public void Delete()
+		{
+			try
+			{
+				if(m_pDataGrid.CurrentRow == null || !(m_pDataGrid.CurrentRow.Cells["iService"].Value is int))
+				{
+					CDebug.Show(CTranslator.Translate("PageServices" + "_" + "NOTSELECTED", "Servis ni izbran."), CDebug.Error);
+					return;
+				}
+				int iService = (int)m_pDataGrid.CurrentRow.Cells["iService"].Value;
+
+				// Answering no leaves the service as it is
+				if(CDebug.Question(CTranslator.Translate("PageServices" + "_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati servis?"), CDebug.Warning, false) == false)	return;
+
+				// Send packet
+				CCommunicationDocument pDocSend = new CCommunicationDocument();
+				pDocSend["Packet"].AppendChild(pDocSend.CreateElement("DeleteService"));
+				pDocSend["Packet"]["DeleteService"].SetAttribute("iService", CXml.ObjToXml(iService));
+				CCommunicationDocument pDocRecv = CManager.Send(	CManager.m_pSession,
+																		pDocSend,
+																		CManager.m_iTimeoutConnection,
+																		CManager.m_iTimeoutSendHeaderAndContent,
+																		CManager.m_iTimeoutReceiveOneBuffer,
+																		true,
+																		false,
+																		true,
+																		false
+															) as CCommunicationDocument;
+
+				// Send has already reported a failed request
+				if(pDocRecv == null)	return;
+
+				// The row that now stands where the deleted one was becomes current
+				int iIndex = m_pDataGrid.CurrentRow.Index;
+				InitializePage();
+				if(m_pDataGrid.Rows.Count > 0)
+					m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+		}
+		/// <summary>
+		/// Context menu is opening: its entries act on the selected service, so without one the
+		/// menu stays closed; the upgrade entries follow the service's bUpgrade.
+		/// </summary>
+		/// <param name="pSender">Object that initiated the event.</param>
+		/// <param name="pEventArgs">Event data.</param>
+		public void OnOpening(object pSender, CancelEventArgs pEventArgs)
+		{
+			try
+			{
+				if(pSender != m_pMenu)	return;
+
+				if(m_pDataGrid.CurrentRow == null)
+				{
+					pEventArgs.Cancel = true;
+					return;
+				}
+
+				bool bUpgrade = m_pDataGrid.CurrentRow.Cells["bUpgrade"].Value is bool && (bool)m_pDataGrid.CurrentRow.Cells["bUpgrade"].Value;
+				CToolStripMenuItem pUpgrade = m_pMenu.Items["Upgrade"] as CToolStripMenuItem;
+				pUpgrade.DropDownItems["AllowUpgrade"].Enabled = !bUpgrade;
+				pUpgrade.DropDownItems["DisallowUpgrade"].Enabled = bUpgrade;
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+		}
 
 	protected override void Dispose(bool bDisposing)
 	{

@@ -418,6 +418,235 @@ partial class CWndAddPayment : CWindow
         }
     }
 
+    // Metoda obravnava osluševalca dogodka OnLoad.
+    // Fills the type list, reads the companies, cashiers and offices for the module checks, and in
+    // edit mode (m_iPayment set) the payment itself (GetPayments iPayment).
+    public void OnLoad(object oSender, EventArgs e)
+    {
+        try
+        {
+            this.m_pType.m_bEventsDisabled = true;
+            this.m_pType.Items.Clear();
+            this.m_pType.Items.Add(new CComboBoxItem(0, CTranslator.Translate("WndAddPayment_" + "4EBBDDFD", "Gotovina")));
+            this.m_pType.Items.Add(new CComboBoxItem(2, CTranslator.Translate("WndAddPayment_" + "4EBBDDF9", "Bon")));
+            this.m_pType.Items.Add(new CComboBoxItem(7, CTranslator.Translate("WndAddPayment_" + "4EBBDDF6", "Bančna kartica")));
+            this.m_pType.Items.Add(new CComboBoxItem(1, CTranslator.Translate("WndAddPayment_" + "4EBBDDF2", "Bančni terminal (EFT)")));
+            this.m_pType.Items.Add(new CComboBoxItem(5, CTranslator.Translate("WndAddPayment_" + "4EBBDDEE", "Moneta")));
+            this.m_pType.Items.Add(new CComboBoxItem(6, CTranslator.Translate("WndAddPayment_" + "4EBBDDEB", "Odloženo plačilo")));
+            this.m_pType.Items.Add(new CComboBoxItem(8, "KS Prestige"));
+            this.m_pType.Items.Add(new CComboBoxItem(9, "Loyalt.e system"));
+            this.m_pType.Items.Add(new CComboBoxItem(11, "Relax Prestige"));
+            this.m_pType.Items.Add(new CComboBoxItem(10, CTranslator.Translate("WndAddPayment_" + "4EBBDDE3", "Nedoločen tip plačila")));
+            this.m_pType.Items.Add(new CComboBoxItem(12, CTranslator.Translate("WndAddPayment_" + "4EBBDDDF", "Plačilo na recepcijo")));
+            this.m_pType.Items.Add(new CComboBoxItem(14, CTranslator.Translate("WndAddPayment_" + "500958C5", "Dobavnica")));
+            this.m_pType.SelectedIndex = 0;
+            this.m_pType.m_bEventsDisabled = false;
+
+            // Quorion till payment ids.
+            this.m_pQuorionId.Items.Clear();
+            this.m_pQuorionId.Items.Add(new CComboBoxItem(null, ""));
+            for (int i = 1; i <= 20; i++)
+                this.m_pQuorionId.Items.Add(new CComboBoxItem(i, i.ToString()));
+            this.m_pQuorionId.SelectedIndex = 0;
+
+            // Privzete vrednosti.
+            this.m_pTitle.m_pValue = null;
+            this.m_pCipher.m_pValue = null;
+            this.m_pValue.m_pValue = null;
+            this.m_pAccount.m_pValue = null;
+            this.m_pEftCompany.SelectedIndex = 0;
+            this.m_pNumCopies.SelectedIndex = 0;
+            this.m_pSort.SelectedIndex = 0;
+            this.m_pDefault.Checked = false;
+            this.m_pShowCurrency.Checked = false;
+            this.m_pCashDrawer.Checked = false;
+            this.m_pCashierVisible.Checked = true;
+            this.m_pRequestCostCenterInput.Checked = false;
+            this.m_pPaymentTerm.m_iPaymentTerm = null;
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCompanies"));
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCashiers"));
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetOffices"));
+            if (this.m_iPayment != null)
+            {
+                pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPayments"));
+                pRequest["Packet"]["GetPayments"].SetAttribute("iPayment", CXml.ObjToXml(this.m_iPayment));
+            }
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // The module checks read these replies; each request is answered in the one packet.
+            this.m_pRCompanies = pReply;
+            this.m_pRCashiers = pReply;
+            this.m_pROffices = pReply;
+
+            System.Xml.XmlNode pPayment = (pReply == null || this.m_iPayment == null) ? null : pReply.SelectSingleNode("Packet/Payment");
+            if (pPayment != null)
+            {
+                this.m_pType.m_pValue = CXml.GetAttribute(pPayment, "iType", 0);
+                this.m_pTitle.m_pValue = CXml.GetAttribute(pPayment, "sTitle", "");
+                this.m_pCipher.m_pValue = CXml.GetAttribute(pPayment, "sCipher", "");
+                string sValue = CXml.GetAttribute(pPayment, "iValue");
+                this.m_pValue.m_pValue = (sValue == null || sValue.Equals("")) ? null : CXml.XmlToObj(typeof(decimal), sValue);
+                string sEftCompany = CXml.GetAttribute(pPayment, "iEftCompany");
+                this.m_pEftCompany.m_pValue = (sEftCompany == null || sEftCompany.Equals("")) ? null : CXml.XmlToObj(typeof(int), sEftCompany);
+                this.m_pNumCopies.m_pValue = CXml.GetAttribute(pPayment, "iNumCopies", 1);
+                this.m_pSort.m_pValue = CXml.GetAttribute(pPayment, "iSort", 1);
+                string sQuorionId = CXml.GetAttribute(pPayment, "iQuorionId");
+                this.m_pQuorionId.m_pValue = (sQuorionId == null || sQuorionId.Equals("")) ? null : CXml.XmlToObj(typeof(int), sQuorionId);
+                this.m_pDefault.Checked = CXml.GetAttribute(pPayment, "bDefault", false);
+                this.m_pShowCurrency.Checked = CXml.GetAttribute(pPayment, "bShowCurrency", false);
+                this.m_pCashDrawer.Checked = CXml.GetAttribute(pPayment, "bCashDrawer", false);
+                this.m_pCashierVisible.Checked = CXml.GetAttribute(pPayment, "bCashierVisible", true);
+                this.m_pRequestCostCenterInput.Checked = CXml.GetAttribute(pPayment, "bRequestCostCenterInput", false);
+                this.m_pAccount.m_pValue = CXml.GetAttribute(pPayment, "sAccount", "");
+                string sPaymentTerm = CXml.GetAttribute(pPayment, "iPaymentTerm");
+                this.m_pPaymentTerm.m_iPaymentTerm = (sPaymentTerm == null || sPaymentTerm.Equals("")) ? null : (ValueType)CXml.XmlToObj(typeof(int), sPaymentTerm);
+            }
+
+            this.InitializeScreen();
+            this.OnValueChanged(this.m_pType, EventArgs.Empty);
+        }
+        catch (Exception ex)
+        {
+            string sMessage = ex.Message + "(" + ex.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    // Metoda obravnava osluševalca dogodka OnValueChanged.
+    // The rows that belong to one payment type only follow the type: card kind for bank cards,
+    // the default-cash flag for cash, the default term for deferred payments.
+    public void OnValueChanged(object oSender, EventArgs e)
+    {
+        try
+        {
+            if (oSender == this.m_pType)
+            {
+                int iType = this.m_pType.m_pValue is int ? (int)this.m_pType.m_pValue : -1;
+                this.m_pLayout["pEftCompany"].m_bVisible = iType == 7;
+                this.m_pLayout["pDefaultContainer"].m_bVisible = iType == 0;
+                this.m_pLayout["pPaymentTermContainer"].m_bVisible = iType == 6;
+            }
+        }
+        catch (Exception ex)
+        {
+            string sMessage = ex.Message + "(" + ex.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    // Metoda obravnava osluševalca dogodka OnKeyDown.
+    public void OnKeyDown(object oSender, KeyEventArgs e)
+    {
+        try
+        {
+            // The shortcut buttons reach this handler as Escape ("prekliči") and F12 ("potrdi").
+            switch (e.KeyCode)
+            {
+                case Keys.F12:
+                    this.Submit();
+                    e.Handled = true;
+                    break;
+                case Keys.Escape:
+                    this.DialogResult = DialogResult.Cancel;
+                    e.Handled = true;
+                    break;
+            }
+        }
+        catch (Exception ex)
+        {
+            string sMessage = ex.Message + "(" + ex.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    // Metoda shrani plačilo.
+    // AddPayment without m_iPayment, UpdatePayment with it; on success m_iPayment holds the saved
+    // key and the dialog closes with OK, on any failure it stays open.
+    public void Submit()
+    {
+        try
+        {
+            string sTitle = this.m_pTitle.m_pValue as string;
+            if (sTitle != null)
+                sTitle = sTitle.Trim();
+            if (sTitle == null || sTitle.Equals(""))
+            {
+                CDebug.Show(CTranslator.Translate("WndAddPayment_" + "TITLEEMPTY", "Naziv ni vnešen."), CDebug.Error);
+                this.m_pTitle.Focus();
+                return;
+            }
+            if (!(this.m_pType.m_pValue is int))
+            {
+                CDebug.Show(CTranslator.Translate("WndAddPayment_" + "TYPEEMPTY", "Tip plačila ni izbran."), CDebug.Error);
+                this.m_pType.Focus();
+                return;
+            }
+            if (this.m_pValue.Text.Trim().Length > 0 && this.m_pValue.m_pValue == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddPayment_" + "VALUEWRONG", "Vrednost ni pravilna."), CDebug.Error);
+                this.m_pValue.Focus();
+                return;
+            }
+            int iType = (int)this.m_pType.m_pValue;
+            string sCommand = (this.m_iPayment == null) ? "AddPayment" : "UpdatePayment";
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            System.Xml.XmlElement pCommand = pRequest.CreateElement(sCommand);
+            pRequest["Packet"].AppendChild(pCommand);
+            if (this.m_iPayment != null)
+                pCommand.SetAttribute("iPayment", CXml.ObjToXml(this.m_iPayment));
+            if (this.m_iRegion != null)
+                pCommand.SetAttribute("iRegion", CXml.ObjToXml(this.m_iRegion));
+            pCommand.SetAttribute("iType", CXml.ObjToXml(iType));
+            pCommand.SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+            pCommand.SetAttribute("sCipher", CXml.ObjToXml(this.m_pCipher.m_pValue));
+            pCommand.SetAttribute("iValue", CXml.ObjToXml(this.m_pValue.m_pValue));
+            pCommand.SetAttribute("iSort", CXml.ObjToXml(this.m_pSort.m_pValue));
+            pCommand.SetAttribute("iNumCopies", CXml.ObjToXml(this.m_pNumCopies.m_pValue));
+            pCommand.SetAttribute("bShowCurrency", CXml.ObjToXml(this.m_pShowCurrency.Checked));
+            pCommand.SetAttribute("bCashDrawer", CXml.ObjToXml(this.m_pCashDrawer.Checked));
+            pCommand.SetAttribute("bCashierVisible", CXml.ObjToXml(this.m_pCashierVisible.Checked));
+            // Values of rows hidden for this type are not kept.
+            pCommand.SetAttribute("iEftCompany", CXml.ObjToXml(iType == 7 ? this.m_pEftCompany.m_pValue : null));
+            pCommand.SetAttribute("bDefault", CXml.ObjToXml(iType == 0 && this.m_pDefault.Checked));
+            pCommand.SetAttribute("iPaymentTerm", CXml.ObjToXml(iType == 6 ? this.m_pPaymentTerm.m_iPaymentTerm : null));
+            pCommand.SetAttribute("sAccount", CXml.ObjToXml(this.m_pAccount.m_pValue));
+            pCommand.SetAttribute("iQuorionId", CXml.ObjToXml(this.m_pLayout["iQuorionIdContainer"].m_bVisible ? this.m_pQuorionId.m_pValue : null));
+            pCommand.SetAttribute("bRequestCostCenterInput", CXml.ObjToXml(this.m_pLayout["pRequestCostCenterInputContainer"].m_bVisible && this.m_pRequestCostCenterInput.Checked));
+
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported the failure; the entered values stay for another try.
+            if (pReply == null)
+                return;
+
+            if (pReply["Packet"]["Payment"] != null)
+            {
+                int iPayment = CXml.GetAttribute(pReply["Packet"]["Payment"], "iPayment", -1);
+                if (iPayment != -1)
+                    this.m_iPayment = iPayment;
+            }
+            this.DialogResult = DialogResult.OK;
+        }
+        catch (Exception ex)
+        {
+            string sMessage = ex.Message + "(" + ex.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
     // Metoda obravanava dogodek dispose okna.
     protected override void Dispose(bool disposing)
     {

@@ -125,7 +125,7 @@ partial class CWndAddService : CWindow
 			m_pPassword.PasswordChar = '•';
 			m_pPassword.CharacterCasing = CharacterCasing.Lower;
 			m_pPassword.Font = new Font("Arial", 16, FontStyle.Bold, GraphicsUnit.Pixel);
-			m_pUsername.m_bNecessary = true;
+			m_pPassword.m_bNecessary = true;
 			m_pLayout["sPassword"].Controls.Add(m_pPassword);
 
 			m_pSyncOffices = new CDataGridView();
@@ -222,6 +222,200 @@ partial class CWndAddService : CWindow
 		{
 			// Focus is set on Shown because a control can only take focus once it is visible.
 			m_pTitle.Focus();
+		}
+		catch(Exception pException)
+		{
+			string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+			
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Fills the dialog: the offices of all companies with their sync check box, and in edit mode
+	/// (m_iService set) the service's title, user name, password and the offices it syncs
+	/// (its Office child elements). Runs on every ShowDialog, as the one instance is reused.
+	/// </summary>
+	public void OnLoad(Object pSender, EventArgs pEvent)
+	{
+		try
+		{
+			m_pTitle.m_pValue = null;
+			m_pUsername.m_pValue = null;
+			m_pPassword.m_pValue = null;
+			m_pSyncOffices.Rows.Clear();
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCompanies"));
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetOffices"));
+			if(m_iService != null)
+			{
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetServices"));
+				pRequest["Packet"]["GetServices"].SetAttribute("iService", CXml.ObjToXml(m_iService));
+			}
+			CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest,
+				CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+				true, false, true, false) as CCommunicationDocument;
+			// Send has already reported the failure; the dialog opens empty.
+			if(pReply == null)
+			{
+				return;
+			}
+
+			// The offices the service syncs, by key.
+			System.Collections.Hashtable pSync = new System.Collections.Hashtable();
+			System.Xml.XmlElement pService = null;
+			if(m_iService != null)
+			{
+				pService = pReply.SelectSingleNode("Packet/Services/Service") as System.Xml.XmlElement;
+			}
+			if(pService != null)
+			{
+				m_pTitle.m_pValue = CXml.XmlToObj(typeof(string), pService.GetAttribute("sTitle")) as string;
+				m_pUsername.m_pValue = CXml.XmlToObj(typeof(string), pService.GetAttribute("sUsername")) as string;
+				m_pPassword.m_pValue = CXml.XmlToObj(typeof(string), pService.GetAttribute("sPassword")) as string;
+				foreach(System.Xml.XmlNode pOffice in pService.SelectNodes("Office"))
+				{
+					pSync[CXml.GetAttribute(pOffice, "iOffice", -1)] = true;
+				}
+			}
+
+			System.Collections.Hashtable pCompanies = new System.Collections.Hashtable();
+			foreach(System.Xml.XmlNode pCompany in pReply.SelectNodes("Packet/Company"))
+			{
+				pCompanies[CXml.GetAttribute(pCompany, "iCompany", -1)] = CXml.GetAttribute(pCompany, "sTitle", "");
+			}
+			foreach(System.Xml.XmlNode pOffice in pReply.SelectNodes("Packet/Office"))
+			{
+				int iOffice = CXml.GetAttribute(pOffice, "iOffice", -1);
+				m_pSyncOffices.AddRow(new object[] {
+					iOffice,
+					pCompanies[CXml.GetAttribute(pOffice, "iCompany", -1)] as string,
+					CXml.GetAttribute(pOffice, "sTitle", ""),
+					pSync[iOffice] != null
+				});
+			}
+		}
+		catch(Exception pException)
+		{
+			string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+			
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	public void OnKeyDown(Object pSender, KeyEventArgs pEvent)
+	{
+		try
+		{
+			// The "potrdi" shortcut button reaches this handler as F12.
+			switch(pEvent.KeyCode)
+			{
+				case Keys.F12:
+					Submit();
+					pEvent.Handled = true;
+					break;
+				case Keys.Escape:
+					DialogResult = DialogResult.Cancel;
+					pEvent.Handled = true;
+					break;
+			}
+		}
+		catch(Exception pException)
+		{
+			string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+			
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Saves the service: AddService without m_iService, UpdateService with it, carrying sTitle,
+	/// sUsername, sPassword and one Office child per ticked office. On success m_iService holds
+	/// the saved key and the dialog closes with OK; on any failure it stays open.
+	/// </summary>
+	public void Submit()
+	{
+		try
+		{
+			// A check box being edited is committed first, so its tick counts.
+			m_pSyncOffices.EndEdit();
+
+			String sTitle = m_pTitle.m_pValue as string;
+			String sUsername = m_pUsername.m_pValue as string;
+			String sPassword = m_pPassword.m_pValue as string;
+			if(sTitle != null)
+			{
+				sTitle = sTitle.Trim();
+			}
+			if(sTitle == null || sTitle.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddService" + "_" + "TITLEEMPTY", "Naziv ni vnešen."), CDebug.Error);
+				m_pTitle.Focus();
+				return;
+			}
+			if(sUsername == null || sUsername.Trim().Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddService" + "_" + "USERNAMEEMPTY", "Uporabniško ime ni vnešeno."), CDebug.Error);
+				m_pUsername.Focus();
+				return;
+			}
+			if(sPassword == null || sPassword.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddService" + "_" + "PASSWORDEMPTY", "Geslo ni vnešeno."), CDebug.Error);
+				m_pPassword.Focus();
+				return;
+			}
+
+			String sCommand = (m_iService == null) ? "AddService" : "UpdateService";
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			System.Xml.XmlElement pCommand = pRequest.CreateElement(sCommand);
+			pRequest["Packet"].AppendChild(pCommand);
+			if(m_iService != null)
+			{
+				pCommand.SetAttribute("iService", CXml.ObjToXml(m_iService));
+			}
+			pCommand.SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+			pCommand.SetAttribute("sUsername", CXml.ObjToXml(sUsername.Trim()));
+			pCommand.SetAttribute("sPassword", CXml.ObjToXml(sPassword));
+			foreach(DataGridViewRow pRow in m_pSyncOffices.Rows)
+			{
+				if(pRow.Cells["bSync"].Value is bool && (bool)pRow.Cells["bSync"].Value)
+				{
+					System.Xml.XmlElement pOffice = pRequest.CreateElement("Office");
+					pOffice.SetAttribute("iOffice", CXml.ObjToXml(pRow.Cells["iOffice"].Value));
+					pCommand.AppendChild(pOffice);
+				}
+			}
+			CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest,
+				CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+				true, false, true, false) as CCommunicationDocument;
+			// Send has already reported the failure; the entered values stay for another try.
+			if(pReply == null)
+			{
+				return;
+			}
+
+			// The reply is the stored service, with the key the service gave a new one.
+			if(pReply["Packet"]["Service"] != null)
+			{
+				int iService = CXml.GetAttribute(pReply["Packet"]["Service"], "iService", -1);
+				if(iService != -1)
+				{
+					m_iService = iService;
+				}
+			}
+			DialogResult = DialogResult.OK;
 		}
 		catch(Exception pException)
 		{

@@ -280,6 +280,8 @@ partial class CWndManager : CWindow
 			//settings
 
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_GISPRESTIGE","Gis Prestige"),delegate { return CPageGisPrestige.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_SERVICES","Servisi"),delegate { return CPageServices.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_PRICELISTS","Posebni ceniki"),delegate { return CPagePriceLists.Instance; });
 
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)
