@@ -211,6 +211,177 @@ internal class CPageCashiers : CPage
             CDebug.Show(sException, CDebug.Error);
         }
     }
+    public override void InitializePage()
+    {
+        // Lists every cash register with the titles of its company and office, ordered by company,
+        // office and title. The current register stays current across the reload.
+        try
+        {
+            // Remember the current register
+            object pCurrentCashier = null;
+            if (m_pDataGrid.CurrentRow != null)
+                pCurrentCashier = m_pDataGrid.CurrentRow.Cells["iCashier"].Value;
+
+            // Request
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCompanies"));
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetOffices"));
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCashiers"));
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported a failed request; the grid keeps what it showed.
+            if (pReply == null)
+                return;
+
+            // Titles of companies and offices
+            System.Collections.Hashtable pCompanies = new System.Collections.Hashtable();
+            System.Collections.Hashtable pOffices = new System.Collections.Hashtable();
+            for (System.Xml.XmlElement pElement = pReply["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement)
+            {
+                if (pElement.Name == "Company")
+                    pCompanies[pElement.GetAttribute("iCompany")] = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+                if (pElement.Name == "Office")
+                    pOffices[pElement.GetAttribute("iOffice")] = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+            }
+
+            // Rows
+            System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+            for (System.Xml.XmlElement pCashier = pReply["Packet"].FirstChild as System.Xml.XmlElement; pCashier != null; pCashier = pCashier.NextSibling as System.Xml.XmlElement)
+            {
+                if (pCashier.Name != "Cashier")
+                    continue;
+
+                object pDiscounts = CXml.XmlToObj(typeof(bool), pCashier.GetAttribute("bDiscounts"));
+                DataGridViewRow pRow = new DataGridViewRow();
+                pRow.CreateCells(m_pDataGrid,
+                    CXml.XmlToObj(typeof(int), pCashier.GetAttribute("iCompany")),
+                    CXml.XmlToObj(typeof(int), pCashier.GetAttribute("iOffice")),
+                    CXml.XmlToObj(typeof(int), pCashier.GetAttribute("iCashier")),
+                    pCompanies[pCashier.GetAttribute("iCompany")] as string,
+                    pOffices[pCashier.GetAttribute("iOffice")] as string,
+                    CXml.XmlToObj(typeof(string), pCashier.GetAttribute("sTitle")) as string,
+                    CXml.XmlToObj(typeof(string), pCashier.GetAttribute("sId")) as string,
+                    pDiscounts is bool && (bool)pDiscounts);
+                aRows.Add(pRow);
+            }
+            aRows.Sort(delegate (DataGridViewRow pFirst, DataGridViewRow pSecond)
+            {
+                string[] aColumns = new string[] { "sCompany", "sOffice", "sTitle" };
+                for (int i = 0; i < aColumns.Length; i++)
+                {
+                    int iCompare = string.Compare(pFirst.Cells[i + 3].Value as string, pSecond.Cells[i + 3].Value as string, StringComparison.CurrentCultureIgnoreCase);
+                    if (iCompare != 0)
+                        return iCompare;
+                }
+                return 0;
+            });
+
+            m_pDataGrid.Rows.Clear();
+            m_pDataGrid.Rows.AddRange(aRows.ToArray());
+
+            // Current register
+            if (pCurrentCashier != null)
+                SelectCashier(pCurrentCashier);
+        }
+        catch (Exception pException)
+        {
+            // Error
+            string sException = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+    public new void Update()
+    {
+        // Edits the current register in CWndAddCashier (F2, the Update button, double-click).
+        try
+        {
+            // Verify row
+            if (m_pDataGrid.CurrentRow == null || m_pDataGrid.CurrentRow.Cells["iCashier"].Value == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageCashiers_CASHIERNOTSELECTED", "Blagajna ni izbrana."), CDebug.Error);
+                return;
+            }
+            int iCashier = (int)m_pDataGrid.CurrentRow.Cells["iCashier"].Value;
+
+            // Update cashier
+            CWndAddCashier.Instance.m_iCashier = iCashier;
+            if (CWndAddCashier.Instance.ShowDialog() == DialogResult.OK)
+            {
+                // Initialize page
+                InitializePage();
+                SelectCashier(iCashier);
+
+                // Update menu
+                CWndManager.Instance.InitializeMenu(true);
+            }
+        }
+        catch (Exception pException)
+        {
+            // Error
+            string sException = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+    public void Delete()
+    {
+        // Deletes the current register after a question (DeleteCashier).
+        try
+        {
+            // Verify row
+            if (m_pDataGrid.CurrentRow == null || m_pDataGrid.CurrentRow.Cells["iCashier"].Value == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageCashiers_CASHIERNOTSELECTED", "Blagajna ni izbrana."), CDebug.Error);
+                return;
+            }
+            object pCashier = m_pDataGrid.CurrentRow.Cells["iCashier"].Value;
+
+            // Question
+            if (CDebug.Question(CTranslator.Translate("PageCashiers_DELETEQUESTION", "Ali ste prepričani, da želite izbrisati blagajno?"), CDebug.Warning, false) == false)
+                return;
+
+            // Delete cashier
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("DeleteCashier"));
+            pRequest["Packet"]["DeleteCashier"].SetAttribute("iCashier", CXml.ObjToXml(pCashier));
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported a failed request.
+            if (pReply == null)
+                return;
+
+            // Initialize page; the row now standing where the deleted one was becomes current.
+            int iIndex = m_pDataGrid.CurrentRow.Index;
+            InitializePage();
+            if (m_pDataGrid.Rows.Count > 0)
+                m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+
+            // Update menu
+            CWndManager.Instance.InitializeMenu(true);
+        }
+        catch (Exception pException)
+        {
+            // Error
+            string sException = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+    private void SelectCashier(object pCashier)
+    {
+        // Makes the row of register pCashier current; nothing happens when it is not listed.
+        for (int i = 0; i < m_pDataGrid.Rows.Count; i++)
+            if (pCashier.Equals(m_pDataGrid.Rows[i].Cells["iCashier"].Value))
+            {
+                m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", i];
+                break;
+            }
+    }
     public void Add()
     {
         // The add dialog is a shared instance, so m_iCashier is cleared before each show and no

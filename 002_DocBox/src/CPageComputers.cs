@@ -443,6 +443,283 @@ partial class CPageComputers : CPage
   }
 
   /// <summary>
+  /// Loads the list now (the same GetComputers request the timer sends) and starts the
+  /// two-second refresh.
+  /// </summary>
+  public override void InitializePage()
+  {
+    try
+    {
+      m_pTimer.Stop();
+      // The shown list is replaced even when it equals the last reply, so F5 and F3 always
+      // rebuild the grid.
+      m_sLastComputers = null;
+      UpdateComputers(UpdateAsync());
+    }
+    catch(Exception pException)
+    {
+      String sDebugMessage = pException.Message+"("+pException.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(sDebugMessage);
+      CDebug.Write(sDebugMessage);
+      CDebug.SendMail("Debug report",sDebugMessage);
+      CDebug.Show(sDebugMessage,CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Shows the GetComputers reply in the grid and restarts the refresh timer. A missing reply or an
+  /// Error reply (UpdateAsync asks Send for the raw reply) leaves the grid as it was. A reply equal to
+  /// the one shown last changes nothing, so the timer does not disturb the selection or the
+  /// scrolling. Otherwise the rows are rebuilt, keeping the sort, the current workstation and the
+  /// first shown row. bDefault marks the workstation this program logs in with
+  /// (Options/Manager@sUsername), which F3 changes.
+  /// </summary>
+  public void UpdateComputers(CCommunicationDocument pRComputers)
+  {
+    try
+    {
+      if(pRComputers==null || pRComputers["Packet"]==null || pRComputers["Packet"]["Error"]!=null)
+      {
+        return;
+      }
+
+      String sDefaultUsername = CXml.XmlToObj(typeof(string),COptions.m_pOptions["Options"]["Manager"].GetAttribute("sUsername")) as String;
+      String sComputers = sDefaultUsername+"\n"+pRComputers["Packet"].OuterXml;
+      if(sComputers==m_sLastComputers)
+      {
+        return;
+      }
+      m_sLastComputers = sComputers;
+
+      // The current row is found again by its iComputer, or by its username when it has none.
+      Object pCurrentComputer = null;
+      String sCurrentUsername = null;
+      String sCurrentColumn = "sTitle";
+      if(m_pDataGrid.CurrentRow!=null)
+      {
+        pCurrentComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+        sCurrentUsername = m_pDataGrid.CurrentRow.Cells["sUsername"].Value as String;
+        if(m_pDataGrid.CurrentCell!=null && m_pDataGrid.CurrentCell.OwningColumn.Visible)
+        {
+          sCurrentColumn = m_pDataGrid.CurrentCell.OwningColumn.Name;
+        }
+      }
+      int iFirstDisplayed = m_pDataGrid.FirstDisplayedScrollingRowIndex;
+      DataGridViewColumn pSortColumn = m_pDataGrid.SortedColumn;
+      System.ComponentModel.ListSortDirection iSortDirection = m_pDataGrid.SortOrder==SortOrder.Descending ? System.ComponentModel.ListSortDirection.Descending : System.ComponentModel.ListSortDirection.Ascending;
+      if(pSortColumn==null)
+      {
+        pSortColumn = m_pDataGrid.Columns["sTitle"];
+      }
+
+      System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+      for(System.Xml.XmlElement pComputer = pRComputers["Packet"].FirstChild as System.Xml.XmlElement; pComputer!=null; pComputer = pComputer.NextSibling as System.Xml.XmlElement)
+      {
+        if(pComputer.Name!="Computer")
+        {
+          continue;
+        }
+
+        String sUsername = CXml.XmlToObj(typeof(string),pComputer.GetAttribute("sUsername")) as String;
+        bool bDefault = sUsername!=null && !sUsername.Equals("") && sDefaultUsername!=null && String.Equals(sUsername,sDefaultUsername,StringComparison.OrdinalIgnoreCase);
+
+        DataGridViewRow pRow = new DataGridViewRow();
+        pRow.CreateCells(m_pDataGrid,
+          CXml.XmlToObj(typeof(int),pComputer.GetAttribute("iComputer")),
+          CXml.XmlToObj(typeof(string),pComputer.GetAttribute("sPassword")) as String,
+          CXml.XmlToObj(typeof(string),pComputer.GetAttribute("sTitle")) as String,
+          CXml.XmlToObj(typeof(int),pComputer.GetAttribute("iUniqueId")),
+          sUsername,
+          CXml.XmlToObj(typeof(DateTime),pComputer.GetAttribute("pLastLogin")),
+          CXml.XmlToObj(typeof(string),pComputer.GetAttribute("pLastAddress")) as String,
+          CXml.XmlToObj(typeof(string),pComputer.GetAttribute("sManagerVersion")) as String,
+          bDefault
+          );
+        aRows.Add(pRow);
+      }
+
+      m_pDataGrid.Rows.Clear();
+      m_pDataGrid.Rows.AddRange(aRows.ToArray());
+      m_pDataGrid.Sort(pSortColumn,iSortDirection);
+
+      for(int i = 0; i < m_pDataGrid.Rows.Count; i++)
+      {
+        Object pComputer = m_pDataGrid.Rows[i].Cells["iComputer"].Value;
+        bool bSame = pCurrentComputer!=null ? pCurrentComputer.Equals(pComputer) : (pComputer==null && sCurrentUsername!=null && sCurrentUsername==m_pDataGrid.Rows[i].Cells["sUsername"].Value as String);
+        if(bSame)
+        {
+          m_pDataGrid.CurrentCell = m_pDataGrid[sCurrentColumn,i];
+          break;
+        }
+      }
+      if(iFirstDisplayed>=0 && iFirstDisplayed<m_pDataGrid.Rows.Count)
+      {
+        m_pDataGrid.FirstDisplayedScrollingRowIndex = iFirstDisplayed;
+      }
+    }
+    catch(Exception pException)
+    {
+      String sDebugMessage = pException.Message+"("+pException.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(sDebugMessage);
+      CDebug.Write(sDebugMessage);
+      CDebug.SendMail("Debug report",sDebugMessage);
+      CDebug.Show(sDebugMessage,CDebug.Error);
+    }
+    finally
+    {
+      // The next refresh is due two seconds after this one, while the page is still open.
+      if(m_pParent!=null && m_pParent.ContainsPage(this))
+      {
+        m_pTimer.Start();
+      }
+    }
+  }
+
+  /// <summary>
+  /// Opens CWndAddComputer for a new workstation; after OK the list is reloaded and the new
+  /// workstation becomes the current row.
+  /// </summary>
+  public void Add()
+  {
+    try
+    {
+      CWndAddComputer.Instance.m_iComputer = null;
+      if(CWndAddComputer.Instance.ShowDialog()==DialogResult.OK)
+      {
+        InitializePage();
+        SelectComputer(CWndAddComputer.Instance.m_iComputer);
+      }
+    }
+    catch(Exception pException)
+    {
+      String sDebugMessage = pException.Message+"("+pException.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(sDebugMessage);
+      CDebug.Write(sDebugMessage);
+      CDebug.SendMail("Debug report",sDebugMessage);
+      CDebug.Show(sDebugMessage,CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Opens CWndAddComputer for the current workstation (F2, the Update button, double-click).
+  /// </summary>
+  public new void Update()
+  {
+    try
+    {
+      if(m_pDataGrid.CurrentRow==null)
+      {
+        CDebug.Show(CTranslator.Translate("PageComputers_COMPUTERNOTSELECTED","Delovna postaja ni izbrana."),CDebug.Error);
+        return;
+      }
+      Object pComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+      // The workstation is loaded by its iComputer; a stored workstation without one cannot be
+      // found again.
+      if(pComputer==null)
+      {
+        CDebug.Show(CTranslator.Translate("PageComputers_NOCOMPUTERKEY","Delovna postaja nima številke (iComputer), zato je ni mogoče urejati."),CDebug.Error);
+        return;
+      }
+
+      CWndAddComputer.Instance.m_iComputer = (int)pComputer;
+      if(CWndAddComputer.Instance.ShowDialog()==DialogResult.OK)
+      {
+        InitializePage();
+        SelectComputer((int)pComputer);
+      }
+    }
+    catch(Exception pException)
+    {
+      String sDebugMessage = pException.Message+"("+pException.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(sDebugMessage);
+      CDebug.Write(sDebugMessage);
+      CDebug.SendMail("Debug report",sDebugMessage);
+      CDebug.Show(sDebugMessage,CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Deletes the current workstation after a question (DeleteComputer). The workstation this
+  /// program logs in with is not deleted, since the next login would then fail.
+  /// </summary>
+  public void Delete()
+  {
+    try
+    {
+      if(m_pDataGrid.CurrentRow==null)
+      {
+        CDebug.Show(CTranslator.Translate("PageComputers_COMPUTERNOTSELECTED","Delovna postaja ni izbrana."),CDebug.Error);
+        return;
+      }
+      Object pComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+      if(pComputer==null)
+      {
+        CDebug.Show(CTranslator.Translate("PageComputers_NOCOMPUTERKEY","Delovna postaja nima številke (iComputer), zato je ni mogoče urejati."),CDebug.Error);
+        return;
+      }
+      if(m_pDataGrid.CurrentRow.Cells["bDefault"].Value is bool && (bool)m_pDataGrid.CurrentRow.Cells["bDefault"].Value)
+      {
+        CDebug.Show(CTranslator.Translate("PageComputers_DELETEDEFAULT","Privzete delovne postaje ni mogoče izbrisati."),CDebug.Error);
+        return;
+      }
+
+      if(CDebug.Question(CTranslator.Translate("PageComputers_DELETEQUESTION","Ali ste prepričani, da želite izbrisati delovno postajo?"),CDebug.Warning,false)==false)
+      {
+        return;
+      }
+
+      CCommunicationDocument pSend = new CCommunicationDocument();
+      pSend["Packet"].AppendChild(pSend.CreateElement("DeleteComputer"));
+      pSend["Packet"]["DeleteComputer"].SetAttribute("iComputer",CXml.ObjToXml(pComputer));
+      CCommunicationDocument pReceived = CManager.Send(CManager.m_pSession,pSend,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+      // Send has already reported a failed request.
+      if(pReceived==null)
+      {
+        return;
+      }
+
+      int iIndex = m_pDataGrid.CurrentRow.Index;
+      InitializePage();
+      if(m_pDataGrid.Rows.Count>0)
+      {
+        m_pDataGrid.CurrentCell = m_pDataGrid["sTitle",Math.Min(iIndex,m_pDataGrid.Rows.Count-1)];
+      }
+    }
+    catch(Exception pException)
+    {
+      String sDebugMessage = pException.Message+"("+pException.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(sDebugMessage);
+      CDebug.Write(sDebugMessage);
+      CDebug.SendMail("Debug report",sDebugMessage);
+      CDebug.Show(sDebugMessage,CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Makes the row of workstation iComputer the current one; nothing happens when it is not listed.
+  /// </summary>
+  private void SelectComputer(ValueType iComputer)
+  {
+    if(iComputer==null)
+    {
+      return;
+    }
+    for(int i = 0; i < m_pDataGrid.Rows.Count; i++)
+    {
+      if(iComputer.Equals(m_pDataGrid.Rows[i].Cells["iComputer"].Value))
+      {
+        m_pDataGrid.CurrentCell = m_pDataGrid["sTitle",i];
+        break;
+      }
+    }
+  }
+
+  /// <summary>
+  /// Packet of the list shown last, with the default username it was shown for (see UpdateComputers).
+  /// </summary>
+  private String m_sLastComputers;
+
+  /// <summary>
   /// ReleaseResources runs inside try so that base.Dispose(true) still runs if it throws.
   /// </summary>
   protected override void Dispose(bool a_bDisposing)

@@ -567,6 +567,579 @@ partial class CWndAddCashier : CWindow
 			CDebug.Show(sMessage, CDebug.Error);
 		}
 	}
+	/// <summary>
+	/// Fills the window for m_iCashier (null: a new register). The register is read into
+	/// m_pXmlCashier first, because the loaders below take its storages, touch keyboard and modules
+	/// from it. Its children are Storage{iStorage} (the storages it sells from) and
+	/// Module{sModule} (the functions it supports).
+	/// </summary>
+	public void OnLoad(object pSender, EventArgs pArgs)
+	{
+		try
+		{
+			m_pXmlCashier = null;
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCompanies"));
+			if (m_iCashier != null)
+			{
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCashiers"));
+				pRequest["Packet"]["GetCashiers"].SetAttribute("iCashier", CXml.ObjToXml(m_iCashier));
+			}
+			CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+			// ========================================================================
+
+			m_pCompanies = new Hashtable();
+
+			m_pCompany.m_bEventsDisabled = true;
+			m_pCompany.Items.Clear();
+			m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("WndAddCashier_SELECTCOMPANY", "Izberite podjetje")));
+
+			if (pReply != null)
+			{
+				for (XmlElement pElement = pReply["Packet"].FirstChild as XmlElement; pElement != null; pElement = pElement.NextSibling as XmlElement)
+				{
+					if (pElement.Name == "Company")
+					{
+						object pCompany = CXml.XmlToObj(typeof(int), pElement.GetAttribute("iCompany"));
+						m_pCompanies[pCompany] = pElement;
+						m_pCompany.Items.Add(new CComboBoxItem(pCompany, CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string));
+					}
+
+					if (pElement.Name == "Cashier" && m_pXmlCashier == null)
+						m_pXmlCashier = pElement;
+				}
+			}
+
+			if (m_iCashier != null && m_pXmlCashier == null)
+			{
+				if (pReply != null)
+					CDebug.Show(CTranslator.Translate("WndAddCashier_NOTFOUND", "Blagajna ne obstaja več."), CDebug.Error);
+
+				m_iCashier = null;
+			}
+
+			// ========================================================================
+
+			XmlElement pCashier = m_pXmlCashier;
+
+			m_pCompany.m_pValue = pCashier == null ? null : CXml.XmlToObj(typeof(int), pCashier.GetAttribute("iCompany"));
+			m_pCompany.m_bEventsDisabled = false;
+
+			m_pStorages.Rows.Clear();
+
+			InitializeOffices();
+
+			if (pCashier != null)
+			{
+				// The register's storages go in before its office is chosen, so the storages list
+				// of that office keeps the ones the office has.
+				for (XmlElement pChild = pCashier.FirstChild as XmlElement; pChild != null; pChild = pChild.NextSibling as XmlElement)
+				{
+					if (pChild.Name == "Storage")
+						m_pStorages.Rows.Add(CXml.XmlToObj(typeof(int), pChild.GetAttribute("iStorage")));
+				}
+
+				m_pOffice.m_bEventsDisabled = true;
+				m_pOffice.m_pValue = CXml.XmlToObj(typeof(int), pCashier.GetAttribute("iOffice"));
+				m_pOffice.m_bEventsDisabled = false;
+
+				InitializeStoragesList();
+				InitializeTouchKeyboards();
+				InitializeModules();
+			}
+
+			// ========================================================================
+
+			m_pType.m_bEventsDisabled = true;
+			m_pType.m_pValue = pCashier == null ? null : CXml.XmlToObj(typeof(int), pCashier.GetAttribute("iType"));
+			m_pType.m_bEventsDisabled = false;
+			InitializeScreen();
+
+			m_pTitle.m_pValue = pCashier == null ? null : CXml.XmlToObj(typeof(string), pCashier.GetAttribute("sTitle")) as string;
+			m_pId.m_pValue = pCashier == null ? null : CXml.XmlToObj(typeof(string), pCashier.GetAttribute("sId")) as string;
+			m_pNavisionId.m_pValue = pCashier == null ? null : CXml.XmlToObj(typeof(string), pCashier.GetAttribute("sNavisionId")) as string;
+			m_pDiscounts.m_pValue = pCashier == null ? null : CXml.XmlToObj(typeof(bool), pCashier.GetAttribute("bDiscounts"));
+			m_pAllowSequenceError.m_pValue = pCashier == null ? null : CXml.XmlToObj(typeof(bool), pCashier.GetAttribute("bAllowSequenceError"));
+
+			m_pInvoice.m_bEventsDisabled = true;
+			m_pInvoice.m_pValue = pCashier == null ? null : CXml.XmlToObj(typeof(bool), pCashier.GetAttribute("bInvoice"));
+			m_pInvoice.m_bEventsDisabled = false;
+			m_pLayout["pAllowSequenceError"].m_bVisible = m_pInvoice.Checked;
+		}
+		catch(Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	public void OnShown(object pSender, EventArgs pArgs)
+	{
+		try
+		{
+			// A new register starts at the company, an edited one at its title.
+			if (m_iCashier == null)
+				m_pCompany.Focus();
+			else
+				m_pTitle.Focus();
+		}
+		catch(Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// F12 ("potrdi") saves; Escape ("prekliči") closes without saving.
+	/// </summary>
+	public void OnKeyDown(object pSender, KeyEventArgs pArgs)
+	{
+		try
+		{
+			switch (pArgs.KeyCode)
+			{
+				case Keys.F12: Submit(); pArgs.Handled = true; break;
+				case Keys.Escape: DialogResult = DialogResult.Cancel; pArgs.Handled = true; break;
+			}
+		}
+		catch(Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// The storages buttons: "Dodaj" adds the storage chosen in the list (once), "Izbriši" removes
+	/// the current storage row. The shortcut buttons go on to CWindow.OnSubmit, which turns them
+	/// into their keys.
+	/// </summary>
+	public override void OnSubmit(object pSender, EventArgs pArgs)
+	{
+		try
+		{
+			if (pSender == m_pStoragesAdd)
+			{
+				object pStorage = m_pStoragesList.m_pValue;
+				if (pStorage == null)
+				{
+					CDebug.Show(CTranslator.Translate("WndAddCashier_STORAGENOTSELECTED", "Skladišče ni izbrano."), CDebug.Error);
+					m_pStoragesList.Focus();
+					return;
+				}
+
+				for (int i = 0; i < m_pStorages.Rows.Count; i++)
+				{
+					if (pStorage.Equals(m_pStorages.Rows[i].Cells["iStorage"].Value))
+					{
+						m_pStorages.CurrentCell = m_pStorages["iStorage", i];
+						return;
+					}
+				}
+
+				m_pStorages.Rows.Add(pStorage);
+				m_pStorages.CurrentCell = m_pStorages["iStorage", m_pStorages.Rows.Count - 1];
+				return;
+			}
+
+			if (pSender == m_pStoragesDelete)
+			{
+				if (m_pStorages.CurrentRow == null)
+				{
+					CDebug.Show(CTranslator.Translate("WndAddCashier_STORAGENOTSELECTED", "Skladišče ni izbrano."), CDebug.Error);
+					return;
+				}
+
+				m_pStorages.Rows.Remove(m_pStorages.CurrentRow);
+				return;
+			}
+
+			base.OnSubmit(pSender, pArgs);
+		}
+		catch(Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Shows the module container of the chosen register type (1 classic, 2 mobile, 3 external);
+	/// with no type chosen no modules are shown.
+	/// </summary>
+	public void InitializeScreen()
+	{
+		try
+		{
+			object pType = m_pType.m_pValue;
+
+			m_pLayout["pModulesTitleContainer"].m_bVisible = pType != null;
+			m_pLayout["pNormalCashierModulesContainer"].m_bVisible = pType != null && pType.Equals(1);
+			m_pLayout["pMobileCashierModulesContainer"].m_bVisible = pType != null && pType.Equals(2);
+			m_pLayout["pExternalCashierModulesContainer"].m_bVisible = pType != null && pType.Equals(3);
+		}
+		catch(Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Lists the offices of the chosen company (GetOffices{iCompany}) into m_pOffice and
+	/// m_pOffices. No office is chosen afterwards, so the lists that depend on the office are
+	/// reloaded for "none".
+	/// </summary>
+	public void InitializeOffices()
+	{
+		try
+		{
+			m_pOffices = new Hashtable();
+
+			m_pOffice.m_bEventsDisabled = true;
+			m_pOffice.Items.Clear();
+			m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("WndAddCashier_SELECTOFFICE", "Izberite poslovalnico")));
+
+			object pCompany = m_pCompany.m_pValue;
+			if (pCompany != null)
+			{
+				CCommunicationDocument pRequest = new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetOffices"));
+				pRequest["Packet"]["GetOffices"].SetAttribute("iCompany", CXml.ObjToXml(pCompany));
+				CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+				if (pReply != null)
+				{
+					for (XmlElement pElement = pReply["Packet"].FirstChild as XmlElement; pElement != null; pElement = pElement.NextSibling as XmlElement)
+					{
+						if (pElement.Name != "Office")
+							continue;
+
+						object pOffice = CXml.XmlToObj(typeof(int), pElement.GetAttribute("iOffice"));
+						m_pOffices[pOffice] = pElement;
+						m_pOffice.Items.Add(new CComboBoxItem(pOffice, CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string));
+					}
+				}
+			}
+
+			m_pOffice.m_pValue = null;
+			m_pOffice.m_bEventsDisabled = false;
+
+			InitializeStoragesList();
+			InitializeTouchKeyboards();
+			InitializeModules();
+		}
+		catch(Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Lists the storages of the chosen office (GetStorages{iOffice}) for the "Dodaj" button and
+	/// drops the storage rows that the office does not have.
+	/// </summary>
+	public void InitializeStoragesList()
+	{
+		try
+		{
+			Hashtable pStorages = new Hashtable();
+
+			m_pStoragesList.m_bEventsDisabled = true;
+			m_pStoragesList.Items.Clear();
+			m_pStoragesList.Items.Add(new CComboBoxItem(null, CTranslator.Translate("WndAddCashier_SELECTSTORAGE", "Izberite skladišče")));
+
+			object pOffice = m_pOffice.m_pValue;
+			if (pOffice != null)
+			{
+				CCommunicationDocument pRequest = new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetStorages"));
+				pRequest["Packet"]["GetStorages"].SetAttribute("iOffice", CXml.ObjToXml(pOffice));
+				CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+				if (pReply != null)
+				{
+					for (XmlElement pElement = pReply["Packet"].FirstChild as XmlElement; pElement != null; pElement = pElement.NextSibling as XmlElement)
+					{
+						if (pElement.Name != "Storage")
+							continue;
+
+						object pStorage = CXml.XmlToObj(typeof(int), pElement.GetAttribute("iStorage"));
+						pStorages[pStorage] = pElement;
+						m_pStoragesList.Items.Add(new CComboBoxItem(pStorage, CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string));
+					}
+				}
+			}
+
+			m_pStoragesList.m_pValue = null;
+			m_pStoragesList.m_bEventsDisabled = false;
+
+			for (int i = m_pStorages.Rows.Count - 1; i >= 0; i--)
+			{
+				object pStorage = m_pStorages.Rows[i].Cells["iStorage"].Value;
+				if (pStorage == null || pStorages[pStorage] == null)
+					m_pStorages.Rows.RemoveAt(i);
+			}
+		}
+		catch(Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Lists the touch keyboards (GetTouchKeyboards) that the chosen office may use: those of no
+	/// particular office and those of this office. The register's own keyboard stays chosen when
+	/// it is listed.
+	/// </summary>
+	public void InitializeTouchKeyboards()
+	{
+		try
+		{
+			object pCurrent = m_pTouchKeyboard.m_pValue;
+			if (pCurrent == null && m_pXmlCashier != null)
+				pCurrent = CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iTouchKeyboard"));
+
+			m_pTouchKeyboard.m_bEventsDisabled = true;
+			m_pTouchKeyboard.Items.Clear();
+			m_pTouchKeyboard.Items.Add(new CComboBoxItem(null, CTranslator.Translate("WndAddCashier_NOTOUCHKEYBOARD", "Brez touch tipkovnice")));
+
+			object pOffice = m_pOffice.m_pValue;
+			if (pOffice != null)
+			{
+				CCommunicationDocument pRequest = new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetTouchKeyboards"));
+				CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+				if (pReply != null)
+				{
+					for (XmlElement pElement = pReply["Packet"].FirstChild as XmlElement; pElement != null; pElement = pElement.NextSibling as XmlElement)
+					{
+						if (pElement.Name != "TouchKeyboard")
+							continue;
+
+						object pKeyboardOffice = CXml.XmlToObj(typeof(int), pElement.GetAttribute("iOffice"));
+						if (pKeyboardOffice != null && !pKeyboardOffice.Equals(pOffice))
+							continue;
+
+						m_pTouchKeyboard.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pElement.GetAttribute("iTouchKeyboard")), CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string));
+					}
+				}
+			}
+
+			m_pTouchKeyboard.m_pValue = pCurrent;
+			m_pTouchKeyboard.m_bEventsDisabled = false;
+		}
+		catch(Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Sets the module checkboxes: checked are the modules the edited register has stored, and, as
+	/// on the company window (CWndAddCompany.InitializeModules), only a service user may change them.
+	/// </summary>
+	public void InitializeModules()
+	{
+		try
+		{
+			bool bServiceUser = CManager.m_pSession != null && CManager.m_pSession.m_bServiceUser == true;
+
+			Hashtable pStored = new Hashtable();
+			if (m_pXmlCashier != null)
+			{
+				for (XmlElement pChild = m_pXmlCashier.FirstChild as XmlElement; pChild != null; pChild = pChild.NextSibling as XmlElement)
+				{
+					if (pChild.Name == "Module")
+						pStored[pChild.GetAttribute("sModule")] = true;
+				}
+			}
+
+			foreach (DictionaryEntry pEntry in m_pModules)
+			{
+				CCheckBox pCheckBox = pEntry.Value as CCheckBox;
+				pCheckBox.Checked = pStored[pEntry.Key] != null;
+				pCheckBox.Enabled = bServiceUser;
+			}
+		}
+		catch(Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Checks the fields and saves the register: AddCashier for a new one, UpdateCashier (with
+	/// iCashier and everything else the stored one carried) for an edited one. Company, office, type
+	/// and title are required; an ID must not repeat within the office. On success m_iCashier holds the saved register and the window closes
+	/// with OK; otherwise it stays open.
+	/// </summary>
+	public void Submit()
+	{
+		try
+		{
+			object pCompany = m_pCompany.m_pValue;
+			object pOffice = m_pOffice.m_pValue;
+			object pType = m_pType.m_pValue;
+			string sTitle = m_pTitle.m_pValue as string;
+			string sId = m_pId.m_pValue as string;
+			string sNavisionId = m_pNavisionId.m_pValue as string;
+			if (sTitle != null) sTitle = sTitle.Trim();
+			if (sId != null) sId = sId.Trim();
+			if (sNavisionId != null) sNavisionId = sNavisionId.Trim();
+
+			if (pCompany == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddCashier_COMPANYEMPTY", "Podjetje ni izbrano."), CDebug.Error);
+				m_pCompany.Focus();
+				return;
+			}
+			if (pOffice == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddCashier_OFFICEEMPTY", "Poslovalnica ni izbrana."), CDebug.Error);
+				m_pOffice.Focus();
+				return;
+			}
+			if (pType == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddCashier_TYPEEMPTY", "Vrsta blagajne ni izbrana."), CDebug.Error);
+				m_pType.Focus();
+				return;
+			}
+			if (sTitle == null || sTitle.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddCashier_TITLEEMPTY", "Naziv blagajne ni vnešen."), CDebug.Error);
+				m_pTitle.Focus();
+				return;
+			}
+
+			if (sId != null && !sId.Equals(""))
+			{
+				CCommunicationDocument pCheck = new CCommunicationDocument();
+				pCheck["Packet"].AppendChild(pCheck.CreateElement("GetCashiers"));
+				pCheck["Packet"]["GetCashiers"].SetAttribute("iOffice", CXml.ObjToXml(pOffice));
+				CCommunicationDocument pCashiers = CManager.Send(CManager.m_pSession, pCheck, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if (pCashiers == null)
+					return;
+
+				for (XmlElement pElement = pCashiers["Packet"].FirstChild as XmlElement; pElement != null; pElement = pElement.NextSibling as XmlElement)
+				{
+					if (pElement.Name != "Cashier")
+						continue;
+					if (m_pXmlCashier != null && pElement.GetAttribute("iCashier") == m_pXmlCashier.GetAttribute("iCashier"))
+						continue;
+
+					string sOtherId = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sId")) as string;
+					if (sOtherId != null && sOtherId.Trim().Equals(sId, StringComparison.OrdinalIgnoreCase))
+					{
+						CDebug.Show(CTranslator.Translate("WndAddCashier_IDEXISTS", "Blagajna s tem ID-jem v poslovalnici že obstaja."), CDebug.Error);
+						m_pId.Focus();
+						return;
+					}
+				}
+			}
+
+			string sCommand = (m_pXmlCashier == null) ? "AddCashier" : "UpdateCashier";
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			XmlElement pCommand = pRequest.CreateElement(sCommand);
+			pRequest["Packet"].AppendChild(pCommand);
+			if (m_pXmlCashier != null)
+			{
+				foreach (XmlAttribute pAttribute in m_pXmlCashier.Attributes)
+					pCommand.SetAttribute(pAttribute.Name, pAttribute.Value);
+				foreach (XmlNode pChild in m_pXmlCashier.ChildNodes)
+				{
+					if (pChild.Name != "Storage" && pChild.Name != "Module")
+						pCommand.AppendChild(pRequest.ImportNode(pChild, true));
+				}
+			}
+
+			pCommand.SetAttribute("iCompany", CXml.ObjToXml(pCompany));
+			pCommand.SetAttribute("iOffice", CXml.ObjToXml(pOffice));
+			pCommand.SetAttribute("iType", CXml.ObjToXml(pType));
+			pCommand.SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+			pCommand.SetAttribute("sId", CXml.ObjToXml(sId));
+			pCommand.SetAttribute("sNavisionId", CXml.ObjToXml(sNavisionId));
+			pCommand.SetAttribute("bDiscounts", CXml.ObjToXml(m_pDiscounts.Checked));
+			pCommand.SetAttribute("bInvoice", CXml.ObjToXml(m_pInvoice.Checked));
+			// Documents out of sequence are a choice of invoicing registers only.
+			pCommand.SetAttribute("bAllowSequenceError", CXml.ObjToXml(m_pInvoice.Checked && m_pAllowSequenceError.Checked));
+			pCommand.SetAttribute("iTouchKeyboard", CXml.ObjToXml(m_pTouchKeyboard.m_pValue));
+
+			for (int i = 0; i < m_pStorages.Rows.Count; i++)
+			{
+				XmlElement pStorage = pRequest.CreateElement("Storage");
+				pStorage.SetAttribute("iStorage", CXml.ObjToXml(m_pStorages.Rows[i].Cells["iStorage"].Value));
+				pCommand.AppendChild(pStorage);
+			}
+
+			for (int i = 0; i < m_aModules.Count; i++)
+			{
+				string sModule = (m_aModules[i] as string[])[0];
+				if (!(m_pModules[sModule] as CCheckBox).Checked)
+					continue;
+
+				XmlElement pModule = pRequest.CreateElement("Module");
+				pModule.SetAttribute("sModule", CXml.ObjToXml(sModule));
+				pCommand.AppendChild(pModule);
+			}
+
+			CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			// Send has already reported the failure; the entered values stay for another try.
+			if (pReply == null)
+				return;
+
+			XmlElement pSaved = pReply["Packet"]["Cashier"];
+			if (pSaved != null && pSaved.GetAttribute("iCashier") != "")
+				m_iCashier = (ValueType)CXml.XmlToObj(typeof(int), pSaved.GetAttribute("iCashier"));
+
+			DialogResult = DialogResult.OK;
+		}
+		catch(Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
 	public void OnTotalHeightChanged(object pSender, EventArgs pArgs)
 	{
 		try

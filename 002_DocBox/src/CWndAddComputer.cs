@@ -378,6 +378,308 @@ internal class CWndAddComputer : CWindow
 		}
 	}
 
+	/// <summary>
+	/// The stored workstation being edited (a copy of the GetComputers reply), null when a new one is
+	/// added. Submit starts from it, so attributes and children this window does not edit
+	/// (last login, activation code, ...) are kept.
+	/// </summary>
+	public System.Xml.XmlElement  m_pXmlComputer;
+
+	/// <summary>
+	/// Fills the window for m_iComputer (null: a new workstation): the fields, the cash registers
+	/// it shows (children DisplayCashier iCashier), its default cash register per office for
+	/// booking (children BookingCashier iCompany iOffice iCashier) and its modules (children
+	/// Module sModule). Both grids list every cash register and office on the service.
+	/// </summary>
+	public void OnLoad(Object Sender, EventArgs Event)
+	{	try
+		{	m_pXmlComputer = null;
+
+			m_pTitle.m_pValue = null;
+			m_pUsername.m_pValue = null;
+			m_pPassword.m_pValue = null;
+			m_pUniqueId.m_pValue = null;
+			m_bDefault = false;
+			m_pDefault.m_bEventsDisabled = true;
+			m_pDefault.Checked = false;
+			m_pDefault.m_bEventsDisabled = false;
+			foreach (DictionaryEntry pEntry in m_pModules)
+				(pEntry.Value as CCheckBox).Checked = false;
+			m_pDisplayCashiers.Rows.Clear();
+			m_pBookingCashiers.Rows.Clear();
+
+			CCommunicationDocument pSend = new CCommunicationDocument();
+			pSend["Packet"].AppendChild(pSend.CreateElement("GetCompanies"));
+			pSend["Packet"].AppendChild(pSend.CreateElement("GetOffices"));
+			pSend["Packet"].AppendChild(pSend.CreateElement("GetCashiers"));
+			if (m_iComputer != null)
+			{	pSend["Packet"].AppendChild(pSend.CreateElement("GetComputers"));
+				pSend["Packet"]["GetComputers"].SetAttribute("iComputer", CXml.ObjToXml(m_iComputer));
+			}
+			CCommunicationDocument pReceived = CManager.Send(CManager.m_pSession, pSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			// Send has already reported the failure; the window opens empty.
+			if (pReceived == null) return;
+
+			Hashtable pCompanies = new Hashtable();
+			Hashtable pOffices = new Hashtable();
+			for (System.Xml.XmlElement pElement = pReceived["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement)
+			{	if (pElement.Name == "Company") pCompanies[pElement.GetAttribute("iCompany")] = pElement;
+				if (pElement.Name == "Office") pOffices[pElement.GetAttribute("iOffice")] = pElement;
+				if (pElement.Name == "Computer" && m_pXmlComputer == null) m_pXmlComputer = pElement;
+			}
+
+			if (m_iComputer != null && m_pXmlComputer == null)
+			{	CDebug.Show(CTranslator.Translate("WndAddComputer_NOTFOUND", "Delovna postaja ne obstaja več."), CDebug.Error);
+				m_iComputer = null;
+			}
+
+			Hashtable pDisplayed = new Hashtable();
+			Hashtable pBooking = new Hashtable();
+			if (m_pXmlComputer != null)
+			{	m_pTitle.m_pValue = CXml.XmlToObj(typeof(string), m_pXmlComputer.GetAttribute("sTitle")) as String;
+				m_pUsername.m_pValue = CXml.XmlToObj(typeof(string), m_pXmlComputer.GetAttribute("sUsername")) as String;
+				m_pPassword.m_pValue = CXml.XmlToObj(typeof(string), m_pXmlComputer.GetAttribute("sPassword")) as String;
+				m_pUniqueId.m_pValue = CXml.XmlToObj(typeof(int), m_pXmlComputer.GetAttribute("iUniqueId"));
+
+				// The default workstation is the one this program logs in with (see SetDefault).
+				String sUsername = CXml.XmlToObj(typeof(string), m_pXmlComputer.GetAttribute("sUsername")) as String;
+				String sDefaultUsername = CXml.XmlToObj(typeof(string), COptions.m_pOptions["Options"]["Manager"].GetAttribute("sUsername")) as String;
+				m_bDefault = sUsername != null && !sUsername.Equals("") && String.Equals(sUsername, sDefaultUsername, StringComparison.OrdinalIgnoreCase);
+
+				for (System.Xml.XmlElement pChild = m_pXmlComputer.FirstChild as System.Xml.XmlElement; pChild != null; pChild = pChild.NextSibling as System.Xml.XmlElement)
+				{	if (pChild.Name == "DisplayCashier") pDisplayed[pChild.GetAttribute("iCashier")] = true;
+					if (pChild.Name == "BookingCashier") pBooking[pChild.GetAttribute("iOffice")] = CXml.XmlToObj(typeof(int), pChild.GetAttribute("iCashier"));
+					if (pChild.Name == "Module" && m_pModules[pChild.GetAttribute("sModule")] != null) (m_pModules[pChild.GetAttribute("sModule")] as CCheckBox).Checked = true;
+				}
+			}
+			m_pDefault.m_bEventsDisabled = true;
+			m_pDefault.Checked = m_bDefault;
+			m_pDefault.m_bEventsDisabled = false;
+
+			for (System.Xml.XmlElement pElement = pReceived["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement)
+			{	if (pElement.Name == "Office")
+				{	System.Xml.XmlElement pCompany = pCompanies[pElement.GetAttribute("iCompany")] as System.Xml.XmlElement;
+					DataGridViewRow pRow = new DataGridViewRow();
+					pRow.CreateCells(m_pBookingCashiers,
+						CXml.XmlToObj(typeof(int), pElement.GetAttribute("iCompany")),
+						CXml.XmlToObj(typeof(int), pElement.GetAttribute("iOffice")),
+						pCompany == null ? null : CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sTitle")) as String,
+						CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as String,
+						pBooking[pElement.GetAttribute("iOffice")]);
+					m_pBookingCashiers.Rows.Add(pRow);
+				}
+				if (pElement.Name == "Cashier")
+				{	System.Xml.XmlElement pCompany = pCompanies[pElement.GetAttribute("iCompany")] as System.Xml.XmlElement;
+					System.Xml.XmlElement pOffice = pOffices[pElement.GetAttribute("iOffice")] as System.Xml.XmlElement;
+					DataGridViewRow pRow = new DataGridViewRow();
+					pRow.CreateCells(m_pDisplayCashiers,
+						CXml.XmlToObj(typeof(int), pElement.GetAttribute("iCompany")),
+						CXml.XmlToObj(typeof(int), pElement.GetAttribute("iOffice")),
+						CXml.XmlToObj(typeof(int), pElement.GetAttribute("iCashier")),
+						pCompany == null ? null : CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sTitle")) as String,
+						pOffice == null ? null : CXml.XmlToObj(typeof(string), pOffice.GetAttribute("sTitle")) as String,
+						CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as String,
+						pDisplayed[pElement.GetAttribute("iCashier")] != null);
+					m_pDisplayCashiers.Rows.Add(pRow);
+				}
+			}
+		}
+		catch (Exception Exception)
+		{	String sMessage = Exception.Message +
+				"(" + Exception.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// F12 ("potrdi") saves, Escape closes without saving.
+	/// </summary>
+	public void OnKeyDown(Object Sender, KeyEventArgs Event)
+	{	try
+		{	switch (Event.KeyCode)
+			{	case Keys.F12: Submit(); Event.Handled = true; break;
+				case Keys.Escape: DialogResult = DialogResult.Cancel; Event.Handled = true; break;
+			}
+		}
+		catch (Exception Exception)
+		{	String sMessage = Exception.Message +
+				"(" + Exception.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Checks the fields and saves the workstation: AddComputer for a new one, UpdateComputer (with
+	/// iComputer and everything else the stored one carried) for an edited one. The username must
+	/// not belong to another workstation and the unique ID must differ from every other
+	/// workstation's; a booking cash register must be one of that office. When the window marks
+	/// the workstation as default, or the default one's credentials change, this program then logs
+	/// in with it (SetDefault). On success m_iComputer holds the saved workstation and the window
+	/// closes with OK; otherwise it stays open.
+	/// </summary>
+	public void Submit()
+	{	try
+		{	String sTitle = m_pTitle.m_pValue as String;
+			String sUsername = m_pUsername.m_pValue as String;
+			String sPassword = m_pPassword.m_pValue as String;
+			Object pUniqueId = m_pUniqueId.m_pValue;
+			if (sTitle != null) sTitle = sTitle.Trim();
+			if (sUsername != null) sUsername = sUsername.Trim();
+
+			if (sTitle == null || sTitle.Equals(""))
+			{	CDebug.Show(CTranslator.Translate("WndAddComputer_TITLEEMPTY", "Naziv delovne postaje ni vnešen."), CDebug.Error);
+				m_pTitle.Focus();
+				return;
+			}
+			if (sUsername == null || sUsername.Equals(""))
+			{	CDebug.Show(CTranslator.Translate("WndAddComputer_USERNAMEEMPTY", "Uporabniško ime ni vnešeno."), CDebug.Error);
+				m_pUsername.Focus();
+				return;
+			}
+			if (sPassword == null || sPassword.Equals(""))
+			{	CDebug.Show(CTranslator.Translate("WndAddComputer_PASSWORDEMPTY", "Geslo ni vnešeno."), CDebug.Error);
+				m_pPassword.Focus();
+				return;
+			}
+			if (m_pUniqueId.Text.Trim().Length > 0 && (pUniqueId == null || (int)pUniqueId < 1))
+			{	CDebug.Show(CTranslator.Translate("WndAddComputer_UNIQUEIDWRONG", "Unikatni ID mora biti pozitivno celo število."), CDebug.Error);
+				m_pUniqueId.Focus();
+				return;
+			}
+
+			// Booking cash registers: one per office, and it must belong to that office.
+			Hashtable pOfficeCashiers = new Hashtable();
+			for (int i = 0; i < m_pDisplayCashiers.Rows.Count; i++)
+			{	DataGridViewRow pRow = m_pDisplayCashiers.Rows[i];
+				pOfficeCashiers[pRow.Cells["iOffice"].Value + ":" + pRow.Cells["iCashier"].Value] = true;
+			}
+			m_pBookingCashiers.EndEdit();
+			m_pDisplayCashiers.EndEdit();
+			for (int i = 0; i < m_pBookingCashiers.Rows.Count; i++)
+			{	DataGridViewRow pRow = m_pBookingCashiers.Rows[i];
+				Object pCashier = CellInt(pRow.Cells["iCashier"].Value);
+				if (pCashier == null) continue;
+				if (pOfficeCashiers[pRow.Cells["iOffice"].Value + ":" + pCashier] == null)
+				{	CDebug.Show(CTranslator.Translate("WndAddComputer_BOOKINGCASHIERWRONG", "Blagajna za knjiženje ne obstaja v poslovalnici") + " " + pRow.Cells["sOfficeTitle"].Value + ".", CDebug.Error);
+					m_pBookingCashiers.Focus();
+					return;
+				}
+			}
+
+			// Username and unique ID of the other workstations.
+			CCommunicationDocument pCheck = new CCommunicationDocument();
+			pCheck["Packet"].AppendChild(pCheck.CreateElement("GetComputers"));
+			CCommunicationDocument pComputers = CManager.Send(CManager.m_pSession, pCheck, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pComputers == null) return;
+			for (System.Xml.XmlElement pComputer = pComputers["Packet"].FirstChild as System.Xml.XmlElement; pComputer != null; pComputer = pComputer.NextSibling as System.Xml.XmlElement)
+			{	if (pComputer.Name != "Computer") continue;
+				if (m_pXmlComputer != null && IsSameComputer(pComputer, m_pXmlComputer)) continue;
+				if (String.Equals(CXml.XmlToObj(typeof(string), pComputer.GetAttribute("sUsername")) as String, sUsername, StringComparison.OrdinalIgnoreCase))
+				{	CDebug.Show(CTranslator.Translate("WndAddComputer_USERNAMEEXISTS", "Delovna postaja s tem uporabniškim imenom že obstaja."), CDebug.Error);
+					m_pUsername.Focus();
+					return;
+				}
+				if (pUniqueId != null && pUniqueId.Equals(CXml.XmlToObj(typeof(int), pComputer.GetAttribute("iUniqueId"))))
+				{	CDebug.Show(CTranslator.Translate("WndAddComputer_UNIQUEIDEXISTS", "Unikatni ID že uporablja druga delovna postaja."), CDebug.Error);
+					m_pUniqueId.Focus();
+					return;
+				}
+			}
+
+			String sCommand = (m_pXmlComputer == null) ? "AddComputer" : "UpdateComputer";
+			CCommunicationDocument pSend = new CCommunicationDocument();
+			System.Xml.XmlElement pCommand = pSend.CreateElement(sCommand);
+			pSend["Packet"].AppendChild(pCommand);
+			if (m_pXmlComputer != null)
+			{	foreach (System.Xml.XmlAttribute pAttribute in m_pXmlComputer.Attributes)
+					pCommand.SetAttribute(pAttribute.Name, pAttribute.Value);
+				foreach (System.Xml.XmlNode pChild in m_pXmlComputer.ChildNodes)
+					if (pChild.Name != "DisplayCashier" && pChild.Name != "BookingCashier" && pChild.Name != "Module")
+						pCommand.AppendChild(pSend.ImportNode(pChild, true));
+			}
+			pCommand.SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+			pCommand.SetAttribute("sUsername", CXml.ObjToXml(sUsername));
+			pCommand.SetAttribute("sPassword", CXml.ObjToXml(sPassword));
+			pCommand.SetAttribute("iUniqueId", CXml.ObjToXml(pUniqueId));
+
+			for (int i = 0; i < m_pDisplayCashiers.Rows.Count; i++)
+			{	DataGridViewRow pRow = m_pDisplayCashiers.Rows[i];
+				if (!(pRow.Cells["bDisplay"].Value is bool) || !(bool)pRow.Cells["bDisplay"].Value) continue;
+				System.Xml.XmlElement pDisplay = pSend.CreateElement("DisplayCashier");
+				pDisplay.SetAttribute("iCompany", CXml.ObjToXml(pRow.Cells["iCompany"].Value));
+				pDisplay.SetAttribute("iOffice", CXml.ObjToXml(pRow.Cells["iOffice"].Value));
+				pDisplay.SetAttribute("iCashier", CXml.ObjToXml(pRow.Cells["iCashier"].Value));
+				pCommand.AppendChild(pDisplay);
+			}
+			for (int i = 0; i < m_pBookingCashiers.Rows.Count; i++)
+			{	DataGridViewRow pRow = m_pBookingCashiers.Rows[i];
+				Object pCashier = CellInt(pRow.Cells["iCashier"].Value);
+				if (pCashier == null) continue;
+				System.Xml.XmlElement pBooking = pSend.CreateElement("BookingCashier");
+				pBooking.SetAttribute("iCompany", CXml.ObjToXml(pRow.Cells["iCompany"].Value));
+				pBooking.SetAttribute("iOffice", CXml.ObjToXml(pRow.Cells["iOffice"].Value));
+				pBooking.SetAttribute("iCashier", CXml.ObjToXml(pCashier));
+				pCommand.AppendChild(pBooking);
+			}
+			for (int i = 0; i < m_aModules.Count; i++)
+			{	String sModule = (m_aModules[i] as String[])[0];
+				if (!(m_pModules[sModule] as CCheckBox).Checked) continue;
+				System.Xml.XmlElement pModule = pSend.CreateElement("Module");
+				pModule.SetAttribute("sModule", CXml.ObjToXml(sModule));
+				pCommand.AppendChild(pModule);
+			}
+
+			CCommunicationDocument pReceived = CManager.Send(CManager.m_pSession, pSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			// Send has already reported the failure; the entered values stay for another try.
+			if (pReceived == null) return;
+
+			System.Xml.XmlElement pSaved = pReceived["Packet"]["Computer"];
+			if (pSaved != null && pSaved.GetAttribute("iComputer") != "")
+				m_iComputer = (ValueType)CXml.XmlToObj(typeof(int), pSaved.GetAttribute("iComputer"));
+
+			if (m_pDefault.Checked)
+				SetDefault(sUsername, sPassword);
+
+			DialogResult = DialogResult.OK;
+		}
+		catch (Exception Exception)
+		{	String sMessage = Exception.Message +
+				"(" + Exception.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Both elements are the same stored workstation: same sComputer, or else same iComputer.
+	/// </summary>
+	private static bool IsSameComputer(System.Xml.XmlElement pFirst, System.Xml.XmlElement pSecond)
+	{	if (pFirst.GetAttribute("sComputer") != "" || pSecond.GetAttribute("sComputer") != "")
+			return pFirst.GetAttribute("sComputer") == pSecond.GetAttribute("sComputer");
+		return pFirst.GetAttribute("iComputer") != "" && pFirst.GetAttribute("iComputer") == pSecond.GetAttribute("iComputer");
+	}
+
+	/// <summary>
+	/// An edited integer cell as int: the grid may hold it as int or as the typed text; empty or
+	/// not a number gives null.
+	/// </summary>
+	private static Object CellInt(Object pValue)
+	{	if (pValue == null || pValue is DBNull) return null;
+		if (pValue is int) return pValue;
+		int iValue;
+		if (Int32.TryParse(Convert.ToString(pValue, System.Globalization.CultureInfo.InvariantCulture).Trim(), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out iValue))
+			return iValue;
+		return null;
+	}
+
 	public void OnShown(Object Sender, EventArgs Event)
 	{	try
 		{	m_pTitle.Focus();

@@ -276,10 +276,12 @@ partial class CWndManager : CWindow
 
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_COUNTRIES","Države"),delegate { return CPageCountries.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_EXCHANGERATES","Tečajnica"),delegate { return CPageExchangeRates.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_CASHIERS","Blagajne"),delegate { return CPageCashiers.Instance; });
 
 			//settings
 
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_GISPRESTIGE","Gis Prestige"),delegate { return CPageGisPrestige.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_COMPUTERS","Delovne postaje"),delegate { return CPageComputers.Instance; });
 
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)
