@@ -281,12 +281,14 @@ partial class CWndManager : CWindow
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PLACES","Prostori"),delegate { return CPagePlaces.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TAXES","Davčne stopnje"),delegate { return CPageTaxes.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TAXCLAUSES","Davčne klavzule"),delegate { return CPageTaxClauses.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_CASHIERS","Blagajne"),delegate { return CPageCashiers.Instance; });
 
 			//settings
 
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_GISPRESTIGE","Gis Prestige"),delegate { return CPageGisPrestige.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_SERVICES","Servisi"),delegate { return CPageServices.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_PRICELISTS","Posebni ceniki"),delegate { return CPagePriceLists.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_COMPUTERS","Delovne postaje"),delegate { return CPageComputers.Instance; });
 
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)
