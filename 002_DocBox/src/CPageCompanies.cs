@@ -208,6 +208,176 @@ internal partial class CPageCompanies : CPage
 		}
 	}
 	
+	/// <summary>
+	/// Fills the grid with every company the server stores (GetCompanies), sorted by title. The
+	/// company that was current before the reload stays current when it is still listed.
+	/// </summary>
+	public override void InitializePage()
+	{
+		try
+		{
+			object pCurrent = null;
+			if (m_pDataGrid.CurrentRow != null)
+			{
+				pCurrent = m_pDataGrid.CurrentRow.Cells["iCompany"].Value;
+			}
+			
+			m_pDataGrid.Rows.Clear();
+			CCommunicationDocument pDocumentToSend = new CCommunicationDocument();
+			pDocumentToSend["Packet"].AppendChild(pDocumentToSend.CreateElement("GetCompanies"));
+			CCommunicationDocument pDocumentReceived = CManager.Send(CManager.m_pSession, pDocumentToSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			// Send has already reported a failed request; the grid stays empty.
+			if (pDocumentReceived == null)
+			{
+				return;
+			}
+			
+			System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+			for (System.Xml.XmlElement pCompany = pDocumentReceived["Packet"].FirstChild as System.Xml.XmlElement; pCompany != null; pCompany = pCompany.NextSibling as System.Xml.XmlElement)
+			{
+				if (pCompany.Name != "Company")
+				{
+					continue;
+				}
+				
+				// A missing attribute reads as null, so a company stored without status or address
+				// still gets its row.
+				DataGridViewRow pRow = new DataGridViewRow();
+				pRow.CreateCells(m_pDataGrid,
+					CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iCompany")),
+					CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sTitle")) as string,
+					CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iStatus")),
+					CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sId")) as string,
+					CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sAddress")) as string,
+					CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sPost")) as string,
+					CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sCity")) as string);
+				aRows.Add(pRow);
+			}
+			m_pDataGrid.Rows.AddRange(aRows.ToArray());
+			m_pDataGrid.Sort(m_pDataGrid.Columns["sTitle"], System.ComponentModel.ListSortDirection.Ascending);
+			
+			if (pCurrent != null)
+			{
+				SelectCompany(pCurrent);
+			}
+		}
+		catch (Exception x)
+		{
+			string sData = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sData);
+			CDebug.Write(sData);
+			CDebug.SendMail("Debug report", sData);
+			CDebug.Show(sData, CDebug.Error);
+		}
+	}
+	
+	/// <summary>
+	/// Makes the row of company iCompany current; nothing changes when it is not listed.
+	/// </summary>
+	public void SelectCompany(object iCompany)
+	{
+		try
+		{
+			for (int i = 0; i < m_pDataGrid.Rows.Count; i++)
+			{
+				if (iCompany != null && iCompany.Equals(m_pDataGrid.Rows[i].Cells["iCompany"].Value))
+				{
+					m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", i];
+					break;
+				}
+			}
+		}
+		catch (Exception x)
+		{
+			string sData = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sData);
+			CDebug.Write(sData);
+			CDebug.SendMail("Debug report", sData);
+			CDebug.Show(sData, CDebug.Error);
+		}
+	}
+	
+	/// <summary>
+	/// Edits the current company in CWndAddCompany (F2, the Update button, double-click). On OK the
+	/// list and the main menu are rebuilt, as after Add.
+	/// </summary>
+	public new void Update()
+	{
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageCompanies" + "_" + "COMPANYNOTSELECTED", "Podjetje ni izbrano."), CDebug.Error);
+				return;
+			}
+			
+			object iCompany = m_pDataGrid.CurrentRow.Cells["iCompany"].Value;
+			CWndAddCompany.Instance.m_iCompany = iCompany as ValueType;
+			if (CWndAddCompany.Instance.ShowDialog() == DialogResult.OK)
+			{
+				InitializePage();
+				SelectCompany(iCompany);
+				CWndManager.Instance.InitializeMenu(true);
+			}
+		}
+		catch (Exception x)
+		{
+			string sData = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sData);
+			CDebug.Write(sData);
+			CDebug.SendMail("Debug report", sData);
+			CDebug.Show(sData, CDebug.Error);
+		}
+	}
+	
+	/// <summary>
+	/// Deletes the current company (DeleteCompany) after the user confirms it. The list and the main
+	/// menu are rebuilt; a refused request leaves both as they were.
+	/// </summary>
+	public void Delete()
+	{
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageCompanies" + "_" + "COMPANYNOTSELECTED", "Podjetje ni izbrano."), CDebug.Error);
+				return;
+			}
+			
+			object iCompany = m_pDataGrid.CurrentRow.Cells["iCompany"].Value;
+			if (CDebug.Question(CTranslator.Translate("PageCompanies" + "_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati podjetje?"), CDebug.Warning, false) == false)
+			{
+				return;
+			}
+			
+			CCommunicationDocument pDocumentToSend = new CCommunicationDocument();
+			pDocumentToSend["Packet"].AppendChild(pDocumentToSend.CreateElement("DeleteCompany"));
+			pDocumentToSend["Packet"]["DeleteCompany"].SetAttribute("iCompany", CXml.ObjToXml(iCompany));
+			CCommunicationDocument pDocumentReceived = CManager.Send(CManager.m_pSession, pDocumentToSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pDocumentReceived == null)
+			{
+				return;
+			}
+			
+			// The row that now stands where the deleted one was becomes current.
+			int iIndex = m_pDataGrid.CurrentRow.Index;
+			InitializePage();
+			if (m_pDataGrid.Rows.Count > 0)
+			{
+				m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+			}
+			CWndManager.Instance.InitializeMenu(true);
+		}
+		catch (Exception x)
+		{
+			string sData = x.Message + "(" + x.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sData);
+			CDebug.Write(sData);
+			CDebug.SendMail("Debug report", sData);
+			CDebug.Show(sData, CDebug.Error);
+		}
+	}
+	
 	public void OnKeyDown(object oClient, KeyEventArgs e)
 	{
 		try

@@ -187,6 +187,219 @@ partial class CPageOffices : CPage
       CDebug.Show(s, CDebug.Error);
     }
   }
+  /// <summary>
+  /// Fills the grid with every office the server stores (GetOffices), each with the title of its
+  /// company (GetCompanies in the same packet), sorted by company and office title. The office that
+  /// was current before the reload stays current when it is still listed.
+  /// </summary>
+  public override void InitializePage()
+  {
+    try
+    {
+      object pCurrent = null;
+      if(m_pDataGrid.CurrentRow != null)
+      {
+        pCurrent = m_pDataGrid.CurrentRow.Cells["iOffice"].Value;
+      }
+
+      m_pDataGrid.Rows.Clear();
+      CCommunicationDocument pRequest = new CCommunicationDocument();
+      pRequest["Packet"].AppendChild(pRequest.CreateElement("GetOffices"));
+      pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCompanies"));
+      CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+      // Send has already reported a failed request; the grid stays empty.
+      if(pResponse == null)
+      {
+        return;
+      }
+
+      System.Collections.Hashtable pCompanies = new System.Collections.Hashtable();
+      for(System.Xml.XmlElement pElement = pResponse["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement)
+      {
+        if(pElement.Name == "Company")
+        {
+          pCompanies[pElement.GetAttribute("iCompany")] = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+        }
+      }
+
+      System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+      for(System.Xml.XmlElement pOffice = pResponse["Packet"].FirstChild as System.Xml.XmlElement; pOffice != null; pOffice = pOffice.NextSibling as System.Xml.XmlElement)
+      {
+        if(pOffice.Name != "Office")
+        {
+          continue;
+        }
+
+        DataGridViewRow pRow = new DataGridViewRow();
+        pRow.CreateCells(m_pDataGrid,
+          CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iCompany")),
+          CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice")),
+          pCompanies[pOffice.GetAttribute("iCompany")] as string,
+          CXml.XmlToObj(typeof(string), pOffice.GetAttribute("sTitle")) as string);
+        aRows.Add(pRow);
+      }
+      // Sorted by company title, and by office title within a company.
+      aRows.Sort(delegate(DataGridViewRow pA, DataGridViewRow pB)
+      {
+        int iCompare = String.Compare(pA.Cells[2].Value as string, pB.Cells[2].Value as string, StringComparison.CurrentCulture);
+        return iCompare != 0 ? iCompare : String.Compare(pA.Cells[3].Value as string, pB.Cells[3].Value as string, StringComparison.CurrentCulture);
+      });
+      m_pDataGrid.Rows.AddRange(aRows.ToArray());
+
+      if(pCurrent != null)
+      {
+        SelectOffice(pCurrent);
+      }
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Makes the row of office iOffice current; nothing changes when it is not listed.
+  /// </summary>
+  public void SelectOffice(object iOffice)
+  {
+    try
+    {
+      for(int i = 0; i < m_pDataGrid.Rows.Count; i++)
+      {
+        if(iOffice != null && iOffice.Equals(m_pDataGrid.Rows[i].Cells["iOffice"].Value))
+        {
+          m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", i];
+          break;
+        }
+      }
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Adds an office in CWndAddOffice (F1, the Add button). On OK the list is reloaded and the new
+  /// office becomes current.
+  /// </summary>
+  public void Add()
+  {
+    try
+    {
+      // The dialog is a reused singleton; a null office opens it in add mode.
+      CWndAddOffice.Instance.m_iOffice = null;
+      if(CWndAddOffice.Instance.ShowDialog() == DialogResult.OK)
+      {
+        InitializePage();
+        SelectOffice(CWndAddOffice.Instance.m_iOffice);
+      }
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Edits the current office in CWndAddOffice (F2, the Update button, double-click).
+  /// </summary>
+  public new void Update()
+  {
+    try
+    {
+      if(m_pDataGrid.CurrentRow == null)
+      {
+        CDebug.Show(CTranslator.Translate(CT.T("PageOffices") + "_" + "OFFICENOTSELECTED", "Poslovalnica ni izbrana."), CDebug.Error);
+        return;
+      }
+
+      object iOffice = m_pDataGrid.CurrentRow.Cells["iOffice"].Value;
+      CWndAddOffice.Instance.m_iOffice = iOffice as ValueType;
+      if(CWndAddOffice.Instance.ShowDialog() == DialogResult.OK)
+      {
+        InitializePage();
+        SelectOffice(iOffice);
+      }
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Deletes the current office (DeleteOffice) after the user confirms it.
+  /// </summary>
+  public void Delete()
+  {
+    try
+    {
+      if(m_pDataGrid.CurrentRow == null)
+      {
+        CDebug.Show(CTranslator.Translate(CT.T("PageOffices") + "_" + "OFFICENOTSELECTED", "Poslovalnica ni izbrana."), CDebug.Error);
+        return;
+      }
+
+      object iOffice = m_pDataGrid.CurrentRow.Cells["iOffice"].Value;
+      if(CDebug.Question(CTranslator.Translate(CT.T("PageOffices") + "_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati poslovalnico?"), CDebug.Warning, false) == false)
+      {
+        return;
+      }
+
+      CCommunicationDocument pRequest = new CCommunicationDocument();
+      pRequest["Packet"].AppendChild(pRequest.CreateElement("DeleteOffice"));
+      pRequest["Packet"]["DeleteOffice"].SetAttribute("iOffice", CXml.ObjToXml(iOffice));
+      CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+      if(pResponse == null)
+      {
+        return;
+      }
+
+      // The row that now stands where the deleted one was becomes current.
+      int iIndex = m_pDataGrid.CurrentRow.Index;
+      InitializePage();
+      if(m_pDataGrid.Rows.Count > 0)
+      {
+        m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+      }
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
+
   public void OnKeyDown(object a, KeyEventArgs b)
   {
     try

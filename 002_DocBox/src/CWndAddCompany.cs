@@ -823,4 +823,418 @@ class CWndAddCompany : CWindow
 			CDebug.Show(sReport, CDebug.Error);
 		}
 	}
+
+	/// <summary>
+	/// Napolni okno: m_iCompany null pomeni novo podjetje, sicer se podatki preberejo s strežnika
+	/// </summary>
+	/// <param name="pSender">Pošiljatelj dogodka</param>
+	/// <param name="pArgs">Argumenti dogodka</param>
+	public void OnLoad(object pSender, EventArgs pArgs)
+	{
+		try
+		{
+			//	The one shared window is reused, so every field is reset first
+			InitializeCountries();
+			m_pTitle.m_pValue = null;
+			m_pStatus.m_pValue = null;
+			m_pId.m_pValue = null;
+			m_pRegisterNumber.m_pValue = null;
+			m_pAddress.m_pValue = null;
+			m_pPost.m_pValue = null;
+			m_pCity.m_pValue = null;
+			m_pBankAccount.m_pValue = null;
+			m_pBankBic.m_pValue = null;
+			m_pRoundTotalNett.m_pValue = 2;
+			m_aLogoData = null;
+			m_sLogoTitle = null;
+			m_sLogoExtension = null;
+			m_sLogoKey = null;
+			m_bLogoChanged = false;
+			m_pLogo.Image = null;
+			foreach (DictionaryEntry pDictionaryEntry in m_pModules)
+				(pDictionaryEntry.Value as CCheckBox).Checked = false;
+
+			XmlElement pCompany = null;
+			if (m_iCompany != null)
+			{
+				CCommunicationDocument pDocumentToSend = new CCommunicationDocument();
+				pDocumentToSend["Packet"].AppendChild(pDocumentToSend.CreateElement("GetCompanies"));
+				pDocumentToSend["Packet"]["GetCompanies"].SetAttribute("iCompany", CXml.ObjToXml(m_iCompany));
+				CCommunicationDocument pDocumentReceived = CManager.Send(CManager.m_pSession, pDocumentToSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if (pDocumentReceived != null)
+					pCompany = pDocumentReceived["Packet"]["Company"];
+				//	Podjetje ne obstaja vec
+				if (pCompany == null)
+				{
+					CDebug.Show(CTranslator.Translate("WndAddCompany" + "_" + "COMPANYNOTFOUND", "Podjetje ne obstaja."), CDebug.Error);
+					DialogResult = DialogResult.Cancel;
+					return;
+				}
+			}
+
+			if (pCompany != null)
+			{
+				m_pTitle.m_pValue = CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sTitle")) as string;
+				m_pStatus.m_pValue = CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iStatus"));
+				// A stored country that the registry does not list (any more) is still offered, so
+				// saving the company keeps it.
+				string sCountry = CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sCountry")) as string;
+				if (sCountry != null && !sCountry.Equals(""))
+				{
+					m_pCountry.m_pValue = sCountry;
+					if (m_pCountry.m_pValue as string != sCountry)
+					{
+						string sCountryTitle = CManager.GetCountryTitle(sCountry, CManager.RegistryLanguage, true);
+						m_pCountry.Items.Add(new CComboBoxItem(sCountry, sCountryTitle == null || sCountryTitle.Equals("") ? sCountry : sCountryTitle));
+						m_pCountry.m_pValue = sCountry;
+					}
+				}
+				m_pId.m_pValue = CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sId")) as string;
+				m_pRegisterNumber.m_pValue = CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sRegisterNumber")) as string;
+				m_pAddress.m_pValue = CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sAddress")) as string;
+				m_pPost.m_pValue = CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sPost")) as string;
+				m_pCity.m_pValue = CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sCity")) as string;
+				m_pBankAccount.m_pValue = CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sBankAccount")) as string;
+				// The stored BIC is set after the account, so the lookup the account triggers does not
+				// replace it.
+				m_pBankBic.m_pValue = CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sBankBic")) as string;
+				object iRoundTotalNett = CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iRoundTotalNett"));
+				m_pRoundTotalNett.m_pValue = iRoundTotalNett == null ? 2 : iRoundTotalNett;
+
+				//	Logotip
+				m_sLogoKey = CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sLogo")) as string;
+				if (m_sLogoKey != null && m_sLogoKey.Equals(""))
+					m_sLogoKey = null;
+				m_sLogoTitle = CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sLogoTitle")) as string;
+				m_sLogoExtension = CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sLogoExtension")) as string;
+				if (m_sLogoKey != null)
+				{
+					m_pLogo.Image = CManager.GetImageFromData(m_sLogoKey);
+					m_pLogo.SizeMode = PictureBoxSizeMode.Zoom;
+				}
+
+				//	Moduli: the selection stored with the company. Whether a module works is decided by
+				//	the licence alone (CCommon.HasModule), never by this list.
+				XmlElement pModules = pCompany["Modules"];
+				if (pModules != null)
+					for (XmlElement pModule = pModules.FirstChild as XmlElement; pModule != null; pModule = pModule.NextSibling as XmlElement)
+					{
+						CCheckBox pCheckBox = m_pModules[pModule.GetAttribute("sModule")] as CCheckBox;
+						if (pCheckBox != null)
+							pCheckBox.Checked = true;
+					}
+			}
+			m_pLayout["sIdPrefix"].Label.Text = m_pCountry.m_pValue as string;
+
+			//	Citati: a new company, and a stored one that has never had texts, start from the defaults
+			XmlElement pQuotes = pCompany == null ? null : pCompany["Quotes"];
+			for (int i = 0; i < m_aQuotes.Count; i++)
+			{
+				string sKey = m_aQuotes[i][0];
+				if (pQuotes == null)
+				{
+					m_pQuotes[sKey]["Normal"].m_pValue = m_aQuotes[i][2];
+					m_pQuotes[sKey]["Raw"].m_pValue = m_aQuotes[i][3];
+					continue;
+				}
+				XmlElement pQuote = pQuotes[sKey];
+				m_pQuotes[sKey]["Normal"].m_pValue = pQuote == null ? null : CXml.XmlToObj(typeof(string), pQuote.GetAttribute("sNormal")) as string;
+				m_pQuotes[sKey]["Raw"].m_pValue = pQuote == null ? null : CXml.XmlToObj(typeof(string), pQuote.GetAttribute("sRaw")) as string;
+			}
+
+			InitializeScreen();
+			InitializeModules();
+		}
+		catch (Exception exc)
+		{
+			//	Izpis in shrani zaplate v podatkovno bazo
+			string sReport = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sReport);
+			CDebug.Write(sReport);
+			CDebug.SendMail("Debug report", sReport);
+			CDebug.Show(sReport, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Tipke okna: F12 shrani, Escape prekliče
+	/// </summary>
+	/// <param name="pSender">Pošiljatelj dogodka</param>
+	/// <param name="pArgs">Argumenti dogodka</param>
+	public void OnKeyDown(object pSender, KeyEventArgs pArgs)
+	{
+		try
+		{
+			//	The "potrdi" shortcut button reaches this handler as F12 through CWindow.OnSubmit
+			switch (pArgs.KeyCode)
+			{
+				case Keys.F12:
+					Submit();
+					pArgs.Handled = true;
+					break;
+
+				case Keys.Escape:
+					DialogResult = DialogResult.Cancel;
+					pArgs.Handled = true;
+					break;
+			}
+		}
+		catch (Exception exc)
+		{
+			//	Izpis in shrani zaplate v podatkovno bazo
+			string sReport = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sReport);
+			CDebug.Write(sReport);
+			CDebug.SendMail("Debug report", sReport);
+			CDebug.Show(sReport, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Sprememba vrednosti polja
+	/// </summary>
+	/// <param name="pSender">Pošiljatelj dogodka</param>
+	/// <param name="pArgs">Argumenti dogodka</param>
+	public void OnValueChanged(object pSender, EventArgs pArgs)
+	{
+		try
+		{
+			//	TRR -> SWIFT-BIC
+			if (pSender == m_pBankAccount)
+				RefreshBankBic();
+
+			//	Pošta ali država -> kraj
+			if (pSender == m_pPost || pSender == m_pCountry)
+				RefreshCity();
+
+			//	Država je predpona davčne številke (ID za DDV)
+			if (pSender == m_pCountry)
+				m_pLayout["sIdPrefix"].Label.Text = m_pCountry.m_pValue as string;
+		}
+		catch (Exception exc)
+		{
+			//	Izpis in shrani zaplate v podatkovno bazo
+			string sReport = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sReport);
+			CDebug.Write(sReport);
+			CDebug.SendMail("Debug report", sReport);
+			CDebug.Show(sReport, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Gumbi okna: dodaj državo, logotip; bližnjice gredo naprej v CWindow.OnSubmit
+	/// </summary>
+	/// <param name="pSender">Pošiljatelj dogodka</param>
+	/// <param name="pArgs">Argumenti dogodka</param>
+	public override void OnSubmit(object pSender, EventArgs pArgs)
+	{
+		try
+		{
+			//	Dodaj državo: the registry's own dialog in add mode, then the new country is chosen
+			if (pSender == m_pAddCountry)
+			{
+				CWndAddCountry.Instance.m_sCountry = null;
+				if (CWndAddCountry.Instance.ShowDialog(this) == DialogResult.OK)
+				{
+					InitializeCountries();
+					m_pCountry.m_pValue = CWndAddCountry.Instance.m_sCountry;
+				}
+				return;
+			}
+
+			//	Nastavi logotip (also a click on the empty logo box)
+			if (pSender == m_pSetLogo || pSender == m_pLogo)
+			{
+				SetLogo();
+				return;
+			}
+
+			//	Odstrani logotip
+			if (pSender == m_pRemoveLogo)
+			{
+				m_aLogoData = null;
+				m_sLogoTitle = null;
+				m_sLogoExtension = null;
+				m_sLogoKey = null;
+				m_bLogoChanged = true;
+				m_pLogo.Image = null;
+				InitializeScreen();
+				return;
+			}
+
+			base.OnSubmit(pSender, pArgs);
+		}
+		catch (Exception exc)
+		{
+			//	Izpis in shrani zaplate v podatkovno bazo
+			string sReport = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sReport);
+			CDebug.Write(sReport);
+			CDebug.SendMail("Debug report", sReport);
+			CDebug.Show(sReport, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Izbira slike logotipa; shrani se šele ob potrditvi okna
+	/// </summary>
+	public void SetLogo()
+	{
+		try
+		{
+			OpenFileDialog pDialog = new OpenFileDialog();
+			pDialog.Filter = CTranslator.Translate("WndAddCompany" + "_" + "LOGOFILTER", "Slike") + " (*.png;*.jpg;*.jpeg;*.gif;*.bmp)|*.png;*.jpg;*.jpeg;*.gif;*.bmp";
+			if (pDialog.ShowDialog(this) != DialogResult.OK)
+				return;
+
+			byte[] aData = System.IO.File.ReadAllBytes(pDialog.FileName);
+			Image pImage;
+			try
+			{
+				pImage = Image.FromStream(new System.IO.MemoryStream(aData));
+			}
+			catch (Exception)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddCompany" + "_" + "LOGOINVALID", "Izbrana datoteka ni slika."), CDebug.Error);
+				return;
+			}
+
+			m_aLogoData = aData;
+			m_sLogoTitle = System.IO.Path.GetFileNameWithoutExtension(pDialog.FileName);
+			m_sLogoExtension = System.IO.Path.GetExtension(pDialog.FileName).TrimStart('.').ToLowerInvariant();
+			m_bLogoChanged = true;
+			m_pLogo.Image = pImage;
+			m_pLogo.SizeMode = PictureBoxSizeMode.Zoom;
+			InitializeScreen();
+		}
+		catch (Exception exc)
+		{
+			//	Izpis in shrani zaplate v podatkovno bazo
+			string sReport = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sReport);
+			CDebug.Write(sReport);
+			CDebug.SendMail("Debug report", sReport);
+			CDebug.Show(sReport, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Shrani podjetje: AddCompany za novo, UpdateCompany za obstoječe. Novi logotip se prej shrani
+	/// kot podatek (SetData) s ključem iz njegove vsebine. Ob uspehu m_iCompany hrani shranjeno
+	/// podjetje in okno se zapre z OK; ob napaki ostane odprto.
+	/// </summary>
+	public void Submit()
+	{
+		try
+		{
+			string sTitle = m_pTitle.m_pValue as string;
+			if (sTitle != null)
+				sTitle = sTitle.Trim();
+			if (sTitle == null || sTitle.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddCompany" + "_" + "TITLEEMPTY", "Naziv podjetja ni vnešen."), CDebug.Error);
+				m_pTitle.Focus();
+				return;
+			}
+			if (m_pStatus.m_pValue == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddCompany" + "_" + "STATUSEMPTY", "Status podjetja ni izbran."), CDebug.Error);
+				m_pStatus.Focus();
+				return;
+			}
+			string sCountry = m_pCountry.m_pValue as string;
+			if (sCountry == null || sCountry.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddCompany" + "_" + "COUNTRYEMPTY", "Država ni izbrana."), CDebug.Error);
+				m_pCountry.Focus();
+				return;
+			}
+
+			//	Logotip: stored once under a key made from its content, so the key names the picture
+			if (m_bLogoChanged && m_aLogoData != null)
+			{
+				byte[] aHash;
+				using (SHA1 pSha1 = SHA1.Create())
+					aHash = pSha1.ComputeHash(m_aLogoData);
+				string sLogoKey = "Logo." + Convert.ToBase64String(aHash).TrimEnd('=').Replace('+', '-').Replace('/', '_') + "." + m_sLogoExtension;
+
+				CCommunicationDocument pDataToSend = new CCommunicationDocument();
+				pDataToSend["Packet"].AppendChild(pDataToSend.CreateElement("SetData"));
+				pDataToSend["Packet"]["SetData"].SetAttribute("sKey", CXml.ObjToXml(sLogoKey));
+				pDataToSend["Packet"]["SetData"].SetAttribute("aValue", CXml.ObjToXml(m_aLogoData));
+				CCommunicationDocument pDataReceived = CManager.Send(CManager.m_pSession, pDataToSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if (pDataReceived == null)
+					return;
+				m_sLogoKey = sLogoKey;
+				m_aLogoData = null;
+				m_bLogoChanged = false;
+			}
+
+			string sCommand = (m_iCompany == null) ? "AddCompany" : "UpdateCompany";
+			CCommunicationDocument pDocumentToSend = new CCommunicationDocument();
+			XmlElement pCompany = pDocumentToSend.CreateElement(sCommand);
+			pDocumentToSend["Packet"].AppendChild(pCompany);
+			if (m_iCompany != null)
+				pCompany.SetAttribute("iCompany", CXml.ObjToXml(m_iCompany));
+			pCompany.SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+			pCompany.SetAttribute("iStatus", CXml.ObjToXml(m_pStatus.m_pValue));
+			pCompany.SetAttribute("sCountry", CXml.ObjToXml(sCountry));
+			pCompany.SetAttribute("sId", CXml.ObjToXml(m_pId.m_pValue));
+			pCompany.SetAttribute("sRegisterNumber", CXml.ObjToXml(m_pRegisterNumber.m_pValue));
+			pCompany.SetAttribute("sAddress", CXml.ObjToXml(m_pAddress.m_pValue));
+			pCompany.SetAttribute("sPost", CXml.ObjToXml(m_pPost.m_pValue));
+			pCompany.SetAttribute("sCity", CXml.ObjToXml(m_pCity.m_pValue));
+			pCompany.SetAttribute("sBankAccount", CXml.ObjToXml(m_pBankAccount.m_pValue));
+			pCompany.SetAttribute("sBankBic", CXml.ObjToXml(m_pBankBic.m_pValue));
+			pCompany.SetAttribute("iRoundTotalNett", CXml.ObjToXml(m_pRoundTotalNett.m_pValue));
+			pCompany.SetAttribute("sLogo", CXml.ObjToXml(m_sLogoKey));
+			pCompany.SetAttribute("sLogoTitle", CXml.ObjToXml(m_sLogoKey == null ? null : m_sLogoTitle));
+			pCompany.SetAttribute("sLogoExtension", CXml.ObjToXml(m_sLogoKey == null ? null : m_sLogoExtension));
+
+			//	Citati, one element per text as CDocument.Quotes reads them
+			XmlElement pQuotes = pDocumentToSend.CreateElement("Quotes");
+			pCompany.AppendChild(pQuotes);
+			for (int i = 0; i < m_aQuotes.Count; i++)
+			{
+				string sKey = m_aQuotes[i][0];
+				XmlElement pQuote = pDocumentToSend.CreateElement(sKey);
+				pQuote.SetAttribute("sNormal", CXml.ObjToXml(m_pQuotes[sKey]["Normal"].m_pValue));
+				pQuote.SetAttribute("sRaw", CXml.ObjToXml(m_pQuotes[sKey]["Raw"].m_pValue));
+				pQuotes.AppendChild(pQuote);
+			}
+
+			//	Moduli, in the order of m_aModules
+			XmlElement pModules = pDocumentToSend.CreateElement("Modules");
+			pCompany.AppendChild(pModules);
+			for (int i = 0; i < m_aModules.Count; i++)
+			{
+				string sKey = (m_aModules[i] as string[])[0];
+				if (!(m_pModules[sKey] as CCheckBox).Checked)
+					continue;
+				XmlElement pModule = pDocumentToSend.CreateElement("Module");
+				pModule.SetAttribute("sModule", sKey);
+				pModules.AppendChild(pModule);
+			}
+
+			CCommunicationDocument pDocumentReceived = CManager.Send(CManager.m_pSession, pDocumentToSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			//	Send has already reported the failure; the entered values stay for another try
+			if (pDocumentReceived == null)
+				return;
+
+			XmlElement pStored = pDocumentReceived["Packet"]["Company"];
+			if (pStored != null && m_iCompany == null)
+				m_iCompany = CXml.XmlToObj(typeof(int), pStored.GetAttribute("iCompany")) as ValueType;
+			DialogResult = DialogResult.OK;
+		}
+		catch (Exception exc)
+		{
+			//	Izpis in shrani zaplate v podatkovno bazo
+			string sReport = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sReport);
+			CDebug.Write(sReport);
+			CDebug.SendMail("Debug report", sReport);
+			CDebug.Show(sReport, CDebug.Error);
+		}
+	}
 }

@@ -556,4 +556,267 @@ internal partial class CWndAddOffice : CWindow {
    base.Dispose(false);
   }
  }
+
+ /// <summary>
+ /// Fills the company combo from GetCompanies, sorted by title, with the "choose" placeholder first.
+ /// </summary>
+ public void InitializeCompanies () {
+  try {
+   this.m_pCompany.Items.Clear();
+   CCommunicationDocument pRequest = new CCommunicationDocument();
+   pRequest["Packet"].AppendChild((System.Xml.XmlNode)pRequest.CreateElement("GetCompanies"));
+   CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+   for (System.Xml.XmlElement pElement = pResponse["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement) {
+    if (pElement.Name != "Company") {
+     continue;
+    }
+    this.m_pCompany.Items.Add((System.Object)new CComboBoxItem(CXml.XmlToObj(typeof(System.Int32), pElement.GetAttribute("iCompany")), CXml.XmlToObj(typeof(System.String), pElement.GetAttribute("sTitle")) as System.String));
+   }
+   this.m_pCompany.Sorted = true;
+   this.m_pCompany.Sorted = false;
+   this.m_pCompany.Items.Insert(0, (System.Object)new CComboBoxItem(null, CTranslator.Translate("WndAddOffice" + "_" + "COMPANYCHOOSE", "Izberite podjetje")));
+   ((System.Windows.Forms.ComboBox)this.m_pCompany).SelectedIndex = 0;
+  }
+  catch(System.Exception pException) {
+   System.String sMessage;
+   sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+   CDebug.Debug(sMessage);
+   CDebug.Write(sMessage);
+   CDebug.SendMail("Debug report", sMessage);
+   CDebug.Show(sMessage, CDebug.Error);
+  }
+ }
+
+ /// <summary>
+ /// Fills the region combo from GetRegions, sorted by title; the placeholder (no region) is first.
+ /// </summary>
+ public void InitializeRegions () {
+  try {
+   this.m_pRegion.Items.Clear();
+   CCommunicationDocument pRequest = new CCommunicationDocument();
+   pRequest["Packet"].AppendChild((System.Xml.XmlNode)pRequest.CreateElement("GetRegions"));
+   CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+   for (System.Xml.XmlElement pElement = pResponse["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement) {
+    if (pElement.Name != "Region") {
+     continue;
+    }
+    this.m_pRegion.Items.Add((System.Object)new CComboBoxItem(CXml.XmlToObj(typeof(System.Int32), pElement.GetAttribute("iRegion")), CXml.XmlToObj(typeof(System.String), pElement.GetAttribute("sTitle")) as System.String));
+   }
+   this.m_pRegion.Sorted = true;
+   this.m_pRegion.Sorted = false;
+   this.m_pRegion.Items.Insert(0, (System.Object)new CComboBoxItem(null, CTranslator.Translate("WndAddOffice" + "_" + "REGIONCHOOSE", "Izberite regijo")));
+   ((System.Windows.Forms.ComboBox)this.m_pRegion).SelectedIndex = 0;
+  }
+  catch(System.Exception pException) {
+   System.String sMessage;
+   sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+   CDebug.Debug(sMessage);
+   CDebug.Write(sMessage);
+   CDebug.SendMail("Debug report", sMessage);
+   CDebug.Show(sMessage, CDebug.Error);
+  }
+ }
+
+ /// <summary>
+ /// Resets the shared window and, in edit mode (m_iOffice not null), fills it from the server's
+ /// Office element (GetOffices{iOffice}).
+ /// </summary>
+ public void OnLoad (System.Object pSender, System.EventArgs pArgs) {
+  try {
+   this.InitializeCompanies();
+   this.InitializeRegions();
+   this.InitializeLanguages();
+   this.m_pTitle.m_pValue = null;
+   this.m_pWholeSale.Checked = false;
+   this.m_pDocumentCity.m_pValue = null;
+   this.m_pHeaderNormal.m_pValue = null;
+   this.m_pHeaderRaw.m_pValue = null;
+   this.m_pDisplayBankAccount.Checked = false;
+   this.m_pBankAccount.m_pValue = null;
+   this.m_pBankBic.m_pValue = null;
+   this.m_pModulesPacket.m_pValue = null;
+   foreach (System.Collections.DictionaryEntry pEntry in this.m_pModules) {
+    (pEntry.Value as CCheckBox).Checked = false;
+   }
+
+   if (this.m_iOffice != null) {
+    CCommunicationDocument pRequest = new CCommunicationDocument();
+    pRequest["Packet"].AppendChild((System.Xml.XmlNode)pRequest.CreateElement("GetOffices"));
+    pRequest["Packet"]["GetOffices"].SetAttribute("iOffice", CXml.ObjToXml(this.m_iOffice));
+    CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+    System.Xml.XmlElement pOffice = pResponse == null ? null : pResponse["Packet"]["Office"];
+    if (pOffice == null) {
+     CDebug.Show(CTranslator.Translate("WndAddOffice" + "_" + "OFFICENOTFOUND", "Poslovalnica ne obstaja."), CDebug.Error);
+     this.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+     return;
+    }
+    this.m_pCompany.m_pValue = CXml.XmlToObj(typeof(System.Int32), pOffice.GetAttribute("iCompany"));
+    this.m_pRegion.m_pValue = CXml.XmlToObj(typeof(System.Int32), pOffice.GetAttribute("iRegion"));
+    this.m_pLanguage.m_pValue = CXml.XmlToObj(typeof(System.String), pOffice.GetAttribute("sLanguage")) as System.String;
+    this.m_pTitle.m_pValue = CXml.XmlToObj(typeof(System.String), pOffice.GetAttribute("sTitle")) as System.String;
+    this.m_pWholeSale.m_pValue = CXml.XmlToObj(typeof(System.Boolean), pOffice.GetAttribute("bWholeSale"));
+    this.m_pDocumentCity.m_pValue = CXml.XmlToObj(typeof(System.String), pOffice.GetAttribute("sDocumentCity")) as System.String;
+    this.m_pHeaderNormal.m_pValue = CXml.XmlToObj(typeof(System.String), pOffice.GetAttribute("sHeaderNormal")) as System.String;
+    this.m_pHeaderRaw.m_pValue = CXml.XmlToObj(typeof(System.String), pOffice.GetAttribute("sHeaderRaw")) as System.String;
+    this.m_pDisplayBankAccount.m_pValue = CXml.XmlToObj(typeof(System.Boolean), pOffice.GetAttribute("bDisplayBankAccount"));
+    this.m_pBankAccount.m_pValue = CXml.XmlToObj(typeof(System.String), pOffice.GetAttribute("sBankAccount")) as System.String;
+    // Set after the account, so the lookup the account triggers does not replace the stored BIC.
+    this.m_pBankBic.m_pValue = CXml.XmlToObj(typeof(System.String), pOffice.GetAttribute("sBankBic")) as System.String;
+    this.m_pModulesPacket.m_pValue = CXml.XmlToObj(typeof(System.String), pOffice.GetAttribute("sModulesPacket")) as System.String;
+    // The modules stored with the office are the service user's selection. Whether a module works is
+    // decided by the licence alone (CCommon.HasModule), never by this list.
+    System.Xml.XmlElement pModules = pOffice["Modules"];
+    if (pModules != null) {
+     for (System.Xml.XmlElement pModule = pModules.FirstChild as System.Xml.XmlElement; pModule != null; pModule = pModule.NextSibling as System.Xml.XmlElement) {
+      CCheckBox pCheckBox = this.m_pModules[pModule.GetAttribute("sModule")] as CCheckBox;
+      if (pCheckBox != null) {
+       pCheckBox.Checked = true;
+      }
+     }
+    }
+   }
+   this.InitializeScreen();
+  }
+  catch(System.Exception pException) {
+   System.String sMessage;
+   sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+   CDebug.Debug(sMessage);
+   CDebug.Write(sMessage);
+   CDebug.SendMail("Debug report", sMessage);
+   CDebug.Show(sMessage, CDebug.Error);
+  }
+ }
+
+ /// <summary>
+ /// Shows the office's own bank account rows only while "TRR je različen" is ticked, and lets only
+ /// the service user change the company, the packet and the modules.
+ /// </summary>
+ public void InitializeScreen () {
+  try {
+   System.Boolean bServiceUser = CManager.m_pSession != null && CManager.m_pSession.m_bServiceUser;
+   this.m_pCompany.Enabled = bServiceUser;
+   this.m_pModulesPacket.Enabled = bServiceUser;
+   foreach (System.Collections.DictionaryEntry pEntry in this.m_pModules) {
+    (pEntry.Value as CCheckBox).Enabled = bServiceUser;
+   }
+   System.Boolean bDisplayBankAccount = this.m_pDisplayBankAccount.Checked;
+   this.m_pLayout["pBankAccount"].m_bVisible = bDisplayBankAccount;
+   this.m_pLayout["pBankBic"].m_bVisible = bDisplayBankAccount;
+  }
+  catch(System.Exception pException) {
+   System.String sMessage;
+   sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+   CDebug.Debug(sMessage);
+   CDebug.Write(sMessage);
+   CDebug.SendMail("Debug report", sMessage);
+   CDebug.Show(sMessage, CDebug.Error);
+  }
+ }
+
+ /// <summary>
+ /// F12 ("potrdi", also through the shortcut button) saves, Escape cancels.
+ /// </summary>
+ public void OnKeyDown (System.Object pSender, System.Windows.Forms.KeyEventArgs pArgs) {
+  try {
+   switch (pArgs.KeyCode) {
+   case System.Windows.Forms.Keys.F12:
+    this.Submit();
+    pArgs.Handled = true;
+    break;
+   case System.Windows.Forms.Keys.Escape:
+    this.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+    pArgs.Handled = true;
+    break;
+   }
+  }
+  catch(System.Exception pException) {
+   System.String sMessage;
+   sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+   CDebug.Debug(sMessage);
+   CDebug.Write(sMessage);
+   CDebug.SendMail("Debug report", sMessage);
+   CDebug.Show(sMessage, CDebug.Error);
+  }
+ }
+
+ /// <summary>
+ /// Saves the office: AddOffice in add mode, UpdateOffice in edit mode. The own bank account is sent
+ /// only while it is switched on. On success m_iOffice holds the saved office and the window closes
+ /// with OK; on any failure it stays open.
+ /// </summary>
+ public void Submit () {
+  try {
+   if (this.m_pCompany.m_pValue == null) {
+    CDebug.Show(CTranslator.Translate("WndAddOffice" + "_" + "COMPANYEMPTY", "Podjetje ni izbrano."), CDebug.Error);
+    this.m_pCompany.Focus();
+    return;
+   }
+   System.String sTitle = this.m_pTitle.m_pValue as System.String;
+   if (sTitle != null) {
+    sTitle = sTitle.Trim();
+   }
+   if (sTitle == null || sTitle.Equals("")) {
+    CDebug.Show(CTranslator.Translate("WndAddOffice" + "_" + "TITLEEMPTY", "Naziv poslovalnice ni vnešen."), CDebug.Error);
+    this.m_pTitle.Focus();
+    return;
+   }
+   System.Boolean bDisplayBankAccount = this.m_pDisplayBankAccount.Checked;
+   System.String sBankAccount = this.m_pBankAccount.m_pValue as System.String;
+   if (bDisplayBankAccount && (sBankAccount == null || sBankAccount.Trim().Equals(""))) {
+    CDebug.Show(CTranslator.Translate("WndAddOffice" + "_" + "BANKACCOUNTEMPTY", "TRR ni vnešen."), CDebug.Error);
+    this.m_pBankAccount.Focus();
+    return;
+   }
+
+   System.String sCommand = (this.m_iOffice == null) ? "AddOffice" : "UpdateOffice";
+   CCommunicationDocument pRequest = new CCommunicationDocument();
+   System.Xml.XmlElement pOffice = pRequest.CreateElement(sCommand);
+   pRequest["Packet"].AppendChild((System.Xml.XmlNode)pOffice);
+   if (this.m_iOffice != null) {
+    pOffice.SetAttribute("iOffice", CXml.ObjToXml(this.m_iOffice));
+   }
+   pOffice.SetAttribute("iCompany", CXml.ObjToXml(this.m_pCompany.m_pValue));
+   pOffice.SetAttribute("iRegion", CXml.ObjToXml(this.m_pRegion.m_pValue));
+   pOffice.SetAttribute("sLanguage", CXml.ObjToXml(this.m_pLanguage.m_pValue));
+   pOffice.SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+   pOffice.SetAttribute("bWholeSale", CXml.ObjToXml(this.m_pWholeSale.Checked));
+   pOffice.SetAttribute("sDocumentCity", CXml.ObjToXml(this.m_pDocumentCity.m_pValue));
+   pOffice.SetAttribute("sHeaderNormal", CXml.ObjToXml(this.m_pHeaderNormal.m_pValue));
+   pOffice.SetAttribute("sHeaderRaw", CXml.ObjToXml(this.m_pHeaderRaw.m_pValue));
+   pOffice.SetAttribute("bDisplayBankAccount", CXml.ObjToXml(bDisplayBankAccount));
+   pOffice.SetAttribute("sBankAccount", CXml.ObjToXml(bDisplayBankAccount ? sBankAccount : null));
+   pOffice.SetAttribute("sBankBic", CXml.ObjToXml(bDisplayBankAccount ? this.m_pBankBic.m_pValue : null));
+   pOffice.SetAttribute("sModulesPacket", CXml.ObjToXml(this.m_pModulesPacket.m_pValue));
+   System.Xml.XmlElement pModules = pRequest.CreateElement("Modules");
+   pOffice.AppendChild((System.Xml.XmlNode)pModules);
+   for (System.Int32 iModule = 0; iModule < this.m_aModules.Count; iModule++) {
+    System.String sModule = (this.m_aModules[iModule] as System.String[])[0];
+    if (!(this.m_pModules[sModule] as CCheckBox).Checked) {
+     continue;
+    }
+    System.Xml.XmlElement pModule = pRequest.CreateElement("Module");
+    pModule.SetAttribute("sModule", sModule);
+    pModules.AppendChild((System.Xml.XmlNode)pModule);
+   }
+
+   CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+   // Send has already reported the failure; the entered values stay for another try.
+   if (pResponse == null) {
+    return;
+   }
+   System.Xml.XmlElement pStored = pResponse["Packet"]["Office"];
+   if (pStored != null && this.m_iOffice == null) {
+    this.m_iOffice = CXml.XmlToObj(typeof(System.Int32), pStored.GetAttribute("iOffice")) as System.ValueType;
+   }
+   this.DialogResult = System.Windows.Forms.DialogResult.OK;
+  }
+  catch(System.Exception pException) {
+   System.String sMessage;
+   sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+   CDebug.Debug(sMessage);
+   CDebug.Write(sMessage);
+   CDebug.SendMail("Debug report", sMessage);
+   CDebug.Show(sMessage, CDebug.Error);
+  }
+ }
 }

@@ -276,6 +276,8 @@ partial class CWndManager : CWindow
 
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_COUNTRIES","Države"),delegate { return CPageCountries.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_EXCHANGERATES","Tečajnica"),delegate { return CPageExchangeRates.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_COMPANIES","Podjetja"),delegate { return CPageCompanies.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_OFFICES","Poslovalnice"),delegate { return CPageOffices.Instance; });
 
 			//settings
 
