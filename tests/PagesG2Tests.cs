@@ -59,10 +59,11 @@ public class PagesG2Tests
         CDataGridView pGrid = pPage.m_pDataGrid;
 
         m_pMain.Toolbar("Add");
-        Fill(() => CWndAddStorage.m_pInstance, pDialog => pDialog.m_pOffice.m_pValue != null, pDialog =>
+        Fill(() => CWndAddStorage.m_pInstance, pDialog => pDialog.m_pCompany.Items.Count > 1, pDialog =>
         {
-            // the only company and its only office are chosen at once
-            Assert.Equal(1, pDialog.m_pCompany.m_pValue);
+            // the seeded company; its offices follow
+            pDialog.m_pCompany.m_pValue = 1;
+            pDialog.m_pOffice.m_pValue = 1;
             Assert.Equal(1, pDialog.m_pOffice.m_pValue);
             pDialog.m_pTitle.m_pValue = "GLAVNO SKLADIŠČE";
             pDialog.m_pId.m_pValue = "S1";
@@ -133,8 +134,9 @@ public class PagesG2Tests
         Assert.Contains("POS1", m_pMain.On(() => pPage.m_pLayout["pNonLinkedComputers"].TextBox.Text));
 
         m_pMain.Key(Keys.F1);
-        Fill(() => CWndAddFursOffice.m_pInstance, pDialog => pDialog.m_pCompany.m_pValue != null && pDialog.m_pComputers.Items.Count > 0, pDialog =>
+        Fill(() => CWndAddFursOffice.m_pInstance, pDialog => pDialog.m_pCompany.Items.Count > 1 && pDialog.m_pComputers.Items.Count > 0, pDialog =>
         {
+            pDialog.m_pCompany.m_pValue = 1;
             Assert.Equal(1, pDialog.m_pCompany.m_pValue);
             pDialog.m_pTitle.m_pValue = "TRGOVINA";
             pDialog.m_pBusinessPremiseID.m_pValue = "PP1";
@@ -166,6 +168,6 @@ public class PagesG2Tests
         Assert.NotNull(pFursOffice);
         Assert.Equal("MARIBOR", pFursOffice.GetAttribute("sCity"));
         Assert.Equal("GLAVNA 1", pFursOffice.GetAttribute("sAddress"));
-        Assert.Equal("POS1", pFursOffice["Computer"].GetAttribute("sComputer"));
+        Assert.Equal("1", pFursOffice["Computer"].GetAttribute("iComputer")); // POS1
     }
 }

@@ -70,9 +70,9 @@ internal class CServiceStore
 	/// </summary>
 	private void Seed()
 	{
-		AddRow("TComputers", "Computer", "sComputer", "POS1", "sUsername", "pos1", "sPassword", "pos1pass", "sActivationCode", "");
-		AddRow("TUsers", "User", "sUser", "admin", "sUsername", "admin", "sPassword", "admin", "sTitle", "Administrator", "bAdmin", "true");
-		AddRow("TUsers", "User", "sUser", "service", "sUsername", "service", "sPassword", "service", "sTitle", "Service", "bServiceUser", "true");
+		AddRow("TComputers", "Computer", "iComputer", "1", "sComputer", "POS1", "sUsername", "pos1", "sPassword", "pos1pass", "sActivationCode", "");
+		AddRow("TUsers", "User", "iUser", "1", "sUser", "admin", "sUsername", "admin", "sPassword", "admin", "sTitle", "Administrator", "bAdmin", "true");
+		AddRow("TUsers", "User", "iUser", "2", "sUser", "service", "sUsername", "service", "sPassword", "service", "sTitle", "Service", "bServiceUser", "true");
 		// sId (tax number) and sCountry are read by the client from Company elements
 		// (CManager.ServicePassword, CWndAddPartnersCostCenter).
 		AddRow("TCompanies", "Company", "iCompany", "1", "sTitle", "Podjetje d.o.o.", "sId", "12345678", "sCountry", "SI");
