@@ -136,6 +136,152 @@ class CPageGroups : CPage
 		}
 	}
 
+	/// <summary>
+	/// Fills the grid with every group the service stores (GetGroups), sorted by title.
+	/// </summary>
+	public void InitializeDataGrid()
+	{
+		try
+		{
+			m_pDataGrid.Rows.Clear();
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetGroups"));
+			CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pResult == null) return;
+
+			System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+			for (System.Xml.XmlElement pGroup = pResult["Packet"].FirstChild as System.Xml.XmlElement; pGroup != null; pGroup = pGroup.NextSibling as System.Xml.XmlElement)
+			{
+				if (pGroup.Name != "Group") continue;
+				DataGridViewRow pRow = new DataGridViewRow();
+				pRow.CreateCells(m_pDataGrid,
+					CXml.XmlToObj(typeof(int), pGroup.GetAttribute("iGroup")),
+					CXml.XmlToObj(typeof(string), pGroup.GetAttribute("sCipher")) as string,
+					CXml.XmlToObj(typeof(string), pGroup.GetAttribute("sTitle")) as string);
+				aRows.Add(pRow);
+			}
+			m_pDataGrid.Rows.AddRange(aRows.ToArray());
+			m_pDataGrid.Sort(m_pDataGrid.Columns["sTitle"], System.ComponentModel.ListSortDirection.Ascending);
+		}
+		catch (Exception oExc)
+		{
+			String sErr = oExc.Message + "(" + oExc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Puts the current cell on the row of group iGroup, if the grid has it.
+	/// </summary>
+	public void SelectGroup(ValueType iGroup)
+	{
+		try
+		{
+			if (iGroup == null) return;
+			for (int i = 0; i < m_pDataGrid.Rows.Count; i++)
+				if (iGroup.Equals(m_pDataGrid.Rows[i].Cells["iGroup"].Value))
+				{
+					m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", i];
+					break;
+				}
+		}
+		catch (Exception oExc)
+		{
+			String sErr = oExc.Message + "(" + oExc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	public void Add()
+	{
+		try
+		{
+			// A null id opens CWndAddGroup for a new group; after saving it holds the new id.
+			CWndAddGroup.Instance.m_iGroup = null;
+			if (CWndAddGroup.Instance.ShowDialog() == DialogResult.OK)
+			{
+				InitializeDataGrid();
+				SelectGroup(CWndAddGroup.Instance.m_iGroup);
+			}
+		}
+		catch (Exception oExc)
+		{
+			String sErr = oExc.Message + "(" + oExc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	public new void Update()
+	{
+		try
+		{
+			ValueType iGroup = m_pDataGrid.CurrentRow == null ? null : m_pDataGrid.CurrentRow.Cells["iGroup"].Value as ValueType;
+			if (iGroup == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageGroups" + "_" + "GROUPNOTSELECTED", "Skupina ni izbrana."), CDebug.Error);
+				return;
+			}
+			CWndAddGroup.Instance.m_iGroup = iGroup;
+			if (CWndAddGroup.Instance.ShowDialog() == DialogResult.OK)
+			{
+				InitializeDataGrid();
+				SelectGroup(iGroup);
+			}
+		}
+		catch (Exception oExc)
+		{
+			String sErr = oExc.Message + "(" + oExc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	public void Delete()
+	{
+		try
+		{
+			ValueType iGroup = m_pDataGrid.CurrentRow == null ? null : m_pDataGrid.CurrentRow.Cells["iGroup"].Value as ValueType;
+			if (iGroup == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageGroups" + "_" + "GROUPNOTSELECTED", "Skupina ni izbrana."), CDebug.Error);
+				return;
+			}
+			if (!CDebug.Question(CTranslator.Translate("PageGroups" + "_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati skupino?"), CDebug.Warning, false))
+				return;
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("DeleteGroup"));
+			pRequest["Packet"]["DeleteGroup"].SetAttribute("iGroup", CXml.ObjToXml(iGroup));
+			if (CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+				return;
+
+			int iIndex = m_pDataGrid.CurrentRow.Index;
+			InitializeDataGrid();
+			if (m_pDataGrid.Rows.Count > 0)
+				m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+		}
+		catch (Exception oExc)
+		{
+			String sErr = oExc.Message + "(" + oExc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
 	/// <include file="XmlDocumentation.xml" path="default/method[@name='InitializeButtons']/*"/>
 	public override void InitializeButtons()
 	{

@@ -136,6 +136,168 @@ class CPageGroupsProperties : CPage
 		}
 	}
 
+	/// <summary>
+	/// Fills the grid with every group property the service stores (GetGroupsProperties), sorted by title.
+	/// </summary>
+	public void InitializeDataGrid()
+	{
+		try
+		{
+			m_pDataGrid.Rows.Clear();
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetGroupsProperties"));
+			CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pResult == null) return;
+
+			System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+			for (System.Xml.XmlElement pProperty = pResult["Packet"].FirstChild as System.Xml.XmlElement; pProperty != null; pProperty = pProperty.NextSibling as System.Xml.XmlElement)
+			{
+				if (pProperty.Name != "GroupProperty") continue;
+				DataGridViewRow pRow = new DataGridViewRow();
+				pRow.CreateCells(m_pDataGrid,
+					CXml.XmlToObj(typeof(int), pProperty.GetAttribute("iGroupProperty")),
+					CXml.XmlToObj(typeof(string), pProperty.GetAttribute("sCipher")) as string,
+					CXml.XmlToObj(typeof(string), pProperty.GetAttribute("sTitle")) as string);
+				aRows.Add(pRow);
+			}
+			m_pDataGrid.Rows.AddRange(aRows.ToArray());
+			m_pDataGrid.Sort(m_pDataGrid.Columns["sTitle"], System.ComponentModel.ListSortDirection.Ascending);
+		}
+		catch (Exception oExc)
+		{
+			String sErr = oExc.Message + "(" + oExc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Puts the current cell on the row of property iProperty, if the grid has it.
+	/// </summary>
+	public void SelectProperty(ValueType iProperty)
+	{
+		try
+		{
+			if (iProperty == null) return;
+			for (int i = 0; i < m_pDataGrid.Rows.Count; i++)
+				if (iProperty.Equals(m_pDataGrid.Rows[i].Cells["iProperty"].Value))
+				{
+					m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", i];
+					break;
+				}
+		}
+		catch (Exception oExc)
+		{
+			String sErr = oExc.Message + "(" + oExc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	public void Add()
+	{
+		try
+		{
+			// A null id opens CWndAddGroupProperty for a new property; after saving it holds the new id.
+			CWndAddGroupProperty.Instance.m_iProperty = null;
+			if (CWndAddGroupProperty.Instance.ShowDialog() == DialogResult.OK)
+			{
+				InitializeDataGrid();
+				SelectProperty(CWndAddGroupProperty.Instance.m_iProperty);
+			}
+		}
+		catch (Exception oExc)
+		{
+			String sErr = oExc.Message + "(" + oExc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	public new void Update()
+	{
+		try
+		{
+			ValueType iProperty = m_pDataGrid.CurrentRow == null ? null : m_pDataGrid.CurrentRow.Cells["iProperty"].Value as ValueType;
+			if (iProperty == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageGroupsProperties" + "_" + "PROPERTYNOTSELECTED", "Lastnost ni izbrana."), CDebug.Error);
+				return;
+			}
+			CWndAddGroupProperty.Instance.m_iProperty = iProperty;
+			if (CWndAddGroupProperty.Instance.ShowDialog() == DialogResult.OK)
+			{
+				InitializeDataGrid();
+				SelectProperty(iProperty);
+			}
+		}
+		catch (Exception oExc)
+		{
+			String sErr = oExc.Message + "(" + oExc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	public void Delete()
+	{
+		try
+		{
+			ValueType iProperty = m_pDataGrid.CurrentRow == null ? null : m_pDataGrid.CurrentRow.Cells["iProperty"].Value as ValueType;
+			if (iProperty == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageGroupsProperties" + "_" + "PROPERTYNOTSELECTED", "Lastnost ni izbrana."), CDebug.Error);
+				return;
+			}
+			if (!CDebug.Question(CTranslator.Translate("PageGroupsProperties" + "_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati lastnost?"), CDebug.Warning, false))
+				return;
+
+			// The property goes together with its values.
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetGroupsPropertiesValues"));
+			pRequest["Packet"]["GetGroupsPropertiesValues"].SetAttribute("iGroupProperty", CXml.ObjToXml(iProperty));
+			CCommunicationDocument pValues = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pValues == null)
+				return;
+
+			pRequest = new CCommunicationDocument();
+			for (System.Xml.XmlElement pValue = pValues["Packet"].FirstChild as System.Xml.XmlElement; pValue != null; pValue = pValue.NextSibling as System.Xml.XmlElement)
+			{
+				if (pValue.Name != "GroupPropertyValue") continue;
+				System.Xml.XmlElement pDelete = pRequest.CreateElement("DeleteGroupPropertyValue");
+				pDelete.SetAttribute("iGroupPropertyValue", pValue.GetAttribute("iGroupPropertyValue"));
+				pRequest["Packet"].AppendChild(pDelete);
+			}
+			System.Xml.XmlElement pDeleteProperty = pRequest.CreateElement("DeleteGroupProperty");
+			pDeleteProperty.SetAttribute("iGroupProperty", CXml.ObjToXml(iProperty));
+			pRequest["Packet"].AppendChild(pDeleteProperty);
+			if (CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+				return;
+
+			int iIndex = m_pDataGrid.CurrentRow.Index;
+			InitializeDataGrid();
+			if (m_pDataGrid.Rows.Count > 0)
+				m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+		}
+		catch (Exception oExc)
+		{
+			String sErr = oExc.Message + "(" + oExc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
 	/// <include file="XmlDocumentation.xml" path="default/method[@name='InitializeButtons']/*"/>
 	public override void InitializeButtons()
 	{

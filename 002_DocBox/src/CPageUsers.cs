@@ -291,6 +291,195 @@ partial class CPageUsers : CPage
 		}
 	}
 
+	public override void InitializePage()
+	{
+		try
+		{
+			// The cashiers decide whether the Quorion id column is shown.
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCashiers"));
+			m_pRCashiers = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+			InitializeDataGrid();
+			InitializeScreen();
+		}
+		catch (Exception exc)
+		{
+			string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sExtraInfo);
+			CDebug.Write(sExtraInfo);
+			CDebug.SendMail("Debug report", sExtraInfo);
+			CDebug.Show(sExtraInfo, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Fills the grid with every user the service stores (GetUsers), sorted by username.
+	/// </summary>
+	public void InitializeDataGrid()
+	{
+		try
+		{
+			m_pDataGrid.Rows.Clear();
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetUsers"));
+			CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			// Send has already reported a failed request; the grid stays empty.
+			if (pResult == null)
+				return;
+
+			System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+			for (System.Xml.XmlElement pUser = pResult["Packet"].FirstChild as System.Xml.XmlElement; pUser != null; pUser = pUser.NextSibling as System.Xml.XmlElement)
+			{
+				if (pUser.Name != "User")
+					continue;
+
+				DataGridViewRow pRow = new DataGridViewRow();
+				pRow.CreateCells(m_pDataGrid,
+					CXml.XmlToObj(typeof(int), pUser.GetAttribute("iUser")),
+					CXml.XmlToObj(typeof(string), pUser.GetAttribute("sUsername")) as string,
+					CXml.XmlToObj(typeof(string), pUser.GetAttribute("sTitle")) as string,
+					CXml.XmlToObj(typeof(int), pUser.GetAttribute("iQuorionId")),
+					CXml.XmlToObj(typeof(string), pUser.GetAttribute("sFursOperatorTaxNumber")) as string);
+				aRows.Add(pRow);
+			}
+
+			m_pDataGrid.Rows.AddRange(aRows.ToArray());
+			m_pDataGrid.Sort(m_pDataGrid.Columns["sUsername"], System.ComponentModel.ListSortDirection.Ascending);
+		}
+		catch (Exception exc)
+		{
+			string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sExtraInfo);
+			CDebug.Write(sExtraInfo);
+			CDebug.SendMail("Debug report", sExtraInfo);
+			CDebug.Show(sExtraInfo, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Puts the current cell on the row of user iUser, if the grid has it.
+	/// </summary>
+	public void SelectUser(ValueType iUser)
+	{
+		try
+		{
+			if (iUser == null)
+				return;
+			for (int i = 0; i < m_pDataGrid.Rows.Count; i++)
+				if (iUser.Equals(m_pDataGrid.Rows[i].Cells["iUser"].Value))
+				{
+					m_pDataGrid.CurrentCell = m_pDataGrid["sUsername", i];
+					break;
+				}
+		}
+		catch (Exception exc)
+		{
+			string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sExtraInfo);
+			CDebug.Write(sExtraInfo);
+			CDebug.SendMail("Debug report", sExtraInfo);
+			CDebug.Show(sExtraInfo, CDebug.Error);
+		}
+	}
+
+	public void Add()
+	{
+		try
+		{
+			// A null id opens CWndAddUser for a new user; after saving it holds the new user's id.
+			CWndAddUser.Instance.m_iUser = null;
+			if (CWndAddUser.Instance.ShowDialog() == DialogResult.OK)
+			{
+				InitializeDataGrid();
+				SelectUser(CWndAddUser.Instance.m_iUser);
+			}
+		}
+		catch (Exception exc)
+		{
+			string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sExtraInfo);
+			CDebug.Write(sExtraInfo);
+			CDebug.SendMail("Debug report", sExtraInfo);
+			CDebug.Show(sExtraInfo, CDebug.Error);
+		}
+	}
+
+	public new void Update()
+	{
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageUsers" + "_" + "4ECAFFDC", "Uporabnik ni izbran."), CDebug.Error);
+				return;
+			}
+			ValueType iUser = m_pDataGrid.CurrentRow.Cells["iUser"].Value as ValueType;
+			if (iUser == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageUsers" + "_" + "4ECAFFDC", "Uporabnik ni izbran."), CDebug.Error);
+				return;
+			}
+
+			CWndAddUser.Instance.m_iUser = iUser;
+			if (CWndAddUser.Instance.ShowDialog() == DialogResult.OK)
+			{
+				InitializeDataGrid();
+				SelectUser(iUser);
+			}
+		}
+		catch (Exception exc)
+		{
+			string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sExtraInfo);
+			CDebug.Write(sExtraInfo);
+			CDebug.SendMail("Debug report", sExtraInfo);
+			CDebug.Show(sExtraInfo, CDebug.Error);
+		}
+	}
+
+	public void Delete()
+	{
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageUsers" + "_" + "4ECAFFDC", "Uporabnik ni izbran."), CDebug.Error);
+				return;
+			}
+			ValueType iUser = m_pDataGrid.CurrentRow.Cells["iUser"].Value as ValueType;
+			if (iUser == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageUsers" + "_" + "4ECAFFDC", "Uporabnik ni izbran."), CDebug.Error);
+				return;
+			}
+
+			if (CDebug.Question(CTranslator.Translate("PageUsers" + "_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati uporabnika?"), CDebug.Warning, false) == false)
+				return;
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("DeleteUser"));
+			pRequest["Packet"]["DeleteUser"].SetAttribute("iUser", CXml.ObjToXml(iUser));
+			CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pResult == null)
+				return;
+
+			int iIndex = m_pDataGrid.CurrentRow.Index;
+			InitializeDataGrid();
+			if (m_pDataGrid.Rows.Count > 0)
+				m_pDataGrid.CurrentCell = m_pDataGrid["sUsername", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+		}
+		catch (Exception exc)
+		{
+			string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sExtraInfo);
+			CDebug.Write(sExtraInfo);
+			CDebug.SendMail("Debug report", sExtraInfo);
+			CDebug.Show(sExtraInfo, CDebug.Error);
+		}
+	}
+
 	// DESTRUCTORS
 	protected override void Dispose(bool bDisposing)
 	{

@@ -197,6 +197,143 @@ class CWndAddGroup : CWindow
 		}
 	}
 
+	/// <summary>
+	/// Fills the dialog: every group property as a node of the properties tree and, in edit mode
+	/// (m_iGroup set), the stored group with its properties checked.
+	/// </summary>
+	public void OnLoad(Object oSender, EventArgs oEvtArgs)
+	{
+		try
+		{
+			m_pCipher.m_pValue = null;
+			m_pTitle.m_pValue = null;
+			m_pProperties.Nodes.Clear();
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetGroupsProperties"));
+			CCommunicationDocument pProperties = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pProperties != null)
+				for (System.Xml.XmlElement pProperty = pProperties["Packet"].FirstChild as System.Xml.XmlElement; pProperty != null; pProperty = pProperty.NextSibling as System.Xml.XmlElement)
+				{
+					if (pProperty.Name != "GroupProperty") continue;
+					CTreeNode pNode = new CTreeNode("Property" + pProperty.GetAttribute("iGroupProperty"), pProperty.GetAttribute("sTitle"));
+					pNode.m_pData = CXml.XmlToObj(typeof(int), pProperty.GetAttribute("iGroupProperty"));
+					m_pProperties.Nodes.Add(pNode);
+				}
+			// The properties row is shown only when there are properties to choose from.
+			m_pLayout["pPropertiesContainer"].m_bVisible = m_pProperties.Nodes.Count > 0;
+
+			if (m_iGroup != null)
+			{
+				pRequest = new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetGroups"));
+				pRequest["Packet"]["GetGroups"].SetAttribute("iGroup", CXml.ObjToXml(m_iGroup));
+				CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				System.Xml.XmlElement pGroup = pResult == null ? null : pResult["Packet"]["Group"];
+				if (pGroup == null)
+				{
+					CDebug.Show(CTranslator.Translate("WndAddGroup" + "_" + "GROUPNOTFOUND", "Skupina ne obstaja."), CDebug.Error);
+					DialogResult = DialogResult.Abort;
+					return;
+				}
+				m_pCipher.m_pValue = CXml.XmlToObj(typeof(string), pGroup.GetAttribute("sCipher"));
+				m_pTitle.m_pValue = CXml.XmlToObj(typeof(string), pGroup.GetAttribute("sTitle"));
+
+				// The group's properties are its GroupProperty child elements.
+				m_pProperties.m_bEventsDisabled = true;
+				for (System.Xml.XmlElement pChild = pGroup.FirstChild as System.Xml.XmlElement; pChild != null; pChild = pChild.NextSibling as System.Xml.XmlElement)
+				{
+					if (pChild.Name != "GroupProperty") continue;
+					object iProperty = CXml.XmlToObj(typeof(int), pChild.GetAttribute("iGroupProperty"));
+					foreach (TreeNode pNode in m_pProperties.Nodes)
+						if (iProperty != null && iProperty.Equals((pNode as CTreeNode).m_pData))
+							pNode.Checked = true;
+				}
+				m_pProperties.m_bEventsDisabled = false;
+			}
+		}
+		catch (Exception oExc)
+		{
+			String sErr = oExc.Message + "(" + oExc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Sends AddGroup (m_iGroup null) or UpdateGroup with the cipher, the title and the checked
+	/// properties. On success m_iGroup holds the group's id and the dialog closes with OK.
+	/// </summary>
+	public void Submit()
+	{
+		try
+		{
+			String sCipher = m_pCipher.m_pValue as String;
+			String sTitle = m_pTitle.m_pValue as String;
+			if (sCipher != null) sCipher = sCipher.Trim();
+			if (sTitle != null) sTitle = sTitle.Trim();
+			if (sTitle == null || sTitle.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGroup" + "_" + "TITLEEMPTY", "Naziv skupine ni vnešen."), CDebug.Error);
+				m_pTitle.Focus();
+				return;
+			}
+			if (sCipher != null && sCipher.Equals("")) sCipher = null;
+
+			// A cipher, when given, belongs to one group only.
+			if (sCipher != null)
+			{
+				CCommunicationDocument pCheck = new CCommunicationDocument();
+				pCheck["Packet"].AppendChild(pCheck.CreateElement("GetGroups"));
+				pCheck["Packet"]["GetGroups"].SetAttribute("sCipher", CXml.ObjToXml(sCipher));
+				CCommunicationDocument pGroups = CManager.Send(CManager.m_pSession, pCheck, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if (pGroups == null) return;
+				for (System.Xml.XmlElement pGroup = pGroups["Packet"].FirstChild as System.Xml.XmlElement; pGroup != null; pGroup = pGroup.NextSibling as System.Xml.XmlElement)
+					if (pGroup.Name == "Group" && (m_iGroup == null || pGroup.GetAttribute("iGroup") != CXml.ObjToXml(m_iGroup)))
+					{
+						CDebug.Show(CTranslator.Translate("WndAddGroup" + "_" + "CIPHEREXISTS", "Šifra že obstaja."), CDebug.Error);
+						m_pCipher.Focus();
+						return;
+					}
+			}
+
+			String sCommand = (m_iGroup == null) ? "AddGroup" : "UpdateGroup";
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			System.Xml.XmlElement pCommand = pRequest.CreateElement(sCommand);
+			pRequest["Packet"].AppendChild(pCommand);
+			if (m_iGroup != null)
+				pCommand.SetAttribute("iGroup", CXml.ObjToXml(m_iGroup));
+			pCommand.SetAttribute("sCipher", CXml.ObjToXml(sCipher));
+			pCommand.SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+			foreach (TreeNode pNode in m_pProperties.Nodes)
+			{
+				if (!pNode.Checked) continue;
+				System.Xml.XmlElement pProperty = pRequest.CreateElement("GroupProperty");
+				pProperty.SetAttribute("iGroupProperty", CXml.ObjToXml((pNode as CTreeNode).m_pData));
+				pCommand.AppendChild(pProperty);
+			}
+
+			CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			// Send has already reported the failure; the entered values stay for another try.
+			if (pResult == null) return;
+
+			System.Xml.XmlElement pSaved = pResult["Packet"]["Group"];
+			if (pSaved != null && pSaved.GetAttribute("iGroup") != "")
+				m_iGroup = CXml.XmlToObj(typeof(int), pSaved.GetAttribute("iGroup")) as ValueType;
+			DialogResult = DialogResult.OK;
+		}
+		catch (Exception oExc)
+		{
+			String sErr = oExc.Message + "(" + oExc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
 	/// <include file="XmlDocumentation.xml" path="default/method[@name='Dispose(Boolean)']/*"/>
 	protected override void Dispose(bool disposing)
 	{

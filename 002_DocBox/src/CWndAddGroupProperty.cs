@@ -299,6 +299,248 @@ internal class CWndAddGroupProperty : CWindow
 			CDebug.Show(sError, CDebug.Error);
 		}
 	}
+	/// <summary>
+	/// Fills the dialog; in edit mode (m_iProperty set) with the stored property and its values.
+	/// Each value row keeps its stored cipher and title in the hidden original columns, so Submit
+	/// sends only what changed.
+	/// </summary>
+	public void OnLoad(Object sender, EventArgs e)
+	{
+		try
+		{
+			m_pTitle.m_pValue = null;
+			m_pCipher.m_pValue = null;
+			m_pDataGrid.Rows.Clear();
+
+			if (m_iProperty == null)
+				return;
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetGroupsProperties"));
+			pRequest["Packet"]["GetGroupsProperties"].SetAttribute("iGroupProperty", CXml.ObjToXml(m_iProperty));
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetGroupsPropertiesValues"));
+			pRequest["Packet"]["GetGroupsPropertiesValues"].SetAttribute("iGroupProperty", CXml.ObjToXml(m_iProperty));
+			CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			System.Xml.XmlElement pProperty = pResult == null ? null : pResult["Packet"]["GroupProperty"];
+			if (pProperty == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGroupProperty" + "_" + "PROPERTYNOTFOUND", "Lastnost ne obstaja."), CDebug.Error);
+				DialogResult = DialogResult.Abort;
+				return;
+			}
+			m_pTitle.m_pValue = CXml.XmlToObj(typeof(string), pProperty.GetAttribute("sTitle"));
+			m_pCipher.m_pValue = CXml.XmlToObj(typeof(string), pProperty.GetAttribute("sCipher"));
+
+			for (System.Xml.XmlElement pValue = pResult["Packet"].FirstChild as System.Xml.XmlElement; pValue != null; pValue = pValue.NextSibling as System.Xml.XmlElement)
+			{
+				if (pValue.Name != "GroupPropertyValue") continue;
+				String sCipher = CXml.XmlToObj(typeof(string), pValue.GetAttribute("sCipher")) as String;
+				String sTitle = CXml.XmlToObj(typeof(string), pValue.GetAttribute("sTitle")) as String;
+				if (sCipher != null && sCipher.Equals("")) sCipher = null;
+				DataGridViewRow pRow = new DataGridViewRow();
+				pRow.CreateCells(m_pDataGrid, new Object[] { CXml.XmlToObj(typeof(int), pValue.GetAttribute("iGroupPropertyValue")), sCipher, sTitle, sCipher, sTitle });
+				m_pDataGrid.Rows.Add(pRow);
+			}
+			m_pDataGrid.Sort(m_pDataGrid.Columns["sTitle"], System.ComponentModel.ListSortDirection.Ascending);
+		}
+		catch (Exception e2)
+		{
+			string sError = e2.Message + "(" + e2.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	public void OnKeyDown(Object sender, KeyEventArgs e)
+	{
+		try
+		{
+			// The keys of the shortcut buttons; the buttons reach here through CWindow.OnSubmit.
+			switch (e.KeyCode)
+			{
+				case Keys.Escape: DialogResult = DialogResult.Abort; e.Handled = true; break;
+				case Keys.F1: Add(); e.Handled = true; break;
+				case Keys.F4: Delete(); e.Handled = true; break;
+				case Keys.F12: Submit(); e.Handled = true; break;
+			}
+		}
+		catch (Exception e2)
+		{
+			string sError = e2.Message + "(" + e2.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Edits the title of the current value in the input window, with the same checks as Add.
+	/// </summary>
+	public new void Update()
+	{
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGroupProperty" + "_" + "52AB365C", "Vrednost ni izbrana."), CDebug.Error);
+				return;
+			}
+
+			CWndInput.Instance.SetDefaults();
+			CWndInput.Instance.m_bEnterSubmit = true;
+			CWndInput.Instance.m_pType = typeof(string);
+			CWndInput.Instance.m_bMultiLine = false;
+			CWndInput.Instance.m_pValue = m_pDataGrid.CurrentRow.Cells["sTitle"].Value as String;
+			CWndInput.Instance.m_sDescription = CTranslator.Translate("WndAddGroupProperty" + "_" + "52AB356A", "Vpišite vrednost");
+			CWndInput.Instance.m_bCapsLock = false;
+			if (CWndInput.Instance.ShowDialog() == DialogResult.OK)
+			{
+				string sTitle = CWndInput.Instance.m_pValue as string;
+				if (sTitle == null || sTitle.Trim().Equals(""))
+				{
+					CDebug.Show(CTranslator.Translate("WndAddGroupProperty" + "_" + "52AB358D", "Napačen vnos vrednosti."), CDebug.Error);
+					return;
+				}
+				sTitle = sTitle.Trim();
+				for (Int32 iIndex = 0; iIndex < m_pDataGrid.Rows.Count; iIndex++)
+				{
+					DataGridViewRow pRow = m_pDataGrid.Rows[iIndex];
+					if (pRow != m_pDataGrid.CurrentRow && (pRow.Cells["sTitle"].Value as String) == sTitle)
+					{
+						CDebug.Show(CTranslator.Translate("WndAddGroupProperty" + "_" + "52AB3740", "Vrednost že obstaja."), CDebug.Error);
+						return;
+					}
+				}
+				m_pDataGrid.CurrentRow.Cells["sTitle"].Value = sTitle;
+			}
+		}
+		catch (Exception e2)
+		{
+			string sError = e2.Message + "(" + e2.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Sends AddGroupProperty (m_iProperty null) or UpdateGroupProperty, then the value changes:
+	/// hidden stored rows are deleted, new rows added and changed rows updated. On success
+	/// m_iProperty holds the property's id and the dialog closes with OK.
+	/// </summary>
+	public void Submit()
+	{
+		try
+		{
+			String sTitle = m_pTitle.m_pValue as String;
+			String sCipher = m_pCipher.m_pValue as String;
+			if (sTitle != null) sTitle = sTitle.Trim();
+			if (sCipher != null) sCipher = sCipher.Trim();
+			if (sTitle == null || sTitle.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGroupProperty" + "_" + "TITLEEMPTY", "Naziv lastnosti ni vnešen."), CDebug.Error);
+				m_pTitle.Focus();
+				return;
+			}
+			if (sCipher == null || sCipher.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGroupProperty" + "_" + "CIPHEREMPTY", "Šifra ni vnešena."), CDebug.Error);
+				m_pCipher.Focus();
+				return;
+			}
+			if (!m_pDataGrid.EndEdit())
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGroupProperty" + "_" + "55C86F47", "Sistemska napaka."), CDebug.Error);
+				return;
+			}
+
+			// The cipher belongs to one property only.
+			CCommunicationDocument pCheck = new CCommunicationDocument();
+			pCheck["Packet"].AppendChild(pCheck.CreateElement("GetGroupsProperties"));
+			pCheck["Packet"]["GetGroupsProperties"].SetAttribute("sCipher", CXml.ObjToXml(sCipher));
+			CCommunicationDocument pProperties = CManager.Send(CManager.m_pSession, pCheck, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pProperties == null) return;
+			for (System.Xml.XmlElement pProperty = pProperties["Packet"].FirstChild as System.Xml.XmlElement; pProperty != null; pProperty = pProperty.NextSibling as System.Xml.XmlElement)
+				if (pProperty.Name == "GroupProperty" && (m_iProperty == null || pProperty.GetAttribute("iGroupProperty") != CXml.ObjToXml(m_iProperty)))
+				{
+					CDebug.Show(CTranslator.Translate("WndAddGroupProperty" + "_" + "547C8269", "Šifra že obstaja."), CDebug.Error);
+					m_pCipher.Focus();
+					return;
+				}
+
+			String sCommand = (m_iProperty == null) ? "AddGroupProperty" : "UpdateGroupProperty";
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			System.Xml.XmlElement pCommand = pRequest.CreateElement(sCommand);
+			pRequest["Packet"].AppendChild(pCommand);
+			if (m_iProperty != null)
+				pCommand.SetAttribute("iGroupProperty", CXml.ObjToXml(m_iProperty));
+			pCommand.SetAttribute("sCipher", CXml.ObjToXml(sCipher));
+			pCommand.SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+			CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pResult == null) return;
+			System.Xml.XmlElement pSaved = pResult["Packet"]["GroupProperty"];
+			if (pSaved != null && pSaved.GetAttribute("iGroupProperty") != "")
+				m_iProperty = CXml.XmlToObj(typeof(int), pSaved.GetAttribute("iGroupProperty")) as ValueType;
+
+			// values
+			pRequest = new CCommunicationDocument();
+			for (Int32 iIndex = 0; iIndex < m_pDataGrid.Rows.Count; iIndex++)
+			{
+				DataGridViewRow pRow = m_pDataGrid.Rows[iIndex];
+				Object iValue = pRow.Cells["iValue"].Value;
+				String sValueCipher = pRow.Cells["sCipher"].Value as String;
+				String sValueTitle = pRow.Cells["sTitle"].Value as String;
+				if (sValueCipher != null && sValueCipher.Trim().Equals("")) sValueCipher = null;
+				System.Xml.XmlElement pValue = null;
+				if (!pRow.Visible)
+				{
+					if (iValue == null) continue;
+					pValue = pRequest.CreateElement("DeleteGroupPropertyValue");
+					pValue.SetAttribute("iGroupPropertyValue", CXml.ObjToXml(iValue));
+				}
+				else if (iValue == null)
+					pValue = pRequest.CreateElement("AddGroupPropertyValue");
+				else if (sValueCipher != (pRow.Cells["sOriginalCipher"].Value as String) || sValueTitle != (pRow.Cells["sOriginalTitle"].Value as String))
+				{
+					pValue = pRequest.CreateElement("UpdateGroupPropertyValue");
+					pValue.SetAttribute("iGroupPropertyValue", CXml.ObjToXml(iValue));
+				}
+				if (pValue == null) continue;
+				if (pRow.Visible)
+				{
+					pValue.SetAttribute("iGroupProperty", CXml.ObjToXml(m_iProperty));
+					pValue.SetAttribute("sCipher", CXml.ObjToXml(sValueCipher));
+					pValue.SetAttribute("sTitle", CXml.ObjToXml(sValueTitle));
+				}
+				pRequest["Packet"].AppendChild(pValue);
+			}
+			if (pRequest["Packet"].HasChildNodes)
+			{
+				pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if (pResult == null)
+				{
+					// The property is saved; reloading shows the values as the service now has them.
+					OnLoad(this, EventArgs.Empty);
+					return;
+				}
+			}
+
+			DialogResult = DialogResult.OK;
+		}
+		catch (Exception e2)
+		{
+			string sError = e2.Message + "(" + e2.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
 	public void OnShown(Object sender, EventArgs e)
 	{
 		try

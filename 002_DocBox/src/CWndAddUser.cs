@@ -483,6 +483,439 @@ internal partial class CWndAddUser : CWindow
         }
     }
 
+    /// <summary>
+    /// Fills the dialog: the cashiers (for the module checks), the Quorion ids, the menu and office
+    /// branches of the permissions tree, and, in edit mode (m_iUser set), the stored user.
+    /// </summary>
+    public void OnLoad(object pSender, EventArgs pArgs)
+    {
+        try
+        {
+            m_bEventsDisabled = true;
+            m_pPermissions.m_bEventsDisabled = true;
+
+            m_pUsername.m_pValue = null;
+            m_pPassword.m_pValue = null;
+            m_pCipher.m_pValue = null;
+            m_pTitle.m_pValue = null;
+            m_pFursAllowCreateReceipt.m_pValue = false;
+            m_pFursForeignOperator.m_pValue = false;
+            m_pFursOperatorTaxNumber.m_pValue = null;
+            m_pSignature.Image = null;
+            m_aSignatureData = null;
+            m_sSignatureTitle = null;
+            m_sSignatureExtension = null;
+            m_sSignatureKey = null;
+            m_bSignatureChanged = false;
+
+            // cashiers
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCashiers"));
+            m_pRCashiers = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            m_pCashiers = new Hashtable();
+            if (m_pRCashiers != null)
+                for (System.Xml.XmlElement pCashier = m_pRCashiers["Packet"].FirstChild as System.Xml.XmlElement; pCashier != null; pCashier = pCashier.NextSibling as System.Xml.XmlElement)
+                    if (pCashier.Name == "Cashier")
+                        m_pCashiers[pCashier.GetAttribute("iCashier")] = pCashier;
+
+            // Quorion ids: none, or one of the register's operator numbers
+
+            m_pQuorionId.Items.Clear();
+            m_pQuorionId.Items.Add(new CComboBoxItem(null, ""));
+            for (int i = 1; i <= 99; i++)
+                m_pQuorionId.Items.Add(new CComboBoxItem(i, i.ToString()));
+            m_pQuorionId.SelectedIndex = 0;
+
+            // permissions: every node unchecked, the menu and office branches rebuilt
+
+            foreach (CTreeNode pNode in new CTreeNode[] { m_pAdmin, m_pMenuAccess, m_pOwnDocumentsOnly, m_pTodaysDocumentsOnly, m_pTodaysReceiptsOnly, m_pSpecificOffices, m_pTSMobile })
+                UncheckAll(pNode);
+
+            m_pMenuAccess.Nodes.Clear();
+            foreach (ToolStripItem pGroupItem in CWndManager.Instance.m_pMenu.Items)
+            {
+                ToolStripMenuItem pGroup = pGroupItem as ToolStripMenuItem;
+                if (pGroup == null || pGroup.Name == "Program")
+                    continue;
+                CTreeNode pGroupNode = new CTreeNode(pGroup.Name, pGroup.Text);
+                foreach (ToolStripItem pItem in pGroup.DropDownItems)
+                {
+                    if (!(pItem is ToolStripMenuItem))
+                        continue;
+                    CTreeNode pItemNode = new CTreeNode(pGroup.Name + "." + pItem.Text, pItem.Text);
+                    pItemNode.m_pData = pGroup.Name + "." + pItem.Text;
+                    pGroupNode.Nodes.Add(pItemNode);
+                }
+                pGroupNode.m_pData = pGroup.Name;
+                m_pMenuAccess.Nodes.Add(pGroupNode);
+            }
+
+            m_pSpecificOffices.Nodes.Clear();
+            pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetOffices"));
+            CCommunicationDocument pOffices = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pOffices != null)
+                for (System.Xml.XmlElement pOffice = pOffices["Packet"].FirstChild as System.Xml.XmlElement; pOffice != null; pOffice = pOffice.NextSibling as System.Xml.XmlElement)
+                {
+                    if (pOffice.Name != "Office")
+                        continue;
+                    CTreeNode pNode = new CTreeNode("Office" + pOffice.GetAttribute("iOffice"), pOffice.GetAttribute("sTitle"));
+                    pNode.m_pData = CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice"));
+                    m_pSpecificOffices.Nodes.Add(pNode);
+                }
+
+            // user
+
+            if (m_iUser != null)
+            {
+                pRequest = new CCommunicationDocument();
+                pRequest["Packet"].AppendChild(pRequest.CreateElement("GetUsers"));
+                pRequest["Packet"]["GetUsers"].SetAttribute("iUser", CXml.ObjToXml(m_iUser));
+                CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                System.Xml.XmlElement pUser = pResult == null ? null : pResult["Packet"]["User"];
+                if (pUser == null)
+                {
+                    CDebug.Show(CTranslator.Translate("WndAddUser" + "_" + "USERNOTFOUND", "Uporabnik ne obstaja."), CDebug.Error);
+                    DialogResult = DialogResult.Abort;
+                    return;
+                }
+
+                m_pUsername.m_pValue = CXml.XmlToObj(typeof(string), pUser.GetAttribute("sUsername"));
+                m_pPassword.m_pValue = CXml.XmlToObj(typeof(string), pUser.GetAttribute("sPassword"));
+                m_pCipher.m_pValue = CXml.XmlToObj(typeof(string), pUser.GetAttribute("sCipher"));
+                m_pTitle.m_pValue = CXml.XmlToObj(typeof(string), pUser.GetAttribute("sTitle"));
+                m_pQuorionId.m_pValue = CXml.XmlToObj(typeof(int), pUser.GetAttribute("iQuorionId"));
+                m_pFursAllowCreateReceipt.m_pValue = pUser.GetAttribute("bFursAllowCreateReceipt") == CXml.ObjToXml(true);
+                m_pFursForeignOperator.m_pValue = pUser.GetAttribute("bFursForeignOperator") == CXml.ObjToXml(true);
+                m_pFursOperatorTaxNumber.m_pValue = CXml.XmlToObj(typeof(string), pUser.GetAttribute("sFursOperatorTaxNumber"));
+
+                // Each permission node is a b<Name> attribute of the user.
+                foreach (CTreeNode pNode in new CTreeNode[] { m_pAdmin, m_pMenuAccess, m_pOwnDocumentsOnly, m_pTodaysDocumentsOnly, m_pTodaysReceiptsOnly, m_pSpecificOffices, m_pTSMobile })
+                {
+                    pNode.Checked = pUser.GetAttribute("b" + pNode.Name) == CXml.ObjToXml(true);
+                    foreach (TreeNode pChild in pNode.Nodes)
+                        if (pNode == m_pTSMobile)
+                            pChild.Checked = pUser.GetAttribute("b" + pChild.Name) == CXml.ObjToXml(true);
+                }
+
+                // The allowed menus and offices are Menu and Office child elements.
+                for (System.Xml.XmlElement pChild = pUser.FirstChild as System.Xml.XmlElement; pChild != null; pChild = pChild.NextSibling as System.Xml.XmlElement)
+                {
+                    if (pChild.Name == "Menu")
+                    {
+                        string sMenu = pChild.GetAttribute("sMenu");
+                        foreach (TreeNode pGroupNode in m_pMenuAccess.Nodes)
+                        {
+                            if ((pGroupNode as CTreeNode).m_pData as string == sMenu)
+                                pGroupNode.Checked = true;
+                            foreach (TreeNode pItemNode in pGroupNode.Nodes)
+                                if ((pItemNode as CTreeNode).m_pData as string == sMenu)
+                                    pItemNode.Checked = true;
+                        }
+                    }
+                    if (pChild.Name == "Office")
+                    {
+                        object iOffice = CXml.XmlToObj(typeof(int), pChild.GetAttribute("iOffice"));
+                        foreach (TreeNode pOfficeNode in m_pSpecificOffices.Nodes)
+                            if (iOffice != null && iOffice.Equals((pOfficeNode as CTreeNode).m_pData))
+                                pOfficeNode.Checked = true;
+                    }
+                }
+
+                m_sSignatureKey = pUser.GetAttribute("sSignatureKey");
+                if (m_sSignatureKey == "")
+                    m_sSignatureKey = null;
+                m_sSignatureTitle = CXml.XmlToObj(typeof(string), pUser.GetAttribute("sSignatureTitle")) as string;
+                m_sSignatureExtension = CXml.XmlToObj(typeof(string), pUser.GetAttribute("sSignatureExtension")) as string;
+                if (m_sSignatureKey != null)
+                {
+                    byte[] aData = CManager.GetData(m_sSignatureKey);
+                    if (aData != null)
+                    {
+                        try
+                        {
+                            m_pSignature.Image = System.Drawing.Image.FromStream(new System.IO.MemoryStream(aData));
+                            m_pSignature.SizeMode = PictureBoxSizeMode.Zoom;
+                        }
+                        catch (Exception)
+                        {
+                            m_pSignature.Image = null;
+                        }
+                    }
+                }
+            }
+
+            InitializePermissions();
+            InitializeScreen();
+        }
+        catch(Exception x)
+        {
+            string sEx = x.Message + "(" + x.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sEx);
+            CDebug.Write(sEx);
+
+            CDebug.SendMail("Debug report", sEx);
+            CDebug.Show(sEx, CDebug.Error);
+        }
+        finally
+        {
+            m_bEventsDisabled = false;
+            m_pPermissions.m_bEventsDisabled = false;
+        }
+    }
+
+    private void UncheckAll(TreeNode pNode)
+    {
+        pNode.Checked = false;
+        foreach (TreeNode pChild in pNode.Nodes)
+            UncheckAll(pChild);
+    }
+
+    public void OnKeyDown(object pSender, KeyEventArgs pArgs)
+    {
+        try
+        {
+            // The "potrdi" and "prekliči" shortcut buttons reach this handler through CWindow.OnSubmit.
+            switch (pArgs.KeyCode)
+            {
+                case Keys.F12:
+                    Submit();
+                    pArgs.Handled = true;
+                    break;
+                case Keys.Escape:
+                    DialogResult = DialogResult.Cancel;
+                    pArgs.Handled = true;
+                    break;
+            }
+        }
+        catch(Exception x)
+        {
+            string sEx = x.Message + "(" + x.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sEx);
+            CDebug.Write(sEx);
+
+            CDebug.SendMail("Debug report", sEx);
+            CDebug.Show(sEx, CDebug.Error);
+        }
+    }
+
+    public override void OnSubmit(object pSender, EventArgs pArgs)
+    {
+        try
+        {
+            if (pSender == m_pSetSignature)
+            {
+                using (OpenFileDialog pDialog = new OpenFileDialog())
+                {
+                    pDialog.Filter = CTranslator.Translate("WndAddUser" + "_" + "SIGNATUREFILTER", "Slike") + " (*.png;*.jpg;*.jpeg;*.bmp;*.gif)|*.png;*.jpg;*.jpeg;*.bmp;*.gif";
+                    if (pDialog.ShowDialog(this) == DialogResult.OK)
+                    {
+                        byte[] aData = System.IO.File.ReadAllBytes(pDialog.FileName);
+                        // Only files that load as an image are taken.
+                        System.Drawing.Image pImage = System.Drawing.Image.FromStream(new System.IO.MemoryStream(aData));
+                        m_pSignature.Image = pImage;
+                        m_pSignature.SizeMode = PictureBoxSizeMode.Zoom;
+                        m_aSignatureData = aData;
+                        m_sSignatureTitle = System.IO.Path.GetFileNameWithoutExtension(pDialog.FileName);
+                        m_sSignatureExtension = System.IO.Path.GetExtension(pDialog.FileName).TrimStart('.').ToLowerInvariant();
+                        m_bSignatureChanged = true;
+                        InitializeScreen();
+                    }
+                }
+            }
+            if (pSender == m_pRemoveSignature)
+            {
+                m_pSignature.Image = null;
+                m_aSignatureData = null;
+                m_sSignatureTitle = null;
+                m_sSignatureExtension = null;
+                m_sSignatureKey = null;
+                m_bSignatureChanged = true;
+                InitializeScreen();
+            }
+
+            base.OnSubmit(pSender, pArgs);
+        }
+        catch(Exception x)
+        {
+            string sEx = x.Message + "(" + x.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sEx);
+            CDebug.Write(sEx);
+
+            CDebug.SendMail("Debug report", sEx);
+            CDebug.Show(sEx, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Checks the fields and sends AddUser (m_iUser null) or UpdateUser. On success m_iUser holds
+    /// the saved user's id and the dialog closes with OK; on any failure it stays open.
+    /// </summary>
+    public void Submit()
+    {
+        try
+        {
+            string sUsername = m_pUsername.m_pValue as string;
+            string sPassword = m_pPassword.m_pValue as string;
+            string sCipher = m_pCipher.m_pValue as string;
+            string sTitle = m_pTitle.m_pValue as string;
+            if (sUsername != null) sUsername = sUsername.Trim();
+            if (sTitle != null) sTitle = sTitle.Trim();
+
+            if (sUsername == null || sUsername.Equals(""))
+            {
+                CDebug.Show(CTranslator.Translate("WndAddUser" + "_" + "USERNAMEEMPTY", "Uporabniško ime ni vnešeno."), CDebug.Error);
+                m_pUsername.Focus();
+                return;
+            }
+            if (sPassword == null || sPassword.Equals(""))
+            {
+                CDebug.Show(CTranslator.Translate("WndAddUser" + "_" + "PASSWORDEMPTY", "Geslo ni vnešeno."), CDebug.Error);
+                m_pPassword.Focus();
+                return;
+            }
+            if (sCipher == null || sCipher.Equals(""))
+            {
+                CDebug.Show(CTranslator.Translate("WndAddUser" + "_" + "CIPHEREMPTY", "Šifra ni vnešena."), CDebug.Error);
+                m_pCipher.Focus();
+                return;
+            }
+            if (sTitle == null || sTitle.Equals(""))
+            {
+                CDebug.Show(CTranslator.Translate("WndAddUser" + "_" + "TITLEEMPTY", "Naziv ni vnešen."), CDebug.Error);
+                m_pTitle.Focus();
+                return;
+            }
+            string sTaxNumber = m_pFursOperatorTaxNumber.m_pValue as string;
+            if (sTaxNumber != null) sTaxNumber = sTaxNumber.Trim();
+            if (m_pFursAllowCreateReceipt.Checked && !m_pFursForeignOperator.Checked && (sTaxNumber == null || sTaxNumber.Equals("")))
+            {
+                CDebug.Show(CTranslator.Translate("WndAddUser" + "_" + "TAXNUMBEREMPTY", "Davčna številka uporabnika ni vnešena."), CDebug.Error);
+                m_pFursOperatorTaxNumber.Focus();
+                return;
+            }
+
+            // The username and the cipher each belong to one user only.
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetUsers"));
+            CCommunicationDocument pUsers = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pUsers == null)
+                return;
+            for (System.Xml.XmlElement pUser = pUsers["Packet"].FirstChild as System.Xml.XmlElement; pUser != null; pUser = pUser.NextSibling as System.Xml.XmlElement)
+            {
+                if (pUser.Name != "User")
+                    continue;
+                if (m_iUser != null && pUser.GetAttribute("iUser") == CXml.ObjToXml(m_iUser))
+                    continue;
+                if (string.Equals(pUser.GetAttribute("sUsername"), sUsername, StringComparison.OrdinalIgnoreCase))
+                {
+                    CDebug.Show(CTranslator.Translate("WndAddUser" + "_" + "USERNAMEEXISTS", "Uporabniško ime že obstaja."), CDebug.Error);
+                    m_pUsername.Focus();
+                    return;
+                }
+                if (pUser.GetAttribute("sCipher") == sCipher)
+                {
+                    CDebug.Show(CTranslator.Translate("WndAddUser" + "_" + "CIPHEREXISTS", "Šifra že obstaja."), CDebug.Error);
+                    m_pCipher.Focus();
+                    return;
+                }
+            }
+
+            // A new or replaced signature is stored as data first; the user keeps its key.
+            if (m_bSignatureChanged && m_aSignatureData != null)
+            {
+                string sKey = "UserSignature." + Guid.NewGuid().ToString("N");
+                pRequest = new CCommunicationDocument();
+                pRequest["Packet"].AppendChild(pRequest.CreateElement("SetData"));
+                pRequest["Packet"]["SetData"].SetAttribute("sKey", CXml.ObjToXml(sKey));
+                pRequest["Packet"]["SetData"].SetAttribute("aValue", CXml.ObjToXml(m_aSignatureData));
+                if (CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+                    return;
+                m_sSignatureKey = sKey;
+            }
+
+            string sCommand = (m_iUser == null) ? "AddUser" : "UpdateUser";
+            pRequest = new CCommunicationDocument();
+            System.Xml.XmlElement pCommand = pRequest.CreateElement(sCommand);
+            pRequest["Packet"].AppendChild(pCommand);
+            if (m_iUser != null)
+                pCommand.SetAttribute("iUser", CXml.ObjToXml(m_iUser));
+            pCommand.SetAttribute("sUsername", CXml.ObjToXml(sUsername));
+            pCommand.SetAttribute("sPassword", CXml.ObjToXml(sPassword));
+            pCommand.SetAttribute("sCipher", CXml.ObjToXml(sCipher));
+            pCommand.SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+            pCommand.SetAttribute("iQuorionId", CXml.ObjToXml(m_pQuorionId.m_pValue));
+            pCommand.SetAttribute("bFursAllowCreateReceipt", CXml.ObjToXml(m_pFursAllowCreateReceipt.Checked));
+            pCommand.SetAttribute("bFursForeignOperator", CXml.ObjToXml(m_pFursForeignOperator.Checked));
+            pCommand.SetAttribute("sFursOperatorTaxNumber", CXml.ObjToXml(m_pFursAllowCreateReceipt.Checked && !m_pFursForeignOperator.Checked ? sTaxNumber : null));
+            pCommand.SetAttribute("sSignatureKey", CXml.ObjToXml(m_sSignatureKey));
+            pCommand.SetAttribute("sSignatureTitle", CXml.ObjToXml(m_sSignatureKey == null ? null : m_sSignatureTitle));
+            pCommand.SetAttribute("sSignatureExtension", CXml.ObjToXml(m_sSignatureKey == null ? null : m_sSignatureExtension));
+
+            // An administrator has every permission, so the other nodes are stored cleared.
+            bool bAdmin = m_pAdmin.Checked;
+            pCommand.SetAttribute("bAdmin", CXml.ObjToXml(bAdmin));
+            bool bTSMobile = !bAdmin && m_pTSMobile.Checked && CCommon.HaveModule("TS_Mobile", m_pCashiers);
+            foreach (CTreeNode pNode in new CTreeNode[] { m_pMenuAccess, m_pOwnDocumentsOnly, m_pTodaysDocumentsOnly, m_pTodaysReceiptsOnly, m_pSpecificOffices })
+                pCommand.SetAttribute("b" + pNode.Name, CXml.ObjToXml(!bAdmin && pNode.Checked));
+            pCommand.SetAttribute("b" + m_pTSMobile.Name, CXml.ObjToXml(bTSMobile));
+            foreach (TreeNode pChild in m_pTSMobile.Nodes)
+                pCommand.SetAttribute("b" + pChild.Name, CXml.ObjToXml(bTSMobile && pChild.Checked));
+
+            if (!bAdmin && m_pMenuAccess.Checked)
+                foreach (TreeNode pGroupNode in m_pMenuAccess.Nodes)
+                {
+                    if (!pGroupNode.Checked)
+                        continue;
+                    System.Xml.XmlElement pMenu = pRequest.CreateElement("Menu");
+                    pMenu.SetAttribute("sMenu", CXml.ObjToXml((pGroupNode as CTreeNode).m_pData as string));
+                    pCommand.AppendChild(pMenu);
+                    foreach (TreeNode pItemNode in pGroupNode.Nodes)
+                    {
+                        if (!pItemNode.Checked)
+                            continue;
+                        pMenu = pRequest.CreateElement("Menu");
+                        pMenu.SetAttribute("sMenu", CXml.ObjToXml((pItemNode as CTreeNode).m_pData as string));
+                        pCommand.AppendChild(pMenu);
+                    }
+                }
+            if (!bAdmin && m_pSpecificOffices.Checked)
+                foreach (TreeNode pOfficeNode in m_pSpecificOffices.Nodes)
+                {
+                    if (!pOfficeNode.Checked)
+                        continue;
+                    System.Xml.XmlElement pOffice = pRequest.CreateElement("Office");
+                    pOffice.SetAttribute("iOffice", CXml.ObjToXml((pOfficeNode as CTreeNode).m_pData));
+                    pCommand.AppendChild(pOffice);
+                }
+
+            CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported the failure; the entered values stay for another try.
+            if (pResult == null)
+                return;
+
+            System.Xml.XmlElement pSaved = pResult["Packet"]["User"];
+            if (pSaved != null && pSaved.GetAttribute("iUser") != "")
+                m_iUser = CXml.XmlToObj(typeof(int), pSaved.GetAttribute("iUser")) as ValueType;
+            m_bSignatureChanged = false;
+            DialogResult = DialogResult.OK;
+        }
+        catch(Exception x)
+        {
+            string sEx = x.Message + "(" + x.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sEx);
+            CDebug.Write(sEx);
+
+            CDebug.SendMail("Debug report", sEx);
+            CDebug.Show(sEx, CDebug.Error);
+        }
+    }
+
     protected override void Dispose(bool bDisposing)
     {
         if (bDisposing)

@@ -222,6 +222,124 @@ partial class CWndGroups : CWindow
 		 }
 	}
 
+	/// <summary>
+	/// Fills the dialog: the group list (when m_bDisplayGroups) with m_iGroup selected, and one row
+	/// per group property (only those m_pDisplayGroupsPropertires marks true, when it is set), each
+	/// with its values and the value from m_pProperties selected.
+	/// </summary>
+	public void OnLoad(Object pSender, EventArgs pArgs)
+	{
+		try {
+			Int32		i;
+
+			m_pLayout["pGroupContainer"].m_bVisible		= m_bDisplayGroups;
+			m_pGroup.Items.Clear();
+			m_pGroups.Clear();
+
+			CCommunicationDocument	pRequest	= new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetGroups"));
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetGroupsProperties"));
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetGroupsPropertiesValues"));
+			CCommunicationDocument	pResult		= CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pResult == null) {
+				DialogResult	= DialogResult.Abort;
+				return;
+			 }
+
+			List<XmlElement>	aProperties	= new List<XmlElement>();
+			List<XmlElement>	aValues		= new List<XmlElement>();
+			List<CComboBoxItem>	aGroups		= new List<CComboBoxItem>();
+			for (XmlElement pElement = pResult["Packet"].FirstChild as XmlElement; pElement != null; pElement = pElement.NextSibling as XmlElement) {
+				if (pElement.Name == "Group") {
+					object	iGroup	= CXml.XmlToObj(typeof(Int32), pElement.GetAttribute("iGroup"));
+					if (iGroup == null) continue;
+					m_pGroups[(Int32)iGroup]	= pElement;
+					aGroups.Add(new CComboBoxItem(iGroup, pElement.GetAttribute("sTitle")));
+				 }
+				if (pElement.Name == "GroupProperty") aProperties.Add(pElement);
+				if (pElement.Name == "GroupPropertyValue") aValues.Add(pElement);
+			 }
+			aGroups.Sort(delegate(CComboBoxItem pA, CComboBoxItem pB) { return String.Compare(pA.m_sValue, pB.m_sValue, StringComparison.CurrentCulture); });
+			aProperties.Sort(delegate(XmlElement pA, XmlElement pB) { return String.Compare(pA.GetAttribute("sTitle"), pB.GetAttribute("sTitle"), StringComparison.CurrentCulture); });
+
+			m_pGroup.Items.Add(new CComboBoxItem(null, ""));
+			foreach (CComboBoxItem pItem in aGroups) m_pGroup.Items.Add(pItem);
+			m_pGroup.m_pValue	= m_iGroup;
+			if (m_pGroup.SelectedIndex < 0) m_pGroup.SelectedIndex = 0;
+
+			// Each shown property takes the next free row; the rows left over stay hidden.
+			i	= 0;
+			foreach (XmlElement pXmlProperty in aProperties) {
+				object	iProperty	= CXml.XmlToObj(typeof(Int32), pXmlProperty.GetAttribute("iGroupProperty"));
+				if (iProperty == null || !m_pGroupProperties.ContainsKey(i)) continue;
+				if (m_pDisplayGroupsPropertires != null && (!m_pDisplayGroupsPropertires.ContainsKey((Int32)iProperty) || !m_pDisplayGroupsPropertires[(Int32)iProperty])) continue;
+
+				TGroupProperty	pProperty	= m_pGroupProperties[i];
+				pProperty.m_iProperty		= (Int32)iProperty;
+				pProperty.m_pXmlProperty	= pXmlProperty;
+				pProperty.m_pTitle.Text		= pXmlProperty.GetAttribute("sTitle");
+				pProperty.m_pValue.Items.Clear();
+				pProperty.m_pValue.Items.Add(new CComboBoxItem(null, ""));
+				List<CComboBoxItem>	aItems	= new List<CComboBoxItem>();
+				foreach (XmlElement pValue in aValues)
+					if (CXml.XmlToObj(typeof(Int32), pValue.GetAttribute("iGroupProperty")) is Int32 && (Int32)CXml.XmlToObj(typeof(Int32), pValue.GetAttribute("iGroupProperty")) == (Int32)iProperty) {
+						object	iValue	= CXml.XmlToObj(typeof(Int32), pValue.GetAttribute("iGroupPropertyValue"));
+						if (iValue != null) aItems.Add(new CComboBoxItem(iValue, pValue.GetAttribute("sTitle")));
+					 }
+				aItems.Sort(delegate(CComboBoxItem pA, CComboBoxItem pB) { return String.Compare(pA.m_sValue, pB.m_sValue, StringComparison.CurrentCulture); });
+				foreach (CComboBoxItem pItem in aItems) pProperty.m_pValue.Items.Add(pItem);
+				if (m_pProperties != null && m_pProperties.ContainsKey((Int32)iProperty))
+					pProperty.m_pValue.m_pValue	= m_pProperties[(Int32)iProperty];
+				else
+					pProperty.m_pValue.m_pValue	= null;
+				if (pProperty.m_pValue.SelectedIndex < 0) pProperty.m_pValue.SelectedIndex = 0;
+				pProperty.m_pContainer.m_bVisible	= true;
+				++i;
+			 }
+			Int32	iRows	= i + (m_bDisplayGroups ? 1 : 0);
+			for (; m_pGroupProperties.ContainsKey(i); ++i) {
+				m_pGroupProperties[i].m_iProperty		= null;
+				m_pGroupProperties[i].m_pXmlProperty	= null;
+				m_pGroupProperties[i].m_pContainer.m_bVisible	= false;
+			 }
+
+			// The window grows with the rows it shows.
+			Height		= Math.Max(220, 120 + 24 * iRows);
+		 } catch (Exception pException) {
+			String		sText		= pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sText);
+			CDebug.Write(sText);
+			CDebug.SendMail("Debug report", sText);
+			CDebug.Show(sText, CDebug.Error);
+		 }
+	}
+	/// <summary>
+	/// Takes the chosen group into m_iGroup and the chosen values into m_pProperties (property id
+	/// to value id, only properties with a value) and closes with OK.
+	/// </summary>
+	public void Submit()
+	{
+		try {
+			if (m_bDisplayGroups) {
+				m_iGroup	= m_pGroup.m_pValue as ValueType;
+			 }
+			m_pProperties	= new Dictionary<Int32, Int32>();
+			foreach (TGroupProperty pProperty in m_pGroupProperties.Values) {
+				if (pProperty.m_iProperty == null) continue;
+				object	iValue	= pProperty.m_pValue.m_pValue;
+				if (iValue is Int32) m_pProperties[(Int32)pProperty.m_iProperty]	= (Int32)iValue;
+			 }
+			DialogResult	= DialogResult.OK;
+		 } catch (Exception pException) {
+			String		sText		= pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sText);
+			CDebug.Write(sText);
+			CDebug.SendMail("Debug report", sText);
+			CDebug.Show(sText, CDebug.Error);
+		 }
+	}
 	public void OnKeyDown(Object pSender, KeyEventArgs pArgs)
 	{
 		try {

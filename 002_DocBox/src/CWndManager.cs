@@ -276,9 +276,12 @@ partial class CWndManager : CWindow
 
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_COUNTRIES","Države"),delegate { return CPageCountries.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_EXCHANGERATES","Tečajnica"),delegate { return CPageExchangeRates.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPS","Skupine"),delegate { return CPageGroups.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPSPROPERTIES","Lastnosti skupin"),delegate { return CPageGroupsProperties.Instance; });
 
 			//settings
 
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_USERS","Uporabniki"),delegate { return CPageUsers.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_GISPRESTIGE","Gis Prestige"),delegate { return CPageGisPrestige.Instance; });
 
 			// A group without entries is not shown.

@@ -206,6 +206,7 @@ partial class CWndUsers : CWindow
 				return;
 			}
 			// submit
+			m_iUser = m_pDataGrid.CurrentRow.Cells["iUser"].Value as ValueType;
 			DialogResult = DialogResult.OK;
 		}
 		catch(Exception e)
@@ -219,6 +220,163 @@ partial class CWndUsers : CWindow
 		finally
 		{
 			;
+		}
+	}
+
+	public void OnLoad(Object a, EventArgs b)
+	{
+		try
+		{
+			// The touch keyboard row is shown only when the workstation has one.
+			m_pLayout["pTouchKeyboardContainer"].m_bVisible = m_pTouchKeyboard != null;
+			InitializeDataGrid();
+			SelectUser(m_iUser);
+		}
+		catch(Exception e)
+		{
+			string sError = e.Message+"("+e.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Fills the grid with the users (GetUsers) whose username or title contains the search text,
+	/// ignoring case, sorted by username.
+	/// </summary>
+	public void InitializeDataGrid()
+	{
+		try
+		{
+			m_pDataGrid.Rows.Clear();
+
+			string sSearch = m_pInput.m_pValue as string;
+			if(sSearch != null)
+				sSearch = sSearch.Trim().ToLower();
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetUsers"));
+			CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if(pResult == null)
+				return;
+
+			ArrayList aRows = new ArrayList();
+			for(System.Xml.XmlElement pUser = pResult["Packet"].FirstChild as System.Xml.XmlElement; pUser != null; pUser = pUser.NextSibling as System.Xml.XmlElement)
+			{
+				if(pUser.Name != "User")
+					continue;
+				string sUsername = pUser.GetAttribute("sUsername");
+				string sTitle = pUser.GetAttribute("sTitle");
+				if(sSearch != null && sSearch != "" && !sUsername.ToLower().Contains(sSearch) && !sTitle.ToLower().Contains(sSearch))
+					continue;
+
+				DataGridViewRow pRow = new DataGridViewRow();
+				pRow.CreateCells(m_pDataGrid, CXml.XmlToObj(typeof(int), pUser.GetAttribute("iUser")), sUsername, sTitle);
+				aRows.Add(pRow);
+			}
+			m_pDataGrid.Rows.AddRange((DataGridViewRow[])aRows.ToArray(typeof(DataGridViewRow)));
+			m_pDataGrid.Sort(m_pDataGrid.Columns["sUsername"], ListSortDirection.Ascending);
+		}
+		catch(Exception e)
+		{
+			string sError = e.Message+"("+e.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Puts the current cell on the row of user iUser, if the grid shows it.
+	/// </summary>
+	public void SelectUser(ValueType iUser)
+	{
+		try
+		{
+			if(iUser == null)
+				return;
+			for(int i = 0; i < m_pDataGrid.Rows.Count; i++)
+				if(iUser.Equals(m_pDataGrid.Rows[i].Cells["iUser"].Value))
+				{
+					m_pDataGrid.CurrentCell = m_pDataGrid["sUsername", i];
+					break;
+				}
+		}
+		catch(Exception e)
+		{
+			string sError = e.Message+"("+e.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	public void OnKeyDown(Object a, KeyEventArgs b)
+	{
+		try
+		{
+			switch(b.KeyCode)
+			{
+			case Keys.Escape:
+				DialogResult = DialogResult.Cancel;
+				b.Handled = true;
+				break;
+			case Keys.F1:
+				// A new user is added through the user editor and then chosen in the list.
+				CWndAddUser.Instance.m_iUser = null;
+				if(CWndAddUser.Instance.ShowDialog() == DialogResult.OK)
+				{
+					m_pInput.m_pValue = null;
+					InitializeDataGrid();
+					SelectUser(CWndAddUser.Instance.m_iUser);
+				}
+				b.Handled = true;
+				break;
+			case Keys.F2:
+				if(m_pDataGrid.CurrentRow == null || !(m_pDataGrid.CurrentRow.Cells["iUser"].Value is int))
+				{
+					CDebug.Show(CTranslator.Translate("WndUsers"+"_"+"4ECAFFDC", "Uporabnik ni izbran."), CDebug.Error);
+				}
+				else
+				{
+					ValueType iUser = (int)m_pDataGrid.CurrentRow.Cells["iUser"].Value;
+					CWndAddUser.Instance.m_iUser = iUser;
+					if(CWndAddUser.Instance.ShowDialog() == DialogResult.OK)
+					{
+						InitializeDataGrid();
+						SelectUser(iUser);
+					}
+				}
+				b.Handled = true;
+				break;
+			case Keys.Return:
+				Submit();
+				b.Handled = true;
+				break;
+			case Keys.Up:
+			case Keys.Down:
+				// The arrows move through the list while the search box keeps the focus.
+				if(m_pDataGrid.Rows.Count > 0 && !m_pDataGrid.Focused)
+				{
+					int iIndex = m_pDataGrid.CurrentRow == null ? 0 : m_pDataGrid.CurrentRow.Index + (b.KeyCode == Keys.Up ? -1 : 1);
+					iIndex = Math.Max(0, Math.Min(iIndex, m_pDataGrid.Rows.Count - 1));
+					m_pDataGrid.CurrentCell = m_pDataGrid["sUsername", iIndex];
+					b.Handled = true;
+				}
+				break;
+			}
+		}
+		catch(Exception e)
+		{
+			string sError = e.Message+"("+e.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
 		}
 	}
 
