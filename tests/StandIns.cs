@@ -65,16 +65,19 @@ internal static class StandIns
         pProcess.ErrorDataReceived += delegate (object pSender, DataReceivedEventArgs pArguments) { lock (pError) pError.AppendLine(pArguments.Data); };
         pProcess.BeginErrorReadLine();
         ManualResetEvent pListening = new ManualResetEvent(false);
+        bool bListening = false;
         pProcess.OutputDataReceived += delegate (object pSender, DataReceivedEventArgs pArguments)
         {
             // null: its output ended, i.e. it stopped
-            if (pArguments.Data == null || pArguments.Data.Contains("listening on"))
+            if (pArguments.Data != null && pArguments.Data.Contains("listening on"))
+                bListening = true;
+            if (bListening || pArguments.Data == null)
                 pListening.Set();
         };
         pProcess.BeginOutputReadLine();
         lock (m_aStarted)
             m_aStarted.Add(pProcess);
-        if (!pListening.WaitOne(30000) || pProcess.HasExited)
+        if (!pListening.WaitOne(30000) || !bListening)
         {
             Stop(pProcess);
             lock (pError)

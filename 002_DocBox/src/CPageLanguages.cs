@@ -172,6 +172,40 @@ partial class CPageLanguages : CPage
         catch (Exception ex) { string program_stack_trace = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(program_stack_trace); CDebug.Write(program_stack_trace); CDebug.SendMail("Debug report", program_stack_trace); CDebug.Show(program_stack_trace, CDebug.Error); }
     }
 
+    public void Delete()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageLanguages" + "_" + "LANGUAGENOTSELECTED", "Jezik ni izbran."), CDebug.Error);
+                return;
+            }
+            string sLanguage = m_pDataGrid.CurrentRow.Cells["sLanguage"].Value as string;
+
+            // Answering no, or closing the question, leaves the language in place.
+            if (CDebug.Question(CTranslator.Translate("PageLanguages" + "_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati jezik?"), CDebug.Warning, false) == false)
+                return;
+
+            CCommunicationDocument pDocumentSend = new CCommunicationDocument();
+            pDocumentSend["Packet"].AppendChild(pDocumentSend.CreateElement("DeleteLanguage"));
+            pDocumentSend["Packet"]["DeleteLanguage"].SetAttribute("sLanguage", CXml.ObjToXml(sLanguage));
+            CCommunicationDocument pDocumentReceive = CManager.Send(CManager.m_pSession, pDocumentSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported a failed request, and the list stays as it was.
+            if (pDocumentReceive == null)
+                return;
+
+            // As after an add, the grid and the menu (whose entries may follow the languages) are
+            // reloaded; the current cell goes to the row now standing where the deleted one was.
+            int iIndex = m_pDataGrid.CurrentRow.Index;
+            InitializePage();
+            CWndManager.Instance.InitializeMenu(true);
+            if (m_pDataGrid.Rows.Count > 0)
+                m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+        }
+        catch (Exception ex) { string program_stack_trace = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(program_stack_trace); CDebug.Write(program_stack_trace); CDebug.SendMail("Debug report", program_stack_trace); CDebug.Show(program_stack_trace, CDebug.Error); }
+    }
+
     public void OnKeyDown(object _sender, KeyEventArgs _data)
     {
         try

@@ -156,6 +156,180 @@ partial class CPageRegions : CPage
 		}
 	}
 
+	public override void InitializePage()
+	{
+		try
+		{
+			// Refilled from the server on every call, so an add, update or delete shows by calling
+			// this again.
+			m_pDataGrid.Rows.Clear();
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetRegions"));
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession,pRequest,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+			// Send has already reported a failed request; the grid stays empty.
+			if(pResponse == null) return;
+
+			// Rows are collected first and added in one AddRange, so a region that cannot be read
+			// leaves the grid empty rather than half filled. Elements other than Region are
+			// skipped.
+			System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+			for(System.Xml.XmlElement pRegion = pResponse["Packet"].FirstChild as System.Xml.XmlElement; pRegion != null; pRegion = pRegion.NextSibling as System.Xml.XmlElement)
+			{
+				if(pRegion.Name != "Region") continue;
+
+				DataGridViewRow pRow = new DataGridViewRow();
+				pRow.CreateCells(m_pDataGrid,
+					CXml.XmlToObj(typeof(int),pRegion.Attributes["iRegion"].Value),
+					CXml.XmlToObj(typeof(string),pRegion.Attributes["sTitle"].Value) as string,
+					CXml.XmlToObj(typeof(string),pRegion.GetAttribute("sCurrency")) as string);
+				aRows.Add(pRow);
+			}
+			m_pDataGrid.Rows.AddRange(aRows.ToArray());
+			// Regions are listed by title, whatever order the server returned them in.
+			m_pDataGrid.Sort(m_pDataGrid.Columns["sTitle"],System.ComponentModel.ListSortDirection.Ascending);
+		}
+		catch(Exception e)
+		{
+			string sLog = e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+
+			CDebug.Debug(sLog);
+			CDebug.Write(sLog);
+			CDebug.SendMail("Debug report",sLog);
+
+			CDebug.Show(sLog,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Puts the current cell on the row of region iRegion; with no such row the selection stays
+	/// where the reload put it.
+	/// </summary>
+	public void SelectRegion(object iRegion)
+	{
+		try
+		{
+			if(iRegion == null) return;
+
+			for(int i = 0; i < m_pDataGrid.Rows.Count; i++)
+			{
+				if(iRegion.Equals(m_pDataGrid.Rows[i].Cells["iRegion"].Value))
+				{
+					m_pDataGrid.CurrentCell = m_pDataGrid["sTitle",i];
+					break;
+				}
+			}
+		}
+		catch(Exception e)
+		{
+			string sLog = e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+
+			CDebug.Debug(sLog);
+			CDebug.Write(sLog);
+			CDebug.SendMail("Debug report",sLog);
+
+			CDebug.Show(sLog,CDebug.Error);
+		}
+	}
+
+	public void Add()
+	{
+		try
+		{
+			// A null key opens the shared dialog in add mode; on OK it holds the key the server
+			// gave the new region.
+			CWndAddRegion.Instance.m_iRegion = null;
+			if(CWndAddRegion.Instance.ShowDialog() == DialogResult.OK)
+			{
+				InitializePage();
+				SelectRegion(CWndAddRegion.Instance.m_iRegion);
+			}
+		}
+		catch(Exception e)
+		{
+			string sLog = e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+
+			CDebug.Debug(sLog);
+			CDebug.Write(sLog);
+			CDebug.SendMail("Debug report",sLog);
+
+			CDebug.Show(sLog,CDebug.Error);
+		}
+	}
+
+	public void Update()
+	{
+		try
+		{
+			if(m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageRegions"+"_"+"REGIONNOTSELECTED","Regija ni izbrana."),CDebug.Error);
+				return;
+			}
+			ValueType iRegion = m_pDataGrid.CurrentRow.Cells["iRegion"].Value as ValueType;
+
+			// A set key opens the dialog in edit mode for that region.
+			CWndAddRegion.Instance.m_iRegion = iRegion;
+			if(CWndAddRegion.Instance.ShowDialog() == DialogResult.OK)
+			{
+				InitializePage();
+				SelectRegion(iRegion);
+			}
+		}
+		catch(Exception e)
+		{
+			string sLog = e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+
+			CDebug.Debug(sLog);
+			CDebug.Write(sLog);
+			CDebug.SendMail("Debug report",sLog);
+
+			CDebug.Show(sLog,CDebug.Error);
+		}
+	}
+
+	public void Delete()
+	{
+		try
+		{
+			if(m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageRegions"+"_"+"REGIONNOTSELECTED","Regija ni izbrana."),CDebug.Error);
+				return;
+			}
+			ValueType iRegion = m_pDataGrid.CurrentRow.Cells["iRegion"].Value as ValueType;
+
+			// Answering no, or closing the question, leaves the region in place.
+			if(CDebug.Question(CTranslator.Translate("PageRegions"+"_"+"DELETEQUESTION","Ali ste prepričani, da želite izbrisati regijo?"),CDebug.Warning,false) == false) return;
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("DeleteRegion"));
+			pRequest["Packet"]["DeleteRegion"].SetAttribute("iRegion",CXml.ObjToXml(iRegion));
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession,pRequest,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+			// Send has already reported a failed request, and the list stays as it was.
+			if(pResponse == null) return;
+
+			// After the reload the current cell goes to the row now standing where the deleted one
+			// was.
+			int iIndex = m_pDataGrid.CurrentRow.Index;
+			InitializePage();
+			if(m_pDataGrid.Rows.Count > 0)
+			{
+				m_pDataGrid.CurrentCell = m_pDataGrid["sTitle",Math.Min(iIndex,m_pDataGrid.Rows.Count-1)];
+			}
+		}
+		catch(Exception e)
+		{
+			string sLog = e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+
+			CDebug.Debug(sLog);
+			CDebug.Write(sLog);
+			CDebug.SendMail("Debug report",sLog);
+
+			CDebug.Show(sLog,CDebug.Error);
+		}
+	}
+
 	public void OnKeyDown(object sender, KeyEventArgs e)
 	{
 		try

@@ -183,6 +183,176 @@ partial class CPageUnits : CPage
 	    }
     }
 
+    public void InitializeDataGrid()
+    {
+        try
+        {
+            // The grid is refilled from the server on every call, so an add, update or delete is
+            // shown by calling this again.
+            m_pDataGrid.Rows.Clear();
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetUnits"));
+            CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest,
+                CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+                true, false, true, false) as CCommunicationDocument;
+            // Send has already reported a failed request, and the grid stays empty.
+            if (pResponse == null)
+                return;
+
+            // Rows are collected first and added in one AddRange, so a unit that cannot be read
+            // leaves the grid empty rather than half filled. Elements other than Unit are skipped.
+            System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+            for (System.Xml.XmlElement pUnit = pResponse["Packet"].FirstChild as System.Xml.XmlElement; pUnit != null; pUnit = pUnit.NextSibling as System.Xml.XmlElement)
+            {
+                if (pUnit.Name != "Unit")
+                    continue;
+
+                // A unit without bWeight is not a weight unit.
+                object pWeight = CXml.XmlToObj(typeof(bool), pUnit.GetAttribute("bWeight"));
+
+                DataGridViewRow pRow = new DataGridViewRow();
+                pRow.CreateCells(m_pDataGrid,
+                    CXml.XmlToObj(typeof(int), pUnit.Attributes["iUnit"].Value),
+                    CXml.XmlToObj(typeof(string), pUnit.Attributes["sTitle"].Value) as string,
+                    pWeight != null && (bool)pWeight);
+                aRows.Add(pRow);
+            }
+            m_pDataGrid.Rows.AddRange(aRows.ToArray());
+            // Units are listed by title, whatever order the server returned them in.
+            m_pDataGrid.Sort(m_pDataGrid.Columns["sTitle"], System.ComponentModel.ListSortDirection.Ascending);
+        }
+        catch (Exception exc)
+        {
+            string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(sExtraInfo);
+            CDebug.Write(sExtraInfo);
+            CDebug.SendMail("Debug report", sExtraInfo);
+            CDebug.Show(sExtraInfo, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Puts the current cell on the row of unit iUnit; with no such row the selection stays where
+    /// the reload put it.
+    /// </summary>
+    public void SelectUnit(object iUnit)
+    {
+        try
+        {
+            if (iUnit == null)
+                return;
+            for (int i = 0; i < m_pDataGrid.Rows.Count; i++)
+                if (iUnit.Equals(m_pDataGrid.Rows[i].Cells["iUnit"].Value))
+                {
+                    m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", i];
+                    break;
+                }
+        }
+        catch (Exception exc)
+        {
+            string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(sExtraInfo);
+            CDebug.Write(sExtraInfo);
+            CDebug.SendMail("Debug report", sExtraInfo);
+            CDebug.Show(sExtraInfo, CDebug.Error);
+        }
+    }
+
+    public void Add()
+    {
+        try
+        {
+            // A null id opens the shared dialog in add mode; on OK the dialog holds the id the
+            // server gave the new unit.
+            CWndAddUnit.Instance.m_iUnit = null;
+            if (CWndAddUnit.Instance.ShowDialog() == DialogResult.OK)
+            {
+                InitializeDataGrid();
+                SelectUnit(CWndAddUnit.Instance.m_iUnit);
+            }
+        }
+        catch (Exception exc)
+        {
+            string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(sExtraInfo);
+            CDebug.Write(sExtraInfo);
+            CDebug.SendMail("Debug report", sExtraInfo);
+            CDebug.Show(sExtraInfo, CDebug.Error);
+        }
+    }
+
+    public void Update()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageUnits" + "_" + "UNITNOTSELECTED", "Enota ni izbrana."), CDebug.Error);
+                return;
+            }
+            ValueType iUnit = m_pDataGrid.CurrentRow.Cells["iUnit"].Value as ValueType;
+
+            // A set id opens the dialog in edit mode for that unit.
+            CWndAddUnit.Instance.m_iUnit = iUnit;
+            if (CWndAddUnit.Instance.ShowDialog() == DialogResult.OK)
+            {
+                InitializeDataGrid();
+                SelectUnit(iUnit);
+            }
+        }
+        catch (Exception exc)
+        {
+            string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(sExtraInfo);
+            CDebug.Write(sExtraInfo);
+            CDebug.SendMail("Debug report", sExtraInfo);
+            CDebug.Show(sExtraInfo, CDebug.Error);
+        }
+    }
+
+    public void Delete()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageUnits" + "_" + "UNITNOTSELECTED", "Enota ni izbrana."), CDebug.Error);
+                return;
+            }
+            ValueType iUnit = m_pDataGrid.CurrentRow.Cells["iUnit"].Value as ValueType;
+
+            // Answering no, or closing the question, leaves the unit in place.
+            if (CDebug.Question(CTranslator.Translate("PageUnits" + "_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati enoto?"), CDebug.Warning, false) == false)
+                return;
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("DeleteUnit"));
+            pRequest["Packet"]["DeleteUnit"].SetAttribute("iUnit", CXml.ObjToXml(iUnit));
+            CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest,
+                CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+                true, false, true, false) as CCommunicationDocument;
+            // Send has already reported a failed request, and the list stays as it was.
+            if (pResponse == null)
+                return;
+
+            // After the reload the current cell goes to the row now standing where the deleted
+            // one was.
+            int iIndex = m_pDataGrid.CurrentRow.Index;
+            InitializeDataGrid();
+            if (m_pDataGrid.Rows.Count > 0)
+                m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+        }
+        catch (Exception exc)
+        {
+            string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(sExtraInfo);
+            CDebug.Write(sExtraInfo);
+            CDebug.SendMail("Debug report", sExtraInfo);
+            CDebug.Show(sExtraInfo, CDebug.Error);
+        }
+    }
+
 	// EVENTS
 	public void OnKeyDown(object sender, KeyEventArgs e)
 	{

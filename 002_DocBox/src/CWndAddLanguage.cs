@@ -176,6 +176,49 @@ partial class CWndAddLanguage : CWindow
         catch(Exception ex) { string program_stack_trace = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(program_stack_trace); CDebug.Write(program_stack_trace); CDebug.SendMail("Debug report", program_stack_trace); CDebug.Show(program_stack_trace, CDebug.Error); }
     }
 
+    public void OnKeyDown(object _sender, KeyEventArgs _data)
+    {
+        try
+        {
+            // The "potrdi" shortcut button reaches this handler as F12 through CWindow.OnSubmit.
+            switch (_data.KeyCode)
+            {
+                case Keys.F12: Submit(); _data.Handled = true; break;
+                case Keys.Escape: DialogResult = DialogResult.Cancel; _data.Handled = true; break;
+            }
+        }
+        catch(Exception ex) { string program_stack_trace = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(program_stack_trace); CDebug.Write(program_stack_trace); CDebug.SendMail("Debug report", program_stack_trace); CDebug.Show(program_stack_trace, CDebug.Error); }
+    }
+
+    /// <summary>
+    /// Adds the picked language to the server (AddLanguage with sLanguage) and closes with OK. With
+    /// the placeholder still selected, or when the request fails, the dialog stays open.
+    /// </summary>
+    public void Submit()
+    {
+        try
+        {
+            string sLanguage = m_pLanguage.m_pValue as string;
+            if (sLanguage == null || sLanguage.Equals(""))
+            {
+                CDebug.Show(CTranslator.Translate("WndAddLanguage" + "_" + "LANGUAGEEMPTY", "Jezik ni izbran."), CDebug.Error);
+                m_pLanguage.Focus();
+                return;
+            }
+
+            CCommunicationDocument pDocumentSend = new CCommunicationDocument();
+            pDocumentSend["Packet"].AppendChild(pDocumentSend.CreateElement("AddLanguage"));
+            pDocumentSend["Packet"]["AddLanguage"].SetAttribute("sLanguage", CXml.ObjToXml(sLanguage));
+            CCommunicationDocument pDocumentReceive = CManager.Send(CManager.m_pSession, pDocumentSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported the failure; the choice stays for another try.
+            if (pDocumentReceive == null)
+                return;
+
+            DialogResult = DialogResult.OK;
+        }
+        catch(Exception ex) { string program_stack_trace = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(program_stack_trace); CDebug.Write(program_stack_trace); CDebug.SendMail("Debug report", program_stack_trace); CDebug.Show(program_stack_trace, CDebug.Error); }
+    }
+
     protected override void Dispose(bool _disposing)
     {
         if (_disposing)

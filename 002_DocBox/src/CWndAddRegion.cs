@@ -207,4 +207,94 @@ partial class CWndAddRegion : CWindow
 			CDebug.Show(sLog,CDebug.Error);
 		}
 	}
+
+	public void OnKeyDown(object sender, KeyEventArgs e)
+	{
+		try
+		{
+			// The shortcut buttons reach this handler as their keys through CWindow.OnSubmit.
+			switch(e.KeyCode)
+			{
+			case Keys.F12:
+				Submit();
+				e.Handled = true;
+			break;
+			case Keys.Escape:
+				DialogResult = DialogResult.Cancel;
+				e.Handled = true;
+			break;
+			}
+		}
+		catch(Exception e1)
+		{
+			string sLog = e1.Message+"("+e1.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+
+			CDebug.Debug(sLog);
+			CDebug.Write(sLog);
+			CDebug.SendMail("Debug report",sLog);
+
+			CDebug.Show(sLog,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Saves the region: AddRegion when m_iRegion is null, otherwise UpdateRegion with iRegion,
+	/// both with sTitle and sCurrency. On success m_iRegion holds the saved region's key, so the
+	/// caller can find the row, and the window closes with OK. On any failure it stays open with
+	/// the entered values.
+	/// </summary>
+	public void Submit()
+	{
+		try
+		{
+			string sTitle = m_pTitle.m_pValue as string;
+			if(sTitle != null) sTitle = sTitle.Trim();
+			if(sTitle == null || sTitle.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddRegion"+"_"+"TITLEEMPTY","Regija ni vnešena."),CDebug.Error);
+				m_pTitle.Focus();
+				return;
+			}
+
+			// Currency codes are kept in upper case (EUR, USD).
+			string sCurrency = m_pCurrency.m_pValue as string;
+			if(sCurrency != null) sCurrency = sCurrency.Trim().ToUpperInvariant();
+			if(sCurrency == null || sCurrency.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddRegion"+"_"+"CURRENCYEMPTY","Osnovna plačilna valuta ni vnešena."),CDebug.Error);
+				m_pCurrency.Focus();
+				return;
+			}
+
+			string sCommand = (m_iRegion == null) ? "AddRegion" : "UpdateRegion";
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+			if(m_iRegion != null) pRequest["Packet"][sCommand].SetAttribute("iRegion",CXml.ObjToXml(m_iRegion));
+			pRequest["Packet"][sCommand].SetAttribute("sTitle",CXml.ObjToXml(sTitle));
+			pRequest["Packet"][sCommand].SetAttribute("sCurrency",CXml.ObjToXml(sCurrency));
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession,pRequest,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+			// Send has already reported the failure.
+			if(pResponse == null) return;
+
+			// The reply is the stored region; in add mode it carries the key the server gave it.
+			System.Xml.XmlElement pRegion = pResponse["Packet"]["Region"];
+			if(pRegion != null && pRegion.GetAttribute("iRegion") != "")
+			{
+				m_iRegion = CXml.XmlToObj(typeof(int),pRegion.GetAttribute("iRegion")) as ValueType;
+			}
+
+			DialogResult = DialogResult.OK;
+		}
+		catch(Exception e1)
+		{
+			string sLog = e1.Message+"("+e1.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+
+			CDebug.Debug(sLog);
+			CDebug.Write(sLog);
+			CDebug.SendMail("Debug report",sLog);
+
+			CDebug.Show(sLog,CDebug.Error);
+		}
+	}
 }

@@ -156,6 +156,119 @@ partial class CWndAddUnit : CWindow
         }
     }
 
+	public void OnLoad(object sender, EventArgs e)
+	{
+		try
+		{
+			// The one window is reused for add and edit, so both fields are reset on every load.
+			m_pTitle.m_pValue = null;
+			m_pWeight.m_pValue = false;
+
+			if (m_iUnit != null)
+			{
+				CCommunicationDocument pRequest = new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetUnits"));
+				pRequest["Packet"]["GetUnits"].SetAttribute("iUnit", CXml.ObjToXml(m_iUnit));
+				CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest,
+					CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+					true, false, true, false) as CCommunicationDocument;
+				// A failed request or a missing unit throws into the catch and leaves the fields
+				// empty.
+				System.Xml.XmlElement pUnit = pResponse["Packet"]["Unit"];
+				m_pTitle.m_pValue = CXml.XmlToObj(typeof(string), pUnit.Attributes["sTitle"].Value) as string;
+				// A unit without bWeight is not a weight unit.
+				m_pWeight.m_pValue = CXml.XmlToObj(typeof(bool), pUnit.GetAttribute("bWeight"));
+			}
+		}
+		catch(Exception exc)
+		{
+			string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sExtraInfo);
+			CDebug.Write(sExtraInfo);
+			CDebug.SendMail("Debug report", sExtraInfo);
+			CDebug.Show(sExtraInfo, CDebug.Error);
+		}
+	}
+
+	public void OnKeyDown(object sender, KeyEventArgs e)
+	{
+		try
+		{
+			// The shortcut buttons reach this handler as their keys through CWindow.OnSubmit.
+			switch (e.KeyCode)
+			{
+			case Keys.F12: // potrdi
+				Submit();
+				e.Handled = true;
+				break;
+			case Keys.Escape: // prekliči
+				DialogResult = DialogResult.Cancel;
+				e.Handled = true;
+				break;
+			}
+		}
+		catch(Exception exc)
+		{
+			string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sExtraInfo);
+			CDebug.Write(sExtraInfo);
+			CDebug.SendMail("Debug report", sExtraInfo);
+			CDebug.Show(sExtraInfo, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Saves the unit: AddUnit when m_iUnit is null, otherwise UpdateUnit with iUnit, both with
+	/// sTitle and bWeight. On success m_iUnit holds the saved unit's id, so the caller can find the
+	/// row, and the window closes with OK. On any failure it stays open with the entered values.
+	/// </summary>
+	public void Submit()
+	{
+		try
+		{
+			String sTitle = m_pTitle.m_pValue as String;
+			if (sTitle != null)
+				sTitle = sTitle.Trim();
+			if (sTitle == null || sTitle.Equals(""))
+			{
+				CDebug.Show(CTranslator.Translate("WndAddUnit" + "_" + "TITLEEMPTY", "Enota ni vnešena."), CDebug.Error);
+				m_pTitle.Focus();
+				return;
+			}
+			Boolean bWeight = m_pWeight.Checked;
+
+			String sCommand = (m_iUnit == null) ? "AddUnit" : "UpdateUnit";
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+			if (m_iUnit != null)
+				pRequest["Packet"][sCommand].SetAttribute("iUnit", CXml.ObjToXml(m_iUnit));
+			pRequest["Packet"][sCommand].SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+			pRequest["Packet"][sCommand].SetAttribute("bWeight", CXml.ObjToXml(bWeight));
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest,
+				CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+				true, false, true, false) as CCommunicationDocument;
+			// Send has already reported the failure.
+			if (pResponse == null)
+				return;
+
+			// The reply is the stored unit; in add mode it carries the id the server gave it.
+			System.Xml.XmlElement pUnit = pResponse["Packet"]["Unit"];
+			if (pUnit != null && pUnit.GetAttribute("iUnit") != "")
+				m_iUnit = CXml.XmlToObj(typeof(int), pUnit.GetAttribute("iUnit")) as ValueType;
+
+			DialogResult = DialogResult.OK;
+		}
+		catch(Exception exc)
+		{
+			string sExtraInfo = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sExtraInfo);
+			CDebug.Write(sExtraInfo);
+			CDebug.SendMail("Debug report", sExtraInfo);
+			CDebug.Show(sExtraInfo, CDebug.Error);
+		}
+	}
+
 	// DESTRUCTORS
 	protected override void Dispose(bool bDisposing)
 	{

@@ -274,6 +274,9 @@ partial class CWndManager : CWindow
 
 			//registries
 
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_UNITS","Enote"),delegate { return CPageUnits.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_REGIONS","Regije"),delegate { return CPageRegions.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_LANGUAGES","Jeziki šifrantov"),delegate { return CPageLanguages.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_COUNTRIES","Države"),delegate { return CPageCountries.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_EXCHANGERATES","Tečajnica"),delegate { return CPageExchangeRates.Instance; });
 
