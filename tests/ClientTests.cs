@@ -8,13 +8,11 @@ using Xunit;
 
 // The client's start-up, login and first page, run in this process against the service stand-in.
 [Collection("Main")]
-public class ClientTests
+public class ClientTests : MainTests
 {
-    readonly MainSession m_pMain;
 
-    public ClientTests(MainSession pMain)
+    public ClientTests(MainSession pMain) : base(pMain)
     {
-        m_pMain = pMain;
     }
 
     const string LOGIN_ERROR = "Napačno uporabniško ime ali geslo.";

@@ -40,6 +40,7 @@ public class MainSession : IDisposable
     {
         try
         {
+            CloseDialogs();
             if (m_pThread.IsAlive && Window != null && Window.IsHandleCreated)
                 Window.BeginInvoke((Action)(() => Window.Close()));
             if (!m_pThread.Join(30000))
@@ -88,9 +89,33 @@ public class MainSession : IDisposable
         return On(Window, pFunction);
     }
 
+    // Mono's own flag that a form's Load has run: a form is Visible before (and while) its Load
+    // handlers fill it, and a Load that asks the service pumps messages meanwhile.
+    static readonly System.Reflection.FieldInfo s_pLoaded = typeof(Form).GetField("is_loaded",
+        System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+    // The form is on the screen and its Load has run.
     public static bool Shown(Form pForm)
     {
-        return pForm != null && pForm.IsHandleCreated && On(pForm, () => pForm.Visible);
+        return pForm != null && pForm.IsHandleCreated && On(pForm, () => pForm.Visible && (s_pLoaded == null || (bool)s_pLoaded.GetValue(pForm)));
+    }
+
+    // Closes every modal form of the window's thread (a dialog or message box that a failed test left open),
+    // so that the following tests still run.
+    public void CloseDialogs()
+    {
+        if (Window == null || !Window.IsHandleCreated)
+            return;
+        On(() =>
+        {
+            // the innermost first: a dialog ends only after the message box it opened
+            System.Collections.ArrayList aForms = new System.Collections.ArrayList(Application.OpenForms);
+            aForms.Reverse();
+            foreach (Form pForm in aForms)
+                if (pForm != Window && pForm.Modal && !pForm.InvokeRequired)
+                    pForm.Close();
+            return true;
+        });
     }
 
     // Clicks the menu item with the text sItem in the group named sGroup (Program, Registries,
@@ -147,5 +172,22 @@ public class MainSession : IDisposable
         CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pPacket, 5000, 5000, 5000, false, false, false, false) as CCommunicationDocument;
         Assert.NotNull(pResult);
         return pResult["Packet"];
+    }
+}
+
+// Base of the tests that run in the program of MainSession: after each test, a dialog or message box
+// that a failed test left open is closed.
+public abstract class MainTests : IDisposable
+{
+    protected readonly MainSession m_pMain;
+
+    protected MainTests(MainSession pMain)
+    {
+        m_pMain = pMain;
+    }
+
+    public void Dispose()
+    {
+        m_pMain.CloseDialogs();
     }
 }

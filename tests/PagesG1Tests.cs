@@ -6,13 +6,11 @@ using Xunit;
 // Registry pages of group g1 (Enote, Regije, Jeziki šifrantov) in the running program: open from
 // the menu, add through the dialog, see the row, update it, and check what the service stored.
 [Collection("Main")]
-public class PagesG1Tests
+public class PagesG1Tests : MainTests
 {
-    readonly MainSession m_pMain;
 
-    public PagesG1Tests(MainSession pMain)
+    public PagesG1Tests(MainSession pMain) : base(pMain)
     {
-        m_pMain = pMain;
     }
 
     // Waits for the dialog the page opened, lets pFill enter values on its thread, presses its

@@ -6,13 +6,11 @@ using Xunit;
 // Storages, places and FURS premises pages, run in the program started by MainSession: open the
 // page from the menu, add a row through its dialog, see it listed, update it, check the service.
 [Collection("Main")]
-public class PagesG2Tests
+public class PagesG2Tests : MainTests
 {
-    readonly MainSession m_pMain;
 
-    public PagesG2Tests(MainSession pMain)
+    public PagesG2Tests(MainSession pMain) : base(pMain)
     {
-        m_pMain = pMain;
     }
 
     // The row of pGrid whose sColumn shows sValue, or null.

@@ -5,13 +5,11 @@ using Xunit;
 
 // Group g3's registry pages, run in the program started by MainSession: tax rates and tax clauses.
 [Collection("Main")]
-public class PagesG3Tests
+public class PagesG3Tests : MainTests
 {
-    readonly MainSession m_pMain;
 
-    public PagesG3Tests(MainSession pMain)
+    public PagesG3Tests(MainSession pMain) : base(pMain)
     {
-        m_pMain = pMain;
     }
 
     // Index of the grid row whose sTitle is sTitle, or -1.

@@ -6,13 +6,11 @@ using Xunit;
 // Companies and offices (group g4): list, add and update through the dialogs, as the service user,
 // who alone may change a company's title, status and country or an office's company and modules.
 [Collection("Main")]
-public class PagesG4Tests
+public class PagesG4Tests : MainTests
 {
-    readonly MainSession m_pMain;
 
-    public PagesG4Tests(MainSession pMain)
+    public PagesG4Tests(MainSession pMain) : base(pMain)
     {
-        m_pMain = pMain;
     }
 
     static object Cell(CDataGridView pGrid, string sKeyColumn, object pKey, string sColumn)

@@ -6,13 +6,11 @@ using Xunit;
 // Workstations (Nastavitve / Delovne postaje) and cash registers (Šifranti / Blagajne): add a row
 // through the page's dialog, see it in the list, update it, and read what the service stored.
 [Collection("Main")]
-public class PagesG5Tests
+public class PagesG5Tests : MainTests
 {
-    readonly MainSession m_pMain;
 
-    public PagesG5Tests(MainSession pMain)
+    public PagesG5Tests(MainSession pMain) : base(pMain)
     {
-        m_pMain = pMain;
     }
 
     // The first grid row whose cell sColumn is sValue, as the values of the cells sCells; null if none.

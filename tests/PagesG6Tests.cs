@@ -6,13 +6,11 @@ using Xunit;
 // The users page and the item groups / group properties pages, each opened from the menu: a row is
 // added and updated through the page's dialog, and the service stores it.
 [Collection("Main")]
-public class PagesG6Tests
+public class PagesG6Tests : MainTests
 {
-    readonly MainSession m_pMain;
 
-    public PagesG6Tests(MainSession pMain)
+    public PagesG6Tests(MainSession pMain) : base(pMain)
     {
-        m_pMain = pMain;
     }
 
     // The row of pGrid whose sColumn shows sValue, as the values of sColumns; null when there is none.

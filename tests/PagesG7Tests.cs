@@ -6,13 +6,11 @@ using Xunit;
 
 // Pages of group g7 opened from the main menu of the running program (MainSession).
 [Collection("Main")]
-public class PagesG7Tests
+public class PagesG7Tests : MainTests
 {
-    readonly MainSession m_pMain;
 
-    public PagesG7Tests(MainSession pMain)
+    public PagesG7Tests(MainSession pMain) : base(pMain)
     {
-        m_pMain = pMain;
     }
 
     static DataGridViewRow ServiceRow(CPageServices pPage, string sTitle)
