@@ -166,7 +166,20 @@ class CWndLoader : CWindow
             // Invoke wait until Application.Run begins pumping.
             Instance.CreateHandle();
             Instance.m_pApplicationContext = new ApplicationContext();
-            Application.Run(Instance.m_pApplicationContext);
+            // Mono's X11 driver, shared with the other UI threads, can throw out of the loop; it
+            // goes on until DieInterface ends it, so that an Invoke still finds it pumping.
+            while (true)
+            {
+                try
+                {
+                    Application.Run(Instance.m_pApplicationContext);
+                    break;
+                }
+                catch(Exception pException)
+                {
+                    CDebug.Debug(pException.Message);
+                }
+            }
         }
         catch(Exception pException)
         {

@@ -303,7 +303,20 @@ class CWndProgress : CWindow
             CWndProgress.Instance.CreateHandle();
 
             CWndProgress.Instance.m_pApplicationContext = new ApplicationContext();
-            System.Windows.Forms.Application.Run(CWndProgress.Instance.m_pApplicationContext);
+            // Mono's X11 driver, shared with the other UI threads, can throw out of the loop; it
+            // goes on until DieInterface ends it, so that an Invoke still finds it pumping.
+            while (true)
+            {
+                try
+                {
+                    System.Windows.Forms.Application.Run(CWndProgress.Instance.m_pApplicationContext);
+                    break;
+                }
+                catch (Exception a_pException)
+                {
+                    CDebug.Debug("CWndProgress::CreateInstance: " + a_pException.Message);
+                }
+            }
         }
         catch (Exception a_pException)
         {
