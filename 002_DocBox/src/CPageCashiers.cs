@@ -44,8 +44,7 @@ internal class CPageCashiers : CPage
             CToolStripMenuItem pStudyEnd = new CToolStripMenuItem();
             pStudyEnd.Name = "EndOfStudy";
             pStudyEnd.Text = CTranslator.Translate("PageCashiers_4D4BF0D4", "Konec učenja");
-            // This item's Submit goes to OnSubmit, which matches only the toolbar buttons, so only
-            // base.OnSubmit ever acts on it.
+            // This item's Submit goes to OnSubmit, which opens CWndEndOfStudy for the current row.
             pStudyEnd.Submit += OnSubmit;
             m_pMenu.Items.Add(pStudyEnd);
 
@@ -471,6 +470,15 @@ internal class CPageCashiers : CPage
             // Clicked on "edit"
             if (sender == CWndManager.Instance.m_pToolbarButtons.Controls["Update"])
                 Update();
+
+            // Clicked on "end of study": the cash register of the current row is chosen in the window
+            if (sender == m_pMenu.Items["EndOfStudy"] && m_pDataGrid.CurrentRow != null)
+            {
+                CWndEndOfStudy.Instance.m_iCompany = m_pDataGrid.CurrentRow.Cells["iCompany"].Value as ValueType;
+                CWndEndOfStudy.Instance.m_iOffice = m_pDataGrid.CurrentRow.Cells["iOffice"].Value as ValueType;
+                CWndEndOfStudy.Instance.m_iCashier = m_pDataGrid.CurrentRow.Cells["iCashier"].Value as ValueType;
+                CWndEndOfStudy.Instance.ShowDialog();
+            }
 
             // Base
             base.OnSubmit(sender, pArguments);

@@ -444,8 +444,15 @@ internal partial class CPageCompanies : CPage
 				Update();
 			}
 			
-			// Runs for every sender, including the End of study menu item, which none of the three
-			// checks above match.
+			// End of study: the company of the current row is chosen in the window.
+			if (oClient == m_pMenu.Items["EndOfStudy"] && m_pDataGrid.CurrentRow != null)
+			{
+				CWndEndOfStudy.Instance.m_iCompany = m_pDataGrid.CurrentRow.Cells["iCompany"].Value as ValueType;
+				CWndEndOfStudy.Instance.m_iOffice = null;
+				CWndEndOfStudy.Instance.m_iCashier = null;
+				CWndEndOfStudy.Instance.ShowDialog();
+			}
+			
 			base.OnSubmit(oClient, e);
 		}
 		catch (Exception x)

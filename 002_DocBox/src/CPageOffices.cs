@@ -450,9 +450,8 @@ partial class CPageOffices : CPage
         return;
       }
 
-      // Separate ifs compare the sender against each toolbar button. A sender that matches none,
-      // such as the context menu item, does nothing here, and base.OnSubmit always runs
-      // afterwards.
+      // Separate ifs compare the sender against each toolbar button and the context menu item;
+      // base.OnSubmit always runs afterwards.
       if(a == CWndManager.Instance.m_pToolbarButtons.Controls["Add"])
       {
         Add();
@@ -464,6 +463,14 @@ partial class CPageOffices : CPage
       if(a == CWndManager.Instance.m_pToolbarButtons.Controls["Update"])
       {
         Update();
+      }
+      // End of study: the office of the current row is chosen in the window.
+      if(a == m_pMenu.Items["EndOfStudy"] && m_pDataGrid.CurrentRow != null)
+      {
+        CWndEndOfStudy.Instance.m_iCompany = m_pDataGrid.CurrentRow.Cells["iCompany"].Value as ValueType;
+        CWndEndOfStudy.Instance.m_iOffice = m_pDataGrid.CurrentRow.Cells["iOffice"].Value as ValueType;
+        CWndEndOfStudy.Instance.m_iCashier = null;
+        CWndEndOfStudy.Instance.ShowDialog();
       }
 
       base.OnSubmit(a, b);

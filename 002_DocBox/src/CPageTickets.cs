@@ -226,6 +226,280 @@ internal partial class CPageTickets:CPage
         }
     }
 
+    /// <summary>
+    /// Options/Tickets of this workstation (bEnabled, sPrinterTitle); created when the options
+    /// file has none yet.
+    /// </summary>
+    private System.Xml.XmlElement TicketsOptions()
+    {
+        System.Xml.XmlElement pOptions = COptions.m_pOptions["Options"]["Tickets"];
+        if (pOptions == null)
+        {
+            pOptions = COptions.m_pOptions.CreateElement("Tickets");
+            COptions.m_pOptions["Options"].AppendChild(pOptions);
+        }
+        return pOptions;
+    }
+
+    /// <summary>
+    /// Loads the switch and printer of this workstation, the ticket templates and the places with
+    /// the template each one prints. Events stay off while the controls are filled.
+    /// </summary>
+    public override void InitializePage()
+    {
+        try
+        {
+            m_bEventsDisabled = true;
+
+            // Enabled and printer are kept in the options of this workstation.
+            System.Xml.XmlElement pOptions = TicketsOptions();
+            object pEnabled = CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bEnabled"));
+            m_pEnabled.Checked = pEnabled != null && (bool)pEnabled;
+            m_pLayout["pSettingsContainer"].m_bVisible = m_pEnabled.Checked;
+
+            string sPrinterTitle = CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sPrinterTitle")) as string;
+            m_pPrinterTitle.Items.Clear();
+            m_pPrinterTitle.Items.Add(new CComboBoxItem(null, ""));
+            try
+            {
+                foreach (string sPrinter in System.Drawing.Printing.PrinterSettings.InstalledPrinters)
+                    m_pPrinterTitle.Items.Add(new CComboBoxItem(sPrinter, sPrinter));
+            }
+            catch (Exception vException)
+            {
+                // Without a print system the list offers only the stored printer.
+                CDebug.Debug(vException.Message);
+            }
+            m_pPrinterTitle.m_pValue = sPrinterTitle;
+            if (sPrinterTitle != null && (m_pPrinterTitle.m_pValue as string) != sPrinterTitle)
+            {
+                m_pPrinterTitle.Items.Add(new CComboBoxItem(sPrinterTitle, sPrinterTitle));
+                m_pPrinterTitle.m_pValue = sPrinterTitle;
+            }
+
+            // Templates and places in one packet.
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetTemplates"));
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPlaces"));
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pReply == null)
+                return;
+
+            ValueType iCurrentTemplate = m_pTemplates.CurrentRow == null ? null : m_pTemplates.CurrentRow.Cells["iTemplate"].Value as ValueType;
+            ValueType iCurrentPlace = m_pPlaces.CurrentRow == null ? null : m_pPlaces.CurrentRow.Cells["iPlace"].Value as ValueType;
+
+            m_pTemplates.Rows.Clear();
+            m_pPlaces.Rows.Clear();
+            // The places show the title of their template in place of its number.
+            System.Collections.Hashtable pTranslates = new System.Collections.Hashtable();
+            (m_pPlaces.Columns["iTemplate"] as CDataGridViewTextBoxColumn).m_pTranslates = pTranslates;
+
+            for (System.Xml.XmlElement pElement = pReply["Packet"].FirstChild as System.Xml.XmlElement; pElement != null; pElement = pElement.NextSibling as System.Xml.XmlElement)
+            {
+                if (pElement.Name == "Template")
+                {
+                    object iTemplate = CXml.XmlToObj(typeof(int), pElement.GetAttribute("iTemplate"));
+                    string sTitle = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+                    int iRow = m_pTemplates.Rows.Add(iTemplate, sTitle);
+                    // The row keeps its template for the preview.
+                    m_pTemplates.Rows[iRow].Tag = pElement;
+                    if (iTemplate != null)
+                        pTranslates[iTemplate] = sTitle;
+                }
+                else if (pElement.Name == "Place")
+                {
+                    m_pPlaces.Rows.Add(
+                        CXml.XmlToObj(typeof(int), pElement.GetAttribute("iPlace")),
+                        CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string,
+                        CXml.XmlToObj(typeof(string), pElement.GetAttribute("sCipher")) as string,
+                        CXml.XmlToObj(typeof(int), pElement.GetAttribute("iTemplate")));
+                }
+            }
+            m_pTemplates.Sort(m_pTemplates.Columns["sTitle"], System.ComponentModel.ListSortDirection.Ascending);
+            m_pPlaces.Sort(m_pPlaces.Columns["sTitle"], System.ComponentModel.ListSortDirection.Ascending);
+
+            // The selection stays on the template and place chosen before the reload.
+            SelectRow(m_pTemplates, "iTemplate", iCurrentTemplate);
+            SelectRow(m_pPlaces, "iPlace", iCurrentPlace);
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+        finally
+        {
+            m_bEventsDisabled = false;
+        }
+        ShowTemplate();
+    }
+
+    /// <summary>
+    /// Makes the row of pGrid whose sColumn holds iValue the current one; nothing when there is none.
+    /// </summary>
+    private void SelectRow(CDataGridView pGrid, string sColumn, ValueType iValue)
+    {
+        if (iValue == null)
+            return;
+        for (int i = 0; i < pGrid.Rows.Count; i++)
+            if (iValue.Equals(pGrid.Rows[i].Cells[sColumn].Value))
+            {
+                pGrid.CurrentCell = pGrid["sTitle", i];
+                return;
+            }
+    }
+
+    /// <summary>
+    /// Shows the title and text of the current template.
+    /// </summary>
+    private void ShowTemplate()
+    {
+        try
+        {
+            System.Xml.XmlElement pTemplate = m_pTemplates.CurrentRow == null ? null : m_pTemplates.CurrentRow.Tag as System.Xml.XmlElement;
+            m_pLayout["pTemplateName"].Label.Text = pTemplate == null ? null : CXml.XmlToObj(typeof(string), pTemplate.GetAttribute("sTitle")) as string;
+            m_pLayout["sTemplate"].Label.Text = pTemplate == null ? null : CXml.XmlToObj(typeof(string), pTemplate.GetAttribute("sTemplate")) as string;
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// A chosen template is previewed; a chosen place brings up the template it prints.
+    /// </summary>
+    public void OnSelectionChanged(object pSender, EventArgs pEventArgs)
+    {
+        try
+        {
+            if (m_bEventsDisabled)
+                return;
+
+            if (pSender == m_pTemplates)
+                ShowTemplate();
+
+            if (pSender == m_pPlaces && m_pPlaces.CurrentRow != null)
+                SelectRow(m_pTemplates, "iTemplate", m_pPlaces.CurrentRow.Cells["iTemplate"].Value as ValueType);
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// A template number entered at a place is stored with the place (UpdatePlace with the place's
+    /// other values as the service has them). An unknown number is refused and the grid reloaded.
+    /// </summary>
+    public void OnCellValueChanged(object pSender, DataGridViewCellEventArgs pEventArgs)
+    {
+        try
+        {
+            if (m_bEventsDisabled || pEventArgs.RowIndex < 0 || pEventArgs.ColumnIndex != m_pPlaces.Columns["iTemplate"].Index)
+                return;
+
+            DataGridViewRow pRow = m_pPlaces.Rows[pEventArgs.RowIndex];
+            ValueType iPlace = pRow.Cells["iPlace"].Value as ValueType;
+            ValueType iTemplate = pRow.Cells["iTemplate"].Value as ValueType;
+
+            if (iTemplate != null && !(m_pPlaces.Columns["iTemplate"] as CDataGridViewTextBoxColumn).m_pTranslates.ContainsKey(iTemplate))
+            {
+                CDebug.Show(CTranslator.Translate(("PageTickets" + "_" + "NOTEMPLATE"), "Predloga s to številko ne obstaja."), CDebug.Error);
+                InitializePage();
+                return;
+            }
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPlaces"));
+            pRequest["Packet"]["GetPlaces"].SetAttribute("iPlace", CXml.ObjToXml(iPlace));
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pReply == null)
+            {
+                InitializePage();
+                return;
+            }
+            System.Xml.XmlElement pPlace = pReply["Packet"]["Place"];
+            if (pPlace == null)
+            {
+                CDebug.Show(CTranslator.Translate(("PageTickets" + "_" + "NOPLACE"), "Prostor ne obstaja več."), CDebug.Error);
+                InitializePage();
+                return;
+            }
+
+            CCommunicationDocument pUpdate = new CCommunicationDocument();
+            System.Xml.XmlElement pCommand = pUpdate.CreateElement("UpdatePlace");
+            foreach (System.Xml.XmlAttribute pAttribute in pPlace.Attributes)
+                pCommand.SetAttribute(pAttribute.Name, pAttribute.Value);
+            pCommand.SetAttribute("iTemplate", CXml.ObjToXml(iTemplate));
+            pUpdate["Packet"].AppendChild(pCommand);
+            // A refused write has been reported by Send; the grid goes back to what is stored.
+            if (CManager.Send(CManager.m_pSession, pUpdate, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+            {
+                InitializePage();
+                return;
+            }
+
+            SelectRow(m_pTemplates, "iTemplate", iTemplate);
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The switch shows or hides the ticket settings; switch and printer are saved in the options
+    /// of this workstation.
+    /// </summary>
+    public void OnValueChanged(object pSender, EventArgs pEventArgs)
+    {
+        try
+        {
+            if (m_bEventsDisabled)
+                return;
+
+            System.Xml.XmlElement pOptions = TicketsOptions();
+
+            if (pSender == m_pEnabled)
+            {
+                pOptions.SetAttribute("bEnabled", CXml.ObjToXml(m_pEnabled.Checked));
+                m_pLayout["pSettingsContainer"].m_bVisible = m_pEnabled.Checked;
+                m_pLayout.PerformLayout();
+                COptions.SaveOptions();
+            }
+
+            if (pSender == m_pPrinterTitle)
+            {
+                pOptions.SetAttribute("sPrinterTitle", CXml.ObjToXml(m_pPrinterTitle.m_pValue as string));
+                COptions.SaveOptions();
+            }
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+    }
+
     private void ReleaseResources()
     {
         try

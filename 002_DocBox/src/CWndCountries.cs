@@ -353,6 +353,27 @@ internal class CWndCountries : CWindow {
 		}
 	}
 
+	/// <summary>
+	/// Fills the list before the window shows (the progress window covers a slow registry), keeping
+	/// the search text of the previous showing.
+	/// </summary>
+	public void OnLoad(Object pSnder, EventArgs pArguments) {
+		try {
+			CWndProgress.Show(1000);
+			m_pTimer.Enabled = false;
+			if (m_pInput.m_pValue == null) {
+				m_pInput.m_pValue = "";
+			}
+			InitializeDataGrid();
+		} catch (Exception pException) {
+			string sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
 	public void OnShown(Object pSnder, EventArgs pArguments) {
 		try {
 			CWndProgress.Hide(); // This form do initialization before showing, so we hide progress explicitly.

@@ -239,6 +239,211 @@ partial class CWndEntriesDates : CWindow
 
 	//---------------------------------------------------------------------------
 
+	public void OnLoad(object sender, EventArgs tEvent)
+	{
+		// Fills one row per ticket of the item, or per entry of a ticket that takes a date per
+		// entry, with the dates chosen before (m_pXmlEntriesDates) or today.
+		try
+		{
+			m_pDataGrid.Rows.Clear();
+
+			// place titles
+			m_pRegistryPlaces				= new Hashtable();
+			CCommunicationDocument pRequest	= new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPlaces"));
+			CCommunicationDocument pReply	= CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pReply != null)
+			{
+				for (XmlElement pPlace = pReply["Packet"].FirstChild as XmlElement; pPlace != null; pPlace = pPlace.NextSibling as XmlElement)
+				{
+					if (pPlace.Name != "Place")
+						continue;
+					object iPlace = CXml.XmlToObj(typeof(int), pPlace.GetAttribute("iPlace"));
+					if (iPlace != null)
+						m_pRegistryPlaces[iPlace] = CXml.XmlToObj(typeof(string), pPlace.GetAttribute("sTitle")) as string;
+				}
+			}
+
+			// validity period or a specific date, as chosen before
+			bool bValidity = false;
+			if (m_pXmlEntriesDates != null)
+			{
+				object pValidity = CXml.XmlToObj(typeof(bool), m_pXmlEntriesDates.GetAttribute("bValidity"));
+				bValidity = pValidity != null && (bool)pValidity;
+			}
+			m_pValidity.Checked = bValidity;
+
+			DateTime pNow = DateTime.Now;
+
+			for (XmlElement pTicket = m_pXmlItem == null ? null : m_pXmlItem.FirstChild as XmlElement; pTicket != null; pTicket = pTicket.NextSibling as XmlElement)
+			{
+				if (pTicket.Name != "Ticket")
+					continue;
+
+				object iTicket			= CXml.XmlToObj(typeof(int), pTicket.GetAttribute("iTicket"));
+				object iCopies			= CXml.XmlToObj(typeof(int), pTicket.GetAttribute("iCopies"));
+				object pDatePerEntry	= CXml.XmlToObj(typeof(bool), pTicket.GetAttribute("bDatePerEntry"));
+				bool bDatePerEntry		= pDatePerEntry != null && (bool)pDatePerEntry;
+
+				// A ticket without a date per entry has one row naming all its places.
+				string sTicketPlaces	= "";
+				object iTicketPlace		= null;
+
+				for (XmlElement pEntry = pTicket.FirstChild as XmlElement; pEntry != null; pEntry = pEntry.NextSibling as XmlElement)
+				{
+					if (pEntry.Name != "Entry")
+						continue;
+
+					object iEntry		= CXml.XmlToObj(typeof(int), pEntry.GetAttribute("iEntry"));
+					object iPlace		= CXml.XmlToObj(typeof(int), pEntry.GetAttribute("iPlace"));
+					string sPlaceTitle	= iPlace == null ? null : m_pRegistryPlaces[iPlace] as string;
+					if (sPlaceTitle == null)
+						sPlaceTitle		= iPlace == null ? "" : iPlace.ToString();
+
+					if (bDatePerEntry)
+					{
+						AddRow(iTicket, iPlace, iEntry, iCopies, true, sPlaceTitle, pNow);
+						continue;
+					}
+
+					sTicketPlaces		+= (sTicketPlaces == "" ? "" : ", ") + sPlaceTitle;
+					if (iTicketPlace == null)
+						iTicketPlace	= iPlace;
+				}
+
+				if (!bDatePerEntry)
+					AddRow(iTicket, iTicketPlace, null, iCopies, false, sTicketPlaces, pNow);
+			}
+
+			InitializeScreen();
+
+			if (m_pDataGrid.Rows.Count > 0)
+				m_pDataGrid.CurrentCell = m_pDataGrid["sPlaceTitle", 0];
+
+		} catch (System.Exception eErr)
+		{
+			string sErr									= eErr.Message + "(" + eErr.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	//---------------------------------------------------------------------------
+
+	// Adds the row of a ticket (iEntry null) or of one of its entries, with the dates chosen
+	// before for it or today and the current time.
+	private void AddRow(object iTicket, object iPlace, object iEntry, object iCopies, bool bDatePerEntry, string sPlaceTitle, DateTime pNow)
+	{
+		XmlElement pChosen = null;
+		for (XmlElement pElement = m_pXmlEntriesDates == null ? null : m_pXmlEntriesDates.FirstChild as XmlElement; pElement != null; pElement = pElement.NextSibling as XmlElement)
+		{
+			if (pElement.Name != "EntryDate")
+				continue;
+			if (Equals(CXml.XmlToObj(typeof(int), pElement.GetAttribute("iTicket")), iTicket) && Equals(CXml.XmlToObj(typeof(int), pElement.GetAttribute("iEntry")), iEntry))
+			{
+				pChosen = pElement;
+				break;
+			}
+		}
+
+		object pDate		= pNow.Date;
+		object pDateFrom	= pNow.Date;
+		object pDateTo		= pNow.Date;
+		object iHour		= pNow.Hour;
+		object iMinute		= pNow.Minute;
+		if (pChosen != null)
+		{
+			pDate			= CXml.XmlToObj(typeof(DateTime), pChosen.GetAttribute("pDate"));
+			pDateFrom		= CXml.XmlToObj(typeof(DateTime), pChosen.GetAttribute("pDateFrom"));
+			pDateTo			= CXml.XmlToObj(typeof(DateTime), pChosen.GetAttribute("pDateTo"));
+			iHour			= CXml.XmlToObj(typeof(int), pChosen.GetAttribute("iHour"));
+			iMinute			= CXml.XmlToObj(typeof(int), pChosen.GetAttribute("iMinute"));
+		}
+
+		m_pDataGrid.Rows.Add(iTicket, iPlace, iEntry, iCopies, bDatePerEntry, sPlaceTitle, pDate, pDateFrom, pDateTo, iHour, iMinute);
+	}
+
+	//---------------------------------------------------------------------------
+
+	public void Submit()
+	{
+		// Checks the dates of every row and keeps them in m_pXmlEntriesDates; a wrong row becomes
+		// the current one and the dialog stays open.
+		try
+		{
+			m_pDataGrid.EndEdit();
+
+			bool bValidity						= m_pValidity.Checked;
+			XmlDocument pDocument				= new XmlDocument();
+			XmlElement pEntriesDates			= pDocument.CreateElement("EntriesDates");
+			pDocument.AppendChild(pEntriesDates);
+			pEntriesDates.SetAttribute("bValidity", CXml.ObjToXml(bValidity));
+
+			for (int i = 0; i < m_pDataGrid.Rows.Count; i++)
+			{
+				DataGridViewRow pRow			= m_pDataGrid.Rows[i];
+				object pDate					= pRow.Cells["pDate"].Value;
+				object pDateFrom				= pRow.Cells["pDateFrom"].Value;
+				object pDateTo					= pRow.Cells["pDateTo"].Value;
+				object iHour					= pRow.Cells["iHour"].Value;
+				object iMinute					= pRow.Cells["iMinute"].Value;
+
+				string sError					= null;
+				string sColumn					= null;
+				if (bValidity)
+				{
+					if (!(pDateFrom is DateTime))						{ sError = CTranslator.Translate("WndEntriesDates_NODATEFROM", "Začetek veljavnosti ni vnesen.");	sColumn = "pDateFrom"; }
+					else if (!(pDateTo is DateTime))					{ sError = CTranslator.Translate("WndEntriesDates_NODATETO", "Konec veljavnosti ni vnesen.");		sColumn = "pDateTo"; }
+					else if ((DateTime)pDateFrom > (DateTime)pDateTo)	{ sError = CTranslator.Translate("WndEntriesDates_DATEORDER", "Začetek veljavnosti je za koncem.");	sColumn = "pDateFrom"; }
+				} else
+				{
+					if (!(pDate is DateTime))							{ sError = CTranslator.Translate("WndEntriesDates_NODATE", "Datum vstopa ni vnesen.");				sColumn = "pDate"; }
+					else if (!(iHour is int) || (int)iHour < 0 || (int)iHour > 23)			{ sError = CTranslator.Translate("WndEntriesDates_HOUR", "Ura vstopa mora biti med 0 in 23.");		sColumn = "iHour"; }
+					else if (!(iMinute is int) || (int)iMinute < 0 || (int)iMinute > 59)	{ sError = CTranslator.Translate("WndEntriesDates_MINUTE", "Minute vstopa morajo biti med 0 in 59.");	sColumn = "iMinute"; }
+				}
+				if (sError != null)
+				{
+					m_pDataGrid.CurrentCell		= m_pDataGrid[sColumn, i];
+					CDebug.Show(sError, CDebug.Error);
+					return;
+				}
+
+				XmlElement pEntryDate			= pDocument.CreateElement("EntryDate");
+				pEntryDate.SetAttribute("iTicket",		CXml.ObjToXml(pRow.Cells["iTicket"].Value));
+				pEntryDate.SetAttribute("iPlace",		CXml.ObjToXml(pRow.Cells["iPlace"].Value));
+				pEntryDate.SetAttribute("iEntry",		CXml.ObjToXml(pRow.Cells["iEntry"].Value));
+				pEntryDate.SetAttribute("iCopies",		CXml.ObjToXml(pRow.Cells["iCopies"].Value));
+				pEntryDate.SetAttribute("bDatePerEntry",CXml.ObjToXml(pRow.Cells["bDatePerEntry"].Value));
+				if (bValidity)
+				{
+					pEntryDate.SetAttribute("pDateFrom",	CXml.ObjToXml(((DateTime)pDateFrom).Date));
+					pEntryDate.SetAttribute("pDateTo",		CXml.ObjToXml(((DateTime)pDateTo).Date));
+				} else
+				{
+					pEntryDate.SetAttribute("pDate",		CXml.ObjToXml(((DateTime)pDate).Date.AddHours((int)iHour).AddMinutes((int)iMinute)));
+					pEntryDate.SetAttribute("iHour",		CXml.ObjToXml(iHour));
+					pEntryDate.SetAttribute("iMinute",		CXml.ObjToXml(iMinute));
+				}
+				pEntriesDates.AppendChild(pEntryDate);
+			}
+
+			m_pXmlEntriesDates					= pEntriesDates;
+			DialogResult						= System.Windows.Forms.DialogResult.OK;
+
+		} catch (System.Exception eErr)
+		{
+			string sErr									= eErr.Message + "(" + eErr.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	//---------------------------------------------------------------------------
+
 	public void OnShown(object sender, EventArgs tEvent)
 	{
 		try

@@ -282,6 +282,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_STORAGES","Skladišča"),delegate { return CPageStorages.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_FURSOFFICES","FURS poslovni prostori"),delegate { return CPageFursOffices.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PLACES","Prostori"),delegate { return CPagePlaces.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TICKETS","Vstopnice"),delegate { return CPageTickets.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TAXES","Davčne stopnje"),delegate { return CPageTaxes.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TAXCLAUSES","Davčne klavzule"),delegate { return CPageTaxClauses.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_CASHIERS","Blagajne"),delegate { return CPageCashiers.Instance; });

@@ -140,6 +140,10 @@ internal class CServiceHandler
 			case "SetData":
 				SetKeyed(pCommand, pReply, "TData", "Data", ref bChanged);
 				return;
+			case "EndOfStudy":
+				EndOfStudy(pCommand, pReply);
+				bChanged = true;
+				return;
 			case "GetServices":
 				{
 					// CPageServices reads Packet/Services/Service.
@@ -539,7 +543,7 @@ internal class CServiceHandler
 			return new string[] { "iComputer", "iSequence" };
 		if ((sSingular == "Setting" || sSingular == "Data") && pElement.HasAttribute("sKey"))
 			return new string[] { "sKey" };
-		if (sSingular != "TaxClause" && pElement.HasAttribute("s" + sSingular))
+		if (sSingular != "TaxClause" && sSingular != "Template" && pElement.HasAttribute("s" + sSingular))
 			return new string[] { "s" + sSingular };
 		if (pElement.HasAttribute("i" + sSingular))
 			return new string[] { "i" + sSingular };
@@ -598,7 +602,7 @@ internal class CServiceHandler
 				throw new ArgumentException("sKey is missing.");
 			aKey = new string[] { "sKey" };
 		}
-		else if (sSingular != "TaxClause" && pRow.GetAttribute("s" + sSingular) != "")
+		else if (sSingular != "TaxClause" && sSingular != "Template" && pRow.GetAttribute("s" + sSingular) != "")
 			aKey = new string[] { "s" + sSingular };
 		else
 		{
@@ -641,6 +645,70 @@ internal class CServiceHandler
 				pItem.ParentNode.RemoveChild(pItem);
 
 		pReply.DocumentElement.AppendChild(pReply.CreateElement("Deleted"));
+	}
+
+	// ---------------------------------------------------------------- EndOfStudy
+
+	/// <summary>
+	/// EndOfStudy{iCashier}{Delete{iType}..}{Undelete{iType}..} (CWndEndOfStudy): the documents of
+	/// the cash register with a Delete type move, with their items, to TDeletedDocuments; the deleted
+	/// ones with an Undelete type come back. Answers EndOfStudy{iCashier, iDeleted, iUndeleted}.
+	/// </summary>
+	private void EndOfStudy(XmlElement pCommand, XmlDocument pReply)
+	{
+		string sCashier = pCommand.GetAttribute("iCashier");
+		if (sCashier == "")
+			throw new ArgumentException("iCashier is missing.");
+		if (FindRow("TCashiers", "iCashier", sCashier) == null)
+			throw new ArgumentException("Cashier iCashier=\"" + sCashier + "\" not found.");
+
+		int iDeleted = 0, iUndeleted = 0;
+		XmlDocument pData = m_pStore.Document;
+		foreach (XmlElement pType in ChildElements(pCommand))
+		{
+			string sType = pType.GetAttribute("iType");
+			if (pType.Name == "Delete")
+			{
+				foreach (XmlElement pDocument in m_pStore.Rows("TDocuments"))
+				{
+					if (!CServiceStore.SameValue(pDocument.GetAttribute("iCashier"), sCashier) || !CServiceStore.SameValue(pDocument.GetAttribute("iType"), sType))
+						continue;
+					XmlElement pDeleted = Rename(pDocument, "DeletedDocument");
+					XmlElement pItems = pData.CreateElement("Items");
+					pDeleted.AppendChild(pItems);
+					if (pDocument.GetAttribute("iComputer") != "" && pDocument.GetAttribute("iSequence") != "")
+						foreach (XmlElement pItem in RowsWithKey("TDocumentsItems", new string[] { "iComputer", "iSequence" }, pDocument))
+							pItems.AppendChild(pItem.ParentNode.RemoveChild(pItem));
+					pDocument.ParentNode.RemoveChild(pDocument);
+					m_pStore.Table("TDeletedDocuments").AppendChild(pDeleted);
+					iDeleted++;
+				}
+			}
+			else if (pType.Name == "Undelete")
+			{
+				foreach (XmlElement pDeleted in m_pStore.Rows("TDeletedDocuments"))
+				{
+					if (!CServiceStore.SameValue(pDeleted.GetAttribute("iCashier"), sCashier) || !CServiceStore.SameValue(pDeleted.GetAttribute("iType"), sType))
+						continue;
+					XmlElement pItems = pDeleted["Items"];
+					if (pItems != null)
+					{
+						pDeleted.RemoveChild(pItems);
+						foreach (XmlElement pItem in ChildElements(pItems))
+							m_pStore.Table("TDocumentsItems").AppendChild(pItems.RemoveChild(pItem));
+					}
+					pDeleted.ParentNode.RemoveChild(pDeleted);
+					m_pStore.Table("TDocuments").AppendChild(Rename(pDeleted, "Document"));
+					iUndeleted++;
+				}
+			}
+		}
+
+		XmlElement pAnswer = pReply.CreateElement("EndOfStudy");
+		pAnswer.SetAttribute("iCashier", sCashier);
+		pAnswer.SetAttribute("iDeleted", iDeleted.ToString(CultureInfo.InvariantCulture));
+		pAnswer.SetAttribute("iUndeleted", iUndeleted.ToString(CultureInfo.InvariantCulture));
+		pReply.DocumentElement.AppendChild(pAnswer);
 	}
 
 	private static string KeyText(string[] aKey, XmlElement pElement)
