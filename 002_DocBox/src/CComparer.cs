@@ -259,6 +259,48 @@ internal partial class CComparer : IComparer
 		
 		return pValue;
 	}
+
+	/// <summary>
+	/// Compares two values that are both not null. Strings are compared in the current culture, so
+	/// that Slovenian letters (č, š, ž) sort in their place; other values of the same type by their
+	/// own ordering; values of different types by their text. Descending reverses the result.
+	/// </summary>
+	public virtual int CompareValue(
+		object pFirstValue,
+		object pSecondValue,
+		Column pColumn
+		)
+	{
+		int iResult;
+
+		if
+		(
+			pFirstValue is string &&
+			pSecondValue is string
+		)
+		{
+			iResult = String.Compare(pFirstValue as string, pSecondValue as string, StringComparison.CurrentCulture);
+		}
+		else if
+		(
+			pFirstValue.GetType() == pSecondValue.GetType() &&
+			pFirstValue is IComparable
+		)
+		{
+			iResult = (pFirstValue as IComparable).CompareTo(pSecondValue);
+		}
+		else
+		{
+			iResult = String.Compare(pFirstValue.ToString(), pSecondValue.ToString(), StringComparison.CurrentCulture);
+		}
+
+		if ((pColumn.m_iFlags & Descending) == Descending)
+		{
+			iResult = -iResult;
+		}
+
+		return iResult;
+	}
 }
 
 internal class CHashtableComparer : CComparer

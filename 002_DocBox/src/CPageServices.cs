@@ -394,6 +394,19 @@ partial class CPageServices : CPage
 				if(pSender == CWndManager.Instance.m_pToolbarButtons.Controls["Delete"])		Delete();
 				if(pSender == CWndManager.Instance.m_pToolbarButtons.Controls["Update"])		Update();
 
+				// Context menu entries are told apart by their names
+				CToolStripMenuItem pItem = (pEventArgs is MenuEventArgs) ? (pEventArgs as MenuEventArgs).m_pItem : null;
+				if(pItem != null)
+				{
+					switch(pItem.Name)
+					{
+						case "Sync":				Sync();				break;
+						case "AllowUpgrade":		SetUpgrade(true);	break;
+						case "DisallowUpgrade":		SetUpgrade(false);	break;
+						case "DeleteSync":			DeleteSync();		break;
+					}
+				}
+
 				base.OnSubmit(pSender, pEventArgs);
 			}
 			catch(Exception pE)
@@ -804,6 +817,165 @@ partial class CPageServices : CPage
 				InitializePage();
 				if(m_pDataGrid.Rows.Count > 0)
 					m_pDataGrid.CurrentCell = m_pDataGrid["sTitle", Math.Min(iIndex, m_pDataGrid.Rows.Count - 1)];
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+		}
+		/// <summary>
+		/// The key of the selected service; null (with an error shown) when no service is selected.
+		/// </summary>
+		public ValueType SelectedService()
+		{
+			try
+			{
+				if(m_pDataGrid.CurrentRow == null || !(m_pDataGrid.CurrentRow.Cells["iService"].Value is int))
+				{
+					CDebug.Show(CTranslator.Translate("PageServices" + "_" + "NOTSELECTED", "Servis ni izbran."), CDebug.Error);
+					return null;
+				}
+				return (int)m_pDataGrid.CurrentRow.Cells["iService"].Value;
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+
+			return null;
+		}
+		/// <summary>
+		/// Sends one command about the service iService (iService is set on it); false when the
+		/// request failed, which Send has already reported.
+		/// </summary>
+		public bool SendServiceCommand(XmlElement pCommand, ValueType iService)
+		{
+			try
+			{
+				pCommand.SetAttribute("iService", CXml.ObjToXml(iService));
+				pCommand.OwnerDocument["Packet"].AppendChild(pCommand);
+				CCommunicationDocument pDocRecv = CManager.Send(	CManager.m_pSession,
+																		pCommand.OwnerDocument as CCommunicationDocument,
+																		CManager.m_iTimeoutConnection,
+																		CManager.m_iTimeoutSendHeaderAndContent,
+																		CManager.m_iTimeoutReceiveOneBuffer,
+																		true,
+																		false,
+																		true,
+																		false
+															) as CCommunicationDocument;
+				return pDocRecv != null;
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+
+			return false;
+		}
+		/// <summary>
+		/// "Sinhroniziraj podatke": CWndSync sends the chosen tables for the selected service; the
+		/// queues are shown again afterwards.
+		/// </summary>
+		public void Sync()
+		{
+			try
+			{
+				ValueType iService = SelectedService();
+				if(iService == null)	return;
+
+				CWndSync.Instance.m_iService = iService;
+				if(CWndSync.Instance.ShowDialog() == DialogResult.OK)
+				{
+					InitializePage();
+					SelectService(iService);
+				}
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+		}
+		/// <summary>
+		/// "Omogoči enkratno nadgradnjo" / "Onemogoči nadgradnjo": sets the service's bUpgrade
+		/// (SetServiceUpgrade iService bUpgrade), which the grid shows in "Nadgradnja verzije".
+		/// </summary>
+		public void SetUpgrade(bool bUpgrade)
+		{
+			try
+			{
+				ValueType iService = SelectedService();
+				if(iService == null)	return;
+
+				CCommunicationDocument pDocSend = new CCommunicationDocument();
+				XmlElement pCommand = pDocSend.CreateElement("SetServiceUpgrade");
+				pCommand.SetAttribute("bUpgrade", CXml.ObjToXml(bUpgrade));
+				if(!SendServiceCommand(pCommand, iService))	return;
+
+				InitializePage();
+				SelectService(iService);
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+		}
+		/// <summary>
+		/// "Izbriši čakalno vrsto": drops what is waiting to be synchronised to the selected service
+		/// (DeleteSyncQueue iService).
+		/// </summary>
+		public void DeleteSync()
+		{
+			try
+			{
+				ValueType iService = SelectedService();
+				if(iService == null)	return;
+
+				CCommunicationDocument pDocSend = new CCommunicationDocument();
+				if(!SendServiceCommand(pDocSend.CreateElement("DeleteSyncQueue"), iService))	return;
+
+				InitializePage();
+				SelectService(iService);
 			}
 			catch(Exception pE)
 			{

@@ -405,6 +405,106 @@ partial class CTouchScreen : Control
   {
     return iRow * ROWS_MULTIPLIER + iColumn;
   }
+  /// <summary>
+  /// Lays the keys out in m_iRows by m_iColumns cells over the client area, one pixel apart so the
+  /// background shows as grid lines. A row whose title has m_bVisible set gets the title above its
+  /// keys. The pixels that do not divide evenly go one each to the first columns (p_pWidths).
+  /// Keys and titles outside the grid are hidden, not removed.
+  /// </summary>
+  public void ReDraw()
+  {
+    try
+    {
+      // Setters and Resize can call this before the constructor has made the tables.
+      if (p_pKeys == null || p_pTitles == null)
+        return;
+
+      const int SPACING = 1;
+      const int TITLE_HEIGHT = 20;
+
+      SuspendLayout();
+
+      int iTitlesHeight = 0;
+      for (int iRow = 0; iRow < p_iRows; iRow++)
+      {
+        CTitle pTitle = p_pTitles[iRow] as CTitle;
+        if (pTitle != null && pTitle.m_bVisible)
+          iTitlesHeight += TITLE_HEIGHT + SPACING;
+      }
+
+      p_iKeyWidth = 0;
+      p_iKeyHeight = 0;
+      if (p_iColumns > 0)
+        p_iKeyWidth = Math.Max(0, (ClientSize.Width - (p_iColumns + 1) * SPACING) / p_iColumns);
+      if (p_iRows > 0)
+        p_iKeyHeight = Math.Max(0, (ClientSize.Height - iTitlesHeight - (p_iRows + 1) * SPACING) / p_iRows);
+
+      p_iTotalWidth = p_iKeyWidth * p_iColumns + (p_iColumns + 1) * SPACING;
+      p_iMissingWidth = Math.Max(0, ClientSize.Width - p_iTotalWidth);
+
+      p_pWidths.Clear();
+      for (p_iColumn = 0; p_iColumn < p_iColumns; p_iColumn++)
+        p_pWidths[p_iColumn] = p_iKeyWidth + (p_iColumn < p_iMissingWidth ? 1 : 0);
+
+      Hashtable pVisibleKeys = new Hashtable();
+      Hashtable pVisibleTitles = new Hashtable();
+
+      int iTop = SPACING;
+      for (p_iRow = 0; p_iRow < p_iRows; p_iRow++)
+      {
+        CTitle pTitle = p_pTitles[p_iRow] as CTitle;
+        if (pTitle != null && pTitle.m_bVisible)
+        {
+          pTitle.SetBounds(SPACING, iTop, Math.Max(0, ClientSize.Width - 2 * SPACING), TITLE_HEIGHT);
+          pTitle.Visible = true;
+          pVisibleTitles[p_iRow] = pTitle;
+          iTop += TITLE_HEIGHT + SPACING;
+        }
+
+        p_iCurrentHorizontalPosition = SPACING;
+        for (p_iColumn = 0; p_iColumn < p_iColumns; p_iColumn++)
+        {
+          int iWidth = (int)p_pWidths[p_iColumn];
+          int iColumn = p_iColumn;
+
+          CKey pKey = Keys(p_iRow, iColumn);
+          pKey.SetBounds(p_iCurrentHorizontalPosition, iTop, iWidth, p_iKeyHeight);
+          pKey.Visible = true;
+          pVisibleKeys[Hash(p_iRow, iColumn)] = pKey;
+
+          p_iCurrentHorizontalPosition += iWidth + SPACING;
+        }
+
+        iTop += p_iKeyHeight + SPACING;
+      }
+
+      foreach (DictionaryEntry pEntry in p_pKeys)
+      {
+        if (!pVisibleKeys.ContainsKey(pEntry.Key))
+          (pEntry.Value as CKey).Visible = false;
+      }
+      foreach (DictionaryEntry pEntry in p_pTitles)
+      {
+        if (!pVisibleTitles.ContainsKey(pEntry.Key))
+          (pEntry.Value as CTitle).Visible = false;
+      }
+
+      p_pVisibleKeys = pVisibleKeys;
+      p_pVisibleTitles = pVisibleTitles;
+
+      ResumeLayout();
+      Invalidate(true);
+    }
+    catch (Exception pError)
+    {
+      string error = String.Concat(String.Concat(String.Concat(pError.Message + "(", pError.StackTrace), ")\n\nSTACK TRACE: \n"), System.Environment.StackTrace);
+
+      CDebug.Debug(error);
+      CDebug.Write(error);
+      CDebug.SendMail("Debug report", error);
+      CDebug.Show(error, CDebug.Error);
+    }
+  }
   public delegate void TouchEventHandler(object sender, TouchEventArgs e);
   /// <summary>
   /// Handled is set by a subscriber; when it is true, the handler that raised the event calls

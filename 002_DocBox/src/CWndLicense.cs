@@ -666,6 +666,148 @@ internal partial class CWndLicense : global::System.Windows.Forms.Form
 	}
 
 	/// <summary>
+	/// The ticked requests of the grid, as modules for the licence library.
+	/// </summary>
+	internal global::System.Collections.Generic.List<global::CLicense.CModule> CheckedRequests()
+	{
+		global::System.Collections.Generic.List<global::CLicense.CModule> list = new global::System.Collections.Generic.List<global::CLicense.CModule>();
+		try
+		{
+			m_pRequests.EndEdit();
+			for (int i = 0; i < m_pRequests.Rows.Count; i++)
+			{
+				global::System.Windows.Forms.DataGridViewRow dataGridViewRow = m_pRequests.Rows[i];
+				if (!(dataGridViewRow.Cells["bRequest"].Value is bool) || !(bool)dataGridViewRow.Cells["bRequest"].Value)
+				{
+					continue;
+				}
+				global::CLicense.CModule cModule = new global::CLicense.CModule();
+				cModule.Module = dataGridViewRow.Cells["sModule"].Value as string;
+				cModule.Key = dataGridViewRow.Cells["sKey"].Value as string;
+				cModule.Description = dataGridViewRow.Cells["sDescription"].Value as string;
+				cModule.Caption = dataGridViewRow.Cells["sCaption"].Value as string;
+				cModule.CustomData = dataGridViewRow.Cells["sCustomData"].Value as string;
+				cModule.Request = true;
+				list.Add(cModule);
+			}
+		}
+		catch (global::System.Exception ex)
+		{
+			string text = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + global::System.Environment.StackTrace;
+			CDebug.Debug(text);
+			CDebug.Write(text);
+			CDebug.SendMail("Debug report", text);
+			CDebug.Show(text, CDebug.Error);
+		}
+		return list;
+	}
+
+	/// <summary>
+	/// The four buttons and the demo buttons of the grid. "Osveži licenco" stores the entered
+	/// credentials (when any are entered) and loads the licence again; "Uvoz licence" hands a
+	/// licence file to the library; "Izvoz zahtevkov" and "Pošlji zahtevke" pass the ticked
+	/// requests to the library, to a file or to the licence server; "Vklopi" starts a module's
+	/// demo. Whatever the library refuses is shown with its reason (CLicense.LastError) and the
+	/// grid stays as it was.
+	/// </summary>
+	internal void OnSubmit(object a, global::System.EventArgs b)
+	{
+		try
+		{
+			if (a == m_pUpdate)
+			{
+				string text = m_pUsername.m_pValue as string;
+				string text2 = m_pPassword.m_pValue as string;
+				if ((text != null && !text.Equals("")) || (text2 != null && !text2.Equals("")))
+				{
+					if (!SetUserPass())
+					{
+						return;
+					}
+				}
+				InitializeRequests();
+				return;
+			}
+			if (a == m_pImportLicense)
+			{
+				global::System.Windows.Forms.OpenFileDialog openFileDialog = new global::System.Windows.Forms.OpenFileDialog();
+				openFileDialog.Title = global::CTranslator.Translate("WndLicense" + "_" + "4CEE6674", "Uvoz licence");
+				if (openFileDialog.ShowDialog(this) != global::System.Windows.Forms.DialogResult.OK)
+				{
+					return;
+				}
+				// The library checks the licence when it is loaded again; here it is only stored
+				// with the credentials it belongs to.
+				global::CLicense.LicenseEventArgs licenseEventArgs = global::CLicense.RaiseLoadLicense();
+				licenseEventArgs.License = global::System.IO.File.ReadAllText(openFileDialog.FileName);
+				if (!global::CLicense.RaiseSaveLicense(licenseEventArgs))
+				{
+					CDebug.Show(global::CTranslator.Translate("WndLicense" + "_" + "IMPORTERROR", "Licence ni mogoče uvoziti.") + "\n" + global::CLicense.LastError, CDebug.Error);
+					return;
+				}
+				InitializeRequests();
+				return;
+			}
+			if (a == m_pExportRequests || a == m_pSendRequests)
+			{
+				global::System.Collections.Generic.List<global::CLicense.CModule> list = CheckedRequests();
+				if (list.Count == 0)
+				{
+					CDebug.Show(global::CTranslator.Translate("WndLicense" + "_" + "NOREQUESTS", "Ni označenih zahtevkov."), CDebug.Error);
+					return;
+				}
+				bool flag;
+				if (a == m_pExportRequests)
+				{
+					global::System.Windows.Forms.SaveFileDialog saveFileDialog = new global::System.Windows.Forms.SaveFileDialog();
+					saveFileDialog.Title = global::CTranslator.Translate("WndLicense" + "_" + "4CEE60A9", "Izvoz zahtevkov");
+					if (saveFileDialog.ShowDialog(this) != global::System.Windows.Forms.DialogResult.OK)
+					{
+						return;
+					}
+					flag = global::CLicense.ExportRequests(list, saveFileDialog.FileName);
+				}
+				else
+				{
+					// Requests go out under the licence user, so the entered credentials are
+					// stored first.
+					if (!SetUserPass())
+					{
+						return;
+					}
+					flag = global::CLicense.SendRequests(list);
+				}
+				if (!flag)
+				{
+					CDebug.Show(global::CTranslator.Translate("WndLicense" + "_" + "REQUESTSERROR", "Zahtevkov ni mogoče poslati.") + "\n" + global::CLicense.LastError, CDebug.Error);
+					return;
+				}
+				InitializeRequests();
+				return;
+			}
+			global::CButton cButton = a as global::CButton;
+			string[] array = (cButton != null) ? (cButton.m_pData as string[]) : null;
+			if (array != null && array.Length == 3 && array[0] == "Demo")
+			{
+				if (!global::CLicense.ActivateDemo(array[1], array[2]))
+				{
+					CDebug.Show(global::CTranslator.Translate("WndLicense" + "_" + "DEMOERROR", "Preizkusne različice modula ni mogoče vklopiti.") + "\n" + global::CLicense.LastError, CDebug.Error);
+					return;
+				}
+				InitializeRequests();
+			}
+		}
+		catch (global::System.Exception ex)
+		{
+			string text3 = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + global::System.Environment.StackTrace;
+			CDebug.Debug(text3);
+			CDebug.Write(text3);
+			CDebug.SendMail("Debug report", text3);
+			CDebug.Show(text3, CDebug.Error);
+		}
+	}
+
+	/// <summary>
 	/// The company title box is shown only while both username and password are empty. Its value is
 	/// used only when a new licence user is created.
 	/// </summary>
@@ -966,6 +1108,23 @@ internal partial class CWndLicense : global::System.Windows.Forms.Form
 				result = false;
 			}
 			return result;
+		}
+
+		/// <summary>
+		/// Shows the message box as the program's own processor does (message, type, callback).
+		/// </summary>
+		public virtual void ShowInterface(object[] aArguments)
+		{
+			new global::CManager.CMessageProcessor().ShowInterface(aArguments);
+		}
+
+		/// <summary>
+		/// Asks as the program's own processor does; true for "yes".
+		/// </summary>
+		[return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
+		public virtual bool QuestionInterface(object[] aArguments)
+		{
+			return new global::CManager.CMessageProcessor().QuestionInterface(aArguments);
 		}
 
 		/// <summary>

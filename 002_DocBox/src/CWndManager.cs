@@ -269,6 +269,9 @@ partial class CWndManager : CWindow
 
 			ToolStripMenuItem pFullScreen=AddMenuCommand(pProgram,"FullScreen",CTranslator.Translate("WndManager_FULLSCREEN","Celozaslonski način"));
 			pFullScreen.Checked=m_bFullScreen;
+			AddMenuCommand(pProgram,"SwitchUser",CTranslator.Translate("WndManager_SWITCHUSER","Zamenjava uporabnika"));
+			AddMenuCommand(pProgram,"SwitchLanguage",CTranslator.Translate("WndManager_SWITCHLANGUAGE","Zamenjava jezika"));
+			AddMenuCommand(pProgram,"License",CTranslator.Translate("WndManager_LICENSE","Licenca"));
 			pProgram.DropDownItems.Add(new ToolStripSeparator());
 			AddMenuCommand(pProgram,"Exit",CTranslator.Translate("WndManager_EXIT","Izhod"));
 
@@ -415,6 +418,9 @@ partial class CWndManager : CWindow
 			switch(pItem.Name)
 			{
 			case "FullScreen": SetFullScreen(!m_bFullScreen); break;
+			case "SwitchUser": SwitchUser(); break;
+			case "SwitchLanguage": SwitchLanguage(); break;
+			case "License": CWndLicense.Instance.ShowDialog(this); break;
 			case "Exit": Close(); break;
 			}
 		}
@@ -736,6 +742,77 @@ partial class CWndManager : CWindow
 			CDebug.Show(__st,CDebug.Error);
 		}
 		return false;
+	}
+
+	/// <summary>
+	/// Program → Zamenjava uporabnika: CWndSwitchUser lists the users logged in on this
+	/// workstation (its "Prijava" logs in another one through Login); the chosen one becomes the
+	/// current session, the status bar shows it and the menu and the open page are loaded for it.
+	/// </summary>
+	public void SwitchUser()
+	{
+		String __st = "";
+		try
+		{
+			CWndSwitchUser.Instance.m_bAllowClose=true;
+			if(CWndSwitchUser.Instance.ShowDialog(this)!=DialogResult.OK)
+				return;
+
+			TSession pSession=CWndSwitchUser.Instance.m_pSession;
+			if(pSession==null || !CManager.Instance.Login(pSession,true))
+				return;
+
+			(m_pLayout["pUsername"].Label as Label).Text=CManager.m_pSession.m_sTitle;
+
+			InitializeMenu(true);
+
+			CPage pPage=m_pTabControl.SelectedPage as CPage;
+			if(pPage!=null)
+				SelectPage(pPage);
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Program → Zamenjava jezika: the language chosen in CWndSwitchLanguage is stored as the
+	/// program's language (Options/Manager@sLanguage, read again at the next start) and used by
+	/// the translator at once; the menu is built again in it.
+	/// </summary>
+	public void SwitchLanguage()
+	{
+		String __st = "";
+		try
+		{
+			CWndSwitchLanguage.Instance.m_bAllowClose=true;
+			if(CWndSwitchLanguage.Instance.ShowDialog(this)!=DialogResult.OK)
+				return;
+
+			String sLanguage=CWndSwitchLanguage.Instance.m_sLanguage;
+			if(sLanguage==null || sLanguage.Equals(""))
+				return;
+
+			COptions.m_pOptions["Options"]["Manager"].SetAttribute("sLanguage",CXml.ObjToXml(sLanguage));
+			COptions.SaveOptions();
+
+			CTranslator.SetLanguage(sLanguage);
+
+			InitializeMenu(false);
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
 	}
 
 	/// <summary>

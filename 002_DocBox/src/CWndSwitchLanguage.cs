@@ -231,6 +231,110 @@ partial class CWndSwitchLanguage : CWindow
 	}
 
 	/// <summary>
+	/// Lays m_aLanguages (built in the constructor from the translations and titled from
+	/// packets/Languages.xml) out as keys, at most 6 columns and 4 rows, in title order. When the
+	/// caller has put languages in m_pLanguages before the showing, only those set to true are
+	/// offered. Each key carries its language code in m_pData; the key of the current language is
+	/// preselected, or the first one.
+	/// </summary>
+	public void InitializeLanguages()
+	{
+		string sDebug;
+
+		try
+		{
+			ArrayList aLanguages = new ArrayList();
+
+			for (int i = 0; i < m_aLanguages.Count; i++)
+			{
+				Hashtable pData = m_aLanguages[i] as Hashtable;
+				string sLanguage = pData["sLanguage"] as string;
+
+				if (m_pLanguages.Count > 0 && (!m_pLanguages.ContainsKey(sLanguage) || !m_pLanguages[sLanguage]))
+				{
+					continue;
+				}
+
+				aLanguages.Add(pData);
+			}
+
+			const int COLUMNS = 6;
+			const int ROWS = 4;
+
+			int iRows = aLanguages.Count / COLUMNS;
+
+			if (aLanguages.Count % COLUMNS != 0)
+			{
+				iRows++;
+			}
+
+			if (iRows > ROWS)
+			{
+				iRows = ROWS;
+			}
+
+			m_pLanguagesDisplay.m_iRows = iRows;
+			m_pLanguagesDisplay.m_iColumns = COLUMNS;
+			m_pLanguagesDisplay.Clear();
+
+			string sCurrentLanguage = CTranslator.m_sLanguage;
+
+			if (sCurrentLanguage == null || sCurrentLanguage.Equals(""))
+			{
+				sCurrentLanguage = CTranslator.m_sSourceLanguage;
+			}
+
+			int iSelectedRow = 0;
+			int iSelectedColumn = 0;
+
+			for (int i = 0; i < aLanguages.Count; i++)
+			{
+				Hashtable pData = aLanguages[i] as Hashtable;
+
+				int y = i / COLUMNS;
+				int x = i % COLUMNS;
+
+				// Languages past the last row are not shown.
+				if (y > ROWS - 1)
+				{
+					continue;
+				}
+
+				CTouchScreen.CKey pKey = m_pLanguagesDisplay.Keys(y, x);
+
+				pKey.Text = pData["sLanguageTitle"] as string;
+				pKey.m_pData = pData["sLanguage"] as string;
+
+				if (sCurrentLanguage.ToUpper() == (pData["sLanguage"] as string))
+				{
+					iSelectedRow = y;
+					iSelectedColumn = x;
+				}
+			}
+
+			m_pLanguagesDisplay.ReDraw();
+
+			// The keys were rebuilt, so the old selection no longer holds a border.
+			m_iSelectedRow = -1;
+			m_iSelectedColumn = -1;
+
+			if (aLanguages.Count > 0)
+			{
+				SelectKey(iSelectedRow, iSelectedColumn);
+			}
+		}
+		catch (Exception pException)
+		{
+			sDebug = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sDebug);
+			CDebug.Write(sDebug);
+			CDebug.SendMail("Debug report", sDebug);
+			CDebug.Show(sDebug, CDebug.Error);
+		}
+	}
+
+	/// <summary>
 	/// Moves the highlight, clamping the target to the grid. With 3 columns, column -1 becomes 0
 	/// and 5 becomes 2. With zero columns the upper clamp runs last and leaves -1.
 	/// </summary>

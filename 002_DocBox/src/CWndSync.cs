@@ -416,6 +416,111 @@ class CWndSync : CWindow
 		}
 	}
 
+	/// <summary>
+	/// F12 ("potrdi") sends the request, Escape closes without it.
+	/// </summary>
+	public void OnKeyDown(Object pSender, KeyEventArgs pEvent)
+	{
+		try
+		{
+			switch(pEvent.KeyCode)
+			{
+				case Keys.F12:
+					Submit();
+					pEvent.Handled = true;
+					break;
+				case Keys.Escape:
+					DialogResult = DialogResult.Cancel;
+					pEvent.Handled = true;
+					break;
+			}
+		}
+		catch(Exception pException)
+		{
+			string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+			
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Sends SyncService for m_iService: bSyncFrom for the direction (false = to the service), the
+	/// period (pDateFrom/pDateTo, bUrgent or bAll) and one Table element per ticked table. Closes
+	/// with OK when the service took it.
+	/// </summary>
+	public void Submit()
+	{
+		try
+		{
+			// A pending check-box edit is committed first, so the last tick counts.
+			m_pDataGrid.EndEdit();
+
+			List<string> aTables = new List<string>();
+			for(int i = 0; i < m_pDataGrid.Rows.Count; i++)
+			{
+				if(m_pDataGrid.Rows[i].Cells["bSync"].Value is bool && (bool)m_pDataGrid.Rows[i].Cells["bSync"].Value)
+				{
+					aTables.Add(m_pDataGrid.Rows[i].Cells["sTable"].Value as string);
+				}
+			}
+			if(aTables.Count == 0)
+			{
+				CDebug.Show(CTranslator.Translate("WndSync" + "_" + "NOTABLES", "Nobena tabela ni izbrana."), CDebug.Error);
+				return;
+			}
+
+			DateTime pDateFrom = CDate.Date(m_pSyncDateDateFrom.Value);
+			DateTime pDateTo = CDate.Date(m_pSyncDateDateTo.Value);
+			if(m_pSyncDateDate.Checked && pDateFrom > pDateTo)
+			{
+				CDebug.Show(CTranslator.Translate("WndSync" + "_" + "DATES", "Začetni datum je kasnejši od končnega."), CDebug.Error);
+				return;
+			}
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			System.Xml.XmlElement pCommand = pRequest.CreateElement("SyncService");
+			pRequest["Packet"].AppendChild(pCommand);
+			pCommand.SetAttribute("iService", CXml.ObjToXml(m_iService));
+			pCommand.SetAttribute("bSyncFrom", CXml.ObjToXml(m_pSyncFrom.Checked));
+			if(m_pSyncDateDate.Checked)
+			{
+				pCommand.SetAttribute("pDateFrom", CXml.ObjToXml(pDateFrom));
+				pCommand.SetAttribute("pDateTo", CXml.ObjToXml(pDateTo));
+			}
+			pCommand.SetAttribute("bUrgent", CXml.ObjToXml(m_pSyncDateUrgent.Checked));
+			pCommand.SetAttribute("bAll", CXml.ObjToXml(m_pSyncDateAll.Checked));
+			foreach(string sTable in aTables)
+			{
+				System.Xml.XmlElement pTable = pRequest.CreateElement("Table");
+				pTable.SetAttribute("sTable", CXml.ObjToXml(sTable));
+				pCommand.AppendChild(pTable);
+			}
+
+			CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest,
+				CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+				true, false, true, false) as CCommunicationDocument;
+			// Send has already reported the failure; the choice stays for another try.
+			if(pReply == null)
+			{
+				return;
+			}
+
+			DialogResult = DialogResult.OK;
+		}
+		catch(Exception pException)
+		{
+			string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+			
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
 	public void OnClosing(Object pSender, System.ComponentModel.CancelEventArgs pEvent)
 	{
 		try

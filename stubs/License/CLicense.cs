@@ -130,6 +130,33 @@ internal static class CLicense
 	}
 
 	/// <summary>
+	/// Fails: there is no library to write licence requests (CWndLicense "Izvoz zahtevkov").
+	/// </summary>
+	public static bool ExportRequests(List<CModule> aRequests, string sFile)
+	{
+		LastError = NOT_AVAILABLE;
+		return false;
+	}
+
+	/// <summary>
+	/// Fails: there is no licence server to send requests to (CWndLicense "Pošlji zahtevke").
+	/// </summary>
+	public static bool SendRequests(List<CModule> aRequests)
+	{
+		LastError = NOT_AVAILABLE;
+		return false;
+	}
+
+	/// <summary>
+	/// Fails: no module has a demo (CWndLicense "Vklopi").
+	/// </summary>
+	public static bool ActivateDemo(string sModule, string sKey)
+	{
+		LastError = NOT_AVAILABLE;
+		return false;
+	}
+
+	/// <summary>
 	/// Nothing to request: Requests stays empty.
 	/// </summary>
 	public static void RaiseFillRequests()

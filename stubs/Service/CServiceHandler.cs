@@ -148,6 +148,15 @@ internal class CServiceHandler
 					Get(pCommand, pServices, "TServices", "Services");
 					return;
 				}
+			case "SetServiceUpgrade":
+				SetServiceUpgrade(pCommand, pReply, ref bChanged);
+				return;
+			case "SyncService":
+				SyncService(pCommand, pReply, ref bChanged);
+				return;
+			case "DeleteSyncQueue":
+				DeleteSyncQueue(pCommand, pReply, ref bChanged);
+				return;
 		}
 
 		if (sName.StartsWith("Get") && (sTable = m_pStore.TableOfPlural(sName.Substring(3))) != null)
@@ -510,6 +519,90 @@ internal class CServiceHandler
 			if (CServiceStore.SameValue(pRow.GetAttribute(sAttribute), sValue))
 				return pRow;
 		return null;
+	}
+
+	// ---------------------------------------------------------------- services (CPageServices, CWndSync)
+
+	private XmlElement ServiceOf(XmlElement pCommand)
+	{
+		XmlElement pService = pCommand.GetAttribute("iService") == "" ? null : FindRow("TServices", "iService", pCommand.GetAttribute("iService"));
+		if (pService == null)
+			throw new ArgumentException("Service iService=\"" + pCommand.GetAttribute("iService") + "\" not found.");
+		return pService;
+	}
+
+	/// <summary>
+	/// SetServiceUpgrade iService bUpgrade: stores the flag GetServices shows as bUpgrade.
+	/// </summary>
+	private void SetServiceUpgrade(XmlElement pCommand, XmlDocument pReply, ref bool bChanged)
+	{
+		XmlElement pService = ServiceOf(pCommand);
+		pService.SetAttribute("bUpgrade", CServiceStore.SameValue(pCommand.GetAttribute("bUpgrade"), "true") ? "true" : "false");
+		bChanged = true;
+		pReply.DocumentElement.AppendChild(pReply.ImportNode(pService, true));
+	}
+
+	/// <summary>
+	/// The queue sizes GetServices shows, counted from the service's SyncQueue entries: documents
+	/// (TDocuments, TDocumentsItems) wait in the low-priority queue, every other table in the
+	/// top-priority one.
+	/// </summary>
+	private static void CountSyncQueues(XmlElement pService)
+	{
+		int iTop = 0;
+		int iLow = 0;
+		foreach (XmlElement pEntry in ChildElements(pService))
+		{
+			if (pEntry.Name != "SyncQueue")
+				continue;
+			string sTable = pEntry.GetAttribute("sTable");
+			if (sTable == "TDocuments" || sTable == "TDocumentsItems")
+				iLow++;
+			else
+				iTop++;
+		}
+		pService.SetAttribute("sTopPrioritySyncQueue", iTop.ToString(CultureInfo.InvariantCulture));
+		pService.SetAttribute("sLowPrioritySyncQueue", iLow.ToString(CultureInfo.InvariantCulture));
+	}
+
+	/// <summary>
+	/// SyncService iService bSyncFrom [pDateFrom pDateTo] bUrgent bAll, Table{sTable}...: each table
+	/// joins the service's queue with the request's direction and period.
+	/// </summary>
+	private void SyncService(XmlElement pCommand, XmlDocument pReply, ref bool bChanged)
+	{
+		XmlElement pService = ServiceOf(pCommand);
+		List<XmlElement> aTables = ChildElements(pCommand);
+		if (aTables.Count == 0)
+			throw new ArgumentException("no Table given.");
+		foreach (XmlElement pTable in aTables)
+		{
+			if (pTable.Name != "Table" || pTable.GetAttribute("sTable") == "")
+				throw new ArgumentException("a Table without sTable.");
+			XmlElement pEntry = pService.OwnerDocument.CreateElement("SyncQueue");
+			pEntry.SetAttribute("sTable", pTable.GetAttribute("sTable"));
+			foreach (string sAttribute in new string[] { "bSyncFrom", "pDateFrom", "pDateTo", "bUrgent", "bAll" })
+				if (pCommand.HasAttribute(sAttribute))
+					pEntry.SetAttribute(sAttribute, pCommand.GetAttribute(sAttribute));
+			pService.AppendChild(pEntry);
+		}
+		CountSyncQueues(pService);
+		bChanged = true;
+		pReply.DocumentElement.AppendChild(pReply.ImportNode(pService, true));
+	}
+
+	/// <summary>
+	/// DeleteSyncQueue iService: empties the service's queue.
+	/// </summary>
+	private void DeleteSyncQueue(XmlElement pCommand, XmlDocument pReply, ref bool bChanged)
+	{
+		XmlElement pService = ServiceOf(pCommand);
+		foreach (XmlElement pEntry in ChildElements(pService))
+			if (pEntry.Name == "SyncQueue")
+				pService.RemoveChild(pEntry);
+		CountSyncQueues(pService);
+		bChanged = true;
+		pReply.DocumentElement.AppendChild(pReply.CreateElement("Deleted"));
 	}
 
 	// ---------------------------------------------------------------- Add / Update / Delete<Singular>
