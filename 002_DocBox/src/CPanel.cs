@@ -1352,6 +1352,12 @@ class CPanel : Panel {
     }
 
     protected override void OnPaint(PaintEventArgs pEventArgs) {
+        // Under Mono a paint can run inside PositionPanel (while it shows or hides a cell panel),
+        // so the row and cell loop fields PositionPanel is using are given back afterwards.
+        int iChildNodes = m_iChildNodes;
+        int iChildNodes2 = m_iChildNodes2;
+        Tr pTr = m_pTr;
+        Td pTd = m_pTd;
         try {
             if(m_bVisible) {
                 // The table borders are drawn as filled bands along the client edges. The top,
@@ -1546,6 +1552,12 @@ class CPanel : Panel {
             CDebug.Write(sMessage);
             CDebug.SendMail("Debug report", sMessage);
             CDebug.Show(sMessage, CDebug.Error);
+        }
+        finally {
+            m_iChildNodes = iChildNodes;
+            m_iChildNodes2 = iChildNodes2;
+            m_pTr = pTr;
+            m_pTd = pTd;
         }
     }
 

@@ -289,6 +289,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_OFFICES","Poslovalnice"),delegate { return CPageOffices.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPS","Skupine"),delegate { return CPageGroups.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPSPROPERTIES","Lastnosti skupin"),delegate { return CPageGroupsProperties.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PAYMENTS","Plačila"),delegate { return CPagePayments.Instance; });
 
 			//settings
 

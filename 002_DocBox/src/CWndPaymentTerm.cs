@@ -161,19 +161,19 @@ partial class CWndPaymentTerm : CWindow
                     "</table>"
                 );
 
-            ((CPanel)m_pLayout["pShortcuts"]).Controls.Add(pShortcutsLayout);
+            m_pLayout["pShortcuts"].Controls.Add(pShortcutsLayout);
 
             FlowLayoutPanel pShortcutsLayoutLeft = new FlowLayoutPanel();
             pShortcutsLayoutLeft.Dock = DockStyle.Fill;
 
-            ((CPanel)pShortcutsLayout["pShortcutsLeft"]).Controls.Add(pShortcutsLayoutLeft);
+            pShortcutsLayout["pShortcutsLeft"].Controls.Add(pShortcutsLayoutLeft);
 
             FlowLayoutPanel pShortcutsLayoutRight = new FlowLayoutPanel();
             pShortcutsLayoutRight.Dock = DockStyle.Fill;
             // Right-to-left flow keeps the submit button against the right edge of the status bar.
             pShortcutsLayoutRight.FlowDirection = FlowDirection.RightToLeft;
 
-            ((CPanel)pShortcutsLayout["pShortcutsRight"]).Controls.Add(pShortcutsLayoutRight);
+            pShortcutsLayout["pShortcutsRight"].Controls.Add(pShortcutsLayoutRight);
 
             m_aShortcuts = new ArrayList();
             m_aShortcuts.Add(this.AddShortcutButton(pShortcutsLayoutLeft, Keys.Escape, CTranslator.Translate("WndPaymentTerm" + "_" + "CANCELLOWER", "prekliči")));
@@ -574,6 +574,218 @@ partial class CWndPaymentTerm : CWindow
                 COptions.SaveOptions();
 
                 this.InitializeScreen();
+            }
+        }
+        catch (Exception ex)
+        {
+            String sMessage = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+    
+    /// <summary>
+    /// Builds the preset keys of "Izberite rok plačila": not set (null, shown only while a null term
+    /// is allowed), paid (0) and the usual terms in days. Each key carries its term in seconds in
+    /// m_pData and is labelled as CPaymentTerm writes that term.
+    /// </summary>
+    public void
+    InitializeKeys()
+    {
+        try
+        {
+            ValueType[] aPaymentTerms = new ValueType[]
+                {
+                    null,
+                    0,
+                    8 * 24 * 60 * 60,
+                    15 * 24 * 60 * 60,
+                    30 * 24 * 60 * 60,
+                    45 * 24 * 60 * 60,
+                    60 * 24 * 60 * 60,
+                    90 * 24 * 60 * 60
+                };
+
+            // Two rows of four keys fill the 100px cell pKeys.
+            int iColumns = 4;
+            String sHtml = "<table>";
+            for (int i = 0; i < aPaymentTerms.Length; i++)
+            {
+                if (i % iColumns == 0)
+                    sHtml += "<tr height=\"50px\">";
+                sHtml += "<td width=\"100px\" style=\"padding: 2px\" id=\"pKey" + i + "\"></td>";
+                if ((i % iColumns == iColumns - 1) || (i == aPaymentTerms.Length - 1))
+                    sHtml += "</tr>";
+            }
+            sHtml += "</table>";
+
+            m_pKeysLayout = new CPanel();
+            m_pKeysLayout.Initialize(sHtml);
+            m_pLayout["pKeys"].Controls.Add(m_pKeysLayout);
+
+            m_aKeys = new ArrayList();
+            for (int i = 0; i < aPaymentTerms.Length; i++)
+            {
+                CButton pKey = new CButton();
+                pKey.m_pData = aPaymentTerms[i];
+                pKey.Text = CPaymentTerm.GetPaymentTerm(aPaymentTerms[i]).m_sPaymentTerm;
+                pKey.TabStop = false;
+                pKey.Submit += new EventHandler(this.OnSubmit);
+                m_pKeysLayout["pKey" + i].Controls.Add(pKey);
+
+                m_aKeys.Add(pKey);
+            }
+        }
+        catch (Exception e)
+        {
+            String sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Shows the hours and minutes fields as the options (context menu "Prikazuj") say, the "not
+    /// set" key only while a null term is allowed and the touch keypad when the workstation has one.
+    /// </summary>
+    public void
+    InitializeScreen()
+    {
+        try
+        {
+            System.Xml.XmlElement pOptions = COptions.m_pOptions["Options"]["WndPaymentTerm"];
+
+            bool bDisplayHours = CXml.GetAttribute(pOptions, "bDisplayHours", false);
+            bool bDisplayMinutes = CXml.GetAttribute(pOptions, "bDisplayMinutes", false);
+
+            m_pLayout["pHours"].m_bVisible = bDisplayHours;
+            m_pLayout["pHoursTitle"].m_bVisible = bDisplayHours;
+            m_pLayout["pMinutes"].m_bVisible = bDisplayMinutes;
+            m_pLayout["pMinutesTitle"].m_bVisible = bDisplayMinutes;
+
+            CToolStripMenuItem pDisplay = m_pMenu.Items["Display"] as CToolStripMenuItem;
+            (pDisplay.DropDownItems["DisplayHours"] as CToolStripMenuItem).Checked = bDisplayHours;
+            (pDisplay.DropDownItems["DisplayMinutes"] as CToolStripMenuItem).Checked = bDisplayMinutes;
+
+            foreach (CButton pKey in m_aKeys)
+            {
+                if (pKey.m_pData == null)
+                    pKey.Visible = m_bAllowNull;
+            }
+
+            bool bTouchKeypad = (m_pTouchKeypad != null);
+            m_pLayout["pTouchKeypadContainer"].m_bVisible = bTouchKeypad;
+
+            Size = new Size(420, bTouchKeypad ? 560 : 330);
+        }
+        catch (Exception e)
+        {
+            String sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The term of the days, hours, minutes and seconds fields; null when all of them are empty.
+    /// </summary>
+    public void
+    InputsToPaymentTerm()
+    {
+        try
+        {
+            m_iPaymentTerm = CPaymentTerm.GetPaymentTerm(m_pDays.m_pValue as ValueType, m_pHours.m_pValue as ValueType, m_pMinutes.m_pValue as ValueType, m_pSeconds.m_pValue as ValueType);
+        }
+        catch (Exception e)
+        {
+            String sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The term of the chosen due date: the seconds from the start of the base day (m_pCreated) to
+    /// it, the reverse of PaymentTermToDate. A date before the base day gives a negative term,
+    /// which Submit refuses.
+    /// </summary>
+    public void
+    DateToPaymentTerm()
+    {
+        try
+        {
+            if (m_pCreated == null)
+            {
+                m_pCreated = DateTime.Now;
+            }
+
+            TimeSpan pTerm = m_pDate.Value - CDate.Date((DateTime)(object)m_pCreated);
+
+            m_iPaymentTerm = (int)pTerm.TotalSeconds;
+        }
+        catch (Exception e)
+        {
+            String sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Lays the screen out and shows the term the caller set (m_iPaymentTerm, from m_pCreated) in
+    /// the fields and as a date.
+    /// </summary>
+    public void
+    OnLoad(Object pSender, EventArgs e)
+    {
+        try
+        {
+            this.InitializeScreen();
+            this.PaymentTermToInputs();
+            this.PaymentTermToDate();
+        }
+        catch (Exception ex)
+        {
+            String sMessage = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// A preset key puts its term in the fields and the calendar; "potrdi" then confirms it.
+    /// </summary>
+    public void
+    OnSubmit(Object pSender, EventArgs e)
+    {
+        try
+        {
+            CButton pKey = pSender as CButton;
+
+            if ((pKey != null) && m_aKeys.Contains(pKey))
+            {
+                m_iPaymentTerm = pKey.m_pData as ValueType;
+
+                this.PaymentTermToInputs();
+                this.PaymentTermToDate();
             }
         }
         catch (Exception ex)
