@@ -222,6 +222,412 @@ CDocument
 	}
 
 	/// <summary>
+	/// Fetches the document, sets the print preview for it (one copy, its partner, its title as
+	/// the document name) and shows the preview, which builds the content through
+	/// PrintDocumentCallBack for the printer chosen there. sErrorLevel gets the reason when the
+	/// document cannot be had.
+	/// </summary>
+	public static void
+	PrintDocument(int iComputer, int iSequence, ValueType iType, ref string sErrorLevel)
+	{
+		string						sDebug;
+
+		try
+		{
+			CCommunicationDocument dDocument = GetDocument(iComputer, iSequence);
+			if (dDocument == null || dDocument["Packet"] == null || dDocument["Packet"]["Document"] == null)
+			{
+				sErrorLevel = CTranslator.Translate("Document_NOTFOUND", "Dokumenta ni mogoče najti.");
+				CDebug.Show(sErrorLevel, CDebug.Error);
+				return;
+			}
+
+			XmlElement pXmlDocument = dDocument["Packet"]["Document"];
+			ValueType iPartner = null;
+			if (pXmlDocument["Partner"] != null)
+			{
+				iPartner = CXml.XmlToObj(typeof(int), pXmlDocument["Partner"].GetAttribute("iPartner")) as ValueType;
+			}
+			int iDocumentType = (iType != null) ? (int)iType : ((CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iType")) as int?) ?? 0);
+			string sDocumentName = DocumentTypeTitle(iDocumentType) + " " + (CXml.XmlToObj(typeof(string), pXmlDocument.GetAttribute("sDocument")) as string);
+
+			CCommon.SetPrintPreviewDefaults(null, 1, iPartner, sDocumentName.Trim());
+			CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(PrintDocumentCallBack), new object[] { dDocument, iType });
+			CWndPrintPreview.Instance.ShowDialog();
+		}
+		catch (Exception xException)
+		{
+			sDebug = xException.Message + "(" + xException.StackTrace + ")" + "\n\n" +
+					"STACK TRACE: " + "\n" + Environment.StackTrace;
+			CDebug.Debug(sDebug);
+			CDebug.Write(sDebug);
+			CDebug.SendMail("Debug report", sDebug);
+			CDebug.Show(sDebug, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The print preview's content callback for PrintDocument: pData is { document, type }; the
+	/// document is built for the printer chosen in the preview.
+	/// </summary>
+	public static StringBuilder
+	PrintDocumentCallBack(object pData)
+	{
+		string						sDebug;
+
+		try
+		{
+			object[] aData = pData as object[];
+			StringBuilder pOutput = new StringBuilder();
+			GetDocumentString(aData[0] as CCommunicationDocument, aData[1] as ValueType, CWndPrintPreview.Instance.GetPrinter(), pOutput);
+			return pOutput;
+		}
+		catch (Exception xException)
+		{
+			sDebug = xException.Message + "(" + xException.StackTrace + ")" + "\n\n" +
+					"STACK TRACE: " + "\n" + Environment.StackTrace;
+			CDebug.Debug(sDebug);
+			CDebug.Write(sDebug);
+			CDebug.SendMail("Debug report", sDebug);
+			CDebug.Show(sDebug, CDebug.Error);
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Title of a document type, as the document pages name them.
+	/// </summary>
+	public static string
+	DocumentTypeTitle(int iType)
+	{
+		switch (iType)
+		{
+			case 1: return CTranslator.Translate("Document" + "_" + "TYPE1", "Račun");
+			case 2: return CTranslator.Translate("Document" + "_" + "TYPE2", "Prevzemni list");
+			case 3: return CTranslator.Translate("Document" + "_" + "TYPE3", "Dobavnica");
+			case 5: return CTranslator.Translate("Document" + "_" + "TYPE5", "Predračun");
+			case 6: return CTranslator.Translate("Document" + "_" + "TYPE6", "Avansni račun");
+			case 7: return CTranslator.Translate("Document" + "_" + "TYPE7", "Zaključek");
+			case 10: return CTranslator.Translate("Document" + "_" + "TYPE10", "Premik");
+			case 14: return CTranslator.Translate("Document" + "_" + "TYPE14", "Inventura");
+			case 15: return CTranslator.Translate("Document" + "_" + "TYPE15", "Odpis blaga");
+			case 20: return CTranslator.Translate("Document" + "_" + "TYPE20", "Lastna poraba");
+			case 27: return CTranslator.Translate("Document" + "_" + "TYPE27", "Naročilo");
+			default: return CTranslator.Translate("Document" + "_" + "TYPE", "Dokument");
+		}
+	}
+
+	/// <summary>
+	/// One line of a document as it is printed.
+	/// </summary>
+	private class
+	TLine
+	{
+		public string				m_sCipher;
+		public string				m_sTitle;
+		public string				m_sUnit;
+		public decimal				m_iAmount;
+		public decimal				m_iValue;
+		public decimal				m_iDiscountTotal;
+		public decimal				m_iOutputTaxPercent;
+		public decimal				m_iOutputTaxTotal;
+		public decimal				m_iTotalNett;
+		public decimal				m_iTotal;
+	}
+
+	private static decimal
+	DecimalValue(XmlElement pXml, string sAttribute)
+	{
+		object pValue = CXml.XmlToObj(typeof(decimal), pXml.GetAttribute(sAttribute));
+		return (pValue is decimal) ? (decimal)pValue : 0;
+	}
+
+	private static string
+	Text(XmlElement pXml, string sAttribute)
+	{
+		if (pXml == null)
+		{
+			return "";
+		}
+		return (CXml.XmlToObj(typeof(string), pXml.GetAttribute(sAttribute)) as string) ?? "";
+	}
+
+	private static string
+	Csv(string sValue)
+	{
+		if (sValue == null)
+		{
+			return "";
+		}
+		if (sValue.IndexOf(';') >= 0 || sValue.IndexOf('"') >= 0 || sValue.IndexOf('\n') >= 0)
+		{
+			return "\"" + sValue.Replace("\"", "\"\"") + "\"";
+		}
+		return sValue;
+	}
+
+	/// <summary>
+	/// Builds a document of a GetDocuments reply (Packet/Document with its Item lines, Partner and,
+	/// extended, its Office, Company and Cashier) for the printer: HTML for a page printer (also
+	/// for no printer), the receipt markup for a receipt printer (iRawWidth characters wide, with
+	/// the office's footer and a cut), CSV lines for the CSV export. The head names the company,
+	/// office, cash register, document type and number (iType overrides the document's type; a
+	/// TFinalizeSettings' m_sForceTitle the whole title), date and partner; the lines give code,
+	/// title, amount, price, discount, tax rate and value; the sums give the base, the tax per
+	/// rate and the total. ErrorLevel gets the reason when nothing can be built.
+	/// </summary>
+	public static void
+	GetDocumentString(CCommunicationDocument pDocument, ValueType iType,
+					CHtmlPrinter pPrinter,
+					StringBuilder pOutput,
+					ref string ErrorLevel,
+					TSettings pSettings)
+	{
+		string		sDebug;
+
+		try
+		{
+			if (pDocument == null || pDocument["Packet"] == null || pDocument["Packet"]["Document"] == null)
+			{
+				ErrorLevel = CTranslator.Translate("Document_NOTFOUND", "Dokumenta ni mogoče najti.");
+				return;
+			}
+			HtmlPrinterType eType = (pPrinter == null) ? HtmlPrinterType.Html : pPrinter.m_iType;
+			if (eType == HtmlPrinterType.TringPartner)
+			{
+				ErrorLevel = CTranslator.Translate("Document_PRINTERTYPE", "Dokumenta ni mogoče tiskati na izbrani tiskalnik.");
+				return;
+			}
+
+			XmlElement pXmlDocument = pDocument["Packet"]["Document"];
+			XmlElement pXmlOffice = pXmlDocument["Office"];
+			XmlElement pXmlCompany = pXmlDocument["Company"];
+			XmlElement pXmlCashier = pXmlDocument["Cashier"];
+			XmlElement pXmlPartner = pXmlDocument["Partner"];
+
+			int iDocumentType = (iType != null) ? (int)iType : ((CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iType")) as int?) ?? 0);
+			string sTitle = (DocumentTypeTitle(iDocumentType) + " " + Text(pXmlDocument, "sDocument")).Trim();
+			TFinalizeSettings pFinalize = pSettings as TFinalizeSettings;
+			if (pFinalize != null && pFinalize.m_sForceTitle != null)
+			{
+				sTitle = pFinalize.m_sForceTitle;
+			}
+			string sDate = "";
+			object pCreated = CXml.XmlToObj(typeof(DateTime), pXmlDocument.GetAttribute("pCreated"));
+			if (pFinalize != null && (pFinalize.m_pForceFromDate != null || pFinalize.m_pForceToDate != null))
+			{
+				sDate = (pFinalize.m_pForceFromDate != null ? ((DateTime)pFinalize.m_pForceFromDate).ToString("dd.MM.yyyy") : "") + " - " +
+						(pFinalize.m_pForceToDate != null ? ((DateTime)pFinalize.m_pForceToDate).ToString("dd.MM.yyyy") : "");
+			}
+			else if (pCreated is DateTime)
+			{
+				sDate = ((DateTime)pCreated).ToString("dd.MM.yyyy HH:mm");
+			}
+
+			System.Collections.Generic.List<TLine> aLines = new System.Collections.Generic.List<TLine>();
+			System.Collections.Generic.SortedDictionary<decimal, decimal[]> aTaxes = new System.Collections.Generic.SortedDictionary<decimal, decimal[]>();
+			decimal iTotalNett = 0;
+			decimal iTotal = 0;
+			decimal iDiscountTotal = 0;
+			for (XmlElement pXmlItem = pXmlDocument.FirstChild as XmlElement; pXmlItem != null; pXmlItem = pXmlItem.NextSibling as XmlElement)
+			{
+				if (pXmlItem.Name != "Item")
+				{
+					continue;
+				}
+				TLine pLine = new TLine();
+				pLine.m_sCipher = Text(pXmlItem, "sItemCipher");
+				if (pLine.m_sCipher.Equals(""))
+				{
+					pLine.m_sCipher = Text(pXmlItem, "sCipher");
+				}
+				pLine.m_sTitle = Text(pXmlItem, "sItemTitle");
+				if (pLine.m_sTitle.Equals(""))
+				{
+					pLine.m_sTitle = Text(pXmlItem, "sTitle");
+				}
+				pLine.m_sUnit = Text(pXmlItem, "sUnit");
+				pLine.m_iAmount = DecimalValue(pXmlItem, "iAmount");
+				pLine.m_iValue = DecimalValue(pXmlItem, "iValue");
+				pLine.m_iDiscountTotal = DecimalValue(pXmlItem, "iDiscountTotal");
+				pLine.m_iOutputTaxPercent = DecimalValue(pXmlItem, "iOutputTaxPercent");
+				pLine.m_iOutputTaxTotal = DecimalValue(pXmlItem, "iOutputTaxTotal");
+				pLine.m_iTotal = DecimalValue(pXmlItem, "iTotal");
+				pLine.m_iTotalNett = (CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute("iTotalNett")) is decimal) ? DecimalValue(pXmlItem, "iTotalNett") : pLine.m_iTotal - pLine.m_iOutputTaxTotal;
+				aLines.Add(pLine);
+
+				iTotalNett += pLine.m_iTotalNett;
+				iTotal += pLine.m_iTotal;
+				iDiscountTotal += pLine.m_iDiscountTotal;
+				if (!aTaxes.ContainsKey(pLine.m_iOutputTaxPercent))
+				{
+					aTaxes[pLine.m_iOutputTaxPercent] = new decimal[] { 0, 0 };
+				}
+				aTaxes[pLine.m_iOutputTaxPercent][0] += pLine.m_iTotalNett;
+				aTaxes[pLine.m_iOutputTaxPercent][1] += pLine.m_iOutputTaxTotal;
+			}
+
+			string sCompany = Text(pXmlCompany, "sTitle");
+			string sCompanyId = Text(pXmlCompany, "sId");
+			string sOffice = Text(pXmlOffice, "sTitle");
+			string sCashier = Text(pXmlCashier, "sTitle");
+			string sPartner = Text(pXmlPartner, "sTitle");
+			string sPartnerId = Text(pXmlPartner, "sId");
+
+			if (eType == HtmlPrinterType.Csv)
+			{
+				pOutput.Append(Csv(CTranslator.Translate("Document_CIPHER", "Šifra")) + ";" + Csv(CTranslator.Translate("Document_ITEM", "Naziv")) + ";" +
+					Csv(CTranslator.Translate("Document_AMOUNT", "Količina")) + ";" + Csv(CTranslator.Translate("Document_UNIT", "Enota")) + ";" +
+					Csv(CTranslator.Translate("Document_PRICE", "Cena")) + ";" + Csv(CTranslator.Translate("Document_DISCOUNT", "Popust")) + ";" +
+					Csv(CTranslator.Translate("Document_TAXPERCENT", "DDV %")) + ";" + Csv(CTranslator.Translate("Document_TAX", "DDV")) + ";" +
+					Csv(CTranslator.Translate("Document_NETT", "Osnova")) + ";" + Csv(CTranslator.Translate("Document_VALUE", "Vrednost")) + "\r\n");
+				foreach (TLine pLine in aLines)
+				{
+					pOutput.Append(Csv(pLine.m_sCipher) + ";" + Csv(pLine.m_sTitle) + ";" + Csv(pLine.m_iAmount.ToString("0.###")) + ";" + Csv(pLine.m_sUnit) + ";" +
+						Csv(pLine.m_iValue.ToString("0.00")) + ";" + Csv(pLine.m_iDiscountTotal.ToString("0.00")) + ";" + Csv(pLine.m_iOutputTaxPercent.ToString("0.##")) + ";" +
+						Csv(pLine.m_iOutputTaxTotal.ToString("0.00")) + ";" + Csv(pLine.m_iTotalNett.ToString("0.00")) + ";" + Csv(pLine.m_iTotal.ToString("0.00")) + "\r\n");
+				}
+				return;
+			}
+
+			if (eType == HtmlPrinterType.Raw)
+			{
+				int iWidth = pPrinter.m_iRawWidth;
+				pOutput.Append("<init><charset>");
+				pOutput.Append("<center>");
+				if (!sCompany.Equals(""))
+				{
+					pOutput.Append("<b>" + CFormat.MultiLine(sCompany, iWidth, "<cr><lf>") + "</b><cr><lf>");
+				}
+				if (!sCompanyId.Equals(""))
+				{
+					pOutput.Append(CTranslator.Translate("Document_COMPANYID", "ID za DDV") + ": " + sCompanyId + "<cr><lf>");
+				}
+				if (!sOffice.Equals(""))
+				{
+					pOutput.Append(CFormat.MultiLine(sOffice, iWidth, "<cr><lf>") + "<cr><lf>");
+				}
+				pOutput.Append("<left>");
+				AppendRawDocumentTitle(pOutput, sTitle, iWidth);
+				pOutput.Append(CTranslator.Translate("Document_DATE", "Datum") + ": " + sDate + "<cr><lf>");
+				if (!sCashier.Equals(""))
+				{
+					pOutput.Append(CTranslator.Translate("Document_CASHIER", "Blagajna") + ": " + sCashier + "<cr><lf>");
+				}
+				if (!sPartner.Equals(""))
+				{
+					pOutput.Append(CTranslator.Translate("Document_PARTNER", "Kupec") + ": " + CFormat.MultiLine(sPartner, iWidth, "<cr><lf>") + "<cr><lf>");
+				}
+				pOutput.Append(CFormat.Format("", CFormat.Left, "-", iWidth) + "<cr><lf>");
+				foreach (TLine pLine in aLines)
+				{
+					pOutput.Append(CFormat.MultiLine(pLine.m_sTitle, iWidth, "<cr><lf>") + "<cr><lf>");
+					string sAmount = pLine.m_iAmount.ToString("0.###") + " x " + pLine.m_iValue.ToString("N2");
+					string sValue = pLine.m_iTotal.ToString("N2");
+					pOutput.Append(CFormat.Format(sAmount, CFormat.Left, " ", iWidth - sValue.Length) + sValue + "<cr><lf>");
+					if (pLine.m_iDiscountTotal != 0)
+					{
+						string sDiscount = pLine.m_iDiscountTotal.ToString("N2");
+						pOutput.Append(CFormat.Format(CTranslator.Translate("Document_DISCOUNT", "Popust"), CFormat.Left, " ", iWidth - sDiscount.Length) + sDiscount + "<cr><lf>");
+					}
+				}
+				pOutput.Append(CFormat.Format("", CFormat.Left, "-", iWidth) + "<cr><lf>");
+				foreach (System.Collections.Generic.KeyValuePair<decimal, decimal[]> pTax in aTaxes)
+				{
+					string sTax = CTranslator.Translate("Document_TAX", "DDV") + " " + pTax.Key.ToString("0.##") + "% " + CTranslator.Translate("Document_OF", "od") + " " + pTax.Value[0].ToString("N2");
+					string sTaxTotal = pTax.Value[1].ToString("N2");
+					pOutput.Append(CFormat.Format(sTax, CFormat.Left, " ", iWidth - sTaxTotal.Length) + sTaxTotal + "<cr><lf>");
+				}
+				string sTotal = iTotal.ToString("N2");
+				pOutput.Append("<b>" + CFormat.Format(CTranslator.Translate("Document_TOTAL", "Za plačilo"), CFormat.Left, " ", iWidth - sTotal.Length) + sTotal + "</b><cr><lf>");
+				GetDocumentFooter(pPrinter, pOutput, pXmlOffice);
+				pOutput.Append("<cr><lf><cr><lf><cr><lf><cut>");
+				return;
+			}
+
+			// page printer
+			pOutput.Append("<table width=\"100%\"><tr><td>");
+			if (!sCompany.Equals(""))
+			{
+				pOutput.Append("<h2>" + CXml.Escape(sCompany) + "</h2>");
+			}
+			if (!sCompanyId.Equals(""))
+			{
+				pOutput.Append(CXml.Escape(CTranslator.Translate("Document_COMPANYID", "ID za DDV")) + ": " + CXml.Escape(sCompanyId) + "<br>");
+			}
+			if (!sOffice.Equals(""))
+			{
+				pOutput.Append(CXml.Escape(sOffice) + "<br>");
+			}
+			pOutput.Append("</td><td class=\"number\">");
+			if (!sPartner.Equals(""))
+			{
+				pOutput.Append(CXml.Escape(CTranslator.Translate("Document_PARTNER", "Kupec")) + ": <b>" + CXml.Escape(sPartner) + "</b><br>");
+				if (!sPartnerId.Equals(""))
+				{
+					pOutput.Append(CXml.Escape(CTranslator.Translate("Document_COMPANYID", "ID za DDV")) + ": " + CXml.Escape(sPartnerId) + "<br>");
+				}
+			}
+			pOutput.Append("</td></tr></table>");
+			pOutput.Append("<h1>" + CXml.Escape(sTitle) + "</h1>");
+			pOutput.Append(CXml.Escape(CTranslator.Translate("Document_DATE", "Datum")) + ": " + CXml.Escape(sDate));
+			if (!sCashier.Equals(""))
+			{
+				pOutput.Append(", " + CXml.Escape(CTranslator.Translate("Document_CASHIER", "Blagajna")) + ": " + CXml.Escape(sCashier));
+			}
+			pOutput.Append("<br><br>");
+
+			pOutput.Append("<table width=\"100%\"><tr>");
+			pOutput.Append("<th>" + CXml.Escape(CTranslator.Translate("Document_CIPHER", "Šifra")) + "</th>");
+			pOutput.Append("<th>" + CXml.Escape(CTranslator.Translate("Document_ITEM", "Naziv")) + "</th>");
+			pOutput.Append("<th class=\"number\">" + CXml.Escape(CTranslator.Translate("Document_AMOUNT", "Količina")) + "</th>");
+			pOutput.Append("<th>" + CXml.Escape(CTranslator.Translate("Document_UNIT", "Enota")) + "</th>");
+			pOutput.Append("<th class=\"number\">" + CXml.Escape(CTranslator.Translate("Document_PRICE", "Cena")) + "</th>");
+			pOutput.Append("<th class=\"number\">" + CXml.Escape(CTranslator.Translate("Document_DISCOUNT", "Popust")) + "</th>");
+			pOutput.Append("<th class=\"number\">" + CXml.Escape(CTranslator.Translate("Document_TAXPERCENT", "DDV %")) + "</th>");
+			pOutput.Append("<th class=\"number\">" + CXml.Escape(CTranslator.Translate("Document_VALUE", "Vrednost")) + "</th>");
+			pOutput.Append("</tr>");
+			foreach (TLine pLine in aLines)
+			{
+				pOutput.Append("<tr>");
+				pOutput.Append("<td>" + CXml.Escape(pLine.m_sCipher) + "</td>");
+				pOutput.Append("<td>" + CXml.Escape(pLine.m_sTitle) + "</td>");
+				pOutput.Append("<td class=\"number\">" + pLine.m_iAmount.ToString("0.###") + "</td>");
+				pOutput.Append("<td>" + CXml.Escape(pLine.m_sUnit) + "</td>");
+				pOutput.Append("<td class=\"number\">" + pLine.m_iValue.ToString("N2") + "</td>");
+				pOutput.Append("<td class=\"number\">" + pLine.m_iDiscountTotal.ToString("N2") + "</td>");
+				pOutput.Append("<td class=\"number\">" + pLine.m_iOutputTaxPercent.ToString("0.##") + "</td>");
+				pOutput.Append("<td class=\"number\">" + pLine.m_iTotal.ToString("N2") + "</td>");
+				pOutput.Append("</tr>");
+			}
+			pOutput.Append("</table><br>");
+
+			pOutput.Append("<table align=\"right\">");
+			pOutput.Append("<tr><td>" + CXml.Escape(CTranslator.Translate("Document_NETT", "Osnova")) + "</td><td class=\"number\">" + iTotalNett.ToString("N2") + "</td></tr>");
+			foreach (System.Collections.Generic.KeyValuePair<decimal, decimal[]> pTax in aTaxes)
+			{
+				pOutput.Append("<tr><td>" + CXml.Escape(CTranslator.Translate("Document_TAX", "DDV")) + " " + pTax.Key.ToString("0.##") + " % " +
+					CXml.Escape(CTranslator.Translate("Document_OF", "od")) + " " + pTax.Value[0].ToString("N2") + "</td><td class=\"number\">" + pTax.Value[1].ToString("N2") + "</td></tr>");
+			}
+			if (iDiscountTotal != 0)
+			{
+				pOutput.Append("<tr><td>" + CXml.Escape(CTranslator.Translate("Document_DISCOUNT", "Popust")) + "</td><td class=\"number\">" + iDiscountTotal.ToString("N2") + "</td></tr>");
+			}
+			pOutput.Append("<tr><td class=\"total\">" + CXml.Escape(CTranslator.Translate("Document_TOTAL", "Za plačilo")) + "</td><td class=\"number total\">" + iTotal.ToString("N2") + "</td></tr>");
+			pOutput.Append("</table>");
+		}
+		catch (Exception xException)
+		{
+			sDebug = xException.Message + "(" + xException.StackTrace + ")" + "\n\n" +
+						"STACK TRACE: " + "\n" + Environment.StackTrace;
+			CDebug.Debug(sDebug);
+			CDebug.Write(sDebug);
+			CDebug.SendMail("Debug report", sDebug);
+			CDebug.Show(sDebug, CDebug.Error);
+		}
+	}
+
+	/// <summary>
 	/// Writes a footer only for raw printers. A null printer counts as HTML, so nothing is written,
 	/// and pPrinter is only dereferenced on the raw path, where it is not null.
 	/// </summary>

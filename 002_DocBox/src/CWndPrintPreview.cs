@@ -108,6 +108,227 @@ partial class CWndPrintPreview : CWindow
         }  
     }
     //------------------------------------------------------------------------------------------------
+    /// <summary>
+    /// Builds the window once: the preview (a web browser) on the left, the printer settings
+    /// (printer, copies, the external print switch and the display columns) on the right and the
+    /// buttons below. The size is the one saved in Options/WndPrintPreview.
+    /// </summary>
+    public CWndPrintPreview()
+    {
+        string sMessage;
+
+        try
+        {
+            if (m_pInstance != null)
+            {
+                return;
+            }
+            m_pInstance = this;
+
+            m_iMarginTop    = -1;
+            m_iMarginLeft   = -1;
+            m_iMarginRight  = -1;
+            m_iMarginBottom = -1;
+            m_iNumCopies    = 1;
+
+            Text = CTranslator.Translate("WndPrintPreview" + "_" + "TITLE", "Predogled tiskanja");
+            Size = new Size(1000, 700);
+            int? iWidth = CXml.XmlToObj(typeof(int), COptions.m_pOptions["Options"]["WndPrintPreview"].GetAttribute("iWidth")) as int?;
+            int? iHeight = CXml.XmlToObj(typeof(int), COptions.m_pOptions["Options"]["WndPrintPreview"].GetAttribute("iHeight")) as int?;
+            if (iWidth != null && iHeight != null)
+            {
+                Size = new Size((int)iWidth, (int)iHeight);
+            }
+            if ((CXml.XmlToObj(typeof(bool), COptions.m_pOptions["Options"]["WndPrintPreview"].GetAttribute("bMaximized")) as bool?) == true)
+            {
+                WindowState = FormWindowState.Maximized;
+            }
+
+            m_pLayout = new CPanel();
+            m_pLayout.Initialize(
+                "<table cellpadding=\"0\" cellspacing=\"0\">" +
+                    "<tr height=\"*\">" +
+                        "<td width=\"*\" id=\"pWebBrowser\" style=\"padding: 1px\"></td>" +
+                        "<td width=\"220px\" style=\"padding: 5px\">" +
+                            "<table>" +
+                                "<tr height=\"150px\" id=\"pPrinterSettings\"><td width=\"*\">" +
+                                    "<table>" +
+                                        "<tr height=\"20px\"><td width=\"*\" style=\"font-weight: bold\">" + CXml.Escape(CTranslator.Translate("WndPrintPreview" + "_" + "PRINTER", "Tiskalnik")) + "</td></tr>" +
+                                        "<tr height=\"24px\"><td width=\"*\" id=\"pPrinter\"></td></tr>" +
+                                        "<tr height=\"20px\"><td width=\"*\" style=\"font-weight: bold\">" + CXml.Escape(CTranslator.Translate("WndPrintPreview" + "_" + "NUMCOPIES", "Število kopij")) + "</td></tr>" +
+                                        "<tr height=\"24px\"><td width=\"80px\" id=\"pNumCopies\"></td></tr>" +
+                                        "<tr height=\"20px\" id=\"pPrintTitle\"><td width=\"*\" style=\"font-weight: bold\">" + CXml.Escape(CTranslator.Translate("WndPrintPreview" + "_" + "PRINT", "Tiskaj")) + "</td></tr>" +
+                                        "<tr height=\"22px\" id=\"pPrint\"><td width=\"*\" id=\"bPrint\"></td></tr>" +
+                                    "</table>" +
+                                "</td></tr>" +
+                                "<tr height=\"*\" id=\"pDisplayColumnsContainer\"><td width=\"*\">" +
+                                    "<table>" +
+                                        "<tr height=\"20px\"><td width=\"*\" style=\"font-weight: bold\">" + CXml.Escape(CTranslator.Translate("WndPrintPreview" + "_" + "DISPLAY", "Prikaz")) + "</td></tr>" +
+                                        "<tr height=\"*\"><td width=\"*\" id=\"pDisplayColumns\"></td></tr>" +
+                                    "</table>" +
+                                "</td></tr>" +
+                            "</table>" +
+                        "</td>" +
+                    "</tr>" +
+                    "<tr height=\"30px\"><td width=\"*\" bgcolor=\"#808080\" style=\"padding: 2px\" id=\"pShortcutsLeft\"></td><td width=\"220px\" bgcolor=\"#808080\" style=\"padding: 2px\" id=\"pShortcutsRight\"></td></tr>" +
+                "</table>"
+            );
+            Controls.Add(m_pLayout);
+
+            m_pWebBrowser = new CWebBrowser();
+            m_pWebBrowser.m_bAllowCopy = true;
+            m_pWebBrowser.m_bAllowSelectAll = true;
+            m_pLayout["pWebBrowser"].Controls.Add(m_pWebBrowser);
+
+            m_pPrinter = new CComboBox();
+            m_pPrinter.ValueChanged += new EventHandler(OnValueChanged);
+            m_pLayout["pPrinter"].Controls.Add(m_pPrinter);
+
+            m_pNumCopies = new CComboBox();
+            for (int iI = 1; iI <= 10; iI++)
+            {
+                m_pNumCopies.Items.Add(new CComboBoxItem(iI, iI.ToString()));
+            }
+            m_pNumCopies.m_pValue = 1;
+            m_pLayout["pNumCopies"].Controls.Add(m_pNumCopies);
+
+            m_pPrint = new CCheckBox();
+            m_pPrint.Text = CTranslator.Translate("WndPrintPreview" + "_" + "PRINTDOCUMENT", "natisni dokument");
+            m_pLayout["bPrint"].Controls.Add(m_pPrint);
+
+            m_pDisplayColumnsPanel = new FlowLayoutPanel();
+            m_pDisplayColumnsPanel.Dock = DockStyle.Fill;
+            m_pDisplayColumnsPanel.AutoScroll = true;
+            m_pLayout["pDisplayColumns"].Controls.Add(m_pDisplayColumnsPanel);
+
+            FlowLayoutPanel pButtonsLeft = new FlowLayoutPanel();
+            pButtonsLeft.Dock = DockStyle.Fill;
+            m_pLayout["pShortcutsLeft"].Controls.Add(pButtonsLeft);
+            FlowLayoutPanel pButtonsRight = new FlowLayoutPanel();
+            pButtonsRight.Dock = DockStyle.Fill;
+            pButtonsRight.FlowDirection = FlowDirection.RightToLeft;
+            m_pLayout["pShortcutsRight"].Controls.Add(pButtonsRight);
+
+            m_pCancel = AddShortcutButton(pButtonsLeft, Keys.Escape, m_sCancelText);
+            m_pPrintPdf = AddShortcutButton(pButtonsLeft, null, "PDF");
+            m_pSendMail = AddShortcutButton(pButtonsLeft, null, CTranslator.Translate("WndPrintPreview" + "_" + "SENDMAIL", "e-pošta"));
+            m_pSubmit = AddShortcutButton(pButtonsRight, Keys.Enter, m_sSubmitText);
+
+            m_pSendMailMenu = new ContextMenuStrip();
+            m_pSendMailMenu.Opening += new System.ComponentModel.CancelEventHandler(OnOpening);
+
+            Load += new EventHandler(OnLoad);
+            Shown += new EventHandler(OnShown);
+            Closed += new EventHandler(OnClosed);
+            Resize += new EventHandler(OnResize);
+            KeyDown += new KeyEventHandler(OnKeyDown);
+        }
+        catch (Exception e)
+        {
+            sMessage  = e.Message;
+            sMessage += "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+    //------------------------------------------------------------------------------------------------
+    /// <summary>
+    /// The style of the printed or previewed content. A page printer's document is set in Arial, a
+    /// receipt printer's in Courier New; sizes are given in sUnit times fScale (the preview draws
+    /// the page in pixels, four per millimetre; printing uses millimetres at scale 1). The preview
+    /// (bPreview) also gives the page its grey surroundings.
+    /// </summary>
+    public static string GetCss(HtmlPrinterType iPrinterType, [MarshalAs(UnmanagedType.U1)] bool bPreview, string sUnit, decimal fScale)
+    {
+        string sMessage;
+        StringBuilder pCss = new StringBuilder();
+
+        try
+        {
+            System.Globalization.CultureInfo pCulture = System.Globalization.CultureInfo.InvariantCulture;
+            // font sizes: 3.5 mm on a page, 12 px on a receipt (scale 1)
+            decimal fFontSize = (iPrinterType == HtmlPrinterType.Raw) ? 12 * fScale : (decimal)3.5 * fScale;
+            decimal fCellPadding = (iPrinterType == HtmlPrinterType.Raw) ? 0 : (decimal)0.5 * fScale;
+            string sFont = (iPrinterType == HtmlPrinterType.Raw) ? "'Courier New', monospace" : "Arial, sans-serif";
+
+            pCss.Append("body { margin: 0px; font-family: " + sFont + "; font-size: " + fFontSize.ToString("F2", pCulture) + sUnit + "; }");
+            pCss.Append("table { border-collapse: collapse; }");
+            pCss.Append("td, th { font-family: " + sFont + "; font-size: " + fFontSize.ToString("F2", pCulture) + sUnit + "; padding: " + fCellPadding.ToString("F2", pCulture) + sUnit + "; vertical-align: top; }");
+            pCss.Append("th { font-weight: bold; text-align: left; border-bottom: 1px solid black; }");
+            pCss.Append("h1 { font-size: " + (fFontSize * 2).ToString("F2", pCulture) + sUnit + "; margin: 0px; }");
+            pCss.Append("h2 { font-size: " + (fFontSize * (decimal)1.5).ToString("F2", pCulture) + sUnit + "; margin: 0px; }");
+            pCss.Append(".number { text-align: right; white-space: nowrap; }");
+            pCss.Append(".total { font-weight: bold; border-top: 1px solid black; }");
+            if (bPreview)
+            {
+                pCss.Append("html { background-color: gray; }");
+            }
+            else
+            {
+                pCss.Append("@page { margin: 0px; }");
+            }
+        }
+        catch (Exception e)
+        {
+            sMessage  = e.Message;
+            sMessage += "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+
+        return pCss.ToString();
+    }
+    //------------------------------------------------------------------------------------------------
+    /// <summary>
+    /// Enter / "tiskaj": with an external print the caller prints, so only the switch is passed
+    /// back in m_bPrint; otherwise the current content is printed on the chosen printer with the
+    /// chosen number of copies. The window closes with OK when that succeeded and stays open
+    /// otherwise (Print has shown why).
+    /// </summary>
+    public void Submit()
+    {
+        string sMessage;
+
+        try
+        {
+            if (m_bExternalPrint)
+            {
+                m_bPrint = m_pPrint.Checked;
+                DialogResult = DialogResult.OK;
+                return;
+            }
+
+            CHtmlPrinter pPrinter = m_pPrinter.m_pValue as CHtmlPrinter;
+            int iNumCopies = (m_pNumCopies.m_pValue as int?) ?? 1;
+            m_iNumCopies = iNumCopies;
+
+            StringBuilder pData = null;
+            if (m_pCallBack != null)
+            {
+                pData = m_pCallBack(m_pCallBackData);
+            }
+
+            m_bPrint = true;
+            if (Print(pPrinter, pData, iNumCopies, m_sDocumentName, null, true))
+            {
+                DialogResult = DialogResult.OK;
+            }
+        }
+        catch (Exception e)
+        {
+            sMessage  = e.Message;
+            sMessage += "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+    //------------------------------------------------------------------------------------------------
     [return: MarshalAs(UnmanagedType.U1)] public static bool Print(CHtmlPrinter pPrinter, StringBuilder pOutput, int iNumCopies, string sDocumentName, string sFile, [MarshalAs(UnmanagedType.U1)] bool bAlert)
     {
         int iPage = 1;
