@@ -286,6 +286,93 @@ class CPageEmailSettings : CPage
 	}
     
     /// <summary>
+    /// Fills the form from Options/SendMail and the template grid from Options/MailTemplates.
+    /// </summary>
+    public override void InitializePage()
+    {
+        try
+        {
+            XmlElement cNode = COptions.m_pOptions["Options"]["SendMail"];
+
+            // Filling the controls is not a change of the user, so it is not stored back.
+            m_pClientType.m_bEventsDisabled = true;
+            m_pClientType.m_pValue = CXml.XmlToObj(typeof(int), cNode.GetAttribute("iClientType"));
+            m_pClientType.m_bEventsDisabled = false;
+
+            CTextBox[] aBoxes = new CTextBox[] { m_pUsername, m_pPassword, m_pAddress, m_pDomain, m_pFrom, m_pSender, m_pPort };
+            string[] aAttributes = new string[] { "sMailUsername", "sMailPassword", "sMailServer", "sMailDomain", "sMailFrom", "sMailSender", "iMailPort" };
+            for (int i=0; i<aBoxes.Length; i++)
+            {
+                aBoxes[i].m_bEventsDisabled = true;
+                aBoxes[i].m_pValue = CXml.XmlToObj(aBoxes[i].m_pType, cNode.GetAttribute(aAttributes[i]));
+                aBoxes[i].m_bEventsDisabled = false;
+            }
+
+            m_pSsl.m_bEventsDisabled = true;
+            m_pSsl.Checked = true.Equals(CXml.XmlToObj(typeof(bool), cNode.GetAttribute("bMailSsl")));
+            m_pSsl.m_bEventsDisabled = false;
+
+            m_pTemplates.Rows.Clear();
+            for (XmlElement cElm = COptions.m_pOptions["Options"]["MailTemplates"].FirstChild as XmlElement; cElm != null; cElm = cElm.NextSibling as XmlElement)
+            {
+                if (cElm.Name != "MailTemplate")
+                {
+                    continue;
+                }
+
+                int iRow = m_pTemplates.Rows.Add();
+                DataGridViewRow cRow = m_pTemplates.Rows[iRow];
+                cRow.Cells["sTitle"].Value = CXml.XmlToObj(typeof(string), cElm.GetAttribute("sTitle")) as string;
+                cRow.Cells["sSubject"].Value = CXml.XmlToObj(typeof(string), cElm.GetAttribute("sSubject")) as string;
+                cRow.Cells["sBody"].Value = CXml.XmlToObj(typeof(string), cElm.GetAttribute("sBody")) as string;
+            }
+
+            InitializeScreen();
+        }
+        catch (Exception e)
+        {
+            string sErr = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(sErr);
+            CDebug.Write(sErr);
+            CDebug.SendMail("Debug report", sErr);
+            CDebug.Show(sErr, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The SMTP settings are shown only for the internal client (the default external client
+    /// sends through its own settings); beside the port the usual port for the SSL choice.
+    /// </summary>
+    public void InitializeScreen()
+    {
+        try
+        {
+            bool bInternal = (2).Equals(m_pClientType.m_pValue);
+
+            m_pLayout["pTitleContainer"].m_bVisible = bInternal;
+            m_pLayout["pAddressContainer"].m_bVisible = bInternal;
+            m_pLayout["pSslContainer"].m_bVisible = bInternal;
+            m_pLayout["pPortContainer"].m_bVisible = bInternal;
+            m_pLayout["pSenderContainer"].m_bVisible = bInternal;
+            m_pLayout["pFromContainer"].m_bVisible = bInternal;
+            m_pLayout["pUsernameContainer"].m_bVisible = bInternal;
+            m_pLayout["pPasswordContainer"].m_bVisible = bInternal;
+
+            m_pLayout["pDescription"].Label.Text = m_pSsl.Checked
+                ? CTranslator.Translate("PageEmailSettings" + "_" + "PORTSSL", "običajno 587 (SSL)")
+                : CTranslator.Translate("PageEmailSettings" + "_" + "PORT", "običajno 25");
+        }
+        catch (Exception e)
+        {
+            string sErr = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(sErr);
+            CDebug.Write(sErr);
+            CDebug.SendMail("Debug report", sErr);
+            CDebug.Show(sErr, CDebug.Error);
+        }
+    }
+
+    /// <summary>
     /// Save mail templates.
     /// </summary>
     public void SaveTemplates()

@@ -25,4 +25,32 @@ class CSendMail
 		public int fileCount;
 		public IntPtr files;
 	}
+
+	/// <summary>
+	/// Native MapiRecipDesc; recips of MapiMessage points to an array of these.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+	public class MapiRecipDesc
+	{
+		public int reserved;
+		public int recipClass;
+		public string name;
+		public string address;
+		public int eIDSize;
+		public IntPtr entryID;
+	}
+
+	/// <summary>
+	/// Native MapiFileDesc; files of MapiMessage points to an array of these.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
+	public class MapiFileDesc
+	{
+		public int reserved;
+		public int flags;
+		public int position;
+		public string path;
+		public string name;
+		public IntPtr type;
+	}
 }

@@ -301,6 +301,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_SERVICES","Servisi"),delegate { return CPageServices.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_PRICELISTS","Posebni ceniki"),delegate { return CPagePriceLists.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_COMPUTERS","Delovne postaje"),delegate { return CPageComputers.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_EMAIL","E-mail"),delegate { return CPageEmailSettings.Instance; });
 
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)

@@ -8,6 +8,9 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 using System.Web.Mail;
+using System.Net;
+using System.Net.Mail;
+using System.Text;
 
 internal partial class CWndSendMail : CWindow
 {
@@ -61,6 +64,173 @@ internal partial class CWndSendMail : CWindow
 	public CTextBox m_pBody;
 	public CTextBox m_pSubject;
 	public ListView m_pFiles;
+
+	public CWndSendMail()
+	{
+		string sError;
+
+		try
+		{
+			// Only the first object builds the window; Instance hands out that one.
+			if (m_pInstance != null) return;
+
+			m_pInstance = this;
+
+			m_aAttachments = new ArrayList();
+			m_aRecipients = new ArrayList();
+			m_pRecipients = new Hashtable();
+			m_pSmtpSettings = new TSmtpSettings();
+
+			base.Text = CTranslator.Translate("WndSendMail"+"_"+"TITLE", "Pošlji e-mail");
+			StartPosition = FormStartPosition.CenterScreen;
+			FormBorderStyle = FormBorderStyle.Sizable;
+
+			// The size and state that OnResize stored last time (OnResize is attached below, so
+			// this does not store them again).
+			System.Xml.XmlElement pOptions = COptions.m_pOptions["Options"]["WndSendMail"];
+			object iWidth = CXml.XmlToObj(typeof(int), pOptions.GetAttribute("iWidth"));
+			object iHeight = CXml.XmlToObj(typeof(int), pOptions.GetAttribute("iHeight"));
+			object bMaximized = CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bMaximized"));
+			Size = new Size(iWidth == null ? 700 : (int)iWidth, iHeight == null ? 500 : (int)iHeight);
+			if (true.Equals(bMaximized)) WindowState = FormWindowState.Maximized;
+
+			Load += new EventHandler(OnLoad);
+			Shown += new EventHandler(OnShown);
+			KeyDown += new KeyEventHandler(OnKeyDown);
+			Closing += new CancelEventHandler(OnClosing);
+			Resize += new EventHandler(OnResize);
+			KeyPreview = true;
+
+			// pHeader holds the sender, one row per recipient and the subject; InitializeScreen
+			// sets its height to 50 (sender, subject and spacing) plus 22 per recipient row shown.
+			System.Text.StringBuilder pHeader = new System.Text.StringBuilder();
+			pHeader.Append
+			(
+				"<table>" +
+					"<tr height=\"22px\">" +
+						"<td width=\"100px\">" + CXml.Escape(CTranslator.Translate("WndSendMail"+"_"+"FROM", "Pošiljatelj")) + "</td>" +
+						"<td width=\"*\" id=\"pFrom\"></td>" +
+					"</tr>"
+			);
+			for (int iRecipient = 0; iRecipient < CWndSendMail.MAX_RECIPIENTS; iRecipient++)
+			{
+				pHeader.Append
+				(
+					"<tr height=\"22px\" id=\"pRecipientContainer["+iRecipient+"]\">" +
+						"<td width=\"100px\" id=\"pRecipientType["+iRecipient+"]\"></td>" +
+						"<td width=\"*\" id=\"pRecipient["+iRecipient+"]\"></td>" +
+					"</tr>"
+				);
+			}
+			pHeader.Append
+			(
+					"<tr height=\"22px\">" +
+						"<td width=\"100px\">" + CXml.Escape(CTranslator.Translate("WndSendMail"+"_"+"SUBJECT", "Zadeva")) + "</td>" +
+						"<td width=\"*\" id=\"pSubject\"></td>" +
+					"</tr>" +
+				"</table>"
+			);
+
+			m_pLayout = new CPanel();
+			m_pLayout.Initialize
+			(
+				"<table>" +
+					"<tr height=\"116px\" id=\"pHeader\">" +
+						"<td width=\"*\" style=\"padding: 3px\">" + pHeader.ToString() + "</td>" +
+					"</tr>" +
+					"<tr height=\"*\">" +
+						"<td width=\"*\" id=\"pBody\" style=\"padding: 3px\"></td>" +
+						"<td width=\"200px\" id=\"pFiles\" style=\"padding: 3px\"></td>" +
+					"</tr>" +
+					"<tr height=\"30px\" id=\"pStatus\">" +
+						"<td width=\"*\" bgcolor=\"#808080\" style=\"padding: 2px\">" +
+							"<table bgcolor=\"#808080\">" +
+								"<tr height=\"*\">" +
+									"<td width=\"*\" style=\"padding-left: 5px; padding-right: 5px; font-size: 15px;\" id=\"pShortcuts\"></td>" +
+								"</tr>" +
+							"</table>" +
+						"</td>" +
+					"</tr>" +
+				"</table>"
+			);
+			Controls.Add(m_pLayout);
+
+			CPanel pShortcuts = new CPanel();
+			pShortcuts.Initialize
+			(
+				"<table bgcolor=\"#808080\">" +
+					"<tr height=\"*\">" +
+						"<td width=\"*\" id=\"pShortcutsLeft\"></td>" +
+						"<td width=\"200px\" id=\"pShortcutsRight\"></td>" +
+					"</tr>" +
+				"</table>"
+			);
+			m_pLayout["pShortcuts"].Controls.Add(pShortcuts);
+
+			FlowLayoutPanel pLeft = new FlowLayoutPanel();
+			pLeft.Dock = DockStyle.Fill;
+			pShortcuts["pShortcutsLeft"].Controls.Add(pLeft);
+
+			FlowLayoutPanel pRight = new FlowLayoutPanel();
+			pRight.Dock = DockStyle.Fill;
+			pRight.FlowDirection = FlowDirection.RightToLeft;
+			pShortcuts["pShortcutsRight"].Controls.Add(pRight);
+
+			// Escape and F12 are the keys OnKeyDown handles.
+			AddShortcutButton(pLeft, Keys.Escape, CTranslator.Translate("WndSendMail"+"_"+"CANCELLOWER", "prekliči"));
+			AddShortcutButton(pRight, Keys.F12, CTranslator.Translate("WndSendMail"+"_"+"SENDLOWER", "pošlji"));
+
+			m_pFrom = new CLabel();
+			m_pFrom.Dock = DockStyle.Fill;
+			m_pLayout["pFrom"].Controls.Add(m_pFrom);
+
+			for (int iRecipient = 0; iRecipient < CWndSendMail.MAX_RECIPIENTS; iRecipient++)
+			{
+				TRecipient pRecipient = new TRecipient();
+
+				pRecipient.m_pType = new CComboBox();
+				pRecipient.m_pType.Items.Add(new CComboBoxItem(CWndSendMail.To, CTranslator.Translate("WndSendMail"+"_"+"TO", "Za")));
+				pRecipient.m_pType.Items.Add(new CComboBoxItem(CWndSendMail.Cc, CTranslator.Translate("WndSendMail"+"_"+"CC", "Kp")));
+				pRecipient.m_pType.Items.Add(new CComboBoxItem(CWndSendMail.Bcc, CTranslator.Translate("WndSendMail"+"_"+"BCC", "Skp")));
+				pRecipient.m_pType.m_pValue = CWndSendMail.To;
+				m_pLayout["pRecipientType["+iRecipient+"]"].Controls.Add(pRecipient.m_pType);
+
+				pRecipient.m_pRecipient = new CTextBox(typeof(string));
+				// E-mail addresses are typed as they are, without forced capitals.
+				pRecipient.m_pRecipient.m_bCapsLock = false;
+				pRecipient.m_pRecipient.ValueChanged += new EventHandler(OnValueChanged);
+				m_pLayout["pRecipient["+iRecipient+"]"].Controls.Add(pRecipient.m_pRecipient);
+
+				m_pRecipients[iRecipient] = pRecipient;
+			}
+
+			m_pSubject = new CTextBox(typeof(string));
+			m_pSubject.m_bCapsLock = false;
+			m_pLayout["pSubject"].Controls.Add(m_pSubject);
+
+			m_pBody = new CTextBox(typeof(string));
+			m_pBody.m_bCapsLock = false;
+			m_pBody.Multiline = true;
+			m_pBody.AcceptsReturn = true;
+			m_pBody.ScrollBars = ScrollBars.Vertical;
+			m_pBody.Dock = DockStyle.Fill;
+			m_pLayout["pBody"].Controls.Add(m_pBody);
+
+			// Attachments: name and size (OnLoad), opened with a double click.
+			m_pFiles = new ListView();
+			m_pFiles.Dock = DockStyle.Fill;
+			m_pFiles.View = View.Details;
+			m_pFiles.FullRowSelect = true;
+			m_pFiles.MultiSelect = false;
+			m_pFiles.Columns.Add(CTranslator.Translate("WndSendMail"+"_"+"ATTACHMENT", "Priponka"), 120);
+			m_pFiles.Columns.Add(CTranslator.Translate("WndSendMail"+"_"+"SIZE", "Velikost"), 70, HorizontalAlignment.Right);
+			m_pFiles.DoubleClick += new EventHandler(OnDoubleClick);
+			m_pLayout["pFiles"].Controls.Add(m_pFiles);
+		}
+
+		catch (Exception pError) {
+			sError = pError.Message+"("+pError.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace; CDebug.Debug(sError); CDebug.Write(sError); CDebug.SendMail("Debug report", sError); CDebug.Show(sError, CDebug.Error); }
+	}
 
 	private void fv()
 	{
@@ -162,6 +332,114 @@ internal partial class CWndSendMail : CWindow
 
 		// Every handler in this class reports an exception and swallows it, so after a failure the
 		// caller gets false here.
+		return false;
+	}
+
+	/// <summary>
+	/// Sends the message through the SMTP server of m_pSmtpSettings to the recipients of the
+	/// filled rows, with the attachments; false (after a message to the user) when there is no
+	/// recipient, an address is wrong or the server does not take the message.
+	/// </summary>
+	public bool Submit()
+	{
+		string sError;
+
+		try
+		{
+			System.Net.Mail.MailMessage pMail;
+			int iRecipient;
+			int iRecipients;
+
+			pMail = new System.Net.Mail.MailMessage();
+			try
+			{
+				pMail.From = new MailAddress(m_pSmtpSettings.m_sFrom, m_pSmtpSettings.m_sSender, Encoding.UTF8);
+
+				iRecipients = 0;
+				for (iRecipient = 0; iRecipient < CWndSendMail.MAX_RECIPIENTS; iRecipient++)
+				{
+					TRecipient pRecipient;
+					string sRecipient;
+					MailAddress pAddress;
+
+					pRecipient = m_pRecipients[iRecipient] as TRecipient;
+					sRecipient = pRecipient.m_pRecipient.m_pValue as string;
+					if ((sRecipient == null) || sRecipient.Trim().Equals("")) continue;
+
+					try { pAddress = new MailAddress(sRecipient.Trim()); }
+					catch (FormatException)
+					{
+						CDebug.Show(CTranslator.Translate("WndSendMail"+"_"+"BADRECIPIENT", "Napačen e-mail naslov prejemnika")+": "+sRecipient, CDebug.Error);
+						return false;
+					}
+
+					if (CWndSendMail.Cc.Equals(pRecipient.m_pType.m_pValue)) pMail.CC.Add(pAddress);
+					else if (CWndSendMail.Bcc.Equals(pRecipient.m_pType.m_pValue)) pMail.Bcc.Add(pAddress);
+					else pMail.To.Add(pAddress);
+					iRecipients++;
+				}
+
+				if (iRecipients == 0)
+				{
+					CDebug.Show(CTranslator.Translate("WndSendMail"+"_"+"NORECIPIENT", "Prejemnik ni vpisan."), CDebug.Error);
+					return false;
+				}
+
+				pMail.Subject = m_pSubject.m_pValue as string == null ? "" : m_pSubject.m_pValue as string;
+				pMail.Body = m_pBody.m_pValue as string == null ? "" : m_pBody.m_pValue as string;
+				pMail.SubjectEncoding = Encoding.UTF8;
+				pMail.BodyEncoding = Encoding.UTF8;
+
+				for (int iFile = 0; iFile < m_aAttachments.Count; iFile++)
+				{
+					pMail.Attachments.Add(new System.Net.Mail.Attachment(m_aAttachments[iFile] as string));
+				}
+
+				SmtpClient pClient;
+
+				pClient = new SmtpClient(m_pSmtpSettings.m_sAddress, (int)m_pSmtpSettings.m_iPort);
+				pClient.EnableSsl = m_pSmtpSettings.m_bSsl;
+				// Credentials only when a username is set; the domain form only with a domain, as
+				// for CDebug's reports.
+				if ((m_pSmtpSettings.m_sUsername != null) && !m_pSmtpSettings.m_sUsername.Equals(""))
+				{
+					if ((m_pSmtpSettings.m_sDomain != null) && !m_pSmtpSettings.m_sDomain.Equals("")) pClient.Credentials = new NetworkCredential(m_pSmtpSettings.m_sUsername, m_pSmtpSettings.m_sPassword, m_pSmtpSettings.m_sDomain);
+					else pClient.Credentials = new NetworkCredential(m_pSmtpSettings.m_sUsername, m_pSmtpSettings.m_sPassword);
+				}
+
+				CWndProgress.Show(0);
+				CWndProgress.SetDescription(CTranslator.Translate("WndSendMail"+"_"+"SENDING", "Poteka pošiljanje e-maila ..."));
+				try
+				{
+					pClient.Send(pMail);
+				}
+				catch (SmtpException pSmtpError)
+				{
+					// Refused by the server or no server: the user is told why, and the window
+					// stays open to correct the recipients or the settings.
+					string sDescription;
+
+					sDescription = pSmtpError.Message;
+					if (pSmtpError.InnerException != null) sDescription += " ("+pSmtpError.InnerException.Message+")";
+					CWndProgress.Hide();
+					CDebug.Show(CTranslator.Translate("WndSendMail"+"_"+"SENDERROR", "Napaka pri pošiljanju e-maila.")+"\r\n\r\n"+CTranslator.Translate("WndSendMail"+"_"+"ERRORDESCRIPTION", "Opis napake")+": "+sDescription, CDebug.Error);
+					return false;
+				}
+				CWndProgress.Hide();
+			}
+			finally
+			{
+				// Releases the attachment files.
+				pMail.Dispose();
+			}
+
+			return true;
+		}
+
+		catch (Exception pError) {
+			sError = pError.Message+"("+pError.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace; CDebug.Debug(sError); CDebug.Write(sError); CDebug.SendMail("Debug report", sError); CDebug.Show(sError, CDebug.Error); }
+
+		CWndProgress.Hide();
 		return false;
 	}
 
