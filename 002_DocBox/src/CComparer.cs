@@ -259,6 +259,46 @@ internal partial class CComparer : IComparer
 		
 		return pValue;
 	}
+
+	public virtual int CompareValue(
+		object pFirstValue,
+		object pSecondValue,
+		Column pColumn
+		)
+	{
+		int iResult;
+
+		// Both values are set here. Text compares in the current culture; other values of one
+		// type compare by their own order, and values of different types by their text.
+		if
+		(
+			pFirstValue is string ||
+			pSecondValue is string
+		)
+		{
+			iResult = String.Compare(pFirstValue.ToString(), pSecondValue.ToString(), StringComparison.CurrentCulture);
+		}
+		else if
+		(
+			pFirstValue is IComparable &&
+			pFirstValue.GetType() == pSecondValue.GetType()
+		)
+		{
+			iResult = (pFirstValue as IComparable).CompareTo(pSecondValue);
+		}
+		else
+		{
+			iResult = String.Compare(pFirstValue.ToString(), pSecondValue.ToString(), StringComparison.CurrentCulture);
+		}
+
+		// Descending turns the order of the values round.
+		if ((pColumn.m_iFlags & Descending) == Descending)
+		{
+			iResult = -iResult;
+		}
+
+		return iResult;
+	}
 }
 
 internal class CHashtableComparer : CComparer

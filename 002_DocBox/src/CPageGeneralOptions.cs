@@ -100,6 +100,125 @@ internal class CPageGeneralOptions : CPage
 	public	ArrayList				m_aFontSizes;
 	
 	
+	/// <summary>
+	/// Builds the page: the application language, the registry language, whether the document
+	/// language is asked for (with the languages offered then), the background colour and auto
+	/// login. Every change is written to the options file at once.
+	/// </summary>
+	public CPageGeneralOptions()
+	{
+	    try
+	    {
+			if (m_pInstance != null)
+				return;
+			m_pInstance = this;
+			
+			BackColor	= Color.White;
+			Text		= CTranslator.Translate("PageGeneralOptions" + '_' + "TITLE", "Splošne nastavitve");
+			
+			// --------------------------------------------------
+			
+			m_pLayout = new CPanel();
+			
+			m_pLayout.Initialize(
+				"<table>" +
+					"<tr height=\"*\">" +
+						"<td width=\"*\">" +
+							"<table id=\"pMainOwner\" style=\"overflow-y: auto;\">" +
+								"<tr height=\"100px\" id=\"pMainContainer\">" +
+									"<td width=\"*\">" +
+										"<table id=\"pContainer\">" +
+											"<tr height=\"22px\">" +
+												"<td width=\"200px\">" + CXml.Escape(CTranslator.Translate("PageGeneralOptions" + '_' + "LANGUAGE", "Jezik programa")) + "</td>" +
+												"<td width=\"250px\" id=\"pLanguage\"></td>" +
+											"</tr>" +
+											"<tr height=\"22px\">" +
+												"<td width=\"200px\">" + CXml.Escape(CTranslator.Translate("PageGeneralOptions" + '_' + "REGISTRYLANGUAGE", "Jezik šifrantov")) + "</td>" +
+												"<td width=\"250px\" id=\"pRegistryLanguage\"></td>" +
+											"</tr>" +
+											"<tr height=\"22px\">" +
+												"<td width=\"200px\">" + CXml.Escape(CTranslator.Translate("PageGeneralOptions" + '_' + "ASKDOCUMENTLANGUAGE", "Vprašaj za jezik dokumenta")) + "</td>" +
+												"<td width=\"250px\" id=\"pAskDocumentLanguage\"></td>" +
+											"</tr>" +
+											"<tr height=\"26px\" id=\"pVisibleLanguagesContainer\">" +
+												"<td width=\"200px\">" + CXml.Escape(CTranslator.Translate("PageGeneralOptions" + '_' + "VISIBLELANGUAGES", "Vidni jeziki dokumentov")) + "</td>" +
+												"<td width=\"120px\" id=\"pVisibleLanguages\"></td>" +
+											"</tr>" +
+											"<tr height=\"26px\">" +
+												"<td width=\"200px\">" + CXml.Escape(CTranslator.Translate("PageGeneralOptions" + '_' + "BACKGROUNDCOLOR", "Barva ozadja")) + "</td>" +
+												"<td width=\"120px\" id=\"pBackgroundColor\"></td>" +
+											"</tr>" +
+											"<tr height=\"22px\">" +
+												"<td width=\"200px\">" + CXml.Escape(CTranslator.Translate("PageGeneralOptions" + '_' + "AUTOLOGIN", "Samodejna prijava")) + "</td>" +
+												"<td width=\"250px\" id=\"pAutoLogin\"></td>" +
+											"</tr>" +
+											"<tr height=\"1px\" id=\"pAutoLoginContainer\">" +
+												"<td width=\"*\"></td>" +
+											"</tr>" +
+										"</table>" +
+									"</td>" +
+								"</tr>" +
+							"</table>" +
+						"</td>" +
+					"</tr>" +
+				"</table>");
+			
+			Controls.Add(m_pLayout);
+			
+			// The content row starts at a placeholder height and follows the real height of the
+			// content, so the scrolling owner can reach every row.
+			m_pLayout["pMainContainer"].m_iHeight = (decimal)(m_pLayout["pContainer"].m_pOwner as CPanel).m_iTotalHeight;
+			
+			(m_pLayout["pMainOwner"].m_pOwner as CPanel).PositionPanel();
+			
+			(m_pLayout["pContainer"].m_pPanel as CPanel).TotalHeightChanged += new EventHandler(OnTotalHeightChanged);
+			
+			// --------------------------------------------------
+			
+			m_pLanguage = new CComboBox();
+			m_pLanguage.ValueChanged += new EventHandler(OnValueChanged);
+			m_pLayout["pLanguage"].Controls.Add(m_pLanguage);
+			
+			m_pRegistryLanguage = new CComboBox();
+			m_pRegistryLanguage.ValueChanged += new EventHandler(OnValueChanged);
+			m_pLayout["pRegistryLanguage"].Controls.Add(m_pRegistryLanguage);
+			
+			m_pAskDocumentLanguage = new CCheckBox();
+			m_pAskDocumentLanguage.ValueChanged += new EventHandler(OnValueChanged);
+			m_pLayout["pAskDocumentLanguage"].Controls.Add(m_pAskDocumentLanguage);
+			
+			m_pVisibleLanguagesMenu = new ContextMenuStrip();
+			m_pVisibleLanguagesMenu.ItemClicked += new ToolStripItemClickedEventHandler(OnClick);
+			m_pVisibleLanguagesMenu.Opening += new System.ComponentModel.CancelEventHandler(OnOpening);
+			
+			m_pVisibleLanguages = new CButton();
+			m_pVisibleLanguages.Text = CTranslator.Translate("PageGeneralOptions" + '_' + "CHOOSE", "Izberi");
+			m_pVisibleLanguages.Dock = DockStyle.None;
+			m_pVisibleLanguages.Size = new Size(100, 24);
+			m_pVisibleLanguages.Submit += new EventHandler(OnSubmit);
+			m_pLayout["pVisibleLanguages"].Controls.Add(m_pVisibleLanguages);
+			
+			m_pBackgroundColor = new CButton();
+			m_pBackgroundColor.Dock = DockStyle.None;
+			m_pBackgroundColor.Size = new Size(100, 24);
+			m_pBackgroundColor.Submit += new EventHandler(OnSubmit);
+			m_pBackgroundColor.BackColorChanged += new EventHandler(OnBackColorChanged);
+			m_pLayout["pBackgroundColor"].Controls.Add(m_pBackgroundColor);
+			
+			m_pAutoLogin = new CCheckBox();
+			m_pAutoLogin.ValueChanged += new EventHandler(OnValueChanged);
+			m_pLayout["pAutoLogin"].Controls.Add(m_pAutoLogin);
+		}
+		catch (Exception ex)
+		{
+			String	sErrorMessage = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErrorMessage);
+			CDebug.Write(sErrorMessage);
+				CDebug.SendMail("Debug report", sErrorMessage);
+			CDebug.Show(sErrorMessage, CDebug.Error);
+		}
+	}
+	
 	private void Destructor()
 	{
 	    try
@@ -156,6 +275,57 @@ internal class CPageGeneralOptions : CPage
 		    CDebug.Show(sErrorMessage, CDebug.Error);
 	    }
 	}	
+	/// <summary>
+	/// Loads the page from the options each time it is selected: both language lists, the check
+	/// boxes and the background colour. Nothing is written while the controls are set.
+	/// </summary>
+	public override void InitializePage()
+	{
+	    try
+	    {
+			InitializeLanguages();
+			InitializeRegistryLanguages();
+			
+			// --------------------------------------------------
+			
+			m_pAskDocumentLanguage.m_bEventsDisabled	= true;
+			m_pAskDocumentLanguage.Checked				= CXml.XmlToObj(typeof(bool), COptions.m_pOptions["Options"]["Cashier"].GetAttribute("bAskDocumentLanguage")) is bool && (bool)CXml.XmlToObj(typeof(bool), COptions.m_pOptions["Options"]["Cashier"].GetAttribute("bAskDocumentLanguage"));
+			m_pAskDocumentLanguage.m_bEventsDisabled	= false;
+			
+			m_pAutoLogin.m_bEventsDisabled				= true;
+			m_pAutoLogin.Checked						= CXml.XmlToObj(typeof(bool), COptions.m_pOptions["Options"]["Manager"].GetAttribute("bAutoLogin")) is bool && (bool)CXml.XmlToObj(typeof(bool), COptions.m_pOptions["Options"]["Manager"].GetAttribute("bAutoLogin"));
+			m_pAutoLogin.m_bEventsDisabled				= false;
+			
+			// --------------------------------------------------
+			
+			// Without a stored colour the button shows the default control colour.
+			String	sBackgroundColor	= CXml.XmlToObj(typeof(String), COptions.m_pOptions["Options"]["Documents"].GetAttribute("sBackgroundColor")) as String;
+			
+			m_bEventsDisabled = true;
+			
+			if (sBackgroundColor != null && !sBackgroundColor.Equals(""))
+				m_pBackgroundColor.BackColor = ColorTranslator.FromHtml(sBackgroundColor);
+			else
+				m_pBackgroundColor.BackColor = SystemColors.Control;
+			
+			m_bEventsDisabled = false;
+			
+			// --------------------------------------------------
+			
+			InitializeScreen();
+		}
+		catch (Exception ex)
+		{
+			m_bEventsDisabled = false;
+			
+			String	sErrorMessage = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErrorMessage);
+			CDebug.Write(sErrorMessage);
+				CDebug.SendMail("Debug report", sErrorMessage);
+			CDebug.Show(sErrorMessage, CDebug.Error);
+		}
+	}
+	
 	/// <summary>
 	/// Builds the interface-language list and the visible-languages menu from the attribute names
 	/// of document elements under the translation elements named CTranslator.m_sNamespace.
@@ -464,6 +634,83 @@ internal class CPageGeneralOptions : CPage
 			CDebug.Show(sErrorMessage, CDebug.Error);
 		}
 	}
+	/// <summary>
+	/// A changed language or check box is written to the options at once. The check boxes also
+	/// show or hide the rows that belong to them.
+	/// </summary>
+	public void OnValueChanged(Object a, EventArgs b)
+	{
+		try
+		{
+			if (a == m_pLanguage)
+			{
+				COptions.m_pOptions["Options"]["Manager"].SetAttribute("sLanguage", CXml.ObjToXml(m_pLanguage.m_pValue));
+				
+				COptions.SaveOptions();
+			}
+			else if (a == m_pRegistryLanguage)
+			{
+				COptions.m_pOptions["Options"]["Manager"].SetAttribute("sRegistryLanguage", CXml.ObjToXml(m_pRegistryLanguage.m_pValue));
+				
+				COptions.SaveOptions();
+			}
+			else if (a == m_pAskDocumentLanguage)
+			{
+				COptions.m_pOptions["Options"]["Cashier"].SetAttribute("bAskDocumentLanguage", CXml.ObjToXml(m_pAskDocumentLanguage.Checked));
+				
+				COptions.SaveOptions();
+				
+				InitializeScreen();
+			}
+			else if (a == m_pAutoLogin)
+			{
+				COptions.m_pOptions["Options"]["Manager"].SetAttribute("bAutoLogin", CXml.ObjToXml(m_pAutoLogin.Checked));
+				
+				COptions.SaveOptions();
+				
+				InitializeScreen();
+			}
+		}
+		catch (Exception ex)
+		{
+			String	sErrorMessage = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErrorMessage);
+			CDebug.Write(sErrorMessage);
+				CDebug.SendMail("Debug report", sErrorMessage);
+			CDebug.Show(sErrorMessage, CDebug.Error);
+		}
+	}
+	
+	/// <summary>
+	/// Before the visible-languages menu opens, each language is checked as Options/Cashier/Languages
+	/// stores it, so OnClick turns the shown state round.
+	/// </summary>
+	public void OnOpening(Object a, System.ComponentModel.CancelEventArgs b)
+	{
+		try
+		{
+			XmlElement	pLanguages	= COptions.m_pOptions["Options"]["Cashier"]["Languages"];
+			
+			for (int i = 0; i < m_pVisibleLanguagesMenu.Items.Count; i++)
+			{
+				CToolStripMenuItem	pMenuItem	= m_pVisibleLanguagesMenu.Items[i] as CToolStripMenuItem;
+				
+				if (pMenuItem == null)
+					continue;
+				
+				pMenuItem.Checked = CXml.XmlToObj(typeof(bool), pLanguages.GetAttribute(pMenuItem.m_pData as String)) is bool && (bool)CXml.XmlToObj(typeof(bool), pLanguages.GetAttribute(pMenuItem.m_pData as String));
+			}
+		}
+		catch (Exception ex)
+		{
+			String	sErrorMessage = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sErrorMessage);
+			CDebug.Write(sErrorMessage);
+				CDebug.SendMail("Debug report", sErrorMessage);
+			CDebug.Show(sErrorMessage, CDebug.Error);
+		}
+	}
+	
 	public void OnBackColorChanged(Object a, EventArgs b)
 	{
 		try

@@ -344,6 +344,130 @@ internal partial class CPageTranslations : CPage
         }
     }
     
+    /// <summary>
+    /// Loads the chosen table/field: one row per registry entry with its value in the source
+    /// language and in the target language, asked from the server by the key prefix of the checked
+    /// category ("TItems.sTitle." + "*", as GetArchive searches keys).
+    /// </summary>
+    public void InitializeDataGrid()
+    {
+        try
+        {
+            // A pending target edit is committed (and sent by OnCellValueChanged) before the rows
+            // are replaced; a rejected edit leaves the grid as it is.
+            if (!m_pDataGrid.EndEdit())
+                return;
+            m_pDataGrid.Rows.Clear();
+
+            // objects
+            string sSourceLanguage = m_pSourceLanguage.m_pValue as string;
+            string sTargetLanguage = m_pTargetLanguage.m_pValue as string;
+            object[] pData = null;
+            for (int i = 0; i < m_aFilters.Count; i++)
+            {
+                CRadioButton pRadioButton = m_aFilters[i] as CRadioButton;
+                if (pRadioButton.Checked)
+                {
+                    pData = pRadioButton.m_pData as object[];
+                    break;
+                }
+            }
+
+            // validation
+            if (sSourceLanguage == null || sSourceLanguage.Equals("") || sTargetLanguage == null || sTargetLanguage.Equals(""))
+            {
+                CDebug.Show(CTranslator.Translate("PageTranslations_LANGUAGES", "Izberite izvorni in ciljni jezik."), CDebug.Warning);
+                return;
+            }
+            if (pData == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageTranslations_TABLE", "Izberite, kaj želite prevajati."), CDebug.Warning);
+                return;
+            }
+
+            // get translations
+            CCommunicationDocument pIn = new CCommunicationDocument();
+            CCommunicationDocument pOut = null;
+            pIn["Packet"].AppendChild(pIn.CreateElement("GetTranslations"));
+            pIn["Packet"]["GetTranslations"].SetAttribute("sSourceLanguage", CXml.ObjToXml(sSourceLanguage));
+            pIn["Packet"]["GetTranslations"].SetAttribute("sTargetLanguage", CXml.ObjToXml(sTargetLanguage));
+            XmlElement pKeySearch = pIn.CreateElement("KeySearch");
+            pKeySearch.SetAttribute("sKeySearch", CXml.ObjToXml((pData[1] as string) + "*"));
+            pIn["Packet"]["GetTranslations"].AppendChild(pKeySearch);
+            pOut = CManager.Send(CManager.m_pSession, pIn, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported a failed request, and the grid stays empty.
+            if (pOut == null)
+                return;
+
+            // Rows are built first and added at once; filling cells before the rows join the grid
+            // raises no CellValueChanged, so loading sends nothing back.
+            ArrayList aRows = new ArrayList();
+            for (XmlElement pNode = pOut["Packet"].FirstChild as XmlElement; pNode != null; pNode = pNode.NextSibling as XmlElement)
+                if (pNode.Name == "Translation")
+                {
+                    DataGridViewRow pRow = new DataGridViewRow();
+                    pRow.CreateCells(m_pDataGrid,
+                        CXml.XmlToObj(typeof(System.String), pNode.GetAttribute("sKey")) as string,
+                        CXml.XmlToObj(typeof(System.String), pNode.GetAttribute("sCipher")) as string,
+                        CXml.XmlToObj(typeof(System.String), pNode.GetAttribute("sSourceValue")) as string,
+                        CXml.XmlToObj(typeof(System.String), pNode.GetAttribute("sTargetValue")) as string);
+                    aRows.Add(pRow);
+                }
+            m_pDataGrid.Rows.AddRange(aRows.ToArray(typeof(DataGridViewRow)) as DataGridViewRow[]);
+        }
+        catch (Exception pException)
+        {
+            string sException = pException.Message + "(" + pException.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+
+	/// <summary>
+	/// Thread body of Translate: stores the value of one key in one language on the server. The
+	/// argument is the array key, language, value. A refused write is shown by Send, on the
+	/// window's thread.
+	/// </summary>
+	public void TranslateInterface(object pArguments)
+	{
+		bool bLocked = false;
+		try
+		{
+			// objects
+			object[] aArguments = pArguments as object[];
+			string sKey = aArguments[0] as string;
+			string sLanguage = aArguments[1] as string;
+			string sValue = aArguments[2] as string;
+
+			// The sends of the threads go out one at a time, in the order they get the mutex.
+			m_pMutex.WaitOne();
+			bLocked = true;
+
+			// set translation
+			CCommunicationDocument pIn = new CCommunicationDocument();
+			pIn["Packet"].AppendChild(pIn.CreateElement("SetTranslation"));
+			pIn["Packet"]["SetTranslation"].SetAttribute("sKey", CXml.ObjToXml(sKey));
+			pIn["Packet"]["SetTranslation"].SetAttribute("sLanguage", CXml.ObjToXml(sLanguage));
+			pIn["Packet"]["SetTranslation"].SetAttribute("sValue", CXml.ObjToXml(sValue));
+			CManager.Send(CManager.m_pSession, pIn, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false);
+		}
+		catch (Exception pException)
+		{
+			string sException = pException.Message + "(" + pException.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sException);
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
+		finally
+		{
+			if (bLocked)
+				m_pMutex.ReleaseMutex();
+		}
+	}
+
 	public void Translate(string sKey, string sLanguage, string sValue)
 	{
 		try

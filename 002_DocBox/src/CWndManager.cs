@@ -289,6 +289,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_OFFICES","Poslovalnice"),delegate { return CPageOffices.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPS","Skupine"),delegate { return CPageGroups.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPSPROPERTIES","Lastnosti skupin"),delegate { return CPageGroupsProperties.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TRANSLATIONS","Prevodi"),delegate { return CPageTranslations.Instance; });
 
 			//settings
 
@@ -297,6 +298,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_SERVICES","Servisi"),delegate { return CPageServices.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_PRICELISTS","Posebni ceniki"),delegate { return CPagePriceLists.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_COMPUTERS","Delovne postaje"),delegate { return CPageComputers.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_GENERALOPTIONS","Splošne nastavitve"),delegate { return CPageGeneralOptions.Instance; });
 
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)

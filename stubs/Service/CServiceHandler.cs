@@ -140,6 +140,18 @@ internal class CServiceHandler
 			case "SetData":
 				SetKeyed(pCommand, pReply, "TData", "Data", ref bChanged);
 				return;
+			case "GetTranslations":
+				// CPageTranslations asks for the translations of one field of a registry table;
+				// without the two languages it is the plain Get of stored Translation rows.
+				if (pCommand.HasAttribute("sSourceLanguage") || pCommand.HasAttribute("sTargetLanguage"))
+				{
+					GetFieldTranslations(pCommand, pReply);
+					return;
+				}
+				break;
+			case "SetTranslation":
+				SetTranslation(pCommand, pReply, ref bChanged);
+				return;
 			case "GetServices":
 				{
 					// CPageServices reads Packet/Services/Service.
@@ -346,6 +358,111 @@ internal class CServiceHandler
 			m_pStore.Table(sTable).ReplaceChild(pNew, pOld);
 		else
 			m_pStore.Table(sTable).AppendChild(pNew);
+		bChanged = true;
+		pReply.DocumentElement.AppendChild(pReply.ImportNode(pNew, true));
+	}
+
+	// ---------------------------------------------------------------- translations of registry data
+
+	/// <summary>
+	/// The id of a registry row as translation keys carry it: the value of its key (KeyOf), the
+	/// values joined by "." when the key has several attributes.
+	/// </summary>
+	private static string RowId(XmlElement pRow)
+	{
+		string sId = "";
+		foreach (string sAttribute in KeyOf(pRow, pRow.Name))
+			sId += (sId == "" ? "" : ".") + pRow.GetAttribute(sAttribute);
+		return sId;
+	}
+
+	/// <summary>
+	/// Splits a key prefix "TItems.sTitle." (or a key "TItems.sTitle.5") into table and field; the
+	/// table must be one of the data file's tables.
+	/// </summary>
+	private static void SplitKey(string sKey, out string sTable, out string sField, out string sId)
+	{
+		string[] aParts = sKey.Split(new char[] { '.' }, 3);
+		if (aParts.Length < 3 || aParts[0] == "" || aParts[1] == "" || Array.IndexOf(CServiceStore.m_aTables, aParts[0]) < 0)
+			throw new ArgumentException("\"" + sKey + "\" is not a key of a registry field.");
+		sTable = aParts[0];
+		sField = aParts[1];
+		sId = aParts[2];
+	}
+
+	/// <summary>
+	/// The stored translation of sKey in sLanguage, or null.
+	/// </summary>
+	private XmlElement FindTranslation(string sKey, string sLanguage)
+	{
+		foreach (XmlElement pRow in m_pStore.Rows("TTranslations"))
+			if (pRow.GetAttribute("sKey") == sKey && CServiceStore.SameValue(pRow.GetAttribute("sLanguage"), sLanguage))
+				return pRow;
+		return null;
+	}
+
+	/// <summary>
+	/// GetTranslations{sSourceLanguage, sTargetLanguage} with KeySearch{sKeySearch="TItems.sTitle.*"}:
+	/// one Translation{sKey, sCipher, sSourceValue, sTargetValue} per row of the table, keyed
+	/// "TItems.sTitle.&lt;id&gt;". The source value is the stored translation, else the row's own
+	/// value of the field; the target value is the stored translation, else empty.
+	/// </summary>
+	private void GetFieldTranslations(XmlElement pCommand, XmlDocument pReply)
+	{
+		string sSourceLanguage = pCommand.GetAttribute("sSourceLanguage");
+		string sTargetLanguage = pCommand.GetAttribute("sTargetLanguage");
+		foreach (XmlElement pSearch in ChildElements(pCommand))
+		{
+			string sPattern = pSearch.GetAttribute("sKeySearch");
+			if (!sPattern.EndsWith(".*"))
+				throw new ArgumentException("\"" + sPattern + "\" is not a search of a registry field.");
+			string sPrefix = sPattern.Substring(0, sPattern.Length - 1);
+			string sTable, sField, sId;
+			SplitKey(sPrefix, out sTable, out sField, out sId);
+
+			foreach (XmlElement pRow in m_pStore.Rows(sTable))
+			{
+				string sKey = sPrefix + RowId(pRow);
+				XmlElement pSource = FindTranslation(sKey, sSourceLanguage);
+				XmlElement pTarget = FindTranslation(sKey, sTargetLanguage);
+
+				XmlElement pElement = pReply.CreateElement("Translation");
+				pElement.SetAttribute("sKey", sKey);
+				pElement.SetAttribute("sCipher", pRow.GetAttribute("sCipher"));
+				pElement.SetAttribute("sSourceValue", pSource != null ? pSource.GetAttribute("sValue") : pRow.GetAttribute(sField));
+				pElement.SetAttribute("sTargetValue", pTarget != null ? pTarget.GetAttribute("sValue") : "");
+				pReply.DocumentElement.AppendChild(pElement);
+			}
+		}
+	}
+
+	/// <summary>
+	/// SetTranslation{sKey="TItems.sTitle.5", sLanguage, sValue}: stores the value as the
+	/// Translation row of sKey and sLanguage. The language must be a registry language and the
+	/// key must name an existing row.
+	/// </summary>
+	private void SetTranslation(XmlElement pCommand, XmlDocument pReply, ref bool bChanged)
+	{
+		string sKey = pCommand.GetAttribute("sKey");
+		string sLanguage = pCommand.GetAttribute("sLanguage");
+		if (sKey == "" || sLanguage == "")
+			throw new ArgumentException("sKey and sLanguage are required.");
+		if (FindRow("TLanguages", "sLanguage", sLanguage) == null)
+			throw new ArgumentException("language " + sLanguage + " is not a registry language.");
+		string sTable, sField, sId;
+		SplitKey(sKey, out sTable, out sField, out sId);
+		if (!m_pStore.Rows(sTable).Exists(delegate (XmlElement pRow) { return RowId(pRow) == sId; }))
+			throw new ArgumentException("the row " + sKey + " does not exist.");
+
+		XmlElement pNew = m_pStore.Document.CreateElement("Translation");
+		pNew.SetAttribute("sKey", sKey);
+		pNew.SetAttribute("sLanguage", sLanguage);
+		pNew.SetAttribute("sValue", pCommand.GetAttribute("sValue"));
+		XmlElement pOld = FindTranslation(sKey, sLanguage);
+		if (pOld != null)
+			m_pStore.Table("TTranslations").ReplaceChild(pNew, pOld);
+		else
+			m_pStore.Table("TTranslations").AppendChild(pNew);
 		bChanged = true;
 		pReply.DocumentElement.AppendChild(pReply.ImportNode(pNew, true));
 	}
