@@ -134,7 +134,7 @@ public class TranslationsTests : MainTests
             if (m_pMain.Send("<GetLanguages sLanguage=\"" + sLanguage + "\"/>")["Language"] == null)
                 m_pMain.Send("<AddLanguage sLanguage=\"" + sLanguage + "\"/>");
         CPageGeneralOptions pPage = Assert.IsType<CPageGeneralOptions>(m_pMain.OpenMenu("Settings", "Splošne nastavitve"));
-        object pOld = MainSession.On(pPage, () => pPage.m_pRegistryLanguage.m_pValue);
+        string sOld = MainSession.On(pPage, () => COptions.m_pOptions["Options"]["Manager"].GetAttribute("sRegistryLanguage"));
         try
         {
             MainSession.On(pPage, () =>
@@ -151,7 +151,8 @@ public class TranslationsTests : MainTests
         }
         finally
         {
-            MainSession.On(pPage, () => { pPage.m_pRegistryLanguage.m_pValue = pOld; return true; });
+            // the other tests run with the registry language they had
+            MainSession.On(pPage, () => { COptions.m_pOptions["Options"]["Manager"].SetAttribute("sRegistryLanguage", sOld); return COptions.SaveOptions(); });
         }
     }
 }
