@@ -294,6 +294,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPS","Skupine"),delegate { return CPageGroups.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPSPROPERTIES","Lastnosti skupin"),delegate { return CPageGroupsProperties.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PAYMENTS","Plačila"),delegate { return CPagePayments.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TRANSLATIONS","Prevodi"),delegate { return CPageTranslations.Instance; });
 
 			//settings
 
@@ -304,6 +305,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_COMPUTERS","Delovne postaje"),delegate { return CPageComputers.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_PRINTERS","Tiskalniki"),delegate { return CPagePrinters.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_EMAIL","E-mail"),delegate { return CPageEmailSettings.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_GENERALOPTIONS","Splošne nastavitve"),delegate { return CPageGeneralOptions.Instance; });
 
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)
