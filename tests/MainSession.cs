@@ -79,9 +79,14 @@ public class MainSession : IDisposable
         throw new TimeoutException(sWhat + (File.Exists(sDebug) ? "\n" + File.ReadAllText(sDebug) : ""));
     }
 
+    // Runs pFunction on pControl's thread, the window's thread: through the main window, which lives
+    // as long as the session. Under Mono a call sent to a dialog that closes meanwhile is dropped
+    // with its window, and Invoke would wait for ever.
     public static T On<T>(Control pControl, Func<T> pFunction)
     {
-        return (T)pControl.Invoke(pFunction);
+        CWndManager pWindow = CWndManager.m_pInstance;
+        Control pTarget = pWindow != null && pWindow.IsHandleCreated && !pWindow.IsDisposed ? pWindow : pControl;
+        return (T)pTarget.Invoke(pFunction);
     }
 
     public T On<T>(Func<T> pFunction)
