@@ -139,6 +139,88 @@ partial class CPageLogins : CPage
         }
 	}
 
+	/**
+	 * @brief konstruktor
+	 */
+	public CPageLogins()
+	{
+		try
+		{
+			BackColor = Color.White;
+			Text = CTranslator.Translate("PageLogins" + "_" + "TITLE", "Prijave");
+
+			// razporeditev kontrol: uporabnik, datum od, datum do, osveži in mreža dni
+			m_pLayout = new CPanel();
+			m_pLayout.Initialize("<table>" +
+				"<tr height=\"22px\">" +
+					"<td width=\"80px\">" + CXml.Escape(CTranslator.Translate("PageLogins" + "_" + "USER", "Uporabnik")) + "</td>" +
+					"<td width=\"200px\" id=\"pUserSearch\"></td>" +
+					"<td width=\"70px\" style=\"padding-left: 10px\">" + CXml.Escape(CTranslator.Translate("PageLogins" + "_" + "FROMDATE", "Datum od")) + "</td>" +
+					"<td width=\"110px\" id=\"pFromDate\"></td>" +
+					"<td width=\"70px\" style=\"padding-left: 10px\">" + CXml.Escape(CTranslator.Translate("PageLogins" + "_" + "TODATE", "Datum do")) + "</td>" +
+					"<td width=\"110px\" id=\"pToDate\"></td>" +
+					"<td width=\"85px\" id=\"pRefresh\" style=\"padding-left: 5px\"></td>" +
+					"<td width=\"*\"></td>" +
+				"</tr>" +
+				"<tr height=\"*\"><td width=\"*\" id=\"pDataGrid\" style=\"padding-top: 10px\"></td></tr>" +
+				"</table>");
+			Controls.Add(m_pLayout);
+
+			// izbira uporabnika (Enter odpre seznam uporabnikov)
+			m_pUserSearch = new CTextBox(typeof(String));
+			m_pUserSearch.m_bSelectAll = true;
+			m_pUserSearch.KeyDown += new KeyEventHandler(OnKeyDown);
+			m_pLayout["pUserSearch"].Controls.Add(m_pUserSearch);
+
+			m_pFromDate = new CDateTimePicker();
+			m_pFromDate.Value = DateTime.Now;
+			m_pLayout["pFromDate"].Controls.Add(m_pFromDate);
+
+			m_pToDate = new CDateTimePicker();
+			m_pToDate.Value = DateTime.Now;
+			m_pLayout["pToDate"].Controls.Add(m_pToDate);
+
+			m_pRefresh = new CButton();
+			m_pRefresh.Text = CTranslator.Translate("PageLogins" + "_" + "REFRESH", "Osveži");
+			m_pLayout["pRefresh"].Controls.Add(m_pRefresh);
+			m_pRefresh.Submit += new EventHandler(OnSubmit);
+
+			// mreža: en dan v vrstici, prijave kot časovna os dneva
+			m_pDataGrid = new CDataGridView();
+			m_pDataGrid.AllowUserToAddRows = false;
+			m_pDataGrid.AllowUserToDeleteRows = false;
+			m_pDataGrid.AllowUserToResizeRows = false;
+			m_pDataGrid.ReadOnly = true;
+			m_pDataGrid.DoubleClick += new EventHandler(OnDoubleClick);
+			m_pDataGrid.CurrentCellChanged += new EventHandler(OnCurrentCellChanged);
+			m_pDataGrid.CellPainting += new DataGridViewCellPaintingEventHandler(OnCellPainting);
+			m_pLayout["pDataGrid"].Controls.Add(m_pDataGrid);
+			{
+				CDataGridViewTextBoxColumn cColumn = new CDataGridViewTextBoxColumn("pDate", CTranslator.Translate("PageLogins" + "_" + "DATE", "Datum"), typeof(DateTime), "dd.MM.yyyy");
+				cColumn.Width = 100;
+				m_pDataGrid.Columns.Add(cColumn);
+			}
+			{
+				CDataGridViewTextBoxColumn cColumn = new CDataGridViewTextBoxColumn("pLogins", CTranslator.Translate("PageLogins" + "_" + "LOGINS", "Tarča ure"), typeof(string), null);
+				cColumn.CellTemplate = new CDataGridViewLoginsCell();
+				cColumn.Width = 480;
+				cColumn.m_bFill = true;
+				m_pDataGrid.Columns.Add(cColumn);
+			}
+		}
+		catch (Exception pException)
+		{
+			string sDebug;
+			sDebug = pException.Message+"("+pException.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sDebug);
+			CDebug.Write(sDebug);
+		#if WITH_DEBUG_TO_MAIL
+			CDebug.SendMail("Debug report", sDebug);
+		#endif // #if WITH_DEBUG_TO_MAIL
+			CDebug.Show(sDebug, CDebug.Error);
+		}
+	} // CPageLogins()
+
     /**
 	 * @brief inicializacija strani
 	 */
@@ -345,6 +427,131 @@ partial class CPageLogins : CPage
 			CDebug.Show(sDebug, CDebug.Error);
         }
 	} // void Print(PrintType pType, bool bFetchData)
+
+	/**
+	 * @brief izbira uporabnika: Enter v polju uporabnika odpre seznam uporabnikov
+	 * @param oSrc element nad katerim se je zgodil dogodek
+	 * @param oEvent argumenti tipke
+	 */
+	public void OnKeyDown(object oSrc, KeyEventArgs oEvent)
+	{
+		try
+		{
+			if (oSrc == (object)m_pUserSearch && oEvent.KeyCode == Keys.Enter)
+			{
+				oEvent.Handled = true;
+				CWndUsers.Instance.m_iUser = m_iUser;
+				if (CWndUsers.Instance.ShowDialog() == DialogResult.OK)
+				{
+					m_iUser = CWndUsers.Instance.m_iUser;
+					InitializeUser();
+				}
+			}
+		}
+		catch (Exception pException)
+		{
+			string sDebug;
+			sDebug = pException.Message+"("+pException.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sDebug);
+			CDebug.Write(sDebug);
+		#if WITH_DEBUG_TO_MAIL
+			CDebug.SendMail("Debug report", sDebug);
+		#endif // #if WITH_DEBUG_TO_MAIL
+			CDebug.Show(sDebug, CDebug.Error);
+		}
+	} // void OnKeyDown(object oSrc, KeyEventArgs oEvent)
+
+	/**
+	 * @brief izpis zapisov dnevnika (Packet/Log) v mrežo ali v predogled tiskanja
+	 * @param pType tip tiskanja
+	 * @param pDocument odgovor na GetLog
+	 * @param sbText izpis za tiskalnik (HTML)
+	 */
+	public void Print(PrintType pType, CCommunicationDocument pDocument, ref StringBuilder sbText)
+	{
+		try
+		{
+			// zapisi po dnevih prijave
+			SortedList aDays = new SortedList();
+			if (pDocument != null && pDocument["Packet"] != null)
+			{
+				foreach (XmlNode pNode in pDocument["Packet"].ChildNodes)
+				{
+					XmlElement pLog = pNode as XmlElement;
+					if (pLog == null || pLog.Name != "Log")
+						continue;
+
+					TLog pEntry = new TLog();
+					pEntry.m_pLogin = (DateTime)CXml.XmlToObj(typeof(DateTime), pLog.GetAttribute("pLogin"));
+					// brez odjave je zapis le trenutek prijave
+					object pLogout = pLog.GetAttribute("pLogout") == "" ? null : CXml.XmlToObj(typeof(DateTime), pLog.GetAttribute("pLogout"));
+					pEntry.m_pLogout = pLogout == null ? pEntry.m_pLogin : (DateTime)pLogout;
+					object pStatus = CXml.XmlToObj(typeof(int), pLog.GetAttribute("iStatus"));
+					pEntry.m_iStatus = pStatus == null ? LogStatus.LoggedIn : (LogStatus)(sbyte)(int)pStatus;
+
+					DateTime pDay = pEntry.m_pLogin.Date;
+					if (aDays[pDay] == null)
+						aDays[pDay] = new System.Collections.Generic.List<TLog>();
+					(aDays[pDay] as System.Collections.Generic.List<TLog>).Add(pEntry);
+				}
+			}
+
+			if (pType == PrintType.DataGrid)
+			{
+				m_pDataGrid.Rows.Clear();
+				m_pDataGridRows.Clear();
+				foreach (DictionaryEntry pDay in aDays)
+				{
+					int iRow = m_pDataGrid.Rows.Add();
+					DataGridViewRow pRow = m_pDataGrid.Rows[iRow];
+					pRow.Cells["pDate"].Value = pDay.Key;
+					(pRow.Cells["pLogins"] as CDataGridViewLoginsCell).m_aLogs = pDay.Value as System.Collections.Generic.List<TLog>;
+					m_pDataGridRows[pDay.Key] = pRow;
+				}
+				return;
+			}
+
+			// tiskanje: glava z uporabnikom in obdobjem, nato zapisi po dnevih
+			sbText = new StringBuilder();
+			sbText.Append("<h1>" + CXml.Escape(CTranslator.Translate("PageLogins" + "_" + "TITLE", "Prijave")) + "</h1>");
+			sbText.Append("<p>" + CXml.Escape(CTranslator.Translate("PageLogins" + "_" + "USER", "Uporabnik")) + ": " + CXml.Escape(m_sUserTitle ?? "") + "<br/>" +
+				CXml.Escape(m_pFromDate.Value.ToString("dd.MM.yyyy") + " - " + m_pToDate.Value.ToString("dd.MM.yyyy")) + "</p>");
+			sbText.Append("<table width=\"100%\"><tr>" +
+				"<th>" + CXml.Escape(CTranslator.Translate("PageLogins" + "_" + "DATE", "Datum")) + "</th>" +
+				"<th>" + CXml.Escape(CTranslator.Translate("PageLogins" + "_" + "LOGIN", "Prijava")) + "</th>" +
+				"<th>" + CXml.Escape(CTranslator.Translate("PageLogins" + "_" + "LOGOUT", "Odjava")) + "</th>" +
+				"<th>" + CXml.Escape(CTranslator.Translate("PageLogins" + "_" + "STATUS", "Status")) + "</th></tr>");
+			foreach (DictionaryEntry pDay in aDays)
+			{
+				foreach (TLog pEntry in pDay.Value as System.Collections.Generic.List<TLog>)
+				{
+					string sStatus;
+					if (pEntry.m_iStatus == LogStatus.LoggedIn)
+						sStatus = CTranslator.Translate("PageLogins" + "_" + "LOGGEDIN", "Prijavljen");
+					else if (pEntry.m_iStatus == LogStatus.AllowedLogoutTime)
+						sStatus = CTranslator.Translate("PageLogins" + "_" + "ALLOWEDLOGOUTTIME", "Dovoljen čas za odjavo");
+					else
+						sStatus = CTranslator.Translate("PageLogins" + "_" + "LOGGEDOUT", "Odjavljen");
+					sbText.Append("<tr><td>" + ((DateTime)pDay.Key).ToString("dd.MM.yyyy") + "</td>" +
+						"<td>" + pEntry.m_pLogin.ToString("HH:mm:ss") + "</td>" +
+						"<td>" + pEntry.m_pLogout.ToString("HH:mm:ss") + "</td>" +
+						"<td>" + CXml.Escape(sStatus) + "</td></tr>");
+				}
+			}
+			sbText.Append("</table>");
+		}
+		catch (Exception pException)
+		{
+			string sDebug;
+			sDebug = pException.Message+"("+pException.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sDebug);
+			CDebug.Write(sDebug);
+		#if WITH_DEBUG_TO_MAIL
+			CDebug.SendMail("Debug report", sDebug);
+		#endif // #if WITH_DEBUG_TO_MAIL
+			CDebug.Show(sDebug, CDebug.Error);
+		}
+	} // void Print(PrintType pType, CCommunicationDocument pDocument, ref StringBuilder sbText)
 
 	/**
 	 * @brief thread za tiskanje v preview

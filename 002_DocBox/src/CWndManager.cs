@@ -299,6 +299,7 @@ partial class CWndManager : CWindow
 			//settings
 
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_USERS","Uporabniki"),delegate { return CPageUsers.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_LOGINS","Prijave"),delegate { return CPageLogins.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_GISPRESTIGE","Gis Prestige"),delegate { return CPageGisPrestige.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_SERVICES","Servisi"),delegate { return CPageServices.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_PRICELISTS","Posebni ceniki"),delegate { return CPagePriceLists.Instance; });

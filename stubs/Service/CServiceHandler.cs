@@ -554,7 +554,8 @@ internal class CServiceHandler
 			// A date range the rows don't carry as such applies to their creation date.
 			if ((sName == "pFromDate" || sName == "pToDate") && !pRow.HasAttribute(sName))
 			{
-				string sDate = pRow.HasAttribute("pCreated") ? pRow.GetAttribute("pCreated") : pRow.GetAttribute("pDate");
+				// Log rows (GetLog) date from their login.
+				string sDate = pRow.HasAttribute("pCreated") ? pRow.GetAttribute("pCreated") : pRow.HasAttribute("pLogin") ? pRow.GetAttribute("pLogin") : pRow.GetAttribute("pDate");
 				if (sDate == "")
 					return false;
 				int iCompare = CServiceStore.CompareDates(sDate, sValue);
