@@ -449,6 +449,83 @@ internal partial class CManager : IDisposable
     }
   }
 
+  /// <summary>
+  /// Opens the cash drawer as the cash drawer page set it (Options/CashDrawer@iType): a receipt
+  /// printer (the cash register's current one or the named one) gets the &lt;cashdrawer&gt; tag,
+  /// which its translations turn into the drawer's bytes (a printer named COMn or /dev/... gets
+  /// them on its serial port); an external application is started with its arguments. A drawer
+  /// that is not opened is reported with the reason; with bShowError the reason is also shown.
+  /// Returns true when the drawer was opened.
+  /// </summary>
+  public static bool CashDrawer(bool bShowError)
+  {
+    string sMessage = null;
+    string sError = null;
+    try
+    {
+      XmlElement pCashDrawer = COptions.m_pOptions["Options"]["CashDrawer"];
+      int iType = (pCashDrawer == null ? null : CXml.XmlToObj(typeof(int), pCashDrawer.GetAttribute("iType")) as int?) ?? (int)COptions.CashDrawerType.Disabled;
+
+      if (iType == (int)COptions.CashDrawerType.Cashier || iType == (int)COptions.CashDrawerType.Specific)
+      {
+        CHtmlPrinter pPrinter = null;
+        if (iType == (int)COptions.CashDrawerType.Cashier)
+        {
+          pPrinter = CWndPrintPreview.Instance.GetPrinter();
+        }
+        else
+        {
+          string sPrinter = CXml.XmlToObj(typeof(string), pCashDrawer.GetAttribute("sSpecificPrinterName")) as string;
+          if (sPrinter != null)
+            CHtmlPrinters.Instance.m_pPrinters.TryGetValue(sPrinter, out pPrinter);
+        }
+
+        if (pPrinter == null)
+          sError = CTranslator.Translate("Manager_CASHDRAWERPRINTER", "Tiskalnik, ki krmili predalnik, ni nastavljen.");
+        else if (pPrinter.m_iType != HtmlPrinterType.Raw)
+          sError = CTranslator.Translate("Manager_CASHDRAWERTYPE", "Predalnik se odpira le prek tiskalnika računov.") + " (" + pPrinter.m_sTitle + ")";
+        else if (!pPrinter.Print(new StringBuilder("<cashdrawer>"), null, "Cashdrawer", 1, 0, 0, 0, 0, null))
+          sError = pPrinter.m_sLastError;
+      }
+      else if (iType == (int)COptions.CashDrawerType.External)
+      {
+        string sFile = CXml.XmlToObj(typeof(string), pCashDrawer.GetAttribute("sExternalApplicationFile")) as string;
+        string sArguments = CXml.XmlToObj(typeof(string), pCashDrawer.GetAttribute("sExternalApplicationArguments")) as string;
+        if (sFile == null || sFile.Equals(""))
+          sError = CTranslator.Translate("Manager_CASHDRAWERFILE", "Zunanja aplikacija za krmiljenje predalnika ni določena.");
+        else
+        {
+          try
+          {
+            Process.Start(sFile, sArguments ?? "");
+          }
+          catch (Exception pStartException)
+          {
+            sError = CTranslator.Translate("Manager_CASHDRAWERSTART", "Zunanje aplikacije ni mogoče zagnati") + " (" + sFile + "): " + pStartException.Message;
+          }
+        }
+      }
+      else
+        return false;
+
+      if (sError == null)
+        return true;
+
+      CDebug.Debug("CManager::CashDrawer: " + sError);
+      if (bShowError)
+        CDebug.Show(CTranslator.Translate("Manager_CASHDRAWER", "Predalnika ni mogoče odpreti.") + "\n\n" + sError, CDebug.Error);
+    }
+    catch (Exception pException)
+    {
+      sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+    return false;
+  }
+
   public static string Version()
   {
     string sMessage = null;

@@ -158,6 +158,17 @@ class COptions {
         return true;
     }
 
+    /// <summary>
+    /// How the cash drawer is opened (Options/CashDrawer@iType, set on the cash drawer page).
+    /// </summary>
+    public enum CashDrawerType
+    {
+        Disabled = 0,
+        Cashier = 1,
+        Specific = 2,
+        External = 3
+    }
+
     static public System.Xml.XmlDocument m_pOptions;
     static public string m_sOptionsFile;
 }

@@ -176,6 +176,90 @@ internal partial class CPageCashDrawer : CPage
     }
 
     /// <summary>
+    /// Loads the page from Options/CashDrawer each time it is selected: the receipt printers for
+    /// the printer list, the drawer type and the values. Nothing is written while the controls are
+    /// set.
+    /// </summary>
+    public override void InitializePage()
+    {
+        try
+        {
+            XmlElement pCashDrawer = COptions.m_pOptions["Options"]["CashDrawer"];
+
+            int iType = (CXml.XmlToObj(typeof(int), pCashDrawer.GetAttribute("iType")) as int?) ?? (int)COptions.CashDrawerType.Disabled;
+            string sSpecificPrinterName = CXml.XmlToObj(typeof(string), pCashDrawer.GetAttribute("sSpecificPrinterName")) as string;
+
+            // Only a receipt printer takes the drawer's bytes, so the list holds the raw printers.
+            m_pSpecificPrinterName.m_bEventsDisabled = true;
+            m_pSpecificPrinterName.Items.Clear();
+            m_pSpecificPrinterName.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageCashDrawer_PRINTER", "Izberite tiskalnik")));
+            foreach (System.Collections.Generic.KeyValuePair<string, CHtmlPrinter> pPrinter in CHtmlPrinters.Instance.m_pPrinters)
+            {
+                if (pPrinter.Value.m_iType == HtmlPrinterType.Raw)
+                {
+                    m_pSpecificPrinterName.Items.Add(new CComboBoxItem(pPrinter.Value.m_sTitle, pPrinter.Value.m_sTitle));
+                }
+            }
+            m_pSpecificPrinterName.m_pValue = sSpecificPrinterName;
+            m_pSpecificPrinterName.m_bEventsDisabled = false;
+
+            m_pDisabled.m_bEventsDisabled = true;
+            m_pCashierPrinter.m_bEventsDisabled = true;
+            m_pSpecificPrinter.m_bEventsDisabled = true;
+            m_pExternalApplication.m_bEventsDisabled = true;
+            m_pDisabled.Checked = iType == (int)COptions.CashDrawerType.Disabled;
+            m_pCashierPrinter.Checked = iType == (int)COptions.CashDrawerType.Cashier;
+            m_pSpecificPrinter.Checked = iType == (int)COptions.CashDrawerType.Specific;
+            m_pExternalApplication.Checked = iType == (int)COptions.CashDrawerType.External;
+            m_pDisabled.m_bEventsDisabled = false;
+            m_pCashierPrinter.m_bEventsDisabled = false;
+            m_pSpecificPrinter.m_bEventsDisabled = false;
+            m_pExternalApplication.m_bEventsDisabled = false;
+
+            m_pExternalApplicationFile.m_bEventsDisabled = true;
+            m_pExternalApplicationFile.m_pValue = CXml.XmlToObj(typeof(string), pCashDrawer.GetAttribute("sExternalApplicationFile")) as string;
+            m_pExternalApplicationFile.m_bEventsDisabled = false;
+
+            m_pExternalApplicationArguments.m_bEventsDisabled = true;
+            m_pExternalApplicationArguments.m_pValue = CXml.XmlToObj(typeof(string), pCashDrawer.GetAttribute("sExternalApplicationArguments")) as string;
+            m_pExternalApplicationArguments.m_bEventsDisabled = false;
+
+            InitializeScreen();
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Shows only the fields of the chosen drawer type: the printer list for a specific printer,
+    /// the program and its arguments for an external application.
+    /// </summary>
+    public void InitializeScreen()
+    {
+        try
+        {
+            m_pLayout["pSpecificPrinterNameContainer"].m_bVisible = m_pSpecificPrinter.Checked;
+            m_pLayout["pExternalApplicationFileContainer"].m_bVisible = m_pExternalApplication.Checked;
+            m_pLayout["pExternalApplicationArgumentsContainer"].m_bVisible = m_pExternalApplication.Checked;
+            m_pTest.Enabled = !m_pDisabled.Checked;
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
     /// Persists the current screen state to Options/CashDrawer whenever any setting control
     /// changes.
     /// </summary>
