@@ -67,6 +67,373 @@ public enum PrintType
   ExportCSV = 3
 }
 
+/// <summary>
+/// Payment kinds the payment filter offers; the value names the document's payment type.
+/// </summary>
+public enum PaymentType
+{
+  Cash = 1,
+  Card = 2,
+  Terminal = 3,
+  Bon = 4,
+  UseLater = 5,
+  Prestige = 6,
+  MercuryV2 = 7,
+  Money = 8,
+  PrestigeRelax = 9
+}
+
+public CPageDocuments()
+{
+  try
+  {
+    // B1 - Samo prva instanca zgradi stran
+    if(m_pInstance != null)
+    {
+      return;
+    }
+    m_pInstance = this;
+
+    // B1 - Stran
+    BackColor = System.Drawing.Color.White;
+    Text = CTranslator.Translate("WndManager_DOCUMENTS", "Dokumenti");
+
+    // B1 - Razporeditev
+    m_pLayout = new CPanel();
+    m_pLayout.Initialize("<table>" +
+                         "<tr height=\"24px\">" +
+                         "<td width=\"60px\">" + CXml.Escape(CTranslator.Translate("PageDocuments" + "_" + "TYPE", "Tip dok.")) + "</td><td width=\"150px\" id=\"iType\"></td>" +
+                         "<td width=\"70px\" style=\"padding-left: 5px\">" + CXml.Escape(CTranslator.Translate("PageDocuments" + "_" + "FROMDATE", "Datum od")) + "</td><td width=\"110px\" id=\"pFromDate\"></td>" +
+                         "<td width=\"70px\" style=\"padding-left: 5px\">" + CXml.Escape(CTranslator.Translate("PageDocuments" + "_" + "TODATE", "Datum do")) + "</td><td width=\"110px\" id=\"pToDate\"></td>" +
+                         "<td width=\"100px\" id=\"pRefresh\" style=\"padding-left: 5px\"></td>" +
+                         "<td width=\"150px\" id=\"iExportType\" style=\"padding-left: 5px\"></td>" +
+                         "<td width=\"100px\" id=\"pExport\" style=\"padding-left: 1px\"></td>" +
+                         "</tr>" +
+                         "<tr height=\"*\"><td width=\"*\" id=\"pDataGrid\"></td></tr>" +
+                         "</table>");
+    this.Controls.Add(m_pLayout);
+
+    // B1 - Tip dokumenta
+    m_pType = new CComboBox();
+    m_pType.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageDocuments" + "_" + "ALLTYPES", "Vsi dokumenti")));
+    foreach(int iType in new int[] { 1, 2, 3, 5, 6, 7, 10, 14, 15, 20, 27 })
+    {
+      m_pType.Items.Add(new CComboBoxItem(iType, CDocument.DocumentTypeTitle(iType)));
+    }
+    m_pType.SelectedIndex = 0;
+    m_pLayout["iType"].Controls.Add(m_pType);
+
+    // B1 - Obdobje: tekoči mesec
+    m_pFromDate = new CDateTimePicker();
+    m_pFromDate.Value = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1);
+    m_pLayout["pFromDate"].Controls.Add(m_pFromDate);
+    m_pToDate = new CDateTimePicker();
+    m_pToDate.Value = DateTime.Today;
+    m_pLayout["pToDate"].Controls.Add(m_pToDate);
+
+    // B1 - Osveži
+    m_pRefresh = new CButton();
+    m_pRefresh.Text = CTranslator.Translate("PageDocuments" + "_" + "REFRESH", "Osveži");
+    m_pRefresh.Submit += new EventHandler(OnSubmit);
+    m_pLayout["pRefresh"].Controls.Add(m_pRefresh);
+
+    // B1 - Izvoz
+    m_pExportType = new CComboBox();
+    m_pExportType.Items.Add(new CComboBoxItem(null, ""));
+    m_pExportType.Items.Add(new CComboBoxItem(PrintType.ExportCSV, "CSV"));
+    m_pExportType.Items.Add(new CComboBoxItem(PrintType.ExportTXT, "TXT"));
+    m_pExportType.SelectedIndex = 0;
+    m_pLayout["iExportType"].Controls.Add(m_pExportType);
+    m_pExport = new CButton();
+    m_pExport.Text = CTranslator.Translate("PageDocuments" + "_" + "EXPORT", "Izvozi");
+    m_pExport.Submit += new EventHandler(OnSubmit);
+    m_pLayout["pExport"].Controls.Add(m_pExport);
+
+    // B1 - Razpredelnica
+    m_pDataGrid = new CDataGridView();
+    m_pDataGrid.AllowUserToAddRows = false;
+    m_pDataGrid.AllowUserToDeleteRows = false;
+    m_pDataGrid.AllowUserToResizeRows = false;
+    m_pDataGrid.ReadOnly = true;
+    m_pDataGrid.SelectionChanged += new EventHandler(OnSelectionChanged);
+    m_pDataGrid.DoubleClick += new EventHandler(OnDoubleClick);
+    m_pLayout["pDataGrid"].Controls.Add(m_pDataGrid);
+    AddColumn("iComputer", "iComputer", typeof(int), 0);
+    AddColumn("iSequence", "iSequence", typeof(int), 0);
+    AddColumn("sDocument", CTranslator.Translate("PageDocuments" + "_" + "DOCUMENT", "Dokument"), typeof(string), 120);
+    AddColumn("pCreated", CTranslator.Translate("PageDocuments" + "_" + "CREATED", "Datum"), typeof(DateTime), 130);
+    AddColumn("sType", CTranslator.Translate("PageDocuments" + "_" + "TYPE", "Tip dok."), typeof(string), 120);
+    AddColumn("sPartner", CTranslator.Translate("PageDocuments" + "_" + "PARTNER", "Partner"), typeof(string), 200);
+    AddColumn("iTotal", CTranslator.Translate("PageDocuments" + "_" + "TOTAL", "Znesek"), typeof(decimal), 100);
+
+    // B1 - Meni razpredelnice
+    m_pMenu = new ContextMenuStrip();
+    AddMenuItem("PrintDocument", CTranslator.Translate("PageDocuments" + "_" + "PRINTDOCUMENT", "Ponovni izpis dokumenta"));
+    AddMenuItem("UpdateDocument", CTranslator.Translate("PageDocuments" + "_" + "UPDATEDOCUMENT", "Popravi glavo dokumenta"));
+    AddMenuItem("ExportXml", CTranslator.Translate("PageDocuments" + "_" + "EXPORTXML", "Izvoz v XML"));
+    AddMenuItem("ExportCsvFile", CTranslator.Translate("PageDocuments" + "_" + "EXPORTCSVFILE", "Izvoz v datoteko"));
+    AddMenuItem("ExportCsvClipboard", CTranslator.Translate("PageDocuments" + "_" + "EXPORTCSVCLIPBOARD", "Izvoz v odložišče"));
+    AddMenuItem("Archive", CTranslator.Translate("PageDocuments" + "_" + "ARCHIVE", "Arhiv dokumenta"));
+    m_pDataGrid.ContextMenuStrip = m_pMenu;
+
+    // B1 - Dogodki strani
+    this.Enter += new EventHandler(OnPageSelected);
+    m_bRefreshOnPageSelected = false;
+  }
+  catch(Exception pException)
+  {
+    string sFatalExceptionMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+    CDebug.Debug(sFatalExceptionMessage);
+    CDebug.Write(sFatalExceptionMessage);
+    CDebug.SendMail("Debug report", sFatalExceptionMessage);
+    CDebug.Show(sFatalExceptionMessage, CDebug.Error);
+  }
+}
+
+private void AddColumn(string sName, string sTitle, Type pType, int iWidth)
+{
+  CDataGridViewTextBoxColumn pColumn = new CDataGridViewTextBoxColumn(sName, sTitle, pType, null);
+  // Width 0 marks a key column that stays hidden.
+  if(iWidth == 0)
+  {
+    pColumn.Visible = false;
+  }
+  else
+  {
+    pColumn.Width = iWidth;
+  }
+  m_pDataGrid.Columns.Add(pColumn);
+}
+
+private void AddMenuItem(string sName, string sTitle)
+{
+  ToolStripMenuItem pItem = new ToolStripMenuItem(sTitle);
+  pItem.Name = sName;
+  pItem.Click += new EventHandler(OnMenuClick);
+  m_pMenu.Items.Add(pItem);
+}
+
+public override void InitializePage()
+{
+  try
+  {
+    // B1 - Naložimo dokumente
+    Print(PrintType.DataGrid, false);
+  }
+  catch(Exception pException)
+  {
+    string sFatalExceptionMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+    CDebug.Debug(sFatalExceptionMessage);
+    CDebug.Write(sFatalExceptionMessage);
+    CDebug.SendMail("Debug report", sFatalExceptionMessage);
+    CDebug.Show(sFatalExceptionMessage, CDebug.Error);
+  }
+}
+
+/// <summary>
+/// Loads the issued documents (iStatus 3) of the chosen type and period and sends them where
+/// iType says: the grid, the print preview, or a CSV/TXT file. bReload fetches them from the
+/// server again; otherwise the rows already in the grid are used.
+/// </summary>
+public void Print(PrintType iType, bool bReload)
+{
+  try
+  {
+    if(m_bPrintDisabled)
+    {
+      return;
+    }
+
+    // B1 - Polnimo razpredelnico
+    if(bReload || iType == PrintType.DataGrid)
+    {
+      CCommunicationDocument pRequest = new CCommunicationDocument();
+      pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+      pRequest["Packet"]["GetDocuments"].SetAttribute("iStatus", CXml.ObjToXml(3));
+      pRequest["Packet"]["GetDocuments"].SetAttribute("iType", CXml.ObjToXml(m_pType.m_pValue));
+      pRequest["Packet"]["GetDocuments"].SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value.Date));
+      pRequest["Packet"]["GetDocuments"].SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value.Date.AddDays(1).AddSeconds(-1)));
+      CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+      if(pResponse == null)
+      {
+        return;
+      }
+
+      m_pDataGrid.Rows.Clear();
+      List<DataGridViewRow> aRows = new List<DataGridViewRow>();
+      foreach(System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+      {
+        System.Xml.XmlElement pDocument = pNode as System.Xml.XmlElement;
+        if(pDocument == null || pDocument.Name != "Document")
+        {
+          continue;
+        }
+        int? iDocumentType = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iType")) as int?;
+        DataGridViewRow pRow = new DataGridViewRow();
+        pRow.CreateCells(m_pDataGrid,
+          CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer")),
+          CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence")),
+          CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sDocument")),
+          CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")),
+          CDocument.DocumentTypeTitle(iDocumentType ?? 0),
+          (pDocument["Partner"] != null) ? CXml.XmlToObj(typeof(string), pDocument["Partner"].GetAttribute("sTitle")) : null,
+          CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iTotal")));
+        aRows.Add(pRow);
+      }
+      m_pDataGrid.Rows.AddRange(aRows.ToArray());
+    }
+
+    // B1 - Tiskanje seznama
+    if(iType == PrintType.Printer)
+    {
+      CCommon.SetPrintPreviewDefaults(null, 1, null, Text);
+      CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(PrintCallBack), null);
+      CWndPrintPreview.Instance.ShowDialog();
+    }
+    // B1 - Izvoz seznama v datoteko
+    else if(iType == PrintType.ExportCSV || iType == PrintType.ExportTXT)
+    {
+      string sSeparator = (iType == PrintType.ExportCSV) ? ";" : "\t";
+      SaveFileDialog pDialog = new SaveFileDialog();
+      pDialog.FileName = "documents";
+      pDialog.Title = CTranslator.Translate("PageDocuments" + "_" + "4BD05596", "Izberite mapo, kamor bo izvoz shranjen");
+      pDialog.DefaultExt = (iType == PrintType.ExportCSV) ? "csv" : "txt";
+      pDialog.Filter = pDialog.DefaultExt.ToUpper() + " " + CTranslator.Translate("PageDocuments" + "_" + "FILESSMALL", "datoteke") + " (*." + pDialog.DefaultExt + ")|*." + pDialog.DefaultExt;
+      if(pDialog.ShowDialog() == DialogResult.OK)
+      {
+        StringBuilder pOutput = new StringBuilder();
+        List<string> aCells = new List<string>();
+        foreach(DataGridViewColumn pColumn in m_pDataGrid.Columns)
+        {
+          if(pColumn.Visible) aCells.Add(pColumn.HeaderText);
+        }
+        pOutput.AppendLine(string.Join(sSeparator, aCells.ToArray()));
+        foreach(DataGridViewRow pRow in m_pDataGrid.Rows)
+        {
+          aCells.Clear();
+          foreach(DataGridViewColumn pColumn in m_pDataGrid.Columns)
+          {
+            if(pColumn.Visible) aCells.Add(Convert.ToString(pRow.Cells[pColumn.Index].Value));
+          }
+          pOutput.AppendLine(string.Join(sSeparator, aCells.ToArray()));
+        }
+        try
+        {
+          File.WriteAllText(pDialog.FileName, pOutput.ToString(), Encoding.UTF8);
+        }
+        catch(Exception pException)
+        {
+          CDebug.Show(CTranslator.Translate("PageDocuments" + "_" + "4BBF2C0C", "Napaka pri zapisovanju datoteke na izbrano lokacijo.") + " [" + pException.Message + "]", CDebug.Error);
+        }
+      }
+    }
+  }
+  catch(Exception pException)
+  {
+    string sFatalExceptionMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+    CDebug.Debug(sFatalExceptionMessage);
+    CDebug.Write(sFatalExceptionMessage);
+    CDebug.SendMail("Debug report", sFatalExceptionMessage);
+    CDebug.Show(sFatalExceptionMessage, CDebug.Error);
+  }
+}
+
+/// <summary>
+/// The print preview's content for the list: the grid's visible columns as an HTML table.
+/// </summary>
+public StringBuilder PrintCallBack(object pData)
+{
+  StringBuilder pOutput = new StringBuilder();
+  try
+  {
+    pOutput.Append("<h3>" + CXml.Escape(Text) + "</h3><table><tr>");
+    foreach(DataGridViewColumn pColumn in m_pDataGrid.Columns)
+    {
+      if(pColumn.Visible) pOutput.Append("<th>" + CXml.Escape(pColumn.HeaderText) + "</th>");
+    }
+    pOutput.Append("</tr>");
+    foreach(DataGridViewRow pRow in m_pDataGrid.Rows)
+    {
+      pOutput.Append("<tr>");
+      foreach(DataGridViewColumn pColumn in m_pDataGrid.Columns)
+      {
+        if(pColumn.Visible) pOutput.Append("<td>" + CXml.Escape(Convert.ToString(pRow.Cells[pColumn.Index].Value)) + "</td>");
+      }
+      pOutput.Append("</tr>");
+    }
+    pOutput.Append("</table>");
+  }
+  catch(Exception pException)
+  {
+    string sFatalExceptionMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+    CDebug.Debug(sFatalExceptionMessage);
+    CDebug.Write(sFatalExceptionMessage);
+    CDebug.SendMail("Debug report", sFatalExceptionMessage);
+    CDebug.Show(sFatalExceptionMessage, CDebug.Error);
+  }
+  return pOutput;
+}
+
+public void OnDoubleClick(Object pSender, EventArgs pEvent)
+{
+  OnMenuClick(m_pMenu.Items["PrintDocument"], pEvent);
+}
+
+/// <summary>
+/// The grid menu: each action works on the selected document.
+/// </summary>
+public void OnMenuClick(Object pSender, EventArgs pEvent)
+{
+  try
+  {
+    if(m_pDataGrid.CurrentRow == null)
+    {
+      return;
+    }
+    int iComputer = (int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+    int iSequence = (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+    string sName = (pSender as ToolStripItem).Name;
+
+    if(sName == "PrintDocument")
+    {
+      CDocument.PrintDocument(iComputer, iSequence, null);
+    }
+    else if(sName == "UpdateDocument")
+    {
+      CWndUpdateDocument.Instance.m_iComputer = iComputer;
+      CWndUpdateDocument.Instance.m_iSequence = iSequence;
+      if(CWndUpdateDocument.Instance.ShowDialog() == DialogResult.OK)
+      {
+        Print(PrintType.DataGrid, true);
+      }
+    }
+    else if(sName == "ExportXml")
+    {
+      ExportXml(iComputer, iSequence);
+    }
+    else if(sName == "ExportCsvFile")
+    {
+      ExportCsv(iComputer, iSequence, 1);
+    }
+    else if(sName == "ExportCsvClipboard")
+    {
+      ExportCsv(iComputer, iSequence, 2);
+    }
+    else if(sName == "Archive")
+    {
+      GetArchive(iComputer, iSequence);
+    }
+  }
+  catch(Exception pException)
+  {
+    string sFatalExceptionMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+    CDebug.Debug(sFatalExceptionMessage);
+    CDebug.Write(sFatalExceptionMessage);
+    CDebug.SendMail("Debug report", sFatalExceptionMessage);
+    CDebug.Show(sFatalExceptionMessage, CDebug.Error);
+  }
+}
+
 private void Release()
 {
   try
@@ -170,48 +537,6 @@ public void InitializeGroupByDate()
     // Index 0 is the "do not group" item with a null value; the other items use 1 for days, 2 for
     // months and 3 for years.
     m_pGroupByDate.SelectedIndex = 0;
-  }
-  catch(Exception pException)
-  {
-    string sFatalExceptionMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
-    CDebug.Debug(sFatalExceptionMessage);
-    CDebug.Write(sFatalExceptionMessage);
-    CDebug.SendMail("Debug report", sFatalExceptionMessage);
-    CDebug.Show(sFatalExceptionMessage, CDebug.Error);
-  }
-}
-
-public void OpenCashier(int iComputer, int iSequence)
-{
-
-  // A - Lokalne spremenljivke
-  CCommunicationDocument pPacket;
-  CPageCashier.TDocument pDocument;
-  List<CPageCashier.TDocument> aDocuments;
-
-  try
-  {
-    // B1 - Pridobimo dokument
-    pPacket = CDocument.GetDocument(iComputer, iSequence);
-
-    // Unlike the export methods, this check does not test the reply itself for null; a null reply
-    // throws here and is reported by the general handler instead of the "does not exist" message.
-    if(pPacket["Packet"]["Document"] == null)
-    {
-      CDebug.Show(CTranslator.Translate("PageDocuments" + "_" + "51DE5C84", "Dokument ne obstaja."), CDebug.Error);
-      return;
-    }
-
-    // B1 - Izberemo stran z blagajno
-    CWndManager.Instance.SelectPage(CWndManager.Instance.m_pPageCashier);
-
-    // B1 - Polnimo razpredelnico z dokumeti
-    aDocuments = new List<CPageCashier.TDocument>();
-    pDocument = new CPageCashier.TDocument();
-    pDocument.m_iComputer = iComputer;
-    pDocument.m_iSequence = iSequence;
-    aDocuments.Add(pDocument);
-    CWndManager.Instance.m_pPageCashier.LoadDocuments(aDocuments, null, null);
   }
   catch(Exception pException)
   {

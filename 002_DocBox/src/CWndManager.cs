@@ -306,6 +306,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_PRINTERS","Tiskalniki"),delegate { return CPagePrinters.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_EMAIL","E-mail"),delegate { return CPageEmailSettings.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_GENERALOPTIONS","Splošne nastavitve"),delegate { return CPageGeneralOptions.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_DOCUMENTS","Dokumenti"),delegate { return CPageDocuments.Instance; });
 
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)
