@@ -309,6 +309,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_GENERALOPTIONS","Splošne nastavitve"),delegate { return CPageGeneralOptions.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_CASHDRAWER","Predalnik"),delegate { return CPageCashDrawer.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_ARCHIVE","Arhiv dogodkov"),delegate { return CPageArchive.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_DOCUMENTS","Dokumenti"),delegate { return CPageDocuments.Instance; });
 
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)
