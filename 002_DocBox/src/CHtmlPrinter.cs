@@ -629,28 +629,6 @@ partial class CManager
     /// </summary>
     public delegate void SendMailFinished(bool bSuccessful);
 
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
-    private class TMapiFileDesc
-    {
-        public int reserved;
-        public int flags;
-        public int position = -1;
-        public string path;
-        public string name;
-        public IntPtr type = IntPtr.Zero;
-    }
-
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
-    private class TMapiRecipDesc
-    {
-        public int reserved;
-        public int recipClass = 1;
-        public string name;
-        public string address;
-        public int eIDSize;
-        public IntPtr entryID = IntPtr.Zero;
-    }
-
     /// <summary>
     /// Fills the print preview's "e-pošta" menu: one entry per mail template of
     /// Options/MailTemplates (Template sTitle, sSubject, sBody), or one entry with sSubject (else
@@ -744,36 +722,14 @@ partial class CManager
                 }
             }
 
-            TMapiFileDesc pFile = new TMapiFileDesc();
-            pFile.path = sFile;
-            pFile.name = System.IO.Path.GetFileName(sFile);
-            IntPtr pFiles = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(TMapiFileDesc)));
-            IntPtr pRecips = IntPtr.Zero;
             try
             {
-                Marshal.StructureToPtr(pFile, pFiles, false);
-                CSendMail.MapiMessage pMessage = new CSendMail.MapiMessage();
-                pMessage.subject = sSubject;
-                pMessage.noteText = sBody;
-                pMessage.fileCount = 1;
-                pMessage.files = pFiles;
-                if (sAddress != null && !sAddress.Equals(""))
-                {
-                    TMapiRecipDesc pRecip = new TMapiRecipDesc();
-                    pRecip.name = sAddress;
-                    pRecip.address = "SMTP:" + sAddress;
-                    pRecips = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(TMapiRecipDesc)));
-                    Marshal.StructureToPtr(pRecip, pRecips, false);
-                    pMessage.recipCount = 1;
-                    pMessage.recips = pRecips;
-                }
-                // MAPI_LOGON_UI | MAPI_DIALOG: the mail program shows the message to be sent
-                int iResult = Module1.MAPISendMail(IntPtr.Zero, IntPtr.Zero, pMessage, 0x1 | 0x8, 0);
-                if (iResult == 0)
+                int iResult = SendMailMapi(sAddress, sSubject, sBody, sFile);
+                if (iResult == SUCCESS_SUCCESS)
                 {
                     return true;
                 }
-                if (iResult != 1)
+                if (iResult != MAPI_USER_ABORT)
                 {
                     CDebug.Show(CTranslator.Translate("Manager_SENDMAILERROR", "Napaka pri pošiljanju e-pošte") + " (MAPI " + iResult + ").", CDebug.Error);
                 }
@@ -783,16 +739,6 @@ partial class CManager
             {
                 CDebug.Show(CTranslator.Translate("Manager_SENDMAILERROR", "Napaka pri pošiljanju e-pošte") + ": " + e.Message, CDebug.Error);
                 return false;
-            }
-            finally
-            {
-                Marshal.DestroyStructure(pFiles, typeof(TMapiFileDesc));
-                Marshal.FreeHGlobal(pFiles);
-                if (pRecips != IntPtr.Zero)
-                {
-                    Marshal.DestroyStructure(pRecips, typeof(TMapiRecipDesc));
-                    Marshal.FreeHGlobal(pRecips);
-                }
             }
         }
         catch (Exception e)

@@ -70,54 +70,12 @@ internal partial class CManager
       }
 
       // The default mail client shows the message; the user sends it from there.
-      CSendMail.MapiMessage pMessage = new CSendMail.MapiMessage();
-      pMessage.subject = sSubject;
-      pMessage.noteText = sBody;
-      int iRecipientSize = Marshal.SizeOf(typeof(CSendMail.MapiRecipDesc));
-      int iFileSize = Marshal.SizeOf(typeof(CSendMail.MapiFileDesc));
-      try
-      {
-        if (sTo != null && !sTo.Trim().Equals(""))
-        {
-          CSendMail.MapiRecipDesc pRecipient = new CSendMail.MapiRecipDesc();
-          pRecipient.recipClass = MAPI_TO;
-          pRecipient.name = sTo.Trim();
-          pRecipient.address = "SMTP:" + sTo.Trim();
-          pMessage.recips = Marshal.AllocHGlobal(iRecipientSize);
-          Marshal.StructureToPtr(pRecipient, pMessage.recips, false);
-          pMessage.recipCount = 1;
-        }
-        if (sAttachment != null)
-        {
-          CSendMail.MapiFileDesc pFile = new CSendMail.MapiFileDesc();
-          pFile.position = -1;
-          pFile.path = sAttachment;
-          pFile.name = Path.GetFileName(sAttachment);
-          pMessage.files = Marshal.AllocHGlobal(iFileSize);
-          Marshal.StructureToPtr(pFile, pMessage.files, false);
-          pMessage.fileCount = 1;
-        }
-
-        int iResult = Module1.MAPISendMail(IntPtr.Zero, IntPtr.Zero, pMessage, MAPI_LOGON_UI | MAPI_DIALOG, 0);
-        if (iResult == SUCCESS_SUCCESS)
-          return true;
-        if (iResult != MAPI_USER_ABORT)
-          CDebug.Show(CTranslator.Translate("Manager_MAILCLIENTERROR", "Napaka pri odpiranju privzetega e-mail odjemalca.") + " [MAPI " + iResult + "]", CDebug.Error);
-        return false;
-      }
-      finally
-      {
-        if (pMessage.recips != IntPtr.Zero)
-        {
-          Marshal.DestroyStructure(pMessage.recips, typeof(CSendMail.MapiRecipDesc));
-          Marshal.FreeHGlobal(pMessage.recips);
-        }
-        if (pMessage.files != IntPtr.Zero)
-        {
-          Marshal.DestroyStructure(pMessage.files, typeof(CSendMail.MapiFileDesc));
-          Marshal.FreeHGlobal(pMessage.files);
-        }
-      }
+      int iResult = SendMailMapi(sTo, sSubject, sBody, sAttachment);
+      if (iResult == SUCCESS_SUCCESS)
+        return true;
+      if (iResult != MAPI_USER_ABORT)
+        CDebug.Show(CTranslator.Translate("Manager_MAILCLIENTERROR", "Napaka pri odpiranju privzetega e-mail odjemalca.") + " [MAPI " + iResult + "]", CDebug.Error);
+      return false;
     }
     catch (Exception pException)
     {
@@ -128,5 +86,54 @@ internal partial class CManager
       CDebug.Show(sMessage, CDebug.Error);
     }
     return false;
+  }
+
+  /// <summary>
+  /// Hands the message (recipient sTo and the file sAttachment when given) to the default mail
+  /// client through Simple MAPI, which shows it to be sent; MAPISendMail's result.
+  /// </summary>
+  private static int SendMailMapi(string sTo, string sSubject, string sBody, string sAttachment)
+  {
+    CSendMail.MapiMessage pMessage = new CSendMail.MapiMessage();
+    pMessage.subject = sSubject;
+    pMessage.noteText = sBody;
+    try
+    {
+      if (sTo != null && !sTo.Trim().Equals(""))
+      {
+        CSendMail.MapiRecipDesc pRecipient = new CSendMail.MapiRecipDesc();
+        pRecipient.recipClass = MAPI_TO;
+        pRecipient.name = sTo.Trim();
+        pRecipient.address = "SMTP:" + sTo.Trim();
+        pMessage.recips = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CSendMail.MapiRecipDesc)));
+        Marshal.StructureToPtr(pRecipient, pMessage.recips, false);
+        pMessage.recipCount = 1;
+      }
+      if (sAttachment != null)
+      {
+        CSendMail.MapiFileDesc pFile = new CSendMail.MapiFileDesc();
+        pFile.position = -1;
+        pFile.path = sAttachment;
+        pFile.name = Path.GetFileName(sAttachment);
+        pMessage.files = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CSendMail.MapiFileDesc)));
+        Marshal.StructureToPtr(pFile, pMessage.files, false);
+        pMessage.fileCount = 1;
+      }
+
+      return Module1.MAPISendMail(IntPtr.Zero, IntPtr.Zero, pMessage, MAPI_LOGON_UI | MAPI_DIALOG, 0);
+    }
+    finally
+    {
+      if (pMessage.recips != IntPtr.Zero)
+      {
+        Marshal.DestroyStructure(pMessage.recips, typeof(CSendMail.MapiRecipDesc));
+        Marshal.FreeHGlobal(pMessage.recips);
+      }
+      if (pMessage.files != IntPtr.Zero)
+      {
+        Marshal.DestroyStructure(pMessage.files, typeof(CSendMail.MapiFileDesc));
+        Marshal.FreeHGlobal(pMessage.files);
+      }
+    }
   }
 }
