@@ -397,7 +397,332 @@ partial class CPageSubscriptionItems: CPage
         }
     }
 
+    public void InitializeCompanies()
+    {
+        try
+        {
+            // The null item stands for every company, as the null items of the office and cashier
+            // lists do for theirs.
+            object pPrevious                           = m_pCompany.m_pValue;
+            m_pCompany.Items.Clear();
+            m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageSubscriptionItems" + "_" + "ALLCOMPANIES", "Vsa podjetja")));
+            foreach (System.Xml.XmlElement pCompany in Get("GetCompanies", "Company", null, null))
+                m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sTitle")) as string));
+            m_pCompany.SelectedIndex                   = 0;
+            if (pPrevious != null)
+                m_pCompany.m_pValue                    = pPrevious;
+        }
+        catch (Exception e)
+        {
+            string sException;
+            sException                                 = e.Message + '(' + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+    public void InitializeOffices()
+    {
+        try
+        {
+            object pPrevious                           = m_pOffice.m_pValue;
+            bool bEventsDisabled                       = m_pOffice.m_bEventsDisabled;
+            m_pOffice.m_bEventsDisabled                = true;
+            m_pOffice.Items.Clear();
+            m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageSubscriptionItems" + "_" + "ALLOFFICES", "Vse poslovalnice")));
+            // Offices are offered only within a chosen company.
+            if (m_pCompany.m_pValue != null)
+                foreach (System.Xml.XmlElement pOffice in Get("GetOffices", "Office", "iCompany", m_pCompany.m_pValue))
+                    m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice")), CXml.XmlToObj(typeof(string), pOffice.GetAttribute("sTitle")) as string));
+            m_pOffice.SelectedIndex                    = 0;
+            if (pPrevious != null)
+                m_pOffice.m_pValue                     = pPrevious;
+            m_pOffice.m_bEventsDisabled                = bEventsDisabled;
+        }
+        catch (Exception e)
+        {
+            string sException;
+            sException                                 = e.Message + '(' + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+    public void InitializeCashiers()
+    {
+        try
+        {
+            object pPrevious                           = m_pCashier.m_pValue;
+            bool bEventsDisabled                       = m_pCashier.m_bEventsDisabled;
+            m_pCashier.m_bEventsDisabled               = true;
+            m_pCashier.Items.Clear();
+            m_pCashier.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageSubscriptionItems" + "_" + "ALLCASHIERS", "Vse blagajne")));
+            // Cash registers are offered only within a chosen office.
+            if (m_pOffice.m_pValue != null)
+                foreach (System.Xml.XmlElement pCashier in Get("GetCashiers", "Cashier", "iOffice", m_pOffice.m_pValue))
+                    m_pCashier.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pCashier.GetAttribute("iCashier")), CXml.XmlToObj(typeof(string), pCashier.GetAttribute("sTitle")) as string));
+            m_pCashier.SelectedIndex                   = 0;
+            if (pPrevious != null)
+                m_pCashier.m_pValue                    = pPrevious;
+            m_pCashier.m_bEventsDisabled               = bEventsDisabled;
+        }
+        catch (Exception e)
+        {
+            string sException;
+            sException                                 = e.Message + '(' + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// The sElement rows a one-command request sCommand answers, filtered by sAttribute = pValue when
+    /// given; none when the request failed (Send has reported it).
+    /// </summary>
+    private System.Collections.Generic.List<System.Xml.XmlElement> Get(string sCommand, string sElement, string sAttribute, object pValue)
+    {
+        System.Collections.Generic.List<System.Xml.XmlElement> aRows = new System.Collections.Generic.List<System.Xml.XmlElement>();
+        CCommunicationDocument pRequest                = new CCommunicationDocument();
+        pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+        if (sAttribute != null)
+            pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+        CCommunicationDocument pReply                  = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        if (pReply == null)
+            return aRows;
+        foreach (System.Xml.XmlNode pNode in pReply["Packet"].ChildNodes)
+            if (pNode is System.Xml.XmlElement && pNode.Name == sElement)
+                aRows.Add((System.Xml.XmlElement)pNode);
+        return aRows;
+    }
+    /// <summary>
+    /// Loads (bFetchData) the closed documents of the chosen company, office, cash register and
+    /// partner into m_pRDocuments and shows their subscription items (items with a subscription
+    /// begin) in the grid, or writes them to a CSV/TXT file. An item's end is its pSubscriptionEnd,
+    /// or its begin plus the period of its Subscription (iYears, iMonths, iDays).
+    /// </summary>
+    public void Print(PrintType pPrintType, bool bFetchData)
+    {
+        try
+        {
+            if (bFetchData)
+            {
+                CCommunicationDocument pRequest        = new CCommunicationDocument();
+                pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+                pRequest["Packet"]["GetDocuments"].SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+                pRequest["Packet"]["GetDocuments"].SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+                pRequest["Packet"]["GetDocuments"].SetAttribute("iCashier", CXml.ObjToXml(m_pCashier.m_pValue));
+                pRequest["Packet"]["GetDocuments"].SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+                pRequest["Packet"]["GetDocuments"].SetAttribute("iStatus", CXml.ObjToXml(3));
+                CCommunicationDocument pReply          = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                m_pRDocuments                          = (pReply != null) ? pReply : new CCommunicationDocument();
+            }
+
+            System.Collections.Generic.List<object[]> aRows = new System.Collections.Generic.List<object[]>();
+            foreach (System.Xml.XmlNode pNode in m_pRDocuments["Packet"].ChildNodes)
+            {
+                System.Xml.XmlElement pDocument        = pNode as System.Xml.XmlElement;
+                if (pDocument == null || pDocument.Name != "Document")
+                    continue;
+                object iType                           = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iType"));
+                object iPartner                        = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iPartner"));
+                string sPartnerTitle                   = null;
+                if (pDocument["Partner"] != null)
+                {
+                    if (iPartner == null)
+                        iPartner                       = CXml.XmlToObj(typeof(int), pDocument["Partner"].GetAttribute("iPartner"));
+                    sPartnerTitle                      = CXml.XmlToObj(typeof(string), pDocument["Partner"].GetAttribute("sTitle")) as string;
+                }
+                foreach (System.Xml.XmlNode pItemNode in pDocument.ChildNodes)
+                {
+                    System.Xml.XmlElement pItem        = pItemNode as System.Xml.XmlElement;
+                    if (pItem == null || pItem.Name != "Item")
+                        continue;
+                    object pBegin                      = CXml.XmlToObj(typeof(DateTime), pItem.GetAttribute("pSubscriptionBegin"));
+                    if (pBegin == null)
+                        continue;
+                    object pEnd                        = CXml.XmlToObj(typeof(DateTime), pItem.GetAttribute("pSubscriptionEnd"));
+                    if (pEnd == null && pItem["Subscription"] != null)
+                    {
+                        object iYears                  = CXml.XmlToObj(typeof(int), pItem["Subscription"].GetAttribute("iYears"));
+                        object iMonths                 = CXml.XmlToObj(typeof(int), pItem["Subscription"].GetAttribute("iMonths"));
+                        object iDays                   = CXml.XmlToObj(typeof(int), pItem["Subscription"].GetAttribute("iDays"));
+                        pEnd                           = ((DateTime)pBegin).AddYears(iYears == null ? 0 : (int)iYears).AddMonths(iMonths == null ? 0 : (int)iMonths).AddDays(iDays == null ? 0 : (int)iDays);
+                    }
+                    // Days to the end, counted from today: negative once the subscription ran out.
+                    object iDifference                 = (pEnd == null) ? null : (object)(((DateTime)pEnd).Date - DateTime.Today).Days;
+                    aRows.Add(new object[] {
+                        CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer")),
+                        CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence")),
+                        CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iCashier")),
+                        CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iStatus")),
+                        CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iDocument")),
+                        iType,
+                        iPartner,
+                        CXml.XmlToObj(typeof(int), pItem.GetAttribute("iDocumentItem")),
+                        pItem,
+                        CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sDocument")),
+                        CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")),
+                        CDocument.DocumentTypeTitle(iType == null ? 0 : (int)iType),
+                        sPartnerTitle,
+                        CXml.XmlToObj(typeof(string), pItem.GetAttribute("sItemCipher")),
+                        CXml.XmlToObj(typeof(string), pItem.GetAttribute("sItemTitle")),
+                        pBegin,
+                        pEnd,
+                        iDifference,
+                        CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iTotal")),
+                        CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sInternalNotice"))
+                    });
+                }
+            }
+
+            if (pPrintType == PrintType.DataGrid)
+            {
+                m_pDataGrid.Rows.Clear();
+                foreach (object[] aCells in aRows)
+                    m_pDataGrid.Rows.Add(aCells);
+                return;
+            }
+
+            if (pPrintType == PrintType.ExportCSV || pPrintType == PrintType.ExportTXT)
+            {
+                string sSeparator                      = (pPrintType == PrintType.ExportCSV) ? ";" : "\t";
+                SaveFileDialog pDialog                 = new SaveFileDialog();
+                pDialog.FileName                       = "subscriptionitems";
+                pDialog.DefaultExt                     = (pPrintType == PrintType.ExportCSV) ? "csv" : "txt";
+                pDialog.Filter                         = pDialog.DefaultExt.ToUpper() + " (*." + pDialog.DefaultExt + ")|*." + pDialog.DefaultExt;
+                if (pDialog.ShowDialog() != DialogResult.OK)
+                    return;
+                // The visible columns, with the grid's headers and formats.
+                System.Text.StringBuilder pOutput      = new System.Text.StringBuilder();
+                System.Collections.Generic.List<string> aCellsText = new System.Collections.Generic.List<string>();
+                foreach (DataGridViewColumn pColumn in m_pDataGrid.Columns)
+                    if (pColumn.Visible)
+                        aCellsText.Add(pColumn.HeaderText);
+                pOutput.AppendLine(string.Join(sSeparator, aCellsText.ToArray()));
+                foreach (object[] aCells in aRows)
+                {
+                    aCellsText.Clear();
+                    foreach (DataGridViewColumn pColumn in m_pDataGrid.Columns)
+                    {
+                        if (!pColumn.Visible)
+                            continue;
+                        object pValue                  = aCells[pColumn.Index];
+                        string sFormat                 = pColumn.DefaultCellStyle.Format;
+                        aCellsText.Add((pValue is IFormattable && !string.IsNullOrEmpty(sFormat)) ? ((IFormattable)pValue).ToString(sFormat, null) : Convert.ToString(pValue));
+                    }
+                    pOutput.AppendLine(string.Join(sSeparator, aCellsText.ToArray()));
+                }
+                try
+                {
+                    System.IO.File.WriteAllText(pDialog.FileName, pOutput.ToString(), System.Text.Encoding.UTF8);
+                }
+                catch (Exception pException)
+                {
+                    CDebug.Show(CTranslator.Translate("PageSubscriptionItems" + "_" + "4BBF2C0C", "Napaka pri zapisovanju datoteke na izbrano lokacijo.") + " [" + pException.Message + "]", CDebug.Error);
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            string sException;
+            sException                                 = e.Message + '(' + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Chooses the partner whose title (or cipher) holds the typed text, the first by title when
+    /// several do, shows its title and reloads the grid for it; an empty box lists every partner.
+    /// </summary>
+    public void SelectPartner()
+    {
+        try
+        {
+            string sSearch                             = m_pPartnerSearch.m_pValue as string;
+            System.Xml.XmlElement pChosen              = null;
+            if (sSearch != null && sSearch.Trim() != "")
+            {
+                sSearch                                = sSearch.Trim();
+                foreach (System.Xml.XmlElement pPartner in Get("GetPartners", "Partner", null, null))
+                {
+                    string sTitle                      = pPartner.GetAttribute("sTitle");
+                    if (sTitle.IndexOf(sSearch, StringComparison.CurrentCultureIgnoreCase) < 0 && pPartner.GetAttribute("sCipher").IndexOf(sSearch, StringComparison.CurrentCultureIgnoreCase) < 0)
+                        continue;
+                    if (pChosen == null || string.Compare(sTitle, pChosen.GetAttribute("sTitle"), StringComparison.CurrentCultureIgnoreCase) < 0)
+                        pChosen                        = pPartner;
+                }
+                if (pChosen == null)
+                {
+                    CDebug.Show(CTranslator.Translate("PageSubscriptionItems" + "_" + "PARTNERNOTFOUND", "Partner ni najden."), CDebug.Error);
+                    return;
+                }
+                m_pPartnerSearch.m_bEventsDisabled     = true;
+                m_pPartnerSearch.m_pValue              = CXml.XmlToObj(typeof(string), pChosen.GetAttribute("sTitle"));
+                m_pPartnerSearch.m_bEventsDisabled     = false;
+            }
+            m_iPartner                                 = (pChosen == null) ? null : CXml.XmlToObj(typeof(int), pChosen.GetAttribute("iPartner")) as ValueType;
+            m_pRDocuments                              = new CCommunicationDocument();
+            Print(PrintType.DataGrid, true);
+        }
+        catch (Exception e)
+        {
+            string sException;
+            sException                                 = e.Message + '(' + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+
     //Events
+    public void OnCellFormatting(object pSender, DataGridViewCellFormattingEventArgs pEvent)
+    {
+        try
+        {
+            // A subscription that has run out shows its days to expiry in red.
+            if (pEvent.RowIndex < 0 || m_pDataGrid.Columns[pEvent.ColumnIndex].Name != "iSubscriptionDifference")
+                return;
+            if (pEvent.Value is int && (int)pEvent.Value < 0)
+            {
+                pEvent.CellStyle.ForeColor             = Color.Red;
+                pEvent.CellStyle.SelectionForeColor    = Color.Red;
+            }
+        }
+        catch (Exception e)
+        {
+            string sException;
+            sException                                 = e.Message + '(' + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+    public void OnDoubleClick(object pSender, EventArgs pEvent)
+    {
+        try
+        {
+            // A double-click reprints the row's document, as "Ponovni tisk" would.
+            if (m_pDataGrid.CurrentRow == null || m_pDataGrid.CurrentRow.Cells["iComputer"].Value == null || m_pDataGrid.CurrentRow.Cells["iSequence"].Value == null)
+                return;
+            CDocument.PrintDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value, null);
+        }
+        catch (Exception e)
+        {
+            string sException;
+            sException                                 = e.Message + '(' + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
     public void OnValueChanged(object pSender, EventArgs pEvent)
     {
         try

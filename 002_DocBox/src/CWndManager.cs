@@ -295,6 +295,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPSPROPERTIES","Lastnosti skupin"),delegate { return CPageGroupsProperties.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PAYMENTS","Plačila"),delegate { return CPagePayments.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TRANSLATIONS","Prevodi"),delegate { return CPageTranslations.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_BUYERSTATS","Statistika kupcev"),delegate { return CPageBuyerStats.Instance; });
 
 			//settings
 
@@ -310,6 +311,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_CASHDRAWER","Predalnik"),delegate { return CPageCashDrawer.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_ARCHIVE","Arhiv dogodkov"),delegate { return CPageArchive.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_DOCUMENTS","Dokumenti"),delegate { return CPageDocuments.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_SUBSCRIPTIONITEMS","Naročniški artikli"),delegate { return CPageSubscriptionItems.Instance; });
 
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)

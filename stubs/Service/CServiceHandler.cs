@@ -526,7 +526,8 @@ internal class CServiceHandler
 	}
 
 	/// <summary>
-	/// The value of a row's attribute; a document without iCompany belongs to the company of its office.
+	/// The value of a row's attribute; a document without iCompany belongs to the company of its office,
+	/// one without iPartner to its Partner child's (GetDocuments iPartner, CPageSubscriptionItems).
 	/// </summary>
 	private string RowValue(XmlElement pRow, string sTable, string sAttribute)
 	{
@@ -538,6 +539,8 @@ internal class CServiceHandler
 			if (pOffice != null && pOffice.HasAttribute("iCompany"))
 				return pOffice.GetAttribute("iCompany");
 		}
+		if (sTable == "TDocuments" && sAttribute == "iPartner" && pRow["Partner"] != null && pRow["Partner"].HasAttribute("iPartner"))
+			return pRow["Partner"].GetAttribute("iPartner");
 		return null;
 	}
 
