@@ -180,6 +180,191 @@ partial class CPageSalesFees : CPage
 			}
 		}
 
+		/// <summary>
+		/// Loads the items with their commission formulas: every item is a row, and the formulas come
+		/// from the stored sales fee of the item (both empty when it has none yet).
+		/// </summary>
+		public override void InitializePage()
+		{
+			try
+			{
+				// An open edit is committed (and saved) before the rows are replaced.
+				m_pDataGrid.EndEdit();
+				m_pDataGrid.Rows.Clear();
+
+				CCommunicationDocument pIn = new CCommunicationDocument();
+				pIn["Packet"].AppendChild(pIn.CreateElement("GetItems"));
+				pIn["Packet"]["GetItems"].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+				pIn["Packet"].AppendChild(pIn.CreateElement("GetSalesFees"));
+				CCommunicationDocument pOut = CManager.Send(CManager.m_pSession, pIn, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				// Send has already reported a failed request, and the grid stays empty.
+				if(pOut == null)	return;
+
+				// The sales fee of each item, by iItem.
+				System.Collections.Hashtable aSalesFees = new System.Collections.Hashtable();
+				for(System.Xml.XmlElement pNode = pOut["Packet"].FirstChild as System.Xml.XmlElement; pNode != null; pNode = pNode.NextSibling as System.Xml.XmlElement)
+					if(pNode.Name == "SalesFee" && CXml.XmlToObj(typeof(int), pNode.GetAttribute("iItem")) != null)
+						aSalesFees[CXml.XmlToObj(typeof(int), pNode.GetAttribute("iItem"))] = pNode;
+
+				// Cells filled before the rows join the grid raise no CellValueChanged, so loading
+				// saves nothing back.
+				System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+				for(System.Xml.XmlElement pNode = pOut["Packet"].FirstChild as System.Xml.XmlElement; pNode != null; pNode = pNode.NextSibling as System.Xml.XmlElement)
+				{
+					if(pNode.Name != "Item")	continue;
+
+					object iItem = CXml.XmlToObj(typeof(int), pNode.GetAttribute("iItem"));
+					System.Xml.XmlElement pSalesFee = iItem == null ? null : aSalesFees[iItem] as System.Xml.XmlElement;
+
+					DataGridViewRow pRow = new DataGridViewRow();
+					pRow.CreateCells(m_pDataGrid,
+						iItem,
+						CXml.XmlToObj(typeof(string), pNode.GetAttribute("sCipher")) as string,
+						CXml.XmlToObj(typeof(string), pNode.GetAttribute("sTitle")) as string,
+						pSalesFee == null ? null : CXml.XmlToObj(typeof(string), pSalesFee.GetAttribute("sRedemptionExpression")) as string,
+						pSalesFee == null ? null : CXml.XmlToObj(typeof(string), pSalesFee.GetAttribute("sReceiptExpression")) as string);
+					aRows.Add(pRow);
+				}
+				m_pDataGrid.Rows.AddRange(aRows.ToArray());
+				m_pDataGrid.Sort(m_pDataGrid.Columns["sCipher"], ListSortDirection.Ascending);
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+		}
+
+		/// <summary>
+		/// Edits the formula of the current row in the grid; on the code or the name column the
+		/// buy-out formula is edited.
+		/// </summary>
+		public void Update()
+		{
+			try
+			{
+				if(m_pDataGrid.CurrentRow == null)
+				{
+					CDebug.Show(CTranslator.Translate("PageSalesFees" + "_" + "ITEMNOTSELECTED", "Artikel ni izbran."), CDebug.Error);
+					return;
+				}
+
+				if(m_pDataGrid.CurrentCell == null || m_pDataGrid.CurrentCell.ReadOnly)
+					m_pDataGrid.CurrentCell = m_pDataGrid.CurrentRow.Cells["sRedemptionExpression"];
+				m_pDataGrid.BeginEdit(true);
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+		}
+
+		/// <summary>
+		/// Thread body of OnCellValueChanged: stores the formulas of one item (the array iItem,
+		/// buy-out formula, sale formula) as its sales fee, updating the stored one or adding it. A
+		/// refused write is shown by Send.
+		/// </summary>
+		public void Save(object pArguments)
+		{
+			bool bLocked = false;
+			try
+			{
+				object[] aArguments = pArguments as object[];
+				object iItem = aArguments[0];
+				string sRedemptionExpression = aArguments[1] as string;
+				string sReceiptExpression = aArguments[2] as string;
+
+				// The saves of the threads go out one at a time, so that two quick edits of one item
+				// never both add its sales fee.
+				m_pMutex.WaitOne();
+				bLocked = true;
+
+				// The stored sales fee of the item, if any
+				CCommunicationDocument pIn = new CCommunicationDocument();
+				pIn["Packet"].AppendChild(pIn.CreateElement("GetSalesFees"));
+				pIn["Packet"]["GetSalesFees"].SetAttribute("iItem", CXml.ObjToXml(iItem));
+				CCommunicationDocument pOut = CManager.Send(CManager.m_pSession, pIn, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if(pOut == null)	return;
+				System.Xml.XmlElement pSalesFee = pOut["Packet"]["SalesFee"];
+
+				string sCommand = pSalesFee == null ? "AddSalesFee" : "UpdateSalesFee";
+				pIn = new CCommunicationDocument();
+				pIn["Packet"].AppendChild(pIn.CreateElement(sCommand));
+				if(pSalesFee != null)
+					pIn["Packet"][sCommand].SetAttribute("iSalesFee", pSalesFee.GetAttribute("iSalesFee"));
+				pIn["Packet"][sCommand].SetAttribute("iItem", CXml.ObjToXml(iItem));
+				pIn["Packet"][sCommand].SetAttribute("sRedemptionExpression", CXml.ObjToXml(sRedemptionExpression));
+				pIn["Packet"][sCommand].SetAttribute("sReceiptExpression", CXml.ObjToXml(sReceiptExpression));
+				CManager.Send(CManager.m_pSession, pIn, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false);
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+			finally
+			{
+				if(bLocked)	m_pMutex.ReleaseMutex();
+			}
+		}
+
+		/// <summary>
+		/// A formula was edited in the grid: the item's formulas are saved at once, on their own
+		/// thread.
+		/// </summary>
+		/// <param name="pSender">Object that initiated the event.</param>
+		/// <param name="pEventArgs">Event data.</param>
+		public void OnCellValueChanged(object pSender, DataGridViewCellEventArgs pEventArgs)
+		{
+			try
+			{
+				if(pEventArgs.RowIndex < 0 || pEventArgs.ColumnIndex < 0)	return;
+
+				string sColumn = m_pDataGrid.Columns[pEventArgs.ColumnIndex].Name;
+				if(sColumn != "sRedemptionExpression" && sColumn != "sReceiptExpression")	return;
+
+				DataGridViewRow pRow = m_pDataGrid.Rows[pEventArgs.RowIndex];
+				if(pRow.Cells["iItem"].Value == null)	return;
+
+				System.Threading.Thread pThread = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(Save));
+				pThread.Start(new object[] { pRow.Cells["iItem"].Value, pRow.Cells["sRedemptionExpression"].Value as string, pRow.Cells["sReceiptExpression"].Value as string });
+			}
+			catch(Exception pE)
+			{
+				string sError = pE.Message + "(" + pE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+				// Log the error
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report", sError);
+
+				// Show error message
+				CDebug.Show(sError, CDebug.Error);
+			}
+		}
+
 		
 		/// <summary>
 		/// Initialize toolbars.
