@@ -296,6 +296,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PAYMENTS","Plačila"),delegate { return CPagePayments.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TRANSLATIONS","Prevodi"),delegate { return CPageTranslations.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_BUYERSTATS","Statistika kupcev"),delegate { return CPageBuyerStats.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_SALESFEES","Provizije"),delegate { return CPageSalesFees.Instance; });
 
 			//settings
 
