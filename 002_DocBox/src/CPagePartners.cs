@@ -653,6 +653,13 @@ internal partial class CPagePartners : CPage
 
 			if (m_pParent == null || m_pParent.SelectedPage != this) return;
 
+			// Import partners from a CSV file (context menu)
+
+			if (pArgs is MenuEventArgs && (pArgs as MenuEventArgs).m_pItem.Name == "ImportPartnersCsv")
+			{
+				this.ImportPartners();
+			}
+
 			// Add
 
 			if (pSender == CWndManager.Instance.m_pToolbarButtons.Controls["Add"])
@@ -779,6 +786,490 @@ internal partial class CPagePartners : CPage
 				// state, so the screen reflects the new row set.
 				this.Print(PrintType.DataGrid, true);
 				this.InitializeScreen();
+			}
+		}
+		catch (Exception pE)
+		{
+			sError = pE.Message + "(" + pE.StackTrace + ")"
+				+ "\n\n"
+				+ "STACK TRACE: " + "\n"
+				+ Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// InitializeCompanies
+
+	public void InitializeCompanies()
+	{
+		XmlElement xmlCompany;
+		CCommunicationDocument pDoc;
+		string sError;
+
+		try
+		{
+			// The first item carries a null value: partners of every company.
+			m_pCompany.Items.Clear();
+			m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PagePartners_ALLCOMPANIES", "Vsa podjetja")));
+			pDoc = new CCommunicationDocument();
+			pDoc["Packet"].AppendChild(pDoc.CreateElement("GetCompanies"));
+			pDoc = CManager.Send(CManager.m_pSession, pDoc, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pDoc != null)
+			{
+				for (xmlCompany = pDoc["Packet"].FirstChild as XmlElement; xmlCompany != null; xmlCompany = xmlCompany.NextSibling as XmlElement)
+				{
+					if (xmlCompany.Name != "Company") continue;
+					m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), xmlCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof(string), xmlCompany.GetAttribute("sTitle")) as string));
+				}
+			}
+			m_pCompany.SelectedIndex = 0;
+		}
+		catch (Exception pE)
+		{
+			sError = pE.Message + "(" + pE.StackTrace + ")"
+				+ "\n\n"
+				+ "STACK TRACE: " + "\n"
+				+ Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// InitializeOffices
+
+	public void InitializeOffices()
+	{
+		XmlElement xmlOffice;
+		string sError;
+
+		try
+		{
+			// The offices of the chosen company (all offices when no company is chosen); the first
+			// item carries a null value: partners shown at any office.
+			m_pOffice.Items.Clear();
+			m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PagePartners_ALLOFFICES", "Vse poslovalnice")));
+			m_pROffices = new CCommunicationDocument();
+			m_pROffices["Packet"].AppendChild(m_pROffices.CreateElement("GetOffices"));
+			if (m_pCompany.m_pValue != null)
+				m_pROffices["Packet"]["GetOffices"].SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+			m_pROffices = CManager.Send(CManager.m_pSession, m_pROffices, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (m_pROffices != null)
+			{
+				for (xmlOffice = m_pROffices["Packet"].FirstChild as XmlElement; xmlOffice != null; xmlOffice = xmlOffice.NextSibling as XmlElement)
+				{
+					if (xmlOffice.Name != "Office") continue;
+					m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), xmlOffice.GetAttribute("iOffice")), CXml.XmlToObj(typeof(string), xmlOffice.GetAttribute("sTitle")) as string));
+				}
+			}
+			m_pOffice.SelectedIndex = 0;
+		}
+		catch (Exception pE)
+		{
+			sError = pE.Message + "(" + pE.StackTrace + ")"
+				+ "\n\n"
+				+ "STACK TRACE: " + "\n"
+				+ Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// InitializeScreen
+
+	public void InitializeScreen()
+	{
+		string sError;
+
+		try
+		{
+			// The active column only tells rows apart when inactive partners are listed too.
+			m_pDataGrid.Columns["bActive"].Visible = m_pDisplayNonActive.Checked;
+		}
+		catch (Exception pE)
+		{
+			sError = pE.Message + "(" + pE.StackTrace + ")"
+				+ "\n\n"
+				+ "STACK TRACE: " + "\n"
+				+ Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// Print
+
+	// Loads the partners (bFetchData) and puts them where pPrintType says: the grid, the print
+	// preview, or a CSV/TXT file.
+	public void Print(PrintType pPrintType, bool bFetchData)
+	{
+		CCommunicationDocument pDoc;
+		StringBuilder pStream = null;
+		string sError;
+
+		try
+		{
+			pDoc = new CCommunicationDocument();
+			pDoc["Packet"].AppendChild(pDoc.CreateElement("GetPartners"));
+			if (bFetchData)
+			{
+				// Inactive partners are left out unless they are asked for.
+				if (!m_pDisplayNonActive.Checked)
+					pDoc["Packet"]["GetPartners"].SetAttribute("bActive", CXml.ObjToXml(true));
+				if (m_pOffice.m_pValue != null)
+					pDoc["Packet"]["GetPartners"].SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+				pDoc = CManager.Send(CManager.m_pSession, pDoc, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if (pDoc == null) return;
+			}
+
+			if (pPrintType == PrintType.Printer)
+			{
+				CCommon.SetPrintPreviewDefaults(null, 1, null, this.Text);
+				CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(PrintCallBack), new object[] { pDoc });
+				CWndPrintPreview.Instance.ShowDialog();
+				return;
+			}
+
+			this.Print(pPrintType, pDoc, ref pStream);
+		}
+		catch (Exception pE)
+		{
+			sError = pE.Message + "(" + pE.StackTrace + ")"
+				+ "\n\n"
+				+ "STACK TRACE: " + "\n"
+				+ Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// The partners of pDoc (the GetPartners answer) into the grid, into pStream as the printed
+	// HTML table (the columns chosen in Options/PagePartners/Print), or into an export file.
+	public void Print(PrintType pPrintType, CCommunicationDocument pDoc, ref StringBuilder pStream)
+	{
+		XmlElement xmlPartner;
+		ArrayList aColumns;
+		string sError;
+
+		try
+		{
+			if (pPrintType == PrintType.DataGrid)
+			{
+				m_pDataGrid.Rows.Clear();
+				for (xmlPartner = pDoc["Packet"].FirstChild as XmlElement; xmlPartner != null; xmlPartner = xmlPartner.NextSibling as XmlElement)
+				{
+					if (xmlPartner.Name != "Partner") continue;
+					DataGridViewRow pRow = m_pDataGrid.Rows[m_pDataGrid.Rows.Add()];
+					foreach (DataGridViewColumn pColumn in m_pDataGrid.Columns)
+					{
+						Type pType = pColumn.Name.StartsWith("b") ? typeof(bool) : pColumn.Name == "iMaxDeferred" ? typeof(decimal) : pColumn.Name.StartsWith("i") ? typeof(int) : typeof(string);
+						pRow.Cells[pColumn.Index].Value = CXml.XmlToObj(pType, xmlPartner.GetAttribute(pColumn.Name));
+					}
+				}
+				return;
+			}
+
+			// Printer and export take the columns shown in the grid; the printer only those the
+			// print options allow.
+			aColumns = new ArrayList();
+			foreach (DataGridViewColumn pColumn in m_pDataGrid.Columns)
+			{
+				if (!pColumn.Visible) continue;
+				if (pPrintType == PrintType.Printer && COptions.m_pOptions["Options"]["PagePartners"]["Print"].HasAttribute(pColumn.Name)
+					&& !(bool)CXml.XmlToObj(typeof(bool), COptions.m_pOptions["Options"]["PagePartners"]["Print"].GetAttribute(pColumn.Name))) continue;
+				aColumns.Add(pColumn);
+			}
+
+			if (pPrintType == PrintType.Printer)
+			{
+				pStream = new StringBuilder();
+				pStream.Append("<h3>" + CXml.Escape(this.Text) + "</h3><table><tr>");
+				foreach (DataGridViewColumn pColumn in aColumns)
+					pStream.Append("<th>" + CXml.Escape(pColumn.HeaderText) + "</th>");
+				pStream.Append("</tr>");
+				foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+				{
+					pStream.Append("<tr>");
+					foreach (DataGridViewColumn pColumn in aColumns)
+						pStream.Append("<td>" + CXml.Escape(Convert.ToString(pRow.Cells[pColumn.Index].FormattedValue)) + "</td>");
+					pStream.Append("</tr>");
+				}
+				pStream.Append("</table>");
+				return;
+			}
+
+			// ExportCSV / ExportTXT
+			string sSeparator = (pPrintType == PrintType.ExportCSV) ? ";" : "\t";
+			SaveFileDialog pDialog = new SaveFileDialog();
+			pDialog.FileName = "partners";
+			pDialog.DefaultExt = (pPrintType == PrintType.ExportCSV) ? "csv" : "txt";
+			pDialog.Filter = pDialog.DefaultExt.ToUpper() + " (*." + pDialog.DefaultExt + ")|*." + pDialog.DefaultExt;
+			if (pDialog.ShowDialog() != DialogResult.OK) return;
+			pStream = new StringBuilder();
+			ArrayList aCells = new ArrayList();
+			foreach (DataGridViewColumn pColumn in aColumns)
+				aCells.Add(pColumn.HeaderText);
+			pStream.AppendLine(string.Join(sSeparator, (string[])aCells.ToArray(typeof(string))));
+			foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+			{
+				aCells.Clear();
+				foreach (DataGridViewColumn pColumn in aColumns)
+					aCells.Add(Convert.ToString(pRow.Cells[pColumn.Index].FormattedValue));
+				pStream.AppendLine(string.Join(sSeparator, (string[])aCells.ToArray(typeof(string))));
+			}
+			System.IO.File.WriteAllText(pDialog.FileName, pStream.ToString(), Encoding.UTF8);
+		}
+		catch (Exception pE)
+		{
+			sError = pE.Message + "(" + pE.StackTrace + ")"
+				+ "\n\n"
+				+ "STACK TRACE: " + "\n"
+				+ Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// Selects the row of iPartner.
+	public void SelectPartner(ValueType iPartner)
+	{
+		foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+		{
+			if (pRow.Cells["iPartner"].Value != null && pRow.Cells["iPartner"].Value.Equals(iPartner))
+			{
+				m_pDataGrid.CurrentCell = pRow.Cells["sCipher"];
+				return;
+			}
+		}
+	}
+
+	// Add
+
+	public void Add()
+	{
+		string sError;
+
+		try
+		{
+			CWndAddPartner.Instance.m_iPartner = null;
+			CWndAddPartner.Instance.m_iOffice = m_pOffice.m_pValue as ValueType;
+			if (CWndAddPartner.Instance.ShowDialog() == DialogResult.OK)
+			{
+				this.Print(PrintType.DataGrid, true);
+				this.SelectPartner(CWndAddPartner.Instance.m_iPartner);
+			}
+		}
+		catch (Exception pE)
+		{
+			sError = pE.Message + "(" + pE.StackTrace + ")"
+				+ "\n\n"
+				+ "STACK TRACE: " + "\n"
+				+ Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// Update (hides Control.Update, the repaint)
+
+	public new void Update()
+	{
+		ValueType iPartner;
+		string sError;
+
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PagePartners_PARTNERNOTSELECTED", "Partner ni izbran."), CDebug.Error);
+				return;
+			}
+			iPartner = m_pDataGrid.CurrentRow.Cells["iPartner"].Value as ValueType;
+			CWndAddPartner.Instance.m_iPartner = iPartner;
+			CWndAddPartner.Instance.m_iOffice = m_pOffice.m_pValue as ValueType;
+			if (CWndAddPartner.Instance.ShowDialog() == DialogResult.OK)
+			{
+				this.Print(PrintType.DataGrid, true);
+				this.SelectPartner(iPartner);
+			}
+		}
+		catch (Exception pE)
+		{
+			sError = pE.Message + "(" + pE.StackTrace + ")"
+				+ "\n\n"
+				+ "STACK TRACE: " + "\n"
+				+ Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// Delete
+
+	public void Delete()
+	{
+		CCommunicationDocument pDoc;
+		string sError;
+
+		try
+		{
+			if (m_pDataGrid.SelectedRows.Count == 0 && m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PagePartners_PARTNERNOTSELECTED", "Partner ni izbran."), CDebug.Error);
+				return;
+			}
+			if (!CDebug.Question(CTranslator.Translate("PagePartners_DELETEQUESTION", "Ali ste prepričani, da želite izbrisati partnerja?"), CDebug.Warning, false))
+				return;
+
+			// The grid allows several rows to be selected; all of them go in one packet, each with
+			// its cost centres.
+			pDoc = new CCommunicationDocument();
+			ArrayList aRows = new ArrayList(m_pDataGrid.SelectedRows);
+			if (aRows.Count == 0) aRows.Add(m_pDataGrid.CurrentRow);
+			foreach (DataGridViewRow pRow in aRows)
+			{
+				XmlElement xmlDelete = pDoc.CreateElement("DeletePartner");
+				xmlDelete.SetAttribute("iPartner", CXml.ObjToXml(pRow.Cells["iPartner"].Value));
+				pDoc["Packet"].AppendChild(xmlDelete);
+				xmlDelete = pDoc.CreateElement("DeletePartnersCostCenter");
+				xmlDelete.SetAttribute("iPartner", CXml.ObjToXml(pRow.Cells["iPartner"].Value));
+				pDoc["Packet"].AppendChild(xmlDelete);
+			}
+			pDoc = CManager.Send(CManager.m_pSession, pDoc, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pDoc == null) return;
+			this.Print(PrintType.DataGrid, true);
+		}
+		catch (Exception pE)
+		{
+			sError = pE.Message + "(" + pE.StackTrace + ")"
+				+ "\n\n"
+				+ "STACK TRACE: " + "\n"
+				+ Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// ImportPartnersCsv
+
+	// The columns of an imported partner are those of the grid a partner is written with; each
+	// imported row becomes one AddPartner (a row without a title is reported and skipped).
+	public void ImportPartners()
+	{
+		CCommunicationDocument pDoc;
+		string sError;
+
+		try
+		{
+			CWndImport.Instance.m_aColumns.Clear();
+			CWndImport.Instance.m_aErrors.Clear();
+			CWndImport.Instance.m_aColumns.Add(new CWndImport.TColumn("sCipher", CTranslator.Translate("PagePartners_CIPHER", "Šifra"), typeof(string)));
+			CWndImport.Instance.m_aColumns.Add(new CWndImport.TColumn("sTitle", CTranslator.Translate("PagePartners_4BBF255C", "Naziv"), typeof(string)));
+			CWndImport.Instance.m_aColumns.Add(new CWndImport.TColumn("sId", CTranslator.Translate("PagePartners_4BBF2559", "Davčna št."), typeof(string)));
+			CWndImport.Instance.m_aColumns.Add(new CWndImport.TColumn("sAddress", CTranslator.Translate("PagePartners_4BBF255F", "Naslov"), typeof(string)));
+			CWndImport.Instance.m_aColumns.Add(new CWndImport.TColumn("sPost", CTranslator.Translate("PagePartners_4BBF2562", "Pošta"), typeof(string)));
+			CWndImport.Instance.m_aColumns.Add(new CWndImport.TColumn("sCity", CTranslator.Translate("PagePartners_4BBF2569", "Kraj"), typeof(string)));
+			CWndImport.Instance.m_aColumns.Add(new CWndImport.TColumn("sCountry", CTranslator.Translate("PagePartners_COUNTRY", "Država"), typeof(string)));
+			CWndImport.Instance.m_aColumns.Add(new CWndImport.TColumn("sEmail", CTranslator.Translate("PagePartners_EMAIL", "E-mail"), typeof(string)));
+			CWndImport.Instance.m_aColumns.Add(new CWndImport.TColumn("sPhone", CTranslator.Translate("PagePartners_4C52AA70", "Telefon"), typeof(string)));
+			if (CWndImport.Instance.ShowDialog() != DialogResult.OK) return;
+
+			pDoc = new CCommunicationDocument();
+			foreach (Hashtable pRow in CWndImport.Instance.m_aResult)
+			{
+				string sTitle = pRow["sTitle"] as string;
+				if (sTitle == null || sTitle.Trim().Equals(""))
+				{
+					CWndImport.Instance.Error(pRow, CTranslator.Translate("PagePartners_TITLEMISSING", "Naziv partnerja ni podan."));
+					continue;
+				}
+				XmlElement xmlPartner = pDoc.CreateElement("AddPartner");
+				foreach (CWndImport.TColumn pColumn in CWndImport.Instance.m_aColumns)
+				{
+					if (pRow[pColumn.m_sColumn] != null)
+						xmlPartner.SetAttribute(pColumn.m_sColumn, CXml.ObjToXml((pRow[pColumn.m_sColumn] as string).Trim()));
+				}
+				xmlPartner.SetAttribute("bActive", CXml.ObjToXml(true));
+				xmlPartner.SetAttribute("bPurchaser", CXml.ObjToXml(true));
+				xmlPartner.SetAttribute("bSupplier", CXml.ObjToXml(false));
+				pDoc["Packet"].AppendChild(xmlPartner);
+			}
+			if (pDoc["Packet"].ChildNodes.Count > 0)
+			{
+				pDoc = CManager.Send(CManager.m_pSession, pDoc, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			}
+			if (CWndImport.Instance.m_aErrors.Count > 0)
+			{
+				CDebug.Show(string.Join("\n", CWndImport.Instance.m_aErrors.ToArray()), CDebug.Error);
+			}
+			this.Print(PrintType.DataGrid, true);
+		}
+		catch (Exception pE)
+		{
+			sError = pE.Message + "(" + pE.StackTrace + ")"
+				+ "\n\n"
+				+ "STACK TRACE: " + "\n"
+				+ Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// OnKeyDown
+
+	public void OnKeyDown(object pSender, KeyEventArgs pArgs)
+	{
+		string sError;
+
+		try
+		{
+			// The handler hangs on the main window, so it acts only for the selected page.
+			if (pArgs.Handled || m_pParent == null || m_pParent.SelectedPage != this) return;
+
+			switch (pArgs.KeyCode)
+			{
+				case Keys.F1: // dodaj
+					this.Add();
+					pArgs.Handled = true;
+					break;
+				case Keys.F2: // popravi
+					this.Update();
+					pArgs.Handled = true;
+					break;
+				case Keys.F5: // išči part.
+					m_pDataGrid.Focus();
+					pArgs.Handled = true;
+					break;
 			}
 		}
 		catch (Exception pE)

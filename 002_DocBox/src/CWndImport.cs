@@ -41,6 +41,14 @@ partial class CWndImport : CWindow
         public Control m_pSettings;
         public string m_sSettingsTitle;
 
+        /// <summary>
+        /// The mapping row of the grid shows the field a column goes to by its title.
+        /// </summary>
+        public override string ToString()
+        {
+            return m_sTitle;
+        }
+
         public TColumn(string sColumn, string sTitle, Type pType)
         {
             try
@@ -401,6 +409,102 @@ partial class CWndImport : CWindow
             CDebug.Show(sException, CDebug.Error);
         }
     }
+
+    /// <summary>
+    /// Reads the data into the grid. bSelect with File asks for the file (kept in m_sLastFile),
+    /// with Clipboard takes the clipboard text; Unknown reads m_sLastFile again with the chosen
+    /// code page (nothing when no file was read). Each line is one row: grid column 0 holds the
+    /// line, the next columns its fields, split on a tab, a semicolon or a comma (the first of them
+    /// the first line has; kept in m_sSeparator). Row 0 holds the mapping: field i goes to
+    /// m_aColumns[i - 1].
+    /// </summary>
+    public void Read(bool bSelect, ReadType iType)
+    {
+        try
+        {
+            string sText = null;
+
+            if (iType == ReadType.Clipboard)
+            {
+                if (!Clipboard.ContainsText())
+                    return;
+                sText = Clipboard.GetText();
+                m_sLastFile = null;
+            }
+            else
+            {
+                if (iType == ReadType.File && bSelect)
+                {
+                    OpenFileDialog pDialog = new OpenFileDialog();
+                    pDialog.Filter = "CSV (*.csv;*.txt)|*.csv;*.txt|* (*.*)|*.*";
+                    if (pDialog.ShowDialog() != DialogResult.OK)
+                        return;
+                    m_sLastFile = pDialog.FileName;
+                }
+                if (m_sLastFile == null)
+                    return;
+                int iCodePage = m_pEncoding.m_pValue is int ? (int)m_pEncoding.m_pValue : 65001;
+                sText = System.IO.File.ReadAllText(m_sLastFile, Encoding.GetEncoding(iCodePage));
+            }
+
+            List<string> aLines = new List<string>();
+            foreach (string sLine in sText.Replace("\r\n", "\n").Replace("\r", "\n").Split('\n'))
+                if (sLine.Trim().Length > 0)
+                    aLines.Add(sLine);
+
+            m_sSeparator = ",";
+            if (aLines.Count > 0)
+            {
+                if (aLines[0].IndexOf('\t') >= 0)
+                    m_sSeparator = "\t";
+                else if (aLines[0].IndexOf(';') >= 0)
+                    m_sSeparator = ";";
+            }
+
+            int iFields = m_aColumns.Count;
+            List<string[]> aRows = new List<string[]>();
+            foreach (string sLine in aLines)
+            {
+                string[] aFields = sLine.Split(new string[] { m_sSeparator }, StringSplitOptions.None);
+                aRows.Add(aFields);
+                iFields = Math.Max(iFields, aFields.Length);
+            }
+
+            m_pDataGrid.DataSource = null;
+            m_pDataTable = new DataTable();
+            m_pDataTable.Columns.Add("sLine", typeof(object));
+            for (int iColumn = 1; iColumn <= iFields; iColumn++)
+                m_pDataTable.Columns.Add("pColumn" + iColumn, typeof(object));
+
+            object[] aMapping = new object[iFields + 1];
+            for (int iColumn = 1; iColumn <= iFields; iColumn++)
+                aMapping[iColumn] = iColumn - 1 < m_aColumns.Count ? m_aColumns[iColumn - 1] : null;
+            m_pDataTable.Rows.Add(aMapping);
+
+            for (int iRow = 0; iRow < aRows.Count; iRow++)
+            {
+                object[] aValues = new object[iFields + 1];
+                aValues[0] = aLines[iRow];
+                for (int iColumn = 0; iColumn < aRows[iRow].Length; iColumn++)
+                    aValues[iColumn + 1] = aRows[iRow][iColumn].Trim().Trim('"');
+                m_pDataTable.Rows.Add(aValues);
+            }
+            m_pDataGrid.DataSource = m_pDataTable;
+            // The raw line only serves the error report.
+            if (m_pDataGrid.Columns.Count > 0)
+                m_pDataGrid.Columns[0].Visible = false;
+        }
+        catch (Exception pException)
+        {
+            string sException = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+
     public void Error(Hashtable pResult, string sMessage)
     {
         try

@@ -295,6 +295,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPSPROPERTIES","Lastnosti skupin"),delegate { return CPageGroupsProperties.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PAYMENTS","Plačila"),delegate { return CPagePayments.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TRANSLATIONS","Prevodi"),delegate { return CPageTranslations.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PARTNERS","Partnerji"),delegate { return CPagePartners.Instance; });
 
 			//settings
 

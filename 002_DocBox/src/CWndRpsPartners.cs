@@ -67,6 +67,143 @@ partial class CWndRpsPartners : CWindow {
             return m_pInstance;
         }
     }
+
+    /// <summary>
+    /// The answer of the last search (null when the register was not reached).
+    /// </summary>
+    public XmlDocument m_pResponse;
+
+    public CWndRpsPartners() {
+        bool bInitialized=false;
+        try {
+            if (m_pInstance!=null) {
+                bInitialized=true;
+                return;
+            }
+            m_pInstance=this;
+            m_aShortcuts=new ArrayList();
+            Size=new System.Drawing.Size(760,420);
+            Text=CTranslator.Translate("WndRpsPartners"+"_"+"TITLE","Register partnerjev");
+            Shown+=new EventHandler(OnShown);
+            KeyDown+=new KeyEventHandler(OnKeyDown);
+            Closing+=new CancelEventHandler(OnClosing);
+            Resize+=new EventHandler(OnResize);
+            m_pLayout=new CPanel();
+            m_pLayout.Initialize(
+                "<table cellpadding=\"0\" cellspacing=\"0\">"+
+                "<tr height=\"*\"><td width=\"*\" id=\"pDataGrid\"></td></tr>"+
+                "<tr height=\"30px\" id=\"pStatus\">"+
+                "<td width=\"*\" bgcolor=\"#808080\" style=\"padding: 2px\">"+
+                "<table bgcolor=\"#808080\"><tr height=\"*\"><td width=\"*\" id=\"pShortcutsLeft\"></td><td width=\"200px\" id=\"pShortcutsRight\"></td></tr></table>"+
+                "</td></tr>"+
+                "</table>");
+            Controls.Add(m_pLayout);
+            FlowLayoutPanel pShortcutsLeft=new FlowLayoutPanel();
+            pShortcutsLeft.Dock=DockStyle.Fill;
+            m_pLayout["pShortcutsLeft"].Controls.Add(pShortcutsLeft);
+            FlowLayoutPanel pShortcutsRight=new FlowLayoutPanel();
+            pShortcutsRight.Dock=DockStyle.Fill;
+            pShortcutsRight.FlowDirection=FlowDirection.RightToLeft;
+            m_pLayout["pShortcutsRight"].Controls.Add(pShortcutsRight);
+            m_aShortcuts.Add(AddShortcutButton(pShortcutsLeft,Keys.Escape,CTranslator.Translate("WndRpsPartners"+"_"+"CANCELLOWER","prekliči")));
+            m_aShortcuts.Add(AddShortcutButton(pShortcutsRight,Keys.Return,CTranslator.Translate("WndRpsPartners"+"_"+"SUBMITLOWER","potrdi")));
+
+            m_pDataGrid=new CDataGridView();
+            m_pDataGrid.AllowUserToAddRows=false;
+            m_pDataGrid.AllowUserToDeleteRows=false;
+            m_pDataGrid.ReadOnly=true;
+            m_pDataGrid.MultiSelect=false;
+            m_pDataGrid.DoubleClick+=new EventHandler(OnDoubleClick);
+            m_pLayout["pDataGrid"].Controls.Add(m_pDataGrid);
+            string[,] aColumns=new string[,] { {"sCipher","Šifra","70"}, {"sId","Davčna št.","90"}, {"sRegisterNumber","Matična št.","90"}, {"sTitle","Naziv","220"}, {"sAddress","Naslov","140"}, {"sPost","Pošta","60"}, {"sCity","Kraj","100"} };
+            for (int i=0; i<aColumns.GetLength(0); i++) {
+                CDataGridViewTextBoxColumn pColumn=new CDataGridViewTextBoxColumn(aColumns[i,0],CTranslator.Translate("WndRpsPartners"+"_"+aColumns[i,0].ToUpper(),aColumns[i,1]),typeof(string),null);
+                pColumn.Width=int.Parse(aColumns[i,2]);
+                m_pDataGrid.Columns.Add(pColumn);
+            }
+
+            m_pMenu=new ContextMenuStrip();
+            CToolStripMenuItem pShort=new CToolStripMenuItem();
+            pShort.Name="DisplayShortTitle";
+            pShort.Text=CTranslator.Translate("WndRpsPartners"+"_"+"DISPLAYSHORTTITLE","Prikazuj kratek naziv");
+            pShort.Submit+=new MenuEventHandler(OnSubmit);
+            m_pMenu.Items.Add(pShort);
+            CToolStripMenuItem pFull=new CToolStripMenuItem();
+            pFull.Name="DisplayFullTitle";
+            pFull.Text=CTranslator.Translate("WndRpsPartners"+"_"+"DISPLAYFULLTITLE","Prikazuj polni naziv");
+            pFull.Submit+=new MenuEventHandler(OnSubmit);
+            m_pMenu.Items.Add(pFull);
+            m_pDataGrid.ContextMenuStrip=m_pMenu;
+            InitializeScreen();
+            bInitialized=true;
+        } catch(Exception ex) {
+            string sTrace=ex.Message+ "("+ex.StackTrace+")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sTrace);
+            CDebug.Write(sTrace);
+            CDebug.SendMail("Debug report", sTrace);
+            CDebug.Show(sTrace,CDebug.Error);
+            bInitialized=true;
+        } finally {
+            if (!bInitialized) base.Dispose(true);
+        }
+    }
+    /// <summary>
+    /// Marks the title kind the grid shows (Options/WndRpsPartners bFullTitle).
+    /// </summary>
+    public void InitializeScreen() {
+        try {
+            bool bFullTitle=(CXml.XmlToObj(typeof(bool),COptions.m_pOptions["Options"]["WndRpsPartners"].GetAttribute("bFullTitle")) as bool?) ?? false;
+            (m_pMenu.Items["DisplayShortTitle"] as CToolStripMenuItem).Checked=!bFullTitle;
+            (m_pMenu.Items["DisplayFullTitle"] as CToolStripMenuItem).Checked=bFullTitle;
+        } catch(Exception ex) {
+            string sTrace=ex.Message+ "("+ex.StackTrace+")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sTrace);
+            CDebug.Write(sTrace);
+            CDebug.SendMail("Debug report", sTrace);
+            CDebug.Show(sTrace,CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Asks the register (Options/WndRpsPartners sAddress) for the partners with the tax number
+    /// m_sId or the title m_sSearchTitle, <c>&lt;Packet&gt;&lt;GetPartners sId|sTitle/&gt;&lt;/Packet&gt;</c>,
+    /// and lists the Partner elements of the answer, each row carrying its element in Tag. The title
+    /// column shows sFullTitle or the short sTitle as bFullTitle says. False when the register gave
+    /// no answer.
+    /// </summary>
+    public bool InitializeDataGrid() {
+        try {
+            m_pDataGrid.Rows.Clear();
+            string sAddress=CXml.XmlToObj(typeof(string),COptions.m_pOptions["Options"]["WndRpsPartners"].GetAttribute("sAddress")) as string;
+            if (sAddress!=null && sAddress.Length==0) sAddress=null;
+            XmlDocument pRequest=new XmlDocument();
+            pRequest.AppendChild(pRequest.CreateXmlDeclaration("1.0","utf-8",null));
+            pRequest.AppendChild(pRequest.CreateElement("Packet"));
+            XmlElement pSearch=pRequest.CreateElement("GetPartners");
+            if (m_sId!=null) pSearch.SetAttribute("sId",m_sId);
+            if (m_sSearchTitle!=null) pSearch.SetAttribute("sTitle",m_sSearchTitle);
+            pRequest.DocumentElement.AppendChild(pSearch);
+            m_pResponse=Send(sAddress,pRequest);
+            if (m_pResponse==null || m_pResponse.DocumentElement==null) return false;
+            bool bFullTitle=(CXml.XmlToObj(typeof(bool),COptions.m_pOptions["Options"]["WndRpsPartners"].GetAttribute("bFullTitle")) as bool?) ?? false;
+            foreach (XmlNode pNode in m_pResponse.DocumentElement.ChildNodes) {
+                XmlElement pPartner=pNode as XmlElement;
+                if (pPartner==null || pPartner.Name!="Partner") continue;
+                DataGridViewRow pRow=m_pDataGrid.Rows[m_pDataGrid.Rows.Add()];
+                pRow.Tag=pPartner;
+                foreach (DataGridViewColumn pColumn in m_pDataGrid.Columns) pRow.Cells[pColumn.Index].Value=pPartner.GetAttribute(pColumn.Name);
+                if (bFullTitle && pPartner.GetAttribute("sFullTitle")!="") pRow.Cells["sTitle"].Value=pPartner.GetAttribute("sFullTitle");
+            }
+            if (m_pDataGrid.Rows.Count>0) m_pDataGrid.CurrentCell=m_pDataGrid["sCipher",0];
+            return true;
+        } catch(Exception ex) {
+            string sTrace=ex.Message+ "("+ex.StackTrace+")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sTrace);
+            CDebug.Write(sTrace);
+            CDebug.SendMail("Debug report", sTrace);
+            CDebug.Show(sTrace,CDebug.Error);
+        }
+        return false;
+    }
     public new DialogResult ShowDialog() {
         try {
             // Windows Forms throws when ShowDialog is called on a form that is already visible, so
