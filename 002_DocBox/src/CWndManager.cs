@@ -297,6 +297,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TRANSLATIONS","Prevodi"),delegate { return CPageTranslations.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_BUYERSTATS","Statistika kupcev"),delegate { return CPageBuyerStats.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_SALESFEES","Provizije"),delegate { return CPageSalesFees.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PARTNERS","Partnerji"),delegate { return CPagePartners.Instance; });
 
 			//settings
 
