@@ -1574,6 +1574,30 @@ internal partial class CManager : IDisposable
     }
   }
 
+  /// <summary>
+  /// Region whose registry data (articles, prices) is asked for: Manager iRegion in the options,
+  /// null when none is set, and then GetItems is not narrowed to a region.
+  /// </summary>
+  public static ValueType Region
+  {
+    get
+    {
+      try
+      {
+        return CXml.XmlToObj(typeof(int), COptions.m_pOptions["Options"]["Manager"].GetAttribute("iRegion")) as ValueType;
+      }
+      catch (Exception pException)
+      {
+        string sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug(sMessage);
+        CDebug.Write(sMessage);
+        CDebug.SendMail("Debug report", sMessage);
+        CDebug.Show(sMessage, CDebug.Error);
+      }
+      return null;
+    }
+  }
+
   public static string RegistryLanguage
   {
     get

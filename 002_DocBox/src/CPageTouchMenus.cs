@@ -12,6 +12,7 @@ using System.ServiceProcess;
 using System.Security;
 
 using System.Data;
+using System.Xml;
 
 
 using System.Runtime.InteropServices;
@@ -267,6 +268,257 @@ internal partial class CPageTouchMenus : CPage
         }
     }
     
+    /// <summary>
+    /// CPageTouchMenus.InitializePage<br />
+    /// Shows the two display options as saved and loads the tree.
+    /// </summary>
+    public override void InitializePage()
+    {
+        try
+        {
+            base.InitializePage();
+
+            if (COptions.m_pOptions["Options"]["PageTouchMenus"] == null)
+            {
+                COptions.m_pOptions["Options"].AppendChild(COptions.m_pOptions.CreateElement("PageTouchMenus"));
+            }
+            XmlElement pXmlOptions = COptions.m_pOptions["Options"]["PageTouchMenus"];
+
+            // Set with events off, so restoring the saved state neither saves nor reloads again.
+            this.m_pDisplayItems.m_bEventsDisabled = true;
+            this.m_pDisplayItems.Checked = CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bDisplayItems")) as bool? == true;
+            this.m_pDisplayItems.m_bEventsDisabled = false;
+            this.m_pDisplayItemsData.m_bEventsDisabled = true;
+            this.m_pDisplayItemsData.Checked = this.m_pDisplayItems.Checked && CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bDisplayItemsData")) as bool? == true;
+            this.m_pDisplayItemsData.m_bEventsDisabled = false;
+
+            this.m_pRTouchMenus = null;
+            this.InitializeTouchMenus();
+        }
+        catch (Exception pException)
+        {
+            string sReport = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sReport);
+            CDebug.Write(sReport);
+            CDebug.SendMail("Debug report", sReport);
+            CDebug.Show(sReport, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// CPageTouchMenus.InitializeTouchMenus<br />
+    /// Fills pParentNode with the keys of pXmlTouchMenu: a sub-menu key becomes a keyboard node
+    /// filled the same way, an article key an article node (only with "Prikazuj artikle"), under
+    /// which its prices per office stand (with "Prikazuj cene po poslovalnicah"). With no keyboard
+    /// the top level is filled with the root keyboards. iLevel counts the sub-menus passed, so a
+    /// keyboard that opens one of its own parents ends the branch instead of looping.
+    /// </summary>
+    public void InitializeTouchMenus(CTreeNode pParentNode, XmlElement pXmlTouchMenu, int iLevel)
+    {
+        try
+        {
+            if (this.m_pRTouchMenus == null)
+            {
+                CCommunicationDocument pRequest = new CCommunicationDocument();
+                pRequest["Packet"].AppendChild(pRequest.CreateElement("GetTouchKeyboards"));
+                this.m_pRTouchMenus = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                if (this.m_pRTouchMenus == null)
+                {
+                    return;
+                }
+            }
+            if (iLevel > 20)
+            {
+                return;
+            }
+
+            TreeNodeCollection pNodes = (pParentNode == null) ? this.m_pTreeView.Nodes : pParentNode.Nodes;
+
+            if (pXmlTouchMenu == null)
+            {
+                for (XmlElement pXmlRoot = this.m_pRTouchMenus["Packet"].FirstChild as XmlElement; pXmlRoot != null; pXmlRoot = pXmlRoot.NextSibling as XmlElement)
+                {
+                    if (pXmlRoot.Name != "TouchKeyboard" || CXml.XmlToObj(typeof(bool), pXmlRoot.GetAttribute("bRoot")) as bool? != true)
+                    {
+                        continue;
+                    }
+                    pNodes.Add(this.CreateTouchMenuNode(pXmlRoot, iLevel));
+                }
+                return;
+            }
+
+            for (XmlElement pXmlKey = pXmlTouchMenu.FirstChild as XmlElement; pXmlKey != null; pXmlKey = pXmlKey.NextSibling as XmlElement)
+            {
+                if (pXmlKey.Name != "Key")
+                {
+                    continue;
+                }
+                ValueType iKeyType = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iKeyType")) as ValueType;
+                if (iKeyType != null && (int)iKeyType == CTouchMenu.KeyType.SubMenu)
+                {
+                    XmlElement pXmlSubMenu = this.FindTouchMenu(CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iTouchKeyboard")) as ValueType);
+                    if (pXmlSubMenu != null)
+                    {
+                        pNodes.Add(this.CreateTouchMenuNode(pXmlSubMenu, iLevel + 1));
+                    }
+                }
+                else if (iKeyType != null && (int)iKeyType == CTouchMenu.KeyType.Item && this.m_pDisplayItems.Checked)
+                {
+                    ValueType iItem = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iItem")) as ValueType;
+                    if (iItem == null)
+                    {
+                        continue;
+                    }
+                    CCommunicationDocument pRequest = new CCommunicationDocument();
+                    pRequest["Packet"].AppendChild(pRequest.CreateElement("GetItems"));
+                    pRequest["Packet"]["GetItems"].SetAttribute("iItem", CXml.ObjToXml(iItem));
+                    pRequest["Packet"]["GetItems"].SetAttribute("iRegion", CXml.ObjToXml(CManager.Region));
+                    pRequest["Packet"]["GetItems"].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+                    CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                    if (pResponse == null || pResponse["Packet"]["Item"] == null)
+                    {
+                        continue;
+                    }
+                    XmlElement pXmlItem = pResponse["Packet"]["Item"];
+                    string sTitle = (CXml.XmlToObj(typeof(string), pXmlItem.GetAttribute("sCipher")) as string) + " " + (CXml.XmlToObj(typeof(string), pXmlItem.GetAttribute("sTitle")) as string);
+                    CTreeNode pItemNode = new CTreeNode("Item" + CXml.ObjToXml(iItem), sTitle.Trim());
+                    TTouchMenu pTouchMenu = new TTouchMenu();
+                    pTouchMenu.m_iItem = (int)iItem;
+                    pItemNode.m_pData = pTouchMenu;
+                    pNodes.Add(pItemNode);
+
+                    if (this.m_pDisplayItemsData.Checked)
+                    {
+                        this.InitializeItemsData(pItemNode, iItem);
+                    }
+                }
+            }
+        }
+        catch (Exception pException)
+        {
+            string sReport = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sReport);
+            CDebug.Write(sReport);
+            CDebug.SendMail("Debug report", sReport);
+            CDebug.Show(sReport, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// CPageTouchMenus.CreateTouchMenuNode<br />
+    /// A keyboard node (title, its TTouchMenu) already filled with its keys.
+    /// </summary>
+    private CTreeNode CreateTouchMenuNode(XmlElement pXmlTouchMenu, int iLevel)
+    {
+        ValueType iTouchMenu = CXml.XmlToObj(typeof(int), pXmlTouchMenu.GetAttribute("iTouchKeyboard")) as ValueType;
+        CTreeNode pNode = new CTreeNode("TouchMenu" + CXml.ObjToXml(iTouchMenu), CXml.XmlToObj(typeof(string), pXmlTouchMenu.GetAttribute("sTitle")) as string);
+        TTouchMenu pTouchMenu = new TTouchMenu();
+        pTouchMenu.m_iTouchMenu = (int)iTouchMenu;
+        pNode.m_pData = pTouchMenu;
+        this.InitializeTouchMenus(pNode, pXmlTouchMenu, iLevel);
+        return pNode;
+    }
+
+    /// <summary>
+    /// CPageTouchMenus.FindTouchMenu<br />
+    /// The keyboard with this id in the loaded keyboards, or null.
+    /// </summary>
+    private XmlElement FindTouchMenu(ValueType iTouchMenu)
+    {
+        if (iTouchMenu == null)
+        {
+            return null;
+        }
+        for (XmlElement pXmlTouchMenu = this.m_pRTouchMenus["Packet"].FirstChild as XmlElement; pXmlTouchMenu != null; pXmlTouchMenu = pXmlTouchMenu.NextSibling as XmlElement)
+        {
+            if (pXmlTouchMenu.Name == "TouchKeyboard" && iTouchMenu.Equals(CXml.XmlToObj(typeof(int), pXmlTouchMenu.GetAttribute("iTouchKeyboard"))))
+            {
+                return pXmlTouchMenu;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// CPageTouchMenus.InitializeItemsData<br />
+    /// Under an article node, one node per office price of the article: "office: price".
+    /// </summary>
+    private void InitializeItemsData(CTreeNode pItemNode, ValueType iItem)
+    {
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        pRequest["Packet"].AppendChild(pRequest.CreateElement("GetItemsData"));
+        pRequest["Packet"]["GetItemsData"].SetAttribute("iItem", CXml.ObjToXml(iItem));
+        CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        if (pResponse == null)
+        {
+            return;
+        }
+        for (XmlElement pXmlData = pResponse["Packet"].FirstChild as XmlElement; pXmlData != null; pXmlData = pXmlData.NextSibling as XmlElement)
+        {
+            if (pXmlData.Name != "ItemData")
+            {
+                continue;
+            }
+            string sOffice = pXmlData.GetAttribute("iOffice");
+            CCommunicationDocument pOfficeRequest = new CCommunicationDocument();
+            pOfficeRequest["Packet"].AppendChild(pOfficeRequest.CreateElement("GetOffices"));
+            pOfficeRequest["Packet"]["GetOffices"].SetAttribute("iOffice", sOffice);
+            CCommunicationDocument pOfficeResponse = CManager.Send(CManager.m_pSession, pOfficeRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pOfficeResponse != null && pOfficeResponse["Packet"]["Office"] != null)
+            {
+                sOffice = CXml.XmlToObj(typeof(string), pOfficeResponse["Packet"]["Office"].GetAttribute("sTitle")) as string;
+            }
+            ValueType iPrice = CXml.XmlToObj(typeof(decimal), pXmlData.GetAttribute("iPrice")) as ValueType;
+            CTreeNode pDataNode = new CTreeNode("ItemData", sOffice + ": " + (iPrice == null ? "" : ((decimal)iPrice).ToString("N2")));
+            TTouchMenu pTouchMenu = new TTouchMenu();
+            pTouchMenu.m_iItem = (int)iItem;
+            pDataNode.m_pData = pTouchMenu;
+            pItemNode.Nodes.Add(pDataNode);
+        }
+    }
+
+    /// <summary>
+    /// CPageTouchMenus.Delete<br />
+    /// Deletes the selected keyboard after confirmation; article nodes are no keyboards.
+    /// </summary>
+    public void Delete()
+    {
+        try
+        {
+            if (this.m_pTreeView.SelectedNode == null ||
+                ((this.m_pTreeView.SelectedNode as CTreeNode).m_pData as TTouchMenu).m_iTouchMenu == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageTouchMenus" + "_" + "4BBF2D75", "Tipkovnica ni izbrana."), CDebug.Error);
+                return;
+            }
+            int iTouchMenu = (int)((this.m_pTreeView.SelectedNode as CTreeNode).m_pData as TTouchMenu).m_iTouchMenu;
+
+            if (!CDebug.Question(CTranslator.Translate("PageTouchMenus" + "_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati tipkovnico?"), CDebug.Warning, false))
+            {
+                return;
+            }
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("DeleteTouchKeyboard"));
+            pRequest["Packet"]["DeleteTouchKeyboard"].SetAttribute("iTouchKeyboard", CXml.ObjToXml(iTouchMenu));
+            if (CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+            {
+                return;
+            }
+
+            this.m_pRTouchMenus = null;
+            this.InitializeTouchMenus();
+        }
+        catch (Exception pException)
+        {
+            string sReport = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sReport);
+            CDebug.Write(sReport);
+            CDebug.SendMail("Debug report", sReport);
+            CDebug.Show(sReport, CDebug.Error);
+        }
+    }
+
     /// <summary>
     /// CPageTouchMenus.SelectTouchMenu<br />
     /// </summary>

@@ -531,6 +531,383 @@ partial class CWndAddItem : CWindow
 		catch (Exception pException) { string sWriter = (pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace); CDebug.Debug(sWriter); CDebug.Write(sWriter); CDebug.SendMail("Debug report", sWriter); CDebug.Show(sWriter, CDebug.Error); }
 	}
 	
+	/// <summary>
+	/// The loaded article row; its attributes are kept on save, so fields this window does not show stay.
+	/// </summary>
+	public XmlElement m_pXmlItem;
+
+	private CWndAddItem()
+	{
+		bool bDestroy = false;
+		try
+		{
+			Load += OnLoad; Shown += OnShown; KeyDown += OnKeyDown; Resize += OnResize; Closing += OnClosing;
+			Text = CTranslator.Translate(("WndAddItem" + "_") + "TITLE", "Urejanje artikla"); Width = 760; Height = 560;
+			m_pCashiers = new Hashtable(); m_pOffices = new Hashtable(); m_pUnits = new Hashtable(); m_pPriceListGridHash = new Hashtable();
+
+			m_pLayout = new CPanel();
+			m_pLayout.Initialize("<table><tr height=\"*\"><td width=\"*\" id=\"pPages\"></td></tr><tr height=\"30px\"><td width=\"*\" bgcolor=\"#808080\" id=\"pShortcuts\"></td></tr></table>");
+			Controls.Add(m_pLayout);
+			FlowLayoutPanel pShortcuts = new FlowLayoutPanel(); pShortcuts.Dock = DockStyle.Fill; m_pLayout["pShortcuts"].Controls.Add(pShortcuts);
+			AddShortcutButton(pShortcuts, Keys.Escape, CTranslator.Translate(("WndAddItem" + "_") + "CANCELLOWER", "prekliči"));
+			AddShortcutButton(pShortcuts, Keys.F12, CTranslator.Translate(("WndAddItem" + "_") + "SUBMITLOWER", "potrdi"));
+
+			m_pPages = new CTabControl(); m_pPages.Dock = DockStyle.Fill; m_pPages.PageSelected += OnPageSelected; m_pLayout["pPages"].Controls.Add(m_pPages);
+
+			// Main data
+			CTabPage pPageMain = new CTabPage(); pPageMain.Text = CTranslator.Translate(("WndAddItem" + "_") + "PAGEMAIN", "Artikel"); m_pPages.AddPage(pPageMain, true);
+			CPanel pLayoutMain = new CPanel();
+			pLayoutMain.Initialize("<table cellspacing=\"1px\">" +
+				"<tr height=\"20px\"><td width=\"120px\">" + CXml.Escape(CTranslator.Translate(("WndAddItem" + "_") + "CIPHER", "Šifra")) + "</td><td width=\"120px\" id=\"pCipher\"></td><td width=\"140px\">" + CXml.Escape(CTranslator.Translate(("WndAddItem" + "_") + "AUTOCIPHER", "Samodejna šifra")) + "</td><td width=\"20px\" id=\"pAutoCipher\"></td></tr>" +
+				"<tr height=\"20px\"><td width=\"120px\">" + CXml.Escape(CTranslator.Translate(("WndAddItem" + "_") + "NAME", "Naziv")) + "</td><td width=\"300px\" id=\"pTitle\"></td></tr>" +
+				"<tr height=\"20px\"><td width=\"120px\">" + CXml.Escape(CTranslator.Translate(("WndAddItem" + "_") + "TOUCHTITLE", "Napis na tipki")) + "</td><td width=\"300px\" id=\"pTouchTitle\"></td></tr>" +
+				"<tr height=\"22px\"><td width=\"120px\">" + CXml.Escape(CTranslator.Translate(("WndAddItem" + "_") + "UNIT", "Enota")) + "</td><td width=\"120px\" id=\"pUnit\"></td></tr>" +
+				"<tr height=\"20px\"><td width=\"120px\">" + CXml.Escape(CTranslator.Translate(("WndAddItem" + "_") + "ACTIVE", "Aktiven")) + "</td><td width=\"20px\" id=\"pActive\"></td></tr>" +
+				"<tr height=\"60px\"><td width=\"120px\">" + CXml.Escape(CTranslator.Translate(("WndAddItem" + "_") + "DECLARATION", "Deklaracija")) + "</td><td width=\"300px\" id=\"pDeclaration\"></td></tr>" +
+				"<tr height=\"50px\"><td width=\"120px\"></td><td width=\"*\" id=\"pDeclarationTemplates\"></td></tr>" +
+				"</table>");
+			pLayoutMain.Dock = DockStyle.Fill; pPageMain.Controls.Add(pLayoutMain);
+			m_pCipher = new CTextBox(typeof(String)); pLayoutMain["pCipher"].Controls.Add(m_pCipher);
+			m_pAutoCipher = new CCheckBox(); m_pAutoCipher.ValueChanged += OnValueChanged; pLayoutMain["pAutoCipher"].Controls.Add(m_pAutoCipher);
+			m_pTitle = new CTextBox(typeof(String)); pLayoutMain["pTitle"].Controls.Add(m_pTitle);
+			m_pTouchTitle = new CTextBox(typeof(String)); pLayoutMain["pTouchTitle"].Controls.Add(m_pTouchTitle);
+			m_pUnit = new CComboBox(); pLayoutMain["pUnit"].Controls.Add(m_pUnit);
+			m_pActive = new CCheckBox(); pLayoutMain["pActive"].Controls.Add(m_pActive);
+			m_pDeclaration = new CTextBox(typeof(String)); m_pDeclaration.Multiline = true; pLayoutMain["pDeclaration"].Controls.Add(m_pDeclaration);
+			m_pDeclarationTemplates = new FlowLayoutPanel(); m_pDeclarationTemplates.Dock = DockStyle.Fill; pLayoutMain["pDeclarationTemplates"].Controls.Add(m_pDeclarationTemplates);
+			m_pMenuDeclarationTemplates = new ContextMenuStrip(); m_pMenuDeclarationTemplates.ItemClicked += OnItemClicked;
+			m_pMenuDeclarationTemplates.Items.Add(CTranslator.Translate(("WndAddItem" + "_") + "UPDATETEMPLATE", "Uredi vsebino predloge")).Name = "UpdateDeclarationTemplate";
+			m_pMenuDeclarationTemplates.Items.Add(CTranslator.Translate(("WndAddItem" + "_") + "UPDATETEMPLATETITLE", "Uredi napis na tipki")).Name = "UpdateDeclarationTemplateTitle";
+
+			// Barcodes
+			m_pPageBarcodes = new CTabPage(); m_pPageBarcodes.Text = CTranslator.Translate(("WndAddItem" + "_") + "PAGEBARCODES", "Barkode"); m_pPages.AddPage(m_pPageBarcodes, false);
+			m_pLayoutBarcodes = new CPanel();
+			m_pLayoutBarcodes.Initialize("<table cellspacing=\"1px\"><tr height=\"*\"><td width=\"*\" id=\"pGrid\"></td></tr><tr height=\"22px\"><td width=\"160px\" id=\"pBarcode\"></td><td width=\"60px\" id=\"pMultiplier\"></td><td width=\"80px\" id=\"pAdd\"></td><td width=\"80px\" id=\"pDelete\"></td></tr></table>");
+			m_pLayoutBarcodes.Dock = DockStyle.Fill; m_pPageBarcodes.Controls.Add(m_pLayoutBarcodes);
+			m_pBarcodes = NewGrid(m_pLayoutBarcodes["pGrid"]);
+			m_pBarcodes.Columns.Add(new CDataGridViewTextBoxColumn("sBarcode", CTranslator.Translate(("WndAddItem" + "_") + "BARCODE", "Barkoda"), typeof(String), null));
+			m_pBarcodes.Columns.Add(new CDataGridViewTextBoxColumn("iMultiplier", CTranslator.Translate(("WndAddItem" + "_") + "MULTIPLIER", "Količina"), typeof(Decimal), null));
+			m_pBarcode = new CTextBox(typeof(String)); m_pLayoutBarcodes["pBarcode"].Controls.Add(m_pBarcode);
+			m_pBarcodeMultiplier = new CTextBox(typeof(Decimal)); m_pLayoutBarcodes["pMultiplier"].Controls.Add(m_pBarcodeMultiplier);
+			m_pBarcodeAdd = NewButton(m_pLayoutBarcodes["pAdd"], CTranslator.Translate(("WndAddItem" + "_") + "ADD", "Dodaj"));
+			m_pBarcodeDelete = NewButton(m_pLayoutBarcodes["pDelete"], CTranslator.Translate(("WndAddItem" + "_") + "DELETE", "Briši"));
+
+			// Partners' ciphers
+			m_pPagePartnersCiphers = new CTabPage(); m_pPagePartnersCiphers.Text = CTranslator.Translate(("WndAddItem" + "_") + "PAGEPARTNERSCIPHERS", "Šifre partnerjev"); m_pPages.AddPage(m_pPagePartnersCiphers, false);
+			m_pLayoutPartnersCiphers = new CPanel();
+			m_pLayoutPartnersCiphers.Initialize("<table cellspacing=\"1px\"><tr height=\"*\"><td width=\"*\" id=\"pGrid\"></td></tr><tr height=\"22px\"><td width=\"80px\" id=\"pPartner\"></td><td width=\"120px\" id=\"pCipher\"></td><td width=\"80px\" id=\"pAdd\"></td><td width=\"80px\" id=\"pDelete\"></td></tr></table>");
+			m_pLayoutPartnersCiphers.Dock = DockStyle.Fill; m_pPagePartnersCiphers.Controls.Add(m_pLayoutPartnersCiphers);
+			m_pPartnersCiphers = NewGrid(m_pLayoutPartnersCiphers["pGrid"]);
+			CDataGridViewTextBoxColumn pColumnPartner = new CDataGridViewTextBoxColumn("iPartner", "iPartner", typeof(Int32), null); pColumnPartner.Visible = false; m_pPartnersCiphers.Columns.Add(pColumnPartner);
+			m_pPartnersCiphers.Columns.Add(new CDataGridViewTextBoxColumn("sPartner", CTranslator.Translate(("WndAddItem" + "_") + "PARTNER", "Partner"), typeof(String), null));
+			m_pPartnersCiphers.Columns.Add(new CDataGridViewTextBoxColumn("sCipher", CTranslator.Translate(("WndAddItem" + "_") + "CIPHER", "Šifra"), typeof(String), null));
+			// The partner is given by its number; InitializePartnersCipherPartner shows its title.
+			m_pPartnersCipherPartnerSearch = new CTextBox(typeof(String)); m_pPartnersCipherPartnerSearch.ValueChanged += OnValueChanged; m_pLayoutPartnersCiphers["pPartner"].Controls.Add(m_pPartnersCipherPartnerSearch);
+			m_pPartnersCipherCipher = new CTextBox(typeof(String)); m_pLayoutPartnersCiphers["pCipher"].Controls.Add(m_pPartnersCipherCipher);
+			m_pPartnersCipherAdd = NewButton(m_pLayoutPartnersCiphers["pAdd"], CTranslator.Translate(("WndAddItem" + "_") + "ADD", "Dodaj"));
+			m_pPartnersCipherDelete = NewButton(m_pLayoutPartnersCiphers["pDelete"], CTranslator.Translate(("WndAddItem" + "_") + "DELETE", "Briši"));
+
+			// Normatives
+			m_pPageNormatives = new CTabPage(); m_pPageNormatives.Text = CTranslator.Translate(("WndAddItem" + "_") + "PAGENORMATIVES", "Normativi"); m_pPages.AddPage(m_pPageNormatives, false);
+			m_pLayoutNormatives = new CPanel();
+			m_pLayoutNormatives.Initialize("<table cellspacing=\"1px\"><tr height=\"*\"><td width=\"*\" id=\"pGrid\"></td></tr><tr height=\"22px\"><td width=\"160px\" id=\"pItem\"></td><td width=\"60px\" id=\"pAmount\"></td><td width=\"40px\" id=\"pUnit\"></td><td width=\"80px\" id=\"pAdd\"></td><td width=\"80px\" id=\"pUpdate\"></td><td width=\"80px\" id=\"pDelete\"></td></tr></table>");
+			m_pLayoutNormatives.Dock = DockStyle.Fill; m_pPageNormatives.Controls.Add(m_pLayoutNormatives);
+			m_pNormativesGrid = NewGrid(m_pLayoutNormatives["pGrid"]); m_pNormativesGrid.DoubleClick += OnDoubleClick;
+			CDataGridViewTextBoxColumn pColumnItem = new CDataGridViewTextBoxColumn("iItem", "iItem", typeof(Int32), null); pColumnItem.Visible = false; m_pNormativesGrid.Columns.Add(pColumnItem);
+			m_pNormativesGrid.Columns.Add(new CDataGridViewTextBoxColumn("sCipher", CTranslator.Translate(("WndAddItem" + "_") + "CIPHER", "Šifra"), typeof(String), null));
+			m_pNormativesGrid.Columns.Add(new CDataGridViewTextBoxColumn("sTitle", CTranslator.Translate(("WndAddItem" + "_") + "NAME", "Naziv"), typeof(String), null));
+			m_pNormativesGrid.Columns.Add(new CDataGridViewTextBoxColumn("iAmount", CTranslator.Translate(("WndAddItem" + "_") + "AMOUNT", "Količina"), typeof(Decimal), null));
+			m_pNormativesGrid.Columns.Add(new CDataGridViewTextBoxColumn("sUnit", CTranslator.Translate(("WndAddItem" + "_") + "UNIT", "Enota"), typeof(String), null));
+			// The article is given by its cipher; InitializeNormativesItem shows its title and unit.
+			m_pNormativesItemSearch = new CTextBox(typeof(String)); m_pNormativesItemSearch.ValueChanged += OnValueChanged; m_pLayoutNormatives["pItem"].Controls.Add(m_pNormativesItemSearch);
+			m_pNormativesAmount = new CTextBox(typeof(Decimal)); m_pLayoutNormatives["pAmount"].Controls.Add(m_pNormativesAmount);
+			m_pNormativesUnit = new CLabel(); m_pLayoutNormatives["pUnit"].Controls.Add(m_pNormativesUnit);
+			m_pNormativesAdd = NewButton(m_pLayoutNormatives["pAdd"], CTranslator.Translate(("WndAddItem" + "_") + "ADD", "Dodaj"));
+			m_pNormativesUpdate = NewButton(m_pLayoutNormatives["pUpdate"], CTranslator.Translate(("WndAddItem" + "_") + "UPDATE", "Uredi"));
+			m_pNormativesDelete = NewButton(m_pLayoutNormatives["pDelete"], CTranslator.Translate(("WndAddItem" + "_") + "DELETE", "Briši"));
+
+			// Images
+			m_pPageImages = new CTabPage(); m_pPageImages.Text = CTranslator.Translate(("WndAddItem" + "_") + "PAGEIMAGES", "Slike"); m_pPages.AddPage(m_pPageImages, false);
+			m_pLayoutImages = new CPanel();
+			m_pLayoutImages.Initialize("<table cellspacing=\"1px\"><tr height=\"*\"><td width=\"*\" id=\"pGrid\"></td></tr><tr height=\"22px\"><td width=\"120px\" id=\"pAddFromFile\"></td><td width=\"80px\" id=\"pDelete\"></td></tr></table>");
+			m_pLayoutImages.Dock = DockStyle.Fill; m_pPageImages.Controls.Add(m_pLayoutImages);
+			m_pImages = NewGrid(m_pLayoutImages["pGrid"]);
+			foreach (string sHidden in new string[] { "sKey", "sExtension", "aData" }) { CDataGridViewTextBoxColumn pColumn = new CDataGridViewTextBoxColumn(sHidden, sHidden, typeof(String), null); pColumn.Visible = false; m_pImages.Columns.Add(pColumn); }
+			CDataGridViewTextBoxColumn pColumnDelete = new CDataGridViewTextBoxColumn("bDelete", "bDelete", typeof(Boolean), null); pColumnDelete.Visible = false; m_pImages.Columns.Add(pColumnDelete);
+			m_pImages.Columns.Add(new CDataGridViewTextBoxColumn("sTitle", CTranslator.Translate(("WndAddItem" + "_") + "NAME", "Naziv"), typeof(String), null));
+			m_pImageAddFromFile = NewButton(m_pLayoutImages["pAddFromFile"], CTranslator.Translate(("WndAddItem" + "_") + "ADDFROMFILE", "Dodaj iz datoteke"));
+			m_pImageDelete = NewButton(m_pLayoutImages["pDelete"], CTranslator.Translate(("WndAddItem" + "_") + "DELETE", "Briši"));
+
+			// Price list and stock share one panel (OnPageSelected moves it)
+			m_pPagePriceList = new CTabPage(); m_pPagePriceList.Text = CTranslator.Translate(("WndAddItem" + "_") + "PAGEPRICELIST", "Cenik"); m_pPages.AddPage(m_pPagePriceList, false);
+			m_pPageStock = new CTabPage(); m_pPageStock.Text = CTranslator.Translate(("WndAddItem" + "_") + "PAGESTOCK", "Zaloga"); m_pPages.AddPage(m_pPageStock, false);
+			m_pLayoutPriceList = new CPanel(); m_pLayoutPriceList.Initialize("<table><tr height=\"*\"><td width=\"*\" id=\"pGrid\"></td></tr></table>"); m_pLayoutPriceList.Dock = DockStyle.Fill;
+			m_pPriceListGrid = NewGrid(m_pLayoutPriceList["pGrid"]);
+			m_pPriceListGrid.Columns.Add(new CDataGridViewTextBoxColumn("sOffice", CTranslator.Translate(("WndAddItem" + "_") + "OFFICE", "Poslovalnica"), typeof(String), null));
+			m_pPriceListGrid.Columns.Add(new CDataGridViewTextBoxColumn("iPrice", CTranslator.Translate(("WndAddItem" + "_") + "PRICE", "Cena"), typeof(Decimal), "N2"));
+			m_pPriceListGrid.Columns.Add(new CDataGridViewTextBoxColumn("iStock", CTranslator.Translate(("WndAddItem" + "_") + "STOCK", "Zaloga"), typeof(Decimal), "N2"));
+
+			bDestroy = true;
+		}
+		catch (Exception pException) { string sWriter = (pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace); CDebug.Debug(sWriter); CDebug.Write(sWriter); CDebug.SendMail("Debug report", sWriter); CDebug.Show(sWriter, CDebug.Error); bDestroy = true; }
+		finally { if (bDestroy == false) { base.Dispose(true); } }
+	}
+
+	CDataGridView NewGrid(CPanel.Element pContainer)
+	{
+		CDataGridView pGrid = new CDataGridView(); pGrid.Dock = DockStyle.Fill; pGrid.AllowUserToAddRows = false; pGrid.AllowUserToDeleteRows = false; pGrid.AllowUserToResizeRows = false; pGrid.ReadOnly = true; pContainer.Controls.Add(pGrid);
+		return pGrid;
+	}
+
+	CButton NewButton(CPanel.Element pContainer, string sText)
+	{
+		CButton pButton = new CButton(); pButton.Text = sText; pButton.Submit += OnSubmit; pContainer.Controls.Add(pButton);
+		return pButton;
+	}
+
+	/// <summary>
+	/// Loads the article m_iItem (a new one when null): its data, barcodes, partners' ciphers,
+	/// normatives and images, and the units to choose from.
+	/// </summary>
+	public void OnLoad(Object pSender, System.EventArgs pArgs)
+	{
+		try
+		{
+			m_iReduceSize = 1;
+			if (COptions.m_pOptions["Options"]["WndAddItem"] == null) { COptions.m_pOptions["Options"].AppendChild(COptions.m_pOptions.CreateElement("WndAddItem")); }
+			if (COptions.m_pOptions["Options"]["WndAddItem"]["DeclarationTemplates"] == null) { COptions.m_pOptions["Options"]["WndAddItem"].AppendChild(COptions.m_pOptions.CreateElement("DeclarationTemplates")); }
+			InitializeDeclarationTemplates();
+
+			m_pXmlItem = null; m_bBarcodeChanges = false; m_bPartnersCipherChanges = false; m_bNormativesChanges = false; m_bImagesChanges = false;
+			m_pBarcodes.Rows.Clear(); m_pPartnersCiphers.Rows.Clear(); m_pNormativesGrid.Rows.Clear(); m_pImages.Rows.Clear(); m_pPriceListGrid.Rows.Clear();
+			m_iNormativesItem = null; InitializeNormativesItem(); m_pNormativesAmount.m_pValue = null;
+			m_iPartnersCipherPartner = null; m_pPartnersCipherCipher.m_pValue = null; m_pBarcode.m_pValue = null; m_pBarcodeMultiplier.m_pValue = null;
+
+			// Units
+			CCommunicationDocument pRequest = new CCommunicationDocument(); pRequest["Packet"].AppendChild(pRequest.CreateElement("GetUnits"));
+			m_pRUnits = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			m_pUnit.Items.Clear(); m_pUnits.Clear(); m_pUnit.Items.Add(new CComboBoxItem(null, CTranslator.Translate(("WndAddItem" + "_") + "SELECTUNIT", "Izberite enoto")));
+			if (m_pRUnits != null) { for (XmlElement pXmlUnit = m_pRUnits["Packet"].FirstChild as XmlElement; pXmlUnit != null; pXmlUnit = pXmlUnit.NextSibling as XmlElement) { if (pXmlUnit.Name != "Unit") { continue; } object iUnit = CXml.XmlToObj(typeof(int), pXmlUnit.GetAttribute("iUnit")); m_pUnits[iUnit] = pXmlUnit; m_pUnit.Items.Add(new CComboBoxItem(iUnit, CXml.XmlToObj(typeof(String), pXmlUnit.GetAttribute("sTitle")) as String)); } }
+
+			if (m_iItem != null)
+			{
+				pRequest = new CCommunicationDocument(); pRequest["Packet"].AppendChild(pRequest.CreateElement("GetItems"));
+				pRequest["Packet"]["GetItems"].SetAttribute("iItem", CXml.ObjToXml(m_iItem));
+				pRequest["Packet"]["GetItems"].SetAttribute("iRegion", CXml.ObjToXml(CManager.Region));
+				pRequest["Packet"]["GetItems"].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+				CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if (pResponse == null || pResponse["Packet"]["Item"] == null) { CDebug.Show(CTranslator.Translate(("WndAddItem" + "_") + "NOTFOUND", "Artikel v šifrantu ne obstaja."), CDebug.Error); DialogResult = DialogResult.Abort; return; }
+				m_pXmlItem = pResponse["Packet"]["Item"];
+			}
+
+			m_sTitle = (m_pXmlItem == null) ? null : CXml.XmlToObj(typeof(String), m_pXmlItem.GetAttribute("sTitle")) as String;
+			m_pAutoCipher.m_bEventsDisabled = true; m_pAutoCipher.Checked = false; m_pAutoCipher.m_bEventsDisabled = false; m_pCipher.Enabled = true;
+			m_pCipher.m_pValue = (m_pXmlItem == null) ? null : CXml.XmlToObj(typeof(String), m_pXmlItem.GetAttribute("sCipher")) as String;
+			m_pTitle.m_pValue = m_sTitle;
+			m_pTouchTitle.m_pValue = (m_pXmlItem == null) ? null : CXml.XmlToObj(typeof(String), m_pXmlItem.GetAttribute("sTouchTitle")) as String;
+			m_pDeclaration.m_pValue = (m_pXmlItem == null) ? null : CXml.XmlToObj(typeof(String), m_pXmlItem.GetAttribute("sDeclaration")) as String;
+			m_pUnit.m_pValue = (m_pXmlItem == null) ? null : CXml.XmlToObj(typeof(int), m_pXmlItem.GetAttribute("iUnit"));
+			m_pActive.Checked = (m_pXmlItem == null) || (CXml.XmlToObj(typeof(bool), m_pXmlItem.GetAttribute("bActive")) as bool? != false);
+
+			if (m_pXmlItem != null)
+			{
+				for (XmlElement pXmlChild = m_pXmlItem.FirstChild as XmlElement; pXmlChild != null; pXmlChild = pXmlChild.NextSibling as XmlElement)
+				{
+					DataGridViewRow pRow = new DataGridViewRow();
+					if (pXmlChild.Name == "Barcode") { pRow.CreateCells(m_pBarcodes, new Object[] { CXml.XmlToObj(typeof(String), pXmlChild.GetAttribute("sBarcode")), CXml.XmlToObj(typeof(decimal), pXmlChild.GetAttribute("iMultiplier")) }); m_pBarcodes.Rows.Add(pRow); }
+					else if (pXmlChild.Name == "PartnerCipher") { pRow.CreateCells(m_pPartnersCiphers, new Object[] { CXml.XmlToObj(typeof(int), pXmlChild.GetAttribute("iPartner")), CXml.XmlToObj(typeof(String), pXmlChild.GetAttribute("sPartner")), CXml.XmlToObj(typeof(String), pXmlChild.GetAttribute("sCipher")) }); m_pPartnersCiphers.Rows.Add(pRow); }
+					else if (pXmlChild.Name == "Normative") { pRow.CreateCells(m_pNormativesGrid, new Object[] { CXml.XmlToObj(typeof(int), pXmlChild.GetAttribute("iItem")), CXml.XmlToObj(typeof(String), pXmlChild.GetAttribute("sCipher")), CXml.XmlToObj(typeof(String), pXmlChild.GetAttribute("sTitle")), CXml.XmlToObj(typeof(decimal), pXmlChild.GetAttribute("iAmount")), CXml.XmlToObj(typeof(String), pXmlChild.GetAttribute("sUnit")) }); m_pNormativesGrid.Rows.Add(pRow); }
+					else if (pXmlChild.Name == "Image") { pRow.CreateCells(m_pImages, new Object[] { pXmlChild.GetAttribute("sKey"), pXmlChild.GetAttribute("sExtension"), pXmlChild.GetAttribute("aData"), false, CXml.XmlToObj(typeof(String), pXmlChild.GetAttribute("sTitle")) }); m_pImages.Rows.Add(pRow); }
+				}
+			}
+
+			if (COptions.m_pOptions["Options"]["WndAddItem"].GetAttribute("iWidth") != "") { Width = (int)CXml.XmlToObj(typeof(int), COptions.m_pOptions["Options"]["WndAddItem"].GetAttribute("iWidth")); Height = (int)CXml.XmlToObj(typeof(int), COptions.m_pOptions["Options"]["WndAddItem"].GetAttribute("iHeight")); }
+			m_iReduceSize = 0;
+		}
+		catch (Exception pException) { string sWriter = (pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace); CDebug.Debug(sWriter); CDebug.Write(sWriter); CDebug.SendMail("Debug report", sWriter); CDebug.Show(sWriter, CDebug.Error); }
+	}
+
+	/// <summary>
+	/// The prices and stock of the article per office, for the price list and stock pages.
+	/// </summary>
+	public void InitializeScreen()
+	{
+		try
+		{
+			m_pPriceListGrid.Rows.Clear(); m_pPriceListGridHash.Clear();
+			if (m_iItem == null) { return; }
+			CCommunicationDocument pRequest = new CCommunicationDocument(); pRequest["Packet"].AppendChild(pRequest.CreateElement("GetItemsData")); pRequest["Packet"]["GetItemsData"].SetAttribute("iItem", CXml.ObjToXml(m_iItem));
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pResponse == null) { return; }
+			for (XmlElement pXmlData = pResponse["Packet"].FirstChild as XmlElement; pXmlData != null; pXmlData = pXmlData.NextSibling as XmlElement)
+			{
+				if (pXmlData.Name != "ItemData") { continue; }
+				String sOffice = pXmlData.GetAttribute("iOffice");
+				if (m_pOffices[sOffice] == null)
+				{
+					CCommunicationDocument pOfficeRequest = new CCommunicationDocument(); pOfficeRequest["Packet"].AppendChild(pOfficeRequest.CreateElement("GetOffices")); pOfficeRequest["Packet"]["GetOffices"].SetAttribute("iOffice", sOffice);
+					CCommunicationDocument pOfficeResponse = CManager.Send(CManager.m_pSession, pOfficeRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+					m_pOffices[sOffice] = (pOfficeResponse != null && pOfficeResponse["Packet"]["Office"] != null) ? CXml.XmlToObj(typeof(String), pOfficeResponse["Packet"]["Office"].GetAttribute("sTitle")) as String : sOffice;
+				}
+				DataGridViewRow pRow = new DataGridViewRow();
+				pRow.CreateCells(m_pPriceListGrid, new Object[] { m_pOffices[sOffice], CXml.XmlToObj(typeof(decimal), pXmlData.GetAttribute("iPrice")), CXml.XmlToObj(typeof(decimal), pXmlData.GetAttribute("iStock")) });
+				m_pPriceListGrid.Rows.Add(pRow);
+				m_pPriceListGridHash[sOffice] = pRow;
+			}
+			m_pPriceListGrid.Columns["iStock"].Visible = (m_pPages.SelectedPage == m_pPageStock);
+			m_pPriceListGrid.Columns["iPrice"].Visible = (m_pPages.SelectedPage == m_pPagePriceList);
+		}
+		catch (Exception pException) { string sWriter = (pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace); CDebug.Debug(sWriter); CDebug.Write(sWriter); CDebug.SendMail("Debug report", sWriter); CDebug.Show(sWriter, CDebug.Error); }
+	}
+
+	/// <summary>
+	/// Takes the chosen normative back into the entry fields, to be added again changed.
+	/// </summary>
+	public void NormativesUpdate()
+	{
+		try
+		{
+			if (m_pNormativesGrid.CurrentRow == null) { CDebug.Show(CTranslator.Translate(("WndAddItem" + "_") + "4CFFAEC9", "Normativ ni izbran."), CDebug.Error); return; }
+			DataGridViewRow pRow = m_pNormativesGrid.CurrentRow;
+			m_iNormativesItem = pRow.Cells["iItem"].Value as ValueType;
+			InitializeNormativesItem();
+			m_pNormativesAmount.m_pValue = pRow.Cells["iAmount"].Value;
+			m_pNormativesGrid.Rows.Remove(pRow);
+			m_bNormativesChanges = true;
+			m_pNormativesAmount.Focus();
+		}
+		catch (Exception pException) { string sWriter = (pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace); CDebug.Debug(sWriter); CDebug.Write(sWriter); CDebug.SendMail("Debug report", sWriter); CDebug.Show(sWriter, CDebug.Error); }
+	}
+
+	/// <summary>
+	/// The normative article by its cipher, the partner by its number, and the automatic cipher.
+	/// </summary>
+	public void OnValueChanged(Object pSender, System.EventArgs pArgs)
+	{
+		try
+		{
+			if (pSender == m_pAutoCipher) { m_pCipher.Enabled = !m_pAutoCipher.Checked; if (m_pAutoCipher.Checked) { m_pCipher.m_pValue = null; } }
+			else if (pSender == m_pNormativesItemSearch)
+			{
+				String sCipher = m_pNormativesItemSearch.m_pValue as String; if (sCipher == null || sCipher.Trim() == "") { return; }
+				CCommunicationDocument pRequest = new CCommunicationDocument(); pRequest["Packet"].AppendChild(pRequest.CreateElement("GetItems")); pRequest["Packet"]["GetItems"].SetAttribute("sCipher", CXml.ObjToXml(sCipher.Trim()));
+				CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if (pResponse == null || pResponse["Packet"]["Item"] == null) { return; }
+				m_iNormativesItem = CXml.XmlToObj(typeof(int), pResponse["Packet"]["Item"].GetAttribute("iItem")) as ValueType;
+				InitializeNormativesItem();
+			}
+			else if (pSender == m_pPartnersCipherPartnerSearch)
+			{
+				String sPartner = m_pPartnersCipherPartnerSearch.m_pValue as String; int iPartner;
+				if (sPartner == null || !int.TryParse(sPartner.Trim(), out iPartner)) { return; }
+				m_iPartnersCipherPartner = iPartner;
+				InitializePartnersCipherPartner();
+			}
+		}
+		catch (Exception pException) { string sWriter = (pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace); CDebug.Debug(sWriter); CDebug.Write(sWriter); CDebug.SendMail("Debug report", sWriter); CDebug.Show(sWriter, CDebug.Error); }
+	}
+
+	/// <summary>
+	/// Buttons of the pages (add/delete barcode, partner's cipher, normative, image) and the
+	/// declaration templates, whose text is added to the declaration.
+	/// </summary>
+	public override void OnSubmit(Object pSender, System.EventArgs pArgs)
+	{
+		try
+		{
+			if (pSender == m_pBarcodeAdd)
+			{
+				String sBarcode = m_pBarcode.m_pValue as String;
+				if (sBarcode == null || sBarcode.Trim() == "") { CDebug.Show(CTranslator.Translate(("WndAddItem" + "_") + "BARCODEEMPTY", "Barkoda ni vnešena."), CDebug.Error); m_pBarcode.Focus(); return; }
+				DataGridViewRow pRow = new DataGridViewRow(); pRow.CreateCells(m_pBarcodes, new Object[] { sBarcode.Trim(), m_pBarcodeMultiplier.m_pValue }); m_pBarcodes.Rows.Add(pRow);
+				m_pBarcode.m_pValue = null; m_pBarcodeMultiplier.m_pValue = null; m_bBarcodeChanges = true;
+			}
+			else if (pSender == m_pBarcodeDelete) { BarcodeDelete(); }
+			else if (pSender == m_pPartnersCipherAdd)
+			{
+				if (m_pXmlPartnersCipherPartner == null) { CDebug.Show(CTranslator.Translate(("WndAddItem" + "_") + "PARTNERNOTSELECTED", "Partner ni izbran."), CDebug.Error); return; }
+				String sCipher = m_pPartnersCipherCipher.m_pValue as String;
+				if (sCipher == null || sCipher.Trim() == "") { CDebug.Show(CTranslator.Translate(("WndAddItem" + "_") + "CIPHEREMPTY", "Šifra ni vnešena."), CDebug.Error); return; }
+				DataGridViewRow pRow = new DataGridViewRow(); pRow.CreateCells(m_pPartnersCiphers, new Object[] { m_iPartnersCipherPartner, m_pXmlPartnersCipherPartner.GetAttribute("sTitle"), sCipher.Trim() }); m_pPartnersCiphers.Rows.Add(pRow);
+				m_iPartnersCipherPartner = null; InitializePartnersCipherPartner(); m_pPartnersCipherCipher.m_pValue = null; m_bPartnersCipherChanges = true;
+			}
+			else if (pSender == m_pPartnersCipherDelete) { PartnersCipherDelete(); }
+			else if (pSender == m_pNormativesAdd) { NormativesAdd(); m_bNormativesChanges = true; }
+			else if (pSender == m_pNormativesUpdate) { NormativesUpdate(); }
+			else if (pSender == m_pNormativesDelete) { NormativesDelete(); m_bNormativesChanges = true; }
+			else if (pSender == m_pImageAddFromFile)
+			{
+				OpenFileDialog pDialog = new OpenFileDialog(); pDialog.Filter = "Slike (*.jpg;*.jpeg;*.png;*.gif;*.bmp)|*.jpg;*.jpeg;*.png;*.gif;*.bmp";
+				if (pDialog.ShowDialog(this) != DialogResult.OK) { return; }
+				DataGridViewRow pRow = new DataGridViewRow(); pRow.CreateCells(m_pImages, new Object[] { Guid.NewGuid().ToString(), System.IO.Path.GetExtension(pDialog.FileName), Convert.ToBase64String(System.IO.File.ReadAllBytes(pDialog.FileName)), false, System.IO.Path.GetFileNameWithoutExtension(pDialog.FileName) }); m_pImages.Rows.Add(pRow);
+				m_bImagesChanges = true;
+			}
+			else if (pSender == m_pImageDelete) { ImageDelete(); }
+			else if (pSender is CButton && (pSender as CButton).Parent == m_pDeclarationTemplates)
+			{
+				String sDeclaration = m_pDeclaration.m_pValue as String;
+				m_pDeclaration.m_pValue = ((sDeclaration == null || sDeclaration == "") ? "" : sDeclaration + "\r\n") + ((pSender as CButton).m_pData as String);
+			}
+			else { base.OnSubmit(pSender, pArgs); }
+		}
+		catch (Exception pException) { string sWriter = (pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace); CDebug.Debug(sWriter); CDebug.Write(sWriter); CDebug.SendMail("Debug report", sWriter); CDebug.Show(sWriter, CDebug.Error); }
+	}
+
+	public void OnKeyDown(Object pSender, KeyEventArgs pArgs)
+	{
+		try
+		{
+			switch (pArgs.KeyCode)
+			{
+				case Keys.F12: Submit(); pArgs.Handled = true; break;
+				case Keys.Escape: DialogResult = DialogResult.Cancel; pArgs.Handled = true; break;
+			}
+		}
+		catch (Exception pException) { string sWriter = (pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace); CDebug.Debug(sWriter); CDebug.Write(sWriter); CDebug.SendMail("Debug report", sWriter); CDebug.Show(sWriter, CDebug.Error); }
+	}
+
+	/// <summary>
+	/// Saves the article (AddItem / UpdateItem) with its barcodes, partners' ciphers, normatives and
+	/// images; the attributes of the loaded row this window does not show are sent back unchanged.
+	/// </summary>
+	public void Submit()
+	{
+		try
+		{
+			String sCipher = m_pCipher.m_pValue as String;
+			if (!m_pAutoCipher.Checked && (sCipher == null || sCipher.Trim() == "")) { CDebug.Show(CTranslator.Translate(("WndAddItem" + "_") + "CIPHEREMPTY", "Šifra ni vnešena."), CDebug.Error); m_pCipher.Focus(); return; }
+			String sTitle = m_pTitle.m_pValue as String;
+			if (sTitle == null || sTitle.Trim() == "") { CDebug.Show(CTranslator.Translate(("WndAddItem" + "_") + "TITLEEMPTY", "Naziv ni vnešen."), CDebug.Error); m_pTitle.Focus(); return; }
+			if (m_pUnit.m_pValue == null) { CDebug.Show(CTranslator.Translate(("WndAddItem" + "_") + "UNITEMPTY", "Enota ni izbrana."), CDebug.Error); m_pUnit.Focus(); return; }
+
+			String sCommand = (m_iItem == null) ? "AddItem" : "UpdateItem";
+			CCommunicationDocument pRequest = new CCommunicationDocument(); XmlElement pXmlItem = pRequest.CreateElement(sCommand); pRequest["Packet"].AppendChild(pXmlItem);
+			if (m_pXmlItem != null) { foreach (XmlAttribute pAttribute in m_pXmlItem.Attributes) { pXmlItem.SetAttribute(pAttribute.Name, pAttribute.Value); } }
+			if (m_iItem != null) { pXmlItem.SetAttribute("iItem", CXml.ObjToXml(m_iItem)); }
+			pXmlItem.SetAttribute("sCipher", CXml.ObjToXml(m_pAutoCipher.Checked ? null : sCipher.Trim()));
+			pXmlItem.SetAttribute("bAutoCipher", CXml.ObjToXml(m_pAutoCipher.Checked));
+			pXmlItem.SetAttribute("sTitle", CXml.ObjToXml(sTitle.Trim()));
+			pXmlItem.SetAttribute("sTouchTitle", CXml.ObjToXml(m_pTouchTitle.m_pValue as String));
+			pXmlItem.SetAttribute("sDeclaration", CXml.ObjToXml(m_pDeclaration.m_pValue as String));
+			pXmlItem.SetAttribute("iUnit", CXml.ObjToXml(m_pUnit.m_pValue));
+			pXmlItem.SetAttribute("sUnit", CXml.ObjToXml(m_pUnit.Text));
+			pXmlItem.SetAttribute("bActive", CXml.ObjToXml(m_pActive.Checked));
+
+			foreach (DataGridViewRow pRow in m_pBarcodes.Rows) { XmlElement pXml = pRequest.CreateElement("Barcode"); pXml.SetAttribute("sBarcode", CXml.ObjToXml(pRow.Cells["sBarcode"].Value)); pXml.SetAttribute("iMultiplier", CXml.ObjToXml(pRow.Cells["iMultiplier"].Value)); pXmlItem.AppendChild(pXml); }
+			foreach (DataGridViewRow pRow in m_pPartnersCiphers.Rows) { XmlElement pXml = pRequest.CreateElement("PartnerCipher"); pXml.SetAttribute("iPartner", CXml.ObjToXml(pRow.Cells["iPartner"].Value)); pXml.SetAttribute("sPartner", CXml.ObjToXml(pRow.Cells["sPartner"].Value)); pXml.SetAttribute("sCipher", CXml.ObjToXml(pRow.Cells["sCipher"].Value)); pXmlItem.AppendChild(pXml); }
+			foreach (DataGridViewRow pRow in m_pNormativesGrid.Rows) { XmlElement pXml = pRequest.CreateElement("Normative"); pXml.SetAttribute("iItem", CXml.ObjToXml(pRow.Cells["iItem"].Value)); pXml.SetAttribute("sCipher", CXml.ObjToXml(pRow.Cells["sCipher"].Value)); pXml.SetAttribute("sTitle", CXml.ObjToXml(pRow.Cells["sTitle"].Value)); pXml.SetAttribute("iAmount", CXml.ObjToXml(pRow.Cells["iAmount"].Value)); pXml.SetAttribute("sUnit", CXml.ObjToXml(pRow.Cells["sUnit"].Value)); pXmlItem.AppendChild(pXml); }
+			// Images deleted here (bDelete) are left out.
+			foreach (DataGridViewRow pRow in m_pImages.Rows) { if (true.Equals(pRow.Cells["bDelete"].Value)) { continue; } XmlElement pXml = pRequest.CreateElement("Image"); pXml.SetAttribute("sKey", CXml.ObjToXml(pRow.Cells["sKey"].Value)); pXml.SetAttribute("sExtension", CXml.ObjToXml(pRow.Cells["sExtension"].Value)); pXml.SetAttribute("sTitle", CXml.ObjToXml(pRow.Cells["sTitle"].Value)); pXml.SetAttribute("aData", pRow.Cells["aData"].Value as String); pXmlItem.AppendChild(pXml); }
+
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			// Send has already reported the failure; the article stays open for another try.
+			if (pResponse == null) { return; }
+			if (pResponse["Packet"]["Item"] != null) { m_iItem = CXml.XmlToObj(typeof(int), pResponse["Packet"]["Item"].GetAttribute("iItem")) as ValueType; }
+			DialogResult = DialogResult.OK;
+		}
+		catch (Exception pException) { string sWriter = (pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace); CDebug.Debug(sWriter); CDebug.Write(sWriter); CDebug.SendMail("Debug report", sWriter); CDebug.Show(sWriter, CDebug.Error); }
+	}
+
 	protected override void Dispose(bool bDisposing)
 	{
 		// Managed resources are released only on an explicit dispose. The base dispose runs even

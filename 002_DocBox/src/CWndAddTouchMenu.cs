@@ -964,6 +964,717 @@ public void OnBackColorChanged(object pSender, System.EventArgs pEvent)
 }
 
 /// <summary>
+/// Loads the keyboard in m_iTouchMenu (or starts a new one when it is null): title, display type,
+/// size, keys and list articles, and the keyboards a key can open as its sub-menu.
+/// </summary>
+public void OnLoad(object pSender, System.EventArgs pEvent)
+{
+    // Declarations
+    CCommunicationDocument pDocument;
+    string sText = "";
+
+    try
+    {
+        m_pCurrentKey = null;
+        m_pXmlTouchMenu = null;
+        m_pImages.Clear();
+        m_pLayout["pKeySettings"].m_bVisible = false;
+        m_pListDataGrid.Rows.Clear();
+        m_pListItemSearch.m_pValue = null;
+        m_pTouchMenu.Clear();
+
+        InitializeSubMenus();
+
+        if (m_iTouchMenu != null)
+        {
+            pDocument = new CCommunicationDocument();
+            pDocument["Packet"].AppendChild(pDocument.CreateElement("GetTouchKeyboards"));
+            pDocument["Packet"]["GetTouchKeyboards"].SetAttribute("iTouchKeyboard", CXml.ObjToXml(m_iTouchMenu));
+            pDocument = CManager.Send(CManager.m_pSession, pDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pDocument == null || pDocument["Packet"]["TouchKeyboard"] == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddTouchMenu" + "_" + "NOTFOUND", "Tipkovnica ne obstaja."), CDebug.Error);
+                DialogResult = DialogResult.Abort;
+                return;
+            }
+            m_pXmlTouchMenu = pDocument["Packet"]["TouchKeyboard"];
+        }
+
+        m_pTitle.m_bEventsDisabled = true;
+        m_pTitle.m_pValue = (m_pXmlTouchMenu == null) ? null : CXml.XmlToObj(typeof(string), m_pXmlTouchMenu.GetAttribute("sTitle")) as string;
+        m_pTitle.m_bEventsDisabled = false;
+
+        bool bList = m_pXmlTouchMenu != null && CXml.XmlToObj(typeof(bool), m_pXmlTouchMenu.GetAttribute("bList")) as bool? == true;
+        m_pDisplayList.m_bEventsDisabled = true;
+        m_pDisplayTouch.m_bEventsDisabled = true;
+        m_pDisplayList.Checked = bList;
+        m_pDisplayTouch.Checked = !bList;
+        m_pDisplayList.m_bEventsDisabled = false;
+        m_pDisplayTouch.m_bEventsDisabled = false;
+        OnCheckedChanged(m_pDisplayTouch, pEvent);
+
+        // The size comes first, so the keys loaded below fall into the grid.
+        m_pRows.m_pValue = (m_pXmlTouchMenu == null) ? null : CXml.XmlToObj(typeof(int), m_pXmlTouchMenu.GetAttribute("iRows"));
+        m_pColumns.m_pValue = (m_pXmlTouchMenu == null) ? null : CXml.XmlToObj(typeof(int), m_pXmlTouchMenu.GetAttribute("iColumns"));
+        OnValueChanged(m_pRows, pEvent);
+
+        if (m_pXmlTouchMenu != null)
+        {
+            for (XmlElement pXmlKey = m_pXmlTouchMenu.FirstChild as XmlElement; pXmlKey != null; pXmlKey = pXmlKey.NextSibling as XmlElement)
+            {
+                if (pXmlKey.Name == "ListItem")
+                {
+                    DataGridViewRow pRow = new DataGridViewRow();
+                    pRow.CreateCells(m_pListDataGrid, new object[] { CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iItem")), CXml.XmlToObj(typeof(string), pXmlKey.GetAttribute("sTitle")) });
+                    m_pListDataGrid.Rows.Add(pRow);
+                    continue;
+                }
+                if (pXmlKey.Name != "Key")
+                {
+                    continue;
+                }
+
+                CTouchMenu.CKey pKey = m_pTouchMenu.Keys((int)CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iRow")), (int)CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iColumn"))) as CTouchMenu.CKey;
+                pKey.m_iKeyType = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iKeyType")) as ValueType;
+                pKey.m_iItem = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iItem")) as ValueType;
+                pKey.m_iTouchMenu = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iTouchKeyboard")) as ValueType;
+                pKey.m_iAmount = CXml.XmlToObj(typeof(decimal), pXmlKey.GetAttribute("iAmount")) as ValueType;
+                pKey.m_iDiscount = CXml.XmlToObj(typeof(decimal), pXmlKey.GetAttribute("iDiscount")) as ValueType;
+                pKey.m_iExtraDiscount = CXml.XmlToObj(typeof(decimal), pXmlKey.GetAttribute("iExtraDiscount")) as ValueType;
+                pKey.m_bImage = CXml.XmlToObj(typeof(bool), pXmlKey.GetAttribute("bImage")) as bool? == true;
+                pKey.m_bHideTitle = CXml.XmlToObj(typeof(bool), pXmlKey.GetAttribute("bHideTitle")) as bool? == true;
+                pKey.Text = CXml.XmlToObj(typeof(string), pXmlKey.GetAttribute("sTitle")) as string;
+                if (pXmlKey.GetAttribute("sBackColor") != "")
+                {
+                    pKey.BackColor = ColorTranslator.FromHtml(pXmlKey.GetAttribute("sBackColor"));
+                }
+                if (pXmlKey.GetAttribute("sForeColor") != "")
+                {
+                    pKey.ForeColor = ColorTranslator.FromHtml(pXmlKey.GetAttribute("sForeColor"));
+                }
+                ValueType iFontSize = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iFontSize")) as ValueType;
+                bool bBold = CXml.XmlToObj(typeof(bool), pXmlKey.GetAttribute("bBold")) as bool? == true;
+                pKey.Font = new Font(pKey.Font.FontFamily, (iFontSize == null) ? pKey.Font.Size : (int)iFontSize, bBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel);
+
+                XmlElement pXmlImage = pXmlKey["Image"];
+                if (pXmlImage != null)
+                {
+                    TImage pImage = new TImage();
+                    pImage.m_sKey = CXml.XmlToObj(typeof(string), pXmlImage.GetAttribute("sKey")) as string;
+                    pImage.m_sExtension = CXml.XmlToObj(typeof(string), pXmlImage.GetAttribute("sExtension")) as string;
+                    pImage.m_sTitle = CXml.XmlToObj(typeof(string), pXmlImage.GetAttribute("sTitle")) as string;
+                    pImage.m_aData = Convert.FromBase64String(pXmlImage.GetAttribute("aData"));
+                    pImage.m_pThumbnail = ThumbnailOf(pImage.m_aData);
+                    m_pImages[pKey] = pImage;
+                }
+            }
+            m_pTouchMenu.ReDraw();
+        }
+    }
+    catch (Exception pException)
+    {
+        sText = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug(sText);
+        CDebug.Write(sText);
+        CDebug.SendMail("Debug report", sText);
+        CDebug.Show(sText, CDebug.Error);
+
+        return;
+    }
+}
+
+/// <summary>
+/// The keyboards a key can open: every stored keyboard but this one.
+/// </summary>
+public void InitializeSubMenus()
+{
+    // Declarations
+    CCommunicationDocument pDocument;
+    string sText = "";
+
+    try
+    {
+        m_pKeySubMenu.m_bEventsDisabled = true;
+        m_pKeySubMenu.Items.Clear();
+        m_pKeySubMenu.Items.Add(new CComboBoxItem(null, CTranslator.Translate("WndAddTouchMenu" + "_" + "SELECTSUBMENU", "Izberite podmeni")));
+
+        pDocument = new CCommunicationDocument();
+        pDocument["Packet"].AppendChild(pDocument.CreateElement("GetTouchKeyboards"));
+        pDocument = CManager.Send(CManager.m_pSession, pDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        if (pDocument != null)
+        {
+            for (XmlElement pXmlTouchMenu = pDocument["Packet"].FirstChild as XmlElement; pXmlTouchMenu != null; pXmlTouchMenu = pXmlTouchMenu.NextSibling as XmlElement)
+            {
+                if (pXmlTouchMenu.Name != "TouchKeyboard")
+                {
+                    continue;
+                }
+                object iTouchMenu = CXml.XmlToObj(typeof(int), pXmlTouchMenu.GetAttribute("iTouchKeyboard"));
+                if (m_iTouchMenu != null && m_iTouchMenu.Equals(iTouchMenu))
+                {
+                    continue;
+                }
+                m_pKeySubMenu.Items.Add(new CComboBoxItem(iTouchMenu, CXml.XmlToObj(typeof(string), pXmlTouchMenu.GetAttribute("sTitle")) as string));
+            }
+        }
+        m_pKeySubMenu.m_pValue = (m_pCurrentKey == null) ? null : m_pCurrentKey.m_iTouchMenu;
+        m_pKeySubMenu.m_bEventsDisabled = false;
+    }
+    catch (Exception pException)
+    {
+        sText = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug(sText);
+        CDebug.Write(sText);
+        CDebug.SendMail("Debug report", sText);
+        CDebug.Show(sText, CDebug.Error);
+
+        return;
+    }
+}
+
+/// <summary>
+/// A 96 pixel high picture of the image data, for the preview; null when the data is no image.
+/// </summary>
+public static Image ThumbnailOf(byte[] aData)
+{
+    try
+    {
+        using (System.IO.MemoryStream pStream = new System.IO.MemoryStream(aData))
+        using (Image pImage = Image.FromStream(pStream))
+        {
+            int iHeight = 96;
+            int iWidth = Math.Max(1, pImage.Width * iHeight / Math.Max(1, pImage.Height));
+            return new Bitmap(pImage, iWidth, iHeight);
+        }
+    }
+    catch (Exception)
+    {
+        return null;
+    }
+}
+
+/// <summary>
+/// Shows the image of the current key in the sub-menu preview; its button adds an image when the
+/// key has none and deletes it when it has one.
+/// </summary>
+public void InitializeImage()
+{
+    // Declarations
+    string sText = "";
+
+    try
+    {
+        TImage pImage = (m_pCurrentKey == null) ? null : m_pImages[m_pCurrentKey] as TImage;
+        if (pImage != null && pImage.m_bDelete)
+        {
+            pImage = null;
+        }
+
+        m_pKeySetImageSubMenuPreview.Image = (pImage == null) ? null : pImage.m_pThumbnail;
+        m_pKeySetImageSubMenu.Text = (pImage == null) ? CTranslator.Translate("WndAddTouchMenu" + "_" + "ADDIMAGE", "Dodaj sliko") : CTranslator.Translate("WndAddTouchMenu" + "_" + "DELETEIMAGE", "Briši sliko");
+    }
+    catch (Exception pException)
+    {
+        sText = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug(sText);
+        CDebug.Write(sText);
+        CDebug.SendMail("Debug report", sText);
+        CDebug.Show(sText, CDebug.Error);
+
+        return;
+    }
+}
+
+/// <summary>
+/// Display type: the touch grid (with its size and sorting) or the article list of TS Mobile.
+/// </summary>
+public void OnCheckedChanged(object pSender, System.EventArgs pEvent)
+{
+    // Declarations
+    string sText = "";
+
+    try
+    {
+        if (pSender == m_pDisplayTouch || pSender == m_pDisplayList)
+        {
+            bool bList = m_pDisplayList.Checked;
+            m_pLayout["pRowsContainer"].m_bVisible = !bList;
+            m_pLayout["pColumnsContainer"].m_bVisible = !bList;
+            m_pLayout["pSortHorizontalContainer"].m_bVisible = !bList;
+            m_pSortVertical.Enabled = !bList;
+            m_pLayout["pTouchMenuContainer"].m_bVisible = !bList;
+            m_pLayout["pListDataGridContainer"].m_bVisible = bList;
+            m_pLayout["pListSettings"].m_bVisible = bList;
+            if (bList)
+            {
+                m_pLayout["pKeySettings"].m_bVisible = false;
+                m_pLayout["pKeySetImageSubMenuContainer"].m_bVisible = false;
+            }
+        }
+    }
+    catch (Exception pException)
+    {
+        sText = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug(sText);
+        CDebug.Write(sText);
+        CDebug.SendMail("Debug report", sText);
+        CDebug.Show(sText, CDebug.Error);
+
+        return;
+    }
+}
+
+/// <summary>
+/// Size of the grid, and every setting of the current key as it is changed: type, article (by its
+/// cipher), amount, discounts, sub-menu, font and image flags.
+/// </summary>
+public void OnValueChanged(object pSender, System.EventArgs pEvent)
+{
+    // Declarations
+    CCommunicationDocument pDocument;
+    string sText = "";
+
+    try
+    {
+        if (pSender == m_pRows || pSender == m_pColumns)
+        {
+            int iRows = (m_pRows.m_pValue == null) ? 0 : (int)m_pRows.m_pValue;
+            int iColumns = (m_pColumns.m_pValue == null) ? 0 : (int)m_pColumns.m_pValue;
+            m_pTouchMenu.AllocateKeys(iRows, iColumns);
+            m_pTouchMenu.m_iRows = iRows;
+            m_pTouchMenu.m_iColumns = iColumns;
+            return;
+        }
+
+        if (m_pCurrentKey == null)
+        {
+            return;
+        }
+
+        if (pSender == m_pKeyTypeNone || pSender == m_pKeyTypeItem || pSender == m_pKeyTypeTouchMenu)
+        {
+            // Both the button that goes off and the one that comes on report; the second decides.
+            if ((pSender as CRadioButton).Checked == false)
+            {
+                return;
+            }
+            m_pCurrentKey.Text = null;
+            m_pCurrentKey.m_iItem = null;
+            m_pCurrentKey.m_iTouchMenu = null;
+            m_pCurrentKey.m_iAmount = null;
+            m_pCurrentKey.m_iDiscount = null;
+            m_pCurrentKey.m_iExtraDiscount = null;
+            if (pSender == m_pKeyTypeNone)
+            {
+                m_pCurrentKey.m_iKeyType = null;
+            }
+            else if (pSender == m_pKeyTypeItem)
+            {
+                m_pCurrentKey.m_iKeyType = CTouchMenu.KeyType.Item;
+            }
+            else
+            {
+                m_pCurrentKey.m_iKeyType = CTouchMenu.KeyType.SubMenu;
+            }
+            // The editor is shown again for the key as it is now.
+            CTouchScreen.TouchEventArgs pTouch = new CTouchScreen.TouchEventArgs();
+            pTouch.m_pKey = m_pCurrentKey;
+            OnSubmit(m_pTouchMenu, pTouch);
+        }
+        else if (pSender == m_pKeyItemSearch)
+        {
+            // An article is chosen by its cipher: as soon as the text is a cipher, the key takes it.
+            string sCipher = m_pKeyItemSearch.m_pValue as string;
+            if (sCipher == null || sCipher.Trim() == "")
+            {
+                return;
+            }
+            pDocument = new CCommunicationDocument();
+            pDocument["Packet"].AppendChild(pDocument.CreateElement("GetItems"));
+            pDocument["Packet"]["GetItems"].SetAttribute("sCipher", CXml.ObjToXml(sCipher.Trim()));
+            pDocument["Packet"]["GetItems"].SetAttribute("iRegion", CXml.ObjToXml(CManager.Region));
+            pDocument["Packet"]["GetItems"].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+            pDocument = CManager.Send(CManager.m_pSession, pDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pDocument == null || pDocument["Packet"]["Item"] == null)
+            {
+                return;
+            }
+            m_iKeyItem = CXml.XmlToObj(typeof(int), pDocument["Packet"]["Item"].GetAttribute("iItem")) as ValueType;
+            InitializeItem();
+        }
+        else if (pSender == m_pKeyItemAmount)
+        {
+            m_pCurrentKey.m_iAmount = m_pKeyItemAmount.m_pValue as ValueType;
+        }
+        else if (pSender == m_pKeyItemDiscount)
+        {
+            m_pCurrentKey.m_iDiscount = m_pKeyItemDiscount.m_pValue as ValueType;
+        }
+        else if (pSender == m_pKeyItemExtraDiscount)
+        {
+            m_pCurrentKey.m_iExtraDiscount = m_pKeyItemExtraDiscount.m_pValue as ValueType;
+        }
+        else if (pSender == m_pKeySubMenu)
+        {
+            m_pCurrentKey.m_iTouchMenu = m_pKeySubMenu.m_pValue as ValueType;
+            m_pCurrentKey.Text = (m_pKeySubMenu.m_pValue == null) ? null : m_pKeySubMenu.Text;
+        }
+        else if (pSender == m_pKeyBold || pSender == m_pKeyFontSize)
+        {
+            float iSize = (m_pKeyFontSize.m_pValue == null) ? m_pCurrentKey.Font.Size : (int)m_pKeyFontSize.m_pValue;
+            m_pCurrentKey.Font = new Font(m_pCurrentKey.Font.FontFamily, iSize, m_pKeyBold.Checked ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel);
+        }
+        else if (pSender == m_pKeyImage)
+        {
+            m_pCurrentKey.m_bImage = m_pKeyImage.Checked;
+        }
+        else if (pSender == m_pKeyHideTitle)
+        {
+            m_pCurrentKey.m_bHideTitle = m_pKeyHideTitle.Checked;
+        }
+    }
+    catch (Exception pException)
+    {
+        sText = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug(sText);
+        CDebug.Write(sText);
+        CDebug.SendMail("Debug report", sText);
+        CDebug.Show(sText, CDebug.Error);
+
+        return;
+    }
+}
+
+/// <summary>
+/// Buttons of the editor: key colours, new or edited sub-menu, sub-menu image, sorting, and the
+/// articles of a list.
+/// </summary>
+public override void OnSubmit(object pSender, System.EventArgs pEvent)
+{
+    // Declarations
+    CCommunicationDocument pDocument;
+    string sText = "";
+
+    try
+    {
+        if (pSender == m_pKeyBackColor || pSender == m_pKeyForeColor)
+        {
+            ColorDialog pDialog = new ColorDialog();
+            pDialog.Color = (pSender as CButton).BackColor;
+            if (pDialog.ShowDialog(this) == DialogResult.OK)
+            {
+                // OnBackColorChanged hands the colour on to the current key.
+                (pSender as CButton).BackColor = pDialog.Color;
+            }
+        }
+        else if (pSender == m_pKeyAddSubMenu || pSender == m_pKeyUpdateSubMenu)
+        {
+            if (m_pCurrentKey == null)
+            {
+                return;
+            }
+            if (pSender == m_pKeyUpdateSubMenu && m_pKeySubMenu.m_pValue == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddTouchMenu" + "_" + "SUBMENUNOTSELECTED", "Podmeni ni izbran."), CDebug.Error);
+                return;
+            }
+            // A sub-menu is edited in a window of its own, kept per parent window.
+            m_pChild = Instances(this);
+            m_pChild.m_pParent = this;
+            m_pChild.m_bRoot = (pSender == m_pKeyAddSubMenu) ? (ValueType)false : null;
+            m_pChild.m_iTouchMenu = (pSender == m_pKeyAddSubMenu) ? null : m_pKeySubMenu.m_pValue as ValueType;
+            if (m_pChild.ShowDialog(this) == DialogResult.OK)
+            {
+                InitializeSubMenus();
+                m_pKeySubMenu.m_pValue = m_pChild.m_iTouchMenu;
+                m_pCurrentKey.m_iTouchMenu = m_pChild.m_iTouchMenu;
+                m_pCurrentKey.Text = m_pChild.m_pTitle.m_pValue as string;
+            }
+        }
+        else if (pSender == m_pKeySetImageSubMenu)
+        {
+            if (m_pCurrentKey == null)
+            {
+                return;
+            }
+            TImage pImage = m_pImages[m_pCurrentKey] as TImage;
+            if (pImage != null && pImage.m_bDelete == false)
+            {
+                if (!CDebug.Question(CTranslator.Translate("WndAddTouchMenu" + "_" + "DELETEIMAGEQUESTION", "Ali ste prepričani, da želite izbrisati sliko?"), CDebug.Warning, false))
+                {
+                    return;
+                }
+                pImage.m_bDelete = true;
+            }
+            else
+            {
+                OpenFileDialog pDialog = new OpenFileDialog();
+                pDialog.Filter = "Slike (*.jpg;*.jpeg;*.png;*.gif;*.bmp)|*.jpg;*.jpeg;*.png;*.gif;*.bmp";
+                if (pDialog.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                pImage = new TImage();
+                pImage.m_sKey = Guid.NewGuid().ToString();
+                pImage.m_sExtension = System.IO.Path.GetExtension(pDialog.FileName);
+                pImage.m_sTitle = System.IO.Path.GetFileNameWithoutExtension(pDialog.FileName);
+                pImage.m_aData = System.IO.File.ReadAllBytes(pDialog.FileName);
+                pImage.m_pThumbnail = ThumbnailOf(pImage.m_aData);
+                if (pImage.m_pThumbnail == null)
+                {
+                    CDebug.Show(CTranslator.Translate("WndAddTouchMenu" + "_" + "NOIMAGE", "Datoteka ni slika."), CDebug.Error);
+                    return;
+                }
+                m_pImages[m_pCurrentKey] = pImage;
+            }
+            InitializeImage();
+        }
+        else if (pSender == m_pSortHorizontal)
+        {
+            m_pTouchMenu.Sort(CTouchScreen.SortType.Horizontal);
+        }
+        else if (pSender == m_pSortVertical)
+        {
+            m_pTouchMenu.Sort(CTouchScreen.SortType.Vertical);
+        }
+        else if (pSender == m_pListItemAdd)
+        {
+            // The list takes the article whose cipher is written in the search box.
+            m_iListItem = null;
+            m_sListItemTitle = null;
+            string sCipher = m_pListItemSearch.m_pValue as string;
+            if (sCipher != null && sCipher.Trim() != "")
+            {
+                pDocument = new CCommunicationDocument();
+                pDocument["Packet"].AppendChild(pDocument.CreateElement("GetItems"));
+                pDocument["Packet"]["GetItems"].SetAttribute("sCipher", CXml.ObjToXml(sCipher.Trim()));
+                pDocument["Packet"]["GetItems"].SetAttribute("iRegion", CXml.ObjToXml(CManager.Region));
+                pDocument["Packet"]["GetItems"].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+                pDocument = CManager.Send(CManager.m_pSession, pDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                if (pDocument != null && pDocument["Packet"]["Item"] != null)
+                {
+                    m_iListItem = CXml.XmlToObj(typeof(int), pDocument["Packet"]["Item"].GetAttribute("iItem")) as ValueType;
+                    m_sListItemTitle = CXml.XmlToObj(typeof(string), pDocument["Packet"]["Item"].GetAttribute("sTitle")) as string;
+                }
+            }
+            if (m_iListItem == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddTouchMenu" + "_" + "ITEMNOTSELECTED", "Artikel ni izbran."), CDebug.Error);
+                m_pListItemSearch.Focus();
+                return;
+            }
+            DataGridViewRow pRow = new DataGridViewRow();
+            pRow.CreateCells(m_pListDataGrid, new object[] { m_iListItem, m_sListItemTitle });
+            m_pListDataGrid.Rows.Add(pRow);
+            m_pListItemSearch.m_pValue = null;
+            m_pListItemSearch.Focus();
+        }
+        else if (pSender == m_pListItemDelete)
+        {
+            if (m_pListDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddTouchMenu" + "_" + "ITEMNOTSELECTED", "Artikel ni izbran."), CDebug.Error);
+                return;
+            }
+            m_pListDataGrid.Rows.Remove(m_pListDataGrid.CurrentRow);
+        }
+        else
+        {
+            base.OnSubmit(pSender, pEvent);
+        }
+    }
+    catch (Exception pException)
+    {
+        sText = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug(sText);
+        CDebug.Write(sText);
+        CDebug.SendMail("Debug report", sText);
+        CDebug.Show(sText, CDebug.Error);
+
+        return;
+    }
+}
+
+/// <summary>
+/// F3 adds the article to the list, F12 saves the keyboard, Escape cancels.
+/// </summary>
+public void OnKeyDown(object pSender, KeyEventArgs pEvent)
+{
+    // Declarations
+    string sText = "";
+
+    try
+    {
+        switch (pEvent.KeyCode)
+        {
+            case Keys.F3:
+                if (m_pDisplayList.Checked)
+                {
+                    OnSubmit(m_pListItemAdd, pEvent);
+                    pEvent.Handled = true;
+                }
+                break;
+
+            case Keys.F12:
+                Submit();
+                pEvent.Handled = true;
+                break;
+
+            case Keys.Escape:
+                DialogResult = DialogResult.Cancel;
+                pEvent.Handled = true;
+                break;
+        }
+    }
+    catch (Exception pException)
+    {
+        sText = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug(sText);
+        CDebug.Write(sText);
+        CDebug.SendMail("Debug report", sText);
+        CDebug.Show(sText, CDebug.Error);
+
+        return;
+    }
+}
+
+/// <summary>
+/// Saves the keyboard (AddTouchKeyboard / UpdateTouchKeyboard) with its keys or list articles;
+/// the id of the saved keyboard is left in m_iTouchMenu.
+/// </summary>
+public void Submit()
+{
+    // Declarations
+    CCommunicationDocument pDocument;
+    string sText = "";
+
+    try
+    {
+        string sTitle = m_pTitle.m_pValue as string;
+        if (sTitle == null || sTitle.Trim() == "")
+        {
+            CDebug.Show(CTranslator.Translate("WndAddTouchMenu" + "_" + "TITLEEMPTY", "Naziv ni vnešen."), CDebug.Error);
+            m_pTitle.Focus();
+            return;
+        }
+        bool bList = m_pDisplayList.Checked;
+        if (!bList && m_pRows.m_pValue == null)
+        {
+            CDebug.Show(CTranslator.Translate("WndAddTouchMenu" + "_" + "ROWSEMPTY", "Št. vrstic ni izbrano."), CDebug.Error);
+            m_pRows.Focus();
+            return;
+        }
+        if (!bList && m_pColumns.m_pValue == null)
+        {
+            CDebug.Show(CTranslator.Translate("WndAddTouchMenu" + "_" + "COLUMNSEMPTY", "Št. stolpcev ni izbrano."), CDebug.Error);
+            m_pColumns.Focus();
+            return;
+        }
+
+        // A new keyboard is a root one unless it was made as a sub-menu; an edited one stays as it was.
+        object bRoot = m_bRoot;
+        if (bRoot == null)
+        {
+            bRoot = (m_pXmlTouchMenu == null) ? true : CXml.XmlToObj(typeof(bool), m_pXmlTouchMenu.GetAttribute("bRoot"));
+        }
+
+        string sCommand = (m_iTouchMenu == null) ? "AddTouchKeyboard" : "UpdateTouchKeyboard";
+        pDocument = new CCommunicationDocument();
+        XmlElement pXmlTouchMenu = pDocument.CreateElement(sCommand);
+        pDocument["Packet"].AppendChild(pXmlTouchMenu);
+        if (m_iTouchMenu != null)
+        {
+            pXmlTouchMenu.SetAttribute("iTouchKeyboard", CXml.ObjToXml(m_iTouchMenu));
+        }
+        pXmlTouchMenu.SetAttribute("sTitle", CXml.ObjToXml(sTitle.Trim()));
+        pXmlTouchMenu.SetAttribute("bRoot", CXml.ObjToXml(bRoot));
+        pXmlTouchMenu.SetAttribute("bList", CXml.ObjToXml(bList));
+        pXmlTouchMenu.SetAttribute("iRows", CXml.ObjToXml(m_pRows.m_pValue));
+        pXmlTouchMenu.SetAttribute("iColumns", CXml.ObjToXml(m_pColumns.m_pValue));
+        if (m_pXmlTouchMenu != null && m_pXmlTouchMenu.HasAttribute("iOffice"))
+        {
+            pXmlTouchMenu.SetAttribute("iOffice", m_pXmlTouchMenu.GetAttribute("iOffice"));
+        }
+
+        if (bList)
+        {
+            foreach (DataGridViewRow pRow in m_pListDataGrid.Rows)
+            {
+                XmlElement pXmlListItem = pDocument.CreateElement("ListItem");
+                pXmlListItem.SetAttribute("iItem", CXml.ObjToXml(pRow.Cells["iItem"].Value));
+                pXmlListItem.SetAttribute("sTitle", CXml.ObjToXml(pRow.Cells["sTitle"].Value));
+                pXmlTouchMenu.AppendChild(pXmlListItem);
+            }
+        }
+        else
+        {
+            for (int i = 0; i < m_pTouchMenu.m_iRows; i++)
+            {
+                for (int j = 0; j < m_pTouchMenu.m_iColumns; j++)
+                {
+                    CTouchMenu.CKey pKey = m_pTouchMenu.Keys(i, j) as CTouchMenu.CKey;
+                    // Empty keys are not stored.
+                    if (pKey.m_iKeyType == null)
+                    {
+                        continue;
+                    }
+                    XmlElement pXmlKey = pDocument.CreateElement("Key");
+                    pXmlKey.SetAttribute("iRow", CXml.ObjToXml(i));
+                    pXmlKey.SetAttribute("iColumn", CXml.ObjToXml(j));
+                    pXmlKey.SetAttribute("iKeyType", CXml.ObjToXml(pKey.m_iKeyType));
+                    pXmlKey.SetAttribute("sTitle", CXml.ObjToXml(pKey.Text));
+                    pXmlKey.SetAttribute("iItem", CXml.ObjToXml(pKey.m_iItem));
+                    pXmlKey.SetAttribute("iTouchKeyboard", CXml.ObjToXml(pKey.m_iTouchMenu));
+                    pXmlKey.SetAttribute("iAmount", CXml.ObjToXml(pKey.m_iAmount));
+                    pXmlKey.SetAttribute("iDiscount", CXml.ObjToXml(pKey.m_iDiscount));
+                    pXmlKey.SetAttribute("iExtraDiscount", CXml.ObjToXml(pKey.m_iExtraDiscount));
+                    pXmlKey.SetAttribute("sBackColor", ColorTranslator.ToHtml(pKey.BackColor));
+                    pXmlKey.SetAttribute("sForeColor", ColorTranslator.ToHtml(pKey.ForeColor));
+                    pXmlKey.SetAttribute("bBold", CXml.ObjToXml(pKey.Font.Bold));
+                    pXmlKey.SetAttribute("iFontSize", CXml.ObjToXml((int)pKey.Font.Size));
+                    pXmlKey.SetAttribute("bImage", CXml.ObjToXml(pKey.m_bImage));
+                    pXmlKey.SetAttribute("bHideTitle", CXml.ObjToXml(pKey.m_bHideTitle));
+
+                    TImage pImage = m_pImages[pKey] as TImage;
+                    if (pImage != null && pImage.m_bDelete == false)
+                    {
+                        XmlElement pXmlImage = pDocument.CreateElement("Image");
+                        pXmlImage.SetAttribute("sKey", CXml.ObjToXml(pImage.m_sKey));
+                        pXmlImage.SetAttribute("sExtension", CXml.ObjToXml(pImage.m_sExtension));
+                        pXmlImage.SetAttribute("sTitle", CXml.ObjToXml(pImage.m_sTitle));
+                        pXmlImage.SetAttribute("aData", Convert.ToBase64String(pImage.m_aData));
+                        pXmlKey.AppendChild(pXmlImage);
+                    }
+                    pXmlTouchMenu.AppendChild(pXmlKey);
+                }
+            }
+        }
+
+        pDocument = CManager.Send(CManager.m_pSession, pDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        // Send has already reported the failure; the keyboard stays open for another try.
+        if (pDocument == null)
+        {
+            return;
+        }
+        if (pDocument["Packet"]["TouchKeyboard"] != null)
+        {
+            m_iTouchMenu = CXml.XmlToObj(typeof(int), pDocument["Packet"]["TouchKeyboard"].GetAttribute("iTouchKeyboard")) as ValueType;
+        }
+        DialogResult = DialogResult.OK;
+    }
+    catch (Exception pException)
+    {
+        sText = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug(sText);
+        CDebug.Write(sText);
+        CDebug.SendMail("Debug report", sText);
+        CDebug.Show(sText, CDebug.Error);
+
+        return;
+    }
+}
+
+/// <summary>
 /// Runs lm before the base dispose. The finally makes sure the base dispose still happens if lm
 /// throws. The finalizer path skips lm.
 /// </summary>

@@ -289,6 +289,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TAXES","Davčne stopnje"),delegate { return CPageTaxes.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TAXCLAUSES","Davčne klavzule"),delegate { return CPageTaxClauses.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_CASHIERS","Blagajne"),delegate { return CPageCashiers.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TOUCHMENUS","Touch tipk."),delegate { return CPageTouchMenus.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_COMPANIES","Podjetja"),delegate { return CPageCompanies.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_OFFICES","Poslovalnice"),delegate { return CPageOffices.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPS","Skupine"),delegate { return CPageGroups.Instance; });
