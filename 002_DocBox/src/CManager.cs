@@ -1574,6 +1574,32 @@ internal partial class CManager : IDisposable
     }
   }
 
+  /// <summary>
+  /// The region of this workstation (Options/Manager iRegion), in which item titles and prices are
+  /// asked for (GetItems iRegion); 0 while none is set.
+  /// </summary>
+  public static int Region
+  {
+    get
+    {
+      try
+      {
+        string sRegion = COptions.m_pOptions["Options"]["Manager"].GetAttribute("iRegion");
+        if (sRegion != "")
+          return (int)CXml.XmlToObj(typeof(int), sRegion);
+      }
+      catch (Exception e)
+      {
+        string sMessage = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug(sMessage);
+        CDebug.Write(sMessage);
+        CDebug.SendMail("Debug report", sMessage);
+        CDebug.Show(sMessage, CDebug.Error);
+      }
+      return 0;
+    }
+  }
+
   public static string RegistryLanguage
   {
     get

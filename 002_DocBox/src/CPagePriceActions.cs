@@ -253,6 +253,227 @@ partial class CPagePriceActions : CPage
     }
 
 
+    /// <summary>
+    /// Fills the grid with the stored price actions (GetPriceActions).
+    /// </summary>
+    public void InitializeDataGrid()
+    {
+        try
+        {
+            m_pDataGrid.Rows.Clear();
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPriceActions"));
+            CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pResult == null) return;
+
+            foreach (System.Xml.XmlNode pNode in pResult["Packet"].ChildNodes)
+            {
+                System.Xml.XmlElement pPriceAction = pNode as System.Xml.XmlElement;
+                if (pPriceAction == null || pPriceAction.Name != "PriceAction") continue;
+
+                m_pDataGrid.Rows.Add(
+                    CXml.XmlToObj(typeof(int), pPriceAction.GetAttribute("iPriceAction")),
+                    pPriceAction.GetAttribute("sTitle"),
+                    pPriceAction.GetAttribute("pDateBegin") == "" ? null : CXml.XmlToObj(typeof(DateTime), pPriceAction.GetAttribute("pDateBegin")),
+                    pPriceAction.GetAttribute("pDateEnd") == "" ? null : CXml.XmlToObj(typeof(DateTime), pPriceAction.GetAttribute("pDateEnd")),
+                    pPriceAction.GetAttribute("sDays"),
+                    pPriceAction.GetAttribute("pTimeBegin") == "" ? null : CXml.XmlToObj(typeof(DateTime), pPriceAction.GetAttribute("pTimeBegin")),
+                    pPriceAction.GetAttribute("pTimeEnd") == "" ? null : CXml.XmlToObj(typeof(DateTime), pPriceAction.GetAttribute("pTimeEnd")),
+                    pPriceAction.GetAttribute("bActive") != "" && (bool)CXml.XmlToObj(typeof(bool), pPriceAction.GetAttribute("bActive")));
+            }
+        }
+        catch (Exception oException)
+        {
+            string sMessage = oException.Message + "(" + oException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Puts the current cell on the row of iPriceAction, if the grid shows it.
+    /// </summary>
+    public void SelectPriceAction(Object iPriceAction)
+    {
+        try
+        {
+            if (iPriceAction == null) return;
+            foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+            {
+                if (iPriceAction.Equals(pRow.Cells["iPriceAction"].Value))
+                {
+                    m_pDataGrid.CurrentCell = pRow.Cells["sTitle"];
+                    break;
+                }
+            }
+        }
+        catch (Exception oException)
+        {
+            string sMessage = oException.Message + "(" + oException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    public void Add()
+    {
+        try
+        {
+            // A null key opens the dialog for a new price action.
+            CWndAddPriceAction.Instance.m_iPriceAction = null;
+            if (CWndAddPriceAction.Instance.ShowDialog() == DialogResult.OK)
+            {
+                InitializeDataGrid();
+                SelectPriceAction(CWndAddPriceAction.Instance.m_iPriceAction);
+            }
+        }
+        catch (Exception oException)
+        {
+            string sMessage = oException.Message + "(" + oException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    public new void Update()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PagePriceActions" + "_" + "NOTSELECTED", "Akcija ni izbrana."), CDebug.Error);
+                return;
+            }
+            Object iPriceAction = m_pDataGrid.CurrentRow.Cells["iPriceAction"].Value;
+
+            CWndAddPriceAction.Instance.m_iPriceAction = iPriceAction as ValueType;
+            if (CWndAddPriceAction.Instance.ShowDialog() == DialogResult.OK)
+            {
+                InitializeDataGrid();
+                SelectPriceAction(iPriceAction);
+            }
+        }
+        catch (Exception oException)
+        {
+            string sMessage = oException.Message + "(" + oException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Deletes the selected price actions (the grid allows several) after the user confirms.
+    /// </summary>
+    public void Delete()
+    {
+        try
+        {
+            if (m_pDataGrid.SelectedRows.Count == 0 && m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PagePriceActions" + "_" + "NOTSELECTED", "Akcija ni izbrana."), CDebug.Error);
+                return;
+            }
+
+            if (CDebug.Question(CTranslator.Translate("PagePriceActions" + "_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati akcijo?"), CDebug.Warning, false) == false) return;
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            foreach (DataGridViewRow pRow in SelectedRows())
+            {
+                System.Xml.XmlElement pDelete = pRequest.CreateElement("DeletePriceAction");
+                pDelete.SetAttribute("iPriceAction", CXml.ObjToXml(pRow.Cells["iPriceAction"].Value));
+                pRequest["Packet"].AppendChild(pDelete);
+            }
+            CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported a failure; the list is read again either way.
+            InitializeDataGrid();
+        }
+        catch (Exception oException)
+        {
+            string sMessage = oException.Message + "(" + oException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The selected rows, or the current row when none is selected.
+    /// </summary>
+    private System.Collections.ArrayList SelectedRows()
+    {
+        System.Collections.ArrayList aRows = new System.Collections.ArrayList();
+        foreach (DataGridViewRow pRow in m_pDataGrid.SelectedRows) aRows.Add(pRow);
+        if (aRows.Count == 0 && m_pDataGrid.CurrentRow != null) aRows.Add(m_pDataGrid.CurrentRow);
+        return aRows;
+    }
+
+    /// <summary>
+    /// "Aktiviraj akcijo" / "Deaktiviraj akcijo": the selected price actions are stored again with
+    /// bActive set or cleared, the rest of each one unchanged.
+    /// </summary>
+    public void OnItemClicked(Object oSender, ToolStripItemClickedEventArgs e)
+    {
+        try
+        {
+            if (e.ClickedItem.Name != "Activate" && e.ClickedItem.Name != "DeActivate") return;
+            bool bActive = e.ClickedItem.Name == "Activate";
+            m_pMenu.Close();
+
+            System.Collections.ArrayList aRows = SelectedRows();
+            if (aRows.Count == 0)
+            {
+                CDebug.Show(CTranslator.Translate("PagePriceActions" + "_" + "NOTSELECTED", "Akcija ni izbrana."), CDebug.Error);
+                return;
+            }
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            foreach (DataGridViewRow pRow in aRows)
+            {
+                System.Xml.XmlElement pGet = pRequest.CreateElement("GetPriceActions");
+                pGet.SetAttribute("iPriceAction", CXml.ObjToXml(pRow.Cells["iPriceAction"].Value));
+                pRequest["Packet"].AppendChild(pGet);
+            }
+            CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pResult == null) return;
+
+            CCommunicationDocument pUpdate = new CCommunicationDocument();
+            foreach (System.Xml.XmlNode pNode in pResult["Packet"].ChildNodes)
+            {
+                System.Xml.XmlElement pPriceAction = pNode as System.Xml.XmlElement;
+                if (pPriceAction == null || pPriceAction.Name != "PriceAction") continue;
+                System.Xml.XmlElement pCommand = pUpdate.CreateElement("UpdatePriceAction");
+                foreach (System.Xml.XmlAttribute pAttribute in pPriceAction.Attributes) pCommand.SetAttribute(pAttribute.Name, pAttribute.Value);
+                pCommand.InnerXml = pPriceAction.InnerXml;
+                pCommand.SetAttribute("bActive", CXml.ObjToXml(bActive));
+                pUpdate["Packet"].AppendChild(pCommand);
+            }
+            if (pUpdate["Packet"].HasChildNodes)
+                CManager.Send(CManager.m_pSession, pUpdate, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false);
+
+            Object iCurrent = m_pDataGrid.CurrentRow == null ? null : m_pDataGrid.CurrentRow.Cells["iPriceAction"].Value;
+            InitializeDataGrid();
+            SelectPriceAction(iCurrent);
+        }
+        catch (Exception oException)
+        {
+            string sMessage = oException.Message + "(" + oException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
     //
     // Events
     //

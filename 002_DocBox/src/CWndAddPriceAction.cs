@@ -51,6 +51,280 @@ public CTreeView m_pGroupsPropertiesTreeView;
 public readonly Dictionary<int,Hashtable> m_pAmountActions;
 public CButton m_pAllDays;
 
+public CWndAddPriceAction()
+{string str__;
+  try{
+      // A second construction returns early with nothing built, so callers use Instance.
+      if(m_pInstance!=null){
+          return;
+      }
+      m_pInstance=this;
+      m_pAmountActions=new Dictionary<int,Hashtable>();
+
+      Size=new Size(800,600);
+      Text=CTranslator.Translate("WndAddPriceAction"+"_"+"4BBF2EE0","Cenovna akcija");
+      StartPosition=FormStartPosition.CenterScreen;
+      FormBorderStyle=FormBorderStyle.Sizable;
+      Load+=OnLoad;
+      Shown+=OnShown;
+      KeyDown+=OnKeyDown;
+      Resize+=OnResize;
+      Closing+=OnClosing;
+      KeyPreview=true;
+      XmlElement pOptions__=COptions.m_pOptions["Options"]["WndAddPriceAction"];
+      if(pOptions__!=null&&pOptions__.GetAttribute("iWidth")!=""&&pOptions__.GetAttribute("iHeight")!=""){
+          Size=new Size((int)CXml.XmlToObj(typeof(int),pOptions__.GetAttribute("iWidth")),(int)CXml.XmlToObj(typeof(int),pOptions__.GetAttribute("iHeight")));
+      }
+
+      string sDays__="";
+      for(int i=0;i<=6;i++){
+          sDays__+="<td width=\"50px\" id=\"pDays["+i+"]\"></td>";
+      }
+      m_pLayout=new CPanel();
+      m_pLayout.Initialize(
+        "<table>"+
+        "<tr height=\"22px\">"+
+          "<td width=\"100px\">"+CXml.Escape(CTranslator.Translate("WndAddPriceAction"+"_"+"4BBF258A","Opis akcije"))+"</td>"+
+          "<td width=\"*\" id=\"pTitle\"></td>"+
+          "<td width=\"100px\" id=\"pActive\" style=\"padding-left: 10px\"></td>"+
+        "</tr>"+
+        "<tr height=\"22px\">"+
+          "<td width=\"100px\">"+CXml.Escape(CTranslator.Translate("WndAddPriceAction"+"_"+"4BBF258F","Datum začetka"))+"</td>"+
+          "<td width=\"110px\" id=\"pDateBegin\"></td>"+
+          "<td width=\"100px\" style=\"padding-left: 10px\">"+CXml.Escape(CTranslator.Translate("WndAddPriceAction"+"_"+"4BBF2592","Datum konca"))+"</td>"+
+          "<td width=\"110px\" id=\"pDateEnd\"></td>"+
+        "</tr>"+
+        "<tr height=\"22px\">"+
+          "<td width=\"100px\">"+CXml.Escape(CTranslator.Translate("WndAddPriceAction"+"_"+"4BBF259C","Čas začetka"))+"</td>"+
+          "<td width=\"110px\" id=\"pTimeBegin\"></td>"+
+          "<td width=\"100px\" style=\"padding-left: 10px\">"+CXml.Escape(CTranslator.Translate("WndAddPriceAction"+"_"+"4BBF25A0","Čas konca"))+"</td>"+
+          "<td width=\"110px\" id=\"pTimeEnd\"></td>"+
+        "</tr>"+
+        "<tr height=\"22px\">"+
+          "<td width=\"100px\">"+CXml.Escape(CTranslator.Translate("WndAddPriceAction"+"_"+"4BBF2595","Dnevi"))+"</td>"+
+          sDays__+
+          "<td width=\"80px\" id=\"pAllDays\"></td>"+
+        "</tr>"+
+        "<tr height=\"22px\" id=\"pPartnersPanel\">"+
+          "<td width=\"*\">"+
+            "<table>"+
+            "<tr height=\"22px\">"+
+              "<td width=\"100px\">"+CXml.Escape(CTranslator.Translate("WndAddPriceAction"+"_"+"PARTNERS","Kupci"))+"</td>"+
+              "<td width=\"*\" id=\"pPartnersType\"></td>"+
+            "</tr>"+
+            "<tr height=\"*\" id=\"pPartnersSpecificContainer\" style=\"display: none\">"+
+              "<td width=\"*\" id=\"pPartnersGrid\"></td>"+
+              "<td width=\"130px\" style=\"padding-left: 5px\">"+
+                "<table>"+
+                "<tr height=\"22px\"><td width=\"*\" id=\"pPartnerSearch\"></td></tr>"+
+                "<tr height=\"24px\"><td width=\"*\" id=\"pPartnerAdd\"></td></tr>"+
+                "<tr height=\"24px\"><td width=\"*\" id=\"pPartnerDelete\"></td></tr>"+
+                "</table>"+
+              "</td>"+
+            "</tr>"+
+            "</table>"+
+          "</td>"+
+        "</tr>"+
+        "<tr height=\"44px\" id=\"pItemsPanel\">"+
+          "<td width=\"*\">"+
+            "<table>"+
+            "<tr height=\"22px\">"+
+              "<td width=\"100px\">"+CXml.Escape(CTranslator.Translate("WndAddPriceAction"+"_"+"ITEMS","Artikli"))+"</td>"+
+              "<td width=\"*\" id=\"pItemsType\"></td>"+
+            "</tr>"+
+            "<tr height=\"22px\" id=\"pItemsAllContainer\">"+
+              "<td width=\"100px\">"+CXml.Escape(CTranslator.Translate("WndAddPriceAction"+"_"+"DISCOUNT","Popust %"))+"</td>"+
+              "<td width=\"80px\" id=\"pItemDiscount\"></td>"+
+            "</tr>"+
+            "<tr height=\"*\" id=\"pItemsSpecificContainer\" style=\"display: none\">"+
+              "<td width=\"*\" id=\"pItemsGrid\"></td>"+
+              "<td width=\"130px\" style=\"padding-left: 5px\">"+
+                "<table>"+
+                "<tr height=\"22px\"><td width=\"*\" id=\"pItemSearch\"></td></tr>"+
+                "<tr height=\"24px\"><td width=\"*\" id=\"pItemAdd\"></td></tr>"+
+                "<tr height=\"24px\"><td width=\"*\" id=\"pItemSearchInside\"></td></tr>"+
+                "<tr height=\"24px\"><td width=\"*\" id=\"pItemDelete\"></td></tr>"+
+                "</table>"+
+              "</td>"+
+            "</tr>"+
+            "</table>"+
+          "</td>"+
+        "</tr>"+
+        "<tr height=\"*\"></tr>"+
+        "<tr height=\"30px\" id=\"pStatus\">"+
+          "<td width=\"*\" bgcolor=\"#808080\" style=\"padding: 2px\">"+
+            "<table bgcolor=\"#808080\">"+
+            "<tr height=\"*\">"+
+            "<td width=\"*\" style=\"padding-left: 5px; padding-right: 5px; font-size: 15px;\" id=\"pShortcuts\"></td>"+
+            "</tr>"+
+            "</table>"+
+          "</td>"+
+        "</tr>"+
+        "</table>");
+      Controls.Add(m_pLayout);
+
+      CPanel pButtons__=new CPanel();
+      pButtons__.Initialize(
+        "<table bgcolor=\"#808080\">"+
+        "<tr height=\"*\">"+
+        "<td width=\"*\" id=\"pShortcutsLeft\"></td>"+
+        "<td width=\"200px\" id=\"pShortcutsRight\"></td>"+
+        "</tr>"+
+        "</table>");
+      m_pLayout["pShortcuts"].Controls.Add(pButtons__);
+      FlowLayoutPanel pShortcutsLeft__=new FlowLayoutPanel();
+      pShortcutsLeft__.Dock=DockStyle.Fill;
+      pButtons__["pShortcutsLeft"].Controls.Add(pShortcutsLeft__);
+      FlowLayoutPanel pShortcutsRight__=new FlowLayoutPanel();
+      pShortcutsRight__.Dock=DockStyle.Fill;
+      pShortcutsRight__.FlowDirection=FlowDirection.RightToLeft;
+      pButtons__["pShortcutsRight"].Controls.Add(pShortcutsRight__);
+      AddShortcutButton(pShortcutsLeft__,Keys.Escape,CTranslator.Translate("WndAddPriceAction"+"_"+"CANCELLOWER","prekliči"));
+      m_pSubmit=AddShortcutButton(pShortcutsRight__,Keys.F12,CTranslator.Translate("WndAddPriceAction"+"_"+"SUBMITLOWER","potrdi"));
+      m_pSubmit.BackColor=ColorTranslator.FromHtml("#16D535");
+      m_pSubmit.m_pBorderColor=ColorTranslator.FromHtml("#565656");
+
+      m_pTitle=new CTextBox(typeof(string));
+      m_pLayout["pTitle"].Controls.Add(m_pTitle);
+      m_pActive=new CCheckBox();
+      m_pActive.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"4BBF27F1","Aktivna");
+      m_pLayout["pActive"].Controls.Add(m_pActive);
+
+      m_pDateBegin=new CDateTimePicker();
+      m_pDateBegin.Format=DateTimePickerFormat.Custom;
+      m_pDateBegin.CustomFormat="dd.MM.yyyy";
+      m_pLayout["pDateBegin"].Controls.Add(m_pDateBegin);
+      m_pDateEnd=new CDateTimePicker();
+      m_pDateEnd.Format=DateTimePickerFormat.Custom;
+      m_pDateEnd.CustomFormat="dd.MM.yyyy";
+      m_pLayout["pDateEnd"].Controls.Add(m_pDateEnd);
+      m_pTimeBegin=new CDateTimePicker();
+      m_pTimeBegin.Format=DateTimePickerFormat.Custom;
+      m_pTimeBegin.CustomFormat="HH:mm";
+      m_pTimeBegin.ShowUpDown=true;
+      m_pLayout["pTimeBegin"].Controls.Add(m_pTimeBegin);
+      m_pTimeEnd=new CDateTimePicker();
+      m_pTimeEnd.Format=DateTimePickerFormat.Custom;
+      m_pTimeEnd.CustomFormat="HH:mm";
+      m_pTimeEnd.ShowUpDown=true;
+      m_pLayout["pTimeEnd"].Controls.Add(m_pTimeEnd);
+
+      // The seven weekday boxes, keyed 0 (Monday) to 6 (Sunday).
+      string[] aDays__=new string[]{
+        CTranslator.Translate("WndAddPriceAction"+"_"+"MONDAY","Pon"),
+        CTranslator.Translate("WndAddPriceAction"+"_"+"TUESDAY","Tor"),
+        CTranslator.Translate("WndAddPriceAction"+"_"+"WEDNESDAY","Sre"),
+        CTranslator.Translate("WndAddPriceAction"+"_"+"THURSDAY","Čet"),
+        CTranslator.Translate("WndAddPriceAction"+"_"+"FRIDAY","Pet"),
+        CTranslator.Translate("WndAddPriceAction"+"_"+"SATURDAY","Sob"),
+        CTranslator.Translate("WndAddPriceAction"+"_"+"SUNDAY","Ned")};
+      m_pDays=new Hashtable();
+      for(int i=0;i<=6;i++){
+          CCheckBox pDay__=new CCheckBox();
+          pDay__.Text=aDays__[i];
+          m_pDays[i]=pDay__;
+          m_pLayout["pDays["+i+"]"].Controls.Add(pDay__);
+      }
+      m_pAllDays=new CButton();
+      m_pAllDays.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"ALLDAYS","Vsi dnevi");
+      m_pAllDays.Submit+=OnSubmit;
+      m_pLayout["pAllDays"].Controls.Add(m_pAllDays);
+
+      // partners: everyone, the chosen ones, or every registered partner
+      m_pPartnersType=new FlowLayoutPanel();
+      m_pPartnersType.Dock=DockStyle.Fill;
+      m_pLayout["pPartnersType"].Controls.Add(m_pPartnersType);
+      m_pPartnersEveryone=new CRadioButton();
+      m_pPartnersEveryone.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"EVERYONE","Vsi kupci");
+      m_pPartnersEveryone.AutoSize=true;
+      m_pPartnersEveryone.CheckedChanged+=OnCheckedChanged;
+      m_pPartnersType.Controls.Add(m_pPartnersEveryone);
+      m_pPartnersSpecific=new CRadioButton();
+      m_pPartnersSpecific.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"SPECIFICPARTNERS","Izbrani partnerji");
+      m_pPartnersSpecific.AutoSize=true;
+      m_pPartnersSpecific.CheckedChanged+=OnCheckedChanged;
+      m_pPartnersType.Controls.Add(m_pPartnersSpecific);
+      m_pPartnersAllPartners=new CRadioButton();
+      m_pPartnersAllPartners.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"ALLPARTNERS","Vsi partnerji");
+      m_pPartnersAllPartners.AutoSize=true;
+      m_pPartnersAllPartners.CheckedChanged+=OnCheckedChanged;
+      m_pPartnersType.Controls.Add(m_pPartnersAllPartners);
+
+      m_pPartnersGrid=new CDataGridView();
+      m_pPartnersGrid.AllowUserToAddRows=false;
+      m_pPartnersGrid.AllowUserToDeleteRows=false;
+      m_pPartnersGrid.AllowUserToResizeRows=false;
+      m_pPartnersGrid.ReadOnly=true;
+      m_pLayout["pPartnersGrid"].Controls.Add(m_pPartnersGrid);
+      m_pPartnersGrid.Columns.Add(new CDataGridViewTextBoxColumn("iPartner","iPartner",typeof(int),null){Visible=false});
+      m_pPartnersGrid.Columns.Add(new CDataGridViewTextBoxColumn("sTitle",CTranslator.Translate("WndAddPriceAction"+"_"+"PARTNER","Partner"),typeof(string),null){m_bFill=true});
+      m_pPartnerSearch=new CTextBox(typeof(string));
+      m_pLayout["pPartnerSearch"].Controls.Add(m_pPartnerSearch);
+      m_pPartnerAdd=new CButton();
+      m_pPartnerAdd.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"ADDLOWER","dodaj");
+      m_pPartnerAdd.Submit+=OnSubmit;
+      m_pLayout["pPartnerAdd"].Controls.Add(m_pPartnerAdd);
+      m_pPartnerDelete=new CButton();
+      m_pPartnerDelete.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"DELETELOWER","odstrani");
+      m_pPartnerDelete.Submit+=OnSubmit;
+      m_pLayout["pPartnerDelete"].Controls.Add(m_pPartnerDelete);
+
+      // items: every item with one discount, or the chosen items with their own prices
+      m_pItemsType=new FlowLayoutPanel();
+      m_pItemsType.Dock=DockStyle.Fill;
+      m_pLayout["pItemsType"].Controls.Add(m_pItemsType);
+      m_pItemsAll=new CRadioButton();
+      m_pItemsAll.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"ALLITEMS","Vsi artikli");
+      m_pItemsAll.AutoSize=true;
+      m_pItemsAll.CheckedChanged+=OnCheckedChanged;
+      m_pItemsType.Controls.Add(m_pItemsAll);
+      m_pItemsSpecific=new CRadioButton();
+      m_pItemsSpecific.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"SPECIFICITEMS","Izbrani artikli");
+      m_pItemsSpecific.AutoSize=true;
+      m_pItemsSpecific.CheckedChanged+=OnCheckedChanged;
+      m_pItemsType.Controls.Add(m_pItemsSpecific);
+      m_pItemDiscount=new CTextBox(typeof(decimal));
+      m_pItemDiscount.m_sFormat="N2";
+      m_pLayout["pItemDiscount"].Controls.Add(m_pItemDiscount);
+
+      m_pItemsGrid=new CDataGridView();
+      m_pItemsGrid.AllowUserToAddRows=false;
+      m_pItemsGrid.AllowUserToDeleteRows=false;
+      m_pItemsGrid.AllowUserToResizeRows=false;
+      m_pItemsGrid.CellEnter+=OnCellEnter;
+      m_pLayout["pItemsGrid"].Controls.Add(m_pItemsGrid);
+      m_pItemsGrid.Columns.Add(new CDataGridViewTextBoxColumn("iItem","iItem",typeof(int),null){Visible=false});
+      m_pItemsGrid.Columns.Add(new CDataGridViewTextBoxColumn("sCipher",CTranslator.Translate("WndAddPriceAction"+"_"+"CIPHER","Šifra"),typeof(string),null){Width=80,ReadOnly=true});
+      m_pItemsGrid.Columns.Add(new CDataGridViewTextBoxColumn("sTitle",CTranslator.Translate("WndAddPriceAction"+"_"+"4BBF25C0","Naziv"),typeof(string),null){m_bFill=true,ReadOnly=true});
+      // The original prices are shown only; the action's discount or prices are typed in.
+      m_pItemsGrid.Columns.Add(new CDataGridViewTextBoxColumn("iOriginalValueNett",CTranslator.Translate("WndAddPriceAction"+"_"+"ORIGINALVALUENETT","Cena brez DDV"),typeof(decimal),"N2"){Width=80,ReadOnly=true});
+      m_pItemsGrid.Columns.Add(new CDataGridViewTextBoxColumn("iOriginalValue",CTranslator.Translate("WndAddPriceAction"+"_"+"ORIGINALVALUE","Cena"),typeof(decimal),"N2"){Width=80,ReadOnly=true});
+      m_pItemsGrid.Columns.Add(new CDataGridViewTextBoxColumn("iDiscount",CTranslator.Translate("WndAddPriceAction"+"_"+"DISCOUNT","Popust %"),typeof(decimal),"N2"){Width=70});
+      m_pItemsGrid.Columns.Add(new CDataGridViewTextBoxColumn("iValueNett",CTranslator.Translate("WndAddPriceAction"+"_"+"VALUENETT","Akc. cena brez DDV"),typeof(decimal),"N2"){Width=90});
+      m_pItemsGrid.Columns.Add(new CDataGridViewTextBoxColumn("iValue",CTranslator.Translate("WndAddPriceAction"+"_"+"VALUE","Akc. cena"),typeof(decimal),"N2"){Width=80});
+      m_pItemSearch=new CTextBox(typeof(string));
+      m_pLayout["pItemSearch"].Controls.Add(m_pItemSearch);
+      m_pItemAdd=new CButton();
+      m_pItemAdd.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"ADDLOWER","dodaj");
+      m_pItemAdd.Submit+=OnSubmit;
+      m_pLayout["pItemAdd"].Controls.Add(m_pItemAdd);
+      m_pItemSearchInside=new CButton();
+      m_pItemSearchInside.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"SEARCHINSIDE","išči v seznamu");
+      m_pItemSearchInside.Submit+=OnSubmit;
+      m_pLayout["pItemSearchInside"].Controls.Add(m_pItemSearchInside);
+      m_pItemDelete=new CButton();
+      m_pItemDelete.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"DELETELOWER","odstrani");
+      m_pItemDelete.Submit+=OnSubmit;
+      m_pLayout["pItemDelete"].Controls.Add(m_pItemDelete);
+  }catch(Exception exception__){
+      str__=exception__.Message+"("+exception__.StackTrace+
+         ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(str__);
+      CDebug.Write(str__);
+      CDebug.SendMail("Debug report",str__);
+      CDebug.Show(str__,CDebug.Error);
+  }
+}
 private void ReleaseResources()
 {
 string str__;
@@ -109,10 +383,10 @@ string str__;
       }
       decimal iValue__;
       if(iChecked__==0){
-        ((CPanel.Container)m_pLayout["pPartnersPanel"]).m_iHeight=iMaxRowsPanel__;
-        ((CPanel.Container)m_pLayout["pPartnersPanel"]).m_iHeightUnit=CPanel.Unit.Pixel;
-        ((CPanel.Container)m_pLayout["pItemsPanel"]).m_iHeight=iMaxRowsGrid__;
-        ((CPanel.Container)m_pLayout["pItemsPanel"]).m_iHeightUnit=CPanel.Unit.Pixel;
+        CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeight=iMaxRowsPanel__;
+        CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeightUnit=CPanel.Unit.Pixel;
+        CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeight=iMaxRowsGrid__;
+        CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeightUnit=CPanel.Unit.Pixel;
       }else{
         int iMax__=0;
         if(iChecked__==1){
@@ -126,21 +400,21 @@ string str__;
         }
         if(m_pPartnersSpecific.Checked){
           iValue__=iMax__;
-          ((CPanel.Container)m_pLayout["pPartnersPanel"]).m_iHeight=iValue__;
-          ((CPanel.Container)m_pLayout["pPartnersPanel"]).m_iHeightUnit=CPanel.Unit.Percent;
+          CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeight=iValue__;
+          CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeightUnit=CPanel.Unit.Percent;
         }else{
           iValue__=iMaxRowsPanel__;
-          ((CPanel.Container)m_pLayout["pPartnersPanel"]).m_iHeight=iValue__;
-          ((CPanel.Container)m_pLayout["pPartnersPanel"]).m_iHeightUnit=CPanel.Unit.Pixel;
+          CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeight=iValue__;
+          CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeightUnit=CPanel.Unit.Pixel;
         }
         if(m_pItemsSpecific.Checked){
           iValue__=iMax__;
-          ((CPanel.Container)m_pLayout["pItemsPanel"]).m_iHeight=iValue__;
-          ((CPanel.Container)m_pLayout["pItemsPanel"]).m_iHeightUnit=CPanel.Unit.Percent;
+          CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeight=iValue__;
+          CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeightUnit=CPanel.Unit.Percent;
         }else{
           iValue__=iMaxRowsGrid__;
-          ((CPanel.Container)m_pLayout["pItemsPanel"]).m_iHeight=iValue__;
-          ((CPanel.Container)m_pLayout["pItemsPanel"]).m_iHeightUnit=CPanel.Unit.Pixel;
+          CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeight=iValue__;
+          CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeightUnit=CPanel.Unit.Pixel;
         }
       }
 
@@ -262,6 +536,411 @@ string str__;
       }
   }catch(Exception exception__){
       str__=exception__.Message.ToString()+"("+exception__.StackTrace+
+         ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(str__);
+      CDebug.Write(str__);
+      CDebug.SendMail("Debug report",str__);
+      CDebug.Show(str__,CDebug.Error);
+  }
+}
+/// <summary>
+/// Shows the price action m_iPriceAction (GetPriceActions), or the defaults of a new one: active,
+/// today, the whole day, every weekday, everyone, every item.
+/// </summary>
+public void OnLoad(object a,EventArgs b)
+{string str__;
+  try{
+      // The rows of the previous showing go; the current cell first, so the grid checks no cell
+      // of a row that is being removed.
+      m_pPartnersGrid.CurrentCell=null;
+      m_pPartnersGrid.Rows.Clear();
+      m_pItemsGrid.CancelEdit();
+      m_pItemsGrid.CurrentCell=null;
+      m_pItemsGrid.Rows.Clear();
+      m_iPartner=null;
+      m_iItem=null;
+      m_pPartnerSearch.m_pValue=null;
+      m_pItemSearch.m_pValue=null;
+      XmlElement pPriceAction__=null;
+      if(m_iPriceAction!=null){
+          CCommunicationDocument pReq__=new CCommunicationDocument();
+          pReq__["Packet"].AppendChild(pReq__.CreateElement("GetPriceActions"));
+          pReq__["Packet"]["GetPriceActions"].SetAttribute("iPriceAction",CXml.ObjToXml(m_iPriceAction));
+          CCommunicationDocument pRes__=CManager.Send(CManager.m_pSession,pReq__,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+          if(pRes__==null){
+              DialogResult=DialogResult.Abort;
+              return;
+          }
+          pPriceAction__=pRes__["Packet"]["PriceAction"];
+      }
+      if(pPriceAction__==null){
+          m_pTitle.m_pValue=null;
+          m_pActive.Checked=true;
+          m_pDateBegin.Value=DateTime.Today;
+          m_pDateEnd.Value=DateTime.Today;
+          m_pTimeBegin.Value=DateTime.Today;
+          m_pTimeEnd.Value=DateTime.Today.AddMinutes(23*60+59);
+          for(int i=0;i<=6;i++){
+              (m_pDays[i] as CCheckBox).Checked=true;
+          }
+          m_pPartnersEveryone.Checked=true;
+          m_pItemsAll.Checked=true;
+          m_pItemDiscount.m_pValue=null;
+      }else{
+          m_pTitle.m_pValue=CXml.XmlToObj(typeof(string),pPriceAction__.GetAttribute("sTitle"));
+          m_pActive.Checked=pPriceAction__.GetAttribute("bActive")!=""&&(bool)CXml.XmlToObj(typeof(bool),pPriceAction__.GetAttribute("bActive"));
+          if(pPriceAction__.GetAttribute("pDateBegin")!=""){
+              m_pDateBegin.Value=(DateTime)CXml.XmlToObj(typeof(DateTime),pPriceAction__.GetAttribute("pDateBegin"));
+          }
+          if(pPriceAction__.GetAttribute("pDateEnd")!=""){
+              m_pDateEnd.Value=(DateTime)CXml.XmlToObj(typeof(DateTime),pPriceAction__.GetAttribute("pDateEnd"));
+          }
+          if(pPriceAction__.GetAttribute("pTimeBegin")!=""){
+              m_pTimeBegin.Value=(DateTime)CXml.XmlToObj(typeof(DateTime),pPriceAction__.GetAttribute("pTimeBegin"));
+          }
+          if(pPriceAction__.GetAttribute("pTimeEnd")!=""){
+              m_pTimeEnd.Value=(DateTime)CXml.XmlToObj(typeof(DateTime),pPriceAction__.GetAttribute("pTimeEnd"));
+          }
+          // sDays lists the titles of the checked weekdays, as the page shows them.
+          List<string> aDays__=new List<string>(pPriceAction__.GetAttribute("sDays").Split(new string[]{", "},StringSplitOptions.RemoveEmptyEntries));
+          for(int i=0;i<=6;i++){
+              CCheckBox pDay__=m_pDays[i] as CCheckBox;
+              pDay__.Checked=aDays__.Contains(pDay__.Text);
+          }
+          string iPartners__=pPriceAction__.GetAttribute("iPartnersType");
+          m_pPartnersEveryone.Checked=iPartners__==""||iPartners__=="0";
+          m_pPartnersSpecific.Checked=iPartners__=="1";
+          m_pPartnersAllPartners.Checked=iPartners__=="2";
+          m_pItemsAll.Checked=pPriceAction__.GetAttribute("iItemsType")!="1";
+          m_pItemsSpecific.Checked=pPriceAction__.GetAttribute("iItemsType")=="1";
+          m_pItemDiscount.m_pValue=pPriceAction__.GetAttribute("iDiscount")==""?null:CXml.XmlToObj(typeof(decimal),pPriceAction__.GetAttribute("iDiscount"));
+
+          // the titles of the chosen partners and items come from their registries
+          CCommunicationDocument pReq__=new CCommunicationDocument();
+          foreach(XmlNode pNode__ in pPriceAction__.ChildNodes){
+              XmlElement pChild__=pNode__ as XmlElement;
+              if(pChild__==null){
+                  continue;
+              }
+              if(pChild__.Name=="Partner"){
+                  XmlElement pGet__=pReq__.CreateElement("GetPartners");
+                  pGet__.SetAttribute("iPartner",pChild__.GetAttribute("iPartner"));
+                  pReq__["Packet"].AppendChild(pGet__);
+              }
+              if(pChild__.Name=="Item"){
+                  XmlElement pGet__=pReq__.CreateElement("GetItems");
+                  pGet__.SetAttribute("iRegion",CXml.ObjToXml(CManager.Region));
+                  pGet__.SetAttribute("bEmptyRegions",CXml.ObjToXml(true));
+                  pGet__.SetAttribute("bEmptyLanguages",CXml.ObjToXml(true));
+                  pGet__.SetAttribute("sLanguage",CXml.ObjToXml(CManager.RegistryLanguage));
+                  pGet__.SetAttribute("iItem",pChild__.GetAttribute("iItem"));
+                  pReq__["Packet"].AppendChild(pGet__);
+              }
+          }
+          Hashtable pTitles__=new Hashtable();
+          if(pReq__["Packet"].HasChildNodes){
+              CCommunicationDocument pRes__=CManager.Send(CManager.m_pSession,pReq__,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+              if(pRes__!=null){
+                  foreach(XmlNode pNode__ in pRes__["Packet"].ChildNodes){
+                      XmlElement pRow__=pNode__ as XmlElement;
+                      if(pRow__!=null&&(pRow__.Name=="Partner"||pRow__.Name=="Item")){
+                          pTitles__[pRow__.Name+pRow__.GetAttribute("i"+pRow__.Name)]=pRow__;
+                      }
+                  }
+              }
+          }
+          foreach(XmlNode pNode__ in pPriceAction__.ChildNodes){
+              XmlElement pChild__=pNode__ as XmlElement;
+              if(pChild__==null){
+                  continue;
+              }
+              if(pChild__.Name=="Partner"){
+                  XmlElement pPartner__=pTitles__["Partner"+pChild__.GetAttribute("iPartner")] as XmlElement;
+                  m_pPartnersGrid.Rows.Add(CXml.XmlToObj(typeof(int),pChild__.GetAttribute("iPartner")),pPartner__==null?null:pPartner__.GetAttribute("sTitle"));
+              }
+              if(pChild__.Name=="Item"){
+                  XmlElement pItem__=pTitles__["Item"+pChild__.GetAttribute("iItem")] as XmlElement;
+                  m_pItemsGrid.Rows.Add(
+                    CXml.XmlToObj(typeof(int),pChild__.GetAttribute("iItem")),
+                    pItem__==null?null:pItem__.GetAttribute("sCipher"),
+                    pItem__==null?null:pItem__.GetAttribute("sTitle"),
+                    pItem__==null||pItem__.GetAttribute("iValueNett")==""?null:CXml.XmlToObj(typeof(decimal),pItem__.GetAttribute("iValueNett")),
+                    pItem__==null||pItem__.GetAttribute("iValue")==""?null:CXml.XmlToObj(typeof(decimal),pItem__.GetAttribute("iValue")),
+                    pChild__.GetAttribute("iDiscount")==""?null:CXml.XmlToObj(typeof(decimal),pChild__.GetAttribute("iDiscount")),
+                    pChild__.GetAttribute("iValueNett")==""?null:CXml.XmlToObj(typeof(decimal),pChild__.GetAttribute("iValueNett")),
+                    pChild__.GetAttribute("iValue")==""?null:CXml.XmlToObj(typeof(decimal),pChild__.GetAttribute("iValue")));
+              }
+          }
+      }
+      // the radio buttons' handler shows the sections that belong to the choices
+      OnCheckedChanged(m_pPartnersEveryone,EventArgs.Empty);
+      OnCheckedChanged(m_pItemsAll,EventArgs.Empty);
+  }catch(Exception exception__){
+      str__=exception__.Message+"("+exception__.StackTrace+
+         ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(str__);
+      CDebug.Write(str__);
+      CDebug.SendMail("Debug report",str__);
+      CDebug.Show(str__,CDebug.Error);
+  }
+}
+/// <summary>
+/// The grids leave no current cell behind: the next showing creates their handles again, and a grid
+/// commits its current cell then, before OnLoad has put the new rows in.
+/// </summary>
+public void OnClosing(object a,System.ComponentModel.CancelEventArgs b)
+{string str__;
+  try{
+      m_pItemsGrid.CancelEdit();
+      m_pItemsGrid.CurrentCell=null;
+      m_pPartnersGrid.CurrentCell=null;
+  }catch(Exception exception__){
+      str__=exception__.Message+"("+exception__.StackTrace+
+         ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(str__);
+      CDebug.Write(str__);
+      CDebug.SendMail("Debug report",str__);
+      CDebug.Show(str__,CDebug.Error);
+  }
+}
+public void OnKeyDown(object a,KeyEventArgs b)
+{string str__;
+  try{
+      switch(b.KeyCode){
+          case Keys.Escape:
+              DialogResult=DialogResult.Cancel;
+              b.Handled=true;
+              break;
+          case Keys.F12:
+              Submit();
+              b.Handled=true;
+              break;
+      }
+  }catch(Exception exception__){
+      str__=exception__.Message+"("+exception__.StackTrace+
+         ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(str__);
+      CDebug.Write(str__);
+      CDebug.SendMail("Debug report",str__);
+      CDebug.Show(str__,CDebug.Error);
+  }
+}
+/// <summary>
+/// Checks the entries and stores the price action (AddPriceAction for a new one, UpdatePriceAction
+/// with its key otherwise) with its chosen partners and items as Partner and Item children. The
+/// dialog closes with OK and m_iPriceAction holds the stored key.
+/// </summary>
+public void Submit()
+{string str__;
+  try{
+      // A price being typed is taken over; a cell only entered keeps its value.
+      if(m_pItemsGrid.IsCurrentCellDirty){
+          m_pItemsGrid.EndEdit();
+      }
+      string sTitle__=m_pTitle.m_pValue as string;
+      if(sTitle__==null||sTitle__.Trim()==""){
+          CDebug.Show(CTranslator.Translate(
+            "WndAddPriceAction"+"_"+"TITLEEMPTY","Opis akcije ni vnesen."),
+            CDebug.Error);
+          m_pTitle.Focus();
+          return;
+      }
+      if(m_pDateEnd.Value.Date<m_pDateBegin.Value.Date){
+          CDebug.Show(CTranslator.Translate(
+            "WndAddPriceAction"+"_"+"DATEENDBEFOREBEGIN","Datum konca je pred datumom začetka."),
+            CDebug.Error);
+          return;
+      }
+      if(m_pPartnersSpecific.Checked&&m_pPartnersGrid.Rows.Count==0){
+          CDebug.Show(CTranslator.Translate(
+            "WndAddPriceAction"+"_"+"4BBF2EF1","Kupec ni izbran."),
+            CDebug.Error);
+          return;
+      }
+      if(m_pItemsSpecific.Checked&&m_pItemsGrid.Rows.Count==0){
+          CDebug.Show(CTranslator.Translate(
+            "WndAddPriceAction"+"_"+"ITEMNOTSELECTED","Artikel ni izbran."),
+            CDebug.Error);
+          return;
+      }
+      string sDays__="";
+      for(int i=0;i<=6;i++){
+          CCheckBox pDay__=m_pDays[i] as CCheckBox;
+          if(pDay__.Checked){
+              sDays__+=(sDays__==""?"":", ")+pDay__.Text;
+          }
+      }
+      string sCommand__=m_iPriceAction==null?"AddPriceAction":"UpdatePriceAction";
+      CCommunicationDocument pReq__=new CCommunicationDocument();
+      XmlElement pPriceAction__=pReq__.CreateElement(sCommand__);
+      pReq__["Packet"].AppendChild(pPriceAction__);
+      if(m_iPriceAction!=null){
+          pPriceAction__.SetAttribute("iPriceAction",CXml.ObjToXml(m_iPriceAction));
+      }
+      pPriceAction__.SetAttribute("sTitle",CXml.ObjToXml(sTitle__.Trim()));
+      pPriceAction__.SetAttribute("bActive",CXml.ObjToXml(m_pActive.Checked));
+      pPriceAction__.SetAttribute("pDateBegin",CXml.ObjToXml(m_pDateBegin.Value.Date));
+      pPriceAction__.SetAttribute("pDateEnd",CXml.ObjToXml(m_pDateEnd.Value.Date));
+      pPriceAction__.SetAttribute("pTimeBegin",CXml.ObjToXml(m_pTimeBegin.Value));
+      pPriceAction__.SetAttribute("pTimeEnd",CXml.ObjToXml(m_pTimeEnd.Value));
+      pPriceAction__.SetAttribute("sDays",CXml.ObjToXml(sDays__));
+      pPriceAction__.SetAttribute("iPartnersType",CXml.ObjToXml(m_pPartnersSpecific.Checked?1:m_pPartnersAllPartners.Checked?2:0));
+      pPriceAction__.SetAttribute("iItemsType",CXml.ObjToXml(m_pItemsSpecific.Checked?1:0));
+      pPriceAction__.SetAttribute("iDiscount",CXml.ObjToXml(m_pItemsAll.Checked?m_pItemDiscount.m_pValue:null));
+      if(m_pPartnersSpecific.Checked){
+          foreach(DataGridViewRow pRow__ in m_pPartnersGrid.Rows){
+              XmlElement pPartner__=pReq__.CreateElement("Partner");
+              pPartner__.SetAttribute("iPartner",CXml.ObjToXml(pRow__.Cells["iPartner"].Value));
+              pPriceAction__.AppendChild(pPartner__);
+          }
+      }
+      if(m_pItemsSpecific.Checked){
+          foreach(DataGridViewRow pRow__ in m_pItemsGrid.Rows){
+              XmlElement pItem__=pReq__.CreateElement("Item");
+              pItem__.SetAttribute("iItem",CXml.ObjToXml(pRow__.Cells["iItem"].Value));
+              pItem__.SetAttribute("iDiscount",CXml.ObjToXml(pRow__.Cells["iDiscount"].Value));
+              pItem__.SetAttribute("iValueNett",CXml.ObjToXml(pRow__.Cells["iValueNett"].Value));
+              pItem__.SetAttribute("iValue",CXml.ObjToXml(pRow__.Cells["iValue"].Value));
+              pPriceAction__.AppendChild(pItem__);
+          }
+      }
+      CCommunicationDocument pRes__=CManager.Send(CManager.m_pSession,pReq__,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+      // Send has already reported a refused write; the dialog stays open.
+      if(pRes__==null||pRes__["Packet"]["PriceAction"]==null){
+          return;
+      }
+      m_iPriceAction=CXml.XmlToObj(typeof(int),pRes__["Packet"]["PriceAction"].GetAttribute("iPriceAction")) as ValueType;
+      DialogResult=DialogResult.OK;
+  }catch(Exception exception__){
+      str__=exception__.Message+"("+exception__.StackTrace+
+         ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(str__);
+      CDebug.Write(str__);
+      CDebug.SendMail("Debug report",str__);
+      CDebug.Show(str__,CDebug.Error);
+  }
+}
+/// <summary>
+/// Adds an item to the action's items. Without iItem the item is chosen in CWndItems, searched
+/// by the text of the item search box. An item that does not exist is reported by InitializeItem
+/// and not added; one already in the list is only selected.
+/// </summary>
+public void AddItem(ValueType iItem)
+{string str__;
+  try{
+      if(iItem==null){
+          CWndItems pItems__=CWndItems.Instance;
+          pItems__.m_pInput.m_bEventsDisabled=true;
+          pItems__.m_pInput.m_pValue=m_pItemSearch.m_pValue;
+          pItems__.m_pInput.m_bEventsDisabled=false;
+          if(pItems__.ShowDialog()!=DialogResult.OK||pItems__.m_pDataGrid.CurrentRow==null){
+              return;
+          }
+          iItem=pItems__.m_pDataGrid.CurrentRow.Cells["iItem"].Value as ValueType;
+      }
+      m_iItem=iItem;
+      InitializeItem();
+      if(m_iItem==null){
+          return;
+      }
+      foreach(DataGridViewRow pRow__ in m_pItemsGrid.Rows){
+          if(m_iItem.Equals(pRow__.Cells["iItem"].Value)){
+              m_pItemsGrid.CurrentCell=pRow__.Cells["sCipher"];
+              return;
+          }
+      }
+      CCommunicationDocument pReq__=new CCommunicationDocument();
+      pReq__["Packet"].AppendChild(pReq__.CreateElement("GetItems"));
+      pReq__["Packet"]["GetItems"].SetAttribute("iRegion",CXml.ObjToXml(CManager.Region));
+      pReq__["Packet"]["GetItems"].SetAttribute("bEmptyRegions",CXml.ObjToXml(true));
+      pReq__["Packet"]["GetItems"].SetAttribute("bEmptyLanguages",CXml.ObjToXml(true));
+      pReq__["Packet"]["GetItems"].SetAttribute("sLanguage",CXml.ObjToXml(CManager.RegistryLanguage));
+      pReq__["Packet"]["GetItems"].SetAttribute("iItem",CXml.ObjToXml(m_iItem));
+      CCommunicationDocument pRes__=CManager.Send(CManager.m_pSession,pReq__,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+      if(pRes__==null||pRes__["Packet"]["Item"]==null){
+          return;
+      }
+      XmlElement pItem__=pRes__["Packet"]["Item"];
+      int iIndex__=m_pItemsGrid.Rows.Add(
+        m_iItem,
+        pItem__.GetAttribute("sCipher"),
+        pItem__.GetAttribute("sTitle"),
+        pItem__.GetAttribute("iValueNett")==""?null:CXml.XmlToObj(typeof(decimal),pItem__.GetAttribute("iValueNett")),
+        pItem__.GetAttribute("iValue")==""?null:CXml.XmlToObj(typeof(decimal),pItem__.GetAttribute("iValue")),
+        null,null,null);
+      m_pItemsGrid.CurrentCell=m_pItemsGrid.Rows[iIndex__].Cells["iDiscount"];
+  }catch(Exception exception__){
+      str__=exception__.Message+"("+exception__.StackTrace+
+         ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(str__);
+      CDebug.Write(str__);
+      CDebug.SendMail("Debug report",str__);
+      CDebug.Show(str__,CDebug.Error);
+  }
+}
+/// <summary>
+/// Adds a partner chosen in CWndPartners, searched by the text of the partner search box. One
+/// already in the list is only selected.
+/// </summary>
+public void AddPartner()
+{string str__;
+  try{
+      CWndPartners pPartners__=CWndPartners.Instance;
+      pPartners__.m_pInput.m_bEventsDisabled=true;
+      pPartners__.m_pInput.m_pValue=m_pPartnerSearch.m_pValue;
+      pPartners__.m_pInput.m_bEventsDisabled=false;
+      if(pPartners__.ShowDialog()!=DialogResult.OK){
+          return;
+      }
+      m_iPartner=pPartners__.m_iPartner;
+      InitializePartner();
+      if(m_iPartner==null){
+          return;
+      }
+      foreach(DataGridViewRow pRow__ in m_pPartnersGrid.Rows){
+          if(m_iPartner.Equals(pRow__.Cells["iPartner"].Value)){
+              m_pPartnersGrid.CurrentCell=pRow__.Cells["sTitle"];
+              return;
+          }
+      }
+      int iIndex__=m_pPartnersGrid.Rows.Add(m_iPartner,m_pPartnerSearch.m_pValue);
+      m_pPartnersGrid.CurrentCell=m_pPartnersGrid.Rows[iIndex__].Cells["sTitle"];
+  }catch(Exception exception__){
+      str__=exception__.Message+"("+exception__.StackTrace+
+         ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+      CDebug.Debug(str__);
+      CDebug.Write(str__);
+      CDebug.SendMail("Debug report",str__);
+      CDebug.Show(str__,CDebug.Error);
+  }
+}
+/// <summary>
+/// Looks for the text of the item search box in the ciphers and titles of the action's own items,
+/// starting after the current row, and makes the next match current.
+/// </summary>
+public void SearchItemInside()
+{string str__;
+  try{
+      string sSearch__=m_pItemSearch.m_pValue as string;
+      if(sSearch__==null||sSearch__.Trim()==""){
+          return;
+      }
+      sSearch__=sSearch__.Trim().ToLower();
+      int iCount__=m_pItemsGrid.Rows.Count;
+      int iStart__=m_pItemsGrid.CurrentRow==null?0:m_pItemsGrid.CurrentRow.Index+1;
+      for(int i=0;i<iCount__;i++){
+          DataGridViewRow pRow__=m_pItemsGrid.Rows[(iStart__+i)%iCount__];
+          if(Convert.ToString(pRow__.Cells["sCipher"].Value).ToLower().Contains(sSearch__)||
+             Convert.ToString(pRow__.Cells["sTitle"].Value).ToLower().Contains(sSearch__)){
+              m_pItemsGrid.CurrentCell=pRow__.Cells["sCipher"];
+              return;
+          }
+      }
+      CDebug.Show(CTranslator.Translate(
+        "WndAddPriceAction"+"_"+"ITEMNOTINLIST","Artikla ni v seznamu."),
+        CDebug.Error);
+  }catch(Exception exception__){
+      str__=exception__.Message+"("+exception__.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
       CDebug.Debug(str__);
       CDebug.Write(str__);

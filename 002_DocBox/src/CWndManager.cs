@@ -294,6 +294,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPS","Skupine"),delegate { return CPageGroups.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_GROUPSPROPERTIES","Lastnosti skupin"),delegate { return CPageGroupsProperties.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PAYMENTS","Plačila"),delegate { return CPagePayments.Instance; });
+			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PRICEACTIONS","Cen. akcije"),delegate { return CPagePriceActions.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_TRANSLATIONS","Prevodi"),delegate { return CPageTranslations.Instance; });
 
 			//settings

@@ -232,6 +232,157 @@ partial class CWndStock : CWindow
 		}
     }
 
+	/// <summary>
+	/// Fills the grid with the stock of m_iItem (or of every item keyed in m_pItems) in each storage
+	/// (GetStorages, GetStock{iItem} -> Stock{iStorage, iAmount}). With m_bItemsInRows each item is
+	/// a row and each storage a column; otherwise each storage is a row and each item a column.
+	/// </summary>
+	public void InitializeDataGrid()
+	{
+		try
+		{
+			m_pDataGrid.Rows.Clear();
+			// the columns of the previous showing's storages or items go
+			for (int i = m_pDataGrid.Columns.Count - 1; i >= 0; i--)
+			{
+				if (m_pDataGrid.Columns[i].Name.StartsWith("iStock["))
+				{
+					m_pDataGrid.Columns.RemoveAt(i);
+				}
+			}
+
+			ArrayList aItems = new ArrayList();
+			if (m_iItem != null)
+			{
+				aItems.Add(m_iItem);
+			}
+			if (m_pItems != null)
+			{
+				foreach (object iItem in m_pItems.Keys)
+				{
+					if (!aItems.Contains(iItem))
+					{
+						aItems.Add(iItem);
+					}
+				}
+			}
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetStorages"));
+			foreach (object iItem in aItems)
+			{
+				System.Xml.XmlElement pGetItems = pRequest.CreateElement("GetItems");
+				pGetItems.SetAttribute("iItem", CXml.ObjToXml(iItem));
+				pGetItems.SetAttribute("iRegion", CXml.ObjToXml(CManager.Region));
+				pGetItems.SetAttribute("bEmptyRegions", CXml.ObjToXml(true));
+				pGetItems.SetAttribute("bEmptyLanguages", CXml.ObjToXml(true));
+				pGetItems.SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+				pRequest["Packet"].AppendChild(pGetItems);
+				System.Xml.XmlElement pGetStock = pRequest.CreateElement("GetStock");
+				pGetStock.SetAttribute("iItem", CXml.ObjToXml(iItem));
+				pRequest["Packet"].AppendChild(pGetStock);
+			}
+			CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pResult == null)
+			{
+				return;
+			}
+
+			ArrayList aStorages = new ArrayList();
+			Hashtable pItems = new Hashtable();
+			Hashtable pAmounts = new Hashtable();
+			foreach (System.Xml.XmlNode pNode in pResult["Packet"].ChildNodes)
+			{
+				System.Xml.XmlElement pElement = pNode as System.Xml.XmlElement;
+				if (pElement == null)
+				{
+					continue;
+				}
+				if (pElement.Name == "Storage")
+				{
+					aStorages.Add(pElement);
+				}
+				if (pElement.Name == "Item")
+				{
+					pItems[CXml.XmlToObj(typeof(int), pElement.GetAttribute("iItem"))] = pElement;
+				}
+				if (pElement.Name == "Stock")
+				{
+					// several rows of one item and storage add up
+					string sKey = pElement.GetAttribute("iItem") + "/" + pElement.GetAttribute("iStorage");
+					decimal iAmount = pElement.GetAttribute("iAmount") == "" ? 0 : (decimal)CXml.XmlToObj(typeof(decimal), pElement.GetAttribute("iAmount"));
+					pAmounts[sKey] = (pAmounts[sKey] == null ? 0 : (decimal)pAmounts[sKey]) + iAmount;
+				}
+			}
+
+			ArrayList aColumns = m_bItemsInRows ? aStorages : aItems;
+			foreach (object pColumn in aColumns)
+			{
+				string sName;
+				string sTitle;
+				if (m_bItemsInRows)
+				{
+					System.Xml.XmlElement pStorage = (System.Xml.XmlElement)pColumn;
+					sName = "iStock[" + pStorage.GetAttribute("iStorage") + "]";
+					sTitle = pStorage.GetAttribute("sTitle");
+				}
+				else
+				{
+					System.Xml.XmlElement pItem = pItems[pColumn] as System.Xml.XmlElement;
+					sName = "iStock[" + CXml.ObjToXml(pColumn) + "]";
+					sTitle = pItem == null ? CXml.ObjToXml(pColumn) : pItem.GetAttribute("sCipher");
+				}
+				CDataGridViewTextBoxColumn pStockColumn = new CDataGridViewTextBoxColumn(sName, sTitle, typeof(decimal), "N4");
+				pStockColumn.Width = 90;
+				pStockColumn.m_bSortable = true;
+				m_pDataGrid.Columns.Add(pStockColumn);
+			}
+
+			ArrayList aRows = m_bItemsInRows ? aItems : aStorages;
+			foreach (object pRowSource in aRows)
+			{
+				DataGridViewRow pRow = new DataGridViewRow();
+				pRow.CreateCells(m_pDataGrid);
+				if (m_bItemsInRows)
+				{
+					System.Xml.XmlElement pItem = pItems[pRowSource] as System.Xml.XmlElement;
+					pRow.Cells[m_pDataGrid.Columns["iItem"].Index].Value = pRowSource;
+					pRow.Cells[m_pDataGrid.Columns["sCipher"].Index].Value = pItem == null ? null : pItem.GetAttribute("sCipher");
+					pRow.Cells[m_pDataGrid.Columns["sTitle"].Index].Value = pItem == null ? null : pItem.GetAttribute("sTitle");
+					foreach (System.Xml.XmlElement pStorage in aStorages)
+					{
+						object iAmount = pAmounts[CXml.ObjToXml(pRowSource) + "/" + pStorage.GetAttribute("iStorage")];
+						pRow.Cells[m_pDataGrid.Columns["iStock[" + pStorage.GetAttribute("iStorage") + "]"].Index].Value = iAmount == null ? 0m : iAmount;
+					}
+				}
+				else
+				{
+					System.Xml.XmlElement pStorage = (System.Xml.XmlElement)pRowSource;
+					pRow.Cells[m_pDataGrid.Columns["sCipher"].Index].Value = pStorage.GetAttribute("sId");
+					pRow.Cells[m_pDataGrid.Columns["sTitle"].Index].Value = pStorage.GetAttribute("sTitle");
+					foreach (object iItem in aItems)
+					{
+						object iAmount = pAmounts[CXml.ObjToXml(iItem) + "/" + pStorage.GetAttribute("iStorage")];
+						pRow.Cells[m_pDataGrid.Columns["iStock[" + CXml.ObjToXml(iItem) + "]"].Index].Value = iAmount == null ? 0m : iAmount;
+					}
+				}
+				m_pDataGrid.Rows.Add(pRow);
+			}
+		}
+		catch (Exception e1)
+		{
+			string sMessage = e1.Message
+				+ "(" + e1.StackTrace
+				+ ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace
+				;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
     public void OnShown(Object sender, EventArgs e)
     {
 		try

@@ -17,8 +17,9 @@ internal class CServiceStore
 	/// and TTaxClauses for the tax clauses page. A tax clause is keyed by iTaxClause: its sTaxClause is the clause text.
 	/// TTemplates holds the ticket templates (CPageTickets), keyed by iTemplate: sTemplate is the template text.
 	/// TDeletedDocuments holds the documents EndOfStudy deleted (DeletedDocument rows, their items in Items).
+	/// TStock holds the stock of items by storage (GetStock iItem -> Stock{iItem, iStorage, iAmount}, CWndStock).
 	/// </summary>
-	public static readonly string[] m_aTables = new string[] { "TSettings", "TComputers", "TCompanies", "TRegions", "TOffices", "TCashiers", "TFursOffices", "TStorages", "TGroups", "TGroupsProperties", "TGroupsPropertiesValues", "TTaxes", "TPayments", "TPaymentsRegions", "TUnits", "TExchangeRates", "TExchangeRatesValues", "TSalesFees", "TCountries", "TUsers", "TItems", "TItemsData", "TItemsRegions", "TTranslations", "TBarcodes", "TPartners", "TPartnersData", "TPartnersCostCenters", "TPartnersCiphers", "TTouchKeyboards", "TPriceActions", "TData", "TPlaces", "TBuyerStats", "TBuyerStatsValues", "TAccounting", "TLanguages", "TFixes", "TArchive", "TLog", "TDocuments", "TDocumentsItems", "TServices", "TTaxClauses", "TTemplates", "TDeletedDocuments" };
+	public static readonly string[] m_aTables = new string[] { "TSettings", "TComputers", "TCompanies", "TRegions", "TOffices", "TCashiers", "TFursOffices", "TStorages", "TGroups", "TGroupsProperties", "TGroupsPropertiesValues", "TTaxes", "TPayments", "TPaymentsRegions", "TUnits", "TExchangeRates", "TExchangeRatesValues", "TSalesFees", "TCountries", "TUsers", "TItems", "TItemsData", "TItemsRegions", "TTranslations", "TBarcodes", "TPartners", "TPartnersData", "TPartnersCostCenters", "TPartnersCiphers", "TTouchKeyboards", "TPriceActions", "TData", "TPlaces", "TBuyerStats", "TBuyerStatsValues", "TAccounting", "TLanguages", "TFixes", "TArchive", "TLog", "TDocuments", "TDocumentsItems", "TServices", "TTaxClauses", "TTemplates", "TDeletedDocuments", "TStock" };
 
 	private string m_sFile;
 	private XmlDocument m_pDocument;
