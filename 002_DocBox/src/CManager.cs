@@ -1576,7 +1576,8 @@ internal partial class CManager : IDisposable
 
   /// <summary>
   /// Region whose registry data (articles, prices) is asked for: Manager iRegion in the options,
-  /// null when none is set, and then GetItems is not narrowed to a region.
+  /// verified once per process as RegistryLanguage is; null when none is set, and then GetItems is
+  /// not narrowed to a region.
   /// </summary>
   public static ValueType Region
   {
@@ -1584,6 +1585,42 @@ internal partial class CManager : IDisposable
     {
       try
       {
+        if (!m_bRegionVerified)
+        {
+          ValueType iRegion = CXml.XmlToObj(typeof(int), COptions.m_pOptions["Options"]["Manager"].GetAttribute("iRegion")) as ValueType;
+          CCommunicationDocument pPacket = new CCommunicationDocument();
+          pPacket["Packet"].AppendChild(pPacket.CreateElement("GetRegions"));
+          CCommunicationDocument pResult = Send(CManager.m_pSession, pPacket, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+          if (pResult != null)
+          {
+            int iCount = 0;
+            XmlElement pFound = null;
+            XmlElement pOnly = null;
+            foreach (XmlElement pElement in pResult["Packet"].GetElementsByTagName("Region"))
+            {
+              iCount++;
+              pOnly = pElement;
+              if (iRegion != null && pElement.GetAttribute("iRegion") == CXml.ObjToXml(iRegion))
+                pFound = pElement;
+            }
+
+            // A stored region the server lacks is cleared; with none stored, the only region the
+            // server offers is chosen.
+            if (iRegion != null && pFound == null)
+              iRegion = null;
+            if (iRegion == null && iCount == 1)
+              iRegion = CXml.XmlToObj(typeof(int), pOnly.GetAttribute("iRegion")) as ValueType;
+            if (CXml.ObjToXml(iRegion) != COptions.m_pOptions["Options"]["Manager"].GetAttribute("iRegion"))
+            {
+              COptions.m_pOptions["Options"]["Manager"].SetAttribute("iRegion", CXml.ObjToXml(iRegion));
+              COptions.SaveOptions();
+            }
+          }
+
+          m_bRegionVerified = true;
+        }
+
         return CXml.XmlToObj(typeof(int), COptions.m_pOptions["Options"]["Manager"].GetAttribute("iRegion")) as ValueType;
       }
       catch (Exception pException)
