@@ -173,6 +173,10 @@ internal class CServiceHandler
 			case "DeleteSyncQueue":
 				DeleteSyncQueue(pCommand, pReply, ref bChanged);
 				return;
+			case "BookDocument":
+				BookDocument(pCommand, pReply);
+				bChanged = true;
+				return;
 		}
 
 		if (sName.StartsWith("Get") && (sTable = m_pStore.TableOfPlural(sName.Substring(3))) != null)
@@ -644,6 +648,71 @@ internal class CServiceHandler
 			if (CServiceStore.SameValue(pRow.GetAttribute(sAttribute), sValue))
 				return pRow;
 		return null;
+	}
+
+	// ---------------------------------------------------------------- booking (stock documents)
+
+	/// <summary>
+	/// How a booked document of a type moves the stock of its storage (iStorage): + in, - out. A
+	/// transfer (10) also brings its items into iTargetStorage.
+	/// </summary>
+	private static readonly Dictionary<int, int> m_pStockSigns = new Dictionary<int, int>() { { 2, 1 }, { 10, -1 }, { 15, -1 }, { 20, -1 }, { 21, -1 }, { 35, -1 } };
+
+	/// <summary>
+	/// BookDocument{iComputer, iSequence}: marks the document booked (bBooked) and moves the stock
+	/// (TStock rows Stock{iItem, iStorage, iAmount}) by the amounts of its Item children and its
+	/// TDocumentsItems rows. A booked document can't be booked again.
+	/// </summary>
+	private void BookDocument(XmlElement pCommand, XmlDocument pReply)
+	{
+		List<XmlElement> aFound = RowsWithKey("TDocuments", new string[] { "iComputer", "iSequence" }, pCommand);
+		if (aFound.Count == 0)
+			throw new ArgumentException("Document " + pCommand.GetAttribute("iComputer") + "/" + pCommand.GetAttribute("iSequence") + " not found.");
+		XmlElement pDocument = aFound[0];
+		if (CServiceStore.SameValue(pDocument.GetAttribute("bBooked"), "true"))
+			throw new ArgumentException("Dokument je že knjižen.");
+
+		int iType, iSign;
+		if (int.TryParse(pDocument.GetAttribute("iType"), NumberStyles.Integer, CultureInfo.InvariantCulture, out iType) && m_pStockSigns.TryGetValue(iType, out iSign))
+		{
+			List<XmlElement> aItems = new List<XmlElement>();
+			foreach (XmlNode pNode in pDocument.ChildNodes)
+				if (pNode is XmlElement && pNode.Name == "Item")
+					aItems.Add((XmlElement)pNode);
+			aItems.AddRange(RowsWithKey("TDocumentsItems", new string[] { "iComputer", "iSequence" }, pDocument));
+			foreach (XmlElement pItem in aItems)
+			{
+				decimal iAmount;
+				if (pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
+					continue;
+				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iSign * iAmount);
+				if (iType == 10)
+					MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iTargetStorage"), iAmount);
+			}
+		}
+
+		pDocument.SetAttribute("bBooked", "true");
+		pReply.DocumentElement.AppendChild(pReply.ImportNode(pDocument, true));
+	}
+
+	private void MoveStock(string sItem, string sStorage, decimal iAmount)
+	{
+		if (sStorage == "")
+			return;
+		foreach (XmlElement pRow in m_pStore.Rows("TStock"))
+			if (CServiceStore.SameValue(pRow.GetAttribute("iItem"), sItem) && CServiceStore.SameValue(pRow.GetAttribute("iStorage"), sStorage))
+			{
+				decimal iOld;
+				decimal.TryParse(pRow.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iOld);
+				pRow.SetAttribute("iAmount", (iOld + iAmount).ToString(CultureInfo.InvariantCulture));
+				return;
+			}
+		XmlElement pStock = m_pStore.Table("TStock").OwnerDocument.CreateElement("Stock");
+		pStock.SetAttribute("iStock", NextFree("TStock", "iStock", null, null).ToString(CultureInfo.InvariantCulture));
+		pStock.SetAttribute("iItem", sItem);
+		pStock.SetAttribute("iStorage", sStorage);
+		pStock.SetAttribute("iAmount", iAmount.ToString(CultureInfo.InvariantCulture));
+		m_pStore.Table("TStock").AppendChild(pStock);
 	}
 
 	// ---------------------------------------------------------------- services (CPageServices, CWndSync)
