@@ -654,7 +654,7 @@ internal class CServiceHandler
 
 	/// <summary>
 	/// How a booked document of a type moves the stock of its storage (iStorage): + in, - out. A
-	/// transfer (10) also brings its items into iTargetStorage.
+	/// transfer (10) takes them out of its storage; the goods receipt made from it at the target brings them in.
 	/// </summary>
 	private static readonly Dictionary<int, int> m_pStockSigns = new Dictionary<int, int>() { { 2, 1 }, { 10, -1 }, { 15, -1 }, { 20, -1 }, { 21, -1 }, { 35, -1 } };
 
@@ -686,8 +686,6 @@ internal class CServiceHandler
 				if (pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
 					continue;
 				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iSign * iAmount);
-				if (iType == 10)
-					MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iTargetStorage"), iAmount);
 			}
 		}
 
