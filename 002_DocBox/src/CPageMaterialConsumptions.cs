@@ -339,6 +339,329 @@ internal partial class CPageMaterialConsumptions : CPage
         }
     }
 
+    /// <summary>
+    /// Fills the company filter; the empty entry stands for every company.
+    /// </summary>
+    public void InitializeCompanies()
+    {
+        try
+        {
+            FillComboBox(m_pCompany, "GetCompanies", "Company", "iCompany", null, null, CTranslator.Translate("PageMaterialConsumptions"+"_"+"ALLCOMPANIES", "Vsa podjetja"));
+        }
+        catch (System.Exception exc)
+        {
+            String sError = exc.Message+"("+exc.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Fills the office filter with the offices of the chosen company.
+    /// </summary>
+    public void InitializeOffices()
+    {
+        try
+        {
+            FillComboBox(m_pOffice, "GetOffices", "Office", "iOffice", "iCompany", m_pCompany.m_pValue, CTranslator.Translate("PageMaterialConsumptions"+"_"+"ALLOFFICES", "Vse poslovalnice"));
+        }
+        catch (System.Exception exc)
+        {
+            String sError = exc.Message+"("+exc.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Fills the storage filter with the storages of the chosen office.
+    /// </summary>
+    public void InitializeStorages()
+    {
+        try
+        {
+            FillComboBox(m_pStorage, "GetStorages", "Storage", "iStorage", "iOffice", m_pOffice.m_pValue, CTranslator.Translate("PageMaterialConsumptions"+"_"+"ALLSTORAGES", "Vsa skladišča"));
+        }
+        catch (System.Exception exc)
+        {
+            String sError = exc.Message+"("+exc.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Fills a filter with an empty entry sAll and the rows sRow of sCommand (narrowed by sFilter =
+    /// pFilter when sFilter is given, none when that value is not chosen); the choice is kept when
+    /// the new list has it.
+    /// </summary>
+    private void FillComboBox(CComboBox pComboBox, string sCommand, string sRow, string sKey, string sFilter, object pFilter, string sAll)
+    {
+        try
+        {
+            object pPrevious = pComboBox.m_pValue;
+            bool bEventsDisabled = pComboBox.m_bEventsDisabled;
+            pComboBox.m_bEventsDisabled = true;
+            pComboBox.Items.Clear();
+            pComboBox.Items.Add(new CComboBoxItem(null, sAll));
+            if ((sFilter == null) || (pFilter != null))
+            {
+                var pRequest = new CCommunicationDocument();
+                pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+                if (sFilter != null)
+                {
+                    pRequest["Packet"][sCommand].SetAttribute(sFilter, CXml.ObjToXml(pFilter));
+                }
+                var pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                if (pResponse != null)
+                {
+                    foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+                    {
+                        var pRow = pNode as System.Xml.XmlElement;
+                        if ((pRow != null) && (pRow.Name == sRow))
+                        {
+                            pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pRow.GetAttribute(sKey)), CXml.XmlToObj(typeof(string), pRow.GetAttribute("sTitle")) as string));
+                        }
+                    }
+                }
+            }
+            pComboBox.SelectedIndex = 0;
+            if (pPrevious != null)
+            {
+                pComboBox.m_pValue = pPrevious;
+            }
+            pComboBox.m_bEventsDisabled = bEventsDisabled;
+        }
+        catch (System.Exception exc)
+        {
+            String sError = exc.Message+"("+exc.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Shows the finished documents of type 35 (GetDocuments) of the chosen company, office and
+    /// storage made in the chosen period, with the titles of their company and office.
+    /// </summary>
+    public void InitializeDataGrid()
+    {
+        try
+        {
+            m_pDataGrid.Rows.Clear();
+
+            var pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+            var pGetDocuments = pRequest["Packet"]["GetDocuments"];
+            pGetDocuments.SetAttribute("iType", CXml.ObjToXml(35));
+            pGetDocuments.SetAttribute("iStatus", CXml.ObjToXml(3));
+            pGetDocuments.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+            pGetDocuments.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+            pGetDocuments.SetAttribute("iStorage", CXml.ObjToXml(m_pStorage.m_pValue));
+            pGetDocuments.SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value));
+            pGetDocuments.SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value));
+            pGetDocuments.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+            pGetDocuments.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+            var pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pResponse == null)
+            {
+                return;
+            }
+
+            foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+            {
+                var pDocument = pNode as System.Xml.XmlElement;
+                if ((pDocument == null) || (pDocument.Name != "Document"))
+                {
+                    continue;
+                }
+                m_pDataGrid.Rows.Add(
+                    CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer")),
+                    CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence")),
+                    pDocument.GetAttribute("sDocument"),
+                    (pDocument.GetAttribute("pCreated") == "") ? null : CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")),
+                    (pDocument["Company"] != null) ? pDocument["Company"].GetAttribute("sTitle") : pDocument.GetAttribute("iCompany"),
+                    (pDocument["Office"] != null) ? pDocument["Office"].GetAttribute("sTitle") : pDocument.GetAttribute("iOffice"),
+                    (pDocument.GetAttribute("iInputTotalNett") == "") ? null : CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iInputTotalNett")),
+                    (pDocument.GetAttribute("iTotal") == "") ? null : CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iTotal")),
+                    (pDocument.GetAttribute("bBooked") != "") && (bool)CXml.XmlToObj(typeof(bool), pDocument.GetAttribute("bBooked")));
+            }
+        }
+        catch (System.Exception exc)
+        {
+            String sError = exc.Message+"("+exc.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Puts the current cell on the row of the document iComputer/iSequence, if the grid shows it.
+    /// </summary>
+    public void SelectDocument(object iComputer, object iSequence)
+    {
+        try
+        {
+            if ((iComputer == null) || (iSequence == null))
+            {
+                return;
+            }
+            foreach (System.Windows.Forms.DataGridViewRow pRow in m_pDataGrid.Rows)
+            {
+                if (iComputer.Equals(pRow.Cells["iComputer"].Value) && iSequence.Equals(pRow.Cells["iSequence"].Value))
+                {
+                    m_pDataGrid.CurrentCell = pRow.Cells["sDocument"];
+                    break;
+                }
+            }
+        }
+        catch (System.Exception exc)
+        {
+            String sError = exc.Message+"("+exc.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// A new document in CWndAddOwnConsumption, stored as type 35.
+    /// </summary>
+    public void Add()
+    {
+        try
+        {
+            var pDialog = CWndAddOwnConsumption.Instance;
+            pDialog.m_iComputer = null;
+            pDialog.m_iSequence = null;
+            pDialog.m_iType = 35;
+            pDialog.Text = this.Text;
+            if (pDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                InitializeDataGrid();
+                SelectDocument(pDialog.m_iComputer, pDialog.m_iSequence);
+            }
+        }
+        catch (System.Exception exc)
+        {
+            String sError = exc.Message+"("+exc.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// The selected document in CWndAddOwnConsumption; a booked one can't be changed.
+    /// </summary>
+    public new void Update()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageMaterialConsumptions"+"_"+"NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+                return;
+            }
+            if (true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+            {
+                CDebug.Show(CTranslator.Translate("PageMaterialConsumptions"+"_"+"BOOKED", "Dokument je že knjižen."), CDebug.Error);
+                return;
+            }
+            var pDialog = CWndAddOwnConsumption.Instance;
+            pDialog.m_iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value as ValueType;
+            pDialog.m_iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value as ValueType;
+            pDialog.m_iType = 35;
+            pDialog.Text = this.Text;
+            if (pDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            {
+                InitializeDataGrid();
+                SelectDocument(pDialog.m_iComputer, pDialog.m_iSequence);
+            }
+        }
+        catch (System.Exception exc)
+        {
+            String sError = exc.Message+"("+exc.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Books the selected document (BookDocument): its items leave the stock of its storage.
+    /// </summary>
+    public void Book()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageMaterialConsumptions"+"_"+"NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+                return;
+            }
+            if (true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+            {
+                CDebug.Show(CTranslator.Translate("PageMaterialConsumptions"+"_"+"BOOKED", "Dokument je že knjižen."), CDebug.Error);
+                return;
+            }
+            object iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+            object iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+            var pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("BookDocument"));
+            pRequest["Packet"]["BookDocument"].SetAttribute("iComputer", CXml.ObjToXml(iComputer));
+            pRequest["Packet"]["BookDocument"].SetAttribute("iSequence", CXml.ObjToXml(iSequence));
+            // Send has already reported a refusal; the list is read again either way.
+            CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false);
+            InitializeDataGrid();
+            SelectDocument(iComputer, iSequence);
+        }
+        catch (System.Exception exc)
+        {
+            String sError = exc.Message+"("+exc.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Shows the selected document in the print preview, built by PrintCallBack.
+    /// </summary>
+    public void PrintDocument()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageMaterialConsumptions"+"_"+"NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+                return;
+            }
+            var pDocument = CDocument.GetDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value);
+            if ((pDocument == null) || (pDocument["Packet"]["Document"] == null))
+            {
+                CDebug.Show(CTranslator.Translate("Document_NOTFOUND", "Dokumenta ni mogoče najti."), CDebug.Error);
+                return;
+            }
+            CCommon.SetPrintPreviewDefaults(null, 1, null, (this.Text+" "+pDocument["Packet"]["Document"].GetAttribute("sDocument")).Trim());
+            CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(PrintCallBack), new object[] { pDocument });
+            CWndPrintPreview.Instance.ShowDialog();
+        }
+        catch (System.Exception exc)
+        {
+            String sError = exc.Message+"("+exc.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+
     #endregion
     #region Print Callbacks
 

@@ -400,6 +400,644 @@ internal partial class CWndAddOwnConsumption : CWindow
 		}
 	}
 	
+	/// <summary>
+	/// The document type stored by F12: 20 (Lastna poraba) unless the opener asks for another one
+	/// (CPageMaterialConsumptions opens this window for 35, Poraba materiala).
+	/// </summary>
+	public int m_iType = 20;
+
+	/// <summary>
+	/// A new consumption starts empty with today's date; with m_iComputer and m_iSequence set, the
+	/// stored document is read (GetDocuments) into the header and the item rows.
+	/// </summary>
+	public void OnLoad(System.Object oSource, System.EventArgs oEvent)
+	{
+		try
+		{
+			m_pCompany.m_bEventsDisabled = true;
+			m_pOffice.m_bEventsDisabled = true;
+			m_pStorage.m_bEventsDisabled = true;
+			m_pNotice.m_bEventsDisabled = true;
+			m_pDataGrid.Rows.Clear();
+			ClearItem();
+			m_pCreated.Value = System.DateTime.Now;
+			m_pNotice.m_pValue = null;
+
+			InitializeCompanies();
+			m_pCompany.m_pValue = null;
+			System.Xml.XmlElement pDocument = null;
+			if(m_iComputer != null && m_iSequence != null)
+			{
+				CCommunicationDocument pRequest = new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+				pRequest["Packet"]["GetDocuments"].SetAttribute("iComputer", CXml.ObjToXml(m_iComputer));
+				pRequest["Packet"]["GetDocuments"].SetAttribute("iSequence", CXml.ObjToXml(m_iSequence));
+				CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if(pResponse != null)
+				{
+					pDocument = pResponse["Packet"]["Document"];
+				}
+			}
+			if(pDocument != null)
+			{
+				m_pCompany.m_pValue = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iCompany"));
+				InitializeOffices();
+				m_pOffice.m_pValue = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iOffice"));
+				InitializeStorages();
+				m_pStorage.m_pValue = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iStorage"));
+				if(pDocument.GetAttribute("pCreated") != "")
+				{
+					m_pCreated.Value = (System.DateTime)CXml.XmlToObj(typeof(System.DateTime), pDocument.GetAttribute("pCreated"));
+				}
+				m_pNotice.m_pValue = CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sNotice"));
+				foreach(System.Xml.XmlNode pNode in pDocument.ChildNodes)
+				{
+					System.Xml.XmlElement pItem = pNode as System.Xml.XmlElement;
+					if(pItem == null || pItem.Name != "Item")
+					{
+						continue;
+					}
+					int iRow = m_pDataGrid.Rows.Add(
+						CXml.XmlToObj(typeof(int), pItem.GetAttribute("iItem")),
+						m_iComputer,
+						m_iSequence,
+						CXml.XmlToObj(typeof(int), pItem.GetAttribute("iDocumentItem")),
+						pItem.GetAttribute("sCipher"),
+						pItem.GetAttribute("sTitle"),
+						pItem.GetAttribute("iValue") == "" ? null : CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iValue")),
+						CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iAmount")),
+						pItem.GetAttribute("iTotal") == "" ? null : CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iTotal")));
+					// The stored item line goes with its row, so F12 writes back its unit and VAT.
+					m_pDataGrid.Rows[iRow].Tag = pItem;
+				}
+			}
+			else
+			{
+				m_iComputer = null;
+				m_iSequence = null;
+				InitializeOffices();
+				InitializeStorages();
+			}
+
+			m_pCompany.m_bEventsDisabled = false;
+			m_pOffice.m_bEventsDisabled = false;
+			m_pStorage.m_bEventsDisabled = false;
+			m_pNotice.m_bEventsDisabled = false;
+			InitializeScreen();
+		}
+		catch(System.Exception exc)
+		{
+			string sMessage = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Fills a combo box with the rows sRow of the command sCommand, narrowed by sFilter = pFilter
+	/// when sFilter is given; the value of an entry is its sKey, its text sTitle.
+	/// </summary>
+	private void FillComboBox(CComboBox pComboBox, string sCommand, string sRow, string sKey, string sFilter, object pFilter)
+	{
+		try
+		{
+			pComboBox.Items.Clear();
+			if(sFilter != null && pFilter == null)
+			{
+				return;
+			}
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+			if(sFilter != null)
+			{
+				pRequest["Packet"][sCommand].SetAttribute(sFilter, CXml.ObjToXml(pFilter));
+			}
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if(pResponse == null)
+			{
+				return;
+			}
+			foreach(System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+			{
+				System.Xml.XmlElement pRow = pNode as System.Xml.XmlElement;
+				if(pRow == null || pRow.Name != sRow)
+				{
+					continue;
+				}
+				pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pRow.GetAttribute(sKey)), CXml.XmlToObj(typeof(string), pRow.GetAttribute("sTitle")) as string));
+			}
+		}
+		catch(System.Exception exc)
+		{
+			string sMessage = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	public void InitializeCompanies()
+	{
+		FillComboBox(m_pCompany, "GetCompanies", "Company", "iCompany", null, null);
+	}
+
+	/// <summary>
+	/// The offices of the chosen company.
+	/// </summary>
+	public void InitializeOffices()
+	{
+		bool bEventsDisabled = m_pOffice.m_bEventsDisabled;
+		m_pOffice.m_bEventsDisabled = true;
+		FillComboBox(m_pOffice, "GetOffices", "Office", "iOffice", "iCompany", m_pCompany.m_pValue);
+		m_pOffice.m_bEventsDisabled = bEventsDisabled;
+	}
+
+	/// <summary>
+	/// The storages of the chosen office.
+	/// </summary>
+	public void InitializeStorages()
+	{
+		bool bEventsDisabled = m_pStorage.m_bEventsDisabled;
+		m_pStorage.m_bEventsDisabled = true;
+		FillComboBox(m_pStorage, "GetStorages", "Storage", "iStorage", "iOffice", m_pOffice.m_pValue);
+		m_pStorage.m_bEventsDisabled = bEventsDisabled;
+	}
+
+	/// <summary>
+	/// Empties the item fields: no item, no line being edited.
+	/// </summary>
+	public void ClearItem()
+	{
+		try
+		{
+			m_iItem = null;
+			m_iDocumentItem = null;
+			m_pItemSearch.m_bEventsDisabled = true;
+			m_pItemSearch.m_pValue = null;
+			m_pItemSearch.m_bEventsDisabled = false;
+			m_pItemSearch.Tag = null;
+			m_pValue.m_pValue = null;
+			m_pAmount.m_pValue = null;
+			m_pLayout["pItem[Cipher]"].Label.Text = "";
+			m_pLayout["pItem[Unit]"].Label.Text = "";
+			m_pLayout["pItem[OutputTax]"].Label.Text = "";
+			m_pLayout["pItem[Stock]"].Label.Text = "";
+		}
+		catch(System.Exception exc)
+		{
+			string sMessage = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Shows the item m_iItem (GetItems): its title in the search box, cipher, unit, VAT, retail
+	/// price and its stock in the chosen storage (GetStock). An item that does not exist is
+	/// reported and dropped.
+	/// </summary>
+	public void InitializeItem()
+	{
+		try
+		{
+			if(m_iItem == null)
+			{
+				return;
+			}
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetItems"));
+			pRequest["Packet"]["GetItems"].SetAttribute("iRegion", CXml.ObjToXml(CManager.Region));
+			pRequest["Packet"]["GetItems"].SetAttribute("bEmptyRegions", CXml.ObjToXml(true));
+			pRequest["Packet"]["GetItems"].SetAttribute("bEmptyLanguages", CXml.ObjToXml(true));
+			pRequest["Packet"]["GetItems"].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+			pRequest["Packet"]["GetItems"].SetAttribute("iItem", CXml.ObjToXml(m_iItem));
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if(pResponse == null)
+			{
+				ClearItem();
+				return;
+			}
+			System.Xml.XmlElement pItem = pResponse["Packet"]["Item"];
+			if(pItem == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddOwnConsumption" + "_" + "ITEMNOTEXISTS", "Artikel ne obstaja."), CDebug.Error);
+				ClearItem();
+				return;
+			}
+			// The item as the server gave it stays with the search box until F3 puts it in a row.
+			m_pItemSearch.Tag = pItem;
+			m_pItemSearch.m_bEventsDisabled = true;
+			m_pItemSearch.m_pValue = CXml.XmlToObj(typeof(string), pItem.GetAttribute("sTitle"));
+			m_pItemSearch.m_bEventsDisabled = false;
+			m_pLayout["pItem[Cipher]"].Label.Text = pItem.GetAttribute("sCipher");
+			m_pLayout["pItem[Unit]"].Label.Text = pItem.GetAttribute("sUnit");
+			m_pLayout["pItem[OutputTax]"].Label.Text = pItem.GetAttribute("iOutputTaxPercent") == "" ? "" : ((decimal)CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iOutputTaxPercent"))).ToString("N2");
+			m_pValue.m_pValue = pItem.GetAttribute("iValue") == "" ? null : CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iValue"));
+
+			decimal iStock = 0;
+			pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetStock"));
+			pRequest["Packet"]["GetStock"].SetAttribute("iItem", CXml.ObjToXml(m_iItem));
+			pRequest["Packet"]["GetStock"].SetAttribute("iStorage", CXml.ObjToXml(m_pStorage.m_pValue));
+			pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if(pResponse != null)
+			{
+				foreach(System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+				{
+					System.Xml.XmlElement pStock = pNode as System.Xml.XmlElement;
+					if(pStock != null && pStock.Name == "Stock" && pStock.GetAttribute("iAmount") != "")
+					{
+						iStock += (decimal)CXml.XmlToObj(typeof(decimal), pStock.GetAttribute("iAmount"));
+					}
+				}
+			}
+			m_pLayout["pItem[Stock]"].Label.Text = iStock.ToString("N4");
+		}
+		catch(System.Exception exc)
+		{
+			string sMessage = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Chooses the item in CWndItems, searched by the text typed in the item search box.
+	/// </summary>
+	public void AddItem()
+	{
+		try
+		{
+			CWndItems pItems = CWndItems.Instance;
+			pItems.m_iOffice = m_pOffice.m_pValue as System.ValueType;
+			pItems.m_pInput.m_bEventsDisabled = true;
+			pItems.m_pInput.m_pValue = m_pItemSearch.m_pValue;
+			pItems.m_pInput.m_bEventsDisabled = false;
+			if(pItems.ShowDialog() != System.Windows.Forms.DialogResult.OK || pItems.m_pDataGrid.CurrentRow == null)
+			{
+				ClearItem();
+				InitializeScreen();
+				return;
+			}
+			m_iItem = pItems.m_pDataGrid.CurrentRow.Cells["iItem"].Value as System.ValueType;
+			m_iDocumentItem = null;
+			m_pAmount.m_pValue = null;
+			InitializeItem();
+			InitializeScreen();
+			if(m_iItem != null)
+			{
+				m_pAmount.Focus();
+			}
+		}
+		catch(System.Exception exc)
+		{
+			string sMessage = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// F2: the current row goes back to the item fields to be corrected and finished again with F3.
+	/// </summary>
+	public void UpdateItem()
+	{
+		try
+		{
+			if(m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddOwnConsumption" + "_" + "ITEMNOTSELECTED", "Artikel ni izbran."), CDebug.Error);
+				return;
+			}
+			System.Windows.Forms.DataGridViewRow pRow = m_pDataGrid.CurrentRow;
+			m_iItem = pRow.Cells["iItem"].Value as System.ValueType;
+			InitializeItem();
+			if(m_iItem == null)
+			{
+				return;
+			}
+			m_iDocumentItem = pRow.Cells["iDocumentItem"].Value as System.ValueType;
+			m_pAmount.m_pValue = pRow.Cells["iAmount"].Value;
+			InitializeScreen();
+			m_pAmount.Focus();
+		}
+		catch(System.Exception exc)
+		{
+			string sMessage = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// F3: the item with its quantity becomes a row (the row it was taken from with F2, if any); the
+	/// amount is the retail price times the quantity.
+	/// </summary>
+	public void FinishItem()
+	{
+		try
+		{
+			System.Xml.XmlElement pItem = m_pItemSearch.Tag as System.Xml.XmlElement;
+			if(m_iItem == null || pItem == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddOwnConsumption" + "_" + "ITEMNOTSELECTED", "Artikel ni izbran."), CDebug.Error);
+				m_pItemSearch.Focus();
+				return;
+			}
+			if(!(m_pAmount.m_pValue is decimal) || (decimal)m_pAmount.m_pValue <= 0)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddOwnConsumption" + "_" + "AMOUNTEMPTY", "Količina ni vnesena."), CDebug.Error);
+				m_pAmount.Focus();
+				return;
+			}
+			decimal iAmount = (decimal)m_pAmount.m_pValue;
+			object iValue = m_pValue.m_pValue;
+			object iTotal = iValue is decimal ? (object)decimal.Round((decimal)iValue * iAmount, 2) : null;
+
+			System.Windows.Forms.DataGridViewRow pRow = null;
+			if(m_iDocumentItem != null)
+			{
+				foreach(System.Windows.Forms.DataGridViewRow pOther in m_pDataGrid.Rows)
+				{
+					if(m_iDocumentItem.Equals(pOther.Cells["iDocumentItem"].Value))
+					{
+						pRow = pOther;
+						break;
+					}
+				}
+			}
+			if(pRow == null)
+			{
+				pRow = m_pDataGrid.Rows[m_pDataGrid.Rows.Add()];
+				pRow.Cells["iComputer"].Value = m_iComputer;
+				pRow.Cells["iSequence"].Value = m_iSequence;
+			}
+			pRow.Cells["iItem"].Value = m_iItem;
+			pRow.Cells["sCipher"].Value = pItem.GetAttribute("sCipher");
+			pRow.Cells["sTitle"].Value = pItem.GetAttribute("sTitle");
+			pRow.Cells["iValue"].Value = iValue;
+			pRow.Cells["iAmount"].Value = iAmount;
+			pRow.Cells["iTotal"].Value = iTotal;
+			pRow.Tag = pItem;
+			m_pDataGrid.CurrentCell = pRow.Cells["sCipher"];
+
+			ClearItem();
+			InitializeScreen();
+			m_pItemSearch.Focus();
+		}
+		catch(System.Exception exc)
+		{
+			string sMessage = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// F4: the current row leaves the consumption.
+	/// </summary>
+	public void DeleteItem()
+	{
+		try
+		{
+			if(m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddOwnConsumption" + "_" + "ITEMNOTSELECTED", "Artikel ni izbran."), CDebug.Error);
+				return;
+			}
+			m_pDataGrid.Rows.Remove(m_pDataGrid.CurrentRow);
+			ClearItem();
+			InitializeScreen();
+		}
+		catch(System.Exception exc)
+		{
+			string sMessage = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// F12: stores the consumption as a finished stock document of type m_iType (AddDocument for a
+	/// new one, UpdateDocument with its key otherwise) with its rows as Item children. On success
+	/// m_iComputer and m_iSequence hold the stored document and the window closes with OK.
+	/// </summary>
+	public void UpdateDocument()
+	{
+		try
+		{
+			if(m_pCompany.m_pValue == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddOwnConsumption" + "_" + "COMPANYNOTSELECTED", "Podjetje ni izbrano."), CDebug.Error);
+				m_pCompany.Focus();
+				return;
+			}
+			if(m_pOffice.m_pValue == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddOwnConsumption" + "_" + "OFFICENOTSELECTED", "Poslovalnica ni izbrana."), CDebug.Error);
+				m_pOffice.Focus();
+				return;
+			}
+			if(m_pStorage.m_pValue == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddOwnConsumption" + "_" + "STORAGENOTSELECTED", "Skladišče ni izbrano."), CDebug.Error);
+				m_pStorage.Focus();
+				return;
+			}
+			if(m_pDataGrid.Rows.Count == 0)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddOwnConsumption" + "_" + "NOITEMS", "Ni vnesenih artiklov."), CDebug.Error);
+				m_pItemSearch.Focus();
+				return;
+			}
+			bool bAdd = m_iComputer == null || m_iSequence == null;
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			System.Xml.XmlElement pDocument = pRequest.CreateElement(bAdd ? "AddDocument" : "UpdateDocument");
+			pRequest["Packet"].AppendChild(pDocument);
+			if(!bAdd)
+			{
+				pDocument.SetAttribute("iComputer", CXml.ObjToXml(m_iComputer));
+				pDocument.SetAttribute("iSequence", CXml.ObjToXml(m_iSequence));
+			}
+			pDocument.SetAttribute("iType", CXml.ObjToXml(m_iType));
+			pDocument.SetAttribute("iStatus", CXml.ObjToXml(3));
+			pDocument.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+			pDocument.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+			pDocument.SetAttribute("iStorage", CXml.ObjToXml(m_pStorage.m_pValue));
+			pDocument.SetAttribute("pCreated", CXml.ObjToXml(m_pCreated.Value));
+			pDocument.SetAttribute("iYear", CXml.ObjToXml(m_pCreated.Value.Year));
+			pDocument.SetAttribute("sNotice", CXml.ObjToXml(m_pNotice.m_pValue));
+			pDocument.SetAttribute("bBooked", CXml.ObjToXml(false));
+
+			int iNextItem = 1;
+			foreach(System.Windows.Forms.DataGridViewRow pRow in m_pDataGrid.Rows)
+			{
+				if(pRow.Cells["iDocumentItem"].Value is int && (int)pRow.Cells["iDocumentItem"].Value >= iNextItem)
+				{
+					iNextItem = (int)pRow.Cells["iDocumentItem"].Value + 1;
+				}
+			}
+			decimal iDocumentTotal = 0;
+			foreach(System.Windows.Forms.DataGridViewRow pRow in m_pDataGrid.Rows)
+			{
+				if(!(pRow.Cells["iDocumentItem"].Value is int))
+				{
+					pRow.Cells["iDocumentItem"].Value = iNextItem++;
+				}
+				System.Xml.XmlElement pSource = pRow.Tag as System.Xml.XmlElement;
+				System.Xml.XmlElement pItem = pRequest.CreateElement("Item");
+				pItem.SetAttribute("iDocumentItem", CXml.ObjToXml(pRow.Cells["iDocumentItem"].Value));
+				pItem.SetAttribute("iItem", CXml.ObjToXml(pRow.Cells["iItem"].Value));
+				pItem.SetAttribute("sCipher", CXml.ObjToXml(pRow.Cells["sCipher"].Value));
+				pItem.SetAttribute("sTitle", CXml.ObjToXml(pRow.Cells["sTitle"].Value));
+				pItem.SetAttribute("sUnit", pSource == null ? "" : pSource.GetAttribute("sUnit"));
+				pItem.SetAttribute("iOutputTaxPercent", pSource == null ? "" : pSource.GetAttribute("iOutputTaxPercent"));
+				pItem.SetAttribute("iValue", CXml.ObjToXml(pRow.Cells["iValue"].Value));
+				pItem.SetAttribute("iAmount", CXml.ObjToXml(pRow.Cells["iAmount"].Value));
+				pItem.SetAttribute("iTotal", CXml.ObjToXml(pRow.Cells["iTotal"].Value));
+				pDocument.AppendChild(pItem);
+				if(pRow.Cells["iTotal"].Value is decimal)
+				{
+					iDocumentTotal += (decimal)pRow.Cells["iTotal"].Value;
+				}
+			}
+			pDocument.SetAttribute("iTotal", CXml.ObjToXml(iDocumentTotal));
+
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			// Send has already reported a refused request; the window stays open with the entries.
+			if(pResponse == null)
+			{
+				return;
+			}
+			if(pResponse["Packet"]["Document"] != null)
+			{
+				m_iComputer = CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iComputer")) as System.ValueType;
+				m_iSequence = CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iSequence")) as System.ValueType;
+			}
+			this.DialogResult = System.Windows.Forms.DialogResult.OK;
+		}
+		catch(System.Exception exc)
+		{
+			string sMessage = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	public void OnValueChanged(System.Object oSource, System.EventArgs oEvent)
+	{
+		try
+		{
+			// A new company offers its offices, a new office its storages; the choice below goes.
+			if(oSource == m_pCompany)
+			{
+				InitializeOffices();
+				InitializeStorages();
+				InitializeScreen();
+			}
+			if(oSource == m_pOffice)
+			{
+				InitializeStorages();
+				InitializeScreen();
+			}
+			if(oSource == m_pStorage)
+			{
+				InitializeItem();
+				InitializeScreen();
+			}
+			// Text typed in the item search box is looked up in the item list.
+			if(oSource == m_pItemSearch && m_pItemSearch.m_pValue != null && !m_pItemSearch.m_pValue.Equals(""))
+			{
+				AddItem();
+			}
+		}
+		catch(System.Exception exc)
+		{
+			string sMessage = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	public void OnKeyDown(System.Object oSource, System.Windows.Forms.KeyEventArgs oEvent)
+	{
+		try
+		{
+			switch(oEvent.KeyCode)
+			{
+				case System.Windows.Forms.Keys.F2:
+					UpdateItem();
+					oEvent.Handled = true;
+					break;
+				case System.Windows.Forms.Keys.F3:
+					FinishItem();
+					oEvent.Handled = true;
+					break;
+				case System.Windows.Forms.Keys.F4:
+					DeleteItem();
+					oEvent.Handled = true;
+					break;
+				case System.Windows.Forms.Keys.F12:
+					UpdateDocument();
+					oEvent.Handled = true;
+					break;
+				case System.Windows.Forms.Keys.Escape:
+					this.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+					oEvent.Handled = true;
+					break;
+			}
+		}
+		catch(System.Exception exc)
+		{
+			string sMessage = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// A double click on a row corrects it, as F2 does.
+	/// </summary>
+	public void OnDoubleClick(System.Object oSource, System.EventArgs oEvent)
+	{
+		try
+		{
+			if(oSource == m_pDataGrid)
+			{
+				UpdateItem();
+			}
+		}
+		catch(System.Exception exc)
+		{
+			string sMessage = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	
 	protected override void Dispose([System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.U1)] bool bDispose)
 	{
 		if (bDispose == true)

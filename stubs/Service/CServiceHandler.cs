@@ -186,6 +186,13 @@ internal class CServiceHandler
 		}
 		if (sName.StartsWith("Add") && (sTable = m_pStore.TableOfSingular(sName.Substring(3))) != null)
 		{
+			// A document the client adds without iComputer belongs to the requesting workstation.
+			if (sName == "AddDocument" && pCommand.GetAttribute("iComputer") == "")
+			{
+				XmlElement pComputer = FindComputer(pPacket);
+				if (pComputer != null && pComputer.GetAttribute("iComputer") != "")
+					pCommand.SetAttribute("iComputer", pComputer.GetAttribute("iComputer"));
+			}
 			Add(pCommand, pReply, sTable, sName.Substring(3));
 			bChanged = true;
 			return;
