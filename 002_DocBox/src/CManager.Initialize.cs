@@ -266,6 +266,8 @@ internal partial class CManager
     "DocBox/HalcomFile",
     "DocBox/PanteonFile",
     "DocBox/PanteonRacFile",
+    "DocForward",
+    "CarpeDiem/Storages",
     "AccessControl/Gantner",
     "AccessControl/Metra",
     "ExportBalances",

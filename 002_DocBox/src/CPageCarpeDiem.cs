@@ -320,6 +320,250 @@ partial class CPageCarpeDiem : CPage
   }
 
   /// <summary>
+  /// Shows the settings of Options/CarpeDiem: bEnabled, and the storages (with their company and
+  /// office titles, asked from the server into m_pROffices) whose Storages/Storage settings are
+  /// edited beside the grid.
+  /// </summary>
+  public override void InitializePage()
+  {
+    string sError;
+
+    try
+    {
+      XmlElement pOptions = COptions.m_pOptions["Options"]["CarpeDiem"];
+      m_pEnabled.m_bEventsDisabled = true;
+      m_pEnabled.Checked = (CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bEnabled")) as bool?) ?? false;
+      m_pEnabled.m_bEventsDisabled = false;
+
+      CCommunicationDocument pRequest = new CCommunicationDocument();
+      pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCompanies"));
+      pRequest["Packet"].AppendChild(pRequest.CreateElement("GetOffices"));
+      pRequest["Packet"].AppendChild(pRequest.CreateElement("GetStorages"));
+      m_pROffices = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+      m_pStorages.SelectionChanged -= new EventHandler(this.OnSelectionChanged);
+      m_pStorages.Rows.Clear();
+      if (m_pROffices != null)
+      {
+        System.Collections.Hashtable pCompanies = new System.Collections.Hashtable();
+        System.Collections.Hashtable pOffices = new System.Collections.Hashtable();
+        System.Collections.Hashtable pOfficesCompanies = new System.Collections.Hashtable();
+        foreach (XmlNode pNode in m_pROffices["Packet"].ChildNodes)
+        {
+          XmlElement pElement = pNode as XmlElement;
+          if (pElement == null)
+          {
+            continue;
+          }
+          if (pElement.Name == "Company")
+          {
+            pCompanies[pElement.GetAttribute("iCompany")] = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+          }
+          else if (pElement.Name == "Office")
+          {
+            pOffices[pElement.GetAttribute("iOffice")] = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+            pOfficesCompanies[pElement.GetAttribute("iOffice")] = pElement.GetAttribute("iCompany");
+          }
+        }
+        foreach (XmlNode pNode in m_pROffices["Packet"].ChildNodes)
+        {
+          XmlElement pElement = pNode as XmlElement;
+          if (pElement == null || pElement.Name != "Storage")
+          {
+            continue;
+          }
+          string sOffice = pElement.GetAttribute("iOffice");
+          string sCompany = pElement.GetAttribute("iCompany");
+          if (sCompany == "" && pOfficesCompanies[sOffice] != null)
+          {
+            sCompany = pOfficesCompanies[sOffice] as string;
+          }
+          m_pStorages.Rows.Add(CXml.XmlToObj(typeof(int), pElement.GetAttribute("iStorage")), pCompanies[sCompany] as string, pOffices[sOffice] as string, CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string);
+        }
+      }
+      m_pStorages.SelectionChanged += new EventHandler(this.OnSelectionChanged);
+
+      m_pLayout["pStoragesSettings"].m_bVisible = m_pEnabled.Checked;
+      this.InitializeStorage();
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Shows the settings of the selected storage (Options/CarpeDiem/Storages/Storage with its
+  /// iStorage): enabled, its cipher in Carpe Diem and the supplier of its goods receipts. The cipher
+  /// and supplier rows show only for an enabled storage.
+  /// </summary>
+  public void InitializeStorage()
+  {
+    string sError;
+
+    try
+    {
+      XmlElement pStorage = null;
+      if (m_pStorages.CurrentRow != null)
+      {
+        string sStorage = CXml.ObjToXml(m_pStorages.CurrentRow.Cells["iStorage"].Value);
+        foreach (XmlNode pNode in COptions.m_pOptions["Options"]["CarpeDiem"]["Storages"].ChildNodes)
+        {
+          if (pNode is XmlElement && pNode.Name == "Storage" && (pNode as XmlElement).GetAttribute("iStorage") == sStorage)
+          {
+            pStorage = pNode as XmlElement;
+          }
+        }
+      }
+
+      m_pStorageEnabled.m_bEventsDisabled = true;
+      m_pStorageEnabled.Checked = pStorage != null && ((CXml.XmlToObj(typeof(bool), pStorage.GetAttribute("bEnabled")) as bool?) ?? false);
+      m_pStorageEnabled.m_bEventsDisabled = false;
+      m_pStorageEnabled.Enabled = m_pStorages.CurrentRow != null;
+
+      m_pStorageCipher.m_bEventsDisabled = true;
+      m_pStorageCipher.m_pValue = pStorage == null ? null : CXml.XmlToObj(typeof(string), pStorage.GetAttribute("sCipher"));
+      m_pStorageCipher.m_bEventsDisabled = false;
+
+      m_iPartner = pStorage == null ? null : CXml.XmlToObj(typeof(int), pStorage.GetAttribute("iPartner")) as ValueType;
+      this.InitializePartner();
+
+      m_pLayout["pStorageCipherContainer"].m_bVisible = m_pStorageEnabled.Checked;
+      m_pLayout["pPartnerSearchContainer"].m_bVisible = m_pStorageEnabled.Checked;
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Saves every change at once in the options file: bEnabled of the link, and the selected
+  /// storage's bEnabled, sCipher and iPartner (an emptied supplier box clears the supplier).
+  /// </summary>
+  public void OnValueChanged(object pSender, EventArgs pArgs)
+  {
+    string sError;
+
+    try
+    {
+      if (pSender == m_pEnabled)
+      {
+        COptions.m_pOptions["Options"]["CarpeDiem"].SetAttribute("bEnabled", CXml.ObjToXml(m_pEnabled.Checked));
+        COptions.SaveOptions();
+        m_pLayout["pStoragesSettings"].m_bVisible = m_pEnabled.Checked;
+        return;
+      }
+
+      if (pSender == m_pPartnerSearch && m_pPartnerSearch.m_pValue != null && !m_pPartnerSearch.m_pValue.Equals(""))
+      {
+        // typed text is only the search; Enter (OnKeyDown) chooses the supplier
+        return;
+      }
+
+      if ((pSender == m_pStorageEnabled || pSender == m_pStorageCipher || pSender == m_pPartnerSearch) && m_pStorages.CurrentRow != null)
+      {
+        if (pSender == m_pPartnerSearch)
+        {
+          m_iPartner = null;
+        }
+        string sStorage = CXml.ObjToXml(m_pStorages.CurrentRow.Cells["iStorage"].Value);
+        XmlElement pStorages = COptions.m_pOptions["Options"]["CarpeDiem"]["Storages"];
+        XmlElement pStorage = null;
+        foreach (XmlNode pNode in pStorages.ChildNodes)
+        {
+          if (pNode is XmlElement && pNode.Name == "Storage" && (pNode as XmlElement).GetAttribute("iStorage") == sStorage)
+          {
+            pStorage = pNode as XmlElement;
+          }
+        }
+        if (pStorage == null)
+        {
+          pStorage = COptions.m_pOptions.CreateElement("Storage");
+          pStorage.SetAttribute("iStorage", sStorage);
+          pStorages.AppendChild(pStorage);
+        }
+        pStorage.SetAttribute("bEnabled", CXml.ObjToXml(m_pStorageEnabled.Checked));
+        pStorage.SetAttribute("sCipher", CXml.ObjToXml(m_pStorageCipher.m_pValue));
+        pStorage.SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+        COptions.SaveOptions();
+
+        m_pLayout["pStorageCipherContainer"].m_bVisible = m_pStorageEnabled.Checked;
+        m_pLayout["pPartnerSearchContainer"].m_bVisible = m_pStorageEnabled.Checked;
+      }
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Enter in the supplier box chooses the supplier in CWndPartners, searched by the typed text,
+  /// and saves it with the selected storage. Only while this page is the one shown.
+  /// </summary>
+  public void OnKeyDown(object pSender, KeyEventArgs pArgs)
+  {
+    string sError;
+
+    try
+    {
+      if (pArgs.Handled || m_pParent == null || m_pParent.SelectedPage != this)
+      {
+        return;
+      }
+
+      if (pArgs.KeyCode == Keys.Return && m_pPartnerSearch.Focused && m_pStorages.CurrentRow != null)
+      {
+        pArgs.Handled = true;
+        CWndPartners pPartners = CWndPartners.Instance;
+        pPartners.m_pInput.m_bEventsDisabled = true;
+        pPartners.m_pInput.m_pValue = m_pPartnerSearch.m_pValue;
+        pPartners.m_pInput.m_bEventsDisabled = false;
+        if (pPartners.ShowDialog() != DialogResult.OK)
+        {
+          return;
+        }
+        m_iPartner = pPartners.m_iPartner;
+        this.InitializePartner();
+        string sStorage = CXml.ObjToXml(m_pStorages.CurrentRow.Cells["iStorage"].Value);
+        foreach (XmlNode pNode in COptions.m_pOptions["Options"]["CarpeDiem"]["Storages"].ChildNodes)
+        {
+          if (pNode is XmlElement && pNode.Name == "Storage" && (pNode as XmlElement).GetAttribute("iStorage") == sStorage)
+          {
+            (pNode as XmlElement).SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+          }
+        }
+        COptions.SaveOptions();
+      }
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
   /// Cleanup runs first, and the finally still reaches the base dispose if Cleanup throws.
   /// </summary>
   protected override void Dispose(bool bDisposing)

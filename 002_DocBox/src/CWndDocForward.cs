@@ -179,6 +179,9 @@ partial class CWndDocForward : CWindow
             XmlTextWriter pWriter;
             XmlTextReader pXmlReader;
             CHttpWebResponse oResponse;
+            string sAddress = CXml.XmlToObj(typeof(string), COptions.m_pOptions["Options"]["DocForward"].GetAttribute("sAddress")) as string; // Options/DocForward sAddress, sicer privzeti naslov
+            if(sAddress != null && sAddress.Length > 0)
+                sAdministrator = sAddress;
             if(sAdministrator != null)
             {
                 iPrefixIndex = sAdministrator.IndexOf("://");
@@ -326,6 +329,7 @@ partial class CWndDocForward : CWindow
     {
         try
         {
+            this.InitializeDataGrid(); // Moram klicati na load, ker imajo grids vchasih tezave, ce se updajta, preden je forma dejansko prikazana (.visible = true)
             this.CenterToScreen(); // Moram klicati sele na loadu, ker se pri shown vcasih ze prej prikaze (zato da prej updatam data in ne vidim tega). Sele ko se potem forma prikaze (.visible = true) se centrira, ker se takrat sele lahko izracuna njen position
         }
         catch(Exception ex)
@@ -427,6 +431,208 @@ partial class CWndDocForward : CWindow
             CDebug.SendMail("Debug report", s);
             CDebug.Show(s, CDebug.Error);
         }
+    }
+    /// <summary>
+    /// Lists the storages to import into, with their company and office titles. m_iCashier, when
+    /// set, keeps only the storages of the cashier's office. The row of m_iStorage, when listed,
+    /// becomes the current one.
+    /// </summary>
+    public void InitializeDataGrid()
+    {
+        try
+        {
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCompanies"));
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetOffices"));
+            if(m_iCashier != null)
+            {
+                pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCashiers"));
+                pRequest["Packet"]["GetCashiers"].SetAttribute("iCashier", CXml.ObjToXml(m_iCashier));
+            }
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetStorages"));
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest,
+                CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+                true, false, true, false) as CCommunicationDocument;
+            m_pDataGrid.Rows.Clear();
+            if(pReply == null)
+                return;
+
+            System.Collections.Hashtable pCompanies = new System.Collections.Hashtable();
+            System.Collections.Hashtable pOffices = new System.Collections.Hashtable();
+            System.Collections.Hashtable pOfficesCompanies = new System.Collections.Hashtable();
+            string sCashierOffice = null;
+            for(XmlElement pElement = pReply["Packet"].FirstChild as XmlElement; pElement != null; pElement = pElement.NextSibling as XmlElement)
+            {
+                if(pElement.Name == "Company")
+                    pCompanies[pElement.GetAttribute("iCompany")] = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+                else if(pElement.Name == "Office")
+                {
+                    pOffices[pElement.GetAttribute("iOffice")] = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+                    pOfficesCompanies[pElement.GetAttribute("iOffice")] = pElement.GetAttribute("iCompany");
+                }
+                else if(pElement.Name == "Cashier")
+                    sCashierOffice = pElement.GetAttribute("iOffice");
+            }
+
+            System.Collections.Generic.List<DataGridViewRow> pRows = new System.Collections.Generic.List<DataGridViewRow>();
+            for(XmlElement pElement = pReply["Packet"].FirstChild as XmlElement; pElement != null; pElement = pElement.NextSibling as XmlElement)
+            {
+                if(pElement.Name != "Storage")
+                    continue;
+
+                string sOffice = pElement.GetAttribute("iOffice");
+                if(m_iCashier != null && sCashierOffice != null && sCashierOffice != "" && sOffice != sCashierOffice)
+                    continue;
+                string sCompany = pElement.GetAttribute("iCompany");
+                if(sCompany == "" && pOfficesCompanies[sOffice] != null)
+                    sCompany = pOfficesCompanies[sOffice] as string;
+
+                DataGridViewRow pRow = new DataGridViewRow();
+                pRow.CreateCells(m_pDataGrid,
+                    CXml.XmlToObj(typeof(int), pElement.GetAttribute("iStorage")),
+                    pCompanies[sCompany] as string,
+                    pOffices[sOffice] as string,
+                    CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string,
+                    CXml.XmlToObj(typeof(string), pElement.GetAttribute("sId")) as string
+                );
+                pRows.Add(pRow);
+            }
+            m_pDataGrid.Rows.AddRange(pRows.ToArray());
+
+            if(m_iStorage != null)
+                for(int i = 0; i < m_pDataGrid.Rows.Count; i++)
+                    if(m_iStorage.Equals(m_pDataGrid.Rows[i].Cells["iStorage"].Value))
+                    {
+                        m_pDataGrid.CurrentCell = m_pDataGrid["sStorage", i];
+                        break;
+                    }
+        }
+        catch(Exception ex)
+        {
+            string s = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// After the storage is chosen (DialogResult.OK): asks DocForward (GetDocuments) for the
+    /// e-invoices waiting and stores each one as a goods receipt (Document iType=2, iStatus=3) of
+    /// the chosen storage, its Item rows matched to the items by sCipher. Returns how many were
+    /// imported; 0 (with a message) when none wait, -1 when DocForward or the service failed.
+    /// </summary>
+    public int ImportDocuments()
+    {
+        try
+        {
+            if(m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndDocForward" + "_" + "STORAGENOTSELECTED", "Skladišče ni izbrano."), CDebug.Error);
+                return -1;
+            }
+            object iStorage = m_pDataGrid.CurrentRow.Cells["iStorage"].Value;
+
+            XmlDocument xml = new XmlDocument();
+            xml.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><GetDocuments xmlns=\"http://docforward.com\" /></soap:Body></soap:Envelope>");
+            CCommunicationDocument pReceived = CWndDocForward.Send(xml, false, false, true) as CCommunicationDocument;
+            if(pReceived == null)
+                return -1;
+            XmlNodeList aDocuments = pReceived.GetElementsByTagName("Document");
+            if(aDocuments.Count == 0)
+            {
+                CDebug.Show(CTranslator.Translate("WndDocForward" + "_" + "NODOCUMENTS", "Ni dokumentov za uvoz."), CDebug.Notice);
+                return 0;
+            }
+
+            // the storage (its company and office), the workstation and the items the invoices name
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetStorages"));
+            pRequest["Packet"]["GetStorages"].SetAttribute("iStorage", CXml.ObjToXml(iStorage));
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetOffices"));
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetComputers"));
+            pRequest["Packet"]["GetComputers"].SetAttribute("sUsername", CManager.m_pSession.m_sComputerUsername);
+            System.Collections.Generic.List<string> aCiphers = new System.Collections.Generic.List<string>();
+            foreach(XmlElement pDocument in aDocuments)
+                foreach(XmlNode pNode in pDocument.ChildNodes)
+                    if(pNode is XmlElement && pNode.Name == "Item" && !aCiphers.Contains((pNode as XmlElement).GetAttribute("sCipher")))
+                    {
+                        aCiphers.Add((pNode as XmlElement).GetAttribute("sCipher"));
+                        XmlElement pGetItems = pRequest.CreateElement("GetItems");
+                        pGetItems.SetAttribute("sCipher", (pNode as XmlElement).GetAttribute("sCipher"));
+                        pRequest["Packet"].AppendChild(pGetItems);
+                    }
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest,
+                CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+                true, false, true, false) as CCommunicationDocument;
+            if(pReply == null)
+                return -1;
+            XmlElement pStorage = pReply["Packet"]["Storage"];
+            XmlElement pComputer = pReply["Packet"]["Computer"];
+            string sOffice = pStorage.GetAttribute("iOffice");
+            string sCompany = pStorage.GetAttribute("iCompany");
+            System.Collections.Hashtable pItems = new System.Collections.Hashtable();
+            foreach(XmlNode pNode in pReply["Packet"].ChildNodes)
+            {
+                if(pNode is XmlElement && pNode.Name == "Office" && (pNode as XmlElement).GetAttribute("iOffice") == sOffice && sCompany == "")
+                    sCompany = (pNode as XmlElement).GetAttribute("iCompany");
+                if(pNode is XmlElement && pNode.Name == "Item")
+                    pItems[(pNode as XmlElement).GetAttribute("sCipher")] = pNode;
+            }
+
+            CCommunicationDocument pSend = new CCommunicationDocument();
+            foreach(XmlElement pDocument in aDocuments)
+            {
+                XmlElement pAdd = pSend.CreateElement("AddDocument");
+                foreach(XmlAttribute pAttribute in pDocument.Attributes)
+                    if(pAttribute.Prefix == "" && pAttribute.Name != "xmlns")
+                        pAdd.SetAttribute(pAttribute.Name, pAttribute.Value);
+                pAdd.SetAttribute("iComputer", pComputer.GetAttribute("iComputer"));
+                pAdd.SetAttribute("iType", CXml.ObjToXml(2)); // prevzemni list
+                pAdd.SetAttribute("iStatus", CXml.ObjToXml(3));
+                pAdd.SetAttribute("iCompany", sCompany);
+                pAdd.SetAttribute("iOffice", sOffice);
+                pAdd.SetAttribute("iStorage", CXml.ObjToXml(iStorage));
+                pAdd.SetAttribute("bBooked", CXml.ObjToXml(false));
+                if(pAdd.GetAttribute("pCreated") == "")
+                    pAdd.SetAttribute("pCreated", CXml.ObjToXml(DateTime.Now));
+                foreach(XmlNode pNode in pDocument.ChildNodes)
+                {
+                    if(!(pNode is XmlElement) || pNode.Name != "Item")
+                        continue;
+                    XmlElement pItem = pSend.CreateElement("Item");
+                    foreach(XmlAttribute pAttribute in pNode.Attributes)
+                        if(pAttribute.Prefix == "" && pAttribute.Name != "xmlns")
+                            pItem.SetAttribute(pAttribute.Name, pAttribute.Value);
+                    XmlElement pKnown = pItems[pItem.GetAttribute("sCipher")] as XmlElement;
+                    if(pKnown != null)
+                    {
+                        pItem.SetAttribute("iItem", pKnown.GetAttribute("iItem"));
+                        if(pItem.GetAttribute("sTitle") == "")
+                            pItem.SetAttribute("sTitle", pKnown.GetAttribute("sTitle"));
+                        if(pItem.GetAttribute("sUnit") == "")
+                            pItem.SetAttribute("sUnit", pKnown.GetAttribute("sUnit"));
+                    }
+                    pAdd.AppendChild(pItem);
+                }
+                pSend["Packet"].AppendChild(pAdd);
+            }
+            pReply = CManager.Send(CManager.m_pSession, pSend,
+                CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+                true, false, true, false) as CCommunicationDocument;
+            if(pReply == null)
+                return -1;
+            return aDocuments.Count;
+        }
+        catch(Exception ex)
+        {
+            string s = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s);
+            CDebug.Write(s);
+            CDebug.SendMail("Debug report", s);
+            CDebug.Show(s, CDebug.Error);
+        }
+        return -1;
     }
     protected override void Dispose(bool bDisposing)
     {
