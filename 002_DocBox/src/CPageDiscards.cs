@@ -298,6 +298,343 @@ partial class CPageDiscards : CPage
             ((CToolbarButton)(CWndManager.Instance.m_pToolbarButtons.Controls["Add"])).Show();
             ((CToolbarButton)(CWndManager.Instance.m_pToolbarButtons.Controls["Print"])).Show();
             ((CToolbarButton)(CWndManager.Instance.m_pToolbarButtons.Controls["Update"])).Show();
+            // F12 books only while the Book button is shown (OnKeyDown).
+            ((CToolbarButton)(CWndManager.Instance.m_pToolbarButtons.Controls["Book"])).Show();
+        }
+        catch (Exception e)
+        {
+            s = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+        }
+
+        return;
+    }
+
+    /// <summary>
+    /// Fills the company filter (GetCompanies); the empty entry stands for every company. A company
+    /// chosen before stays chosen.
+    /// </summary>
+    public void InitializeCompanies()
+    {
+        string s;
+
+        try
+        {
+            object pPrevious = m_pCompany.m_pValue;
+            m_pCompany.Items.Clear();
+            m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageDiscards" + "_" + "ALLCOMPANIES", "Vsa podjetja")));
+            foreach (System.Xml.XmlElement pCompany in Get("GetCompanies", "Company", null, null))
+            {
+                m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sTitle")) as string));
+            }
+            m_pCompany.SelectedIndex = 0;
+            if (pPrevious != null)
+            {
+                m_pCompany.m_pValue = pPrevious;
+            }
+        }
+        catch (Exception e)
+        {
+            s = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Fills the office filter with the offices of the chosen company (GetOffices{iCompany}); with
+    /// no company chosen only the empty entry (every office) is there.
+    /// </summary>
+    public void InitializeOffices()
+    {
+        string s;
+
+        try
+        {
+            object pPrevious = m_pOffice.m_pValue;
+            bool bEventsDisabled = m_pOffice.m_bEventsDisabled;
+            m_pOffice.m_bEventsDisabled = true;
+            m_pOffice.Items.Clear();
+            m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageDiscards" + "_" + "ALLOFFICES", "Vse poslovalnice")));
+            if (m_pCompany.m_pValue != null)
+            {
+                foreach (System.Xml.XmlElement pOffice in Get("GetOffices", "Office", "iCompany", m_pCompany.m_pValue))
+                {
+                    m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice")), CXml.XmlToObj(typeof(string), pOffice.GetAttribute("sTitle")) as string));
+                }
+            }
+            m_pOffice.SelectedIndex = 0;
+            if (pPrevious != null)
+            {
+                m_pOffice.m_pValue = pPrevious;
+            }
+            m_pOffice.m_bEventsDisabled = bEventsDisabled;
+        }
+        catch (Exception e)
+        {
+            s = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Fills the storage filter with the storages of the chosen office (GetStorages{iOffice}).
+    /// </summary>
+    public void InitializeStorages()
+    {
+        string s;
+
+        try
+        {
+            object pPrevious = m_pStorage.m_pValue;
+            bool bEventsDisabled = m_pStorage.m_bEventsDisabled;
+            m_pStorage.m_bEventsDisabled = true;
+            m_pStorage.Items.Clear();
+            m_pStorage.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageDiscards" + "_" + "ALLSTORAGES", "Vsa skladišča")));
+            if (m_pOffice.m_pValue != null)
+            {
+                foreach (System.Xml.XmlElement pStorage in Get("GetStorages", "Storage", "iOffice", m_pOffice.m_pValue))
+                {
+                    m_pStorage.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pStorage.GetAttribute("iStorage")), CXml.XmlToObj(typeof(string), pStorage.GetAttribute("sTitle")) as string));
+                }
+            }
+            m_pStorage.SelectedIndex = 0;
+            if (pPrevious != null)
+            {
+                m_pStorage.m_pValue = pPrevious;
+            }
+            m_pStorage.m_bEventsDisabled = bEventsDisabled;
+        }
+        catch (Exception e)
+        {
+            s = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// The sElement rows of one sCommand request, filtered by sAttribute = pValue when given.
+    /// </summary>
+    private System.Collections.ArrayList Get(string sCommand, string sElement, string sAttribute, object pValue)
+    {
+        System.Collections.ArrayList aRows = new System.Collections.ArrayList();
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+        pRequest["Packet"] [sCommand].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+        if (sAttribute != null)
+        {
+            pRequest["Packet"] [sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+        }
+        CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        if (pResponse == null)
+        {
+            return aRows;
+        }
+        foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+        {
+            if (pNode is System.Xml.XmlElement && pNode.Name == sElement)
+            {
+                aRows.Add(pNode);
+            }
+        }
+        return aRows;
+    }
+    /// <summary>
+    /// Lists the write-offs (documents of type 15) of the chosen company, office and
+    /// storage created between the two dates (GetDocuments, extended by their office and company for
+    /// the titles). The row that was current stays current.
+    /// </summary>
+    public void InitializeDataGrid()
+    {
+        string s;
+
+        try
+        {
+            object iCurrentComputer = null, iCurrentSequence = null;
+            if (m_pDataGrid.CurrentRow != null)
+            {
+                iCurrentComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+                iCurrentSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+            }
+            m_pDataGrid.Rows.Clear();
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+            System.Xml.XmlElement pGet = pRequest["Packet"] ["GetDocuments"];
+            pGet.SetAttribute("iType", CXml.ObjToXml(15));
+            pGet.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+            pGet.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+            pGet.SetAttribute("iStorage", CXml.ObjToXml(m_pStorage.m_pValue));
+            pGet.SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value));
+            pGet.SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value));
+            pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+            pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+            CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pResponse == null)
+            {
+                return;
+            }
+            foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+            {
+                System.Xml.XmlElement pDocument = pNode as System.Xml.XmlElement;
+                if (pDocument == null || pDocument.Name != "Document")
+                {
+                    continue;
+                }
+                int iIndex = m_pDataGrid.Rows.Add(
+                    CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer")),
+                    CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence")),
+                    CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sDocument")),
+                    CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")),
+                    pDocument["Company"] == null ? null : CXml.XmlToObj(typeof(string), pDocument["Company"].GetAttribute("sTitle")),
+                    pDocument["Office"] == null ? null : CXml.XmlToObj(typeof(string), pDocument["Office"].GetAttribute("sTitle")),
+                    CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iInputTotalNett")),
+                    CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iTotal")),
+                    CXml.XmlToObj(typeof(bool), pDocument.GetAttribute("bBooked")) ?? false);
+                if (iCurrentComputer != null && iCurrentComputer.Equals(m_pDataGrid.Rows[iIndex].Cells["iComputer"].Value) && iCurrentSequence != null && iCurrentSequence.Equals(m_pDataGrid.Rows[iIndex].Cells["iSequence"].Value))
+                {
+                    m_pDataGrid.CurrentCell = m_pDataGrid.Rows[iIndex].Cells["sDocument"];
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            s = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Selects the row of the document iComputer/iSequence, when the list shows it.
+    /// </summary>
+    private void SelectDocument(ValueType iComputer, ValueType iSequence)
+    {
+        foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+        {
+            if (iComputer != null && iComputer.Equals(pRow.Cells["iComputer"].Value) && iSequence != null && iSequence.Equals(pRow.Cells["iSequence"].Value))
+            {
+                m_pDataGrid.CurrentCell = pRow.Cells["sDocument"];
+                return;
+            }
+        }
+    }
+    /// <summary>
+    /// A new write-off in CWndAddDiscard; the stored one is the current row of the list.
+    /// </summary>
+    public void Add()
+    {
+        string s;
+
+        try
+        {
+            CWndAddDiscard pWnd = CWndAddDiscard.Instance;
+            pWnd.m_iComputer = null;
+            pWnd.m_iSequence = null;
+            if (pWnd.ShowDialog() != DialogResult.OK)
+            {
+                return;
+            }
+            InitializeDataGrid();
+            SelectDocument(pWnd.m_iComputer, pWnd.m_iSequence);
+        }
+        catch (Exception e)
+        {
+            s = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// The current write-off in CWndAddDiscard. A booked one has moved the stock already and is not
+    /// changed any more.
+    /// </summary>
+    public new void Update()
+    {
+        string s;
+
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageDiscards" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+                return;
+            }
+            if (true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+            {
+                CDebug.Show(CTranslator.Translate("PageDiscards" + "_" + "BOOKED", "Dokument je že knjižen."), CDebug.Error);
+                return;
+            }
+            CWndAddDiscard pWnd = CWndAddDiscard.Instance;
+            pWnd.m_iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value as ValueType;
+            pWnd.m_iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value as ValueType;
+            if (pWnd.ShowDialog() != DialogResult.OK)
+            {
+                return;
+            }
+            InitializeDataGrid();
+            SelectDocument(pWnd.m_iComputer, pWnd.m_iSequence);
+        }
+        catch (Exception e)
+        {
+            s = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Books the current write-off (BookDocument): its items go out of its storage. A booked one is
+    /// not booked again.
+    /// </summary>
+    public void Book()
+    {
+        string s;
+
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageDiscards" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+                return;
+            }
+            if (true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+            {
+                CDebug.Show(CTranslator.Translate("PageDiscards" + "_" + "BOOKED", "Dokument je že knjižen."), CDebug.Error);
+                return;
+            }
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("BookDocument"));
+            pRequest["Packet"] ["BookDocument"].SetAttribute("iComputer", CXml.ObjToXml(m_pDataGrid.CurrentRow.Cells["iComputer"].Value));
+            pRequest["Packet"] ["BookDocument"].SetAttribute("iSequence", CXml.ObjToXml(m_pDataGrid.CurrentRow.Cells["iSequence"].Value));
+            // Send has reported a refused booking already.
+            if (CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+            {
+                return;
+            }
+            InitializeDataGrid();
+        }
+        catch (Exception e)
+        {
+            s = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(s); CDebug.Write(s); CDebug.SendMail("Debug report", s); CDebug.Show(s, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Shows the current write-off in the print preview, whose content PrintCallBack builds from the
+    /// document (CDocument.GetDocument).
+    /// </summary>
+    public void PrintDocument()
+    {
+        string s;
+
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageDiscards" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+                return;
+            }
+            CCommunicationDocument pDocument = CDocument.GetDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value);
+            if (pDocument == null || pDocument["Packet"]["Document"] == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageDiscards" + "_" + "NOTFOUND", "Dokumenta ni mogoče najti."), CDebug.Error);
+                return;
+            }
+            CCommon.SetPrintPreviewDefaults(null, 1, null, (CDocument.DocumentTypeTitle(15) + " " + m_pDataGrid.CurrentRow.Cells["sDocument"].Value).Trim());
+            CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(PrintCallBack), new object[] { pDocument });
+            CWndPrintPreview.Instance.ShowDialog();
         }
         catch (Exception e)
         {
@@ -373,6 +710,7 @@ partial class CPageDiscards : CPage
             if (a == CWndManager.Instance.m_pToolbarButtons.Controls["Delete"]) this.Delete();
             if (a == CWndManager.Instance.m_pToolbarButtons.Controls["Print"]) this.PrintDocument();
             if (a == CWndManager.Instance.m_pToolbarButtons.Controls["Update"]) this.Update();
+            if (a == CWndManager.Instance.m_pToolbarButtons.Controls["Book"]) this.Book();
 
             base.OnSubmit(a, b);
         }

@@ -629,6 +629,809 @@ partial class CWndAddGiveBack : CWindow
 			CDebug.Show(sError, CDebug.Error);
 		}
 	}
+	public void InitializeCompanies()
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			//PREVIOUS VALUE
+			object pPrevious = this.m_pCompany.m_pValue;
+			//FILL
+			this.m_pCompany.m_bEventsDisabled = true;
+			this.m_pCompany.Items.Clear();
+			foreach (XmlElement xeCompany in this.Get("GetCompanies", "Company", null, null))
+			{
+				this.m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), xeCompany.GetAttribute("iCompany")), (string)CXml.XmlToObj(typeof(string), xeCompany.GetAttribute("sTitle"))));
+			}
+			this.m_pCompany.m_pValue = pPrevious;
+			this.m_pCompany.m_bEventsDisabled = false;
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	public void InitializeOffices()
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			//PREVIOUS VALUE
+			object pPrevious = this.m_pOffice.m_pValue;
+			//FILL - the offices of the chosen company
+			this.m_pOffice.m_bEventsDisabled = true;
+			this.m_pOffice.Items.Clear();
+			if (this.m_pCompany.m_pValue != null)
+			{
+				foreach (XmlElement xeOffice in this.Get("GetOffices", "Office", "iCompany", this.m_pCompany.m_pValue))
+				{
+					this.m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), xeOffice.GetAttribute("iOffice")), (string)CXml.XmlToObj(typeof(string), xeOffice.GetAttribute("sTitle"))));
+				}
+			}
+			this.m_pOffice.m_pValue = pPrevious;
+			this.m_pOffice.m_bEventsDisabled = false;
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	public void InitializeStorages()
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			//PREVIOUS VALUE
+			object pPrevious = this.m_pStorage.m_pValue;
+			//FILL - the storages of the chosen office
+			this.m_pStorage.m_bEventsDisabled = true;
+			this.m_pStorage.Items.Clear();
+			if (this.m_pOffice.m_pValue != null)
+			{
+				foreach (XmlElement xeStorage in this.Get("GetStorages", "Storage", "iOffice", this.m_pOffice.m_pValue))
+				{
+					this.m_pStorage.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), xeStorage.GetAttribute("iStorage")), (string)CXml.XmlToObj(typeof(string), xeStorage.GetAttribute("sTitle"))));
+				}
+			}
+			this.m_pStorage.m_pValue = pPrevious;
+			this.m_pStorage.m_bEventsDisabled = false;
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	//--------
+	// The sElement rows of one sCommand request, filtered by sAttribute = pValue when given.
+	//--------
+	private ArrayList Get(string sCommand, string sElement, string sAttribute, object pValue)
+	{
+		//DECLARATIONS
+		ArrayList aRows = new ArrayList();
+		//CREATE DOCUMENT
+		CCommunicationDocument doc = new CCommunicationDocument();
+		doc["Packet"].AppendChild(doc.CreateElement(sCommand));
+		doc["Packet"][sCommand].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+		if (sAttribute != null)
+		{
+			doc["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+		}
+		//SEND DOCUMENT
+		CCommunicationDocument response = CManager.Send(CManager.m_pSession, doc,
+			CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+			true, false, true, false) as CCommunicationDocument;
+		if (response == null)
+		{
+			return aRows;
+		}
+		foreach (XmlNode xn in response["Packet"].ChildNodes)
+		{
+			if (xn is XmlElement && xn.Name == sElement)
+			{
+				aRows.Add(xn);
+			}
+		}
+		return aRows;
+	}
+	//--------
+	// Shows the chosen item (m_iItem): its cipher, unit, output tax and the stock in the chosen
+	// storage beside the search box, and its retail price, which is the price of the line.
+	//--------
+	public void InitializeItem()
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			//CLEAR ITEM
+			this.m_pLayout["pItem[Cipher]"].Label.Text = "";
+			this.m_pLayout["pItem[Unit]"].Label.Text = "";
+			this.m_pLayout["pItem[OutputTax]"].Label.Text = "";
+			this.m_pLayout["pItem[Stock]"].Label.Text = "";
+			this.m_pValue.m_pValue = null;
+			//IF ITEM IS SET
+			if (this.m_iItem != null)
+			{
+				//CREATE DOCUMENT
+				CCommunicationDocument doc = new CCommunicationDocument();
+				doc["Packet"].AppendChild(doc.CreateElement("GetItems"));
+				doc["Packet"]["GetItems"].SetAttribute("iItem", CXml.ObjToXml(this.m_iItem));
+				doc["Packet"]["GetItems"].SetAttribute("iRegion", CXml.ObjToXml(CManager.Region));
+				doc["Packet"]["GetItems"].SetAttribute("bEmptyRegions", CXml.ObjToXml(true));
+				doc["Packet"]["GetItems"].SetAttribute("bEmptyLanguages", CXml.ObjToXml(true));
+				doc["Packet"]["GetItems"].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+				doc["Packet"].AppendChild(doc.CreateElement("GetStock"));
+				doc["Packet"]["GetStock"].SetAttribute("iItem", CXml.ObjToXml(this.m_iItem));
+				doc["Packet"]["GetStock"].SetAttribute("iStorage", CXml.ObjToXml(this.m_pStorage.m_pValue));
+				//SEND DOCUMENT
+				CCommunicationDocument response = (CCommunicationDocument)CManager.Send(CManager.m_pSession, doc,
+				CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+				true, false, true, false);
+				//PROCESS RESPONSE
+				XmlElement xeItem = response == null ? null : response["Packet"]["Item"];
+				if (xeItem == null)
+				{
+					// An item that is not in the registry is not chosen.
+					CDebug.Show(CTranslator.Translate("WndAddGiveBack" + "_" + "ITEMNOTEXISTS", "Artikel v šifrantu ne obstaja."), CDebug.Error);
+					this.m_iItem = null;
+				}
+				else
+				{
+					//SEARCH BOX - the item's title
+					this.m_pItemSearch.m_bEventsDisabled = true;
+					this.m_pItemSearch.m_pValue = (string)CXml.XmlToObj(typeof(string), xeItem.GetAttribute("sTitle"));
+					this.m_pItemSearch.m_bEventsDisabled = false;
+					//LABELS
+					this.m_pLayout["pItem[Cipher]"].Label.Text = xeItem.GetAttribute("sCipher");
+					this.m_pLayout["pItem[Unit]"].Label.Text = xeItem.GetAttribute("sUnit");
+					this.m_pLayout["pItem[OutputTax]"].Label.Text = xeItem.GetAttribute("iOutputTaxPercent");
+					decimal iStock = 0;
+					foreach (XmlNode xn in response["Packet"].ChildNodes)
+					{
+						if (xn is XmlElement && xn.Name == "Stock" && CXml.XmlToObj(typeof(decimal), ((XmlElement)xn).GetAttribute("iAmount")) is decimal)
+						{
+							iStock += (decimal)CXml.XmlToObj(typeof(decimal), ((XmlElement)xn).GetAttribute("iAmount"));
+						}
+					}
+					this.m_pLayout["pItem[Stock]"].Label.Text = iStock.ToString("N4");
+					//RETAIL PRICE
+					this.m_pValue.m_pValue = CXml.XmlToObj(typeof(decimal), xeItem.GetAttribute("iValue"));
+				}
+			}
+			//INITIALIZE SCREEN
+			this.InitializeScreen();
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	//--------
+	// Chooses the item in CWndItems, searched by the text of the item search box; the amount is
+	// entered next.
+	//--------
+	public void SelectItem()
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			CWndItems pItems = CWndItems.Instance;
+			pItems.m_pInput.m_bEventsDisabled = true;
+			pItems.m_pInput.m_pValue = this.m_pItemSearch.m_pValue;
+			pItems.m_pInput.m_bEventsDisabled = false;
+			if (pItems.ShowDialog() != DialogResult.OK || pItems.m_pDataGrid.CurrentRow == null)
+			{
+				return;
+			}
+			this.m_iDocumentItem = null;
+			this.m_iItem = pItems.m_pDataGrid.CurrentRow.Cells["iItem"].Value as ValueType;
+			this.m_pAmount.m_pValue = null;
+			this.InitializeItem();
+			if (this.m_iItem != null)
+			{
+				this.m_pAmount.Focus();
+			}
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	//--------
+	// Chooses the supplier in CWndPartners, searched by the text of the supplier search box.
+	//--------
+	public void SelectPartner()
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			CWndPartners pPartners = CWndPartners.Instance;
+			pPartners.m_pInput.m_bEventsDisabled = true;
+			pPartners.m_pInput.m_pValue = this.m_pPartnerSearch.m_pValue;
+			pPartners.m_pInput.m_bEventsDisabled = false;
+			if (pPartners.ShowDialog() != DialogResult.OK)
+			{
+				return;
+			}
+			this.m_iPartner = pPartners.m_iPartner;
+			this.InitializePartner();
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	//--------
+	// F2: the current line goes back into the item detail to be changed.
+	//--------
+	public void UpdateItem()
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			if (this.m_pDataGrid.CurrentRow == null)
+			{
+				return;
+			}
+			DataGridViewRow pRow = this.m_pDataGrid.CurrentRow;
+			this.m_iDocumentItem = pRow.Cells["iDocumentItem"].Value as ValueType;
+			this.m_iItem = pRow.Cells["iItem"].Value as ValueType;
+			this.InitializeItem();
+			this.m_pAmount.m_pValue = pRow.Cells["iAmount"].Value;
+			this.m_pAmount.Focus();
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	//--------
+	// F3: the item in the detail with its amount becomes a line (or replaces the line it was taken
+	// from with F2); the detail is cleared for the next item.
+	//--------
+	public void FinishItem()
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			if (this.m_iItem == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGiveBack" + "_" + "ITEMNOTSELECTED", "Artikel ni izbran."), CDebug.Error);
+				this.m_pItemSearch.Focus();
+				return;
+			}
+			if (!(this.m_pAmount.m_pValue is decimal) || (decimal)this.m_pAmount.m_pValue <= 0)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGiveBack" + "_" + "AMOUNTEMPTY", "Količina ni vnešena."), CDebug.Error);
+				this.m_pAmount.Focus();
+				return;
+			}
+			decimal iAmount = (decimal)this.m_pAmount.m_pValue;
+			decimal iValue = this.m_pValue.m_pValue is decimal ? (decimal)this.m_pValue.m_pValue : 0;
+			DataGridViewRow pRow = null;
+			if (this.m_iDocumentItem != null)
+			{
+				foreach (DataGridViewRow pLine in this.m_pDataGrid.Rows)
+				{
+					if (this.m_iDocumentItem.Equals(pLine.Cells["iDocumentItem"].Value))
+					{
+						pRow = pLine;
+					}
+				}
+			}
+			if (pRow == null)
+			{
+				// A new line gets the next document item number.
+				int iDocumentItem = 1;
+				foreach (DataGridViewRow pLine in this.m_pDataGrid.Rows)
+				{
+					if (pLine.Cells["iDocumentItem"].Value is int && (int)pLine.Cells["iDocumentItem"].Value >= iDocumentItem)
+					{
+						iDocumentItem = (int)pLine.Cells["iDocumentItem"].Value + 1;
+					}
+				}
+				pRow = this.m_pDataGrid.Rows[this.m_pDataGrid.Rows.Add()];
+				pRow.Cells["iDocumentItem"].Value = iDocumentItem;
+			}
+			pRow.Cells["iItem"].Value = this.m_iItem;
+			pRow.Cells["iComputer"].Value = this.m_iComputer;
+			pRow.Cells["iSequence"].Value = this.m_iSequence;
+			pRow.Cells["sCipher"].Value = this.m_pLayout["pItem[Cipher]"].Label.Text;
+			pRow.Cells["sTitle"].Value = this.m_pItemSearch.m_pValue;
+			pRow.Cells["iValue"].Value = iValue;
+			pRow.Cells["iAmount"].Value = iAmount;
+			pRow.Cells["iTotal"].Value = Math.Round(iValue * iAmount, 2);
+			this.m_pDataGrid.CurrentCell = pRow.Cells["sCipher"];
+			//CLEAR ITEM DETAIL
+			this.m_iDocumentItem = null;
+			this.m_iItem = null;
+			this.m_pItemSearch.m_bEventsDisabled = true;
+			this.m_pItemSearch.m_pValue = null;
+			this.m_pItemSearch.m_bEventsDisabled = false;
+			this.m_pAmount.m_pValue = null;
+			this.InitializeItem();
+			this.m_pItemSearch.Focus();
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	//--------
+	// F4: removes the current line.
+	//--------
+	public void DeleteItem()
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			if (this.m_pDataGrid.CurrentRow == null)
+			{
+				return;
+			}
+			this.m_pDataGrid.Rows.Remove(this.m_pDataGrid.CurrentRow);
+			this.InitializeScreen();
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	//--------
+	// Reads the document m_iComputer/m_iSequence (GetDocuments) into the header and the lines.
+	//--------
+	public void InitializeDocument()
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			//CREATE DOCUMENT
+			CCommunicationDocument doc = new CCommunicationDocument();
+			doc["Packet"].AppendChild(doc.CreateElement("GetDocuments"));
+			doc["Packet"]["GetDocuments"].SetAttribute("iComputer", CXml.ObjToXml(this.m_iComputer));
+			doc["Packet"]["GetDocuments"].SetAttribute("iSequence", CXml.ObjToXml(this.m_iSequence));
+			//SEND DOCUMENT
+			CCommunicationDocument response = CManager.Send(CManager.m_pSession, doc,
+				CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+				true, false, true, false) as CCommunicationDocument;
+			XmlElement xeDocument = response == null ? null : response["Packet"]["Document"];
+			if (xeDocument == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGiveBack" + "_" + "NOTFOUND", "Dokumenta ni mogoče najti."), CDebug.Error);
+				this.DialogResult = DialogResult.Abort;
+				return;
+			}
+			//HEADER
+			this.m_pCompany.m_pValue = CXml.XmlToObj(typeof(int), xeDocument.GetAttribute("iCompany"));
+			this.InitializeOffices();
+			this.m_pOffice.m_pValue = CXml.XmlToObj(typeof(int), xeDocument.GetAttribute("iOffice"));
+			this.InitializeStorages();
+			this.m_pStorage.m_pValue = CXml.XmlToObj(typeof(int), xeDocument.GetAttribute("iStorage"));
+			if (CXml.XmlToObj(typeof(DateTime), xeDocument.GetAttribute("pCreated")) is DateTime)
+			{
+				this.m_pCreated.Value = (DateTime)CXml.XmlToObj(typeof(DateTime), xeDocument.GetAttribute("pCreated"));
+			}
+			this.m_pSourceDocument.m_pValue = CXml.XmlToObj(typeof(string), xeDocument.GetAttribute("sSourceDocument"));
+			this.m_pNotice.m_pValue = CXml.XmlToObj(typeof(string), xeDocument.GetAttribute("sNotice"));
+			this.m_iPartner = xeDocument["Partner"] == null ? null : CXml.XmlToObj(typeof(int), xeDocument["Partner"].GetAttribute("iPartner")) as ValueType;
+			//LINES
+			foreach (XmlNode xn in xeDocument.ChildNodes)
+			{
+				XmlElement xeItem = xn as XmlElement;
+				if (xeItem == null || xeItem.Name != "Item")
+				{
+					continue;
+				}
+				this.m_pDataGrid.Rows.Add(
+					CXml.XmlToObj(typeof(int), xeItem.GetAttribute("iItem")),
+					this.m_iComputer,
+					this.m_iSequence,
+					CXml.XmlToObj(typeof(int), xeItem.GetAttribute("iDocumentItem")),
+					CXml.XmlToObj(typeof(string), xeItem.GetAttribute("sCipher")),
+					CXml.XmlToObj(typeof(string), xeItem.GetAttribute("sTitle")),
+					CXml.XmlToObj(typeof(decimal), xeItem.GetAttribute("iValue")),
+					CXml.XmlToObj(typeof(decimal), xeItem.GetAttribute("iAmount")),
+					CXml.XmlToObj(typeof(decimal), xeItem.GetAttribute("iTotal")));
+			}
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	//--------
+	// F12: stores the return to supplier (AddDocument, or UpdateDocument of a loaded one) as a
+	// finished stock document of type 21 with its supplier and lines. On success m_iComputer and
+	// m_iSequence name the stored document and the window closes with OK.
+	//--------
+	public bool UpdateDocument()
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			//CHECKS
+			if (this.m_pCompany.m_pValue == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGiveBack" + "_" + "COMPANYNOTSELECTED", "Podjetje ni izbrano."), CDebug.Error);
+				this.m_pCompany.Focus();
+				return false;
+			}
+			if (this.m_pOffice.m_pValue == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGiveBack" + "_" + "OFFICENOTSELECTED", "Poslovalnica ni izbrana."), CDebug.Error);
+				this.m_pOffice.Focus();
+				return false;
+			}
+			if (this.m_pStorage.m_pValue == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGiveBack" + "_" + "STORAGENOTSELECTED", "Skladišče ni izbrano."), CDebug.Error);
+				this.m_pStorage.Focus();
+				return false;
+			}
+			if (this.m_iPartner == null)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGiveBack" + "_" + "SUPPLIERNOTSELECTED", "Dobavitelj ni izbran."), CDebug.Error);
+				this.m_pPartnerSearch.Focus();
+				return false;
+			}
+			if (this.m_pDataGrid.Rows.Count == 0)
+			{
+				CDebug.Show(CTranslator.Translate("WndAddGiveBack" + "_" + "NOITEMS", "Ni artiklov."), CDebug.Error);
+				this.m_pItemSearch.Focus();
+				return false;
+			}
+			//CREATE DOCUMENT
+			bool bAdd = this.m_iComputer == null || this.m_iSequence == null;
+			CCommunicationDocument doc = new CCommunicationDocument();
+			XmlElement xeDocument = doc.CreateElement(bAdd ? "AddDocument" : "UpdateDocument");
+			doc["Packet"].AppendChild(xeDocument);
+			if (!bAdd)
+			{
+				xeDocument.SetAttribute("iComputer", CXml.ObjToXml(this.m_iComputer));
+				xeDocument.SetAttribute("iSequence", CXml.ObjToXml(this.m_iSequence));
+			}
+			xeDocument.SetAttribute("iType", CXml.ObjToXml(21));
+			xeDocument.SetAttribute("iStatus", CXml.ObjToXml(3));
+			xeDocument.SetAttribute("iCompany", CXml.ObjToXml(this.m_pCompany.m_pValue));
+			xeDocument.SetAttribute("iOffice", CXml.ObjToXml(this.m_pOffice.m_pValue));
+			xeDocument.SetAttribute("iStorage", CXml.ObjToXml(this.m_pStorage.m_pValue));
+			xeDocument.SetAttribute("iYear", CXml.ObjToXml(this.m_pCreated.Value.Year));
+			xeDocument.SetAttribute("pCreated", CXml.ObjToXml(this.m_pCreated.Value));
+			xeDocument.SetAttribute("sSourceDocument", CXml.ObjToXml(this.m_pSourceDocument.m_pValue));
+			xeDocument.SetAttribute("sNotice", CXml.ObjToXml(this.m_pNotice.m_pValue));
+			xeDocument.SetAttribute("iPartner", CXml.ObjToXml(this.m_iPartner));
+			xeDocument.SetAttribute("bBooked", CXml.ObjToXml(false));
+			//PARTNER
+			XmlElement xePartner = doc.CreateElement("Partner");
+			xePartner.SetAttribute("iPartner", CXml.ObjToXml(this.m_iPartner));
+			xePartner.SetAttribute("sTitle", CXml.ObjToXml(this.m_pPartnerSearch.m_pValue));
+			xePartner.SetAttribute("sId", CXml.ObjToXml(this.m_pLayout["pPartner[Id]"].Label.Text));
+			xePartner.SetAttribute("sAddress", CXml.ObjToXml(this.m_pLayout["pPartner[Address]"].Label.Text));
+			xeDocument.AppendChild(xePartner);
+			//LINES
+			decimal iTotal = 0;
+			foreach (DataGridViewRow pRow in this.m_pDataGrid.Rows)
+			{
+				XmlElement xeItem = doc.CreateElement("Item");
+				xeItem.SetAttribute("iDocumentItem", CXml.ObjToXml(pRow.Cells["iDocumentItem"].Value));
+				xeItem.SetAttribute("iItem", CXml.ObjToXml(pRow.Cells["iItem"].Value));
+				xeItem.SetAttribute("sCipher", CXml.ObjToXml(pRow.Cells["sCipher"].Value));
+				xeItem.SetAttribute("sTitle", CXml.ObjToXml(pRow.Cells["sTitle"].Value));
+				xeItem.SetAttribute("iValue", CXml.ObjToXml(pRow.Cells["iValue"].Value));
+				xeItem.SetAttribute("iAmount", CXml.ObjToXml(pRow.Cells["iAmount"].Value));
+				xeItem.SetAttribute("iTotal", CXml.ObjToXml(pRow.Cells["iTotal"].Value));
+				xeDocument.AppendChild(xeItem);
+				iTotal += pRow.Cells["iTotal"].Value is decimal ? (decimal)pRow.Cells["iTotal"].Value : 0;
+			}
+			xeDocument.SetAttribute("iTotal", CXml.ObjToXml(iTotal));
+			//SEND DOCUMENT
+			CCommunicationDocument response = CManager.Send(CManager.m_pSession, doc,
+				CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+				true, false, true, false) as CCommunicationDocument;
+			// Send has reported a refused write already; the window stays open.
+			if (response == null || response["Packet"]["Document"] == null)
+			{
+				return false;
+			}
+			this.m_iComputer = CXml.XmlToObj(typeof(int), response["Packet"]["Document"].GetAttribute("iComputer")) as ValueType;
+			this.m_iSequence = CXml.XmlToObj(typeof(int), response["Packet"]["Document"].GetAttribute("iSequence")) as ValueType;
+			return true;
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+		return false;
+	}
+	//----------------------------------------
+	//METHODS - PUBLIC - EVENTS (LOAD, KEYS, VALUES)
+	//----------------------------------------
+	public void OnLoad(object sender, EventArgs e)
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			//RESET
+			this.m_pDataGrid.Rows.Clear();
+			this.m_pCompany.m_bEventsDisabled = true;
+			this.m_pCompany.m_pValue = null;
+			this.m_pCompany.m_bEventsDisabled = false;
+			this.m_pOffice.m_bEventsDisabled = true;
+			this.m_pOffice.m_pValue = null;
+			this.m_pOffice.m_bEventsDisabled = false;
+			this.m_pStorage.m_bEventsDisabled = true;
+			this.m_pStorage.m_pValue = null;
+			this.m_pStorage.m_bEventsDisabled = false;
+			this.m_iPartner = null;
+			this.m_iItem = null;
+			this.m_iDocumentItem = null;
+			this.m_pItemSearch.m_bEventsDisabled = true;
+			this.m_pItemSearch.m_pValue = null;
+			this.m_pItemSearch.m_bEventsDisabled = false;
+			this.m_pAmount.m_pValue = null;
+			this.m_pSourceDocument.m_pValue = null;
+			this.m_pNotice.m_pValue = null;
+			this.m_pCreated.Value = DateTime.Now;
+			//FILL LISTS
+			this.InitializeCompanies();
+			this.InitializeOffices();
+			this.InitializeStorages();
+			//LOAD DOCUMENT
+			if (this.m_iComputer != null && this.m_iSequence != null)
+			{
+				this.InitializeDocument();
+			}
+			this.InitializePartner();
+			this.InitializeItem();
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	public void OnKeyDown(object sender, KeyEventArgs e)
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			switch (e.KeyCode)
+			{
+				//SEARCH - Return in a search box opens its selector
+				case Keys.Return:
+					if (this.ActiveControl == this.m_pItemSearch)
+					{
+						this.SelectItem();
+						e.Handled = true;
+					}
+					else if (this.ActiveControl == this.m_pPartnerSearch)
+					{
+						this.SelectPartner();
+						e.Handled = true;
+					}
+					break;
+				//EDIT ITEM
+				case Keys.F2:
+					this.UpdateItem();
+					e.Handled = true;
+					break;
+				//FINISH ITEM
+				case Keys.F3:
+					this.FinishItem();
+					e.Handled = true;
+					break;
+				//ERASE ITEM
+				case Keys.F4:
+					this.DeleteItem();
+					e.Handled = true;
+					break;
+				//CLOSE GIVE BACK
+				case Keys.F12:
+					if (this.UpdateDocument())
+					{
+						this.DialogResult = DialogResult.OK;
+					}
+					e.Handled = true;
+					break;
+			}
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	public void OnValueChanged(object sender, EventArgs e)
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			//COMPANY - its offices
+			if (sender == this.m_pCompany)
+			{
+				this.InitializeOffices();
+				this.InitializeStorages();
+				this.InitializeScreen();
+			}
+			//OFFICE - its storages
+			if (sender == this.m_pOffice)
+			{
+				this.InitializeStorages();
+				this.InitializeScreen();
+			}
+			//STORAGE - the stock of the item shown is the storage's
+			if (sender == this.m_pStorage)
+			{
+				this.InitializeItem();
+			}
+			//ITEM SEARCH - a changed text no longer names the chosen item
+			if (sender == this.m_pItemSearch && this.m_iItem != null)
+			{
+				this.m_iItem = null;
+				this.m_iDocumentItem = null;
+				this.InitializeItem();
+			}
+			//PARTNER SEARCH - a changed text no longer names the chosen supplier
+			if (sender == this.m_pPartnerSearch && this.m_iPartner != null)
+			{
+				this.m_iPartner = null;
+				this.m_pLayout["pPartner[Id]"].Label.Text = "";
+				this.m_pLayout["pPartner[Address]"].Label.Text = "";
+			}
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	public void OnDoubleClick(object sender, EventArgs e)
+	{
+		//DECLARATIONS
+		string sOutput;
+
+		try
+		{
+			//a double-click on a line edits it, as F2 does
+			if (sender == this.m_pDataGrid)
+			{
+				this.UpdateItem();
+			}
+		}
+		catch (Exception exc)
+		{
+			//DECLARATIONS
+			string sError;
+			//PROCESSING
+			sError = exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
 	//----------------------------------------
 	//METHODS - OVERRIDES
 	//----------------------------------------

@@ -186,6 +186,9 @@ internal class CServiceHandler
 		}
 		if (sName.StartsWith("Add") && (sTable = m_pStore.TableOfSingular(sName.Substring(3))) != null)
 		{
+			// A new document without iComputer is one of the requesting workstation.
+			if (sTable == "TDocuments" && pCommand.GetAttribute("iComputer") == "" && FindComputer(pPacket) != null)
+				pCommand.SetAttribute("iComputer", FindComputer(pPacket).GetAttribute("iComputer"));
 			Add(pCommand, pReply, sTable, sName.Substring(3));
 			bChanged = true;
 			return;
