@@ -514,6 +514,495 @@ internal partial class CPageAcceptance : CPage
 	}
 
 
+	private static void Report(Exception pException)
+	{
+		string sException = "" + 
+			pException.Message + "(" + pException.StackTrace + ")" +
+			"\n\n" + "STACK TRACE: " + "\n" +
+			System.Environment.StackTrace;
+			
+		CDebug.Debug(sException);
+		CDebug.Write(sException);
+		CDebug.SendMail("Debug report", sException);
+		CDebug.Show(sException, CDebug.Error);
+	}
+
+
+	private static CCommunicationDocument Send(CCommunicationDocument pSend)
+	{
+		return CManager.Send((CManager.m_pSession), pSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+	}
+
+
+	// Fills a filter selector with a first "all" item (null) and the rows sRow of the reply to
+	// sCommand (with the attribute sFilter set to pFilter when it is given).
+	private static void FillSelector(CComboBox pComboBox, string sAll, string sCommand, string sFilter, object pFilter, string sRow)
+	{
+		object pPrevious = pComboBox.m_pValue;
+		
+		pComboBox.Items.Clear();
+		pComboBox.Items.Add(new CComboBoxItem(null, sAll));
+		
+		CCommunicationDocument pSend = new CCommunicationDocument();
+		
+		pSend["Packet"].AppendChild(pSend.CreateElement(sCommand));
+		
+		if (sFilter != null && pFilter != null)
+		{
+			pSend["Packet"][sCommand].SetAttribute(sFilter, CXml.ObjToXml(pFilter));
+		}
+		
+		CCommunicationDocument pReceive = Send(pSend);
+		
+		if (pReceive != null)
+		{
+			foreach (XmlElement pNode in pReceive["Packet"].GetElementsByTagName(sRow))
+			{
+				pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pNode.GetAttribute("i" + sRow)), CXml.XmlToObj(typeof(string), pNode.GetAttribute("sTitle")) as string));
+			}
+		}
+		
+		pComboBox.SelectedIndex = 0;
+		
+		// The earlier choice stays when it is still in the list.
+		if (pPrevious != null)
+		{
+			pComboBox.m_pValue = pPrevious;
+		}
+	}
+
+
+	public void InitializeCompanies()
+	{
+		try
+		{
+			FillSelector(m_pCompany, CTranslator.Translate("PageAcceptance" + "_" + "ALLCOMPANIES", "Vsa podjetja"), "GetCompanies", null, null, "Company");
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
+	public void InitializeOffices()
+	{
+		try
+		{
+			// The offices of the chosen company, all offices without one.
+			FillSelector(m_pOffice, CTranslator.Translate("PageAcceptance" + "_" + "ALLOFFICES", "Vse poslovalnice"), "GetOffices", "iCompany", m_pCompany.m_pValue, "Office");
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
+	public void InitializeStorages()
+	{
+		try
+		{
+			// The storages of the chosen office; without an office there is no storage to choose.
+			if (m_pOffice.m_pValue == null)
+			{
+				m_pStorage.Items.Clear();
+				m_pStorage.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageAcceptance" + "_" + "ALLSTORAGES", "Vsa skladišča")));
+				m_pStorage.SelectedIndex = 0;
+				
+				return;
+			}
+			
+			FillSelector(m_pStorage, CTranslator.Translate("PageAcceptance" + "_" + "ALLSTORAGES", "Vsa skladišča"), "GetStorages", "iOffice", m_pOffice.m_pValue, "Storage");
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
+	// Lists the goods receipts (GetDocuments{iType=2}) of the chosen company, office, storage and
+	// supplier in the date range; the current row stays on the same receipt.
+	public void InitializeDataGrid()
+	{
+		try
+		{
+			object iComputer = null;
+			object iSequence = null;
+			
+			if (m_pDataGrid.CurrentRow != null)
+			{
+				iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+				iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+			}
+			
+			InitializeDataGrid(iComputer, iSequence);
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
+	public void InitializeDataGrid(object iComputer, object iSequence)
+	{
+		try
+		{
+			CCommunicationDocument pSend = new CCommunicationDocument();
+			
+			pSend["Packet"].AppendChild(pSend.CreateElement("GetStorages"));
+			pSend["Packet"].AppendChild(pSend.CreateElement("GetDocuments"));
+			
+			XmlElement pGet = pSend["Packet"]["GetDocuments"];
+			
+			pGet.SetAttribute("iType", CXml.ObjToXml(2));
+			pGet.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+			pGet.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+			pGet.SetAttribute("iStorage", CXml.ObjToXml(m_pStorage.m_pValue));
+			pGet.SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+			pGet.SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value));
+			pGet.SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value));
+			pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+			pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+			
+			CCommunicationDocument pReceive = Send(pSend);
+			
+			m_pDataGrid.Rows.Clear();
+			
+			if (pReceive == null)
+			{
+				return;
+			}
+			
+			// Storage titles by id.
+			System.Collections.Hashtable pStorages = new System.Collections.Hashtable();
+			
+			foreach (XmlElement pStorage in pReceive["Packet"].GetElementsByTagName("Storage"))
+			{
+				pStorages[pStorage.GetAttribute("iStorage")] = pStorage.GetAttribute("sTitle");
+			}
+			
+			foreach (XmlNode pNode in pReceive["Packet"].ChildNodes)
+			{
+				XmlElement pDocument = pNode as XmlElement;
+				
+				if (pDocument == null || pDocument.Name != "Document")
+				{
+					continue;
+				}
+				
+				int iRow = m_pDataGrid.Rows.Add();
+				DataGridViewRow pRow = m_pDataGrid.Rows[iRow];
+				
+				pRow.Cells["iComputer"].Value = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer"));
+				pRow.Cells["iSequence"].Value = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence"));
+				pRow.Cells["sDocument"].Value = CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sDocument"));
+				pRow.Cells["pCreated"].Value = CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated"));
+				pRow.Cells["iCompany"].Value = pDocument["Company"] != null ? pDocument["Company"].GetAttribute("sTitle") : pDocument.GetAttribute("iCompany");
+				pRow.Cells["iOffice"].Value = pDocument["Office"] != null ? pDocument["Office"].GetAttribute("sTitle") : pDocument.GetAttribute("iOffice");
+				pRow.Cells["iStorage"].Value = pStorages[pDocument.GetAttribute("iStorage")] as string;
+				pRow.Cells["sPartner"].Value = pDocument["Partner"] != null ? pDocument["Partner"].GetAttribute("sTitle") : null;
+				pRow.Cells["sSourceDocument"].Value = CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sSourceDocument"));
+				pRow.Cells["sReceiptNumber"].Value = CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sReceiptNumber"));
+				pRow.Cells["sOrderNumber"].Value = CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sOrderNumber"));
+				pRow.Cells["iInputTotalNett"].Value = CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iInputTotalNett"));
+				pRow.Cells["iTotal"].Value = CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iTotal"));
+				pRow.Cells["bBooked"].Value = pDocument.GetAttribute("bBooked") != "" && (bool)CXml.XmlToObj(typeof(bool), pDocument.GetAttribute("bBooked"));
+				pRow.Cells["sNotice"].Value = CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sNotice"));
+				
+				if (iComputer != null && iComputer.Equals(pRow.Cells["iComputer"].Value) && iSequence != null && iSequence.Equals(pRow.Cells["iSequence"].Value))
+				{
+					m_pDataGrid.CurrentCell = pRow.Cells["sDocument"];
+				}
+			}
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
+	// The option bDisplay<sName> of the page (PageAcceptance); a column is shown unless it was
+	// switched off.
+	private static bool Display(string sName)
+	{
+		XmlElement pOptions = COptions.m_pOptions["Options"]["PageAcceptance"];
+		
+		return pOptions == null || pOptions.GetAttribute("bDisplay" + sName) == "" || (bool)CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bDisplay" + sName));
+	}
+
+
+	// Shows the columns the Display menu switched on.
+	public void InitializeScreen()
+	{
+		try
+		{
+			m_pDataGrid.Columns["iStorage"].Visible = Display("Storage");
+			m_pDataGrid.Columns["iInputTotalNett"].Visible = Display("InputTotalNett");
+			m_pDataGrid.Columns["sReceiptNumber"].Visible = Display("ReceiptNumber");
+			m_pDataGrid.Columns["sOrderNumber"].Visible = Display("OrderNumber");
+			m_pDataGrid.Columns["sNotice"].Visible = Display("Notice");
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
+	// The selected receipt, or null after telling that none is selected.
+	private DataGridViewRow SelectedRow()
+	{
+		if (m_pDataGrid.CurrentRow == null)
+		{
+			CDebug.Show(CTranslator.Translate("PageAcceptance" + "_" + "NOTSELECTED", "Prevzem ni izbran."), CDebug.Error);
+			
+			return null;
+		}
+		
+		return m_pDataGrid.CurrentRow;
+	}
+
+
+	// F1: a new receipt in CWndAddAcceptance; it is selected in the list when saved.
+	public void Add()
+	{
+		try
+		{
+			CWndAddAcceptance pWindow = CWndAddAcceptance.Instance;
+			
+			pWindow.m_iComputer = null;
+			pWindow.m_iSequence = null;
+			pWindow.m_iSourceComputer = null;
+			pWindow.m_iSourceSequence = null;
+			
+			if (pWindow.ShowDialog() == DialogResult.OK)
+			{
+				InitializeDataGrid(pWindow.m_iComputer, pWindow.m_iSequence);
+			}
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
+	// F2: the selected receipt in CWndAddAcceptance; a booked one can't be changed.
+	public new void Update()
+	{
+		try
+		{
+			DataGridViewRow pRow = SelectedRow();
+			
+			if (pRow == null)
+			{
+				return;
+			}
+			
+			if (true.Equals(pRow.Cells["bBooked"].Value))
+			{
+				CDebug.Show(CTranslator.Translate("PageAcceptance" + "_" + "BOOKEDUPDATE", "Prevzem je že knjižen in ga ni mogoče popraviti."), CDebug.Error);
+				
+				return;
+			}
+			
+			CWndAddAcceptance pWindow = CWndAddAcceptance.Instance;
+			
+			pWindow.m_iComputer = pRow.Cells["iComputer"].Value as ValueType;
+			pWindow.m_iSequence = pRow.Cells["iSequence"].Value as ValueType;
+			pWindow.m_iSourceComputer = null;
+			pWindow.m_iSourceSequence = null;
+			
+			if (pWindow.ShowDialog() == DialogResult.OK)
+			{
+				InitializeDataGrid(pWindow.m_iComputer, pWindow.m_iSequence);
+			}
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
+	// F12: books the selected receipt (BookDocument), which brings its items into the storage's
+	// stock; a booked receipt is booked once only.
+	public void Book()
+	{
+		try
+		{
+			DataGridViewRow pRow = SelectedRow();
+			
+			if (pRow == null)
+			{
+				return;
+			}
+			
+			if (true.Equals(pRow.Cells["bBooked"].Value))
+			{
+				CDebug.Show(CTranslator.Translate("PageAcceptance" + "_" + "BOOKED", "Prevzem je že knjižen."), CDebug.Error);
+				
+				return;
+			}
+			
+			CCommunicationDocument pSend = new CCommunicationDocument();
+			
+			pSend["Packet"].AppendChild(pSend.CreateElement("BookDocument"));
+			pSend["Packet"]["BookDocument"].SetAttribute("iComputer", CXml.ObjToXml(pRow.Cells["iComputer"].Value));
+			pSend["Packet"]["BookDocument"].SetAttribute("iSequence", CXml.ObjToXml(pRow.Cells["iSequence"].Value));
+			
+			Send(pSend);
+			
+			InitializeDataGrid();
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
+	// Print / double click: the selected receipt in the print preview.
+	public void PrintDocument()
+	{
+		try
+		{
+			DataGridViewRow pRow = SelectedRow();
+			
+			if (pRow == null)
+			{
+				return;
+			}
+			
+			CDocument.PrintDocument((int)pRow.Cells["iComputer"].Value, (int)pRow.Cells["iSequence"].Value, 2);
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
+	public void OnKeyDown(object pSender, KeyEventArgs pKeyEventArgs)
+	{
+		try
+		{
+			// The handler hangs on the main window, so it acts only for the selected page.
+			if (pKeyEventArgs.Handled || m_pParent == null || m_pParent.SelectedPage != this)
+			{
+				return;
+			}
+			
+			switch (pKeyEventArgs.KeyCode)
+			{
+				case Keys.F1:
+					Add();
+					pKeyEventArgs.Handled = true;
+					break;
+				case Keys.F2:
+					Update();
+					pKeyEventArgs.Handled = true;
+					break;
+				case Keys.F12:
+					Book();
+					pKeyEventArgs.Handled = true;
+					break;
+			}
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
+	// The Display items show which columns are on.
+	public void OnOpening(object pSender, System.ComponentModel.CancelEventArgs pCancelEventArgs)
+	{
+		try
+		{
+			CToolStripMenuItem pmDisplay = m_pMenu.Items["Display"] as CToolStripMenuItem;
+			
+			(pmDisplay.DropDownItems["DisplayStorage"] as CToolStripMenuItem).Checked = Display("Storage");
+			(pmDisplay.DropDownItems["DisplayInputTotalNett"] as CToolStripMenuItem).Checked = Display("InputTotalNett");
+			(pmDisplay.DropDownItems["DisplayReceiptNumber"] as CToolStripMenuItem).Checked = Display("ReceiptNumber");
+			(pmDisplay.DropDownItems["DisplayOrderNumber"] as CToolStripMenuItem).Checked = Display("OrderNumber");
+			(pmDisplay.DropDownItems["DisplayNotice"] as CToolStripMenuItem).Checked = Display("Notice");
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
+	public void OnValueChanged(object pSender, EventArgs pEventArgs)
+	{
+		try
+		{
+			if (pSender == m_pCompany)
+			{
+				m_pOffice.m_bEventsDisabled = true;
+				m_pStorage.m_bEventsDisabled = true;
+				
+				InitializeOffices();
+				InitializeStorages();
+				
+				m_pOffice.m_bEventsDisabled = false;
+				m_pStorage.m_bEventsDisabled = false;
+			}
+			
+			if (pSender == m_pOffice)
+			{
+				m_pStorage.m_bEventsDisabled = true;
+				
+				InitializeStorages();
+				
+				m_pStorage.m_bEventsDisabled = false;
+			}
+			
+			// Typing a supplier opens the partner selector with the text typed so far; an emptied
+			// box lists the receipts of all suppliers.
+			if (pSender == m_pPartnerSearch)
+			{
+				string sSearch = m_pPartnerSearch.m_pValue as string;
+				
+				if (sSearch != null && sSearch.Trim() != "")
+				{
+					CWndPartners pPartners = CWndPartners.Instance;
+					
+					pPartners.m_pInput.m_bEventsDisabled = true;
+					pPartners.m_pInput.m_pValue = sSearch;
+					pPartners.m_pInput.m_bEventsDisabled = false;
+					
+					if (pPartners.ShowDialog() == DialogResult.OK)
+					{
+						m_iPartner = pPartners.m_iPartner;
+					}
+				}
+				else
+				{
+					m_iPartner = null;
+				}
+				
+				InitializePartner();
+				
+				return;
+			}
+			
+			InitializeDataGrid();
+		}
+		catch(Exception pException)
+		{
+			Report(pException);
+		}
+	}
+
+
 	public void InitializePartner()
 	{
 		try
@@ -601,6 +1090,28 @@ internal partial class CPageAcceptance : CPage
 			if (pSender == CWndManager.Instance.m_pToolbarButtons.Controls["Update"])
 			{
 				Update();
+			}
+
+
+			// The Display items switch their column on or off (the order number everywhere,
+			// through CManager.SetDisplay).
+			CToolStripMenuItem pItem = pSender as CToolStripMenuItem;
+			
+			if (pItem != null && pItem.Name.StartsWith("Display"))
+			{
+				string sName = pItem.Name.Substring("Display".Length);
+				
+				if (sName == "OrderNumber")
+				{
+					CManager.SetDisplay(sName, !Display(sName));
+				}
+				else
+				{
+					COptions.m_pOptions["Options"]["PageAcceptance"].SetAttribute("bDisplay" + sName, CXml.ObjToXml(!Display(sName)));
+					COptions.SaveOptions();
+				}
+				
+				InitializeScreen();
 			}
 
 
