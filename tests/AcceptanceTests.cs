@@ -149,7 +149,7 @@ public class AcceptanceTests : MainTests
             MainSession.WaitFor(() => MainSession.Shown(CWndImport.m_pInstance), "import dialog");
             CWndImport pImport = CWndImport.m_pInstance;
             // the file as CWndImport reads it again (the file selection itself is PartnersTests')
-            MainSession.On(pImport, () => { pImport.m_sLastFile = sFile; pImport.Read(false, CWndImport.ReadType.Unknown); return true; });
+            MainSession.On(pImport, () => { pImport.m_sLastFile = sFile; pImport.Read(false, CWndImport.ReadType.Unknown); pImport.m_sLastFile = null; return true; });
             MainSession.WaitFor(() => MainSession.On(pImport, () => pImport.m_pDataGrid.Rows.Count > 1), "file rows in the import grid");
             Press(pImport, Keys.F12);
             MainSession.WaitFor(() => !MainSession.Shown(pImport) || Box() != null, "import dialog closed");
