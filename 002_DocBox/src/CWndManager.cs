@@ -304,6 +304,7 @@ partial class CWndManager : CWindow
 
 			//stock
 
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_ACCEPTANCE","Prevzem"),delegate { return CPageAcceptance.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_GIVEBACKS","Vračilo dobav."),delegate { return CPageGiveBacks.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_DISCARDS","Odpis blaga"),delegate { return CPageDiscards.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_OWNCONSUMPTIONS","Lastna poraba"),delegate { return CPageOwnConsumptions.Instance; });
