@@ -49,14 +49,12 @@ public class DocForwardTests : MainTests
         m_pMain.On(() => { COptions.m_pOptions["Options"]["DocForward"].SetAttribute("sAddress", sAddress); return true; });
     }
 
-    // Opens CWndDocForward as the Import → DocForward branch does: the storage is chosen, then the
-    // documents are imported; the count imported goes to aResult[0] (null while the dialog is open).
-    CWndDocForward Open(object[] aResult)
+    // Opens CWndDocForward from the goods-receipt page's context menu (Uvoz → DocForward): the
+    // storage is chosen, then the documents are imported.
+    CWndDocForward Open()
     {
-        m_pMain.Window.BeginInvoke((Action)(() =>
-        {
-            aResult[0] = CWndDocForward.Instance.ShowDialog() == DialogResult.OK ? CWndDocForward.Instance.ImportDocuments() : 0;
-        }));
+        CPageAcceptance pPage = Assert.IsType<CPageAcceptance>(m_pMain.OpenMenu("Stock", "Prevzem"));
+        pPage.BeginInvoke((Action)(() => ((ToolStripMenuItem)pPage.m_pMenu.Items["Import"]).DropDownItems["DocForward"].PerformClick()));
         MainSession.WaitFor(() => MainSession.Shown(CWndDocForward.m_pInstance), "DocForward dialog");
         return CWndDocForward.m_pInstance;
     }
@@ -113,14 +111,11 @@ public class DocForwardTests : MainTests
         WithDocForward(sFolder => File.WriteAllText(Path.Combine(sFolder, "1.xml"),
             "<Document sReceiptNumber=\"DF-2024-17\" pCreated=\"2024-05-06T00:00:00\"><Item sCipher=\"DF100\" iAmount=\"25\" iInputPrice=\"0.8\"/></Document>"), () =>
         {
-            object[] aResult = new object[1];
-            Choose(Open(aResult), "Prevzem DF");
-            MainSession.WaitFor(() => aResult[0] != null, "import");
-            Assert.Equal(1, aResult[0]);
+            Choose(Open(), "Prevzem DF");
+            MainSession.WaitFor(() => m_pMain.Send("<GetDocuments iType=\"2\" sReceiptNumber=\"DF-2024-17\"/>")["Document"] != null, "import");
         });
 
         XmlElement pDocument = m_pMain.Send("<GetDocuments iType=\"2\" sReceiptNumber=\"DF-2024-17\"/>")["Document"];
-        Assert.NotNull(pDocument);
         Assert.Equal(sStorage, pDocument.GetAttribute("iStorage"));
         Assert.Equal("3", pDocument.GetAttribute("iStatus"));
         Assert.Equal("1", pDocument.GetAttribute("iComputer"));
@@ -133,15 +128,12 @@ public class DocForwardTests : MainTests
         m_pMain.Send("<AddStorage sTitle=\"Prevzem DF2\" iOffice=\"1\"/>");
         WithDocForward(sFolder => { }, () =>
         {
-            object[] aResult = new object[1];
-            Choose(Open(aResult), "Prevzem DF2");
+            Choose(Open(), "Prevzem DF2");
             Assert.Equal("Ni dokumentov za uvoz.", MessageBox());
-            MainSession.WaitFor(() => aResult[0] != null, "import");
-            Assert.Equal(0, aResult[0]);
 
             // nothing listens there: the login on opening fails with the service's error
             SetAddress("http://127.0.0.1:" + StandIns.FreePort());
-            CWndDocForward pWnd = Open(new object[1]);
+            CWndDocForward pWnd = Open();
             Assert.StartsWith("Napaka pri pošiljanju zahtevka na servis.", MessageBox());
             pWnd.BeginInvoke((Action)(() => pWnd.OnKeyDown(pWnd, new KeyEventArgs(Keys.Escape))));
             MainSession.WaitFor(() => !MainSession.Shown(pWnd), "DocForward dialog closed");

@@ -1115,6 +1115,15 @@ internal partial class CPageAcceptance : CPage
 			}
 
 
+			if (pItem != null && pItem.Name == "DocForward")
+			{
+				if (CWndDocForward.Instance.ShowDialog() == DialogResult.OK && CWndDocForward.Instance.ImportDocuments() > 0)
+				{
+					InitializeDataGrid();
+				}
+			}
+
+
 			// Every sender reaches the base handler, including the context-menu items.
 			base.OnSubmit(pSender, pEventArgs);
 		}
