@@ -663,7 +663,15 @@ internal class CServiceHandler
 	/// How a booked document of a type moves the stock of its storage (iStorage): + in, - out. A
 	/// transfer (10) takes them out of its storage; the goods receipt made from it at the target brings them in.
 	/// </summary>
-	private static readonly Dictionary<int, int> m_pStockSigns = new Dictionary<int, int>() { { 2, 1 }, { 10, -1 }, { 15, -1 }, { 20, -1 }, { 21, -1 }, { 35, -1 } };
+	private static readonly Dictionary<int, int> m_pStockSigns = new Dictionary<int, int>()
+	{
+		{ 2, 1 },
+		{ 10, -1 },
+		{ 15, -1 },
+		{ 20, -1 },
+		{ 21, -1 },
+		{ 35, -1 },
+	};
 
 	/// <summary>
 	/// BookDocument{iComputer, iSequence}: marks the document booked (bBooked) and moves the stock
