@@ -119,8 +119,8 @@ internal partial class CPageShifts : CPage
             pCreateAcceptance = new CToolStripMenuItem();
             pCreateAcceptance.Name = "CreateAcceptance";
             pCreateAcceptance.Text = CTranslator.Translate("PageShifts_" + "4E00A8D0", "Kreiraj prevzemni list");
-            // The menu items also go to OnSubmit; none of its toolbar comparisons match them, so
-            // they reach only base.OnSubmit.
+            // The menu items also go to OnSubmit, which tells them from the toolbar buttons by
+            // the sender.
             pCreateAcceptance.Submit += new MenuEventHandler(OnSubmit);
             m_pMenu.Items.Add(pCreateAcceptance);
 
@@ -323,10 +323,400 @@ internal partial class CPageShifts : CPage
         }
     }
 
+    /// <summary>
+    /// The rows (sElement) a one-command request (sCommand) answers, filtered by sAttribute = pValue
+    /// when given; none when the request failed (Send has reported it).
+    /// </summary>
+    private System.Collections.Generic.List<System.Xml.XmlElement> Get(string sCommand, string sElement, string sAttribute, object pValue)
+    {
+        System.Collections.Generic.List<System.Xml.XmlElement> aRows = new System.Collections.Generic.List<System.Xml.XmlElement>();
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+        if (sAttribute != null) pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+        CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        if (pReply == null) return aRows;
+        foreach (System.Xml.XmlNode pNode in pReply["Packet"].ChildNodes)
+            if (pNode is System.Xml.XmlElement && pNode.Name == sElement) aRows.Add((System.Xml.XmlElement)pNode);
+        return aRows;
+    }
+
+    /// <summary>
+    /// The null item stands for every company; the chosen company is kept when it is still listed.
+    /// </summary>
+    public void InitializeCompanies()
+    {
+        try
+        {
+            object pPrevious = m_pCompany.m_pValue;
+            m_pCompany.Items.Clear();
+            m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageShifts_" + "ALLCOMPANIES", "Vsa podjetja")));
+            foreach (System.Xml.XmlElement pCompany in Get("GetCompanies", "Company", null, null))
+                m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iCompany")), pCompany.GetAttribute("sTitle")));
+            m_pCompany.SelectedIndex = 0;
+            if (pPrevious != null) m_pCompany.m_pValue = pPrevious;
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Offices are offered only within the chosen company. The titles of all offices also name the
+    /// source and target office columns of the grid.
+    /// </summary>
+    public void InitializeOffices()
+    {
+        try
+        {
+            object pPrevious = m_pOffice.m_pValue;
+            bool bEventsDisabled = m_pOffice.m_bEventsDisabled;
+            m_pOffice.m_bEventsDisabled = true;
+            m_pOffice.Items.Clear();
+            m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageShifts_" + "ALLOFFICES", "Vse poslovalnice")));
+            Hashtable pOffices = new Hashtable();
+            foreach (System.Xml.XmlElement pOffice in Get("GetOffices", "Office", null, null))
+            {
+                object iOffice = CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice"));
+                pOffices[iOffice] = pOffice.GetAttribute("sTitle");
+                if (m_pCompany.m_pValue != null && m_pCompany.m_pValue.Equals(CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iCompany"))))
+                    m_pOffice.Items.Add(new CComboBoxItem(iOffice, pOffice.GetAttribute("sTitle")));
+            }
+            (m_pDataGrid.Columns["iOffice"] as CDataGridViewTextBoxColumn).m_pTranslates = pOffices;
+            (m_pDataGrid.Columns["iTargetOffice"] as CDataGridViewTextBoxColumn).m_pTranslates = pOffices;
+            m_pOffice.SelectedIndex = 0;
+            if (pPrevious != null) m_pOffice.m_pValue = pPrevious;
+            m_pOffice.m_bEventsDisabled = bEventsDisabled;
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Storages are offered only within the chosen office; m_pStorages keeps the titles of all
+    /// storages for the source and target storage columns of the grid.
+    /// </summary>
+    public void InitializeStorages()
+    {
+        try
+        {
+            object pPrevious = m_pStorage.m_pValue;
+            bool bEventsDisabled = m_pStorage.m_bEventsDisabled;
+            m_pStorage.m_bEventsDisabled = true;
+            m_pStorage.Items.Clear();
+            m_pStorage.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageShifts_" + "ALLSTORAGES", "Vsa skladišča")));
+            m_pStorages = new Hashtable();
+            foreach (System.Xml.XmlElement pStorage in Get("GetStorages", "Storage", null, null))
+            {
+                object iStorage = CXml.XmlToObj(typeof(int), pStorage.GetAttribute("iStorage"));
+                m_pStorages[iStorage] = pStorage.GetAttribute("sTitle");
+                if (m_pOffice.m_pValue != null && m_pOffice.m_pValue.Equals(CXml.XmlToObj(typeof(int), pStorage.GetAttribute("iOffice"))))
+                    m_pStorage.Items.Add(new CComboBoxItem(iStorage, pStorage.GetAttribute("sTitle")));
+            }
+            (m_pDataGrid.Columns["iStorage"] as CDataGridViewTextBoxColumn).m_pTranslates = m_pStorages;
+            (m_pDataGrid.Columns["sTargetStorage"] as CDataGridViewTextBoxColumn).m_pTranslates = m_pStorages;
+            m_pStorage.SelectedIndex = 0;
+            if (pPrevious != null) m_pStorage.m_pValue = pPrevious;
+            m_pStorage.m_bEventsDisabled = bEventsDisabled;
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Fills the grid with the transfers (GetDocuments iType 10) of the chosen company, office and
+    /// source storage created between the two dates. While the target acceptance column is shown,
+    /// each transfer gets the number of the goods receipt made from it (the receipt, iType 2, names
+    /// the transfer in its iSourceComputer/iSourceSequence).
+    /// </summary>
+    public void InitializeDataGrid()
+    {
+        try
+        {
+            m_pDataGrid.Rows.Clear();
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            System.Xml.XmlElement pGetDocuments = pRequest.CreateElement("GetDocuments");
+            pRequest["Packet"].AppendChild(pGetDocuments);
+            pGetDocuments.SetAttribute("iType", CXml.ObjToXml(10));
+            pGetDocuments.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+            pGetDocuments.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+            pGetDocuments.SetAttribute("iStorage", CXml.ObjToXml(m_pStorage.m_pValue));
+            pGetDocuments.SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value));
+            pGetDocuments.SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value));
+            pGetDocuments.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+            CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pResult == null) return;
+
+            Hashtable pAcceptances = new Hashtable();
+            if (m_pDataGrid.Columns["sTargetAcceptance"].Visible)
+            {
+                foreach (System.Xml.XmlElement pAcceptance in Get("GetDocuments", "Document", "iType", 2))
+                    if (pAcceptance.GetAttribute("iSourceComputer") != "" && pAcceptance.GetAttribute("iSourceSequence") != "")
+                        pAcceptances[CXml.XmlToObj(typeof(int), pAcceptance.GetAttribute("iSourceComputer")) + "/" + CXml.XmlToObj(typeof(int), pAcceptance.GetAttribute("iSourceSequence"))] = pAcceptance.GetAttribute("sDocument");
+            }
+
+            foreach (System.Xml.XmlNode pNode in pResult["Packet"].ChildNodes)
+            {
+                System.Xml.XmlElement pDocument = pNode as System.Xml.XmlElement;
+                if (pDocument == null || pDocument.Name != "Document") continue;
+
+                object iComputer = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer"));
+                object iSequence = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence"));
+                object iTargetStorage = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iTargetStorage"));
+                m_pDataGrid.Rows.Add(
+                    iComputer,
+                    iSequence,
+                    pDocument,
+                    pDocument.GetAttribute("sDocument"),
+                    CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")),
+                    pDocument["Company"] == null ? null : pDocument["Company"].GetAttribute("sTitle"),
+                    CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iOffice")),
+                    CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iStorage")),
+                    CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iTargetOffice")),
+                    iTargetStorage,
+                    iTargetStorage,
+                    pAcceptances[iComputer + "/" + iSequence],
+                    pDocument.GetAttribute("bBooked") != "" && (bool)CXml.XmlToObj(typeof(bool), pDocument.GetAttribute("bBooked")));
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Puts the current cell on the row of the transfer iComputer/iSequence, if the grid shows it.
+    /// </summary>
+    public void SelectDocument(object iComputer, object iSequence)
+    {
+        try
+        {
+            if (iComputer == null || iSequence == null) return;
+            foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+            {
+                if (iComputer.Equals(pRow.Cells["iComputer"].Value) && iSequence.Equals(pRow.Cells["iSequence"].Value))
+                {
+                    m_pDataGrid.CurrentCell = pRow.Cells["sDocument"];
+                    break;
+                }
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Opens the transfer dialog for a new transfer; the grid is read again when it is saved.
+    /// </summary>
+    public void Add()
+    {
+        try
+        {
+            CWndAddShift.Instance.m_iComputer = null;
+            CWndAddShift.Instance.m_iSequence = null;
+            if (CWndAddShift.Instance.ShowDialog() == DialogResult.OK)
+            {
+                InitializeDataGrid();
+                SelectDocument(CWndAddShift.Instance.m_iComputer, CWndAddShift.Instance.m_iSequence);
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Opens the current transfer in the transfer dialog. A booked transfer has moved its goods
+    /// and can no longer be changed.
+    /// </summary>
+    public new void Update()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageShifts_" + "NOTSELECTED", "Premik ni izbran."), CDebug.Error);
+                return;
+            }
+            if (true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+            {
+                CDebug.Show(CTranslator.Translate("PageShifts_" + "BOOKEDNOUPDATE", "Premik je knjižen, zato ga ni mogoče popravljati."), CDebug.Error);
+                return;
+            }
+            object iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+            object iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+
+            CWndAddShift.Instance.m_iComputer = iComputer as ValueType;
+            CWndAddShift.Instance.m_iSequence = iSequence as ValueType;
+            if (CWndAddShift.Instance.ShowDialog() == DialogResult.OK)
+            {
+                InitializeDataGrid();
+                SelectDocument(iComputer, iSequence);
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Books the current transfer after the user confirms (BookDocument): its goods go out of the
+    /// source storage. A booked transfer can't be booked again.
+    /// </summary>
+    public void Book()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageShifts_" + "NOTSELECTED", "Premik ni izbran."), CDebug.Error);
+                return;
+            }
+            if (true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+            {
+                CDebug.Show(CTranslator.Translate("PageShifts_" + "ALREADYBOOKED", "Premik je že knjižen."), CDebug.Error);
+                return;
+            }
+            if (CDebug.Question(CTranslator.Translate("PageShifts_" + "BOOKQUESTION", "Ali želite knjižiti premik?"), CDebug.Warning, false) == false) return;
+
+            object iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+            object iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("BookDocument"));
+            pRequest["Packet"]["BookDocument"].SetAttribute("iComputer", CXml.ObjToXml(iComputer));
+            pRequest["Packet"]["BookDocument"].SetAttribute("iSequence", CXml.ObjToXml(iSequence));
+            CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported a refusal; the grid is read again either way.
+            InitializeDataGrid();
+            SelectDocument(iComputer, iSequence);
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Shows the current transfer in the print preview, which builds its text through PrintCallBack
+    /// for the printer chosen there.
+    /// </summary>
+    public void PrintDocument()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageShifts_" + "NOTSELECTED", "Premik ni izbran."), CDebug.Error);
+                return;
+            }
+            CCommunicationDocument pDocument = CDocument.GetDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value);
+            if (pDocument == null) return;
+            if (pDocument["Packet"]["Document"] == null)
+            {
+                CDebug.Show(CTranslator.Translate("Document_NOTFOUND", "Dokumenta ni mogoče najti."), CDebug.Error);
+                return;
+            }
+
+            CCommon.SetPrintPreviewDefaults(null, 1, null, (Text + " " + pDocument["Packet"]["Document"].GetAttribute("sDocument")).Trim());
+            CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(PrintCallBack), new object[] { pDocument });
+            CWndPrintPreview.Instance.ShowDialog();
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// A goods receipt can be made only from a booked transfer that has a target storage.
+    /// </summary>
+    public void OnOpening(object pSender, System.ComponentModel.CancelEventArgs pEventArgs)
+    {
+        try
+        {
+            DataGridViewRow pRow = m_pDataGrid.CurrentRow;
+            m_pMenu.Items["CreateAcceptance"].Enabled = pRow != null && true.Equals(pRow.Cells["bBooked"].Value) && pRow.Cells["iTargetStorage"].Value != null;
+            ((m_pMenu.Items["Display"] as CToolStripMenuItem).DropDownItems["DisplayTargetAcceptance"] as CToolStripMenuItem).Checked = m_pDataGrid.Columns["sTargetAcceptance"].Visible;
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Deletes the current transfer, with its items, after the user confirms. A booked transfer
+    /// has moved its goods and stays.
+    /// </summary>
     public void Delete()
     {
         try
         {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageShifts_" + "NOTSELECTED", "Premik ni izbran."), CDebug.Error);
+                return;
+            }
+            if (true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+            {
+                CDebug.Show(CTranslator.Translate("PageShifts_" + "BOOKEDNODELETE", "Premik je knjižen, zato ga ni mogoče izbrisati."), CDebug.Error);
+                return;
+            }
+            if (CDebug.Question(CTranslator.Translate("PageShifts_" + "DELETEQUESTION", "Ali ste prepričani, da želite izbrisati premik?"), CDebug.Warning, false) == false) return;
+
+            CWndAddShift.DeleteDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value);
+            InitializeDataGrid();
         }
         catch (Exception pException)
         {
@@ -381,6 +771,16 @@ internal partial class CPageShifts : CPage
             if (pSender == CWndManager.Instance.m_pToolbarButtons.Controls["Delete"]) Delete();
             if (pSender == CWndManager.Instance.m_pToolbarButtons.Controls["Print"]) PrintDocument();
             if (pSender == CWndManager.Instance.m_pToolbarButtons.Controls["Update"]) Update();
+
+            // Prikazuj: the receipt column is shown or hidden; while shown, the grid reads the
+            // receipts made from the transfers.
+            CToolStripMenuItem pDisplayTargetAcceptance = (m_pMenu.Items["Display"] as CToolStripMenuItem).DropDownItems["DisplayTargetAcceptance"] as CToolStripMenuItem;
+            if (pSender == pDisplayTargetAcceptance)
+            {
+                m_pDataGrid.Columns["sTargetAcceptance"].Visible = !m_pDataGrid.Columns["sTargetAcceptance"].Visible;
+                pDisplayTargetAcceptance.Checked = m_pDataGrid.Columns["sTargetAcceptance"].Visible;
+                InitializeDataGrid();
+            }
 
             base.OnSubmit(pSender, pEventArgs);
         }

@@ -263,6 +263,7 @@ partial class CWndManager : CWindow
 
 			ToolStripMenuItem pProgram=AddMenuGroup("Program",CTranslator.Translate("WndManager_PROGRAM","Program"));
 			ToolStripMenuItem pRegistries=AddMenuGroup("Registries",CTranslator.Translate("WndManager_REGISTRIES","Šifranti"));
+			ToolStripMenuItem pStock=AddMenuGroup("Stock",CTranslator.Translate("WndManager_STOCK","Zaloga"));
 			ToolStripMenuItem pSettings=AddMenuGroup("Settings",CTranslator.Translate("WndManager_SETTINGS","Nastavitve"));
 
 			//program
@@ -300,6 +301,10 @@ partial class CWndManager : CWindow
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_BUYERSTATS","Statistika kupcev"),delegate { return CPageBuyerStats.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_SALESFEES","Provizije"),delegate { return CPageSalesFees.Instance; });
 			AddMenuPage(pRegistries,CTranslator.Translate("WndManager_PARTNERS","Partnerji"),delegate { return CPagePartners.Instance; });
+
+			//stock
+
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_SHIFTS","Premik"),delegate { return CPageShifts.Instance; });
 
 			//settings
 
