@@ -306,19 +306,18 @@ public class AcceptanceTests : MainTests
         Setup("E1", out sOffice, out sStorage, out sPartner);
         string sItem = Add("<AddItem sCipher=\"PRM1\" sTitle=\"Premaknjena moka\"/>", "Item");
         string sSequence = m_pMain.Send("<AddDocument iComputer=\"1\" iType=\"10\" iStatus=\"3\" sDocument=\"PRM-E1\" iCompany=\"" + m_sCompany + "\" iTargetOffice=\"" + sOffice +
-            "\" iTargetStorage=\"" + sStorage + "\"><Item iItem=\"" + sItem + "\" sCipher=\"PRM1\" sTitle=\"Premaknjena moka\" iAmount=\"3\"/></AddDocument>")["Document"].GetAttribute("iSequence");
+            "\" iTargetStorage=\"" + sStorage + "\" bBooked=\"true\" pCreated=\"" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "\"><Item iItem=\"" + sItem + "\" sCipher=\"PRM1\" sTitle=\"Premaknjena moka\" iAmount=\"3\"/></AddDocument>")["Document"].GetAttribute("iSequence");
 
-        CPageAcceptance pPage = Page();
-        // the transfer page opens the dialog with the transfer as its source
-        CWndAddAcceptance pDialog = CWndAddAcceptance.Instance;
-        Post(m_pMain.Window, () =>
+        // the transfer page's "Kreiraj prevzemni list" opens the dialog with the transfer as its source
+        CPageShifts pShifts = Assert.IsType<CPageShifts>(m_pMain.OpenMenu("Stock", "Premik"));
+        MainSession.WaitFor(() => m_pMain.On(() =>
         {
-            pDialog.m_iComputer = null;
-            pDialog.m_iSequence = null;
-            pDialog.m_iSourceComputer = 1;
-            pDialog.m_iSourceSequence = int.Parse(sSequence);
-            pDialog.ShowDialog();
-        });
+            pShifts.InitializeDataGrid();
+            pShifts.SelectDocument(1, int.Parse(sSequence));
+            return pShifts.m_pDataGrid.CurrentRow != null && sSequence == Convert.ToString(pShifts.m_pDataGrid.CurrentRow.Cells["iSequence"].Value);
+        }), "transfer in the list");
+        CWndAddAcceptance pDialog = CWndAddAcceptance.Instance;
+        Post(pShifts, () => pShifts.m_pMenu.Items["CreateAcceptance"].PerformClick());
         MainSession.WaitFor(() => MainSession.Shown(pDialog), "receipt dialog");
         Post(pDialog, () => pDialog.m_pLoadItems.RaiseSubmit());
         MainSession.WaitFor(() => Row(pDialog.m_pDataGrid, "iItem", sItem) != null, "transferred item in the receipt");

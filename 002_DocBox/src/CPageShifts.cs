@@ -598,6 +598,35 @@ internal partial class CPageShifts : CPage
     }
 
     /// <summary>
+    /// "Kreiraj prevzemni list": the goods receipt at the target is made from the current booked
+    /// transfer (CWndAddAcceptance loads its items and target through ImportDocument).
+    /// </summary>
+    public void CreateAcceptance()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageShifts_" + "NOTSELECTED", "Premik ni izbran."), CDebug.Error);
+                return;
+            }
+            CWndAddAcceptance.Instance.m_iComputer = null;
+            CWndAddAcceptance.Instance.m_iSequence = null;
+            CWndAddAcceptance.Instance.m_iSourceComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value as ValueType;
+            CWndAddAcceptance.Instance.m_iSourceSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value as ValueType;
+            if (CWndAddAcceptance.Instance.ShowDialog() == DialogResult.OK) InitializeDataGrid();
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
     /// Books the current transfer after the user confirms (BookDocument): its goods go out of the
     /// source storage. A booked transfer can't be booked again.
     /// </summary>
@@ -771,6 +800,7 @@ internal partial class CPageShifts : CPage
             if (pSender == CWndManager.Instance.m_pToolbarButtons.Controls["Delete"]) Delete();
             if (pSender == CWndManager.Instance.m_pToolbarButtons.Controls["Print"]) PrintDocument();
             if (pSender == CWndManager.Instance.m_pToolbarButtons.Controls["Update"]) Update();
+            if (pSender == m_pMenu.Items["CreateAcceptance"]) CreateAcceptance();
 
             // Prikazuj: the receipt column is shown or hidden; while shown, the grid reads the
             // receipts made from the transfers.
