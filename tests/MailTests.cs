@@ -63,8 +63,9 @@ public class MailTests : MainTests
 
     static XmlElement Options(string sElement)
     {
+        // The program may be writing the file at that moment: read it once it is whole.
         XmlDocument pOptions = new XmlDocument();
-        pOptions.Load(Path.Combine(StandIns.Bin, "WellaRix.xml"));
+        MainSession.WaitFor(() => { try { pOptions.Load(Path.Combine(StandIns.Bin, "WellaRix.xml")); return true; } catch (XmlException) { return false; } }, "options file");
         return pOptions["Options"][sElement];
     }
 

@@ -165,7 +165,10 @@ class CWndLoader : CWindow
             // The handle is created before the message loop starts, so calls marshalled in through
             // Invoke wait until Application.Run begins pumping.
             Instance.CreateHandle();
-            Instance.m_pApplicationContext = new ApplicationContext();
+            // The window is the context's main form: under Mono the quit of ExitThread then goes to
+            // this thread's own queue (without a main form it goes to the first UI thread), so the
+            // thread ends after DieInterface instead of reading the display's events for ever.
+            Instance.m_pApplicationContext = new ApplicationContext(Instance);
             // Mono's X11 driver, shared with the other UI threads, can throw out of the loop; it
             // goes on until DieInterface ends it, so that an Invoke still finds it pumping.
             while (true)
