@@ -332,6 +332,515 @@ partial class CPageFlatRateRedemption : CPage
 		}
 	}
 
+	/// <summary>
+	/// Fills the company filter (GetCompanies); the empty entry stands for every company.
+	/// </summary>
+	public void InitializeCompanies()
+	{
+		try
+		{
+			object pPrevious = m_pCompany.m_pValue;
+
+			m_pCompany.Items.Clear();
+			m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageFlatRateRedemption_ALLCOMPANIES", "Vsa podjetja")));
+
+			foreach(XmlElement pCompany in Get("GetCompanies", "Company", null, null))
+			{
+				m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sTitle")) as string));
+			}
+
+			m_pCompany.SelectedIndex = 0;
+
+			// A company chosen before stays chosen.
+			if(pPrevious != null)
+			{
+				m_pCompany.m_pValue = pPrevious;
+			}
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Fills the office filter with the offices of the chosen company (GetOffices{iCompany}); with
+	/// no company chosen only the empty entry (every office) is there.
+	/// </summary>
+	public void InitializeOffices()
+	{
+		try
+		{
+			object pPrevious = m_pOffice.m_pValue;
+
+			m_pOffice.Items.Clear();
+			m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageFlatRateRedemption_ALLOFFICES", "Vse poslovalnice")));
+
+			if(m_pCompany.m_pValue != null)
+			{
+				foreach(XmlElement pOffice in Get("GetOffices", "Office", "iCompany", m_pCompany.m_pValue))
+				{
+					m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice")), CXml.XmlToObj(typeof(string), pOffice.GetAttribute("sTitle")) as string));
+				}
+			}
+
+			m_pOffice.SelectedIndex = 0;
+
+			if(pPrevious != null)
+			{
+				m_pOffice.m_pValue = pPrevious;
+			}
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Fills the storage filter with the storages of the chosen office (GetStorages{iOffice}).
+	/// </summary>
+	public void InitializeStorages()
+	{
+		try
+		{
+			object pPrevious = m_pStorage.m_pValue;
+
+			m_pStorage.Items.Clear();
+			m_pStorage.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageFlatRateRedemption_ALLSTORAGES", "Vsa skladišča")));
+
+			if(m_pOffice.m_pValue != null)
+			{
+				foreach(XmlElement pStorage in Get("GetStorages", "Storage", "iOffice", m_pOffice.m_pValue))
+				{
+					m_pStorage.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pStorage.GetAttribute("iStorage")), CXml.XmlToObj(typeof(string), pStorage.GetAttribute("sTitle")) as string));
+				}
+			}
+
+			m_pStorage.SelectedIndex = 0;
+
+			if(pPrevious != null)
+			{
+				m_pStorage.m_pValue = pPrevious;
+			}
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The sElement rows of one sCommand request, filtered by sAttribute = pValue when given.
+	/// </summary>
+	private System.Collections.ArrayList Get(string sCommand, string sElement, string sAttribute, object pValue)
+	{
+		System.Collections.ArrayList aRows = new System.Collections.ArrayList();
+
+		CCommunicationDocument pRequest = new CCommunicationDocument();
+		pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+
+		if(sAttribute != null)
+		{
+			pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+		}
+
+		CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+		if(pResponse == null)
+		{
+			return aRows;
+		}
+
+		foreach(XmlNode pNode in pResponse["Packet"].ChildNodes)
+		{
+			if(pNode is XmlElement && pNode.Name == sElement)
+			{
+				aRows.Add(pNode);
+			}
+		}
+
+		return aRows;
+	}
+
+	/// <summary>
+	/// Lists the flat-rate purchase slips (documents of type 34) of the chosen company, office,
+	/// storage and seller created between the two dates; the current row stays current.
+	/// </summary>
+	public void InitializeDataGrid()
+	{
+		try
+		{
+			object iCurrentComputer = null;
+			object iCurrentSequence = null;
+
+			if(m_pDataGrid.CurrentRow != null)
+			{
+				iCurrentComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+				iCurrentSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+			}
+
+			InitializeDataGrid(iCurrentComputer, iCurrentSequence);
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Lists the slips (GetDocuments{iType=34}) and makes the slip iCurrentComputer/iCurrentSequence
+	/// the current row when the list shows it.
+	/// </summary>
+	public void InitializeDataGrid(object iCurrentComputer, object iCurrentSequence)
+	{
+		try
+		{
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+
+			XmlElement pGet = pRequest["Packet"]["GetDocuments"];
+			pGet.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_FLATRATEREDEMPTION));
+			pGet.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+			pGet.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+			pGet.SetAttribute("iStorage", CXml.ObjToXml(m_pStorage.m_pValue));
+			pGet.SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+			pGet.SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value));
+			pGet.SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value));
+			pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+			pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+			m_pDataGrid.Rows.Clear();
+
+			if(pResponse == null)
+			{
+				return;
+			}
+
+			foreach(XmlNode pNode in pResponse["Packet"].ChildNodes)
+			{
+				XmlElement pDocument = pNode as XmlElement;
+
+				if(pDocument == null || pDocument.Name != "Document")
+				{
+					continue;
+				}
+
+				int iIndex = m_pDataGrid.Rows.Add();
+				DataGridViewRow pRow = m_pDataGrid.Rows[iIndex];
+
+				pRow.Cells["iComputer"].Value = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer"));
+				pRow.Cells["iSequence"].Value = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence"));
+				pRow.Cells["sDocument"].Value = CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sDocument"));
+				pRow.Cells["pCreated"].Value = CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated"));
+				pRow.Cells["iCompany"].Value = pDocument["Company"] != null ? pDocument["Company"].GetAttribute("sTitle") : pDocument.GetAttribute("iCompany");
+				pRow.Cells["iOffice"].Value = pDocument["Office"] != null ? pDocument["Office"].GetAttribute("sTitle") : pDocument.GetAttribute("iOffice");
+				pRow.Cells["sPartner"].Value = pDocument["Partner"] != null ? pDocument["Partner"].GetAttribute("sTitle") : null;
+				pRow.Cells["iTotal"].Value = CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iTotal"));
+				pRow.Cells["bBooked"].Value = pDocument.GetAttribute("bBooked") != "" && (bool)CXml.XmlToObj(typeof(bool), pDocument.GetAttribute("bBooked"));
+
+				if(iCurrentComputer != null && iCurrentComputer.Equals(pRow.Cells["iComputer"].Value) && iCurrentSequence != null && iCurrentSequence.Equals(pRow.Cells["iSequence"].Value))
+				{
+					m_pDataGrid.CurrentCell = pRow.Cells["sDocument"];
+				}
+			}
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The selected slip, or null after telling that none is selected.
+	/// </summary>
+	private DataGridViewRow SelectedRow()
+	{
+		if(m_pDataGrid.CurrentRow == null)
+		{
+			CDebug.Show(CTranslator.Translate("PageFlatRateRedemption_NOTSELECTED", "Odkupni blok ni izbran."), CDebug.Error);
+
+			return null;
+		}
+
+		return m_pDataGrid.CurrentRow;
+	}
+
+	/// <summary>
+	/// F1: a new slip in CWndAddFlatRateRedemption; the stored one is the current row of the list.
+	/// </summary>
+	public void Add()
+	{
+		try
+		{
+			CWndAddFlatRateRedemption pWnd = CWndAddFlatRateRedemption.Instance;
+
+			pWnd.m_iComputer = null;
+			pWnd.m_iSequence = null;
+			pWnd.m_iSourceComputer = null;
+			pWnd.m_iSourceSequence = null;
+
+			if(pWnd.ShowDialog() == DialogResult.OK)
+			{
+				InitializeDataGrid(pWnd.m_iComputer, pWnd.m_iSequence);
+			}
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// F2: the selected slip in CWndAddFlatRateRedemption; a booked one has brought its goods in
+	/// already and is not changed any more.
+	/// </summary>
+	public new void Update()
+	{
+		try
+		{
+			DataGridViewRow pRow = SelectedRow();
+
+			if(pRow == null)
+			{
+				return;
+			}
+
+			if(true.Equals(pRow.Cells["bBooked"].Value))
+			{
+				CDebug.Show(CTranslator.Translate("PageFlatRateRedemption_BOOKEDUPDATE", "Odkupni blok je že knjižen in ga ni mogoče popraviti."), CDebug.Error);
+
+				return;
+			}
+
+			CWndAddFlatRateRedemption pWnd = CWndAddFlatRateRedemption.Instance;
+
+			pWnd.m_iComputer = pRow.Cells["iComputer"].Value as ValueType;
+			pWnd.m_iSequence = pRow.Cells["iSequence"].Value as ValueType;
+			pWnd.m_iSourceComputer = null;
+			pWnd.m_iSourceSequence = null;
+
+			if(pWnd.ShowDialog() == DialogResult.OK)
+			{
+				InitializeDataGrid(pWnd.m_iComputer, pWnd.m_iSequence);
+			}
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// F12: books the selected slip (BookDocument): the goods bought come into its storage. A booked
+	/// slip is booked once only.
+	/// </summary>
+	public void Book()
+	{
+		try
+		{
+			DataGridViewRow pRow = SelectedRow();
+
+			if(pRow == null)
+			{
+				return;
+			}
+
+			if(true.Equals(pRow.Cells["bBooked"].Value))
+			{
+				CDebug.Show(CTranslator.Translate("PageFlatRateRedemption_BOOKED", "Odkupni blok je že knjižen."), CDebug.Error);
+
+				return;
+			}
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("BookDocument"));
+			pRequest["Packet"]["BookDocument"].SetAttribute("iComputer", CXml.ObjToXml(pRow.Cells["iComputer"].Value));
+			pRequest["Packet"]["BookDocument"].SetAttribute("iSequence", CXml.ObjToXml(pRow.Cells["iSequence"].Value));
+
+			// Send has reported a refused booking already.
+			if(CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+			{
+				return;
+			}
+
+			InitializeDataGrid();
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Print / double click: the selected slip in the print preview (CDocument.PrintDocument).
+	/// </summary>
+	public void PrintDocument()
+	{
+		try
+		{
+			DataGridViewRow pRow = SelectedRow();
+
+			if(pRow == null)
+			{
+				return;
+			}
+
+			CDocument.PrintDocument((int)pRow.Cells["iComputer"].Value, (int)pRow.Cells["iSequence"].Value, CCommon.DOCUMENT_FLATRATEREDEMPTION);
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// F1 adds, F2 changes and F12 books the selected slip (the shortcut buttons of the page).
+	/// </summary>
+	public void OnKeyDown(object sender, KeyEventArgs e)
+	{
+		try
+		{
+			// The handler hangs on the main window, so it acts only for the selected page.
+			if(e.Handled || m_pParent == null || m_pParent.SelectedPage != this)
+			{
+				return;
+			}
+
+			switch(e.KeyCode)
+			{
+				case Keys.F1:
+					Add();
+					e.Handled = true;
+					break;
+				case Keys.F2:
+					Update();
+					e.Handled = true;
+					break;
+				case Keys.F12:
+					Book();
+					e.Handled = true;
+					break;
+			}
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// A changed filter reloads the list; a changed company or office first refills the offices and
+	/// storages below it.
+	/// </summary>
+	public void OnValueChanged(object sender, EventArgs e)
+	{
+		try
+		{
+			if(sender == m_pCompany)
+			{
+				m_pOffice.m_bEventsDisabled = true;
+				m_pStorage.m_bEventsDisabled = true;
+
+				InitializeOffices();
+				InitializeStorages();
+
+				m_pOffice.m_bEventsDisabled = false;
+				m_pStorage.m_bEventsDisabled = false;
+			}
+
+			if(sender == m_pOffice)
+			{
+				m_pStorage.m_bEventsDisabled = true;
+
+				InitializeStorages();
+
+				m_pStorage.m_bEventsDisabled = false;
+			}
+
+			// Typing a seller opens the partner selector with the text typed so far; an emptied box
+			// lists the slips of all sellers.
+			if(sender == m_pPartnerSearch)
+			{
+				string sSearch = m_pPartnerSearch.m_pValue as string;
+
+				if(sSearch != null && sSearch.Trim() != "")
+				{
+					CWndPartners pPartners = CWndPartners.Instance;
+
+					pPartners.m_pInput.m_bEventsDisabled = true;
+					pPartners.m_pInput.m_pValue = sSearch;
+					pPartners.m_pInput.m_bEventsDisabled = false;
+
+					if(pPartners.ShowDialog() == DialogResult.OK)
+					{
+						m_iPartner = pPartners.m_iPartner;
+					}
+				}
+				else
+				{
+					m_iPartner = null;
+				}
+
+				InitializePartner();
+
+				return;
+			}
+
+			InitializeDataGrid();
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
 	public void Delete()
 	{
 		try

@@ -670,6 +670,7 @@ internal class CServiceHandler
 		{ 15, -1 },
 		{ 20, -1 },
 		{ 21, -1 },
+		{ 34, 1 },
 		{ 35, -1 },
 	};
 
