@@ -381,4 +381,306 @@ partial class CPageTaxChange : CPage
         else
             base.Dispose(false);
     } //* Dispose
+
+    /// <summary>
+    /// Fills the company filter (GetCompanies); the empty entry stands for every company. A company
+    /// chosen before stays chosen.
+    /// </summary>
+    public void InitializeCompanies()
+    {
+        try
+        {
+            object pPrevious = m_pCompany.m_pValue;
+            m_pCompany.Items.Clear();
+            m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageTaxChange"+"_"+"ALLCOMPANIES", "Vsa podjetja")));
+            foreach(System.Xml.XmlElement pCompany in Get("GetCompanies", "Company", null, null))
+            {
+                m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sTitle")) as string));
+            }
+            m_pCompany.SelectedIndex = 0;
+            if(pPrevious != null)
+            {
+                m_pCompany.m_pValue = pPrevious;
+            }
+        }
+        catch(Exception ex)
+        {
+            String sMessage = ex.Message+"("+ex.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Fills the office filter with the offices of the chosen company (GetOffices{iCompany}); with
+    /// no company chosen only the empty entry (every office) is there.
+    /// </summary>
+    public void InitializeOffices()
+    {
+        try
+        {
+            object pPrevious = m_pOffice.m_pValue;
+            bool bEventsDisabled = m_pOffice.m_bEventsDisabled;
+            m_pOffice.m_bEventsDisabled = true;
+            m_pOffice.Items.Clear();
+            m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageTaxChange"+"_"+"ALLOFFICES", "Vse poslovalnice")));
+            if(m_pCompany.m_pValue != null)
+            {
+                foreach(System.Xml.XmlElement pOffice in Get("GetOffices", "Office", "iCompany", m_pCompany.m_pValue))
+                {
+                    m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice")), CXml.XmlToObj(typeof(string), pOffice.GetAttribute("sTitle")) as string));
+                }
+            }
+            m_pOffice.SelectedIndex = 0;
+            if(pPrevious != null)
+            {
+                m_pOffice.m_pValue = pPrevious;
+            }
+            m_pOffice.m_bEventsDisabled = bEventsDisabled;
+        }
+        catch(Exception ex)
+        {
+            String sMessage = ex.Message+"("+ex.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The sElement rows of one sCommand request, filtered by sAttribute = pValue when given.
+    /// </summary>
+    private System.Collections.ArrayList Get(string sCommand, string sElement, string sAttribute, object pValue)
+    {
+        System.Collections.ArrayList aRows = new System.Collections.ArrayList();
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+        pRequest["Packet"][sCommand].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+        if(sAttribute != null)
+        {
+            pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+        }
+        CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        if(pResponse == null)
+        {
+            return aRows;
+        }
+        foreach(System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+        {
+            if(pNode is System.Xml.XmlElement && pNode.Name == sElement)
+            {
+                aRows.Add(pNode);
+            }
+        }
+        return aRows;
+    }
+
+    /// <summary>
+    /// Lists the VAT change records (documents of type 36) of the chosen company and office
+    /// created between the two dates (GetDocuments, extended by their office and company for the
+    /// titles). The row that was current stays current.
+    /// </summary>
+    public void InitializeDataGrid()
+    {
+        try
+        {
+            object iCurrentComputer = null, iCurrentSequence = null;
+            if(m_pDataGrid.CurrentRow != null)
+            {
+                iCurrentComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+                iCurrentSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+            }
+            m_pDataGrid.Rows.Clear();
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+            System.Xml.XmlElement pGet = pRequest["Packet"]["GetDocuments"];
+            pGet.SetAttribute("iType", CXml.ObjToXml(36));
+            pGet.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+            pGet.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+            pGet.SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value));
+            pGet.SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value));
+            pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+            pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+            CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if(pResponse == null)
+            {
+                return;
+            }
+            foreach(System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+            {
+                System.Xml.XmlElement pDocument = pNode as System.Xml.XmlElement;
+                if(pDocument == null || pDocument.Name != "Document")
+                {
+                    continue;
+                }
+                int iIndex = m_pDataGrid.Rows.Add(
+                    CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer")),
+                    CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence")),
+                    CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sDocument")),
+                    CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")),
+                    pDocument["Company"] == null ? null : CXml.XmlToObj(typeof(string), pDocument["Company"].GetAttribute("sTitle")),
+                    pDocument["Office"] == null ? null : CXml.XmlToObj(typeof(string), pDocument["Office"].GetAttribute("sTitle")),
+                    CXml.XmlToObj(typeof(bool), pDocument.GetAttribute("bBooked")) ?? false);
+                if(iCurrentComputer != null && iCurrentComputer.Equals(m_pDataGrid.Rows[iIndex].Cells["iComputer"].Value) && iCurrentSequence != null && iCurrentSequence.Equals(m_pDataGrid.Rows[iIndex].Cells["iSequence"].Value))
+                {
+                    m_pDataGrid.CurrentCell = m_pDataGrid.Rows[iIndex].Cells["sDocument"];
+                }
+            }
+        }
+        catch(Exception ex)
+        {
+            String sMessage = ex.Message+"("+ex.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Selects the row of the record iComputer/iSequence, when the list shows it.
+    /// </summary>
+    private void SelectDocument(ValueType iComputer, ValueType iSequence)
+    {
+        foreach(DataGridViewRow pRow in m_pDataGrid.Rows)
+        {
+            if(iComputer != null && iComputer.Equals(pRow.Cells["iComputer"].Value) && iSequence != null && iSequence.Equals(pRow.Cells["iSequence"].Value))
+            {
+                m_pDataGrid.CurrentCell = pRow.Cells["sDocument"];
+                return;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A new record in CWndAddTaxChange; the stored one becomes the current row of the list.
+    /// </summary>
+    public void Add()
+    {
+        try
+        {
+            CWndAddTaxChange pWnd = CWndAddTaxChange.Instance;
+            pWnd.m_iComputer = null;
+            pWnd.m_iSequence = null;
+            if(pWnd.ShowDialog() != DialogResult.OK)
+            {
+                return;
+            }
+            InitializeDataGrid();
+            SelectDocument(pWnd.m_iComputer, pWnd.m_iSequence);
+        }
+        catch(Exception ex)
+        {
+            String sMessage = ex.Message+"("+ex.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The current record in CWndAddTaxChange. A booked one has changed the items' VAT already
+    /// and is not changed any more.
+    /// </summary>
+    public new void Update()
+    {
+        try
+        {
+            if(m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageTaxChange"+"_"+"NOTSELECTED", "Zapisnik ni izbran."), CDebug.Error);
+                return;
+            }
+            if(true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+            {
+                CDebug.Show(CTranslator.Translate("PageTaxChange"+"_"+"BOOKED", "Dokument je že knjižen."), CDebug.Error);
+                return;
+            }
+            CWndAddTaxChange pWnd = CWndAddTaxChange.Instance;
+            pWnd.m_iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value as ValueType;
+            pWnd.m_iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value as ValueType;
+            if(pWnd.ShowDialog() != DialogResult.OK)
+            {
+                return;
+            }
+            InitializeDataGrid();
+            SelectDocument(pWnd.m_iComputer, pWnd.m_iSequence);
+        }
+        catch(Exception ex)
+        {
+            String sMessage = ex.Message+"("+ex.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Books (closes) the current record (BookDocument): the service gives its items their new
+    /// VAT rates; the stock stays as it is. A booked record is not booked again.
+    /// </summary>
+    public void Book()
+    {
+        try
+        {
+            if(m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageTaxChange"+"_"+"NOTSELECTED", "Zapisnik ni izbran."), CDebug.Error);
+                return;
+            }
+            if(true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+            {
+                CDebug.Show(CTranslator.Translate("PageTaxChange"+"_"+"BOOKED", "Dokument je že knjižen."), CDebug.Error);
+                return;
+            }
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("BookDocument"));
+            pRequest["Packet"]["BookDocument"].SetAttribute("iComputer", CXml.ObjToXml(m_pDataGrid.CurrentRow.Cells["iComputer"].Value));
+            pRequest["Packet"]["BookDocument"].SetAttribute("iSequence", CXml.ObjToXml(m_pDataGrid.CurrentRow.Cells["iSequence"].Value));
+            // Send has reported a refused booking already.
+            if(CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+            {
+                return;
+            }
+            InitializeDataGrid();
+        }
+        catch(Exception ex)
+        {
+            String sMessage = ex.Message+"("+ex.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Shows the current record in the print preview (CDocument.PrintDocument).
+    /// </summary>
+    public void PrintDocument()
+    {
+        try
+        {
+            if(m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageTaxChange"+"_"+"NOTSELECTED", "Zapisnik ni izbran."), CDebug.Error);
+                return;
+            }
+            CDocument.PrintDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value, null);
+        }
+        catch(Exception ex)
+        {
+            String sMessage = ex.Message+"("+ex.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
 }

@@ -692,4 +692,801 @@ partial class CWndAddValueChange : CWindow
             CDebug.Show(sStack, CDebug.Error);
         }
     }
+
+    /// <summary>
+    /// Set while code writes the cells of a row, so OnCellValueChanged only follows the user's edits.
+    /// </summary>
+    private bool m_bCellsChanging = false;
+
+    /// <summary>
+    /// Fills a combo box with the rows sRow of the command sCommand, narrowed by sFilter = pFilter
+    /// when sFilter is given; the value of an entry is its sKey, its text sTitle.
+    /// </summary>
+    private void FillComboBox(CComboBox pComboBox, string sCommand, string sRow, string sKey, string sFilter, object pFilter)
+    {
+        String sStack;
+        try
+        {
+            pComboBox.Items.Clear();
+            if (sFilter != null && pFilter == null)
+                return;
+            foreach (System.Xml.XmlElement pRow in Get(sCommand, sRow, sFilter, pFilter))
+                pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pRow.GetAttribute(sKey)), CXml.XmlToObj(typeof(string), pRow.GetAttribute("sTitle")) as string));
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The sRow rows of one sCommand request, filtered by sFilter = pFilter when given.
+    /// </summary>
+    private System.Collections.Generic.List<System.Xml.XmlElement> Get(string sCommand, string sRow, string sFilter, object pFilter)
+    {
+        System.Collections.Generic.List<System.Xml.XmlElement> aRows = new System.Collections.Generic.List<System.Xml.XmlElement>();
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+        if (sCommand == "GetItems")
+        {
+            pRequest["Packet"][sCommand].SetAttribute("iRegion", CXml.ObjToXml(CManager.Region));
+            pRequest["Packet"][sCommand].SetAttribute("bEmptyRegions", CXml.ObjToXml(true));
+            pRequest["Packet"][sCommand].SetAttribute("bEmptyLanguages", CXml.ObjToXml(true));
+            pRequest["Packet"][sCommand].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+        }
+        if (sFilter != null)
+            pRequest["Packet"][sCommand].SetAttribute(sFilter, CXml.ObjToXml(pFilter));
+        CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        if (pResponse == null)
+            return aRows;
+        foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+            if (pNode is System.Xml.XmlElement && pNode.Name == sRow)
+                aRows.Add((System.Xml.XmlElement)pNode);
+        return aRows;
+    }
+
+    public void InitializeCompanies()
+    {
+        FillComboBox(m_pCompany, "GetCompanies", "Company", "iCompany", null, null);
+    }
+
+    /// <summary>
+    /// The offices of the chosen company.
+    /// </summary>
+    public void InitializeOffices()
+    {
+        bool bEventsDisabled = m_pOffice.m_bEventsDisabled;
+        m_pOffice.m_bEventsDisabled = true;
+        FillComboBox(m_pOffice, "GetOffices", "Office", "iOffice", "iCompany", m_pCompany.m_pValue);
+        m_pOffice.m_bEventsDisabled = bEventsDisabled;
+    }
+
+    private static decimal? DecimalOf(System.Xml.XmlElement pElement, string sAttribute)
+    {
+        return pElement.GetAttribute(sAttribute) == "" ? null : CXml.XmlToObj(typeof(decimal), pElement.GetAttribute(sAttribute)) as decimal?;
+    }
+
+    /// <summary>
+    /// The stock of the item in the storages of the chosen office (GetStorages{iOffice}, GetStock{iItem}):
+    /// the amount the new price applies to.
+    /// </summary>
+    private decimal OfficeStock(object iItem)
+    {
+        decimal iStock = 0;
+        if (iItem == null || m_pOffice.m_pValue == null)
+            return iStock;
+        System.Collections.Generic.List<string> aStorages = new System.Collections.Generic.List<string>();
+        foreach (System.Xml.XmlElement pStorage in Get("GetStorages", "Storage", "iOffice", m_pOffice.m_pValue))
+            aStorages.Add(pStorage.GetAttribute("iStorage"));
+        foreach (System.Xml.XmlElement pStock in Get("GetStock", "Stock", "iItem", iItem))
+            if (aStorages.Contains(pStock.GetAttribute("iStorage")) && DecimalOf(pStock, "iAmount") != null)
+                iStock += (decimal)DecimalOf(pStock, "iAmount");
+        return iStock;
+    }
+
+    /// <summary>
+    /// Empties the item fields: no item, no line being edited.
+    /// </summary>
+    private void ClearItem()
+    {
+        m_iItem = null;
+        m_iDocumentItem = null;
+        m_pItemSearch.m_bEventsDisabled = true;
+        m_pItemSearch.m_pValue = null;
+        m_pItemSearch.m_bEventsDisabled = false;
+        m_pItemSearch.Tag = null;
+        m_pLayout["pItem[Cipher]"].Label.Text = "";
+        m_pLayout["pItem[Unit]"].Label.Text = "";
+        m_pLayout["pItem[OutputTax]"].Label.Text = "";
+        m_pStock.m_pValue = null;
+        m_pOriginalValue.m_pValue = null;
+        m_pValue.m_pValue = null;
+        m_pPercent.m_pValue = null;
+    }
+
+    /// <summary>
+    /// Shows the item m_iItem (GetItems): its title in the search box, cipher, unit, VAT, its current
+    /// retail price as the old price and its stock in the office. Without an item the fields are
+    /// empty; an item that does not exist is reported and dropped.
+    /// </summary>
+    public void InitializeItem()
+    {
+        String sStack;
+        try
+        {
+            if (m_iItem == null)
+            {
+                ClearItem();
+                InitializeScreen();
+                return;
+            }
+            System.Collections.Generic.List<System.Xml.XmlElement> aItems = Get("GetItems", "Item", "iItem", m_iItem);
+            if (aItems.Count == 0)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddValueChange" + "_" + "ITEMNOTEXISTS", "Artikel ne obstaja."), CDebug.Error);
+                ClearItem();
+                InitializeScreen();
+                return;
+            }
+            System.Xml.XmlElement pItem = aItems[0];
+            // The item as the server gave it stays with the search box until F3 puts it in a row.
+            m_pItemSearch.Tag = pItem;
+            m_pItemSearch.m_bEventsDisabled = true;
+            m_pItemSearch.m_pValue = CXml.XmlToObj(typeof(string), pItem.GetAttribute("sTitle"));
+            m_pItemSearch.m_bEventsDisabled = false;
+            m_pLayout["pItem[Cipher]"].Label.Text = pItem.GetAttribute("sCipher");
+            m_pLayout["pItem[Unit]"].Label.Text = pItem.GetAttribute("sUnit");
+            m_pLayout["pItem[OutputTax]"].Label.Text = DecimalOf(pItem, "iOutputTaxPercent") == null ? "" : ((decimal)DecimalOf(pItem, "iOutputTaxPercent")).ToString("N2");
+            m_pStock.m_pValue = OfficeStock(m_iItem);
+            m_pOriginalValue.m_pValue = DecimalOf(pItem, "iValue");
+            InitializeScreen();
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// F5 or Return in the search box: chooses the item in CWndItems, searched by the typed text;
+    /// the new price starts as the old one.
+    /// </summary>
+    public void AddItem()
+    {
+        String sStack;
+        try
+        {
+            if (m_pItemSearch.Enabled == false)
+                return;
+            CWndItems pItems = CWndItems.Instance;
+            pItems.m_iOffice = m_pOffice.m_pValue as ValueType;
+            pItems.m_pInput.m_bEventsDisabled = true;
+            pItems.m_pInput.m_pValue = m_pItemSearch.m_pValue;
+            pItems.m_pInput.m_bEventsDisabled = false;
+            if (pItems.ShowDialog() != DialogResult.OK || pItems.m_pDataGrid.CurrentRow == null)
+            {
+                ClearItem();
+                InitializeScreen();
+                return;
+            }
+            m_iItem = pItems.m_pDataGrid.CurrentRow.Cells["iItem"].Value as ValueType;
+            m_iDocumentItem = null;
+            InitializeItem();
+            if (m_iItem != null)
+            {
+                m_pValue.m_pValue = m_pOriginalValue.m_pValue;
+                m_pPercent.m_pValue = 0m;
+                m_pValue.Focus();
+            }
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// F2: the current row goes back to the item fields (its old and new price) to be corrected and
+    /// finished again with F3.
+    /// </summary>
+    public void UpdateItem()
+    {
+        String sStack;
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddValueChange" + "_" + "ITEMNOTSELECTED", "Artikel ni izbran."), CDebug.Error);
+                return;
+            }
+            DataGridViewRow pRow = m_pDataGrid.CurrentRow;
+            m_iItem = pRow.Cells["iItem"].Value as ValueType;
+            InitializeItem();
+            if (m_iItem == null)
+                return;
+            m_iDocumentItem = pRow.Cells["iDocumentItem"].Value as ValueType;
+            m_pOriginalValue.m_pValue = pRow.Cells["iOriginalValue"].Value;
+            m_pValue.m_pValue = pRow.Cells["iValue"].Value;
+            m_pPercent.m_pValue = pRow.Cells["iPercentDifference"].Value;
+            InitializeScreen();
+            m_pValue.Focus();
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The new price that is iPercent % above (below, when negative) the old one.
+    /// </summary>
+    private static object PercentValue(object iOriginalValue, object iPercent)
+    {
+        if (!(iOriginalValue is decimal) || !(iPercent is decimal))
+            return null;
+        return decimal.Round((decimal)iOriginalValue * (100m + (decimal)iPercent) / 100m, 2);
+    }
+
+    /// <summary>
+    /// How many % the new price differs from the old one.
+    /// </summary>
+    private static object PercentDifference(object iOriginalValue, object iValue)
+    {
+        if (!(iOriginalValue is decimal) || !(iValue is decimal) || (decimal)iOriginalValue == 0)
+            return null;
+        return decimal.Round(((decimal)iValue - (decimal)iOriginalValue) * 100m / (decimal)iOriginalValue, 2);
+    }
+
+    /// <summary>
+    /// Writes the new price of a row with what follows from it: the difference in % and the new
+    /// retail value of the stock.
+    /// </summary>
+    private void SetRowValue(DataGridViewRow pRow, object iValue)
+    {
+        m_bCellsChanging = true;
+        try
+        {
+            object iStock = pRow.Cells["iStock"].Value;
+            pRow.Cells["iValue"].Value = iValue;
+            pRow.Cells["iPercentDifference"].Value = PercentDifference(pRow.Cells["iOriginalValue"].Value, iValue);
+            pRow.Cells["iOriginalStockTotal"].Value = iStock is decimal && pRow.Cells["iOriginalValue"].Value is decimal ? (object)decimal.Round((decimal)iStock * (decimal)pRow.Cells["iOriginalValue"].Value, 2) : null;
+            pRow.Cells["iStockTotal"].Value = iStock is decimal && iValue is decimal ? (object)decimal.Round((decimal)iStock * (decimal)iValue, 2) : null;
+        }
+        finally
+        {
+            m_bCellsChanging = false;
+        }
+    }
+
+    /// <summary>
+    /// A row for the item pItem (or the row with m_iDocumentItem) with its stock and old price.
+    /// </summary>
+    private DataGridViewRow ItemRow(System.Xml.XmlElement pItem, object iDocumentItem, object iStock, object iOriginalValue)
+    {
+        DataGridViewRow pRow = null;
+        if (iDocumentItem != null)
+            foreach (DataGridViewRow pOther in m_pDataGrid.Rows)
+                if (iDocumentItem.Equals(pOther.Cells["iDocumentItem"].Value))
+                    pRow = pOther;
+        m_bCellsChanging = true;
+        try
+        {
+            if (pRow == null)
+                pRow = m_pDataGrid.Rows[m_pDataGrid.Rows.Add()];
+            pRow.Cells["iItem"].Value = CXml.XmlToObj(typeof(int), pItem.GetAttribute("iItem"));
+            pRow.Cells["iDocumentItem"].Value = iDocumentItem;
+            pRow.Cells["sCipher"].Value = pItem.GetAttribute("sCipher");
+            pRow.Cells["sTitle"].Value = pItem.GetAttribute("sTitle");
+            pRow.Cells["iOutputTaxPercent"].Value = DecimalOf(pItem, "iOutputTaxPercent");
+            pRow.Cells["iStock"].Value = iStock;
+            pRow.Cells["iOriginalValue"].Value = iOriginalValue;
+            pRow.Tag = pItem;
+        }
+        finally
+        {
+            m_bCellsChanging = false;
+        }
+        return pRow;
+    }
+
+    /// <summary>
+    /// F3: the item with its new price becomes a row (the row it was taken from with F2, if any).
+    /// </summary>
+    public void FinishItem()
+    {
+        String sStack;
+        try
+        {
+            System.Xml.XmlElement pItem = m_pItemSearch.Tag as System.Xml.XmlElement;
+            if (m_iItem == null || pItem == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddValueChange" + "_" + "ITEMNOTSELECTED", "Artikel ni izbran."), CDebug.Error);
+                m_pItemSearch.Focus();
+                return;
+            }
+            if (!(m_pValue.m_pValue is decimal) || (decimal)m_pValue.m_pValue < 0)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddValueChange" + "_" + "VALUEEMPTY", "Nova MP cena ni vnesena."), CDebug.Error);
+                m_pValue.Focus();
+                return;
+            }
+            DataGridViewRow pRow = ItemRow(pItem, m_iDocumentItem, m_pStock.m_pValue, m_pOriginalValue.m_pValue);
+            SetRowValue(pRow, m_pValue.m_pValue);
+            m_pDataGrid.CurrentCell = pRow.Cells["sCipher"];
+            Summary();
+
+            ClearItem();
+            InitializeScreen();
+            m_pItemSearch.Focus();
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// F4: the current row leaves the record.
+    /// </summary>
+    public void DeleteItem()
+    {
+        String sStack;
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddValueChange" + "_" + "ITEMNOTSELECTED", "Artikel ni izbran."), CDebug.Error);
+                return;
+            }
+            m_pDataGrid.Rows.Remove(m_pDataGrid.CurrentRow);
+            ClearItem();
+            Summary();
+            InitializeScreen();
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The retail value of the stock of all rows before and after the change, their difference and
+    /// the difference in %.
+    /// </summary>
+    private void Summary()
+    {
+        decimal iOriginal = 0, iTotal = 0;
+        foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+        {
+            if (pRow.Cells["iOriginalStockTotal"].Value is decimal)
+                iOriginal += (decimal)pRow.Cells["iOriginalStockTotal"].Value;
+            if (pRow.Cells["iStockTotal"].Value is decimal)
+                iTotal += (decimal)pRow.Cells["iStockTotal"].Value;
+        }
+        m_pOriginalStockTotal.m_pValue = iOriginal;
+        m_pStockTotal.m_pValue = iTotal;
+        m_pStockTotalDifference.m_pValue = iTotal - iOriginal;
+        m_pStockTotalPercentDifference.m_pValue = PercentDifference(iOriginal, iTotal);
+    }
+
+    /// <summary>
+    /// "Naloži artikle iz šifranta": every item of the registry (with Filtriraj only those of the
+    /// groups whose title holds the typed text) that is not in the record yet becomes a row with its
+    /// current price as the old and the new price.
+    /// </summary>
+    private void LoadItems()
+    {
+        if (m_pItemSearch.Enabled == false)
+        {
+            CDebug.Show(CTranslator.Translate("WndAddValueChange" + "_" + "HEADEREMPTY", "Izberite vrsto zapisnika, podjetje in poslovalnico."), CDebug.Error);
+            return;
+        }
+        System.Collections.Generic.List<string> aGroups = null;
+        if (m_pAllItemsFilter.Checked)
+        {
+            string sGroup = (m_pAllItemsGroup.m_pValue as string ?? "").Trim().ToLower();
+            aGroups = new System.Collections.Generic.List<string>();
+            foreach (System.Xml.XmlElement pGroup in Get("GetGroups", "Group", null, null))
+                if (pGroup.GetAttribute("sTitle").ToLower().Contains(sGroup))
+                    aGroups.Add(pGroup.GetAttribute("iGroup"));
+        }
+        System.Collections.Generic.List<object> aPresent = new System.Collections.Generic.List<object>();
+        foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+            aPresent.Add(pRow.Cells["iItem"].Value);
+        foreach (System.Xml.XmlElement pItem in Get("GetItems", "Item", null, null))
+        {
+            object iItem = CXml.XmlToObj(typeof(int), pItem.GetAttribute("iItem"));
+            if (iItem == null || aPresent.Contains(iItem) || (aGroups != null && !aGroups.Contains(pItem.GetAttribute("iGroup"))))
+                continue;
+            DataGridViewRow pRow = ItemRow(pItem, null, OfficeStock(iItem), DecimalOf(pItem, "iValue"));
+            SetRowValue(pRow, pRow.Cells["iOriginalValue"].Value);
+        }
+        Summary();
+    }
+
+    /// <summary>
+    /// F12: stores the record as a finished document of type 8 (AddDocument for a new one,
+    /// UpdateDocument with its key otherwise): the kind (closeout or not), dates, note and its rows
+    /// as Item children with the old and the new price and the stock (iAmount) they apply to. On
+    /// success m_iComputer and m_iSequence hold the stored record and the window closes with OK.
+    /// </summary>
+    public void UpdateDocument()
+    {
+        String sStack;
+        try
+        {
+            if (m_pValueChange.Checked == false && m_pCloseout.Checked == false)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddValueChange" + "_" + "TYPENOTSELECTED", "Vrsta zapisnika ni izbrana."), CDebug.Error);
+                return;
+            }
+            if (m_pCompany.m_pValue == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddValueChange" + "_" + "COMPANYNOTSELECTED", "Podjetje ni izbrano."), CDebug.Error);
+                m_pCompany.Focus();
+                return;
+            }
+            if (m_pOffice.m_pValue == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddValueChange" + "_" + "OFFICENOTSELECTED", "Poslovalnica ni izbrana."), CDebug.Error);
+                m_pOffice.Focus();
+                return;
+            }
+            if (m_pDataGrid.Rows.Count == 0)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddValueChange" + "_" + "NOITEMS", "Ni vnesenih artiklov."), CDebug.Error);
+                m_pItemSearch.Focus();
+                return;
+            }
+            bool bAdd = m_iComputer == null || m_iSequence == null;
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            System.Xml.XmlElement pDocument = pRequest.CreateElement(bAdd ? "AddDocument" : "UpdateDocument");
+            pRequest["Packet"].AppendChild(pDocument);
+            if (!bAdd)
+            {
+                pDocument.SetAttribute("iComputer", CXml.ObjToXml(m_iComputer));
+                pDocument.SetAttribute("iSequence", CXml.ObjToXml(m_iSequence));
+            }
+            pDocument.SetAttribute("iType", CXml.ObjToXml(8));
+            pDocument.SetAttribute("iStatus", CXml.ObjToXml(3));
+            pDocument.SetAttribute("bCloseout", CXml.ObjToXml(m_pCloseout.Checked));
+            pDocument.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+            pDocument.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+            pDocument.SetAttribute("pCreated", CXml.ObjToXml(m_pCreated.Value));
+            pDocument.SetAttribute("iYear", CXml.ObjToXml(m_pCreated.Value.Year));
+            if (m_pCloseout.Checked)
+                pDocument.SetAttribute("pFinish", CXml.ObjToXml(m_pFinish.Value));
+            pDocument.SetAttribute("sNotice", CXml.ObjToXml(m_pNotice.m_pValue));
+            pDocument.SetAttribute("bBooked", CXml.ObjToXml(false));
+
+            int iNextItem = 1;
+            foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+                if (pRow.Cells["iDocumentItem"].Value is int && (int)pRow.Cells["iDocumentItem"].Value >= iNextItem)
+                    iNextItem = (int)pRow.Cells["iDocumentItem"].Value + 1;
+            decimal iDocumentTotal = 0;
+            foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+            {
+                if (!(pRow.Cells["iValue"].Value is decimal))
+                {
+                    m_pDataGrid.CurrentCell = pRow.Cells["iValue"];
+                    CDebug.Show(CTranslator.Translate("WndAddValueChange" + "_" + "VALUEEMPTY", "Nova MP cena ni vnesena."), CDebug.Error);
+                    return;
+                }
+                if (!(pRow.Cells["iDocumentItem"].Value is int))
+                {
+                    m_bCellsChanging = true;
+                    pRow.Cells["iDocumentItem"].Value = iNextItem++;
+                    m_bCellsChanging = false;
+                }
+                System.Xml.XmlElement pSource = pRow.Tag as System.Xml.XmlElement;
+                System.Xml.XmlElement pItem = pRequest.CreateElement("Item");
+                pItem.SetAttribute("iDocumentItem", CXml.ObjToXml(pRow.Cells["iDocumentItem"].Value));
+                pItem.SetAttribute("iItem", CXml.ObjToXml(pRow.Cells["iItem"].Value));
+                pItem.SetAttribute("sCipher", CXml.ObjToXml(pRow.Cells["sCipher"].Value));
+                pItem.SetAttribute("sTitle", CXml.ObjToXml(pRow.Cells["sTitle"].Value));
+                pItem.SetAttribute("sUnit", pSource == null ? "" : pSource.GetAttribute("sUnit"));
+                pItem.SetAttribute("iOutputTaxPercent", CXml.ObjToXml(pRow.Cells["iOutputTaxPercent"].Value));
+                pItem.SetAttribute("iAmount", CXml.ObjToXml(pRow.Cells["iStock"].Value));
+                pItem.SetAttribute("iOriginalValue", CXml.ObjToXml(pRow.Cells["iOriginalValue"].Value));
+                pItem.SetAttribute("iValue", CXml.ObjToXml(pRow.Cells["iValue"].Value));
+                pItem.SetAttribute("iPercentDifference", CXml.ObjToXml(pRow.Cells["iPercentDifference"].Value));
+                pItem.SetAttribute("iOriginalStockTotal", CXml.ObjToXml(pRow.Cells["iOriginalStockTotal"].Value));
+                pItem.SetAttribute("iStockTotal", CXml.ObjToXml(pRow.Cells["iStockTotal"].Value));
+                pItem.SetAttribute("iTotal", CXml.ObjToXml(pRow.Cells["iStockTotal"].Value));
+                pDocument.AppendChild(pItem);
+                if (pRow.Cells["iStockTotal"].Value is decimal)
+                    iDocumentTotal += (decimal)pRow.Cells["iStockTotal"].Value;
+            }
+            pDocument.SetAttribute("iTotal", CXml.ObjToXml(iDocumentTotal));
+
+            CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has already reported a refused request; the window stays open with the entries.
+            if (pResponse == null)
+                return;
+            if (pResponse["Packet"]["Document"] != null)
+            {
+                m_iComputer = CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iComputer")) as ValueType;
+                m_iSequence = CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iSequence")) as ValueType;
+            }
+            DialogResult = DialogResult.OK;
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// A stored record (m_iComputer, m_iSequence) is read (GetDocuments) into the header and the
+    /// rows; then the first empty header field gets the focus.
+    /// </summary>
+    public void OnShown(object sender, EventArgs e)
+    {
+        String sStack;
+        try
+        {
+            if (m_iComputer != null && m_iSequence != null)
+            {
+                CCommunicationDocument pRequest = new CCommunicationDocument();
+                pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+                pRequest["Packet"]["GetDocuments"].SetAttribute("iComputer", CXml.ObjToXml(m_iComputer));
+                pRequest["Packet"]["GetDocuments"].SetAttribute("iSequence", CXml.ObjToXml(m_iSequence));
+                CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                System.Xml.XmlElement pDocument = pResponse == null ? null : pResponse["Packet"]["Document"];
+                if (pDocument != null)
+                {
+                    m_pCompany.m_bEventsDisabled = true;
+                    m_pOffice.m_bEventsDisabled = true;
+                    m_pCompany.m_pValue = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iCompany"));
+                    InitializeOffices();
+                    m_pOffice.m_pValue = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iOffice"));
+                    m_pCompany.m_bEventsDisabled = false;
+                    m_pOffice.m_bEventsDisabled = false;
+                    if (true.Equals(CXml.XmlToObj(typeof(bool), pDocument.GetAttribute("bCloseout"))))
+                        m_pCloseout.Checked = true;
+                    else
+                        m_pValueChange.Checked = true;
+                    if (pDocument.GetAttribute("pCreated") != "")
+                        m_pCreated.Value = (DateTime)CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated"));
+                    if (pDocument.GetAttribute("pFinish") != "")
+                        m_pFinish.Value = (DateTime)CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pFinish"));
+                    m_pNotice.m_pValue = CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sNotice"));
+                    foreach (System.Xml.XmlNode pNode in pDocument.ChildNodes)
+                    {
+                        System.Xml.XmlElement pItem = pNode as System.Xml.XmlElement;
+                        if (pItem == null || pItem.Name != "Item")
+                            continue;
+                        DataGridViewRow pRow = ItemRow(pItem, CXml.XmlToObj(typeof(int), pItem.GetAttribute("iDocumentItem")), DecimalOf(pItem, "iAmount"), DecimalOf(pItem, "iOriginalValue"));
+                        SetRowValue(pRow, DecimalOf(pItem, "iValue"));
+                    }
+                    Summary();
+                }
+                else
+                {
+                    m_iComputer = null;
+                    m_iSequence = null;
+                }
+            }
+            InitializeScreen();
+            // The type is left to the user: a focused radio button would check itself.
+            if (m_pCompany.m_pValue == null)
+                m_pCompany.Focus();
+            else if (m_pOffice.m_pValue == null)
+                m_pOffice.Focus();
+            else
+                m_pItemSearch.Focus();
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
+
+    public void OnKeyDown(object sender, KeyEventArgs e)
+    {
+        String sStack;
+        try
+        {
+            switch (e.KeyCode)
+            {
+                case Keys.F2:
+                    UpdateItem();
+                    e.Handled = true;
+                    break;
+                case Keys.F3:
+                    FinishItem();
+                    e.Handled = true;
+                    break;
+                case Keys.F4:
+                    DeleteItem();
+                    e.Handled = true;
+                    break;
+                case Keys.F5:
+                    AddItem();
+                    e.Handled = true;
+                    break;
+                case Keys.F12:
+                    UpdateDocument();
+                    e.Handled = true;
+                    break;
+                case Keys.Escape:
+                    DialogResult = DialogResult.Cancel;
+                    e.Handled = true;
+                    break;
+            }
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
+
+    public void OnSubmit(object sender, EventArgs e)
+    {
+        String sStack;
+        try
+        {
+            if (sender == m_pAllItems)
+                LoadItems();
+            // The stock columns and the summary of the stock value are shown on request.
+            if (sender == m_pDisplayStock)
+            {
+                m_pDataGrid.Columns["iStock"].Visible = true;
+                m_pDataGrid.Columns["iOriginalStockTotal"].Visible = true;
+                m_pDataGrid.Columns["iStockTotal"].Visible = true;
+                m_pLayout["pSummaryContainer"].m_bVisible = true;
+                Summary();
+            }
+            if (sender == m_pDeleteItemsWithoutStock)
+            {
+                for (int i = m_pDataGrid.Rows.Count - 1; i >= 0; i--)
+                    if (!(m_pDataGrid.Rows[i].Cells["iStock"].Value is decimal) || (decimal)m_pDataGrid.Rows[i].Cells["iStock"].Value <= 0)
+                        m_pDataGrid.Rows.RemoveAt(i);
+                Summary();
+            }
+            // The % of the item fields goes to every selected row: its new price is that much
+            // above its old one.
+            if (sender == m_pAllItemsPercentDifference)
+            {
+                if (!(m_pPercent.m_pValue is decimal))
+                {
+                    CDebug.Show(CTranslator.Translate("WndAddValueChange" + "_" + "PERCENTEMPTY", "Odstotek ni vnesen."), CDebug.Error);
+                    m_pPercent.Focus();
+                    return;
+                }
+                foreach (DataGridViewRow pRow in m_pDataGrid.SelectedRows)
+                    SetRowValue(pRow, PercentValue(pRow.Cells["iOriginalValue"].Value, m_pPercent.m_pValue));
+                foreach (DataGridViewCell pCell in m_pDataGrid.SelectedCells)
+                    if (pCell.OwningRow.Selected == false)
+                        SetRowValue(pCell.OwningRow, PercentValue(pCell.OwningRow.Cells["iOriginalValue"].Value, m_pPercent.m_pValue));
+                Summary();
+            }
+            // + and - move the % by one and the new price of the item with it.
+            if ((sender == m_pPercentUp || sender == m_pPercentDown) && m_iItem != null)
+            {
+                decimal iPercent = m_pPercent.m_pValue is decimal ? (decimal)m_pPercent.m_pValue : 0m;
+                m_pPercent.m_pValue = iPercent + (sender == m_pPercentUp ? 1m : -1m);
+                m_pValue.m_pValue = PercentValue(m_pOriginalValue.m_pValue, m_pPercent.m_pValue);
+            }
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
+
+    public void OnValueChanged(object sender, EventArgs e)
+    {
+        String sStack;
+        try
+        {
+            // A new company offers its offices; the office chosen before goes.
+            if (sender == m_pCompany)
+                InitializeOffices();
+            if (sender == m_pCompany || sender == m_pOffice || sender == m_pValueChange || sender == m_pCloseout || sender == m_pAllItemsAll || sender == m_pAllItemsFilter)
+                InitializeScreen();
+            // Text typed in the item search box is looked up in the item list.
+            if (sender == m_pItemSearch && m_pItemSearch.m_pValue != null && !m_pItemSearch.m_pValue.Equals(""))
+                AddItem();
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// An edited % gives the row its new price; an edited new price its %.
+    /// </summary>
+    public void OnCellValueChanged(object sender, DataGridViewCellEventArgs e)
+    {
+        String sStack;
+        try
+        {
+            if (m_bCellsChanging || e.RowIndex < 0 || e.ColumnIndex < 0)
+                return;
+            DataGridViewRow pRow = m_pDataGrid.Rows[e.RowIndex];
+            string sColumn = m_pDataGrid.Columns[e.ColumnIndex].Name;
+            if (sColumn == "iPercentDifference")
+                SetRowValue(pRow, PercentValue(pRow.Cells["iOriginalValue"].Value, pRow.Cells["iPercentDifference"].Value));
+            else if (sColumn == "iValue")
+                SetRowValue(pRow, pRow.Cells["iValue"].Value);
+            else
+                return;
+            Summary();
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// A double click on a row corrects it, as F2 does.
+    /// </summary>
+    public void OnDoubleClick(object sender, EventArgs e)
+    {
+        String sStack;
+        try
+        {
+            if (sender == m_pDataGrid)
+                UpdateItem();
+        }
+        catch (Exception ex)
+        {
+            sStack = ex.Message + "(" + ex.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+            CDebug.SendMail("Debug report", sStack);
+            CDebug.Show(sStack, CDebug.Error);
+        }
+    }
 }

@@ -309,6 +309,8 @@ partial class CWndManager : CWindow
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_DISCARDS","Odpis blaga"),delegate { return CPageDiscards.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_OWNCONSUMPTIONS","Lastna poraba"),delegate { return CPageOwnConsumptions.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_MATERIALCONSUMPTIONS","Poraba materiala"),delegate { return CPageMaterialConsumptions.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_VALUECHANGE","Spr. MP cen"),delegate { return CPageValueChange.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_TAXCHANGE","Spr. DDV"),delegate { return CPageTaxChange.Instance; });
 
 			//settings
 

@@ -671,12 +671,25 @@ internal class CServiceHandler
 		{ 20, -1 },
 		{ 21, -1 },
 		{ 35, -1 },
+		{ 8, 0 },
+		{ 36, 0 },
+	};
+
+	/// <summary>
+	/// Booking a change record (8 Zap. o sprem. MP cen, 36 Zap. o sprem. DDV) gives each item (TItems)
+	/// the value of this attribute of its Item line: the new retail price, the new VAT rate.
+	/// </summary>
+	private static readonly Dictionary<int, string> m_pItemChanges = new Dictionary<int, string>()
+	{
+		{ 8, "iValue" },
+		{ 36, "iOutputTaxPercent" },
 	};
 
 	/// <summary>
 	/// BookDocument{iComputer, iSequence}: marks the document booked (bBooked) and moves the stock
 	/// (TStock rows Stock{iItem, iStorage, iAmount}) by the amounts of its Item children and its
-	/// TDocumentsItems rows. A booked document can't be booked again.
+	/// TDocumentsItems rows; a change record (m_pItemChanges) gives its items the new value of its
+	/// Item lines. A booked document can't be booked again.
 	/// </summary>
 	private void BookDocument(XmlElement pCommand, XmlDocument pReply)
 	{
@@ -703,6 +716,16 @@ internal class CServiceHandler
 				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iSign * iAmount);
 			}
 		}
+
+		string sField;
+		if (m_pItemChanges.TryGetValue(iType, out sField))
+			foreach (XmlNode pNode in pDocument.ChildNodes)
+			{
+				XmlElement pLine = pNode as XmlElement;
+				XmlElement pItem = pLine == null || pLine.Name != "Item" || !pLine.HasAttribute(sField) ? null : FindRow("TItems", "iItem", pLine.GetAttribute("iItem"));
+				if (pItem != null)
+					pItem.SetAttribute(sField, pLine.GetAttribute(sField));
+			}
 
 		pDocument.SetAttribute("bBooked", "true");
 		pReply.DocumentElement.AppendChild(pReply.ImportNode(pDocument, true));
