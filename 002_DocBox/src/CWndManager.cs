@@ -311,6 +311,8 @@ partial class CWndManager : CWindow
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_MATERIALCONSUMPTIONS","Poraba materiala"),delegate { return CPageMaterialConsumptions.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_SHIFTS","Premik"),delegate { return CPageShifts.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_FLATRATEREDEMPTION","Odkupni blok"),delegate { return CPageFlatRateRedemption.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_VALUECHANGE","Spr. MP cen"),delegate { return CPageValueChange.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_TAXCHANGE","Spr. DDV"),delegate { return CPageTaxChange.Instance; });
 
 			//settings
 
