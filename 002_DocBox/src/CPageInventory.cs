@@ -567,6 +567,372 @@ partial class CPageInventory : CPage
 		}
 	}
 
+	// Initialize companies
+
+	/// <summary>
+	/// Fills the company filter (GetCompanies); the empty entry stands for every company. A company
+	/// chosen before stays chosen.
+	/// </summary>
+	public void InitializeCompanies()
+	{
+		try
+		{
+			object pPrevious = m_pCompany.m_pValue;
+			m_pCompany.Items.Clear();
+			m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageInventory_ALLCOMPANIES", "Vsa podjetja")));
+			foreach (System.Xml.XmlElement pCompany in Get("GetCompanies", "Company", null, null))
+			{
+				m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sTitle")) as string));
+			}
+			m_pCompany.SelectedIndex = 0;
+			if (pPrevious != null)
+			{
+				m_pCompany.m_pValue = pPrevious;
+			}
+		}
+		catch (Exception e)
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// Initialize offices
+
+	/// <summary>
+	/// Fills the office filter with the offices of the chosen company (GetOffices{iCompany}).
+	/// </summary>
+	public void InitializeOffices()
+	{
+		try
+		{
+			object pPrevious = m_pOffice.m_pValue;
+			bool bEventsDisabled = m_pOffice.m_bEventsDisabled;
+			m_pOffice.m_bEventsDisabled = true;
+			m_pOffice.Items.Clear();
+			m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageInventory_ALLOFFICES", "Vse poslovalnice")));
+			if (m_pCompany.m_pValue != null)
+			{
+				foreach (System.Xml.XmlElement pOffice in Get("GetOffices", "Office", "iCompany", m_pCompany.m_pValue))
+				{
+					m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice")), CXml.XmlToObj(typeof(string), pOffice.GetAttribute("sTitle")) as string));
+				}
+			}
+			m_pOffice.SelectedIndex = 0;
+			if (pPrevious != null)
+			{
+				m_pOffice.m_pValue = pPrevious;
+			}
+			m_pOffice.m_bEventsDisabled = bEventsDisabled;
+		}
+		catch (Exception e)
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// Initialize storages
+
+	/// <summary>
+	/// Fills the storage filter with the storages of the chosen office (GetStorages{iOffice}).
+	/// </summary>
+	public void InitializeStorages()
+	{
+		try
+		{
+			object pPrevious = m_pStorage.m_pValue;
+			bool bEventsDisabled = m_pStorage.m_bEventsDisabled;
+			m_pStorage.m_bEventsDisabled = true;
+			m_pStorage.Items.Clear();
+			m_pStorage.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageInventory_ALLSTORAGES", "Vsa skladišča")));
+			if (m_pOffice.m_pValue != null)
+			{
+				foreach (System.Xml.XmlElement pStorage in Get("GetStorages", "Storage", "iOffice", m_pOffice.m_pValue))
+				{
+					m_pStorage.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pStorage.GetAttribute("iStorage")), CXml.XmlToObj(typeof(string), pStorage.GetAttribute("sTitle")) as string));
+				}
+			}
+			m_pStorage.SelectedIndex = 0;
+			if (pPrevious != null)
+			{
+				m_pStorage.m_pValue = pPrevious;
+			}
+			m_pStorage.m_bEventsDisabled = bEventsDisabled;
+		}
+		catch (Exception e)
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// Get
+
+	/// <summary>
+	/// The sElement rows of one sCommand request, filtered by sAttribute = pValue when given.
+	/// </summary>
+	private System.Collections.ArrayList Get(string sCommand, string sElement, string sAttribute, object pValue)
+	{
+		System.Collections.ArrayList aRows = new System.Collections.ArrayList();
+		CCommunicationDocument pRequest = new CCommunicationDocument();
+		pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+		pRequest["Packet"][sCommand].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+		if (sAttribute != null)
+		{
+			pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+		}
+		CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+		if (pResponse == null)
+		{
+			return aRows;
+		}
+		foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+		{
+			if (pNode is System.Xml.XmlElement && pNode.Name == sElement)
+			{
+				aRows.Add(pNode);
+			}
+		}
+		return aRows;
+	}
+
+	// Initialize data grid
+
+	/// <summary>
+	/// Lists the stock takings (documents of type 14) of the chosen company, office and storage
+	/// created between the two dates (GetDocuments, extended by their office and company for the
+	/// titles). The row that was current stays current.
+	/// </summary>
+	public void InitializeDataGrid()
+	{
+		try
+		{
+			object iCurrentComputer = null, iCurrentSequence = null;
+			if (m_pDataGrid.CurrentRow != null)
+			{
+				iCurrentComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+				iCurrentSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+			}
+			m_pDataGrid.Rows.Clear();
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+			System.Xml.XmlElement pGet = pRequest["Packet"]["GetDocuments"];
+			pGet.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_INVENTORY));
+			pGet.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+			pGet.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+			pGet.SetAttribute("iStorage", CXml.ObjToXml(m_pStorage.m_pValue));
+			pGet.SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value));
+			pGet.SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value));
+			pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+			pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pResponse == null)
+			{
+				return;
+			}
+			foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+			{
+				System.Xml.XmlElement pDocument = pNode as System.Xml.XmlElement;
+				if (pDocument == null || pDocument.Name != "Document")
+				{
+					continue;
+				}
+				int iIndex = m_pDataGrid.Rows.Add(
+					CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer")),
+					CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence")),
+					CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sDocument")),
+					CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")),
+					pDocument["Company"] == null ? null : CXml.XmlToObj(typeof(string), pDocument["Company"].GetAttribute("sTitle")),
+					pDocument["Office"] == null ? null : CXml.XmlToObj(typeof(string), pDocument["Office"].GetAttribute("sTitle")),
+					CXml.XmlToObj(typeof(bool), pDocument.GetAttribute("bBooked")) ?? false);
+				if (iCurrentComputer != null && iCurrentComputer.Equals(m_pDataGrid.Rows[iIndex].Cells["iComputer"].Value) && iCurrentSequence != null && iCurrentSequence.Equals(m_pDataGrid.Rows[iIndex].Cells["iSequence"].Value))
+				{
+					m_pDataGrid.CurrentCell = m_pDataGrid.Rows[iIndex].Cells["sDocument"];
+				}
+			}
+		}
+		catch (Exception e)
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// Select document
+
+	/// <summary>
+	/// Selects the row of the document iComputer/iSequence, when the list shows it.
+	/// </summary>
+	private void SelectDocument(ValueType iComputer, ValueType iSequence)
+	{
+		foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+		{
+			if (iComputer != null && iComputer.Equals(pRow.Cells["iComputer"].Value) && iSequence != null && iSequence.Equals(pRow.Cells["iSequence"].Value))
+			{
+				m_pDataGrid.CurrentCell = pRow.Cells["sDocument"];
+				return;
+			}
+		}
+	}
+
+	// Add inventory
+
+	/// <summary>
+	/// A new stock taking in CWndAddInventory; the stored one is the current row of the list.
+	/// </summary>
+	public void Add()
+	{
+		try
+		{
+			CWndAddInventory pWnd = CWndAddInventory.Instance;
+			pWnd.m_iComputer = null;
+			pWnd.m_iSequence = null;
+			if (pWnd.ShowDialog() != DialogResult.OK || pWnd.m_iSequence == null)
+			{
+				return;
+			}
+			InitializeDataGrid();
+			SelectDocument(pWnd.m_iComputer, pWnd.m_iSequence);
+		}
+		catch (Exception e)
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// Update inventory
+
+	/// <summary>
+	/// The current stock taking in CWndAddInventory. A booked one has set the stock already and is
+	/// not changed any more.
+	/// </summary>
+	public new void Update()
+	{
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageInventory_NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+				return;
+			}
+			if (true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+			{
+				CDebug.Show(CTranslator.Translate("PageInventory_BOOKED", "Dokument je že knjižen."), CDebug.Error);
+				return;
+			}
+			CWndAddInventory pWnd = CWndAddInventory.Instance;
+			pWnd.m_iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value as ValueType;
+			pWnd.m_iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value as ValueType;
+			if (pWnd.ShowDialog() != DialogResult.OK)
+			{
+				return;
+			}
+			InitializeDataGrid();
+			SelectDocument(pWnd.m_iComputer, pWnd.m_iSequence);
+		}
+		catch (Exception e)
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// Book inventory
+
+	/// <summary>
+	/// Books the current stock taking (BookDocument): the counted amounts become the stock of its
+	/// storage. A booked one is not booked again.
+	/// </summary>
+	public void Book()
+	{
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageInventory_NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+				return;
+			}
+			if (true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+			{
+				CDebug.Show(CTranslator.Translate("PageInventory_BOOKED", "Dokument je že knjižen."), CDebug.Error);
+				return;
+			}
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("BookDocument"));
+			pRequest["Packet"]["BookDocument"].SetAttribute("iComputer", CXml.ObjToXml(m_pDataGrid.CurrentRow.Cells["iComputer"].Value));
+			pRequest["Packet"]["BookDocument"].SetAttribute("iSequence", CXml.ObjToXml(m_pDataGrid.CurrentRow.Cells["iSequence"].Value));
+			// Send has reported a refused booking already.
+			if (CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+			{
+				return;
+			}
+			InitializeDataGrid();
+		}
+		catch (Exception e)
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	// Print document
+
+	/// <summary>
+	/// Shows the current stock taking in the print preview (CDocument.PrintDocument).
+	/// </summary>
+	public void PrintDocument()
+	{
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageInventory_NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+				return;
+			}
+			CDocument.PrintDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value, null);
+		}
+		catch (Exception e)
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
 	// Dispose object
 
 	protected override void Dispose(bool bDispose)

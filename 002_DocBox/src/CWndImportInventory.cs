@@ -172,6 +172,53 @@ internal partial class CWndImportInventory : CWindow
             CDebug.Show(sMessage, CDebug.Error);
         }
     }
+    /// <summary>
+    /// Shown again after a barcode closed the window, the transfer under way goes on. Otherwise a
+    /// new transfer starts: the scanner is reached over the serial port set in the options
+    /// (Options/WndAddInventory: sPortName, iBaudRate, iDataBits, iParity, iHandshake, iStopBits,
+    /// bLog; 9600 8N1 without handshake when not set). A port that cannot be opened comes back
+    /// from the scanner as an Error response.
+    /// </summary>
+    public void OnLoad(object pSender, EventArgs pEventArgs)
+    {
+        string sMessage;
+        try
+        {
+            if (m_pResponse != null && m_pResponse.m_iStatus == InventoryScannerStatus.BarcodeReadSuccessful)
+            {
+                return;
+            }
+
+            m_pResponse = null;
+            m_aBuffer = new ArrayList();
+            m_pMessages.Text = "";
+
+            m_pOptions = COptions.m_pOptions;
+            XmlElement pSettings = m_pOptions["Options"]["WndAddInventory"];
+            string sPortName = CXml.XmlToObj(typeof(string), pSettings.GetAttribute("sPortName")) as string;
+            object pValue = CXml.XmlToObj(typeof(int), pSettings.GetAttribute("iBaudRate"));
+            int iBaudRate = pValue is int && (int)pValue > 0 ? (int)pValue : 9600;
+            pValue = CXml.XmlToObj(typeof(int), pSettings.GetAttribute("iDataBits"));
+            int iDataBits = pValue is int && (int)pValue >= 5 && (int)pValue <= 8 ? (int)pValue : 8;
+            pValue = CXml.XmlToObj(typeof(int), pSettings.GetAttribute("iParity"));
+            System.IO.Ports.Parity pParity = pValue is int ? (System.IO.Ports.Parity)(int)pValue : System.IO.Ports.Parity.None;
+            pValue = CXml.XmlToObj(typeof(int), pSettings.GetAttribute("iHandshake"));
+            System.IO.Ports.Handshake pHandshake = pValue is int ? (System.IO.Ports.Handshake)(int)pValue : System.IO.Ports.Handshake.None;
+            pValue = CXml.XmlToObj(typeof(int), pSettings.GetAttribute("iStopBits"));
+            System.IO.Ports.StopBits pStopBits = pValue is int && (int)pValue > 0 ? (System.IO.Ports.StopBits)(int)pValue : System.IO.Ports.StopBits.One;
+            bool bLog = true.Equals(CXml.XmlToObj(typeof(bool), pSettings.GetAttribute("bLog")));
+
+            m_pInventoryScanner.Transaction(m_iType, sPortName, iBaudRate, iDataBits, pParity, pHandshake, pStopBits, bLog);
+        }
+        catch (Exception pException)
+        {
+            sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
     public void OnShown(object pSender, EventArgs pEventArgs)
     {
         string sMessage;

@@ -4,6 +4,8 @@
 enum InventoryScannerType
 {
     InterTechnology,
+    // Waits for the scanner's ENQ before the first ACK (CInventoryScanner's "NipponDenso ali Intermec" path).
+    NipponDenso,
 }
 
 /// <summary>

@@ -671,12 +671,13 @@ internal class CServiceHandler
 		{ 20, -1 },
 		{ 21, -1 },
 		{ 35, -1 },
+		{ 14, 0 },
 	};
 
 	/// <summary>
 	/// BookDocument{iComputer, iSequence}: marks the document booked (bBooked) and moves the stock
 	/// (TStock rows Stock{iItem, iStorage, iAmount}) by the amounts of its Item children and its
-	/// TDocumentsItems rows. A booked document can't be booked again.
+	/// TDocumentsItems rows (sign 0, a stock taking: the amounts become the stock). A booked document can't be booked again.
 	/// </summary>
 	private void BookDocument(XmlElement pCommand, XmlDocument pReply)
 	{
@@ -700,7 +701,7 @@ internal class CServiceHandler
 				decimal iAmount;
 				if (pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
 					continue;
-				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iSign * iAmount);
+				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iSign * iAmount, iSign == 0 ? (decimal?)iAmount : null);
 			}
 		}
 
@@ -708,7 +709,7 @@ internal class CServiceHandler
 		pReply.DocumentElement.AppendChild(pReply.ImportNode(pDocument, true));
 	}
 
-	private void MoveStock(string sItem, string sStorage, decimal iAmount)
+	private void MoveStock(string sItem, string sStorage, decimal iAmount, decimal? iSetAmount = null)
 	{
 		if (sStorage == "")
 			return;
@@ -717,14 +718,14 @@ internal class CServiceHandler
 			{
 				decimal iOld;
 				decimal.TryParse(pRow.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iOld);
-				pRow.SetAttribute("iAmount", (iOld + iAmount).ToString(CultureInfo.InvariantCulture));
+				pRow.SetAttribute("iAmount", (iSetAmount ?? iOld + iAmount).ToString(CultureInfo.InvariantCulture));
 				return;
 			}
 		XmlElement pStock = m_pStore.Table("TStock").OwnerDocument.CreateElement("Stock");
 		pStock.SetAttribute("iStock", NextFree("TStock", "iStock", null, null).ToString(CultureInfo.InvariantCulture));
 		pStock.SetAttribute("iItem", sItem);
 		pStock.SetAttribute("iStorage", sStorage);
-		pStock.SetAttribute("iAmount", iAmount.ToString(CultureInfo.InvariantCulture));
+		pStock.SetAttribute("iAmount", (iSetAmount ?? iAmount).ToString(CultureInfo.InvariantCulture));
 		m_pStore.Table("TStock").AppendChild(pStock);
 	}
 
