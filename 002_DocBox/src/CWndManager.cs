@@ -313,6 +313,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_FLATRATEREDEMPTION","Odkupni blok"),delegate { return CPageFlatRateRedemption.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_VALUECHANGE","Spr. MP cen"),delegate { return CPageValueChange.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_TAXCHANGE","Spr. DDV"),delegate { return CPageTaxChange.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_INVENTORY","Inventura"),delegate { return CPageInventory.Instance; });
 
 			//settings
 

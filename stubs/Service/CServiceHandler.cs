@@ -684,6 +684,7 @@ internal class CServiceHandler
 	{
 		{ 8, "iValue" },
 		{ 36, "iOutputTaxPercent" },
+		{ 14, 0 },
 	};
 
 	/// <summary>
@@ -691,6 +692,7 @@ internal class CServiceHandler
 	/// (TStock rows Stock{iItem, iStorage, iAmount}) by the amounts of its Item children and its
 	/// TDocumentsItems rows; a change record (m_pItemChanges) gives its items the new value of its
 	/// Item lines. A booked document can't be booked again.
+	/// TDocumentsItems rows (sign 0, a stock taking: the amounts become the stock). A booked document can't be booked again.
 	/// </summary>
 	private void BookDocument(XmlElement pCommand, XmlDocument pReply)
 	{
@@ -714,7 +716,7 @@ internal class CServiceHandler
 				decimal iAmount;
 				if (pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
 					continue;
-				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iSign * iAmount);
+				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iSign * iAmount, iSign == 0 ? (decimal?)iAmount : null);
 			}
 		}
 
@@ -732,7 +734,7 @@ internal class CServiceHandler
 		pReply.DocumentElement.AppendChild(pReply.ImportNode(pDocument, true));
 	}
 
-	private void MoveStock(string sItem, string sStorage, decimal iAmount)
+	private void MoveStock(string sItem, string sStorage, decimal iAmount, decimal? iSetAmount = null)
 	{
 		if (sStorage == "")
 			return;
@@ -741,14 +743,14 @@ internal class CServiceHandler
 			{
 				decimal iOld;
 				decimal.TryParse(pRow.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iOld);
-				pRow.SetAttribute("iAmount", (iOld + iAmount).ToString(CultureInfo.InvariantCulture));
+				pRow.SetAttribute("iAmount", (iSetAmount ?? iOld + iAmount).ToString(CultureInfo.InvariantCulture));
 				return;
 			}
 		XmlElement pStock = m_pStore.Table("TStock").OwnerDocument.CreateElement("Stock");
 		pStock.SetAttribute("iStock", NextFree("TStock", "iStock", null, null).ToString(CultureInfo.InvariantCulture));
 		pStock.SetAttribute("iItem", sItem);
 		pStock.SetAttribute("iStorage", sStorage);
-		pStock.SetAttribute("iAmount", iAmount.ToString(CultureInfo.InvariantCulture));
+		pStock.SetAttribute("iAmount", (iSetAmount ?? iAmount).ToString(CultureInfo.InvariantCulture));
 		m_pStore.Table("TStock").AppendChild(pStock);
 	}
 
