@@ -317,6 +317,319 @@ partial class CPageAlternates : CPage
 //
 // Methods
 //
+	/// <summary>
+	/// Fills the company filter (GetCompanies); the empty entry stands for every company. A company
+	/// chosen before stays chosen.
+	/// </summary>
+	public void InitializeCompanies()
+	{
+		try
+		{
+			Object pPrevious = this.m_pCompany.m_pValue;
+			this.m_pCompany.Items.Clear();
+			this.m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageAlternates" + "_" + "ALLCOMPANIES", "Vsa podjetja")));
+			foreach (System.Xml.XmlElement pCompany in this.Get("GetCompanies", "Company", null, null))
+			{
+				this.m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(System.Int32), pCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof(System.String), pCompany.GetAttribute("sTitle")) as String));
+			}
+			this.m_pCompany.SelectedIndex = 0;
+			if (pPrevious != null) { this.m_pCompany.m_pValue = pPrevious; }
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Fills the office filter with the offices of the chosen company (GetOffices{iCompany}); with
+	/// no company chosen only the empty entry (every office) is there.
+	/// </summary>
+	public void InitializeOffices()
+	{
+		try
+		{
+			Object pPrevious = this.m_pOffice.m_pValue;
+			Boolean bEventsDisabled = this.m_pOffice.m_bEventsDisabled;
+			this.m_pOffice.m_bEventsDisabled = true;
+			this.m_pOffice.Items.Clear();
+			this.m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageAlternates" + "_" + "ALLOFFICES", "Vse poslovalnice")));
+			if (this.m_pCompany.m_pValue != null)
+			{
+				foreach (System.Xml.XmlElement pOffice in this.Get("GetOffices", "Office", "iCompany", this.m_pCompany.m_pValue))
+				{
+					this.m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(System.Int32), pOffice.GetAttribute("iOffice")), CXml.XmlToObj(typeof(System.String), pOffice.GetAttribute("sTitle")) as String));
+				}
+			}
+			this.m_pOffice.SelectedIndex = 0;
+			if (pPrevious != null) { this.m_pOffice.m_pValue = pPrevious; }
+			this.m_pOffice.m_bEventsDisabled = bEventsDisabled;
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Fills the storage filter with the storages of the chosen office (GetStorages{iOffice}).
+	/// </summary>
+	public void InitializeStorages()
+	{
+		try
+		{
+			Object pPrevious = this.m_pStorage.m_pValue;
+			Boolean bEventsDisabled = this.m_pStorage.m_bEventsDisabled;
+			this.m_pStorage.m_bEventsDisabled = true;
+			this.m_pStorage.Items.Clear();
+			this.m_pStorage.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageAlternates" + "_" + "ALLSTORAGES", "Vsa skladišča")));
+			if (this.m_pOffice.m_pValue != null)
+			{
+				foreach (System.Xml.XmlElement pStorage in this.Get("GetStorages", "Storage", "iOffice", this.m_pOffice.m_pValue))
+				{
+					this.m_pStorage.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(System.Int32), pStorage.GetAttribute("iStorage")), CXml.XmlToObj(typeof(System.String), pStorage.GetAttribute("sTitle")) as String));
+				}
+			}
+			this.m_pStorage.SelectedIndex = 0;
+			if (pPrevious != null) { this.m_pStorage.m_pValue = pPrevious; }
+			this.m_pStorage.m_bEventsDisabled = bEventsDisabled;
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// The sElement rows of one sCommand request, filtered by sAttribute = pValue when given.
+	/// </summary>
+	private System.Collections.ArrayList Get(String sCommand, String sElement, String sAttribute, Object pValue)
+	{
+		System.Collections.ArrayList aRows = new System.Collections.ArrayList();
+		CCommunicationDocument pRequest = new CCommunicationDocument();
+		pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+		pRequest["Packet"][sCommand].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+		if (sAttribute != null) { pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue)); }
+		CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+		if (pResponse == null) { return aRows; }
+		foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+		{
+			if (pNode is System.Xml.XmlElement && pNode.Name == sElement) { aRows.Add(pNode); }
+		}
+		return aRows;
+	}
+	/// <summary>
+	/// Lists the exchanges of goods (documents of type 29) of the chosen company, office and storage
+	/// created between the two dates (GetDocuments, extended by their office and company for the
+	/// titles). The row that was current stays current.
+	/// </summary>
+	public void InitializeDataGrid()
+	{
+		try
+		{
+			Object iCurrentComputer = null, iCurrentSequence = null;
+			if (this.m_pDataGrid.CurrentRow != null)
+			{
+				iCurrentComputer = this.m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+				iCurrentSequence = this.m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+			}
+			this.m_pDataGrid.Rows.Clear();
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+			System.Xml.XmlElement pGet = pRequest["Packet"]["GetDocuments"];
+			pGet.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_ALTERNATE));
+			pGet.SetAttribute("iCompany", CXml.ObjToXml(this.m_pCompany.m_pValue));
+			pGet.SetAttribute("iOffice", CXml.ObjToXml(this.m_pOffice.m_pValue));
+			pGet.SetAttribute("iStorage", CXml.ObjToXml(this.m_pStorage.m_pValue));
+			pGet.SetAttribute("pFromDate", CXml.ObjToXml(this.m_pFromDate.Value));
+			pGet.SetAttribute("pToDate", CXml.ObjToXml(this.m_pToDate.Value));
+			pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+			pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pResponse == null) { return; }
+			foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+			{
+				System.Xml.XmlElement pDocument = pNode as System.Xml.XmlElement;
+				if (pDocument == null || pDocument.Name != "Document") { continue; }
+				Int32 iIndex = this.m_pDataGrid.Rows.Add(
+					CXml.XmlToObj(typeof(System.Int32), pDocument.GetAttribute("iComputer")),
+					CXml.XmlToObj(typeof(System.Int32), pDocument.GetAttribute("iSequence")),
+					CXml.XmlToObj(typeof(System.String), pDocument.GetAttribute("sDocument")),
+					CXml.XmlToObj(typeof(System.DateTime), pDocument.GetAttribute("pCreated")),
+					pDocument["Company"] == null ? null : CXml.XmlToObj(typeof(System.String), pDocument["Company"].GetAttribute("sTitle")),
+					pDocument["Office"] == null ? null : CXml.XmlToObj(typeof(System.String), pDocument["Office"].GetAttribute("sTitle")),
+					CXml.XmlToObj(typeof(System.Decimal), pDocument.GetAttribute("iTotal")),
+					CXml.XmlToObj(typeof(System.Boolean), pDocument.GetAttribute("bBooked")) ?? false);
+				if (iCurrentComputer != null && iCurrentComputer.Equals(this.m_pDataGrid.Rows[iIndex].Cells["iComputer"].Value) && iCurrentSequence != null && iCurrentSequence.Equals(this.m_pDataGrid.Rows[iIndex].Cells["iSequence"].Value))
+				{
+					this.m_pDataGrid.CurrentCell = this.m_pDataGrid.Rows[iIndex].Cells["sDocument"];
+				}
+			}
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Selects the row of the document iComputer/iSequence, when the list shows it.
+	/// </summary>
+	private void SelectDocument(ValueType iComputer, ValueType iSequence)
+	{
+		foreach (DataGridViewRow pRow in this.m_pDataGrid.Rows)
+		{
+			if (iComputer != null && iComputer.Equals(pRow.Cells["iComputer"].Value) && iSequence != null && iSequence.Equals(pRow.Cells["iSequence"].Value))
+			{
+				this.m_pDataGrid.CurrentCell = pRow.Cells["sDocument"];
+				return;
+			}
+		}
+	}
+	/// <summary>
+	/// A new exchange in CWndAddAlternate; the stored one is the current row of the list.
+	/// </summary>
+	public void Add()
+	{
+		try
+		{
+			CWndAddAlternate pWnd = CWndAddAlternate.Instance;
+			pWnd.m_iComputer = null;
+			pWnd.m_iSequence = null;
+			if (pWnd.ShowDialog() != DialogResult.OK) { return; }
+			this.InitializeDataGrid();
+			this.SelectDocument(pWnd.m_iComputer, pWnd.m_iSequence);
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// The current exchange in CWndAddAlternate. A booked one has moved the stock already and is not
+	/// changed any more.
+	/// </summary>
+	public new void Update()
+	{
+		try
+		{
+			if (this.m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageAlternates" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+				return;
+			}
+			if (true.Equals(this.m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+			{
+				CDebug.Show(CTranslator.Translate("PageAlternates" + "_" + "BOOKED", "Dokument je že knjižen."), CDebug.Error);
+				return;
+			}
+			CWndAddAlternate pWnd = CWndAddAlternate.Instance;
+			pWnd.m_iComputer = this.m_pDataGrid.CurrentRow.Cells["iComputer"].Value as ValueType;
+			pWnd.m_iSequence = this.m_pDataGrid.CurrentRow.Cells["iSequence"].Value as ValueType;
+			if (pWnd.ShowDialog() != DialogResult.OK) { return; }
+			this.InitializeDataGrid();
+			this.SelectDocument(pWnd.m_iComputer, pWnd.m_iSequence);
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Books the current exchange (BookDocument): its removed items leave its storage and the items
+	/// added in their place come in. A booked one is not booked again.
+	/// </summary>
+	public void Book()
+	{
+		try
+		{
+			if (this.m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageAlternates" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+				return;
+			}
+			if (true.Equals(this.m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+			{
+				CDebug.Show(CTranslator.Translate("PageAlternates" + "_" + "BOOKED", "Dokument je že knjižen."), CDebug.Error);
+				return;
+			}
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("BookDocument"));
+			pRequest["Packet"]["BookDocument"].SetAttribute("iComputer", CXml.ObjToXml(this.m_pDataGrid.CurrentRow.Cells["iComputer"].Value));
+			pRequest["Packet"]["BookDocument"].SetAttribute("iSequence", CXml.ObjToXml(this.m_pDataGrid.CurrentRow.Cells["iSequence"].Value));
+			// Send has reported a refused booking already.
+			if (CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null) { return; }
+			this.InitializeDataGrid();
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+	/// <summary>
+	/// Shows the current exchange in the print preview (CDocument.PrintDocument).
+	/// </summary>
+	public void PrintDocument()
+	{
+		try
+		{
+			if (this.m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageAlternates" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+				return;
+			}
+			CDocument.PrintDocument((Int32)this.m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (Int32)this.m_pDataGrid.CurrentRow.Cells["iSequence"].Value, null);
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
 //  --------------------------------------------------------------------------------
 ///	<summary>
 ///	</summary>

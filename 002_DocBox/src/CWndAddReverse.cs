@@ -617,6 +617,552 @@ partial class CWndAddReverse : CWindow
         }
     }
 
+    /// <summary>
+    /// Fills the company list (GetCompanies); none is chosen.
+    /// </summary>
+    public void InitializeCompanies()
+    {
+        try
+        {
+            m_pCompany.m_bEventsDisabled = true;
+            m_pCompany.Items.Clear();
+            foreach (System.Xml.XmlElement pCompany in Get("GetCompanies", "Company", null, null))
+            {
+                m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sTitle")) as string));
+            }
+            m_pCompany.m_bEventsDisabled = false;
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Fills the office list with the offices of the chosen company (GetOffices{iCompany}); none is
+    /// chosen.
+    /// </summary>
+    public void InitializeOffices()
+    {
+        try
+        {
+            m_pOffice.m_bEventsDisabled = true;
+            m_pOffice.Items.Clear();
+            if (m_pCompany.m_pValue != null)
+            {
+                foreach (System.Xml.XmlElement pOffice in Get("GetOffices", "Office", "iCompany", m_pCompany.m_pValue))
+                {
+                    m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice")), CXml.XmlToObj(typeof(string), pOffice.GetAttribute("sTitle")) as string));
+                }
+            }
+            m_pOffice.m_bEventsDisabled = false;
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// The sElement rows of one sCommand request, filtered by sAttribute = pValue when given.
+    /// </summary>
+    private System.Collections.ArrayList Get(string sCommand, string sElement, string sAttribute, object pValue)
+    {
+        System.Collections.ArrayList aRows = new System.Collections.ArrayList();
+        CCommunicationDocument pDocument = new CCommunicationDocument();
+        pDocument["Packet"].AppendChild(pDocument.CreateElement(sCommand));
+        pDocument["Packet"][sCommand].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+        if (sAttribute != null)
+        {
+            pDocument["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+        }
+        CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        if (pResult == null)
+        {
+            return aRows;
+        }
+        foreach (System.Xml.XmlNode pNode in pResult["Packet"].ChildNodes)
+        {
+            if (pNode is System.Xml.XmlElement && pNode.Name == sElement)
+            {
+                aRows.Add(pNode);
+            }
+        }
+        return aRows;
+    }
+    /// <summary>
+    /// The kind of reverse the radio buttons choose (CCommon.DOCUMENT_REVERSE*), null when none is
+    /// chosen.
+    /// </summary>
+    public ValueType GetReverseType()
+    {
+        if (m_pReverseAcceptance.Checked) return CCommon.DOCUMENT_REVERSEACCEPTANCE;
+        if (m_pReverseGiveBack.Checked) return CCommon.DOCUMENT_REVERSEGIVEBACK;
+        if (m_pReverseGive.Checked) return CCommon.DOCUMENT_REVERSEGIVE;
+        if (m_pReverseGetBack.Checked) return CCommon.DOCUMENT_REVERSEGETBACK;
+        return null;
+    }
+    /// <summary>
+    /// Shows the chosen item (m_iItem) beside the search box: its title, cipher, unit and output
+    /// tax (GetItems). With m_iItem null the labels are cleared.
+    /// </summary>
+    public void InitializeItem()
+    {
+        try
+        {
+            // CLEAR ITEM
+            ((Label)m_pLayout["pItem[Cipher]"].Label).Text = "";
+            ((Label)m_pLayout["pItem[Unit]"].Label).Text = "";
+            ((Label)m_pLayout["pItem[OutputTax]"].Label).Text = "";
+
+            // CHECK
+            if (m_iItem != null)
+            {
+                // SET XML DOCUMENT
+                CCommunicationDocument pDocument = new CCommunicationDocument();
+
+                pDocument["Packet"].AppendChild(pDocument.CreateElement("GetItems"));
+                pDocument["Packet"]["GetItems"].SetAttribute("iItem", CXml.ObjToXml(m_iItem));
+                pDocument["Packet"]["GetItems"].SetAttribute("iRegion", CXml.ObjToXml(CManager.Region));
+                pDocument["Packet"]["GetItems"].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+                pDocument["Packet"]["GetItems"].SetAttribute("bEmptyRegions", CXml.ObjToXml(true));
+                pDocument["Packet"]["GetItems"].SetAttribute("bEmptyLanguages", CXml.ObjToXml(true));
+
+                CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                System.Xml.XmlElement pItem = pResult == null ? null : pResult["Packet"]["Item"];
+                if (pItem == null)
+                {
+                    // An item that is not in the registry is not chosen.
+                    CDebug.Show(CTranslator.Translate("WndAddReverse" + "_" + "ITEMNOTEXISTS", "Artikel v šifrantu ne obstaja."), CDebug.Error);
+                    m_iItem = null;
+                }
+                else
+                {
+                    // SET WO EVENTS
+                    m_pItemSearch.m_bEventsDisabled = true;
+                    m_pItemSearch.m_pValue = CXml.XmlToObj(typeof(string), pItem.GetAttribute("sTitle")) as string;
+                    m_pItemSearch.m_bEventsDisabled = false;
+
+                    ((Label)m_pLayout["pItem[Cipher]"].Label).Text = pItem.GetAttribute("sCipher");
+                    ((Label)m_pLayout["pItem[Unit]"].Label).Text = pItem.GetAttribute("sUnit");
+                    ((Label)m_pLayout["pItem[OutputTax]"].Label).Text = pItem.GetAttribute("iOutputTaxPercent");
+                }
+            }
+
+            // INITIALIZE SCREEN
+            InitializeScreen();
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Chooses the item in CWndItems, searched by the text of the item search box; the amount is
+    /// entered next.
+    /// </summary>
+    public void SelectItem()
+    {
+        try
+        {
+            CWndItems pItems = CWndItems.Instance;
+            pItems.m_pInput.m_bEventsDisabled = true;
+            pItems.m_pInput.m_pValue = m_pItemSearch.m_pValue;
+            pItems.m_pInput.m_bEventsDisabled = false;
+            if (pItems.ShowDialog() != DialogResult.OK || pItems.m_pDataGrid.CurrentRow == null)
+            {
+                return;
+            }
+            m_iDocumentItem = null;
+            m_iItem = pItems.m_pDataGrid.CurrentRow.Cells["iItem"].Value as ValueType;
+            m_pAmount.m_pValue = null;
+            InitializeItem();
+            if (m_iItem != null)
+            {
+                m_pAmount.Focus();
+            }
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Chooses the partner in CWndPartners, searched by the text of the partner search box.
+    /// </summary>
+    public void SelectPartner()
+    {
+        try
+        {
+            CWndPartners pPartners = CWndPartners.Instance;
+            pPartners.m_pInput.m_bEventsDisabled = true;
+            pPartners.m_pInput.m_pValue = m_pPartnerSearch.m_pValue;
+            pPartners.m_pInput.m_bEventsDisabled = false;
+            if (pPartners.ShowDialog() != DialogResult.OK)
+            {
+                return;
+            }
+            m_iPartner = pPartners.m_iPartner;
+            InitializePartner();
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// F2: the current line goes back into the item detail to be changed.
+    /// </summary>
+    public void UpdateItem()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                return;
+            }
+            DataGridViewRow pRow = m_pDataGrid.CurrentRow;
+            m_iDocumentItem = pRow.Cells["iDocumentItem"].Value as ValueType;
+            m_iItem = pRow.Cells["iItem"].Value as ValueType;
+            InitializeItem();
+            m_pAmount.m_pValue = pRow.Cells["iAmount"].Value;
+            m_pAmount.Focus();
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// F3: the item in the detail with its amount becomes a line (or replaces the line it was taken
+    /// from with F2); the detail is cleared for the next item.
+    /// </summary>
+    public void FinishItem()
+    {
+        try
+        {
+            if (m_iItem == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddReverse" + "_" + "ITEMNOTSELECTED", "Artikel ni izbran."), CDebug.Error);
+                m_pItemSearch.Focus();
+                return;
+            }
+            if (!(m_pAmount.m_pValue is decimal) || (decimal)m_pAmount.m_pValue <= 0)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddReverse" + "_" + "AMOUNTEMPTY", "Količina ni vnešena."), CDebug.Error);
+                m_pAmount.Focus();
+                return;
+            }
+            DataGridViewRow pRow = null;
+            if (m_iDocumentItem != null)
+            {
+                foreach (DataGridViewRow pLine in m_pDataGrid.Rows)
+                {
+                    if (m_iDocumentItem.Equals(pLine.Cells["iDocumentItem"].Value))
+                    {
+                        pRow = pLine;
+                    }
+                }
+            }
+            if (pRow == null)
+            {
+                // A new line gets the next document item number.
+                int iDocumentItem = 1;
+                foreach (DataGridViewRow pLine in m_pDataGrid.Rows)
+                {
+                    if (pLine.Cells["iDocumentItem"].Value is int && (int)pLine.Cells["iDocumentItem"].Value >= iDocumentItem)
+                    {
+                        iDocumentItem = (int)pLine.Cells["iDocumentItem"].Value + 1;
+                    }
+                }
+                pRow = m_pDataGrid.Rows[m_pDataGrid.Rows.Add()];
+                pRow.Cells["iDocumentItem"].Value = iDocumentItem;
+            }
+            pRow.Cells["iItem"].Value = m_iItem;
+            pRow.Cells["iComputer"].Value = m_iComputer;
+            pRow.Cells["iSequence"].Value = m_iSequence;
+            pRow.Cells["sCipher"].Value = ((Label)m_pLayout["pItem[Cipher]"].Label).Text;
+            pRow.Cells["sTitle"].Value = m_pItemSearch.m_pValue;
+            pRow.Cells["iAmount"].Value = (decimal)m_pAmount.m_pValue;
+            m_pDataGrid.CurrentCell = pRow.Cells["sCipher"];
+
+            // CLEAR ITEM DETAIL
+            m_iDocumentItem = null;
+            m_iItem = null;
+            m_pItemSearch.m_bEventsDisabled = true;
+            m_pItemSearch.m_pValue = null;
+            m_pItemSearch.m_bEventsDisabled = false;
+            m_pAmount.m_pValue = null;
+            InitializeItem();
+            m_pItemSearch.Focus();
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// F4: removes the current line.
+    /// </summary>
+    public void DeleteItem()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                return;
+            }
+            m_pDataGrid.Rows.Remove(m_pDataGrid.CurrentRow);
+            InitializeScreen();
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Reads the reverse m_iComputer/m_iSequence (GetDocuments) into the header, the kind, the
+    /// partner and the lines.
+    /// </summary>
+    public void InitializeDocument()
+    {
+        try
+        {
+            CCommunicationDocument pDocument = new CCommunicationDocument();
+            pDocument["Packet"].AppendChild(pDocument.CreateElement("GetDocuments"));
+            pDocument["Packet"]["GetDocuments"].SetAttribute("iComputer", CXml.ObjToXml(m_iComputer));
+            pDocument["Packet"]["GetDocuments"].SetAttribute("iSequence", CXml.ObjToXml(m_iSequence));
+            CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            System.Xml.XmlElement pStored = pResult == null ? null : pResult["Packet"]["Document"];
+            if (pStored == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddReverse" + "_" + "NOTFOUND", "Dokumenta ni mogoče najti."), CDebug.Error);
+                this.DialogResult = DialogResult.Abort;
+                return;
+            }
+
+            // HEADER
+            m_pCompany.m_bEventsDisabled = true;
+            m_pCompany.m_pValue = CXml.XmlToObj(typeof(int), pStored.GetAttribute("iCompany"));
+            m_pCompany.m_bEventsDisabled = false;
+            InitializeOffices();
+            m_pOffice.m_bEventsDisabled = true;
+            m_pOffice.m_pValue = CXml.XmlToObj(typeof(int), pStored.GetAttribute("iOffice"));
+            m_pOffice.m_bEventsDisabled = false;
+            if (CXml.XmlToObj(typeof(DateTime), pStored.GetAttribute("pCreated")) is DateTime)
+            {
+                m_pCreated.Value = (DateTime)CXml.XmlToObj(typeof(DateTime), pStored.GetAttribute("pCreated"));
+            }
+            m_pNotice.m_pValue = CXml.XmlToObj(typeof(string), pStored.GetAttribute("sNotice"));
+            object iType = CXml.XmlToObj(typeof(int), pStored.GetAttribute("iType"));
+            m_pReverseAcceptance.Checked = CCommon.DOCUMENT_REVERSEACCEPTANCE.Equals(iType);
+            m_pReverseGiveBack.Checked = CCommon.DOCUMENT_REVERSEGIVEBACK.Equals(iType);
+            m_pReverseGive.Checked = CCommon.DOCUMENT_REVERSEGIVE.Equals(iType);
+            m_pReverseGetBack.Checked = CCommon.DOCUMENT_REVERSEGETBACK.Equals(iType);
+            m_iPartner = pStored["Partner"] == null ? null : CXml.XmlToObj(typeof(int), pStored["Partner"].GetAttribute("iPartner")) as ValueType;
+
+            // LINES
+            foreach (System.Xml.XmlNode pNode in pStored.ChildNodes)
+            {
+                System.Xml.XmlElement pItem = pNode as System.Xml.XmlElement;
+                if (pItem == null || pItem.Name != "Item")
+                {
+                    continue;
+                }
+                m_pDataGrid.Rows.Add(
+                    CXml.XmlToObj(typeof(int), pItem.GetAttribute("iItem")),
+                    m_iComputer,
+                    m_iSequence,
+                    CXml.XmlToObj(typeof(int), pItem.GetAttribute("iDocumentItem")),
+                    CXml.XmlToObj(typeof(string), pItem.GetAttribute("sCipher")),
+                    CXml.XmlToObj(typeof(string), pItem.GetAttribute("sTitle")),
+                    CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iAmount")));
+            }
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// F12: stores the reverse (AddDocument, or UpdateDocument of a loaded one) as a finished stock
+    /// document of the chosen kind (23 to 26) with its partner and lines. The window has no storage
+    /// choice: the goods are those of the office's storage (its first one, GetStorages{iOffice}).
+    /// On success m_iComputer and m_iSequence name the stored document.
+    /// </summary>
+    public bool UpdateDocument()
+    {
+        try
+        {
+            // CHECKS
+            if (m_pCompany.m_pValue == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddReverse" + "_" + "COMPANYNOTSELECTED", "Podjetje ni izbrano."), CDebug.Error);
+                m_pCompany.Focus();
+                return false;
+            }
+            if (m_pOffice.m_pValue == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddReverse" + "_" + "OFFICENOTSELECTED", "Poslovalnica ni izbrana."), CDebug.Error);
+                m_pOffice.Focus();
+                return false;
+            }
+            ValueType iType = GetReverseType();
+            if (iType == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddReverse" + "_" + "TYPENOTSELECTED", "Vrsta reverza ni izbrana."), CDebug.Error);
+                m_pReverseAcceptance.Focus();
+                return false;
+            }
+            if (m_iPartner == null)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddReverse" + "_" + "PARTNERNOTSELECTED", "Partner ni izbran."), CDebug.Error);
+                m_pPartnerSearch.Focus();
+                return false;
+            }
+            if (m_pDataGrid.Rows.Count == 0)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddReverse" + "_" + "NOITEMS", "Ni artiklov."), CDebug.Error);
+                m_pItemSearch.Focus();
+                return false;
+            }
+            System.Collections.ArrayList aStorages = Get("GetStorages", "Storage", "iOffice", m_pOffice.m_pValue);
+            if (aStorages.Count == 0)
+            {
+                CDebug.Show(CTranslator.Translate("WndAddReverse" + "_" + "NOSTORAGE", "Poslovalnica nima skladišča."), CDebug.Error);
+                m_pOffice.Focus();
+                return false;
+            }
+
+            // SET XML DOCUMENT
+            bool bAdd = m_iComputer == null || m_iSequence == null;
+            CCommunicationDocument pDocument = new CCommunicationDocument();
+            System.Xml.XmlElement pStored = pDocument.CreateElement(bAdd ? "AddDocument" : "UpdateDocument");
+            pDocument["Packet"].AppendChild(pStored);
+            if (!bAdd)
+            {
+                pStored.SetAttribute("iComputer", CXml.ObjToXml(m_iComputer));
+                pStored.SetAttribute("iSequence", CXml.ObjToXml(m_iSequence));
+            }
+            pStored.SetAttribute("iType", CXml.ObjToXml(iType));
+            pStored.SetAttribute("iStatus", CXml.ObjToXml(3));
+            pStored.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+            pStored.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+            pStored.SetAttribute("iStorage", ((System.Xml.XmlElement)aStorages[0]).GetAttribute("iStorage"));
+            pStored.SetAttribute("iYear", CXml.ObjToXml(m_pCreated.Value.Year));
+            pStored.SetAttribute("pCreated", CXml.ObjToXml(m_pCreated.Value));
+            pStored.SetAttribute("sNotice", CXml.ObjToXml(m_pNotice.m_pValue));
+            pStored.SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+            pStored.SetAttribute("bBooked", CXml.ObjToXml(false));
+
+            // PARTNER
+            System.Xml.XmlElement pPartner = pDocument.CreateElement("Partner");
+            pPartner.SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+            pPartner.SetAttribute("sTitle", CXml.ObjToXml(m_pPartnerSearch.m_pValue));
+            pPartner.SetAttribute("sId", CXml.ObjToXml(((Label)m_pLayout["pPartner[Id]"].Label).Text));
+            pPartner.SetAttribute("sAddress", CXml.ObjToXml(((Label)m_pLayout["pPartner[Address]"].Label).Text));
+            pStored.AppendChild(pPartner);
+
+            // LINES
+            decimal iAmount = 0;
+            foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+            {
+                System.Xml.XmlElement pItem = pDocument.CreateElement("Item");
+                pItem.SetAttribute("iDocumentItem", CXml.ObjToXml(pRow.Cells["iDocumentItem"].Value));
+                pItem.SetAttribute("iItem", CXml.ObjToXml(pRow.Cells["iItem"].Value));
+                pItem.SetAttribute("sCipher", CXml.ObjToXml(pRow.Cells["sCipher"].Value));
+                pItem.SetAttribute("sTitle", CXml.ObjToXml(pRow.Cells["sTitle"].Value));
+                pItem.SetAttribute("iAmount", CXml.ObjToXml(pRow.Cells["iAmount"].Value));
+                pStored.AppendChild(pItem);
+                iAmount += pRow.Cells["iAmount"].Value is decimal ? (decimal)pRow.Cells["iAmount"].Value : 0;
+            }
+            pStored.SetAttribute("iAmount", CXml.ObjToXml(iAmount));
+
+            CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            // Send has reported a refused write already; the window stays open.
+            if (pResult == null || pResult["Packet"]["Document"] == null)
+            {
+                return false;
+            }
+            m_iComputer = CXml.XmlToObj(typeof(int), pResult["Packet"]["Document"].GetAttribute("iComputer")) as ValueType;
+            m_iSequence = CXml.XmlToObj(typeof(int), pResult["Packet"]["Document"].GetAttribute("iSequence")) as ValueType;
+            return true;
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+        return false;
+    }
+
     /* EVENTS */
 
     // ON SHOWN
@@ -634,6 +1180,186 @@ partial class CWndAddReverse : CWindow
             else
             {
                 m_pItemSearch.Focus();
+            }
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+
+    // ON LOAD
+    public void OnLoad(object sender, EventArgs e)
+    {
+        try
+        {
+            // RESET - the one window serves every opening
+            m_pDataGrid.Rows.Clear();
+            m_pCompany.m_bEventsDisabled = true;
+            m_pCompany.m_pValue = null;
+            m_pCompany.m_bEventsDisabled = false;
+            m_pOffice.m_bEventsDisabled = true;
+            m_pOffice.m_pValue = null;
+            m_pOffice.m_bEventsDisabled = false;
+            m_pReverseAcceptance.Checked = false;
+            m_pReverseGiveBack.Checked = false;
+            m_pReverseGive.Checked = false;
+            m_pReverseGetBack.Checked = false;
+            m_iPartner = null;
+            m_iItem = null;
+            m_iDocumentItem = null;
+            m_pItemSearch.m_bEventsDisabled = true;
+            m_pItemSearch.m_pValue = null;
+            m_pItemSearch.m_bEventsDisabled = false;
+            m_pAmount.m_pValue = null;
+            m_pNotice.m_pValue = null;
+            m_pCreated.Value = DateTime.Now;
+
+            // FILL LISTS
+            InitializeCompanies();
+            InitializeOffices();
+
+            // LOAD DOCUMENT
+            if (m_iComputer != null && m_iSequence != null)
+            {
+                InitializeDocument();
+            }
+
+            // PARTNER (clears the item and sets the screen)
+            InitializePartner();
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+
+    // ON KEY DOWN
+    public void OnKeyDown(object sender, KeyEventArgs e)
+    {
+        try
+        {
+            switch (e.KeyCode)
+            {
+                // SEARCH - Return in a search box opens its selector
+                case Keys.Return:
+                    if (ActiveControl == m_pItemSearch)
+                    {
+                        SelectItem();
+                        e.Handled = true;
+                    }
+                    else if (ActiveControl == m_pPartnerSearch)
+                    {
+                        SelectPartner();
+                        e.Handled = true;
+                    }
+                    break;
+                // EDIT ITEM
+                case Keys.F2:
+                    UpdateItem();
+                    e.Handled = true;
+                    break;
+                // FINISH ITEM
+                case Keys.F3:
+                    FinishItem();
+                    e.Handled = true;
+                    break;
+                // ERASE ITEM
+                case Keys.F4:
+                    DeleteItem();
+                    e.Handled = true;
+                    break;
+                // CLOSE REVERSE
+                case Keys.F12:
+                    if (UpdateDocument())
+                    {
+                        DialogResult = DialogResult.OK;
+                    }
+                    e.Handled = true;
+                    break;
+            }
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+
+    // ON VALUE CHANGED
+    public void OnValueChanged(object sender, EventArgs e)
+    {
+        try
+        {
+            // COMPANY - its offices
+            if (sender == m_pCompany)
+            {
+                InitializeOffices();
+                InitializeScreen();
+            }
+            // OFFICE - the partner may be chosen
+            if (sender == m_pOffice)
+            {
+                InitializeScreen();
+            }
+            // ITEM SEARCH - a changed text no longer names the chosen item
+            if (sender == m_pItemSearch && m_iItem != null)
+            {
+                m_iItem = null;
+                m_iDocumentItem = null;
+                InitializeItem();
+            }
+            // PARTNER SEARCH - a changed text no longer names the chosen partner
+            if (sender == m_pPartnerSearch && m_iPartner != null)
+            {
+                m_iPartner = null;
+                ((Label)m_pLayout["pPartner[Id]"].Label).Text = "";
+                ((Label)m_pLayout["pPartner[Address]"].Label).Text = "";
+                InitializeScreen();
+            }
+        }
+        catch (Exception Exc)
+        {
+            // var
+            String Debug = Exc.Message + "(" + Exc.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+            // debug
+            CDebug.Debug(Debug);
+            CDebug.Write(Debug);
+            CDebug.SendMail("Debug report", Debug);
+            CDebug.Show(Debug, CDebug.Error);
+        }
+    }
+
+    // ON DOUBLE CLICK
+    public void OnDoubleClick(object sender, EventArgs e)
+    {
+        try
+        {
+            // a double-click on a line edits it, as F2 does
+            if (sender == m_pDataGrid)
+            {
+                UpdateItem();
             }
         }
         catch (Exception Exc)

@@ -309,6 +309,8 @@ partial class CWndManager : CWindow
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_DISCARDS","Odpis blaga"),delegate { return CPageDiscards.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_OWNCONSUMPTIONS","Lastna poraba"),delegate { return CPageOwnConsumptions.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_MATERIALCONSUMPTIONS","Poraba materiala"),delegate { return CPageMaterialConsumptions.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_REVERSES","Reverz"),delegate { return CPageReverses.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_ALTERNATES","Zamenjava"),delegate { return CPageAlternates.Instance; });
 
 			//settings
 

@@ -670,6 +670,11 @@ internal class CServiceHandler
 		{ 15, -1 },
 		{ 20, -1 },
 		{ 21, -1 },
+		{ 23, 1 },
+		{ 24, -1 },
+		{ 25, -1 },
+		{ 26, 1 },
+		{ 29, 1 },
 		{ 35, -1 },
 	};
 
@@ -700,7 +705,9 @@ internal class CServiceHandler
 				decimal iAmount;
 				if (pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
 					continue;
-				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iSign * iAmount);
+				// An exchange (29) takes its removed items (Item iType 28) out and brings the added ones in.
+				int iItemSign = iType == 29 && pItem.GetAttribute("iType") == "28" ? -1 : iSign;
+				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iItemSign * iAmount);
 			}
 		}
 
