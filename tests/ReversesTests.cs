@@ -138,8 +138,9 @@ public class ReversesTests : MainTests
     public void ReverseIsAddedUpdatedBookedAndPrinted()
     {
         string sPartner = m_pMain.Send("<AddPartner sTitle=\"Izposojevalec\" sAddress=\"Cesta 2\" sCity=\"Kranj\" sId=\"SI22222222\"/>")["Partner"].GetAttribute("iPartner");
-        string sOffice = m_pMain.Send("<AddOffice sTitle=\"Poslovalnica reverzov\" iCompany=\"1\"/>")["Office"].GetAttribute("iOffice");
-        string sStorage = m_pMain.Send("<AddStorage sTitle=\"Skladišče reverzov\" iCompany=\"1\" iOffice=\"" + sOffice + "\"/>")["Storage"].GetAttribute("iStorage");
+        // a reverse moves the goods of its office's (first) storage
+        XmlElement pStorage = m_pMain.Send("<GetStorages iOffice=\"1\"/>")["Storage"] ?? m_pMain.Send("<AddStorage sTitle=\"Skladišče reverzov\" iCompany=\"1\" iOffice=\"1\"/>")["Storage"];
+        string sOffice = "1", sStorage = pStorage.GetAttribute("iStorage");
         string sItem = Item("REV1", "Posojeno blago", sStorage, 20);
         DataGridView pGrid = null;
 
