@@ -314,6 +314,8 @@ partial class CWndManager : CWindow
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_VALUECHANGE","Spr. MP cen"),delegate { return CPageValueChange.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_TAXCHANGE","Spr. DDV"),delegate { return CPageTaxChange.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_INVENTORY","Inventura"),delegate { return CPageInventory.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_REVERSES","Reverz"),delegate { return CPageReverses.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_ALTERNATES","Zamenjava"),delegate { return CPageAlternates.Instance; });
 
 			//settings
 
