@@ -679,6 +679,7 @@ internal class CServiceHandler
 		{ 35, -1 },
 		{ 8, 0 },
 		{ 36, 0 },
+		{ 14, 0 },
 	};
 
 	/// <summary>
@@ -689,15 +690,14 @@ internal class CServiceHandler
 	{
 		{ 8, "iValue" },
 		{ 36, "iOutputTaxPercent" },
-		{ 14, 0 },
 	};
 
 	/// <summary>
 	/// BookDocument{iComputer, iSequence}: marks the document booked (bBooked) and moves the stock
 	/// (TStock rows Stock{iItem, iStorage, iAmount}) by the amounts of its Item children and its
 	/// TDocumentsItems rows; a change record (m_pItemChanges) gives its items the new value of its
-	/// Item lines. A booked document can't be booked again.
-	/// TDocumentsItems rows (sign 0, a stock taking: the amounts become the stock). A booked document can't be booked again.
+	/// Item lines; sign 0 of a stock taking (14): the amounts become the stock. A booked document
+	/// can't be booked again.
 	/// </summary>
 	private void BookDocument(XmlElement pCommand, XmlDocument pReply)
 	{
@@ -721,10 +721,9 @@ internal class CServiceHandler
 				decimal iAmount;
 				if (pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
 					continue;
-				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iSign * iAmount, iSign == 0 ? (decimal?)iAmount : null);
 				// An exchange (29) takes its removed items (Item iType 28) out and brings the added ones in.
 				int iItemSign = iType == 29 && pItem.GetAttribute("iType") == "28" ? -1 : iSign;
-				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iItemSign * iAmount);
+				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iItemSign * iAmount, iType == 14 ? (decimal?)iAmount : null);
 			}
 		}
 
