@@ -122,6 +122,16 @@ class CWndProgress : CWindow
     {
         try
         {
+            // Under Mono the UI threads share the X11 driver's one display connection: the message
+            // loop of a second thread takes events that a scrolling window on the main thread waits
+            // for (ProcessGraphicsExpose), which hangs it for ever. There the window lives on the
+            // calling thread, whose message loop serves it.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                CWndProgress.Instance.CreateHandle();
+                return;
+            }
+
             m_pThread = new System.Threading.Thread(CreateInstance);
             m_pThread.Name = "CWndProgress";
             m_pThread.IsBackground = true;
@@ -407,7 +417,10 @@ class CWndProgress : CWindow
 
         try
         {
-            Instance.m_pApplicationContext.ExitThread();
+            // On its own thread the loop ends; on the caller's thread (Mono) the form goes, since it
+            // cancels every close and would keep Application.Exit from ending the program.
+            if (Instance.m_pApplicationContext != null) Instance.m_pApplicationContext.ExitThread();
+            else Instance.Dispose();
         }
         catch (Exception a_pException)
         {
