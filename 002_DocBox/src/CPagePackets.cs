@@ -699,4 +699,413 @@ partial class CPagePackets : CPage
 			base.Dispose( false );
 		}
 	}
+
+	/// <summary>
+	/// Podjetja: the company filter with an empty entry for every company; m_pCompanies keeps the
+	/// titles by iCompany for the grid.
+	/// </summary>
+	public void InitializeCompanies( )
+	{
+		try
+		{
+			m_pCompanies = FillComboBox( m_pCompany, "GetCompanies", "Company", "iCompany", null, null, CTranslator.Translate( "PagePackets_ALLCOMPANIES", "Vsa podjetja" ) );
+		}
+		catch( Exception e )
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+		}
+	}
+
+	/// <summary>
+	/// Poslovalnice of the chosen company; m_pOffices keeps the titles by iOffice for the grid.
+	/// </summary>
+	public void InitializeOffices( )
+	{
+		try
+		{
+			m_pOffices = FillComboBox( m_pOffice, "GetOffices", "Office", "iOffice", "iCompany", m_pCompany.m_pValue, CTranslator.Translate( "PagePackets_ALLOFFICES", "Vse poslovalnice" ) );
+		}
+		catch( Exception e )
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+		}
+	}
+
+	/// <summary>
+	/// Skladišča of the chosen office.
+	/// </summary>
+	public void InitializeStorages( )
+	{
+		try
+		{
+			FillComboBox( m_pStorage, "GetStorages", "Storage", "iStorage", "iOffice", m_pOffice.m_pValue, CTranslator.Translate( "PagePackets_ALLSTORAGES", "Vsa skladišča" ) );
+		}
+		catch( Exception e )
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+		}
+	}
+
+	/// <summary>
+	/// Fills a filter with the empty entry sAll and the rows sRow of sCommand (narrowed by sFilter =
+	/// pFilter, none while that value is not chosen), keeps the choice when the new list has it,
+	/// and returns the titles by key.
+	/// </summary>
+	private Hashtable FillComboBox( CComboBox pComboBox, string sCommand, string sRow, string sKey, string sFilter, object pFilter, string sAll )
+	{
+		Hashtable pTitles = new Hashtable( );
+		try
+		{
+			object pPrevious = pComboBox.m_pValue;
+			bool bEventsDisabled = pComboBox.m_bEventsDisabled;
+			pComboBox.m_bEventsDisabled = true;
+			pComboBox.Items.Clear( );
+			pComboBox.Items.Add( new CComboBoxItem( null, sAll ) );
+			foreach( System.Xml.XmlElement pRow in GetRows( sCommand, sRow, sFilter, pFilter ) )
+			{
+				object iKey = CXml.XmlToObj( typeof( int ), pRow.GetAttribute( sKey ) );
+				pComboBox.Items.Add( new CComboBoxItem( iKey, pRow.GetAttribute( "sTitle" ) ) );
+				pTitles[ iKey ] = pRow.GetAttribute( "sTitle" );
+			}
+			pComboBox.SelectedIndex = 0;
+			if( pPrevious != null )
+			{
+				pComboBox.m_pValue = pPrevious;
+			}
+			pComboBox.m_bEventsDisabled = bEventsDisabled;
+		}
+		catch( Exception e )
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+		}
+		return pTitles;
+	}
+
+	/// <summary>
+	/// The rows sRow that sCommand returns (filtered by sFilter = pFilter when sFilter is given;
+	/// none when that value is not chosen).
+	/// </summary>
+	private ArrayList GetRows( string sCommand, string sRow, string sFilter, object pFilter )
+	{
+		ArrayList aRows = new ArrayList( );
+		try
+		{
+			if( sFilter != null && pFilter == null )
+			{
+				return aRows;
+			}
+			CCommunicationDocument pRequest = new CCommunicationDocument( );
+			pRequest[ "Packet" ].AppendChild( pRequest.CreateElement( sCommand ) );
+			if( sFilter != null )
+			{
+				pRequest[ "Packet" ][ sCommand ].SetAttribute( sFilter, CXml.ObjToXml( pFilter ) );
+			}
+			CCommunicationDocument pResponse = CManager.Send( CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false ) as CCommunicationDocument;
+			if( pResponse != null )
+			{
+				foreach( System.Xml.XmlNode pNode in pResponse[ "Packet" ].ChildNodes )
+				{
+					if( pNode is System.Xml.XmlElement && pNode.Name == sRow )
+					{
+						aRows.Add( pNode );
+					}
+				}
+			}
+		}
+		catch( Exception e )
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+		}
+		return aRows;
+	}
+
+	/// <summary>
+	/// The production orders (finished documents of type 12) of the chosen company, office and
+	/// storage made in the chosen period, with the titles of their company, office and storages.
+	/// </summary>
+	public void InitializeDataGrid( )
+	{
+		try
+		{
+			m_pDataGrid.Rows.Clear( );
+
+			Hashtable pStorages = new Hashtable( );
+			foreach( System.Xml.XmlElement pStorage in GetRows( "GetStorages", "Storage", null, null ) )
+			{
+				pStorages[ pStorage.GetAttribute( "iStorage" ) ] = pStorage.GetAttribute( "sTitle" );
+			}
+			Hashtable pOffices = new Hashtable( );
+			foreach( System.Xml.XmlElement pOffice in GetRows( "GetOffices", "Office", null, null ) )
+			{
+				pOffices[ pOffice.GetAttribute( "iOffice" ) ] = pOffice.GetAttribute( "sTitle" );
+			}
+
+			CCommunicationDocument pRequest = new CCommunicationDocument( );
+			pRequest[ "Packet" ].AppendChild( pRequest.CreateElement( "GetDocuments" ) );
+			System.Xml.XmlElement pGetDocuments = pRequest[ "Packet" ][ "GetDocuments" ];
+			pGetDocuments.SetAttribute( "iType", CXml.ObjToXml( 12 ) );
+			pGetDocuments.SetAttribute( "iStatus", CXml.ObjToXml( 3 ) );
+			pGetDocuments.SetAttribute( "iCompany", CXml.ObjToXml( m_pCompany.m_pValue ) );
+			pGetDocuments.SetAttribute( "iOffice", CXml.ObjToXml( m_pOffice.m_pValue ) );
+			pGetDocuments.SetAttribute( "iStorage", CXml.ObjToXml( m_pStorage.m_pValue ) );
+			pGetDocuments.SetAttribute( "pFromDate", CXml.ObjToXml( m_pFromDate.Value ) );
+			pGetDocuments.SetAttribute( "pToDate", CXml.ObjToXml( m_pToDate.Value ) );
+			pGetDocuments.SetAttribute( "bExtendCompany", CXml.ObjToXml( true ) );
+			pGetDocuments.SetAttribute( "bExtendOffice", CXml.ObjToXml( true ) );
+			CCommunicationDocument pResponse = CManager.Send( CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false ) as CCommunicationDocument;
+			if( pResponse == null )
+			{
+				return;
+			}
+
+			foreach( System.Xml.XmlNode pNode in pResponse[ "Packet" ].ChildNodes )
+			{
+				System.Xml.XmlElement pDocument = pNode as System.Xml.XmlElement;
+				if( pDocument == null || pDocument.Name != "Document" )
+				{
+					continue;
+				}
+				m_pDataGrid.Rows.Add(
+					CXml.XmlToObj( typeof( int ), pDocument.GetAttribute( "iComputer" ) ),
+					CXml.XmlToObj( typeof( int ), pDocument.GetAttribute( "iSequence" ) ),
+					pDocument,
+					pDocument.GetAttribute( "sDocument" ),
+					pDocument.GetAttribute( "pCreated" ) == "" ? null : CXml.XmlToObj( typeof( DateTime ), pDocument.GetAttribute( "pCreated" ) ),
+					pDocument[ "Company" ] != null ? pDocument[ "Company" ].GetAttribute( "sTitle" ) : pDocument.GetAttribute( "iCompany" ),
+					pDocument[ "Office" ] != null ? pDocument[ "Office" ].GetAttribute( "sTitle" ) : pDocument.GetAttribute( "iOffice" ),
+					pStorages[ pDocument.GetAttribute( "iStorage" ) ] as string,
+					pOffices[ pDocument.GetAttribute( "iTargetOffice" ) ] as string,
+					pStorages[ pDocument.GetAttribute( "iTargetStorage" ) ] as string,
+					pDocument.GetAttribute( "iTotal" ) == "" ? null : CXml.XmlToObj( typeof( decimal ), pDocument.GetAttribute( "iTotal" ) ),
+					pDocument.GetAttribute( "bBooked" ) != "" && (bool)CXml.XmlToObj( typeof( bool ), pDocument.GetAttribute( "bBooked" ) ),
+					pDocument.GetAttribute( "sSourceDocumentDocument" ),
+					pDocument.GetAttribute( "iSourceDocumentCompany" ),
+					pDocument.GetAttribute( "iSourceDocumentOffice" ),
+					pDocument.GetAttribute( "sTargetPackingListDocument" ) != "",
+					pDocument.GetAttribute( "sTargetPackingListDocument" ),
+					pDocument.GetAttribute( "sTargetPacketDocument" ) != "",
+					pDocument.GetAttribute( "sTargetPacketDocument" ),
+					pDocument.GetAttribute( "sNotice" ) );
+			}
+		}
+		catch( Exception e )
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+		}
+	}
+
+	/// <summary>
+	/// Shows the columns that the Prikazuj menu switched on (Options/PagePackets bDisplay*, shown
+	/// while not set).
+	/// </summary>
+	public void InitializeScreen( )
+	{
+		try
+		{
+			m_pDataGrid.Columns[ "sNotice" ].Visible = Display( "Notice" );
+			m_pDataGrid.Columns[ "iStorage" ].Visible = Display( "Storage" );
+			m_pDataGrid.Columns[ "iTargetOffice" ].Visible = Display( "TargetOffice" );
+			m_pDataGrid.Columns[ "iTargetStorage" ].Visible = Display( "TargetStorage" );
+			m_pDataGrid.Columns[ "sSourceDocumentDocument" ].Visible = Display( "SourceDocumentDocument" );
+			m_pDataGrid.Columns[ "iSourceDocumentCompany" ].Visible = Display( "SourceDocumentCompany" );
+			m_pDataGrid.Columns[ "iSourceDocumentOffice" ].Visible = Display( "SourceDocumentOffice" );
+			m_pDataGrid.Columns[ "bTargetPackingList" ].Visible = Display( "TargetPackingListDocument" );
+			m_pDataGrid.Columns[ "sTargetPackingListDocument" ].Visible = Display( "TargetPackingListDocument" );
+			m_pDataGrid.Columns[ "bTargetPacket" ].Visible = Display( "TargetPacketDocument" );
+			m_pDataGrid.Columns[ "sTargetPacketDocument" ].Visible = Display( "TargetPacketDocument" );
+		}
+		catch( Exception e )
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+		}
+	}
+
+	private static bool Display( string sName )
+	{
+		System.Xml.XmlElement pOptions = COptions.m_pOptions[ "Options" ][ "PagePackets" ];
+		return pOptions == null || pOptions.GetAttribute( "bDisplay" + sName ) == "" || (bool)CXml.XmlToObj( typeof( bool ), pOptions.GetAttribute( "bDisplay" + sName ) );
+	}
+
+	/// <summary>
+	/// Puts the current cell on the row of the document iComputer/iSequence, if the grid shows it.
+	/// </summary>
+	private void SelectDocument( object iComputer, object iSequence )
+	{
+		try
+		{
+			if( iComputer == null || iSequence == null )
+			{
+				return;
+			}
+			foreach( DataGridViewRow pRow in m_pDataGrid.Rows )
+			{
+				if( iComputer.Equals( pRow.Cells[ "iComputer" ].Value ) && iSequence.Equals( pRow.Cells[ "iSequence" ].Value ) )
+				{
+					m_pDataGrid.CurrentCell = pRow.Cells[ "sDocument" ];
+					break;
+				}
+			}
+		}
+		catch( Exception e )
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+		}
+	}
+
+	/// <summary>
+	/// A new production order in CWndAddPacket.
+	/// </summary>
+	public void Add( )
+	{
+		try
+		{
+			CWndAddPacket pDialog = CWndAddPacket.Instance;
+			pDialog.m_iComputer = null;
+			pDialog.m_iSequence = null;
+			if( pDialog.ShowDialog( ) == DialogResult.OK )
+			{
+				InitializeDataGrid( );
+				SelectDocument( pDialog.m_iComputer, pDialog.m_iSequence );
+			}
+		}
+		catch( Exception e )
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+		}
+	}
+
+	/// <summary>
+	/// The selected production order in CWndAddPacket; a booked one can't be changed.
+	/// </summary>
+	public new void Update( )
+	{
+		try
+		{
+			if( m_pDataGrid.CurrentRow == null )
+			{
+				CDebug.Show( CTranslator.Translate( "PagePackets_NOTSELECTED", "Nalog ni izbran." ), CDebug.Error );
+				return;
+			}
+			if( true.Equals( m_pDataGrid.CurrentRow.Cells[ "bBooked" ].Value ) )
+			{
+				CDebug.Show( CTranslator.Translate( "PagePackets_BOOKED", "Nalog je že knjižen." ), CDebug.Error );
+				return;
+			}
+			CWndAddPacket pDialog = CWndAddPacket.Instance;
+			pDialog.m_iComputer = m_pDataGrid.CurrentRow.Cells[ "iComputer" ].Value as ValueType;
+			pDialog.m_iSequence = m_pDataGrid.CurrentRow.Cells[ "iSequence" ].Value as ValueType;
+			if( pDialog.ShowDialog( ) == DialogResult.OK )
+			{
+				InitializeDataGrid( );
+				SelectDocument( pDialog.m_iComputer, pDialog.m_iSequence );
+			}
+		}
+		catch( Exception e )
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+		}
+	}
+
+	/// <summary>
+	/// Books the selected production order (BookDocument): its products come into the storage and
+	/// the materials it spends go out.
+	/// </summary>
+	public void Book( )
+	{
+		try
+		{
+			if( m_pDataGrid.CurrentRow == null )
+			{
+				CDebug.Show( CTranslator.Translate( "PagePackets_NOTSELECTED", "Nalog ni izbran." ), CDebug.Error );
+				return;
+			}
+			if( true.Equals( m_pDataGrid.CurrentRow.Cells[ "bBooked" ].Value ) )
+			{
+				CDebug.Show( CTranslator.Translate( "PagePackets_BOOKED", "Nalog je že knjižen." ), CDebug.Error );
+				return;
+			}
+			object iComputer = m_pDataGrid.CurrentRow.Cells[ "iComputer" ].Value;
+			object iSequence = m_pDataGrid.CurrentRow.Cells[ "iSequence" ].Value;
+			CCommunicationDocument pRequest = new CCommunicationDocument( );
+			pRequest[ "Packet" ].AppendChild( pRequest.CreateElement( "BookDocument" ) );
+			pRequest[ "Packet" ][ "BookDocument" ].SetAttribute( "iComputer", CXml.ObjToXml( iComputer ) );
+			pRequest[ "Packet" ][ "BookDocument" ].SetAttribute( "iSequence", CXml.ObjToXml( iSequence ) );
+			// Send has already reported a refusal; the list is read again either way.
+			CManager.Send( CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false );
+			InitializeDataGrid( );
+			SelectDocument( iComputer, iSequence );
+		}
+		catch( Exception e )
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+		}
+	}
+
+	/// <summary>
+	/// Shows the selected production order in the print preview (CDocument.PrintDocument).
+	/// </summary>
+	public void PrintDocument( )
+	{
+		try
+		{
+			if( m_pDataGrid.CurrentRow == null )
+			{
+				CDebug.Show( CTranslator.Translate( "PagePackets_NOTSELECTED", "Nalog ni izbran." ), CDebug.Error );
+				return;
+			}
+			CDocument.PrintDocument( (int)m_pDataGrid.CurrentRow.Cells[ "iComputer" ].Value, (int)m_pDataGrid.CurrentRow.Cells[ "iSequence" ].Value, null );
+		}
+		catch( Exception e )
+		{
+			string sError = e.Message + "(" + e.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug( sError );
+			CDebug.Write( sError );
+			CDebug.SendMail( "Debug report", sError );
+			CDebug.Show( sError, CDebug.Error );
+		}
+	}
 }

@@ -309,6 +309,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_DISCARDS","Odpis blaga"),delegate { return CPageDiscards.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_OWNCONSUMPTIONS","Lastna poraba"),delegate { return CPageOwnConsumptions.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_MATERIALCONSUMPTIONS","Poraba materiala"),delegate { return CPageMaterialConsumptions.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_PACKETS","Proizvodnja"),delegate { return CPagePackets.Instance; });
 
 			//settings
 

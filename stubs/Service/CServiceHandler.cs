@@ -667,6 +667,7 @@ internal class CServiceHandler
 	{
 		{ 2, 1 },
 		{ 10, -1 },
+		{ 12, 1 },
 		{ 15, -1 },
 		{ 20, -1 },
 		{ 21, -1 },
@@ -700,7 +701,10 @@ internal class CServiceHandler
 				decimal iAmount;
 				if (pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
 					continue;
-				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iSign * iAmount);
+				// A production order (12) brings in its products (iTargetType 1) and takes out the
+				// materials spent by their normatives (2) and the other spent items (3).
+				int iItemSign = (iType == 12 && pItem.GetAttribute("iTargetType") != "1") ? -1 : iSign;
+				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iItemSign * iAmount);
 			}
 		}
 
