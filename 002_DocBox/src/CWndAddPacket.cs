@@ -419,6 +419,7 @@ internal partial class CWndAddPacket : CWindow {
             m_pLayout["pShortcuts"].Controls.Add(pShortcuts);
             AddShortcutButton(pShortcuts, Keys.F3, CTranslator.Translate("WndAddPacket_FINISHITEM", "zaključi art."));
             AddShortcutButton(pShortcuts, Keys.F4, CTranslator.Translate("WndAddPacket_DELETEITEM", "briši art."));
+            AddShortcutButton(pShortcuts, Keys.F5, CTranslator.Translate("WndAddPacket_NORMATIVES", "proizvodi"));
             AddShortcutButton(pShortcuts, Keys.F12, CTranslator.Translate("WndAddPacket_CONFIRM", "potrdi")).m_bSelectable = true;
 
             m_pCompany = new CComboBox();
@@ -882,6 +883,43 @@ internal partial class CWndAddPacket : CWindow {
         }
     }
     /// <summary>
+    /// F5: the products are entered in the touch-style CWndNormatives (touch keys of the source
+    /// office's touch keyboards); on OK they replace the products made, and the materials of
+    /// their normatives follow.
+    /// </summary>
+    public void InitializeNormatives() {
+        try {
+            CWndNormatives pNormatives = CWndNormatives.Instance;
+            pNormatives.m_iOffice = m_pSourceOffice.m_pValue as ValueType;
+            pNormatives.m_aNormatives = new List<CWndNormatives.TNormative>();
+            foreach(DataGridViewRow pRow in m_pTargets[TargetType.Made].m_pDataGrid.Rows) {
+                CWndNormatives.TNormative pNormative = new CWndNormatives.TNormative();
+                pNormative.m_iItem = (int)pRow.Cells["iItem"].Value;
+                pNormative.m_iAmount = pRow.Cells["iAmount"].Value is decimal ? (decimal)pRow.Cells["iAmount"].Value : 0;
+                pNormatives.m_aNormatives.Add(pNormative);
+            }
+            if(pNormatives.ShowDialog() != DialogResult.OK) {
+                return;
+            }
+            CDataGridView pMade = m_pTargets[TargetType.Made].m_pDataGrid;
+            pMade.Rows.Clear();
+            foreach(CWndNormatives.TNormative pNormative in pNormatives.m_aNormatives) {
+                XmlElement pItem = GetItem(pNormative.m_iItem);
+                if(pItem == null) {
+                    continue;
+                }
+                pMade.Rows[pMade.Rows.Add(pNormative.m_iItem, pItem.GetAttribute("sCipher"), pItem.GetAttribute("sTitle"), pNormative.m_iAmount, pItem.GetAttribute("sUnit"))].Tag = pItem;
+            }
+            InitializeScreen();
+        } catch(Exception pException) {
+            string sError = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+    /// <summary>
     /// F4 / Briši artikel: the current row of the products (or else of the other spent items)
     /// leaves the order.
     /// </summary>
@@ -1014,6 +1052,10 @@ internal partial class CWndAddPacket : CWindow {
                     break;
                 case Keys.F4:
                     DeleteItem();
+                    pArguments.Handled = true;
+                    break;
+                case Keys.F5:
+                    InitializeNormatives();
                     pArguments.Handled = true;
                     break;
                 case Keys.F12:

@@ -666,4 +666,603 @@ internal partial class CWndNormatives : CWindow
       base.Dispose(false);
     }
   }
+
+  /// <summary>
+  /// Touch-style entry of the products whose normatives a production order spends: the list of
+  /// products (cipher or touch key, amount) in a movable container and the touch menus of the
+  /// touch keyboards beside it. The opener sets m_iOffice, m_iTouchKeyboard (null: every root
+  /// keyboard) and m_aNormatives; F12 ends with OK and the list back in m_aNormatives.
+  /// </summary>
+  public CWndNormatives()
+  {
+    m_pTouchMenus = new Dictionary<int, TTouchMenu>();
+    string xT;
+    try
+    {
+      // Only one window is ever built; a second construction returns empty.
+      if (m_pInstance != null)
+      {
+        return;
+      }
+      m_pInstance = this;
+
+      Text = CTranslator.Translate("WndNormatives_TITLE", "Normativi");
+      Size = new Size(900, 600);
+      m_aNormatives = new List<TNormative>();
+      m_pRTouchKeyboards = new Hashtable();
+      m_aShortcuts = new ArrayList();
+      XmlElement pOptions = GetOptions();
+      if (pOptions.GetAttribute("iWidth") != "" && pOptions.GetAttribute("iHeight") != "")
+      {
+        Size = new Size((int)CXml.XmlToObj(typeof(int), pOptions.GetAttribute("iWidth")), (int)CXml.XmlToObj(typeof(int), pOptions.GetAttribute("iHeight")));
+      }
+      if (pOptions.GetAttribute("bMaximized") != "" && (bool)CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bMaximized")))
+      {
+        WindowState = FormWindowState.Maximized;
+      }
+      Load += new EventHandler(OnLoad);
+      Shown += new EventHandler(OnShown);
+      Closed += new EventHandler(OnClosed);
+      Closing += new CancelEventHandler(OnClosing);
+      FormClosing += new FormClosingEventHandler(OnFormClosing);
+      Resize += new EventHandler(OnResize);
+      KeyDown += new KeyEventHandler(OnKeyDown);
+
+      m_pLayout = new CPanel();
+      m_pLayout.Initialize(
+        "<table>" +
+          "<tr height=\"*\">" +
+            "<td width=\"*\" id=\"pWorkspace\"></td>" +
+          "</tr>" +
+          "<tr height=\"30px\">" +
+            "<td width=\"*\" bgcolor=\"#808080\" style=\"padding: 2px\" id=\"pShortcuts\"></td>" +
+            "<td width=\"30px\" bgcolor=\"#808080\" id=\"pResetContainer\"></td>" +
+            "<td width=\"30px\" bgcolor=\"#808080\" id=\"pLockContainer\"></td>" +
+          "</tr>" +
+        "</table>");
+      Controls.Add(m_pLayout);
+
+      m_pToolTip = new ToolTip();
+
+      m_pDataGridContainer = new CMovableControl();
+      m_pLayout["pWorkspace"].Controls.Add(m_pDataGridContainer);
+      // The list and the touch menus are placed again whenever the workspace changes its size.
+      m_pLayout["pWorkspace"].m_pPanel.Resize += new EventHandler(OnWorkspaceResize);
+      m_pDataGrid = new CDataGridView();
+      m_pDataGrid.Dock = DockStyle.Fill;
+      m_pDataGrid.AllowUserToAddRows = false;
+      m_pDataGrid.AllowUserToDeleteRows = false;
+      m_pDataGrid.AllowUserToResizeRows = false;
+      m_pDataGrid.CellEndEdit += new DataGridViewCellEventHandler(OnCellEndEdit);
+      m_pDataGridContainer.Controls.Add(m_pDataGrid);
+      CDataGridViewTextBoxColumn pColumn = new CDataGridViewTextBoxColumn("iItem", "iItem", typeof(int), null);
+      pColumn.Visible = false;
+      m_pDataGrid.Columns.Add(pColumn);
+      pColumn = new CDataGridViewTextBoxColumn("pXmlItem", "pXmlItem", typeof(object), null);
+      pColumn.Visible = false;
+      m_pDataGrid.Columns.Add(pColumn);
+      pColumn = new CDataGridViewTextBoxColumn("bNett", "bNett", typeof(bool), null);
+      pColumn.Visible = false;
+      m_pDataGrid.Columns.Add(pColumn);
+      pColumn = new CDataGridViewTextBoxColumn("sCipher", CTranslator.Translate("WndNormatives_CIPHER", "Šifra"), typeof(string), null);
+      pColumn.m_bMarked = true;
+      pColumn.Width = 80;
+      m_pDataGrid.Columns.Add(pColumn);
+      pColumn = new CDataGridViewTextBoxColumn("sTitle", CTranslator.Translate("WndNormatives_ITEM", "Artikel"), typeof(string), null);
+      pColumn.ReadOnly = true;
+      pColumn.Width = 160;
+      m_pDataGrid.Columns.Add(pColumn);
+      pColumn = new CDataGridViewTextBoxColumn("iAmount", CTranslator.Translate("WndNormatives_AMOUNT", "Količina"), typeof(decimal), "N4");
+      pColumn.Width = 70;
+      m_pDataGrid.Columns.Add(pColumn);
+      pColumn = new CDataGridViewTextBoxColumn("sUnit", CTranslator.Translate("WndNormatives_UNIT", "Enota"), typeof(string), null);
+      pColumn.ReadOnly = true;
+      pColumn.Width = 40;
+      m_pDataGrid.Columns.Add(pColumn);
+      pColumn = new CDataGridViewTextBoxColumn("iOriginalValue", CTranslator.Translate("WndNormatives_VALUE", "MP cena"), typeof(decimal), "N2");
+      pColumn.ReadOnly = true;
+      pColumn.Width = 70;
+      m_pDataGrid.Columns.Add(pColumn);
+      pColumn = new CDataGridViewTextBoxColumn("iOutputTaxPercent", CTranslator.Translate("WndNormatives_TAX", "DDV"), typeof(decimal), "N2");
+      pColumn.ReadOnly = true;
+      pColumn.Width = 50;
+      m_pDataGrid.Columns.Add(pColumn);
+      pColumn = new CDataGridViewTextBoxColumn("iTotal", CTranslator.Translate("WndNormatives_TOTAL", "Znesek"), typeof(decimal), "N2");
+      pColumn.ReadOnly = true;
+      pColumn.Width = 80;
+      m_pDataGrid.Columns.Add(pColumn);
+
+      FlowLayoutPanel pShortcuts = new FlowLayoutPanel();
+      pShortcuts.Dock = DockStyle.Fill;
+      m_pLayout["pShortcuts"].Controls.Add(pShortcuts);
+      m_pItem = AddShortcutButton(pShortcuts, Keys.F2, CTranslator.Translate("WndNormatives_ITEMLOWER", "artikel"));
+      m_pAmount = AddShortcutButton(pShortcuts, Keys.F3, CTranslator.Translate("WndNormatives_AMOUNTLOWER", "količina"));
+      m_pAmountIncrement = AddShortcutButton(pShortcuts, Keys.F5, CTranslator.Translate("WndNormatives_AMOUNTINCREMENT", "količina +1"));
+      AddShortcutButton(pShortcuts, Keys.F4, CTranslator.Translate("WndNormatives_DELETELOWER", "briši art."));
+      m_pFinish = AddShortcutButton(pShortcuts, Keys.F12, CTranslator.Translate("WndNormatives_FINISHLOWER", "zaključi"));
+      m_aShortcuts.AddRange(new object[] { m_pItem, m_pAmount, m_pAmountIncrement, m_pFinish });
+
+      m_pResetContainer = new CPictureBox();
+      m_pResetContainer.Image = new Bitmap(24, 24);
+      m_pResetContainer.Submit += new EventHandler(OnSubmit);
+      m_pToolTip.SetToolTip(m_pResetContainer, CTranslator.Translate("WndNormatives_RESET", "Ponastavi postavitev"));
+      m_pLayout["pResetContainer"].Controls.Add(m_pResetContainer);
+      m_pLockContainer = new CPictureBox();
+      m_pLockContainer.Submit += new EventHandler(OnSubmit);
+      m_pLayout["pLockContainer"].Controls.Add(m_pLockContainer);
+    }
+    catch (Exception ex)
+    {
+      xT = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(xT);
+      CDebug.Write(xT);
+      CDebug.SendMail("Debug report", xT);
+      CDebug.Show(xT, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Options/WndNormatives with its Positions/Normal and Positions/FullScreen elements, made
+  /// when missing.
+  /// </summary>
+  public XmlElement GetOptions()
+  {
+    string xT;
+    try
+    {
+      XmlElement pOptions = COptions.m_pOptions["Options"]["WndNormatives"];
+      if (pOptions == null)
+      {
+        pOptions = COptions.m_pOptions["Options"].AppendChild(COptions.m_pOptions.CreateElement("WndNormatives")) as XmlElement;
+      }
+      if (pOptions["Positions"] == null)
+      {
+        pOptions.AppendChild(COptions.m_pOptions.CreateElement("Positions"));
+      }
+      foreach (string sMode in new string[] { "Normal", "FullScreen" })
+      {
+        if (pOptions["Positions"][sMode] == null)
+        {
+          pOptions["Positions"].AppendChild(COptions.m_pOptions.CreateElement(sMode));
+        }
+      }
+      return pOptions;
+    }
+    catch (Exception ex)
+    {
+      xT = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(xT);
+      CDebug.Write(xT);
+      CDebug.SendMail("Debug report", xT);
+      CDebug.Show(xT, CDebug.Error);
+      return null;
+    }
+  }
+
+  /// <summary>
+  /// Places the list and the touch menus where RememberTouchMenuPositions saved them for the
+  /// current mode (full screen or normal). Without a saved place the list takes the left half
+  /// and the touch menus share the right half one under another.
+  /// </summary>
+  public void PositionTouchMenu()
+  {
+    string xT;
+    try
+    {
+      XmlElement pPositions = GetOptions()["Positions"][CWndManager.Instance.m_bFullScreen ? "FullScreen" : "Normal"];
+      Size pSpace = m_pLayout["pWorkspace"].m_pPanel.Size;
+      int iHalf = pSpace.Width / 2;
+      Place(m_pDataGridContainer, pPositions["DataGrid"], new Rectangle(0, 0, iHalf, pSpace.Height));
+      if (pPositions["DataGrid"] != null && pPositions["DataGrid"]["Columns"] != null)
+      {
+        foreach (DataGridViewColumn pColumn in m_pDataGrid.Columns)
+        {
+          string sWidth = pPositions["DataGrid"]["Columns"].GetAttribute(pColumn.Name);
+          if (sWidth != "")
+          {
+            pColumn.Width = (int)CXml.XmlToObj(typeof(int), sWidth);
+          }
+        }
+      }
+      int iCount = Math.Max(m_pTouchMenus.Count, 1);
+      int iIndex = 0;
+      foreach (KeyValuePair<int, TTouchMenu> rE in m_pTouchMenus)
+      {
+        int iHeight = pSpace.Height / iCount;
+        Place(rE.Value.m_pTouchContainer, pPositions[string.Format("TouchMenu{0}", rE.Key)], new Rectangle(iHalf, iIndex * iHeight, pSpace.Width - iHalf, iHeight));
+        iIndex++;
+      }
+    }
+    catch (Exception ex)
+    {
+      xT = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(xT);
+      CDebug.Write(xT);
+      CDebug.SendMail("Debug report", xT);
+      CDebug.Show(xT, CDebug.Error);
+    }
+  }
+
+  public void OnWorkspaceResize(object sender, EventArgs e)
+  {
+    string xT;
+    try
+    {
+      PositionTouchMenu();
+    }
+    catch (Exception ex)
+    {
+      xT = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(xT);
+      CDebug.Write(xT);
+      CDebug.SendMail("Debug report", xT);
+      CDebug.Show(xT, CDebug.Error);
+    }
+  }
+
+  private static void Place(Control pControl, XmlElement pPosition, Rectangle pDefault)
+  {
+    if (pPosition != null && pPosition.GetAttribute("iLeft") != "" && pPosition.GetAttribute("iTop") != "" && pPosition.GetAttribute("iWidth") != "" && pPosition.GetAttribute("iHeight") != "")
+    {
+      pControl.Bounds = new Rectangle((int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iLeft")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iTop")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iWidth")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iHeight")));
+    }
+    else
+    {
+      pControl.Bounds = pDefault;
+    }
+  }
+
+  /// <summary>
+  /// Puts the item iItem (GetItems) into a row: its cipher, title, unit, retail price and output
+  /// tax, and with bSetAmount an amount of 1 (none for an empty row). A read-only row keeps its
+  /// cipher (and can't be deleted). Null makes the row empty.
+  /// </summary>
+  public void SetRowByItem(DataGridViewRow pRow, ValueType iItem, [MarshalAs(UnmanagedType.U1)] bool bReadOnly, [MarshalAs(UnmanagedType.U1)] bool bSetAmount)
+  {
+    string xT;
+    try
+    {
+      XmlElement pXmlItem = null;
+      if (iItem != null)
+      {
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        pRequest["Packet"].AppendChild(pRequest.CreateElement("GetItems"));
+        pRequest["Packet"]["GetItems"].SetAttribute("iItem", CXml.ObjToXml(iItem));
+        CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        pXmlItem = pResponse == null ? null : pResponse["Packet"]["Item"];
+        if (pXmlItem == null)
+        {
+          CDebug.Show(CTranslator.Translate("WndNormatives_ITEMNOTEXISTS", "Artikel ne obstaja."), CDebug.Error);
+        }
+      }
+      pRow.Cells["iItem"].Value = pXmlItem == null ? null : iItem;
+      pRow.Cells["pXmlItem"].Value = pXmlItem;
+      pRow.Cells["bNett"].Value = false;
+      pRow.Cells["sCipher"].Value = pXmlItem == null ? null : pXmlItem.GetAttribute("sCipher");
+      pRow.Cells["sTitle"].Value = pXmlItem == null ? null : pXmlItem.GetAttribute("sTitle");
+      pRow.Cells["sUnit"].Value = pXmlItem == null ? null : pXmlItem.GetAttribute("sUnit");
+      pRow.Cells["iOriginalValue"].Value = pXmlItem == null || pXmlItem.GetAttribute("iValue") == "" ? null : CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute("iValue"));
+      pRow.Cells["iOutputTaxPercent"].Value = pXmlItem == null || pXmlItem.GetAttribute("iOutputTaxPercent") == "" ? null : CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute("iOutputTaxPercent"));
+      if (bSetAmount)
+      {
+        pRow.Cells["iAmount"].Value = pXmlItem == null ? null : (object)1m;
+      }
+      pRow.Cells["sCipher"].ReadOnly = bReadOnly;
+    }
+    catch (Exception ex)
+    {
+      xT = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(xT);
+      CDebug.Write(xT);
+      CDebug.SendMail("Debug report", xT);
+      CDebug.Show(xT, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// The row's amount: its retail price times its amount, to the cent.
+  /// </summary>
+  public void CalculateRow(DataGridViewRow pRow)
+  {
+    string xT;
+    try
+    {
+      if (pRow.Cells["iAmount"].Value is decimal && pRow.Cells["iOriginalValue"].Value is decimal)
+      {
+        pRow.Cells["iTotal"].Value = Math.Round((decimal)pRow.Cells["iAmount"].Value * (decimal)pRow.Cells["iOriginalValue"].Value, 2);
+      }
+      else
+      {
+        pRow.Cells["iTotal"].Value = null;
+      }
+    }
+    catch (Exception ex)
+    {
+      xT = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(xT);
+      CDebug.Write(xT);
+      CDebug.SendMail("Debug report", xT);
+      CDebug.Show(xT, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Puts the item iItem with iAmount into the list: into the trailing empty row, and a new empty
+  /// row after it.
+  /// </summary>
+  private void AddItem(ValueType iItem, ValueType iAmount)
+  {
+    // The cipher being typed in the entry row is dropped, or ending its edit would empty the row.
+    m_pDataGrid.CancelEdit();
+    m_pDataGrid.EndEdit();
+    DataGridViewRow pRow = AddRow(false);
+    SetRowByItem(pRow, iItem, false);
+    if (iAmount != null && pRow.Cells["iItem"].Value != null)
+    {
+      pRow.Cells["iAmount"].Value = Convert.ToDecimal(iAmount);
+    }
+    CalculateRow(pRow);
+    LastRow();
+  }
+
+  /// <summary>
+  /// Fills the touch menus (the keyboard m_iTouchKeyboard, or every root keyboard, from
+  /// GetTouchKeyboards), the list from m_aNormatives, locks the containers and places them.
+  /// </summary>
+  public void OnLoad(object sender, EventArgs e)
+  {
+    string xT;
+    try
+    {
+      foreach (KeyValuePair<int, TTouchMenu> rE in m_pTouchMenus)
+      {
+        m_pLayout["pWorkspace"].Controls.Remove(rE.Value.m_pTouchContainer);
+        rE.Value.m_pTouchContainer.Dispose();
+      }
+      m_pTouchMenus.Clear();
+      m_pRTouchKeyboards.Clear();
+      CCommunicationDocument pRequest = new CCommunicationDocument();
+      pRequest["Packet"].AppendChild(pRequest.CreateElement("GetTouchKeyboards"));
+      CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+      if (pResponse != null)
+      {
+        foreach (XmlNode pNode in pResponse["Packet"].ChildNodes)
+        {
+          if (pNode is XmlElement && pNode.Name == "TouchKeyboard")
+          {
+            m_pRTouchKeyboards[(int)CXml.XmlToObj(typeof(int), ((XmlElement)pNode).GetAttribute("iTouchKeyboard"))] = pNode;
+          }
+        }
+      }
+      foreach (DictionaryEntry rE in m_pRTouchKeyboards)
+      {
+        XmlElement pXmlTouchKeyboard = rE.Value as XmlElement;
+        bool bShown = m_iTouchKeyboard != null ? m_iTouchKeyboard.Equals(rE.Key) : CXml.XmlToObj(typeof(bool), pXmlTouchKeyboard.GetAttribute("bRoot")) as bool? == true;
+        if (!bShown)
+        {
+          continue;
+        }
+        TTouchMenu pTouchMenu = new TTouchMenu();
+        pTouchMenu.m_pTouchContainer = new CMovableControl();
+        pTouchMenu.m_pTouchMenu = new CTouchScreen(0, 0, typeof(CTouchMenu.CKey));
+        pTouchMenu.m_pTouchMenu.Submit += new CTouchScreen.TouchEventHandler(OnTouchSubmit);
+        pTouchMenu.m_pTouchContainer.Controls.Add(pTouchMenu.m_pTouchMenu);
+        m_pLayout["pWorkspace"].Controls.Add(pTouchMenu.m_pTouchContainer);
+        m_pTouchMenus[(int)rE.Key] = pTouchMenu;
+        ShowTouchKeyboard(pTouchMenu.m_pTouchMenu, pXmlTouchKeyboard);
+      }
+
+      m_pDataGrid.Rows.Clear();
+      foreach (TNormative pNormative in m_aNormatives)
+      {
+        AddItem(pNormative.m_iItem, pNormative.m_iAmount);
+      }
+      LastRow();
+      LockContainer(true);
+      PositionTouchMenu();
+    }
+    catch (Exception ex)
+    {
+      xT = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(xT);
+      CDebug.Write(xT);
+      CDebug.SendMail("Debug report", xT);
+      CDebug.Show(xT, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Shows the keys of a touch keyboard (TouchKeyboard{iRows, iColumns} with Key{iRow, iColumn,
+  /// iKeyType, iItem, iTouchKeyboard, iAmount, sTitle} children) on a touch menu.
+  /// </summary>
+  private void ShowTouchKeyboard(CTouchScreen pTouchMenu, XmlElement pXmlTouchKeyboard)
+  {
+    pTouchMenu.Clear();
+    int iRows = pXmlTouchKeyboard.GetAttribute("iRows") == "" ? 0 : (int)CXml.XmlToObj(typeof(int), pXmlTouchKeyboard.GetAttribute("iRows"));
+    int iColumns = pXmlTouchKeyboard.GetAttribute("iColumns") == "" ? 0 : (int)CXml.XmlToObj(typeof(int), pXmlTouchKeyboard.GetAttribute("iColumns"));
+    pTouchMenu.AllocateKeys(iRows, iColumns);
+    pTouchMenu.m_iRows = iRows;
+    pTouchMenu.m_iColumns = iColumns;
+    foreach (XmlNode pNode in pXmlTouchKeyboard.ChildNodes)
+    {
+      XmlElement pXmlKey = pNode as XmlElement;
+      if (pXmlKey == null || pXmlKey.Name != "Key")
+      {
+        continue;
+      }
+      CTouchMenu.CKey pKey = pTouchMenu.Keys((int)CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iRow")), (int)CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iColumn"))) as CTouchMenu.CKey;
+      pKey.m_iKeyType = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iKeyType")) as ValueType;
+      pKey.m_iItem = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iItem")) as ValueType;
+      pKey.m_iTouchMenu = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iTouchKeyboard")) as ValueType;
+      pKey.m_iAmount = CXml.XmlToObj(typeof(decimal), pXmlKey.GetAttribute("iAmount")) as ValueType;
+      pKey.Text = CXml.XmlToObj(typeof(string), pXmlKey.GetAttribute("sTitle")) as string;
+      pKey.Tag = pXmlTouchKeyboard;
+    }
+    pTouchMenu.ReDraw();
+  }
+
+  /// <summary>
+  /// A touch key: an item key puts its item into the list (with the key's amount, else 1) and the
+  /// menu returns to its own keyboard; a sub-menu key shows its keyboard.
+  /// </summary>
+  public void OnTouchSubmit(object sender, CTouchScreen.TouchEventArgs e)
+  {
+    string xT;
+    try
+    {
+      CTouchMenu.CKey pKey = e.m_pKey as CTouchMenu.CKey;
+      CTouchScreen pTouchMenu = sender as CTouchScreen;
+      if (pKey == null || pKey.m_iKeyType == null)
+      {
+        return;
+      }
+      if ((int)pKey.m_iKeyType == CTouchMenu.KeyType.Item && pKey.m_iItem != null)
+      {
+        AddItem(pKey.m_iItem, pKey.m_iAmount);
+        foreach (KeyValuePair<int, TTouchMenu> rE in m_pTouchMenus)
+        {
+          if (rE.Value.m_pTouchMenu == pTouchMenu && pKey.Tag != m_pRTouchKeyboards[rE.Key])
+          {
+            ShowTouchKeyboard(pTouchMenu, m_pRTouchKeyboards[rE.Key] as XmlElement);
+          }
+        }
+      }
+      else if ((int)pKey.m_iKeyType == CTouchMenu.KeyType.SubMenu && pKey.m_iTouchMenu != null && m_pRTouchKeyboards[(int)pKey.m_iTouchMenu] != null)
+      {
+        ShowTouchKeyboard(pTouchMenu, m_pRTouchKeyboards[(int)pKey.m_iTouchMenu] as XmlElement);
+      }
+    }
+    catch (Exception ex)
+    {
+      xT = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(xT);
+      CDebug.Write(xT);
+      CDebug.SendMail("Debug report", xT);
+      CDebug.Show(xT, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// A cipher typed into a row finds its item (GetItems sCipher); a changed amount is calculated.
+  /// </summary>
+  public void OnCellEndEdit(object sender, DataGridViewCellEventArgs e)
+  {
+    string xT;
+    try
+    {
+      DataGridViewRow pRow = m_pDataGrid.Rows[e.RowIndex];
+      if (m_pDataGrid.Columns[e.ColumnIndex].Name == "sCipher")
+      {
+        string sCipher = pRow.Cells["sCipher"].Value as string;
+        ValueType iItem = null;
+        if (sCipher != null && sCipher.Trim() != "")
+        {
+          CCommunicationDocument pRequest = new CCommunicationDocument();
+          pRequest["Packet"].AppendChild(pRequest.CreateElement("GetItems"));
+          pRequest["Packet"]["GetItems"].SetAttribute("sCipher", CXml.ObjToXml(sCipher.Trim()));
+          CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+          if (pResponse == null || pResponse["Packet"]["Item"] == null)
+          {
+            CDebug.Show(CTranslator.Translate("WndNormatives_ITEMNOTEXISTS", "Artikel ne obstaja."), CDebug.Error);
+          }
+          else
+          {
+            iItem = CXml.XmlToObj(typeof(int), pResponse["Packet"]["Item"].GetAttribute("iItem")) as ValueType;
+          }
+        }
+        SetRowByItem(pRow, iItem, false, pRow.Cells["iAmount"].Value == null);
+      }
+      CalculateRow(pRow);
+      CalculateTotal();
+    }
+    catch (Exception ex)
+    {
+      xT = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(xT);
+      CDebug.Write(xT);
+      CDebug.SendMail("Debug report", xT);
+      CDebug.Show(xT, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// F2 chooses the current row's item in CWndItems, F3 edits its amount, F5 adds one to it, F4
+  /// deletes the row, F12 ends: the list goes to m_aNormatives and the window closes with OK.
+  /// </summary>
+  public void OnKeyDown(object sender, KeyEventArgs e)
+  {
+    string xT;
+    try
+    {
+      DataGridViewRow pRow = m_pDataGrid.CurrentRow;
+      switch (e.KeyCode)
+      {
+        case Keys.F2:
+          e.Handled = true;
+          CWndItems pItems = CWndItems.Instance;
+          pItems.m_iOffice = m_iOffice;
+          if (pItems.ShowDialog() == DialogResult.OK && pItems.m_pDataGrid.CurrentRow != null)
+          {
+            AddItem(pItems.m_pDataGrid.CurrentRow.Cells["iItem"].Value as ValueType, null);
+          }
+          break;
+        case Keys.F3:
+          e.Handled = true;
+          if (pRow != null && !RowIsEmpty(pRow))
+          {
+            m_pDataGrid.CurrentCell = pRow.Cells["iAmount"];
+            m_pDataGrid.BeginEdit(true);
+          }
+          break;
+        case Keys.F5:
+          e.Handled = true;
+          if (pRow != null && !RowIsEmpty(pRow))
+          {
+            pRow.Cells["iAmount"].Value = (pRow.Cells["iAmount"].Value is decimal ? (decimal)pRow.Cells["iAmount"].Value : 0) + 1;
+            CalculateRow(pRow);
+            CalculateTotal();
+          }
+          break;
+        case Keys.F4:
+          e.Handled = true;
+          DeleteCurrentRow();
+          break;
+        case Keys.F12:
+          e.Handled = true;
+          if (!m_pDataGrid.EndEdit())
+          {
+            return;
+          }
+          m_aNormatives = new List<TNormative>();
+          foreach (DataGridViewRow pItemRow in m_pDataGrid.Rows)
+          {
+            if (RowIsEmpty(pItemRow))
+            {
+              continue;
+            }
+            TNormative pNormative = new TNormative();
+            pNormative.m_iItem = (int)pItemRow.Cells["iItem"].Value;
+            pNormative.m_bNett = true.Equals(pItemRow.Cells["bNett"].Value);
+            pNormative.m_iAmount = pItemRow.Cells["iAmount"].Value is decimal ? (decimal)pItemRow.Cells["iAmount"].Value : 0;
+            pNormative.m_iOriginalValue = pItemRow.Cells["iOriginalValue"].Value is decimal ? (decimal)pItemRow.Cells["iOriginalValue"].Value : 0;
+            pNormative.m_iOutputTaxPercent = pItemRow.Cells["iOutputTaxPercent"].Value is decimal ? (decimal)pItemRow.Cells["iOutputTaxPercent"].Value : 0;
+            pNormative.m_iTotal = pItemRow.Cells["iTotal"].Value is decimal ? (decimal)pItemRow.Cells["iTotal"].Value : 0;
+            m_aNormatives.Add(pNormative);
+          }
+          // The entries now live in m_aNormatives (OnLoad shows them again), so closing asks
+          // nothing about discarding them.
+          m_pDataGrid.Rows.Clear();
+          DialogResult = DialogResult.OK;
+          break;
+      }
+    }
+    catch (Exception ex)
+    {
+      xT = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(xT);
+      CDebug.Write(xT);
+      CDebug.SendMail("Debug report", xT);
+      CDebug.Show(xT, CDebug.Error);
+    }
+  }
 }
