@@ -316,6 +316,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_INVENTORY","Inventura"),delegate { return CPageInventory.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_REVERSES","Reverz"),delegate { return CPageReverses.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_ALTERNATES","Zamenjava"),delegate { return CPageAlternates.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_PACKETS","Proizvodnja"),delegate { return CPagePackets.Instance; });
 
 			//settings
 

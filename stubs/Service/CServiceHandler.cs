@@ -667,6 +667,7 @@ internal class CServiceHandler
 	{
 		{ 2, 1 },
 		{ 10, -1 },
+		{ 12, 1 },
 		{ 15, -1 },
 		{ 20, -1 },
 		{ 21, -1 },
@@ -721,8 +722,10 @@ internal class CServiceHandler
 				decimal iAmount;
 				if (pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
 					continue;
-				// An exchange (29) takes its removed items (Item iType 28) out and brings the added ones in.
-				int iItemSign = iType == 29 && pItem.GetAttribute("iType") == "28" ? -1 : iSign;
+				// An exchange (29) takes its removed items (Item iType 28) out and brings the added ones in; a
+				// production order (12) brings in its products (iTargetType 1) and takes out the materials
+				// spent by their normatives (2) and the other spent items (3).
+				int iItemSign = (iType == 29 && pItem.GetAttribute("iType") == "28") || (iType == 12 && pItem.GetAttribute("iTargetType") != "1") ? -1 : iSign;
 				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iItemSign * iAmount, iType == 14 ? (decimal?)iAmount : null);
 			}
 		}
