@@ -163,4 +163,40 @@ public class PacketsTests : MainTests
         m_pMain.On(() => { pDialog.Close(); return true; });
         MainSession.WaitFor(() => !MainSession.Shown(pDialog), "order dialog closed");
     }
+
+    [Fact]
+    public void ProductsAreEnteredOnTouchKeys()
+    {
+        string sMaterial = m_pMain.Send("<AddItem sCipher=\"PM2\" sTitle=\"Sladkor\" sUnit=\"kg\" iValue=\"1\"/>")["Item"].GetAttribute("iItem");
+        string sProduct = m_pMain.Send("<AddItem sCipher=\"PP2\" sTitle=\"Piškot\" sUnit=\"kos\" iValue=\"2\"><Normative iItem=\"" + sMaterial + "\" sCipher=\"PM2\" sTitle=\"Sladkor\" iAmount=\"0.25\" sUnit=\"kg\"/></AddItem>")["Item"].GetAttribute("iItem");
+        m_pMain.Send("<AddTouchKeyboard sTitle=\"Pekarna\" bRoot=\"true\" iRows=\"1\" iColumns=\"1\"><Key iRow=\"0\" iColumn=\"0\" iKeyType=\"1\" iItem=\"" + sProduct + "\" sTitle=\"Piškot\"/></AddTouchKeyboard>");
+
+        CWndAddPacket pDialog = OpenNew();
+        Press(pDialog, Keys.F5);
+        MainSession.WaitFor(() => MainSession.Shown(CWndNormatives.m_pInstance), "normatives window");
+        CWndNormatives pNormatives = CWndNormatives.m_pInstance;
+        // the touch key of the product puts it into the list; F5 raises its amount to 2
+        m_pMain.On(() =>
+        {
+            foreach (CWndNormatives.TTouchMenu pMenu in pNormatives.m_pTouchMenus.Values)
+                for (int iRow = 0; iRow < pMenu.m_pTouchMenu.m_iRows; iRow++)
+                    for (int iColumn = 0; iColumn < pMenu.m_pTouchMenu.m_iColumns; iColumn++)
+                        if (pMenu.m_pTouchMenu.Keys(iRow, iColumn).Text == "Piškot")
+                        {
+                            pMenu.m_pTouchMenu.Keys(iRow, iColumn).RaiseSubmit();
+                            return true;
+                        }
+            throw new Exception("no touch key");
+        });
+        MainSession.WaitFor(() => Row(pNormatives.m_pDataGrid, "sCipher", "PP2") != null, "product in the list");
+        m_pMain.On(() => { pNormatives.m_pDataGrid.CurrentCell = pNormatives.m_pDataGrid.Rows[0].Cells["sTitle"]; return true; });
+        Press(pNormatives, Keys.F5);
+        MainSession.WaitFor(() => Row(pNormatives.m_pDataGrid, "sCipher", "PP2", "iAmount")[0] != "1", "amount raised");
+        Press(pNormatives, Keys.F12);
+        MainSession.WaitFor(() => !MainSession.Shown(pNormatives), "normatives window closed");
+        Assert.Equal(2m, decimal.Parse(Row(pDialog.m_pTargets[CWndAddPacket.TargetType.Made].m_pDataGrid, "sCipher", "PP2", "iAmount")[0]));
+        Assert.Equal(0.5m, decimal.Parse(Row(pDialog.m_pTargets[CWndAddPacket.TargetType.SpentByItems].m_pDataGrid, "sCipher", "PM2", "iAmount")[0]));
+        m_pMain.On(() => { pDialog.Close(); return true; });
+        MainSession.WaitFor(() => !MainSession.Shown(pDialog), "order dialog closed");
+    }
 }
