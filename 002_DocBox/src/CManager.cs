@@ -1575,6 +1575,42 @@ internal partial class CManager : IDisposable
   }
 
   /// <summary>
+  /// This workstation's iComputer (GetComputers by the session's workstation user, else the one in
+  /// the options), which a new document gets; null when the service does not know it.
+  /// </summary>
+  public static ValueType Computer
+  {
+    get
+    {
+      try
+      {
+        string sUsername = m_pSession == null ? null : m_pSession.m_sComputerUsername;
+        if ((sUsername == null || sUsername.Equals("")) && COptions.m_pOptions["Options"]["Manager"] != null)
+          sUsername = CXml.XmlToObj(typeof(string), COptions.m_pOptions["Options"]["Manager"].GetAttribute("sUsername")) as string;
+        if (sUsername == null || sUsername.Equals(""))
+          return null;
+
+        CCommunicationDocument pPacket = new CCommunicationDocument();
+        pPacket["Packet"].AppendChild(pPacket.CreateElement("GetComputers"));
+        pPacket["Packet"]["GetComputers"].SetAttribute("sUsername", CXml.ObjToXml(sUsername));
+        CCommunicationDocument pResult = Send(CManager.m_pSession, pPacket, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        if (pResult == null || pResult["Packet"]["Computer"] == null)
+          return null;
+        return CXml.XmlToObj(typeof(int), pResult["Packet"]["Computer"].GetAttribute("iComputer")) as ValueType;
+      }
+      catch (Exception pException)
+      {
+        string sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+        CDebug.Debug(sMessage);
+        CDebug.Write(sMessage);
+        CDebug.SendMail("Debug report", sMessage);
+        CDebug.Show(sMessage, CDebug.Error);
+      }
+      return null;
+    }
+  }
+
+  /// <summary>
   /// Region whose registry data (articles, prices) is asked for: Manager iRegion in the options,
   /// verified once per process as RegistryLanguage is; null when none is set, and then GetItems is
   /// not narrowed to a region.

@@ -2006,15 +2006,11 @@ internal partial class CWndAddAcceptance : CWindow {
 
       ValueType iComputer = m_iComputer;
       if (iComputer == null) {
-        // A new receipt belongs to this workstation (GetComputers{sUsername}).
-        CCommunicationDocument pComputers = new CCommunicationDocument();
-        pComputers["Packet"].AppendChild(pComputers.CreateElement("GetComputers"));
-        pComputers["Packet"]["GetComputers"].SetAttribute("sUsername", CXml.ObjToXml(CManager.m_pSession.m_sComputerUsername));
-        pComputers = Send(pComputers);
-        if (pComputers == null || pComputers["Packet"]["Computer"] == null) {
+        // A new receipt belongs to this workstation.
+        iComputer = CManager.Computer;
+        if (iComputer == null) {
           return false;
         }
-        iComputer = CXml.XmlToObj(typeof(int), pComputers["Packet"]["Computer"].GetAttribute("iComputer")) as ValueType;
       }
 
       CCommunicationDocument pRequest = new CCommunicationDocument();

@@ -1340,22 +1340,6 @@ internal partial class CWndAddShift : CWindow
 	}
 
 	/// <summary>
-	/// This workstation (GetComputers by the workstation user of the session), whose documents get
-	/// its iComputer; null when the service does not know it.
-	/// </summary>
-	private ValueType Computer()
-	{
-		string sUsername = CManager.m_pSession == null ? null : CManager.m_pSession.m_sComputerUsername;
-		if ((sUsername == null || sUsername.Equals("")) && COptions.m_pOptions["Options"]["Manager"] != null)
-			sUsername = CXml.XmlToObj(typeof(string), COptions.m_pOptions["Options"]["Manager"].GetAttribute("sUsername")) as string;
-		if (sUsername == null || sUsername.Equals(""))
-			return null;
-		foreach (System.Xml.XmlElement pComputer in Get("GetComputers", "Computer", "sUsername", sUsername))
-			return CXml.XmlToObj(typeof(int), pComputer.GetAttribute("iComputer")) as ValueType;
-		return null;
-	}
-
-	/// <summary>
 	/// F12 "zapri premik": checks the source, the target and the lines and stores the transfer
 	/// (AddDocument, or UpdateDocument for an existing one) as a finished document of type 10 with
 	/// its lines as Item children; the window closes with OK.
@@ -1415,7 +1399,7 @@ internal partial class CWndAddShift : CWindow
 			CCommunicationDocument pRequest = new CCommunicationDocument();
 			System.Xml.XmlElement pDocument = pRequest.CreateElement(bAdd ? "AddDocument" : "UpdateDocument");
 			pRequest["Packet"].AppendChild(pDocument);
-			pDocument.SetAttribute("iComputer", CXml.ObjToXml(bAdd ? Computer() : m_iComputer));
+			pDocument.SetAttribute("iComputer", CXml.ObjToXml(bAdd ? CManager.Computer : m_iComputer));
 			if (!bAdd)
 				pDocument.SetAttribute("iSequence", CXml.ObjToXml(m_iSequence));
 			pDocument.SetAttribute("iType", CXml.ObjToXml(10));
