@@ -13,6 +13,14 @@ using Microsoft.Win32;
 partial class
 CDocument
 {
+	/// <summary>
+	/// Document types by name, as DocumentTypeTitle numbers them.
+	/// </summary>
+	public enum DocumentTypes
+	{
+		AdvanceProform = 6
+	}
+
 	static System.Version
 	m_pWebBrowserVersion = null;
 

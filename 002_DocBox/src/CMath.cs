@@ -22,6 +22,12 @@ internal class CMath
 
 	}
 
+	/// <summary>
+	/// Zero as a value that an amount is compared with.
+	/// </summary>
+
+	public static readonly object m_pZero = 0m;
+
 	#endregion
 
 	#region Round

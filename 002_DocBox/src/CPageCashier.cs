@@ -1000,6 +1000,1215 @@ partial class CPageCashier : CPage {
             CDebug.Show(sLog, CDebug.Error);
         }
     }
+    /// <summary>
+    /// The cash register page: the basket (a grid of items with amounts, prices, discounts and
+    /// taxes) in a movable container, the touch menus of the cashier's touch keyboards beside it,
+    /// the document's partner, type, dates and notices above it, and the total, the printer and
+    /// the last document on the right. F12 (or the finish button) takes the payment and stores the
+    /// document. Built once; CWndManager keeps it in m_pPageCashier.
+    /// </summary>
+    public CPageCashier() {
+        m_pTouchMenus = new System.Collections.Generic.Dictionary<int, CPageCashier.TTouchMenu>();
+        m_aDiscountButtons = new System.Collections.Generic.List<CButton>();
+        m_aDiscountLabels = new System.Collections.Generic.List<CLabel>();
+        try {
+            m_pOwnerWindow = CWndManager.Instance;
+            Text = CTranslator.Translate("WndManager_CASHIER", "Blagajna");
+            m_pRTouchKeyboards = new System.Collections.Hashtable();
+            m_aShortcuts = new System.Collections.ArrayList();
+            m_aCollectedDocuments = new System.Collections.ArrayList();
+            m_pFastPaymentsButtons = new System.Collections.Hashtable();
+            m_pPriceListsButtons = new System.Collections.Hashtable();
+            m_pToolTip = new System.Windows.Forms.ToolTip();
+            p_iDocumentType = 1;
+            m_bContainerLocked = true;
+
+            m_pLayout = new CPanel();
+            m_pLayout.Initialize(
+                "<table>" +
+                    "<tr height=\"34px\">" +
+                        "<td width=\"*\" style=\"padding: 2px\" id=\"pHeader\"></td>" +
+                    "</tr>" +
+                    "<tr height=\"*\">" +
+                        "<td width=\"*\" id=\"pWorkspace\"></td>" +
+                        "<td width=\"230px\" style=\"padding: 2px\">" +
+                            "<table>" +
+                                "<tr height=\"24px\"><td width=\"*\">" + CXml.Escape(CTranslator.Translate("PageCashier_TOTAL", "Skupaj")) + "</td></tr>" +
+                                "<tr height=\"40px\"><td width=\"*\" id=\"pTotal\"></td></tr>" +
+                                "<tr height=\"40px\"><td width=\"*\" id=\"pFinish\"></td></tr>" +
+                                "<tr height=\"40px\"><td width=\"*\" id=\"pCashDrawer\"></td></tr>" +
+                                "<tr height=\"40px\"><td width=\"*\" id=\"pExtraDiscount\"></td></tr>" +
+                                "<tr height=\"26px\"><td width=\"*\" id=\"pPrinter\"></td></tr>" +
+                                "<tr height=\"26px\"><td width=\"60px\" id=\"pNumCopies\"></td><td width=\"*\" id=\"pPrinterEnabled\"></td></tr>" +
+                                "<tr height=\"80px\" id=\"pLastDocumentContainer\"><td width=\"*\">" +
+                                    "<table>" +
+                                        "<tr height=\"*\"><td width=\"80px\">" + CXml.Escape(CTranslator.Translate("PageCashier_LASTTOTAL", "Znesek")) + "</td><td width=\"*\"><a id=\"pLastDocumentTotal\" horizontalalignment=\"right\"></a></td></tr>" +
+                                        "<tr height=\"*\"><td width=\"80px\">" + CXml.Escape(CTranslator.Translate("PageCashier_LASTPAYMENT", "Plačano")) + "</td><td width=\"*\"><a id=\"pLastDocumentPayment\" horizontalalignment=\"right\"></a></td></tr>" +
+                                        "<tr height=\"*\"><td width=\"80px\">" + CXml.Escape(CTranslator.Translate("PageCashier_LASTPAYBACK", "Vračilo")) + "</td><td width=\"*\"><a id=\"pLastDocumentPayback\" horizontalalignment=\"right\"></a></td></tr>" +
+                                    "</table>" +
+                                "</td></tr>" +
+                                "<tr height=\"80px\" id=\"pItemInfoContainer\"><td width=\"*\"><a id=\"pItemInfo\"></a></td></tr>" +
+                                "<tr height=\"*\"><td width=\"*\"></td></tr>" +
+                            "</table>" +
+                        "</td>" +
+                    "</tr>" +
+                    "<tr height=\"30px\">" +
+                        "<td width=\"*\" bgcolor=\"#808080\" style=\"padding: 2px\" id=\"pShortcuts\"></td>" +
+                        "<td width=\"30px\" bgcolor=\"#808080\" id=\"pResetContainer\"></td>" +
+                        "<td width=\"30px\" bgcolor=\"#808080\" id=\"pLockContainer\"></td>" +
+                    "</tr>" +
+                "</table>");
+            m_pLayout.Dock = System.Windows.Forms.DockStyle.Fill;
+            Controls.Add(m_pLayout);
+
+            // Header: document type, partner, dates and the notices.
+            System.Windows.Forms.FlowLayoutPanel pHeader = new System.Windows.Forms.FlowLayoutPanel();
+            pHeader.Dock = System.Windows.Forms.DockStyle.Fill;
+            m_pLayout["pHeader"].Controls.Add(pHeader);
+            m_pDocumentType = new CButton();
+            m_pDocumentType.Size = new System.Drawing.Size(140, 28);
+            m_pDocumentType.Submit += new System.EventHandler(OnSubmit);
+            pHeader.Controls.Add(m_pDocumentType);
+            m_pPartner = NewPictureBox(pHeader, "add.gif.b64", CTranslator.Translate("PageCashier_PARTNER", "Izberi partnerja"));
+            m_pPartnerUpdate = NewPictureBox(pHeader, "update.gif.b64", CTranslator.Translate("PageCashier_PARTNERUPDATE", "Popravi partnerja"));
+            m_pPartnerRemove = NewPictureBox(pHeader, "delete.gif.b64", CTranslator.Translate("PageCashier_PARTNERREMOVE", "Odstrani partnerja"));
+            m_pDocumentDates = new System.Windows.Forms.FlowLayoutPanel();
+            m_pDocumentDates.AutoSize = true;
+            pHeader.Controls.Add(m_pDocumentDates);
+            m_pCreatedTitle = new System.Windows.Forms.Label();
+            m_pCreatedTitle.AutoSize = true;
+            m_pCreatedTitle.Text = CTranslator.Translate("PageCashier_CREATED", "Datum");
+            m_pDocumentDates.Controls.Add(m_pCreatedTitle);
+            m_pCreated = new CDateTimePicker();
+            m_pCreated.Value = System.DateTime.Now;
+            m_pDocumentDates.Controls.Add(m_pCreated);
+            m_pServicedTitle = new System.Windows.Forms.Label();
+            m_pServicedTitle.AutoSize = true;
+            m_pServicedTitle.Text = CTranslator.Translate("PageCashier_SERVICED", "Datum opravljene storitve");
+            m_pDocumentDates.Controls.Add(m_pServicedTitle);
+            m_pServiced = new CDateTimePicker();
+            m_pServiced.Value = System.DateTime.Now;
+            m_pDocumentDates.Controls.Add(m_pServiced);
+            m_pNotice = NewPictureBox(pHeader, "notice.gif.b64", CTranslator.Translate("PageCashier_NOTICE", "Opomba"));
+            m_pInternalNotice = NewPictureBox(pHeader, "internalnotice.gif.b64", CTranslator.Translate("PageCashier_INTERNALNOTICE", "Interna opomba"));
+            m_pOrderNumber = NewPictureBox(pHeader, "ordernumber.gif.b64", CTranslator.Translate("PageCashier_ORDERNUMBER", "Številka naročila"));
+
+            // The basket.
+            m_pDataGridContainer = new CMovableControl();
+            m_pLayout["pWorkspace"].Controls.Add(m_pDataGridContainer);
+            m_pLayout["pWorkspace"].m_pPanel.Resize += new System.EventHandler(OnWorkspaceResize);
+            m_pDataGrid = new CDataGridView();
+            m_pDataGrid.Dock = System.Windows.Forms.DockStyle.Fill;
+            m_pDataGrid.AllowUserToAddRows = false;
+            m_pDataGrid.AllowUserToDeleteRows = false;
+            m_pDataGrid.AllowUserToResizeRows = false;
+            m_pDataGrid.CellEndEdit += new System.Windows.Forms.DataGridViewCellEventHandler(OnCellEndEdit);
+            m_pDataGridContainer.Controls.Add(m_pDataGrid);
+            AddColumn("iItem", "iItem", typeof(int), null, false, true);
+            AddColumn("pXmlItem", "pXmlItem", typeof(object), null, false, true);
+            AddColumn("iSequence", CTranslator.Translate("PageCashier_SEQUENCE", "Zap."), typeof(int), null, true, false).Width = 40;
+            AddColumn("sCipher", CTranslator.Translate("PageCashier_CIPHER", "Šifra"), typeof(string), null, false, false).Width = 90;
+            AddColumn("sTitle", CTranslator.Translate("PageCashier_ITEM", "Artikel"), typeof(string), null, true, false).Width = 180;
+            AddColumn("iAmount", CTranslator.Translate("PageCashier_AMOUNT", "Količina"), typeof(decimal), "N3", false, false).Width = 70;
+            AddColumn("sUnit", CTranslator.Translate("PageCashier_UNIT", "Enota"), typeof(string), null, true, false).Width = 45;
+            AddColumn("iOriginalValueNett", CTranslator.Translate("PageCashier_ORIGINALVALUENETT", "Cena brez DDV"), typeof(decimal), "N2", true, true);
+            AddColumn("iOriginalValue", CTranslator.Translate("PageCashier_ORIGINALVALUE", "MP cena"), typeof(decimal), "N2", true, false).Width = 75;
+            AddColumn("iDiscount", CTranslator.Translate("PageCashier_DISCOUNT", "Popust %"), typeof(decimal), "N2", false, false).Width = 60;
+            AddColumn("iValueNett", CTranslator.Translate("PageCashier_VALUENETT", "Cena s pop. brez DDV"), typeof(decimal), "N2", true, true);
+            AddColumn("iValue", CTranslator.Translate("PageCashier_VALUE", "Cena s pop."), typeof(decimal), "N2", true, true);
+            AddColumn("iOutputTaxPercent", CTranslator.Translate("PageCashier_TAX", "DDV %"), typeof(decimal), "N2", true, false).Width = 50;
+            AddColumn("iTotalNett", CTranslator.Translate("PageCashier_TOTALNETT", "Znesek brez DDV"), typeof(decimal), "N2", true, true);
+            AddColumn("iTotal", CTranslator.Translate("PageCashier_ITEMTOTAL", "Znesek"), typeof(decimal), "N2", true, false).Width = 85;
+            AddColumn("pSubscriptionBegin", CTranslator.Translate("PageCashier_SUBSCRIPTIONBEGIN", "Začetek naročnine"), typeof(System.DateTime), null, true, true);
+            AddColumn("pEntriesDates", "pEntriesDates", typeof(object), null, true, true);
+            AddColumn("pSetEntriesDates", CTranslator.Translate("PageCashier_ENTRIESDATES", "Datumi prehodov"), typeof(string), null, true, true);
+
+            // Total, finish, cash drawer and the extra discount.
+            m_pTotal = new CTextBox(typeof(decimal));
+            m_pTotal.ReadOnly = true;
+            m_pTotal.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
+            m_pTotal.Font = new System.Drawing.Font("Arial", 20f, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Pixel);
+            m_pLayout["pTotal"].Controls.Add(m_pTotal);
+            m_pFinish = new CButton();
+            m_pFinish.Text = CTranslator.Translate("PageCashier_FINISH", "Zaključi (F12)");
+            m_pFinish.Submit += new System.EventHandler(OnSubmit);
+            m_pLayout["pFinish"].Controls.Add(m_pFinish);
+            m_pCashDrawer = new CButton();
+            m_pCashDrawer.Text = CTranslator.Translate("PageCashier_CASHDRAWER", "Odpri predalnik");
+            m_pCashDrawer.Submit += new System.EventHandler(OnSubmit);
+            m_pLayout["pCashDrawer"].Controls.Add(m_pCashDrawer);
+            m_pExtraDiscount = new CButton();
+            m_pExtraDiscount.Submit += new System.EventHandler(OnSubmit);
+
+            // Receipt printer, copies and whether the receipt is printed at all.
+            m_pPrinter = new CComboBox();
+            m_pLayout["pPrinter"].Controls.Add(m_pPrinter);
+            m_pNumCopies = new CComboBox();
+            for (int i = 1; i <= 5; i++) {
+                m_pNumCopies.Items.Add(new CComboBoxItem(i, i.ToString()));
+            }
+            m_pNumCopies.SelectedIndex = 0;
+            m_pLayout["pNumCopies"].Controls.Add(m_pNumCopies);
+            m_pPrinterEnabled = new CCheckBox();
+            m_pPrinterEnabled.Text = CTranslator.Translate("PageCashier_PRINT", "Tiskaj");
+            m_pPrinterEnabled.Checked = true;
+            m_pLayout["pPrinterEnabled"].Controls.Add(m_pPrinterEnabled);
+            m_pLayout["pLastDocumentContainer"].m_bVisible = false;
+
+            // Shortcut bar.
+            CPanel pShortcuts = new CPanel();
+            pShortcuts.Initialize("<table bgcolor=\"#808080\"><tr height=\"*\"><td width=\"*\" id=\"pShortcuts\"></td></tr></table>");
+            m_pShortcutsContainer = pShortcuts;
+            m_pShortcutsRight = new System.Windows.Forms.FlowLayoutPanel();
+            m_pShortcutsRight.Dock = System.Windows.Forms.DockStyle.Fill;
+            pShortcuts["pShortcuts"].Controls.Add(m_pShortcutsRight);
+            m_pItem = CWndManager.Instance.AddShortcutButton(m_pShortcutsRight, System.Windows.Forms.Keys.F2, CTranslator.Translate("PageCashier_ITEMLOWER", "artikel"));
+            m_pAmount = CWndManager.Instance.AddShortcutButton(m_pShortcutsRight, System.Windows.Forms.Keys.F3, CTranslator.Translate("PageCashier_AMOUNTLOWER", "količina"));
+            CWndManager.Instance.AddShortcutButton(m_pShortcutsRight, System.Windows.Forms.Keys.F4, CTranslator.Translate("PageCashier_DELETELOWER", "briši art."));
+            m_pAmountIncrement = CWndManager.Instance.AddShortcutButton(m_pShortcutsRight, System.Windows.Forms.Keys.F5, CTranslator.Translate("PageCashier_AMOUNTINCREMENT", "količina +1"));
+            CWndManager.Instance.AddShortcutButton(m_pShortcutsRight, System.Windows.Forms.Keys.F12, CTranslator.Translate("PageCashier_FINISHLOWER", "zaključi"));
+            m_aShortcuts.AddRange(new object[] {m_pItem, m_pAmount, m_pAmountIncrement});
+
+            m_pResetContainer = new CPictureBox();
+            m_pResetContainer.Image = new System.Drawing.Bitmap(24, 24);
+            m_pResetContainer.Submit += new System.EventHandler(OnSubmit);
+            m_pToolTip.SetToolTip(m_pResetContainer, CTranslator.Translate("PageCashier_RESET", "Ponastavi postavitev"));
+            m_pLayout["pResetContainer"].Controls.Add(m_pResetContainer);
+            m_pLockContainer = new CPictureBox();
+            m_pLockContainer.Submit += new System.EventHandler(OnSubmit);
+            m_pLayout["pLockContainer"].Controls.Add(m_pLockContainer);
+
+            // Context menu: the fast payments (rebuilt on opening) finish the document at once.
+            m_pMenu = new System.Windows.Forms.ContextMenuStrip();
+            m_pMenu.Opening += new System.ComponentModel.CancelEventHandler(OnOpening);
+            System.Windows.Forms.ToolStripMenuItem pFastPayments = new System.Windows.Forms.ToolStripMenuItem(CTranslator.Translate("PageCashier_FASTPAYMENTS", "Hitro plačilo"));
+            m_pMenuFastPayments = new System.Windows.Forms.ContextMenuStrip();
+            pFastPayments.DropDown = m_pMenuFastPayments;
+            m_pMenu.Items.Add(pFastPayments);
+
+            PageSelected += new System.EventHandler(OnPageSelected);
+            PageBeforeUnselected += new System.EventHandler(OnPageBeforeUnselected);
+            CWndManager.Instance.KeyDown += new System.Windows.Forms.KeyEventHandler(OnKeyDown);
+            CWndManager.Instance.KeyUp += new System.Windows.Forms.KeyEventHandler(OnKeyUp);
+            CWndManager.Instance.FullScreenToggled += new System.EventHandler(OnFullScreenToggled);
+            CWndManager.Instance.DateChanged += new CWndManager.DateChangedEventHandler(OnDateChanged);
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    private CPictureBox NewPictureBox(System.Windows.Forms.Control pParent, string sResource, string sToolTip) {
+        CPictureBox pPictureBox = new CPictureBox();
+        pPictureBox.Size = new System.Drawing.Size(28, 28);
+        pPictureBox.Image = CImage.FromStream(CResources.GetBase64Resource(sResource, "RCDATA"));
+        pPictureBox.Submit += new System.EventHandler(OnSubmit);
+        m_pToolTip.SetToolTip(pPictureBox, sToolTip);
+        pParent.Controls.Add(pPictureBox);
+        return pPictureBox;
+    }
+    private CDataGridViewTextBoxColumn AddColumn(string sName, string sTitle, System.Type pType, string sFormat, bool bReadOnly, bool bHidden) {
+        CDataGridViewTextBoxColumn pColumn = new CDataGridViewTextBoxColumn(sName, sTitle, pType, sFormat);
+        pColumn.ReadOnly = bReadOnly;
+        pColumn.Visible = !bHidden;
+        pColumn.SortMode = System.Windows.Forms.DataGridViewColumnSortMode.NotSortable;
+        m_pDataGrid.Columns.Add(pColumn);
+        return pColumn;
+    }
+    /// <summary>
+    /// Loads the cashier of this workstation (the first of its booking cashiers, else the first
+    /// cashier) with its office, region and storages, its touch keyboards and the printers, and
+    /// opens an empty receipt when the basket is empty.
+    /// </summary>
+    public override void InitializePage() {
+        try {
+            base.InitializePage();
+            System.ValueType iCashier = null;
+            if (m_pXmlCashier != null) {
+                iCashier = CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iCashier")) as System.ValueType;
+            } else {
+                CCommunicationDocument pComputers = Send(Request("GetComputers", "iComputer", CManager.Computer));
+                System.Xml.XmlElement pXmlComputer = pComputers == null ? null : pComputers["Packet"]["Computer"];
+                if (pXmlComputer != null && pXmlComputer["BookingCashier"] != null) {
+                    iCashier = CXml.XmlToObj(typeof(int), pXmlComputer["BookingCashier"].GetAttribute("iCashier")) as System.ValueType;
+                }
+            }
+            if (!LoadCashier(iCashier)) {
+                return;
+            }
+            InitializeTouchMenus();
+            InitializePrinters();
+            SelectPrinter();
+            if (TableIsEmpty()) {
+                OpenDocument((int)CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iCashier")), m_iDocumentType, true, false, false);
+            }
+            InitializeExtraDiscount();
+            InitializeKSPrestige();
+            InitializeLoyaltESystem();
+            LockContainer(m_bContainerLocked);
+            PositionTouchMenu();
+            LastRow();
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    private static CCommunicationDocument Request(string sCommand, params object[] aAttributes) {
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+        for (int i = 0; i + 1 < aAttributes.Length; i += 2) {
+            pRequest["Packet"][sCommand].SetAttribute((string)aAttributes[i], CXml.ObjToXml(aAttributes[i + 1]));
+        }
+        return pRequest;
+    }
+    private static CCommunicationDocument Send(CCommunicationDocument pRequest) {
+        return CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+    }
+    /// <summary>
+    /// m_pXmlCashier becomes the cashier iCashier (or the first cashier for null) with its Office
+    /// and the office's Region as children; m_pRStorages its storages. False, with the reason
+    /// shown, when there is no such cashier.
+    /// </summary>
+    public bool LoadCashier(System.ValueType iCashier) {
+        try {
+            m_pRCashiers = Send(Request("GetCashiers", "iCashier", iCashier));
+            System.Xml.XmlElement pXmlCashier = m_pRCashiers == null ? null : m_pRCashiers["Packet"]["Cashier"];
+            if (pXmlCashier == null) {
+                CDebug.Show(CTranslator.Translate("PageCashier_NOCASHIER", "Blagajna ni določena."), CDebug.Error);
+                return false;
+            }
+            CCommunicationDocument pOffices = Send(Request("GetOffices", "iOffice", CXml.XmlToObj(typeof(int), pXmlCashier.GetAttribute("iOffice")), "sLanguage", CManager.RegistryLanguage));
+            if (pOffices != null && pOffices["Packet"]["Office"] != null && pXmlCashier["Office"] == null) {
+                System.Xml.XmlElement pXmlOffice = pXmlCashier.AppendChild(pXmlCashier.OwnerDocument.ImportNode(pOffices["Packet"]["Office"], true)) as System.Xml.XmlElement;
+                CCommunicationDocument pRegions = Send(Request("GetRegions", "iRegion", CXml.XmlToObj(typeof(int), pXmlOffice.GetAttribute("iRegion"))));
+                if (pRegions != null && pRegions["Packet"]["Region"] != null && pXmlOffice["Region"] == null) {
+                    pXmlOffice.AppendChild(pXmlCashier.OwnerDocument.ImportNode(pRegions["Packet"]["Region"], true));
+                }
+            }
+            m_pXmlCashier = pXmlCashier;
+            m_pRStorages = Send(Request("GetStorages", "iOffice", CXml.XmlToObj(typeof(int), pXmlCashier.GetAttribute("iOffice"))));
+            return true;
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+            return false;
+        }
+    }
+    /// <summary>
+    /// The storage the cashier sells from: its first Storage, else the office's first storage.
+    /// </summary>
+    public System.ValueType GetStorage() {
+        if (m_pXmlCashier != null && m_pXmlCashier["Storage"] != null) {
+            return CXml.XmlToObj(typeof(int), m_pXmlCashier["Storage"].GetAttribute("iStorage")) as System.ValueType;
+        }
+        if (m_pRStorages != null && m_pRStorages["Packet"]["Storage"] != null) {
+            return CXml.XmlToObj(typeof(int), m_pRStorages["Packet"]["Storage"].GetAttribute("iStorage")) as System.ValueType;
+        }
+        return null;
+    }
+    /// <summary>
+    /// Starts a new document of type iDocumentType on the cashier iCashier: the basket, the
+    /// partner (unless bKeepPartner), the notices and the source document are cleared and the
+    /// dates set to now; bAddEmptyRow leaves an empty row for the next item.
+    /// bHideOtherDocumentTypes keeps the document type from being changed.
+    /// </summary>
+    public bool OpenDocument(int iCashier, int iDocumentType, bool bAddEmptyRow, bool bHideOtherDocumentTypes, bool bKeepPartner) {
+        try {
+            if (m_pXmlCashier == null || (int)CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iCashier")) != iCashier) {
+                if (!LoadCashier(iCashier)) {
+                    return false;
+                }
+            }
+            m_bCalculateTotalDisabled = true;
+            m_pDataGrid.Rows.Clear();
+            m_bCalculateTotalDisabled = false;
+            p_iDocumentType = iDocumentType;
+            m_pDocumentType.Text = CDocument.DocumentTypeTitle(iDocumentType);
+            m_pDocumentType.Enabled = !bHideOtherDocumentTypes;
+            if (!bKeepPartner && !m_bStaticPartner) {
+                m_pXmlPartner = null;
+                m_pXmlPartnersCostCenter = null;
+            }
+            m_sNotice = null;
+            m_sInternalNotice = null;
+            m_sOrderNumber = null;
+            UpdateNotice();
+            UpdateInternalNotice();
+            UpdateOrderNumber();
+            m_iSourceComputer = null;
+            m_iSourceSequence = null;
+            m_sSourceDocument = null;
+            m_aCollectedDocuments.Clear();
+            p_iDiscount = 0m;
+            m_pCreated.Value = System.DateTime.Now;
+            m_pServiced.Value = System.DateTime.Now;
+            if (bAddEmptyRow) {
+                AddRow();
+            }
+            InitializeExtraDiscount();
+            CalculateTotal();
+            return true;
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+            return false;
+        }
+    }
+    /// <summary>
+    /// Puts the item iItem into the row (pXmlItem when the caller already has it, else GetItems in
+    /// the cashier's region and price list): cipher, title, unit, retail price, output tax, the
+    /// document's discount and an amount of 1. A null item empties the row. bReadOnly keeps the
+    /// cipher and the amount from being changed; with bRecurseNormatives the item's normatives
+    /// that are sold with it (Normative{iItem, iAmount}) follow it as read-only rows.
+    /// </summary>
+    public void SetRowByItem(System.Windows.Forms.DataGridViewRow pRow, System.ValueType iItem, bool bReadOnly, bool bRecurseNormatives, System.Xml.XmlElement pXmlItem) {
+        try {
+            if (iItem != null && pXmlItem == null) {
+                CCommunicationDocument pResponse = Send(Request("GetItems", "iItem", iItem, "iPriceList", m_iPriceList != 0 ? (object)m_iPriceList : null, "sLanguage", CManager.RegistryLanguage));
+                pXmlItem = pResponse == null ? null : pResponse["Packet"]["Item"];
+                if (pXmlItem == null) {
+                    CDebug.Show(CTranslator.Translate("PageCashier_ITEMNOTEXISTS", "Artikel ne obstaja."), CDebug.Error);
+                }
+            }
+            pRow.Cells["iItem"].Value = pXmlItem == null ? null : CXml.XmlToObj(typeof(int), pXmlItem.GetAttribute("iItem"));
+            pRow.Cells["pXmlItem"].Value = pXmlItem;
+            pRow.Cells["sCipher"].Value = pXmlItem == null ? null : pXmlItem.GetAttribute("sCipher");
+            pRow.Cells["sTitle"].Value = pXmlItem == null ? null : pXmlItem.GetAttribute("sTitle");
+            pRow.Cells["sUnit"].Value = pXmlItem == null ? null : pXmlItem.GetAttribute("sUnit");
+            pRow.Cells["iAmount"].Value = pXmlItem == null ? null : (object)1m;
+            pRow.Cells["iOriginalValue"].Value = pXmlItem == null ? null : CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute("iValue"));
+            pRow.Cells["iOutputTaxPercent"].Value = pXmlItem == null ? null : CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute("iOutputTaxPercent"));
+            pRow.Cells["iDiscount"].Value = pXmlItem == null || m_iDiscount == 0m ? null : (object)m_iDiscount;
+            pRow.Cells["sCipher"].ReadOnly = bReadOnly;
+            pRow.Cells["iAmount"].ReadOnly = bReadOnly;
+            DisplaySubscriptionBegin(pRow);
+            CalculateRow(pRow);
+            if (pXmlItem != null) {
+                DisplayItem(pXmlItem.GetAttribute("sTitle"), pRow.Cells["iValue"].Value as System.ValueType, null);
+            }
+            if (bRecurseNormatives && pXmlItem != null) {
+                foreach (System.Xml.XmlNode pNode in pXmlItem.ChildNodes) {
+                    if (pNode.Name != "Normative" || ((System.Xml.XmlElement)pNode).GetAttribute("iItem") == "") {
+                        continue;
+                    }
+                    System.Windows.Forms.DataGridViewRow pNormativeRow = AddRow();
+                    SetRowByItem(pNormativeRow, CXml.XmlToObj(typeof(int), ((System.Xml.XmlElement)pNode).GetAttribute("iItem")) as System.ValueType, true, false, null);
+                    if (((System.Xml.XmlElement)pNode).GetAttribute("iAmount") != "") {
+                        pNormativeRow.Cells["iAmount"].Value = CXml.XmlToObj(typeof(decimal), ((System.Xml.XmlElement)pNode).GetAttribute("iAmount"));
+                        CalculateRow(pNormativeRow);
+                    }
+                }
+            }
+            CalculateTotal();
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    private static decimal ToDecimal(object pValue) {
+        return pValue is decimal ? (decimal)pValue : 0m;
+    }
+    /// <summary>
+    /// A row's prices and amounts from its retail price (with tax), discount, tax rate and amount:
+    /// value = price less the discount, total = value times amount to the cent, and the nett
+    /// figures without the output tax.
+    /// </summary>
+    public void CalculateRow(System.Windows.Forms.DataGridViewRow pRow) {
+        if (pRow.Cells["iItem"].Value == null) {
+            foreach (string sColumn in new string[] {"iOriginalValueNett", "iValueNett", "iValue", "iTotalNett", "iTotal"}) {
+                pRow.Cells[sColumn].Value = null;
+            }
+            return;
+        }
+        decimal iOriginalValue = ToDecimal(pRow.Cells["iOriginalValue"].Value);
+        decimal iTax = 1m + ToDecimal(pRow.Cells["iOutputTaxPercent"].Value) / 100m;
+        decimal iValue = System.Math.Round(iOriginalValue * (1m - ToDecimal(pRow.Cells["iDiscount"].Value) / 100m), 6);
+        decimal iTotal = System.Math.Round(iValue * ToDecimal(pRow.Cells["iAmount"].Value), 2, System.MidpointRounding.AwayFromZero);
+        pRow.Cells["iOriginalValueNett"].Value = System.Math.Round(iOriginalValue / iTax, 6);
+        pRow.Cells["iValue"].Value = iValue;
+        pRow.Cells["iValueNett"].Value = System.Math.Round(iValue / iTax, 6);
+        pRow.Cells["iTotal"].Value = iTotal;
+        pRow.Cells["iTotalNett"].Value = System.Math.Round(iTotal / iTax, 2, System.MidpointRounding.AwayFromZero);
+    }
+    /// <summary>
+    /// Recalculates every row, numbers them and shows the document's total (the sum of the rows'
+    /// totals) and the total on the customer display.
+    /// </summary>
+    public void CalculateTotal() {
+        if (m_bCalculateTotalDisabled) {
+            return;
+        }
+        try {
+            for (int i = 0; i < m_pDataGrid.Rows.Count; i++) {
+                CalculateRow(m_pDataGrid.Rows[i]);
+            }
+            CalculateSequence();
+            decimal iTotal = SumGross(m_pDataGrid, true, true, true);
+            m_pTotal.m_pValue = iTotal;
+            if (!TableIsEmpty() && m_pXmlCashier != null) {
+                DisplayItem(null, null, iTotal);
+            }
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Sum of the basket's rows: with bDiscount their totals, else their amounts at the retail
+    /// price; with bTax with output tax, else without; with bRound each row to the cent.
+    /// </summary>
+    public static decimal SumGross(System.Windows.Forms.DataGridView pBasket, bool bDiscount, bool bTax, bool bRound) {
+        return Sum(pBasket, bDiscount, bTax, bRound, false);
+    }
+    /// <summary>
+    /// As SumGross, over the rows without a discount only (the ones a loyalty scheme may reward).
+    /// </summary>
+    public static decimal SumGrossWithout(System.Windows.Forms.DataGridView pBasket, bool bDiscount, bool bTax, bool bRound) {
+        return Sum(pBasket, bDiscount, bTax, bRound, true);
+    }
+    private static decimal Sum(System.Windows.Forms.DataGridView pBasket, bool bDiscount, bool bTax, bool bRound, bool bWithoutDiscounted) {
+        decimal iSum = 0m;
+        foreach (System.Windows.Forms.DataGridViewRow pRow in pBasket.Rows) {
+            if (pRow.Cells["iItem"].Value == null || (bWithoutDiscounted && ToDecimal(pRow.Cells["iDiscount"].Value) != 0m)) {
+                continue;
+            }
+            decimal iTax = 1m + ToDecimal(pRow.Cells["iOutputTaxPercent"].Value) / 100m;
+            decimal iRow = bDiscount ? ToDecimal(pRow.Cells["iTotal"].Value) : ToDecimal(pRow.Cells["iOriginalValue"].Value) * ToDecimal(pRow.Cells["iAmount"].Value);
+            if (!bTax) {
+                iRow = iRow / iTax;
+            }
+            iSum += bRound ? System.Math.Round(iRow, 2, System.MidpointRounding.AwayFromZero) : iRow;
+        }
+        return iSum;
+    }
+    /// <summary>
+    /// Ends the document: an empty basket is refused; the payment window takes the payment (a
+    /// fast payment iFastPayment, the iPayment of a payment method, pays the whole total at
+    /// once); the document with its items and payments is stored (AddDocument), the receipt is
+    /// printed on the chosen printer (or shown in the print preview when none is chosen), the
+    /// cash drawer opens for cash and a new document is opened.
+    /// </summary>
+    public bool Finish(System.ValueType iFastPayment) {
+        try {
+            if (!m_pDataGrid.EndEdit()) {
+                return false;
+            }
+            if (TableIsEmpty()) {
+                CDebug.Show(CTranslator.Translate("PageCashier_EMPTYDOCUMENT", "Dokument je prazen."), CDebug.Error);
+                return false;
+            }
+            CalculateTotal();
+            CWndPayment pPayment = CWndPayment.Instance;
+            pPayment.m_pPageCashier = this;
+            pPayment.m_iFastPayment = iFastPayment;
+            if (pPayment.ShowDialog() != System.Windows.Forms.DialogResult.OK) {
+                LastRow();
+                return false;
+            }
+            m_bAddingDocument = true;
+            CCommunicationDocument pResponse;
+            try {
+                pResponse = Send(CreateDocument(pPayment));
+            } finally {
+                m_bAddingDocument = false;
+            }
+            if (pResponse == null || pResponse["Packet"]["Document"] == null) {
+                LastRow();
+                return false;
+            }
+            System.Xml.XmlElement pXmlDocument = pResponse["Packet"]["Document"];
+            CPageCashier.DocumentEventArgs pArgs = new CPageCashier.DocumentEventArgs();
+            pArgs.m_iComputer = CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iComputer")) as System.ValueType;
+            pArgs.m_iSequence = CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iSequence")) as System.ValueType;
+            if (pPayment.m_bCashDrawer) {
+                CManager.CashDrawer(false);
+            }
+            if (m_pPrinterEnabled.Checked) {
+                PrintDocument((int)pArgs.m_iComputer, (int)pArgs.m_iSequence);
+            }
+            InitializeLastDocument();
+            CPageCashier.DocumentEventHandler pHandler = DocumentAdded;
+            if (pHandler != null) {
+                pHandler(this, pArgs);
+            }
+            OpenDocument((int)CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iCashier")), m_iDocumentType, true, false, false);
+            LastRow();
+            return true;
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+            return false;
+        }
+    }
+    /// <summary>
+    /// The AddDocument packet of the basket: Document{iType, iStatus=3, iCashier, iCompany,
+    /// iOffice, iStorage, pCreated, pServiced, iTotal, iPayment, iPayback, notices, source} with
+    /// its Partner, Item{...} rows and Payment{iPayment, iType, sTitle, iValue} children.
+    /// </summary>
+    public CCommunicationDocument CreateDocument(CWndPayment pPayment) {
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        System.Xml.XmlElement pDocument = pRequest["Packet"].AppendChild(pRequest.CreateElement("AddDocument")) as System.Xml.XmlElement;
+        pDocument.SetAttribute("iComputer", CXml.ObjToXml(CManager.Computer));
+        pDocument.SetAttribute("iType", CXml.ObjToXml(m_iDocumentType));
+        pDocument.SetAttribute("iStatus", CXml.ObjToXml(3));
+        pDocument.SetAttribute("iCashier", CXml.ObjToXml(CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iCashier"))));
+        pDocument.SetAttribute("iCompany", CXml.ObjToXml(CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iCompany"))));
+        pDocument.SetAttribute("iOffice", CXml.ObjToXml(CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iOffice"))));
+        pDocument.SetAttribute("iStorage", CXml.ObjToXml(GetStorage()));
+        pDocument.SetAttribute("pCreated", CXml.ObjToXml(m_pCreated.Value));
+        pDocument.SetAttribute("pServiced", CXml.ObjToXml(m_pServiced.Value));
+        pDocument.SetAttribute("iTotal", CXml.ObjToXml(SumGross(m_pDataGrid, true, true, true)));
+        pDocument.SetAttribute("iTotalNett", CXml.ObjToXml(SumGross(m_pDataGrid, true, false, true)));
+        pDocument.SetAttribute("iPayment", CXml.ObjToXml(pPayment.m_iPayment));
+        pDocument.SetAttribute("iPayback", CXml.ObjToXml(pPayment.m_iPayback));
+        pDocument.SetAttribute("iDiscount", CXml.ObjToXml(m_iDiscount));
+        pDocument.SetAttribute("sNotice", CXml.ObjToXml(m_sNotice));
+        pDocument.SetAttribute("sInternalNotice", CXml.ObjToXml(m_sInternalNotice));
+        pDocument.SetAttribute("sOrderNumber", CXml.ObjToXml(m_sOrderNumber));
+        pDocument.SetAttribute("iSourceComputer", CXml.ObjToXml(m_iSourceComputer));
+        pDocument.SetAttribute("iSourceSequence", CXml.ObjToXml(m_iSourceSequence));
+        if (m_pXmlPartner != null) {
+            pDocument.SetAttribute("iPartner", m_pXmlPartner.GetAttribute("iPartner"));
+            pDocument.AppendChild(pRequest.ImportNode(m_pXmlPartner, false));
+        }
+        for (int i = 0; i < m_pDataGrid.Rows.Count; i++) {
+            System.Windows.Forms.DataGridViewRow pRow = m_pDataGrid.Rows[i];
+            if (RowIsEmpty(pRow)) {
+                continue;
+            }
+            System.Xml.XmlElement pItem = pDocument.AppendChild(pRequest.CreateElement("Item")) as System.Xml.XmlElement;
+            foreach (string sColumn in new string[] {"iItem", "iSequence", "sCipher", "sTitle", "sUnit", "iAmount", "iOriginalValue", "iDiscount", "iValue", "iOutputTaxPercent", "iTotalNett", "iTotal", "pSubscriptionBegin"}) {
+                pItem.SetAttribute(sColumn, CXml.ObjToXml(pRow.Cells[sColumn].Value));
+            }
+            pItem.SetAttribute("iOutputTaxTotal", CXml.ObjToXml(ToDecimal(pRow.Cells["iTotal"].Value) - ToDecimal(pRow.Cells["iTotalNett"].Value)));
+            pItem.SetAttribute("iDiscountTotal", CXml.ObjToXml(System.Math.Round(ToDecimal(pRow.Cells["iOriginalValue"].Value) * ToDecimal(pRow.Cells["iAmount"].Value), 2) - ToDecimal(pRow.Cells["iTotal"].Value)));
+            if (pRow.Cells["pEntriesDates"].Value is System.Xml.XmlElement) {
+                pItem.AppendChild(pRequest.ImportNode((System.Xml.XmlElement)pRow.Cells["pEntriesDates"].Value, true));
+            }
+        }
+        foreach (System.Xml.XmlElement pXmlPayment in pPayment.GetPayments()) {
+            pDocument.AppendChild(pRequest.ImportNode(pXmlPayment, true));
+        }
+        return pRequest;
+    }
+    /// <summary>
+    /// Prints the stored document on the chosen receipt printer with the chosen number of copies;
+    /// without a chosen printer the print preview shows it.
+    /// </summary>
+    public void PrintDocument(int iComputer, int iSequence) {
+        try {
+            CHtmlPrinter pPrinter = m_pPrinter.m_pValue as CHtmlPrinter;
+            if (pPrinter == null) {
+                CDocument.PrintDocument(iComputer, iSequence, null);
+                return;
+            }
+            CCommunicationDocument pDocument = CDocument.GetDocument(iComputer, iSequence);
+            System.Text.StringBuilder pOutput = new System.Text.StringBuilder();
+            CDocument.GetDocumentString(pDocument, null, pPrinter, pOutput);
+            int iNumCopies = m_pNumCopies.m_pValue is int ? (int)m_pNumCopies.m_pValue : 1;
+            CWndPrintPreview.Print(pPrinter, pOutput, iNumCopies, CDocument.DocumentTypeTitle(m_iDocumentType), null, true);
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Puts the items of the stored documents aDocuments into a new document of type
+    /// iDocumentType (the first document's type for null) on the cashier iCashier (the current
+    /// one for null); the first document becomes its source.
+    /// </summary>
+    public void LoadDocuments(System.Collections.Generic.List<CPageCashier.TDocument> aDocuments, System.ValueType iDocumentType, System.ValueType iCashier) {
+        try {
+            if (aDocuments == null || aDocuments.Count == 0) {
+                return;
+            }
+            bool bOpened = false;
+            foreach (CPageCashier.TDocument pDocument in aDocuments) {
+                CCommunicationDocument pResponse = CDocument.GetDocument(pDocument.m_iComputer, pDocument.m_iSequence);
+                System.Xml.XmlElement pXmlDocument = pResponse == null ? null : pResponse["Packet"]["Document"];
+                if (pXmlDocument == null) {
+                    continue;
+                }
+                if (!bOpened) {
+                    int iType = iDocumentType != null ? (int)iDocumentType : (int)CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iType"));
+                    int iCashierId = iCashier != null ? (int)iCashier : (m_pXmlCashier != null ? (int)CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iCashier")) : (int)CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iCashier")));
+                    if (!OpenDocument(iCashierId, iType, false, false, false)) {
+                        return;
+                    }
+                    m_iSourceComputer = pDocument.m_iComputer;
+                    m_iSourceSequence = pDocument.m_iSequence;
+                    m_sSourceDocument = pXmlDocument.GetAttribute("sDocument");
+                    if (pXmlDocument.GetAttribute("iPartner") != "") {
+                        SelectPartner(false, CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iPartner")) as System.ValueType, null);
+                    }
+                    m_sNotice = CXml.XmlToObj(typeof(string), pXmlDocument.GetAttribute("sNotice")) as string;
+                    UpdateNotice();
+                    bOpened = true;
+                }
+                m_aCollectedDocuments.Add(pDocument);
+                foreach (System.Xml.XmlNode pNode in pXmlDocument.ChildNodes) {
+                    System.Xml.XmlElement pXmlItem = pNode as System.Xml.XmlElement;
+                    if (pXmlItem == null || pXmlItem.Name != "Item" || pXmlItem.GetAttribute("iItem") == "") {
+                        continue;
+                    }
+                    System.Windows.Forms.DataGridViewRow pRow = AddRow();
+                    SetRowByItem(pRow, CXml.XmlToObj(typeof(int), pXmlItem.GetAttribute("iItem")) as System.ValueType, false, false, null);
+                    foreach (string sColumn in new string[] {"iAmount", "iOriginalValue", "iDiscount", "iOutputTaxPercent"}) {
+                        if (pXmlItem.GetAttribute(sColumn) != "") {
+                            pRow.Cells[sColumn].Value = CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute(sColumn));
+                        }
+                    }
+                }
+            }
+            CalculateTotal();
+            LastRow();
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Sets the document's partner iPartner (GetPartners; null removes it); with bUseDiscount the
+    /// partner's discount (iDiscount) becomes the document's. iPartnersCostCenter picks one of its
+    /// cost centres.
+    /// </summary>
+    public void SelectPartner(bool bUseDiscount, System.ValueType iPartner, System.ValueType iPartnersCostCenter) {
+        try {
+            m_pXmlPartner = null;
+            m_pXmlPartnersCostCenter = null;
+            if (iPartner != null) {
+                CCommunicationDocument pResponse = Send(Request("GetPartners", "iPartner", iPartner));
+                m_pXmlPartner = pResponse == null ? null : pResponse["Packet"]["Partner"];
+                if (m_pXmlPartner == null) {
+                    CDebug.Show(CTranslator.Translate("PageCashier_PARTNERNOTEXISTS", "Partner ne obstaja."), CDebug.Error);
+                    return;
+                }
+                if (iPartnersCostCenter != null) {
+                    foreach (System.Xml.XmlNode pNode in m_pXmlPartner.ChildNodes) {
+                        if (pNode.Name == "PartnersCostCenter" && ((System.Xml.XmlElement)pNode).GetAttribute("iPartnersCostCenter") == CXml.ObjToXml(iPartnersCostCenter)) {
+                            m_pXmlPartnersCostCenter = pNode as System.Xml.XmlElement;
+                        }
+                    }
+                }
+            }
+            m_pToolTip.SetToolTip(m_pPartner, m_pXmlPartner == null ? CTranslator.Translate("PageCashier_PARTNER", "Izberi partnerja") : m_pXmlPartner.GetAttribute("sTitle"));
+            SelectPrinter();
+            if (bUseDiscount) {
+                m_iDiscount = m_pXmlPartner == null || m_pXmlPartner.GetAttribute("iDiscount") == "" ? 0m : (decimal)CXml.XmlToObj(typeof(decimal), m_pXmlPartner.GetAttribute("iDiscount"));
+                for (int i = 0; i < m_pDataGrid.Rows.Count; i++) {
+                    if (!RowIsEmpty(i)) {
+                        m_pDataGrid.Rows[i].Cells["iDiscount"].Value = m_iDiscount == 0m ? null : (object)m_iDiscount;
+                    }
+                }
+            }
+            CalculateTotal();
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Adds iAmount of the item iItem in the trailing empty row and leaves a new empty row.
+    /// </summary>
+    public System.Windows.Forms.DataGridViewRow AddItem(System.ValueType iItem, System.ValueType iAmount) {
+        m_pDataGrid.CancelEdit();
+        m_pDataGrid.EndEdit();
+        System.Windows.Forms.DataGridViewRow pRow = AddRow();
+        SetRowByItem(pRow, iItem, false, true, null);
+        if (iAmount != null && pRow.Cells["iItem"].Value != null) {
+            pRow.Cells["iAmount"].Value = System.Convert.ToDecimal(iAmount);
+        }
+        SetRowEntriesDates(pRow);
+        CalculateTotal();
+        LastRow();
+        return pRow;
+    }
+    /// <summary>
+    /// A cipher typed (or scanned) into a row finds its item (GetItems sCipher); an amount or a
+    /// discount typed into a row recalculates the document.
+    /// </summary>
+    public void OnCellEndEdit(object pSender, System.Windows.Forms.DataGridViewCellEventArgs pArgs) {
+        try {
+            System.Windows.Forms.DataGridViewRow pRow = m_pDataGrid.Rows[pArgs.RowIndex];
+            if (m_pDataGrid.Columns[pArgs.ColumnIndex].Name == "sCipher") {
+                string sCipher = pRow.Cells["sCipher"].Value as string;
+                if (sCipher == null || sCipher.Trim() == "") {
+                    if (pRow.Cells["iItem"].Value != null) {
+                        SetRowByItem(pRow, null, false, false, null);
+                    }
+                    return;
+                }
+                CCommunicationDocument pResponse = Send(Request("GetItems", "sCipher", sCipher.Trim(), "sLanguage", CManager.RegistryLanguage));
+                if (pResponse == null || pResponse["Packet"]["Item"] == null) {
+                    pRow.Cells["sCipher"].Value = null;
+                    CDebug.Show(CTranslator.Translate("PageCashier_ITEMNOTEXISTS", "Artikel ne obstaja."), CDebug.Error);
+                    return;
+                }
+                SetRowByItem(pRow, CXml.XmlToObj(typeof(int), pResponse["Packet"]["Item"].GetAttribute("iItem")) as System.ValueType, false, true, null);
+                SetRowEntriesDates(pRow);
+                BeginInvoke(new CPageCashier.LastRowDelegate(LastRow));
+            }
+            CalculateTotal();
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// F1 adds an item from the item selector, F2 chooses the current row's item there, F3 edits
+    /// the current row's amount, F4 deletes the current row, F5 adds one to its amount.
+    /// </summary>
+    public void OnKeyDown(object pSender, System.Windows.Forms.KeyEventArgs pEvent) {
+        try {
+            if (pEvent.Handled || m_pParent == null || (object)m_pParent.SelectedPage != this || m_bAddingDocument) {
+                return;
+            }
+            System.Windows.Forms.DataGridViewRow pRow = m_pDataGrid.CurrentRow;
+            switch (pEvent.KeyCode) {
+                case System.Windows.Forms.Keys.F1:
+                case System.Windows.Forms.Keys.F2:
+                    pEvent.Handled = true;
+                    SelectItem(pEvent.KeyCode == System.Windows.Forms.Keys.F2 ? pRow : null);
+                    break;
+                case System.Windows.Forms.Keys.F3:
+                    pEvent.Handled = true;
+                    if (pRow != null && !RowIsEmpty(pRow) && !pRow.Cells["iAmount"].ReadOnly) {
+                        m_pDataGrid.CurrentCell = pRow.Cells["iAmount"];
+                        m_pDataGrid.BeginEdit(true);
+                    }
+                    break;
+                case System.Windows.Forms.Keys.F4:
+                    pEvent.Handled = true;
+                    DeleteRow(pRow);
+                    break;
+                case System.Windows.Forms.Keys.F5:
+                    pEvent.Handled = true;
+                    if (pRow != null && !RowIsEmpty(pRow) && !pRow.Cells["iAmount"].ReadOnly) {
+                        pRow.Cells["iAmount"].Value = ToDecimal(pRow.Cells["iAmount"].Value) + 1m;
+                        CalculateTotal();
+                    }
+                    break;
+            }
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// The item selector (CWndItems) in the cashier's office; the chosen item goes into pRow, or
+    /// into a new row for null.
+    /// </summary>
+    public void SelectItem(System.Windows.Forms.DataGridViewRow pRow) {
+        m_pDataGrid.CancelEdit();
+        CWndItems.Instance.m_iOffice = m_pXmlCashier == null ? null : CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iOffice")) as System.ValueType;
+        CWndItems.Instance.m_iPartner = m_pXmlPartner == null ? null : CXml.XmlToObj(typeof(int), m_pXmlPartner.GetAttribute("iPartner")) as System.ValueType;
+        if (CWndItems.Instance.ShowDialog() != System.Windows.Forms.DialogResult.OK || CWndItems.Instance.m_iItem == null) {
+            LastRow();
+            return;
+        }
+        if (pRow == null || RowIsEmpty(pRow)) {
+            AddItem(CWndItems.Instance.m_iItem, null);
+        } else if (!pRow.Cells["sCipher"].ReadOnly) {
+            SetRowByItem(pRow, CWndItems.Instance.m_iItem, false, true, null);
+            LastRow();
+        }
+    }
+    /// <summary>
+    /// Removes a filled, changeable row and recalculates the document.
+    /// </summary>
+    public void DeleteRow(System.Windows.Forms.DataGridViewRow pRow) {
+        if (pRow == null || RowIsEmpty(pRow) || pRow.Cells["sCipher"].ReadOnly) {
+            return;
+        }
+        m_pDataGrid.CancelEdit();
+        m_pDataGrid.Rows.Remove(pRow);
+        DisplaySubscriptionBegin(null);
+        CalculateTotal();
+        LastRow();
+    }
+    /// <summary>
+    /// The toolbar's Add and Delete, the finish and cash drawer buttons, the document type, the
+    /// partner, the notices and the lock and reset of the touch menu layout.
+    /// </summary>
+    public override void OnSubmit(object pSender, System.EventArgs pEvent) {
+        try {
+            if (m_bAddingDocument) {
+                return;
+            }
+            System.Windows.Forms.Control pControl = pSender as System.Windows.Forms.Control;
+            if (pControl != null && pControl == m_pOwnerWindow.m_pToolbarButtons.Controls["Add"]) {
+                SelectItem(null);
+            } else if (pControl != null && pControl == m_pOwnerWindow.m_pToolbarButtons.Controls["Delete"]) {
+                DeleteRow(m_pDataGrid.CurrentRow);
+            } else if (pSender == m_pFinish) {
+                Finish(null);
+            } else if (pSender == m_pCashDrawer) {
+                CManager.CashDrawer(true);
+            } else if (pSender == m_pDocumentType) {
+                // A receipt and a pro-forma invoice take turns; the basket stays.
+                p_iDocumentType = m_iDocumentType == 1 ? 5 : 1;
+                m_pDocumentType.Text = CDocument.DocumentTypeTitle(m_iDocumentType);
+                InitializeExtraDiscount();
+            } else if (pSender == m_pPartner || pSender == m_pPartnerUpdate) {
+                if (CWndPartners.Instance.ShowDialog() == System.Windows.Forms.DialogResult.OK && CWndPartners.Instance.m_iPartner != null) {
+                    SelectPartner(true, CWndPartners.Instance.m_iPartner, null);
+                }
+            } else if (pSender == m_pPartnerRemove) {
+                SelectPartner(true, null, null);
+            } else if (pSender == m_pNotice || pSender == m_pInternalNotice || pSender == m_pOrderNumber) {
+                string sValue = pSender == m_pNotice ? m_sNotice : (pSender == m_pInternalNotice ? m_sInternalNotice : m_sOrderNumber);
+                CWndInput.Instance.SetDefaults();
+                CWndInput.Instance.m_pType = typeof(string);
+                CWndInput.Instance.m_bMultiLine = pSender != m_pOrderNumber;
+                CWndInput.Instance.m_sDescription = m_pToolTip.GetToolTip((System.Windows.Forms.Control)pSender);
+                CWndInput.Instance.m_pValue = sValue;
+                if (CWndInput.Instance.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
+                    sValue = CWndInput.Instance.m_pValue as string;
+                    sValue = sValue == null || sValue.Trim() == "" ? null : sValue;
+                    if (pSender == m_pNotice) {
+                        m_sNotice = sValue;
+                        UpdateNotice();
+                    } else if (pSender == m_pInternalNotice) {
+                        m_sInternalNotice = sValue;
+                        UpdateInternalNotice();
+                    } else {
+                        m_sOrderNumber = sValue;
+                        UpdateOrderNumber();
+                    }
+                }
+            } else if (pSender == m_pLockContainer) {
+                LockContainer(!m_bContainerLocked);
+                if (m_bContainerLocked) {
+                    RememberTouchMenuPositions();
+                }
+            } else if (pSender == m_pResetContainer) {
+                System.Xml.XmlElement pXmlOptions = GetCurrentCashierOptions();
+                pXmlOptions["Positions"][CWndManager.Instance.m_bFullScreen ? "FullScreen" : "Normal"].RemoveAll();
+                COptions.SaveOptions();
+                PositionTouchMenu();
+            } else if (pSender is System.Windows.Forms.ToolStripItem && ((System.Windows.Forms.ToolStripItem)pSender).Owner == m_pMenuFastPayments) {
+                Finish(((System.Windows.Forms.ToolStripItem)pSender).Tag as System.ValueType);
+            }
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// The fast payments: the payment methods of the cashier's region shown at the cash register
+    /// (GetPayments, bCashierVisible); each finishes the document paid wholly by it.
+    /// </summary>
+    public void InitializeMenuFastPayments() {
+        try {
+            m_pMenuFastPayments.Items.Clear();
+            m_pFastPaymentsButtons.Clear();
+            object iRegion = m_pXmlCashier != null && m_pXmlCashier["Office"] != null ? CXml.XmlToObj(typeof(int), m_pXmlCashier["Office"].GetAttribute("iRegion")) : null;
+            CCommunicationDocument pResponse = Send(Request("GetPayments", "iRegion", iRegion, "sLanguage", CManager.RegistryLanguage));
+            if (pResponse == null) {
+                return;
+            }
+            foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes) {
+                System.Xml.XmlElement pXmlPayment = pNode as System.Xml.XmlElement;
+                if (pXmlPayment == null || pXmlPayment.Name != "Payment" || CXml.XmlToObj(typeof(bool), pXmlPayment.GetAttribute("bCashierVisible")) as bool? == false) {
+                    continue;
+                }
+                System.Windows.Forms.ToolStripItem pItem = m_pMenuFastPayments.Items.Add(pXmlPayment.GetAttribute("sTitle"));
+                pItem.Tag = CXml.XmlToObj(typeof(int), pXmlPayment.GetAttribute("iPayment"));
+                pItem.Click += new System.EventHandler(OnSubmit);
+                m_pFastPaymentsButtons[pItem.Tag] = pItem;
+            }
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// The tax rates of the items follow the document date: every row takes its item's current
+    /// output tax again.
+    /// </summary>
+    public void ResetTaxes() {
+        try {
+            for (int i = 0; i < m_pDataGrid.Rows.Count; i++) {
+                System.Xml.XmlElement pXmlItem = m_pDataGrid.Rows[i].Cells["pXmlItem"].Value as System.Xml.XmlElement;
+                if (RowIsEmpty(i) || pXmlItem == null) {
+                    continue;
+                }
+                CCommunicationDocument pResponse = Send(Request("GetItems", "iItem", CXml.XmlToObj(typeof(int), pXmlItem.GetAttribute("iItem"))));
+                if (pResponse != null && pResponse["Packet"]["Item"] != null) {
+                    m_pDataGrid.Rows[i].Cells["iOutputTaxPercent"].Value = CXml.XmlToObj(typeof(decimal), pResponse["Packet"]["Item"].GetAttribute("iOutputTaxPercent"));
+                }
+            }
+            CalculateTotal();
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Options/Cashier/Cashier{iCashier} of the current cashier with its Positions/Normal and
+    /// Positions/FullScreen, made when missing.
+    /// </summary>
+    public System.Xml.XmlElement GetCurrentCashierOptions() {
+        System.Xml.XmlElement pXmlCashiers = COptions.m_pOptions["Options"]["Cashier"];
+        string sCashier = m_pXmlCashier == null ? "" : m_pXmlCashier.GetAttribute("iCashier");
+        System.Xml.XmlElement pXmlOptions = pXmlCashiers.SelectSingleNode("Cashier[@iCashier='" + sCashier + "']") as System.Xml.XmlElement;
+        if (pXmlOptions == null) {
+            pXmlOptions = pXmlCashiers.AppendChild(COptions.m_pOptions.CreateElement("Cashier")) as System.Xml.XmlElement;
+            pXmlOptions.SetAttribute("iCashier", sCashier);
+        }
+        if (pXmlOptions["Positions"] == null) {
+            pXmlOptions.AppendChild(COptions.m_pOptions.CreateElement("Positions"));
+        }
+        foreach (string sMode in new string[] {"Normal", "FullScreen"}) {
+            if (pXmlOptions["Positions"][sMode] == null) {
+                pXmlOptions["Positions"].AppendChild(COptions.m_pOptions.CreateElement(sMode));
+            }
+        }
+        return pXmlOptions;
+    }
+    /// <summary>
+    /// The touch menus of the cashier's touch keyboard (iTouchKeyboard; every root keyboard
+    /// without one), each in a movable container beside the basket.
+    /// </summary>
+    public void InitializeTouchMenus() {
+        foreach (System.Collections.Generic.KeyValuePair<int, CPageCashier.TTouchMenu> pTouchMenu in m_pTouchMenus) {
+            m_pLayout["pWorkspace"].Controls.Remove(pTouchMenu.Value.m_pTouchContainer);
+            pTouchMenu.Value.m_pTouchContainer.Dispose();
+        }
+        m_pTouchMenus.Clear();
+        m_pRTouchKeyboards.Clear();
+        CCommunicationDocument pResponse = Send(Request("GetTouchKeyboards"));
+        if (pResponse == null) {
+            return;
+        }
+        foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes) {
+            if (pNode is System.Xml.XmlElement && pNode.Name == "TouchKeyboard") {
+                m_pRTouchKeyboards[(int)CXml.XmlToObj(typeof(int), ((System.Xml.XmlElement)pNode).GetAttribute("iTouchKeyboard"))] = pNode;
+            }
+        }
+        object iTouchKeyboard = CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iTouchKeyboard"));
+        foreach (System.Collections.DictionaryEntry pEntry in m_pRTouchKeyboards) {
+            System.Xml.XmlElement pXmlTouchKeyboard = pEntry.Value as System.Xml.XmlElement;
+            bool bShown = iTouchKeyboard != null ? iTouchKeyboard.Equals(pEntry.Key) : CXml.XmlToObj(typeof(bool), pXmlTouchKeyboard.GetAttribute("bRoot")) as bool? == true;
+            if (!bShown) {
+                continue;
+            }
+            CPageCashier.TTouchMenu pTouchMenu = new CPageCashier.TTouchMenu();
+            pTouchMenu.m_pTouchContainer = new CMovableControl();
+            pTouchMenu.m_pTouchMenu = new CTouchScreen(0, 0, typeof(CTouchMenu.CKey));
+            pTouchMenu.m_pTouchMenu.Submit += new CTouchScreen.TouchEventHandler(OnTouchSubmit);
+            pTouchMenu.m_pTouchContainer.Controls.Add(pTouchMenu.m_pTouchMenu);
+            m_pLayout["pWorkspace"].Controls.Add(pTouchMenu.m_pTouchContainer);
+            m_pTouchMenus[(int)pEntry.Key] = pTouchMenu;
+            ShowTouchKeyboard(pTouchMenu.m_pTouchMenu, pXmlTouchKeyboard);
+        }
+    }
+    /// <summary>
+    /// Shows the keys of a touch keyboard (TouchKeyboard{iRows, iColumns} with Key{iRow, iColumn,
+    /// iKeyType, iItem, iTouchKeyboard, iAmount, sTitle} children) on a touch menu.
+    /// </summary>
+    private void ShowTouchKeyboard(CTouchScreen pTouchMenu, System.Xml.XmlElement pXmlTouchKeyboard) {
+        int iRows = pXmlTouchKeyboard.GetAttribute("iRows") == "" ? 0 : (int)CXml.XmlToObj(typeof(int), pXmlTouchKeyboard.GetAttribute("iRows"));
+        int iColumns = pXmlTouchKeyboard.GetAttribute("iColumns") == "" ? 0 : (int)CXml.XmlToObj(typeof(int), pXmlTouchKeyboard.GetAttribute("iColumns"));
+        pTouchMenu.AllocateKeys(iRows, iColumns);
+        foreach (System.Xml.XmlNode pNode in pXmlTouchKeyboard.ChildNodes) {
+            System.Xml.XmlElement pXmlKey = pNode as System.Xml.XmlElement;
+            if (pXmlKey == null || pXmlKey.Name != "Key") {
+                continue;
+            }
+            CTouchMenu.CKey pKey = pTouchMenu.Keys((int)CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iRow")), (int)CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iColumn"))) as CTouchMenu.CKey;
+            pKey.m_iKeyType = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iKeyType")) as System.ValueType;
+            pKey.m_iItem = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iItem")) as System.ValueType;
+            pKey.m_iTouchMenu = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iTouchKeyboard")) as System.ValueType;
+            pKey.m_iAmount = CXml.XmlToObj(typeof(decimal), pXmlKey.GetAttribute("iAmount")) as System.ValueType;
+            pKey.Text = pXmlKey.GetAttribute("sTitle");
+            pKey.Tag = pXmlTouchKeyboard;
+        }
+        pTouchMenu.ReDraw();
+    }
+    /// <summary>
+    /// An item key adds its item (with the key's amount) and brings the menu back to its own
+    /// keyboard; a submenu key shows its keyboard.
+    /// </summary>
+    public void OnTouchSubmit(object pSender, CTouchScreen.TouchEventArgs pArgs) {
+        try {
+            CTouchMenu.CKey pKey = pArgs.m_pKey as CTouchMenu.CKey;
+            CTouchScreen pTouchMenu = pSender as CTouchScreen;
+            if (pKey == null || pKey.m_iKeyType == null || m_bAddingDocument) {
+                return;
+            }
+            if ((int)pKey.m_iKeyType == CTouchMenu.KeyType.Item && pKey.m_iItem != null) {
+                AddItem(pKey.m_iItem, pKey.m_iAmount);
+                foreach (System.Collections.Generic.KeyValuePair<int, CPageCashier.TTouchMenu> pTouch in m_pTouchMenus) {
+                    if (pTouch.Value.m_pTouchMenu == pTouchMenu && pKey.Tag != m_pRTouchKeyboards[pTouch.Key]) {
+                        ShowTouchKeyboard(pTouchMenu, m_pRTouchKeyboards[pTouch.Key] as System.Xml.XmlElement);
+                    }
+                }
+            } else if ((int)pKey.m_iKeyType == CTouchMenu.KeyType.SubMenu && pKey.m_iTouchMenu != null && m_pRTouchKeyboards[(int)pKey.m_iTouchMenu] != null) {
+                ShowTouchKeyboard(pTouchMenu, m_pRTouchKeyboards[(int)pKey.m_iTouchMenu] as System.Xml.XmlElement);
+            }
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Places the basket and the touch menus where RememberTouchMenuPositions saved them for the
+    /// current mode; without a saved place the basket takes the left half and the touch menus
+    /// share the right half one under another.
+    /// </summary>
+    public void PositionTouchMenu() {
+        try {
+            System.Xml.XmlElement pPositions = GetCurrentCashierOptions()["Positions"][CWndManager.Instance.m_bFullScreen ? "FullScreen" : "Normal"];
+            System.Drawing.Size pSpace = m_pLayout["pWorkspace"].m_pPanel.Size;
+            int iHalf = m_pTouchMenus.Count > 0 ? pSpace.Width / 2 : pSpace.Width;
+            Place(m_pDataGridContainer, pPositions["DataGrid"], new System.Drawing.Rectangle(0, 0, iHalf, pSpace.Height));
+            if (pPositions["DataGrid"] != null && pPositions["DataGrid"]["Columns"] != null) {
+                foreach (System.Windows.Forms.DataGridViewColumn pColumn in m_pDataGrid.Columns) {
+                    string sWidth = pPositions["DataGrid"]["Columns"].GetAttribute(pColumn.Name);
+                    if (sWidth != "") {
+                        pColumn.Width = (int)CXml.XmlToObj(typeof(int), sWidth);
+                    }
+                }
+            }
+            int iIndex = 0;
+            foreach (System.Collections.Generic.KeyValuePair<int, CPageCashier.TTouchMenu> pTouchMenu in m_pTouchMenus) {
+                int iHeight = pSpace.Height / m_pTouchMenus.Count;
+                Place(pTouchMenu.Value.m_pTouchContainer, pPositions[string.Format("TouchMenu{0}", pTouchMenu.Key)], new System.Drawing.Rectangle(iHalf, iIndex * iHeight, pSpace.Width - iHalf, iHeight));
+                iIndex++;
+            }
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    public void OnWorkspaceResize(object pSender, System.EventArgs pEvent) {
+        PositionTouchMenu();
+    }
+    private static void Place(System.Windows.Forms.Control pControl, System.Xml.XmlElement pPosition, System.Drawing.Rectangle pDefault) {
+        if (pPosition != null && pPosition.GetAttribute("iLeft") != "" && pPosition.GetAttribute("iTop") != "" && pPosition.GetAttribute("iWidth") != "" && pPosition.GetAttribute("iHeight") != "") {
+            pControl.Bounds = new System.Drawing.Rectangle((int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iLeft")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iTop")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iWidth")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iHeight")));
+        } else {
+            pControl.Bounds = pDefault;
+        }
+    }
+    /// <summary>
+    /// The amount shortcut reads the weight from the scale while the scale is on
+    /// (Options/Balance@bEnabled, set on the scales page).
+    /// </summary>
+    public void InitializeWeight() {
+        System.Xml.XmlElement pXmlBalance = COptions.m_pOptions["Options"]["Balance"];
+        bool bEnabled = pXmlBalance != null && CXml.XmlToObj(typeof(bool), pXmlBalance.GetAttribute("bEnabled")) as bool? == true;
+        m_pAmount.Text = bEnabled ? CTranslator.Translate("PageCashier_WEIGHTLOWER", "tehtnica") : CTranslator.Translate("PageCashier_AMOUNTLOWER", "količina");
+    }
+    /// <summary>
+    /// The KS Prestige buttons show while KS Prestige is on (Options/KSPrestige@bEnabled): login
+    /// without a customer's answer, logout with one.
+    /// </summary>
+    public void InitializeKSPrestige() {
+        System.Xml.XmlElement pXmlOptions = COptions.m_pOptions["Options"]["KSPrestige"];
+        bool bEnabled = pXmlOptions != null && CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bEnabled")) as bool? == true;
+        if (m_pKSPrestigeLogin != null) {
+            m_pKSPrestigeLogin.Visible = bEnabled && m_pKSPrestigeAnswer == null;
+            m_pKSPrestigeLogout.Visible = bEnabled && m_pKSPrestigeAnswer != null;
+        }
+    }
+    /// <summary>
+    /// The loyalty card buttons show while Loyalt.e is on (Options/LoyaltESystem@bEnabled): login
+    /// without a card's data, logout with it.
+    /// </summary>
+    public void InitializeLoyaltESystem() {
+        System.Xml.XmlElement pXmlOptions = COptions.m_pOptions["Options"]["LoyaltESystem"];
+        bool bEnabled = pXmlOptions != null && CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bEnabled")) as bool? == true;
+        if (m_pLoyaltESystemLogin != null) {
+            m_pLoyaltESystemLogin.Visible = bEnabled && m_pLoyaltESystemAnswer == null;
+            m_pLoyaltESystemLogout.Visible = bEnabled && m_pLoyaltESystemAnswer != null;
+        }
+    }
+    /// <summary>
+    /// A card is in the reader: its data is asked for (the reader then raises CardProjectSettings
+    /// and CardDataReceived).
+    /// </summary>
+    public void CardInsertedProcess() {
+        m_pLoyaltESystemAnswer = null;
+        InitializeLoyaltESystem();
+    }
+    /// <summary>
+    /// The reader asks for the project to read the card for: the one on the loyalty page.
+    /// </summary>
+    public void CardProjectSettingsProcess(CLoyaltESystem.CardProjectSettingsEventArgs pArgs) {
+        System.Xml.XmlElement pXmlOptions = COptions.m_pOptions["Options"]["LoyaltESystem"];
+        if (pXmlOptions == null || CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bEnabled")) as bool? != true) {
+            pArgs.Cancel = true;
+            return;
+        }
+        pArgs.m_sProjectCode = CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sProjectCode")) as string;
+        pArgs.m_sProjectPassword = CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sProjectPassword")) as string;
+    }
+    /// <summary>
+    /// The card's data: kept for the payment unless the system answered with an error, which is
+    /// shown.
+    /// </summary>
+    public void CardDataReceivedProcess(CLoyaltESystem.CardDataEventArgs pArgs) {
+        if (pArgs.m_pCardData.m_bError) {
+            m_pLoyaltESystemAnswer = null;
+            CDebug.Show(pArgs.m_pCardData.m_sErrorMessage, CDebug.Error);
+        } else {
+            m_pLoyaltESystemAnswer = pArgs.m_pCardData;
+        }
+        InitializeLoyaltESystem();
+        CWndPayment.Instance.InitializeLoyaltESystem();
+    }
     public delegate bool ProcessBarcodeDelegate(CScanner pScanner, string sBarcode, string sOriginalBuffer);
     public delegate void DocumentEventHandler(object pSender, CPageCashier.DocumentEventArgs pArgs);
     public class DocumentEventArgs : System.EventArgs {

@@ -30,6 +30,11 @@ partial class CWndManager : CWindow
 	public bool m_bFullScreen;
 
 	/// <summary>
+	/// The cash register page, made when the menu first opens it.
+	/// </summary>
+	public CPageCashier m_pPageCashier;
+
+	/// <summary>
 	/// Checks once a minute whether the date has changed since m_pDate.
 	/// </summary>
 	public System.Windows.Forms.Timer m_pDateTimer;
@@ -262,6 +267,7 @@ partial class CWndManager : CWindow
 			m_pMenu.Items.Clear();
 
 			ToolStripMenuItem pProgram=AddMenuGroup("Program",CTranslator.Translate("WndManager_PROGRAM","Program"));
+			ToolStripMenuItem pCashier=AddMenuGroup("Cashier",CTranslator.Translate("WndManager_CASHIER","Blagajna"));
 			ToolStripMenuItem pRegistries=AddMenuGroup("Registries",CTranslator.Translate("WndManager_REGISTRIES","Šifranti"));
 			ToolStripMenuItem pStock=AddMenuGroup("Stock",CTranslator.Translate("WndManager_STOCK","Zaloga"));
 			ToolStripMenuItem pSettings=AddMenuGroup("Settings",CTranslator.Translate("WndManager_SETTINGS","Nastavitve"));
@@ -275,6 +281,10 @@ partial class CWndManager : CWindow
 			AddMenuCommand(pProgram,"License",CTranslator.Translate("WndManager_LICENSE","Licenca"));
 			pProgram.DropDownItems.Add(new ToolStripSeparator());
 			AddMenuCommand(pProgram,"Exit",CTranslator.Translate("WndManager_EXIT","Izhod"));
+
+			//cashier
+
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_CASHIER","Blagajna"),delegate { if(m_pPageCashier==null) m_pPageCashier=new CPageCashier(); return m_pPageCashier; });
 
 			//registries
 

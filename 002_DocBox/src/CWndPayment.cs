@@ -56,7 +56,7 @@ internal partial class CWndPayment : CWindow
 
             // The saved size is centred on the primary screen. For example, a 1920 px wide screen
             // and an iWidth of 757 give a left edge of (1920 - 757) / 2 = 581.
-            SetBounds(((CBase)this).x((Screen.PrimaryScreen.Bounds.Width - iWidth) / 2), ((CBase)this).y((Screen.PrimaryScreen.Bounds.Height - iHeight) / 2), iWidth, iHeight);
+            SetBounds((Screen.PrimaryScreen.Bounds.Width - iWidth) / 2, (Screen.PrimaryScreen.Bounds.Height - iHeight) / 2, iWidth, iHeight);
 
             this.StartPosition = FormStartPosition.CenterScreen;
             this.WindowState = bMaximized == true ? FormWindowState.Maximized : FormWindowState.Normal;
@@ -69,7 +69,7 @@ internal partial class CWndPayment : CWindow
 
             // The cashier page supplies the amount due, the payment term and the basket used
             // below. The window depends on it throughout.
-            m_pPageCashier = (CPageCashier)Pos.FindOrCreatePage(typeof(CPageCashier), null);
+            m_pPageCashier = CWndManager.Instance.m_pPageCashier;
 
             CEventHandler.DoubleBuffered(this, true);
 
@@ -121,7 +121,7 @@ internal partial class CWndPayment : CWindow
                 "   <td width=\"3.5em\">&#160;</td>" +
                 "   <td width=\"*\">" +
                 "    <table><tr><td width=\"14em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\">" + CXml.Escape(CTranslator.Translate("WndPayment_4EF456FD", "Znesek za plačilo:")) + "</a></font></td>" +
-                "    <td width=\"9.2em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\" id=\"pPaymentAmount\" horizontalalignment=\"right\">" + m_pPageCashier.m_pPayment.m_pValue.m_pControl.m_pControl.Text.Replace(" ", "&#160;") + "</a></font></td>" +
+                "    <td width=\"9.2em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\" id=\"pPaymentAmount\" horizontalalignment=\"right\">" + m_pPageCashier.m_pTotal.Text.Replace(" ", "&#160;") + "</a></font></td>" +
                 "    <td width=\"*\"></td></tr>" +
 
                 "    <tr><td width=\"14em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\">" + CXml.Escape(CTranslator.Translate("WndPayment_4EF457BF", "Znesek plačila:")) + "</a></font></td>" +
@@ -145,7 +145,7 @@ internal partial class CWndPayment : CWindow
 
                 "  <tr height=\"1.1em\">" +
                 "   <td width=\"3.5em\">&#160;</td>" +
-                "   <td width=\"*\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a color=\"Blue\"><u>" + CXml.Escape(m_pPageCashier.m_pPayment.m_pValue.m_pControl.m_pControl.ReadOnly == true ? CTranslator.Translate("WndPayment_4EF45A69", "Opis vrste plačila") : CTranslator.Translate("WndPayment_4EF45B34", "Opis vrste plačila (kliknite tukaj za potrjevanje plačila in zaključitev)")) + "</u></a></font></td>" +
+                "   <td width=\"*\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a color=\"Blue\"><u>" + CXml.Escape(m_pPageCashier.m_pTotal.ReadOnly == true ? CTranslator.Translate("WndPayment_4EF45A69", "Opis vrste plačila") : CTranslator.Translate("WndPayment_4EF45B34", "Opis vrste plačila (kliknite tukaj za potrjevanje plačila in zaključitev)")) + "</u></a></font></td>" +
                 "   <td width=\"3.5em\">&#160;</td>" +
                 "   <td width=\"4.5em\">&#160;</td>" +
                 "   <td width=\"4.5em\">&#160;</td>" +
@@ -230,7 +230,7 @@ internal partial class CWndPayment : CWindow
             pCellStyle = new DataGridViewCellStyle();
             pCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
             pCellStyle.Font = CTranslator.Font(CEditPayment.DefaultFontSizeS());
-            m_pDataGrid.Columns.Add("iAmount", CTranslator.Translate("WndPayment_4EF456E0", "Znesek"));
+            m_pDataGrid.Columns.Add(new DataGridViewColumn(new CEditPayment()) { Name = "iAmount", HeaderText = CTranslator.Translate("WndPayment_4EF456E0", "Znesek") });
             m_pDataGrid.Columns["iAmount"].SortMode = DataGridViewColumnSortMode.NotSortable;
             m_pDataGrid.Columns["iAmount"].Width = CGraphics.MeasureString("88888888888", CTranslator.Font(CEditPayment.DefaultFontSizeS())).Width;
             m_pDataGrid.Columns["iAmount"].DefaultCellStyle = pCellStyle;
@@ -268,8 +268,8 @@ internal partial class CWndPayment : CWindow
             m_pDataGrid.Rows.Add();
             m_pDataGrid.Rows[0].DefaultCellStyle.BackColor = Color.White;
             m_pDataGrid.Rows[0].DefaultCellStyle.ForeColor = Color.Black;
-            PaymentTerms.SetOrDefault(m_pPageCashier.m_pPayment.m_pValue.m_pPaymentTerm, m_pDataGrid.Rows[0], false);
-            SetAmount(m_pDataGrid.Rows[0], m_pPageCashier.m_pPayment.m_pValue.m_pValue);
+            PaymentTerms.SetOrDefault(m_pPageCashier.m_pProformaPaymentTerm, m_pDataGrid.Rows[0], false);
+            SetAmount(m_pDataGrid.Rows[0], (decimal)m_pPageCashier.m_pTotal.m_pValue);
 
             // Without an explicit receipt payment term, cash is used.
             if (m_pReceiptPaymentTerm.m_pValue == null)
@@ -337,7 +337,7 @@ internal partial class CWndPayment : CWindow
                         // A failure here is logged and shown as an error box, but the window still
                         // opens. The rate passed is 1.0 and both currency arguments are the price
                         // list's currency.
-                        LoyaltESystem.StartTransaction(this.m_pPageCashier.m_pPage.m_iId, CCashier.GetPriceList().m_pValueXml.GetAttribute("iVdId"), CCashier.GetPriceList().m_pValueXml.GetAttribute("sNumber"), CCashier.GetPriceList().m_pValueXml.GetAttribute("sCurrencyCode"), CCashier.GetPriceList().m_pValueXml.GetAttribute("sCurrencyCode"), 1.0d, null, CPageCashier.SumGrossWithout(m_pPageCashier.m_pBasket, false, true, true), CPageCashier.SumGross(m_pPageCashier.m_pBasket, true, true, true), null);
+                        LoyaltESystem.StartTransaction(this.m_pPageCashier.m_pXmlCashier.GetAttribute("iCashier"), CCashier.GetPriceList().m_pValueXml.GetAttribute("iVdId"), CCashier.GetPriceList().m_pValueXml.GetAttribute("sNumber"), CCashier.GetPriceList().m_pValueXml.GetAttribute("sCurrencyCode"), CCashier.GetPriceList().m_pValueXml.GetAttribute("sCurrencyCode"), 1.0d, null, CPageCashier.SumGrossWithout(m_pPageCashier.m_pDataGrid, false, true, true), CPageCashier.SumGross(m_pPageCashier.m_pDataGrid, true, true, true), null);
                         LoyaltESystem.AddDataToShow(pTSP);
                     }
                     catch (Exception pException)
@@ -473,7 +473,7 @@ internal partial class CWndPayment : CWindow
             // Prepayment (AdvanceProforms).
             //////////////////////////////
 
-            if ((m_pPageCashier.m_pPage.m_pDocument.m_iTypesPrepayment != null) && ((m_pPageCashier.m_pPage.m_pDocument.m_iType == null && (m_pPageCashier.m_pPage.m_pDocument.m_iTypesPrepayment & (int)CDocument.DocumentTypes.AdvanceProform) != 0) || m_pPageCashier.m_pPage.m_pDocument.m_iType == (int)CDocument.DocumentTypes.AdvanceProform))
+            if (m_pPageCashier.m_iDocumentType == (int)CDocument.DocumentTypes.AdvanceProform)
             {
                 // The prepayment buttons appear in two cases. One is when the document type is not
                 // set yet but AdvanceProform is among its allowed prepayment types. The other is
@@ -802,7 +802,7 @@ internal partial class CWndPayment : CWindow
 
     public ArrayList m_aShortcuts;
     public CTouchKeyboard m_pTouchKeypad;
-    public CPaymentTerm m_pReceiptPaymentTerm;
+    public PaymentTerms.TReceiptPaymentTerm m_pReceiptPaymentTerm = new PaymentTerms.TReceiptPaymentTerm();
 
     public CButton m_pDiscount;
     public CButton m_pSourceDocument;
@@ -821,4 +821,414 @@ internal partial class CWndPayment : CWindow
     public ValueType m_pPrepaymentPaidDate;
     public CButton m_pPrepaymentServicedButton;
     public ValueType m_pPrepaymentServiced;
+
+    /// <summary>
+    /// True after a payment whose method opens the cash drawer (Payment@bCashDrawer).
+    /// </summary>
+    public bool m_bCashDrawer;
+
+    /// <summary>
+    /// Every showing starts from the cash register page's document: one row with the page's
+    /// payment (the deferred payment of its payment term, else cash) for the whole total, nothing
+    /// paid yet. The menu shows the saved display choices. A fast payment (m_iFastPayment, the
+    /// iPayment of a payment method) pays the whole total with that method and ends at once.
+    /// </summary>
+    public void OnLoad(object pSource, EventArgs pArgs)
+    {
+        try
+        {
+            m_pPageCashier = CWndManager.Instance.m_pPageCashier;
+            m_pDataGrid.CancelEdit();
+            while (m_pDataGrid.Rows.Count > 1)
+            {
+                m_pDataGrid.Rows.RemoveAt(m_pDataGrid.Rows.Count - 1);
+            }
+            PaymentTerms.SetOrDefault(m_pPageCashier.m_pProformaPaymentTerm, m_pDataGrid.Rows[0], false);
+            SetAmount(m_pDataGrid.Rows[0], (decimal)m_pPageCashier.m_pTotal.m_pValue);
+            m_pDataGrid.Rows[0].Cells["iNotice"].Value = null;
+            m_iPayment = 0;
+            m_iPayback = 0;
+            m_bCashDrawer = false;
+            m_pLayout["pPaymentAmount"].Label.Text = m_pPageCashier.m_pTotal.Text;
+
+            XmlElement pSettings = COptions.m_pOptions["Options"]["WndPayment"];
+            bool bDisplayMoveValue = CXml.XmlToObj(typeof(bool), pSettings.GetAttribute("bDisplayMoveValue")) as bool? == true;
+            bool bDisplayCashDrawer = CXml.XmlToObj(typeof(bool), pSettings.GetAttribute("bDisplayCashDrawer")) as bool? != false;
+            m_pDataGrid.Columns["rDirectAmount"].Visible = bDisplayMoveValue;
+            m_pDataGrid.Columns["iAmountDisplay"].Visible = bDisplayMoveValue;
+            ToolStripMenuItem pSubmenu = m_pMenu.Items[0] as ToolStripMenuItem;
+            (pSubmenu.DropDownItems["DisplayMoveValue"] as ToolStripMenuItem).Checked = bDisplayMoveValue;
+            (pSubmenu.DropDownItems["DisplayCashDrawer"] as ToolStripMenuItem).Checked = bDisplayCashDrawer;
+            InitCashDrawer();
+            InitializeLoyaltESystem();
+            RefreshPayment();
+
+            if (m_iFastPayment != null)
+            {
+                foreach (XmlElement pPayment in PaymentTerms.m_aPayments)
+                {
+                    if (pPayment.GetAttribute("iPayment") == CXml.ObjToXml(m_iFastPayment))
+                    {
+                        PaymentTerms.Set(pPayment, m_pDataGrid.Rows[0]);
+                    }
+                }
+                BeginInvoke(new MethodInvoker(delegate
+                {
+                    if (FinishPayment() == true)
+                    {
+                        DialogResult = DialogResult.OK;
+                    }
+                }));
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Checks the payment and keeps its result: every amount needs a payment method, the amounts
+    /// together must cover the total, and only cash gives change. m_iPayment is what was paid,
+    /// m_iPayback the change. False, with the reason shown, when the payment can't end the
+    /// document.
+    /// </summary>
+    public bool FinishPayment()
+    {
+        try
+        {
+            if (m_pDataGrid.EndEdit() == false)
+            {
+                return false;
+            }
+            decimal iTotal = (decimal)m_pPageCashier.m_pTotal.m_pValue;
+            decimal iPayment = 0;
+            bool bCash = false;
+            bool bCashDrawer = false;
+            foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+            {
+                if (pRow.IsNewRow || !(pRow.Cells["iAmount"].Value is decimal) || (decimal)pRow.Cells["iAmount"].Value == 0)
+                {
+                    continue;
+                }
+                XmlElement pPayment = pRow.Cells["iPaymentTerm"].Tag as XmlElement;
+                if (pPayment == null)
+                {
+                    CWindow.ErrorBox(CTranslator.Translate("WndPayment_NOPAYMENT", "Vrsta plačila ni izbrana."));
+                    return false;
+                }
+                iPayment += (decimal)pRow.Cells["iAmount"].Value;
+                bCash = bCash || pPayment.GetAttribute("iType") == "0";
+                bCashDrawer = bCashDrawer || pPayment.GetAttribute("bCashDrawer") == "true";
+            }
+            if (iPayment < iTotal)
+            {
+                CWindow.ErrorBox(CTranslator.Translate("WndPayment_SHORT", "Znesek plačila je manjši od zneska za plačilo."));
+                return false;
+            }
+            if (iPayment > iTotal && bCash == false)
+            {
+                CWindow.ErrorBox(CTranslator.Translate("WndPayment_PAYBACK", "Vračilo je mogoče samo pri gotovinskem plačilu."));
+                return false;
+            }
+            m_iPayment = iPayment;
+            m_iPayback = iPayment - iTotal;
+            m_bCashDrawer = bCashDrawer;
+            return true;
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// The document's payments: Payment{iPayment, iType, sTitle, iValue, sNotice} for each row
+    /// with an amount; the change is taken from the cash.
+    /// </summary>
+    public ArrayList GetPayments()
+    {
+        ArrayList aPayments = new ArrayList();
+        XmlDocument pDocument = new XmlDocument();
+        decimal iPayback = m_iPayback;
+        foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+        {
+            XmlElement pPayment = pRow.Cells["iPaymentTerm"].Tag as XmlElement;
+            if (pRow.IsNewRow || pPayment == null || !(pRow.Cells["iAmount"].Value is decimal) || (decimal)pRow.Cells["iAmount"].Value == 0)
+            {
+                continue;
+            }
+            decimal iAmount = (decimal)pRow.Cells["iAmount"].Value;
+            if (iPayback > 0 && pPayment.GetAttribute("iType") == "0")
+            {
+                decimal iTaken = Math.Min(iPayback, iAmount);
+                iAmount -= iTaken;
+                iPayback -= iTaken;
+            }
+            XmlElement pXmlPayment = pDocument.CreateElement("Payment");
+            pXmlPayment.SetAttribute("iPayment", pPayment.GetAttribute("iPayment"));
+            pXmlPayment.SetAttribute("iType", pPayment.GetAttribute("iType"));
+            pXmlPayment.SetAttribute("sTitle", pPayment.GetAttribute("sTitle"));
+            pXmlPayment.SetAttribute("iValue", CXml.ObjToXml(iAmount));
+            pXmlPayment.SetAttribute("sNotice", CXml.ObjToXml(pRow.Cells["iNotice"].Value as string));
+            aPayments.Add(pXmlPayment);
+        }
+        return aPayments;
+    }
+
+    /// <summary>
+    /// What is paid so far and the change, in the window's figures.
+    /// </summary>
+    void RefreshPayment()
+    {
+        decimal iPayment = 0;
+        foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+        {
+            if (pRow.IsNewRow == false && pRow.Cells["iAmount"].Value is decimal)
+            {
+                iPayment += (decimal)pRow.Cells["iAmount"].Value;
+            }
+        }
+        decimal iPayback = Math.Max(0, iPayment - (decimal)m_pPageCashier.m_pTotal.m_pValue);
+        m_pLayout["pPayment"].Label.Text = CCommon.PRICE_ROUNDSTR(iPayment, "N2");
+        m_pLayout["pPayback"].Label.Text = CCommon.PRICE_ROUNDSTR(iPayback, "N2") + " " + CCashier.m_pCashier.m_pCurrency.m_pValueXml.GetAttribute("sCode");
+    }
+
+    /// <summary>
+    /// The current row's amount in the region's currency (shown when the menu's "Prikaz osnovne
+    /// valute za vnos" is on).
+    /// </summary>
+    public void InitializeCurrencies()
+    {
+        DataGridViewRow pRow = m_pDataGrid.CurrentRow;
+        if (pRow == null || pRow.IsNewRow)
+        {
+            return;
+        }
+        pRow.Cells["rDirectAmount"].Value = CCashier.m_pCashier.m_pCurrency.m_pValueXml.GetAttribute("sCode");
+        pRow.Cells["iAmountDisplay"].Value = pRow.Cells["iAmount"].Value is decimal ? CCommon.PRICE_ROUNDSTR((decimal)pRow.Cells["iAmount"].Value, "N2") : null;
+    }
+
+    /// <summary>
+    /// An amount typed into a cell counts at once, not only when the cell is left.
+    /// </summary>
+    public void OnCurrentCellDirtyStateChanged(object pSource, EventArgs pArgs)
+    {
+        try
+        {
+            if (m_pDataGrid.IsCurrentCellDirty && m_pDataGrid.CurrentCell.OwningColumn.Name == "iAmount")
+            {
+                m_pDataGrid.CommitEdit(DataGridViewDataErrorContexts.Commit);
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    public void OnValueChanged(object pSource, DataGridViewCellEventArgs pArgs)
+    {
+        try
+        {
+            if (pArgs.RowIndex < 0 || m_pDataGrid.Columns[pArgs.ColumnIndex].Name != "iAmount")
+            {
+                return;
+            }
+            RefreshPayment();
+            InitializeCurrencies();
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// A new row proposes the next payment method not used yet, for what is still to pay.
+    /// </summary>
+    public void OnDefaultValuesNeeded(object pSource, DataGridViewRowEventArgs pArgs)
+    {
+        try
+        {
+            decimal iPaid = 0;
+            ArrayList aUsed = new ArrayList();
+            foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+            {
+                if (pRow.IsNewRow)
+                {
+                    continue;
+                }
+                aUsed.Add(pRow.Cells["iPaymentTerm"].Tag);
+                iPaid += pRow.Cells["iAmount"].Value is decimal ? (decimal)pRow.Cells["iAmount"].Value : 0;
+            }
+            foreach (XmlElement pPayment in PaymentTerms.m_aPayments)
+            {
+                bool bUsed = false;
+                foreach (object pUsed in aUsed)
+                {
+                    bUsed = bUsed || (pUsed is XmlElement && ((XmlElement)pUsed).GetAttribute("iPayment") == pPayment.GetAttribute("iPayment"));
+                }
+                if (bUsed == false && pPayment.GetAttribute("bCashierVisible") != "false")
+                {
+                    PaymentTerms.Set(pPayment, pArgs.Row);
+                    break;
+                }
+            }
+            SetAmount(pArgs.Row, Math.Max(0, (decimal)m_pPageCashier.m_pTotal.m_pValue - iPaid));
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The keypad types into the current amount as the keyboard does; its Enter ends the payment
+    /// as F12 does.
+    /// </summary>
+    public void OnKeypadKeyDown(object pSource, KeyEventArgs pArgs)
+    {
+        try
+        {
+            if (pArgs.KeyCode == Keys.Enter)
+            {
+                OnKeyUp(pSource, new KeyEventArgs(Keys.F12));
+                return;
+            }
+            if (m_pDataGrid.CurrentCell == null || m_pDataGrid.CurrentCell.ReadOnly)
+            {
+                return;
+            }
+            m_pDataGrid.BeginEdit(false);
+            TextBox pEditor = m_pDataGrid.EditingControl as TextBox;
+            if (pEditor == null)
+            {
+                return;
+            }
+            if (pArgs.KeyCode == Keys.Back)
+            {
+                pEditor.Text = pEditor.Text.Length > 0 ? pEditor.Text.Substring(0, pEditor.Text.Length - 1) : "";
+            }
+            else
+            {
+                pEditor.Text += pArgs.KeyCode == Keys.Oemcomma ? System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator : ((int)(pArgs.KeyCode - Keys.D0)).ToString();
+            }
+            pEditor.SelectionStart = pEditor.Text.Length;
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The cash drawer button shows while a cash drawer is set up (Options/CashDrawer) and the
+    /// menu's "Prikaz pladilnega dne" is on.
+    /// </summary>
+    public void InitCashDrawer()
+    {
+        XmlElement pCashDrawer = COptions.m_pOptions["Options"]["CashDrawer"];
+        int iType = (pCashDrawer == null ? null : CXml.XmlToObj(typeof(int), pCashDrawer.GetAttribute("iType")) as int?) ?? (int)COptions.CashDrawerType.Disabled;
+        bool bDisplay = CXml.XmlToObj(typeof(bool), COptions.m_pOptions["Options"]["WndPayment"].GetAttribute("bDisplayCashDrawer")) as bool? != false;
+        m_pCashDrawer.Visible = bDisplay && iType != (int)COptions.CashDrawerType.Disabled;
+    }
+
+    /// <summary>
+    /// The title shows the loyalty card the cash register has read, with its balance.
+    /// </summary>
+    public void InitializeLoyaltESystem()
+    {
+        base.Text = CTranslator.Translate("WndPayment_4EF45A96", "Plačilo");
+        if (m_pPageCashier != null && m_pPageCashier.m_pLoyaltESystemAnswer is CLoyaltESystem.TCardData)
+        {
+            CLoyaltESystem.TCardData pCard = (CLoyaltESystem.TCardData)m_pPageCashier.m_pLoyaltESystemAnswer;
+            base.Text += " - " + pCard.m_iCardNumber + ": " + pCard.m_iBalance.ToString("N2");
+        }
+    }
+
+    /// <summary>
+    /// Finish ends as F12 does; the cash drawer opens; the notice, the agreed discount and the
+    /// source document are asked for; the prepayment date is asked for and the serviced flag
+    /// toggled.
+    /// </summary>
+    public override void OnSubmit(object pSource, EventArgs pArgs)
+    {
+        try
+        {
+            if (pSource == m_pFinish)
+            {
+                OnKeyUp(pSource, new KeyEventArgs(Keys.F12));
+            }
+            else if (pSource == m_pCashDrawer)
+            {
+                CManager.CashDrawer(true);
+            }
+            else if (pSource == m_pNotice || pSource == m_pDiscount || pSource == m_pSourceDocument || pSource == m_pPrepaymentPaidDateButton)
+            {
+                CWndInput.Instance.SetDefaults();
+                CWndInput.Instance.m_sDescription = ((CButton)pSource).Text;
+                CWndInput.Instance.m_pType = pSource == m_pDiscount ? typeof(decimal) : (pSource == m_pPrepaymentPaidDateButton ? typeof(DateTime) : typeof(string));
+                CWndInput.Instance.m_pValue = pSource == m_pNotice && m_pDataGrid.CurrentRow != null ? m_pDataGrid.CurrentRow.Cells["iNotice"].Value : (pSource == m_pDiscount ? (object)m_pPageCashier.m_iDiscount : (pSource == m_pSourceDocument ? (object)m_pPageCashier.m_sSourceDocument : m_pPrepaymentPaidDate));
+                if (CWndInput.Instance.ShowDialog() != DialogResult.OK)
+                {
+                    return;
+                }
+                if (pSource == m_pNotice && m_pDataGrid.CurrentRow != null)
+                {
+                    m_pDataGrid.CurrentRow.Cells["iNotice"].Value = CWndInput.Instance.m_pValue;
+                }
+                else if (pSource == m_pDiscount)
+                {
+                    m_pPageCashier.m_iDiscount = CWndInput.Instance.m_pValue is decimal ? (decimal)CWndInput.Instance.m_pValue : 0;
+                    OnLoad(null, null);
+                }
+                else if (pSource == m_pSourceDocument)
+                {
+                    m_pPageCashier.m_sSourceDocument = CWndInput.Instance.m_pValue as string;
+                }
+                else
+                {
+                    m_pPrepaymentPaidDate = CWndInput.Instance.m_pValue as ValueType;
+                }
+            }
+            else if (pSource == m_pPrepaymentServicedButton)
+            {
+                m_pPrepaymentServiced = !(m_pPrepaymentServiced as bool? == true);
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
 };
