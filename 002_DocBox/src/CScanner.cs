@@ -316,6 +316,50 @@ internal partial class CScanner : IMessageFilter
     }
 
     //======================================
+    // Keyboard scanner: the scanner types its packet like a keyboard. A packet starts with the
+    // prefix character, so without a prefix nothing is taken and the scanner simply types into the
+    // focused field. From the prefix on, characters go to the buffer instead of the window, up to
+    // the suffix (or Enter when there is no suffix), and the buffer is then read as a barcode.
+    // Only WM_CHAR is taken: WM_KEYDOWN has to pass, because the character is made from it.
+    [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+    public bool PreFilterMessage(ref Message m)
+    {
+        if (m.Msg != WM_CHAR)
+            return false;
+
+        char c = (char)m.WParam.ToInt32();
+        DateTime pNow = DateTime.Now;
+
+        // A packet not finished within the wait time is dropped: the scanner sends it at once,
+        // so a late character is someone typing.
+        if (m_sBuffer != null && m_iWaitTime > 0 && (pNow - (DateTime)m_pLastRead).TotalMilliseconds > m_iWaitTime)
+        {
+            string sReport = "CScanner: Packet not finished in time, dropping [" + m_sBuffer + "].";
+            CDebug.Debug(sReport);
+
+            if (m_bDebug)
+                CDebug.Write(sReport);
+
+            m_sBuffer = null;
+        }
+
+        if (m_sBuffer == null)
+        {
+            if (m_iPrefix == null || c != (char)(byte)m_iPrefix)
+                return false;
+            m_sBuffer = "";
+        }
+
+        m_pLastRead = pNow;
+        m_sBuffer += c;
+
+        if ((m_iSuffix != null && c == (char)(byte)m_iSuffix) || (m_iSuffix == null && c == VK_ENTER))
+            OnDataReceived(this, null);
+
+        return true;
+    }
+
+    //======================================
     //=== Private methods
     //======================================
     private string BufferToBarcode(string sBuffer)
@@ -485,6 +529,75 @@ internal partial class CScanner : IMessageFilter
             }
         }
         return false;
+    }
+
+    //======================================
+    // A serial port raises this for data that has arrived, on a thread of its own; Simulate (serial)
+    // and PreFilterMessage (keyboard) call it with the buffer already filled. When the buffer holds a
+    // whole packet its barcode goes to the delegates, untranslated as the original buffer.
+    private void OnDataReceived(object sender,
+                                SerialDataReceivedEventArgs e)
+    {
+        string sReport;
+        try
+        {
+            if (m_iType == ScannerType.Serial && !m_bSimulator && sender == m_pSerialPort)
+            {
+                string sData = m_pSerialPort.ReadExisting();
+                DateTime pNow = DateTime.Now;
+
+                // What is left of a packet that did not end within the wait time is dropped.
+                if (m_sBuffer != null && m_iWaitTime > 0 && (pNow - (DateTime)m_pLastRead).TotalMilliseconds > m_iWaitTime)
+                {
+                    sReport = "CScanner: Packet not finished in time, dropping [" + m_sBuffer + "].";
+                    CDebug.Debug(sReport);
+
+                    if (m_bDebug)
+                        CDebug.Write(sReport);
+
+                    m_sBuffer = null;
+                }
+                m_pLastRead = pNow;
+                m_sBuffer += sData;
+            }
+
+            string sBarcode = BufferToBarcode(m_sBuffer);
+            if (sBarcode == null)
+            {
+                // A buffer that does not start with the prefix is rejected whole.
+                if (m_sBuffer != null && m_iPrefix != null && m_sBuffer.Length > 0 && m_sBuffer[0] != (char)(byte)m_iPrefix)
+                    m_sBuffer = null;
+                return;
+            }
+            m_sBuffer = null;
+            m_sOriginalBuffer = sBarcode;
+
+            if (sBarcode.Length == 0)
+                return;
+
+            if (m_bEventsDisabled)
+            {
+                sReport = "CScanner: Events disabled, barcode [" + sBarcode + "] ignored.";
+                CDebug.Debug(sReport);
+
+                if (m_bDebug)
+                    CDebug.Write(sReport);
+
+                return;
+            }
+
+            ProcessBarcode(sBarcode, m_sOriginalBuffer);
+        }
+        catch (Exception pException)
+        {
+            sReport = "CScanner: Error receiving data. [" + pException.Message + "]";
+            CDebug.Debug(sReport);
+
+            if (m_bDebug)
+                CDebug.Write(sReport);
+
+            m_sBuffer = null;
+        }
     }
 
     //======================================
