@@ -1392,7 +1392,7 @@ partial class CPageCashier : CPage {
             pRow.Cells["iDiscount"].Value = pXmlItem == null || m_iDiscount == 0m ? null : (object)m_iDiscount;
             pRow.Cells["sCipher"].ReadOnly = bReadOnly;
             pRow.Cells["iAmount"].ReadOnly = bReadOnly;
-            DisplaySubscriptionBegin(pRow);
+            DisplaySubscriptionBegin(pXmlItem == null ? null : pRow);
             CalculateRow(pRow);
             if (pXmlItem != null) {
                 DisplayItem(pXmlItem.GetAttribute("sTitle"), pRow.Cells["iValue"].Value as System.ValueType, null);

@@ -792,6 +792,15 @@ class CPanel : Panel {
                                 // text.
                                 CLabel pCLabel = pTdPanel.m_pElement.Label;
                                 pCLabel.Text = pXmlText2.Value;
+                            } else if(pXmlNode2 is XmlElement) {
+                                // Inline markup around a cell's text (font, a, u): the text is
+                                // the cell's label, and an id on it names the cell as well.
+                                foreach(XmlNode pXmlInline in pXmlNode2.SelectNodes("descendant-or-self::*[@id]")) {
+                                    pIds[((XmlElement)pXmlInline).GetAttribute("id")] = pTdPanel.m_pElement;
+                                };
+                                if(pXmlNode2.InnerText != "") {
+                                    pTdPanel.m_pElement.Label.Text = pXmlNode2.InnerText;
+                                };
                             };
                         };
                     };

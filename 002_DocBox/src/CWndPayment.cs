@@ -230,7 +230,7 @@ internal partial class CWndPayment : CWindow
             pCellStyle = new DataGridViewCellStyle();
             pCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
             pCellStyle.Font = CTranslator.Font(CEditPayment.DefaultFontSizeS());
-            m_pDataGrid.Columns.Add(new DataGridViewColumn(new CEditPayment()) { Name = "iAmount", HeaderText = CTranslator.Translate("WndPayment_4EF456E0", "Znesek") });
+            m_pDataGrid.Columns.Add(new DataGridViewColumn(new CEditPayment()) { Name = "iAmount", HeaderText = CTranslator.Translate("WndPayment_4EF456E0", "Znesek"), ValueType = typeof(decimal) });
             m_pDataGrid.Columns["iAmount"].SortMode = DataGridViewColumnSortMode.NotSortable;
             m_pDataGrid.Columns["iAmount"].Width = CGraphics.MeasureString("88888888888", CTranslator.Font(CEditPayment.DefaultFontSizeS())).Width;
             m_pDataGrid.Columns["iAmount"].DefaultCellStyle = pCellStyle;
@@ -839,9 +839,12 @@ internal partial class CWndPayment : CWindow
         {
             m_pPageCashier = CWndManager.Instance.m_pPageCashier;
             m_pDataGrid.CancelEdit();
-            while (m_pDataGrid.Rows.Count > 1)
+            for (int i = m_pDataGrid.Rows.Count - 1; i > 0; i--)
             {
-                m_pDataGrid.Rows.RemoveAt(m_pDataGrid.Rows.Count - 1);
+                if (m_pDataGrid.Rows[i].IsNewRow == false)
+                {
+                    m_pDataGrid.Rows.RemoveAt(i);
+                }
             }
             PaymentTerms.SetOrDefault(m_pPageCashier.m_pProformaPaymentTerm, m_pDataGrid.Rows[0], false);
             SetAmount(m_pDataGrid.Rows[0], (decimal)m_pPageCashier.m_pTotal.m_pValue);

@@ -1,0 +1,162 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml;
+using Xunit;
+
+// The cash register (Blagajna → Blagajna): items are entered by cipher, F12 opens the payment
+// window, its F12 stores the receipt on the service and prints it; an empty basket and a short
+// payment are refused.
+[Collection("Main")]
+public class CashierTests : MainTests
+{
+    public CashierTests(MainSession pMain) : base(pMain)
+    {
+    }
+
+    static string m_sCashier;
+    static string m_sItem1, m_sItem2;
+
+    string Add(string sCommand, string sRow)
+    {
+        return m_pMain.Send(sCommand)[sRow].GetAttribute("i" + sRow);
+    }
+
+    // A cashier in an office of a euro region, with cash as its default payment and two items;
+    // this workstation books on it.
+    CPageCashier Page()
+    {
+        if (m_sCashier == null)
+        {
+            string sRegion = Add("<AddRegion sTitle=\"Regija blagajne\" sCurrency=\"EUR\"/>", "Region");
+            string sCompany = Add("<AddCompany sTitle=\"Trgovina d.o.o.\"/>", "Company");
+            string sOffice = Add("<AddOffice sTitle=\"Trgovina 1\" iCompany=\"" + sCompany + "\" iRegion=\"" + sRegion + "\"/>", "Office");
+            string sStorage = Add("<AddStorage sTitle=\"Skladišče trgovine\" iOffice=\"" + sOffice + "\"/>", "Storage");
+            m_sCashier = Add("<AddCashier sTitle=\"Blagajna 1\" iCompany=\"" + sCompany + "\" iOffice=\"" + sOffice + "\"><Storage iStorage=\"" + sStorage + "\"/></AddCashier>", "Cashier");
+            Add("<AddPayment sTitle=\"Gotovina\" iType=\"0\" iRegion=\"" + sRegion + "\" bDefault=\"true\" bCashierVisible=\"true\"/>", "Payment");
+            m_sItem1 = Add("<AddItem sCipher=\"K1\" sTitle=\"Kava\" sUnit=\"kos\" iValue=\"1.50\" iOutputTaxPercent=\"22\"/>", "Item");
+            m_sItem2 = Add("<AddItem sCipher=\"S1\" sTitle=\"Sendvič\" sUnit=\"kos\" iValue=\"4.20\" iOutputTaxPercent=\"9.5\"/>", "Item");
+            XmlElement pComputer = m_pMain.Send("<GetComputers iComputer=\"" + CManager.Computer + "\"/>")["Computer"];
+            XmlDocument pDocument = new XmlDocument();
+            XmlElement pUpdate = pDocument.CreateElement("UpdateComputer");
+            foreach (XmlAttribute pAttribute in pComputer.Attributes)
+                pUpdate.SetAttribute(pAttribute.Name, pAttribute.Value);
+            pUpdate.AppendChild(pDocument.CreateElement("BookingCashier")).Attributes.Append(pDocument.CreateAttribute("iCashier")).Value = m_sCashier;
+            m_pMain.Send(pUpdate.OuterXml);
+        }
+        CPageCashier pPage = Assert.IsType<CPageCashier>(m_pMain.OpenMenu("Cashier", "Blagajna"));
+        MainSession.WaitFor(() => m_pMain.On(() => pPage.m_pXmlCashier != null && pPage.m_pDataGrid.Rows.Count > 0), "cash register loaded");
+        // Each test starts with a new receipt.
+        m_pMain.On(() => pPage.OpenDocument(int.Parse(m_sCashier), 1, true, false));
+        return pPage;
+    }
+
+    // Types a cipher (or an amount) into the basket's last row as the cashier does.
+    void Type(CPageCashier pPage, string sColumn, string sText)
+    {
+        m_pMain.On(() =>
+        {
+            DataGridViewRow pRow = sColumn == "sCipher" ? pPage.m_pDataGrid.Rows[pPage.m_pDataGrid.Rows.Count - 1] : pPage.m_pDataGrid.Rows[pPage.m_pDataGrid.Rows.Count - 2];
+            pPage.m_pDataGrid.CurrentCell = pRow.Cells[sColumn];
+            pPage.m_pDataGrid.BeginEdit(true);
+            pPage.m_pDataGrid.EditingControl.Text = sText;
+            return pPage.m_pDataGrid.EndEdit();
+        });
+    }
+
+    void Finish(CWindow pWindow)
+    {
+        pWindow.BeginInvoke((Action)(() => pWindow.ForceOnKeyUp(new KeyEventArgs(Keys.F12))));
+    }
+
+    string MessageBox()
+    {
+        Form pBox = null;
+        MainSession.WaitFor(() => (pBox = m_pMain.On(() =>
+        {
+            foreach (Form p in Application.OpenForms)
+                if (p.GetType().Name == "MessageBoxForm" && p.Visible)
+                    return p;
+            return (Form)null;
+        })) != null, "message box");
+        return m_pMain.On(() =>
+        {
+            string sText = pBox.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pBox) as string;
+            pBox.DialogResult = DialogResult.OK;
+            return sText;
+        });
+    }
+
+    CWndPayment Payment()
+    {
+        MainSession.WaitFor(() => MainSession.Shown(CWndPayment.m_pInstance), "payment window");
+        return CWndPayment.m_pInstance;
+    }
+
+    void Pay(CWndPayment pPayment, string sAmount)
+    {
+        m_pMain.On(() =>
+        {
+            pPayment.m_pDataGrid.CurrentCell = pPayment.m_pDataGrid.Rows[0].Cells["iAmount"];
+            pPayment.m_pDataGrid.BeginEdit(true);
+            pPayment.m_pDataGrid.EditingControl.Text = sAmount;
+            return pPayment.m_pDataGrid.EndEdit();
+        });
+        Finish(pPayment);
+    }
+
+    [Fact]
+    public void SaleOfTwoItemsPaidInCashIsStoredAndPrinted()
+    {
+        CPageCashier pPage = Page();
+        Type(pPage, "sCipher", "K1");
+        Type(pPage, "iAmount", "2");
+        Type(pPage, "sCipher", "S1");
+        Assert.Equal(7.20m, m_pMain.On(() => (decimal)pPage.m_pTotal.m_pValue));
+
+        Finish(m_pMain.Window);
+        CWndPayment pPayment = Payment();
+        Pay(pPayment, "10");
+
+        CWndPrintPreview pPreview = null;
+        MainSession.WaitFor(() => MainSession.Shown(pPreview = CWndPrintPreview.m_pInstance), "receipt preview");
+        string sReceipt = MainSession.On(pPreview, () =>
+        {
+            BindingFlags eFlags = BindingFlags.NonPublic | BindingFlags.Instance;
+            CWndPrintPreview.CallBack pCallBack = (CWndPrintPreview.CallBack)typeof(CWndPrintPreview).GetField("m_pCallBack", eFlags).GetValue(pPreview);
+            return pCallBack(typeof(CWndPrintPreview).GetField("m_pCallBackData", eFlags).GetValue(pPreview)).ToString();
+        });
+        Assert.Contains("Kava", sReceipt);
+        Assert.Contains("Sendvič", sReceipt);
+        pPreview.BeginInvoke((Action)(() => pPreview.ForceOnKeyDown(new KeyEventArgs(Keys.Escape))));
+        MainSession.WaitFor(() => !MainSession.Shown(pPreview), "receipt preview closed");
+
+        XmlElement pDocument = m_pMain.Send("<GetDocuments iType=\"1\" iCashier=\"" + m_sCashier + "\"/>")["Document"];
+        Assert.Equal("7.2", pDocument.GetAttribute("iTotal").TrimEnd('0'));
+        Assert.Equal("2.8", pDocument.GetAttribute("iPayback").TrimEnd('0'));
+        Assert.Equal(2, pDocument.SelectNodes("Item").Count);
+        Assert.Equal("7.2", ((XmlElement)pDocument.SelectSingleNode("Payment")).GetAttribute("iValue").TrimEnd('0'));
+        Assert.Equal("Gotovina", ((XmlElement)pDocument.SelectSingleNode("Payment")).GetAttribute("sTitle"));
+        Assert.Equal(2.8m, pPayment.m_iPayback);
+        // A new, empty receipt waits for the next customer.
+        Assert.True(m_pMain.On(() => pPage.TableIsEmpty()));
+    }
+
+    [Fact]
+    public void EmptyBasketAndShortPaymentAreRefused()
+    {
+        CPageCashier pPage = Page();
+        Finish(m_pMain.Window);
+        Assert.Equal("Dokument je prazen.", MessageBox());
+
+        Type(pPage, "sCipher", "S1");
+        Finish(m_pMain.Window);
+        CWndPayment pPayment = Payment();
+        Pay(pPayment, "4");
+        Assert.Equal("Znesek plačila je manjši od zneska za plačilo.", MessageBox());
+        Assert.True(MainSession.Shown(pPayment));
+        pPayment.BeginInvoke((Action)(() => pPayment.DialogResult = DialogResult.Cancel));
+        MainSession.WaitFor(() => !MainSession.Shown(pPayment), "payment window closed");
+        Assert.False(m_pMain.On(() => pPage.TableIsEmpty()));
+    }
+}
