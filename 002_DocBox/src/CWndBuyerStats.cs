@@ -210,6 +210,231 @@ partial class CWndBuyerStats : CWindow
 
 	//---------------------------------------------------------------------------
 
+	/// <summary>
+	/// Builds one row per statistic (GetBuyerStats with GetBuyerStatsValues, by iSort, those
+	/// without an order last, then by title; the obligatory ones marked with *) the first time and
+	/// after ReloadControls: a list of the statistic's values or of the countries, or a box for a
+	/// whole number, a decimal number or text (CPageBuyerStats.ValueTypes). After
+	/// ResetControlsValues the rows are emptied; then the values already in m_pBuyerStats are shown.
+	/// </summary>
+	public void OnLoad(object sender, EventArgs tEvent)
+	{
+		try
+		{
+			if (m_pBuyerStats == null)
+				m_pBuyerStats				= new Dictionary<int, CPageCashier.TBuyerStatValue>();
+
+			if (m_pBuyerStatsLayouts == null || m_bReloadControls)
+			{
+				CCommunicationDocument pRequest	= new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetBuyerStats"));
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetBuyerStatsValues"));
+				CCommunicationDocument pReply	= CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				// Send has already reported a failed request; the rows stay as they were.
+				if (pReply == null)
+					return;
+
+				List<XmlElement> aStats		= new List<XmlElement>();
+				List<XmlElement> aValues	= new List<XmlElement>();
+				foreach (XmlNode pNode in pReply["Packet"].ChildNodes)
+				{
+					if (pNode.Name == "BuyerStat")
+						aStats.Add(pNode as XmlElement);
+					else if (pNode.Name == "BuyerStatValue")
+						aValues.Add(pNode as XmlElement);
+				}
+				aStats.Sort(delegate(XmlElement a, XmlElement b)
+				{
+					object iSortA				= CXml.XmlToObj(typeof(int), a.GetAttribute("iSort"));
+					object iSortB				= CXml.XmlToObj(typeof(int), b.GetAttribute("iSort"));
+					if (iSortA != null && iSortB == null)
+						return -1;
+					if (iSortA == null && iSortB != null)
+						return 1;
+					if (iSortA != null && (int)iSortA != (int)iSortB)
+						return ((int)iSortA).CompareTo((int)iSortB);
+					return String.Compare(a.GetAttribute("sTitle"), b.GetAttribute("sTitle"), StringComparison.CurrentCultureIgnoreCase);
+				});
+				aValues.Sort(delegate(XmlElement a, XmlElement b)
+				{
+					return String.Compare(a.GetAttribute("sTitle"), b.GetAttribute("sTitle"), StringComparison.CurrentCultureIgnoreCase);
+				});
+
+				// the countries, once, only when a statistic chooses from them
+				XmlNodeList aCountries			= null;
+
+				m_pContainer.Controls.Clear();
+				m_pBuyerStatsLayouts			= new Dictionary<int, TBuyerStatLayout>();
+				foreach (XmlElement pStat in aStats)
+				{
+					int iBuyerStat				= (int)CXml.XmlToObj(typeof(int), pStat.GetAttribute("iBuyerStat"));
+					object iValueType			= CXml.XmlToObj(typeof(int), pStat.GetAttribute("iValueType"));
+					bool bNecessary				= Object.Equals(CXml.XmlToObj(typeof(bool), pStat.GetAttribute("bNecessary")), true);
+
+					Control pControl;
+					if (Object.Equals(iValueType, (int)CPageBuyerStats.ValueTypes.Integer))
+						pControl				= new CTextBox(typeof(int));
+					else if (Object.Equals(iValueType, (int)CPageBuyerStats.ValueTypes.Decimal))
+						pControl				= new CTextBox(typeof(decimal));
+					else if (Object.Equals(iValueType, (int)CPageBuyerStats.ValueTypes.String))
+						pControl				= new CTextBox(typeof(string));
+					else
+					{
+						CComboBox pComboBox		= new CComboBox();
+						pComboBox.Items.Add(new CComboBoxItem(null, ""));
+						if (Object.Equals(iValueType, (int)CPageBuyerStats.ValueTypes.Countries))
+						{
+							if (aCountries == null)
+							{
+								CCommunicationDocument pCountriesRequest	= new CCommunicationDocument();
+								pCountriesRequest["Packet"].AppendChild(pCountriesRequest.CreateElement("GetCountries"));
+								CCommunicationDocument pCountriesReply		= CManager.Send(CManager.m_pSession, pCountriesRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+								if (pCountriesReply == null)
+									return;
+								aCountries		= pCountriesReply.SelectNodes("Packet/Country");
+							}
+							foreach (XmlElement pCountry in aCountries)
+								pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(string), pCountry.GetAttribute("sCountry")), CXml.XmlToObj(typeof(string), pCountry.GetAttribute("sTitle")) as string));
+						} else
+						{
+							// a statistic without a known type chooses from its own values, as
+							// a new one does (Registry)
+							foreach (XmlElement pValue in aValues)
+							{
+								if (!Object.Equals(CXml.XmlToObj(typeof(int), pValue.GetAttribute("iBuyerStat")), iBuyerStat))
+									continue;
+								pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pValue.GetAttribute("iBuyerStatValue")), CXml.XmlToObj(typeof(string), pValue.GetAttribute("sTitle")) as string));
+							}
+						}
+						pControl				= pComboBox;
+					}
+
+					CPanel pLayout				= new CPanel();
+					pLayout.Initialize("<table>" +
+											"<tr height=\"24px\">" +
+												"<td width=\"160px\" id=\"pTitle\"></td>" +
+												"<td width=\"*\" id=\"pControl\"></td>" +
+											"</tr>" +
+										"</table>");
+					pLayout.Dock				= DockStyle.None;
+					pLayout.Size				= new Size(340, 26);
+					CLabel pTitle				= new CLabel();
+					pTitle.Text					= (CXml.XmlToObj(typeof(string), pStat.GetAttribute("sTitle")) as string) + (bNecessary ? " *" : "") + ":";
+					pTitle.Dock					= DockStyle.Fill;
+					pLayout["pTitle"].Controls.Add(pTitle);
+					pControl.Dock				= DockStyle.Fill;
+					pLayout["pControl"].Controls.Add(pControl);
+					m_pContainer.Controls.Add(pLayout);
+
+					TBuyerStatLayout pStatLayout	= new TBuyerStatLayout();
+					pStatLayout.m_iBuyerStat	= iBuyerStat;
+					pStatLayout.m_pXmlBuyerStat	= pStat;
+					pStatLayout.m_pLayout		= pLayout;
+					pStatLayout.m_pControl		= pControl;
+					m_pBuyerStatsLayouts[iBuyerStat]	= pStatLayout;
+				}
+
+				m_bReloadControls				= false;
+				// new rows start empty
+				m_bResetControlsValues			= true;
+			}
+
+			if (m_bResetControlsValues)
+			{
+				foreach (TBuyerStatLayout pStatLayout in m_pBuyerStatsLayouts.Values)
+				{
+					if (pStatLayout.m_pControl is CComboBox)
+						(pStatLayout.m_pControl as CComboBox).m_pValue	= null;
+					else
+						(pStatLayout.m_pControl as CTextBox).m_pValue	= null;
+				}
+				m_bResetControlsValues			= false;
+			}
+
+			foreach (KeyValuePair<int, CPageCashier.TBuyerStatValue> pValue in m_pBuyerStats)
+			{
+				TBuyerStatLayout pStatLayout;
+				if (!m_pBuyerStatsLayouts.TryGetValue(pValue.Key, out pStatLayout))
+					continue;
+				if (pStatLayout.m_pControl is CComboBox)
+					(pStatLayout.m_pControl as CComboBox).m_pValue	= pValue.Value.m_pValue;
+				else
+					(pStatLayout.m_pControl as CTextBox).m_pValue	= pValue.Value.m_pValue;
+			}
+
+		} catch (System.Exception eErr)
+		{
+			string sErr									= eErr.Message + "(" + eErr.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	//---------------------------------------------------------------------------
+
+	/// <summary>
+	/// Refuses an obligatory statistic left empty (its row gets the focus); otherwise m_pBuyerStats
+	/// becomes the entered values (the value, and the text shown for it, per iBuyerStat; empty rows
+	/// left out) and the dialog closes with OK.
+	/// </summary>
+	public void Submit()
+	{
+		try
+		{
+			Dictionary<int, CPageCashier.TBuyerStatValue> pBuyerStats	= new Dictionary<int, CPageCashier.TBuyerStatValue>();
+			foreach (TBuyerStatLayout pStatLayout in m_pBuyerStatsLayouts.Values)
+			{
+				object pValue;
+				string sValue;
+				if (pStatLayout.m_pControl is CComboBox)
+				{
+					pValue						= (pStatLayout.m_pControl as CComboBox).m_pValue;
+					sValue						= (pStatLayout.m_pControl as CComboBox).Text;
+				} else
+				{
+					pValue						= (pStatLayout.m_pControl as CTextBox).m_pValue;
+					sValue						= (pStatLayout.m_pControl as CTextBox).Text;
+				}
+				if (pValue is string && ((string)pValue).Trim() == "")
+					pValue						= null;
+
+				if (pValue == null)
+				{
+					if (Object.Equals(CXml.XmlToObj(typeof(bool), pStatLayout.m_pXmlBuyerStat.GetAttribute("bNecessary")), true))
+					{
+						CDebug.Show(CTranslator.Translate("WndBuyerStats_NECESSARY", "Vnos statistike je obvezen") + ": " + pStatLayout.m_pXmlBuyerStat.GetAttribute("sTitle"), CDebug.Error);
+						pStatLayout.m_pControl.Focus();
+						return;
+					}
+					continue;
+				}
+
+				CPageCashier.TBuyerStatValue pBuyerStatValue	= new CPageCashier.TBuyerStatValue();
+				pBuyerStatValue.m_pValue		= pValue;
+				pBuyerStatValue.m_sValue		= sValue;
+				pBuyerStats[pStatLayout.m_iBuyerStat]	= pBuyerStatValue;
+			}
+
+			m_pBuyerStats.Clear();
+			foreach (KeyValuePair<int, CPageCashier.TBuyerStatValue> pValue in pBuyerStats)
+				m_pBuyerStats[pValue.Key]		= pValue.Value;
+
+			DialogResult						= System.Windows.Forms.DialogResult.OK;
+
+		} catch (System.Exception eErr)
+		{
+			string sErr									= eErr.Message + "(" + eErr.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sErr);
+			CDebug.Write(sErr);
+			CDebug.SendMail("Debug report", sErr);
+			CDebug.Show(sErr, CDebug.Error);
+		}
+	}
+
+	//---------------------------------------------------------------------------
+
 	public void OnKeyDown(object sender, KeyEventArgs e)
 	{
 		try

@@ -369,6 +369,125 @@ partial class CWndPartnersCostCenters : CWindow {
 		}
 	}
 
+	/// <summary>
+	/// Titles the window with the partner, takes the size the caller set (780x580 otherwise), shows
+	/// the touch keyboard when there is one and fills the list before the window shows, keeping the
+	/// search text of the previous showing.
+	/// </summary>
+	public void OnLoad(Object pSender, EventArgs pEvent) {
+
+		String sException = null;
+
+		try {
+
+			CWndProgress.Show(1000);
+
+			Text = CTranslator.Translate("WndPartnersCostCenters_TITLE", "Stroškovna mesta partnerja") + ((m_sPartnerTitle == null || m_sPartnerTitle == "") ? "" : " - " + m_sPartnerTitle);
+			Size = new System.Drawing.Size(m_iWidth > 0 ? m_iWidth : 780, m_iHeight > 0 ? m_iHeight : 580);
+
+			m_pLayout["pTouchKeyboardContainer"].m_bVisible = m_pTouchKeyboard != null;
+
+			m_pTimer.Enabled = false;
+
+			if (m_pInput.m_pValue == null) {
+
+				m_pInput.m_pValue = "";
+			}
+
+			InitializeDataGrid();
+
+		} catch (Exception pException) {
+
+			sException = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sException);
+
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Fills the grid with the cost centres of m_iPartner (GetPartnersCostCenters iPartner) whose
+	/// cipher, title, address or city contains the search text, by title, with the first one
+	/// current so that Enter takes it.
+	/// </summary>
+	public void InitializeDataGrid() {
+
+		String sException = null;
+
+		try {
+
+			m_pDataGrid.Rows.Clear();
+
+			if (m_iPartner == null) {
+
+				return;
+			}
+
+			String sFilter = m_pInput.m_pValue as String;
+
+			if (sFilter != null) {
+
+				sFilter = sFilter.Trim().ToLower();
+			}
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPartnersCostCenters"));
+			pRequest["Packet"]["GetPartnersCostCenters"].SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+
+			CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+			if (pReply == null) {
+
+				return;
+			}
+
+			ArrayList aRows = new ArrayList();
+
+			for (System.Xml.XmlElement pCostCenter = pReply["Packet"].FirstChild as System.Xml.XmlElement; pCostCenter != null; pCostCenter = pCostCenter.NextSibling as System.Xml.XmlElement) {
+
+				if (pCostCenter.Name != "PartnersCostCenter") {
+
+					continue;
+				}
+
+				String sCipher = pCostCenter.GetAttribute("sCipher");
+				String sTitle = pCostCenter.GetAttribute("sTitle");
+				String sAddress = pCostCenter.GetAttribute("sAddress");
+				String sCity = pCostCenter.GetAttribute("sCity");
+
+				if (sFilter != null && sFilter != "" && !sCipher.ToLower().Contains(sFilter) && !sTitle.ToLower().Contains(sFilter) && !sAddress.ToLower().Contains(sFilter) && !sCity.ToLower().Contains(sFilter)) {
+
+					continue;
+				}
+
+				DataGridViewRow pRow = new DataGridViewRow();
+				pRow.CreateCells(m_pDataGrid, CXml.XmlToObj(typeof(Int32), pCostCenter.GetAttribute("iPartnersCostCenter")), sCipher, sTitle, sAddress, sCity);
+				aRows.Add(pRow);
+			}
+
+			m_pDataGrid.Rows.AddRange((DataGridViewRow[])aRows.ToArray(typeof(DataGridViewRow)));
+			m_pDataGrid.Sort(m_pDataGrid.Columns["sTitle"], System.ComponentModel.ListSortDirection.Ascending);
+
+			if (m_pDataGrid.Rows.Count > 0) {
+
+				m_pDataGrid.CurrentCell = m_pDataGrid["sCipher", 0];
+			}
+
+		} catch (Exception pException) {
+
+			sException = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sException);
+
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
+	}
+
 	public void InitializeScreen() {
 
 		String sException = null;

@@ -255,6 +255,162 @@ internal partial class CWndUndefinedPayment: CWindow
             return m_pInstance;
         }
     }
+    /// <summary>
+    /// Lists the payments the value can be given to: those of the office's region (GetOffices
+    /// iOffice, then GetPayments iRegion; all payments when the office has no region), in till order
+    /// (iSort), without the undefined type itself. A payment with a fixed value (iValue, a voucher)
+    /// counts that value per piece, any other counts 1, so its amount is money. Amounts start empty.
+    /// </summary>
+    public void OnLoad(object pSender, EventArgs pEventArgs)
+    {
+        string sMessage;
+        try
+        {
+            bool bTouchKeypad = (m_pTouchKeypad != null);
+            m_pLayout["pTouchKeypadContainer"].m_bVisible = bTouchKeypad;
+            this.Size = new Size(bTouchKeypad ? 770 : 570, 400);
+
+            m_pPayments.Rows.Clear();
+            m_pTotal.m_pValue = (m_iTotal == null) ? null : (object)Convert.ToDecimal(m_iTotal);
+
+            ValueType iRegion = null;
+            if (m_iOffice != null)
+            {
+                CCommunicationDocument pOfficeRequest = new CCommunicationDocument();
+                pOfficeRequest["Packet"].AppendChild(pOfficeRequest.CreateElement("GetOffices"));
+                pOfficeRequest["Packet"]["GetOffices"].SetAttribute("iOffice", CXml.ObjToXml(m_iOffice));
+                CCommunicationDocument pOfficeReply = CManager.Send(CManager.m_pSession, pOfficeRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                if (pOfficeReply == null)
+                {
+                    return;
+                }
+                if (pOfficeReply["Packet"]["Office"] != null)
+                {
+                    iRegion = CXml.XmlToObj(typeof(int), pOfficeReply["Packet"]["Office"].GetAttribute("iRegion")) as ValueType;
+                }
+            }
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPayments"));
+            if (iRegion != null)
+            {
+                pRequest["Packet"]["GetPayments"].SetAttribute("iRegion", CXml.ObjToXml(iRegion));
+            }
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pReply == null)
+            {
+                return;
+            }
+
+            System.Collections.Generic.List<System.Xml.XmlElement> aPayments = new System.Collections.Generic.List<System.Xml.XmlElement>();
+            foreach (System.Xml.XmlNode pNode in pReply.SelectNodes("Packet/Payment"))
+            {
+                if (CXml.GetAttribute(pNode, "iType", CCommon.PAYMENT_NORMAL) == CCommon.PAYMENT_UNDEFINED)
+                {
+                    continue;
+                }
+                aPayments.Add(pNode as System.Xml.XmlElement);
+            }
+            aPayments.Sort(delegate(System.Xml.XmlElement pA, System.Xml.XmlElement pB) { return CXml.GetAttribute(pA, "iSort", 0).CompareTo(CXml.GetAttribute(pB, "iSort", 0)); });
+
+            foreach (System.Xml.XmlElement pPayment in aPayments)
+            {
+                string sValue = CXml.GetAttribute(pPayment, "iValue");
+                m_pPayments.AddRow(new object[]
+                {
+                    CXml.GetAttribute(pPayment, "iPayment", -1),
+                    pPayment,
+                    CXml.GetAttribute(pPayment, "iType", CCommon.PAYMENT_NORMAL),
+                    CXml.GetAttribute(pPayment, "sTitle", ""),
+                    (sValue == null || sValue.Equals("")) ? 1m : (decimal)CXml.XmlToObj(typeof(decimal), sValue),
+                    null
+                });
+            }
+            if (m_pPayments.Rows.Count > 0)
+            {
+                m_pPayments.CurrentCell = m_pPayments["iAmount", 0];
+            }
+
+            RefreshCalc();
+        }
+        catch (Exception pException)
+        {
+            sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Escape cancels (Abort). F12 commits the edited amount and closes with OK only when the
+    /// amounts give exactly the closing value; the caller then reads the rows (iPayment,
+    /// pXmlPayment, iType, iValue, iAmount).
+    /// </summary>
+    public void OnKeyDown(object pSender, KeyEventArgs pEventArgs)
+    {
+        string sMessage;
+        try
+        {
+            switch (pEventArgs.KeyCode)
+            {
+                case Keys.Escape:
+                    DialogResult = DialogResult.Abort;
+                    pEventArgs.Handled = true;
+                    break;
+                case Keys.F12:
+                    pEventArgs.Handled = true;
+                    if (m_pPayments.EndEdit() == false)
+                    {
+                        return;
+                    }
+                    RefreshCalc();
+                    if (!(m_pDifference.m_pValue is decimal) || (decimal)m_pDifference.m_pValue != 0m)
+                    {
+                        CDebug.Show(CTranslator.Translate("WndUndefinedPayment" + "_" + "DIFFERENCE", "Razporejena plačila se ne ujemajo z vrednostjo zaključka."), CDebug.Error);
+                        return;
+                    }
+                    DialogResult = DialogResult.OK;
+                    break;
+            }
+        }
+        catch (Exception pException)
+        {
+            sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// The difference is the closing value less what the rows give (value times amount; rows
+    /// without an amount give nothing).
+    /// </summary>
+    public void RefreshCalc()
+    {
+        string sMessage;
+        try
+        {
+            decimal iSum = 0m;
+            foreach (DataGridViewRow pRow in m_pPayments.Rows)
+            {
+                if (pRow.Cells["iValue"].Value is decimal && pRow.Cells["iAmount"].Value is decimal)
+                {
+                    iSum += (decimal)pRow.Cells["iValue"].Value * (decimal)pRow.Cells["iAmount"].Value;
+                }
+            }
+            m_pDifference.m_pValue = ((m_iTotal == null) ? 0m : Convert.ToDecimal(m_iTotal)) - iSum;
+        }
+        catch (Exception pException)
+        {
+            sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
     public void OnShown(object pSender, EventArgs pEventArgs)
     {
         string sMessage;
