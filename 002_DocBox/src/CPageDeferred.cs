@@ -7,6 +7,7 @@ using System.Management;
 using System.ServiceProcess;
 using System.Windows.Forms;
 using System.Collections;
+using System.Xml;
 
 internal partial class CPageDeferred : CPage
 {
@@ -515,6 +516,32 @@ internal partial class CPageDeferred : CPage
 				Print(PrintType.Printer, true, null);
 			}
 
+			// the grid's menu
+			if (sender is ToolStripItem && m_pMenu.Items.Contains(sender as ToolStripItem))
+			{
+				switch ((sender as ToolStripItem).Name)
+				{
+					case "PrintDocument":
+						PrintDocument();
+						break;
+					case "PrintReminder":
+						PrintReminder();
+						break;
+					case "CreateReminders":
+						Print(PrintType.CreateReminders, true, SelectedRows());
+						break;
+					case "Paid":
+						SetPaid(true);
+						break;
+					case "UnPaid":
+						SetPaid(false);
+						break;
+					case "DeferredPayments":
+						DeferredPayments();
+						break;
+				}
+			}
+
 			// The base handler still runs after Print, so shared toolbar actions keep working on
 			// this page.
 			base.OnSubmit(sender, e);
@@ -553,4 +580,702 @@ internal partial class CPageDeferred : CPage
 	}
 
 	#endregion Common
+
+	#region Deferred documents
+
+	/// <summary>
+	/// A deferred document is one issued with a payment term (iPaymentTerm, seconds after the day
+	/// it was created); reminders (type 38) are not.
+	/// </summary>
+	public static bool IsDeferred(XmlElement pDocument)
+	{
+		return pDocument.GetAttribute("iPaymentTerm") != "" && pDocument.GetAttribute("iType") != CXml.ObjToXml(CCommon.DOCUMENT_REMINDER);
+	}
+
+	/// <summary>
+	/// The day the document is due: its creation day plus the payment term.
+	/// </summary>
+	public static DateTime PaymentTerm(XmlElement pDocument)
+	{
+		DateTime pCreated = (DateTime)CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated"));
+		int iPaymentTerm = (CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iPaymentTerm")) as int?) ?? 0;
+
+		return CDate.Date(pCreated).AddSeconds(iPaymentTerm);
+	}
+
+	/// <summary>
+	/// What is still unpaid: nothing for a paid document, else the total less its partial payments
+	/// (DeferredPayment{iPaidTotal, pPaidDate}).
+	/// </summary>
+	public static decimal NonPayedTotal(XmlElement pDocument)
+	{
+		if (pDocument.GetAttribute("bPaid") != "" && (bool)CXml.XmlToObj(typeof(bool), pDocument.GetAttribute("bPaid")))
+			return 0;
+
+		decimal iNonPayedTotal = (CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iTotal")) as decimal?) ?? 0;
+		foreach (XmlElement pPayment in pDocument.SelectNodes("DeferredPayment"))
+			iNonPayedTotal -= (CXml.XmlToObj(typeof(decimal), pPayment.GetAttribute("iPaidTotal")) as decimal?) ?? 0;
+
+		return iNonPayedTotal;
+	}
+
+	/// <summary>
+	/// The title of a document type in the list: the deferred documents are invoices, invoices of
+	/// packing lists and pay-in receipts.
+	/// </summary>
+	private static string TypeTitle(int iType)
+	{
+		switch (iType)
+		{
+			case CCommon.DOCUMENT_PACKINGLISTS: return CTranslator.Translate("PageDeferred_" + "TYPE13", "Faktura dobavnic");
+			case CCommon.DOCUMENT_PAYIN: return CTranslator.Translate("PageDeferred_" + "TYPE30", "Potrdilo o vplačilu");
+			default: return CDocument.DocumentTypeTitle(iType);
+		}
+	}
+
+	private static CCommunicationDocument Send(CCommunicationDocument pSend)
+	{
+		return CManager.Send(CManager.m_pSession, pSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+	}
+
+	/// <summary>
+	/// Fills the filters (with their events off) and loads the list.
+	/// </summary>
+	public override void InitializePage()
+	{
+		try
+		{
+			m_pCompany.m_bEventsDisabled = true;
+			m_pOffice.m_bEventsDisabled = true;
+			m_pCashier.m_bEventsDisabled = true;
+			m_pType.m_bEventsDisabled = true;
+			m_pFromDate.m_bEventsDisabled = true;
+			m_pToDate.m_bEventsDisabled = true;
+
+			CPageReminders.FillSelector(m_pCompany, CTranslator.Translate("PageDeferred_" + "ALLCOMPANIES", "Vsa podjetja"), "GetCompanies", null, null, "Company");
+			CPageReminders.FillSelector(m_pOffice, CTranslator.Translate("PageDeferred_" + "ALLOFFICES", "Vse poslovalnice"), "GetOffices", "iCompany", m_pCompany.m_pValue, "Office");
+			CPageReminders.FillSelector(m_pCashier, CTranslator.Translate("PageDeferred_" + "ALLCASHIERS", "Vse blagajne"), "GetCashiers", "iOffice", m_pOffice.m_pValue, "Cashier");
+
+			object pType = m_pType.m_pValue;
+			m_pType.Items.Clear();
+			m_pType.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageDeferred_" + "ALLTYPES", "Vsi dokumenti")));
+			foreach (int iType in new int[] { CCommon.DOCUMENT_RECEIPT, CCommon.DOCUMENT_PACKINGLISTS, CCommon.DOCUMENT_PAYIN })
+				m_pType.Items.Add(new CComboBoxItem(iType, TypeTitle(iType)));
+			m_pType.SelectedIndex = 0;
+			if (pType != null)
+				m_pType.m_pValue = pType;
+
+			m_pCompany.m_bEventsDisabled = false;
+			m_pOffice.m_bEventsDisabled = false;
+			m_pCashier.m_bEventsDisabled = false;
+			m_pType.m_bEventsDisabled = false;
+			m_pFromDate.m_bEventsDisabled = false;
+			m_pToDate.m_bEventsDisabled = false;
+
+			Print(PrintType.DataGrid, true, null);
+		}
+		catch (Exception exc)
+		{
+			string strError;
+			strError = exc.Message + "(" + exc.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(strError);
+			CDebug.Write(strError);
+			CDebug.SendMail("Debug report", strError);
+			CDebug.Show(strError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Reads the deferred documents of the filters (bFetchData; else an empty list) with the
+	/// reminders of their partners and hands them to the other Print: to the grid, to the print
+	/// preview, or to create reminders of aRows (the selected grid rows).
+	/// </summary>
+	public void Print(PrintType pPrintType, bool bFetchData, ArrayList aRows)
+	{
+		try
+		{
+			CCommunicationDocument pDocument = new CCommunicationDocument();
+
+			if (bFetchData)
+			{
+				CCommunicationDocument pSend = new CCommunicationDocument();
+
+				XmlElement pGet = pSend.CreateElement("GetDocuments");
+				pSend["Packet"].AppendChild(pGet);
+				pGet.SetAttribute("iStatus", CXml.ObjToXml(3));
+				pGet.SetAttribute("iType", CXml.ObjToXml(m_pType.m_pValue));
+				pGet.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+				pGet.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+				pGet.SetAttribute("iCashier", CXml.ObjToXml(m_pCashier.m_pValue));
+				pGet.SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+				pGet.SetAttribute("pFromDate", CXml.ObjToXml(CDate.Date(m_pFromDate.Value)));
+				pGet.SetAttribute("pToDate", CXml.ObjToXml(CDate.EndOfDate(m_pToDate.Value)));
+				pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+				pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+
+				// The reminders of any date, for the last reminder of each document.
+				XmlElement pGetReminders = pSend.CreateElement("GetDocuments");
+				pSend["Packet"].AppendChild(pGetReminders);
+				pGetReminders.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_REMINDER));
+				pGetReminders.SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+
+				pDocument = Send(pSend);
+				if (pDocument == null)
+					return;
+			}
+
+			if (pPrintType == PrintType.Printer)
+			{
+				CWndPrintPreview.Instance.ClearDisplayColumns();
+				XmlElement pOptions = COptions.m_pOptions["Options"]["PageDeferred"];
+				bool bGroupByPartners = pOptions.GetAttribute("bGroupByPartners") != "" && (bool)CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bGroupByPartners"));
+				CWndPrintPreview.Instance.AddDisplayColumn("bGroupByPartners", CTranslator.Translate("PageDeferred_" + "GROUPBYPARTNERS", "Združi po partnerjih"), bGroupByPartners);
+
+				CCommon.SetPrintPreviewDefaults(null, 1, m_iPartner, Text);
+				CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(PrintCallBack), new object[] { pDocument });
+				CWndPrintPreview.Instance.ShowDialog();
+			}
+			else
+			{
+				StringBuilder pResult = null;
+				Print(pPrintType, pDocument, aRows, ref pResult);
+			}
+		}
+		catch (Exception exc)
+		{
+			string strError;
+			strError = exc.Message + "(" + exc.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(strError);
+			CDebug.Write(strError);
+			CDebug.SendMail("Debug report", strError);
+			CDebug.Show(strError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The deferred documents of pDocument that pass the unpaid / past-term filters go to the grid
+	/// (DataGrid), into pResult as an HTML list, grouped by partner when the preview asks so
+	/// (Printer), or, for the documents of aRows, into one reminder per partner (CreateReminders).
+	/// </summary>
+	public void Print(PrintType pPrintType, CCommunicationDocument pDocument, ArrayList aRows, ref StringBuilder pResult)
+	{
+		try
+		{
+			// the last reminder of each document, by "iComputer/iSequence"
+			Hashtable pReminders = new Hashtable();
+			System.Collections.Generic.List<XmlElement> aDocuments = new System.Collections.Generic.List<XmlElement>();
+
+			foreach (XmlNode pNode in pDocument["Packet"].ChildNodes)
+			{
+				XmlElement pXmlDocument = pNode as XmlElement;
+				if (pXmlDocument == null || pXmlDocument.Name != "Document")
+					continue;
+
+				if (pXmlDocument.GetAttribute("iType") == CXml.ObjToXml(CCommon.DOCUMENT_REMINDER))
+				{
+					foreach (XmlElement pLine in pXmlDocument.SelectNodes("ReminderDocument"))
+					{
+						string sKey = pLine.GetAttribute("iComputer") + "/" + pLine.GetAttribute("iSequence");
+						XmlElement pOther = pReminders[sKey] as XmlElement;
+						if (pOther == null || ReminderDate(pOther) <= ReminderDate(pXmlDocument))
+							pReminders[sKey] = pXmlDocument;
+					}
+					continue;
+				}
+
+				if (!IsDeferred(pXmlDocument))
+					continue;
+				if (m_pNonPayedOnly.Checked && NonPayedTotal(pXmlDocument) <= 0)
+					continue;
+				if (m_pOutOfPaymentTermOnly.Checked && (NonPayedTotal(pXmlDocument) <= 0 || PaymentTerm(pXmlDocument) >= CDate.Date(DateTime.Now)))
+					continue;
+
+				aDocuments.Add(pXmlDocument);
+			}
+
+			if (pPrintType == PrintType.DataGrid)
+			{
+				object iComputer = m_pDataGrid.CurrentRow != null ? m_pDataGrid.CurrentRow.Cells["iComputer"].Value : null;
+				object iSequence = m_pDataGrid.CurrentRow != null ? m_pDataGrid.CurrentRow.Cells["iSequence"].Value : null;
+
+				m_pDataGrid.Rows.Clear();
+				foreach (XmlElement pXmlDocument in aDocuments)
+				{
+					bool bPaid = pXmlDocument.GetAttribute("bPaid") != "" && (bool)CXml.XmlToObj(typeof(bool), pXmlDocument.GetAttribute("bPaid"));
+					XmlElement pReminder = pReminders[pXmlDocument.GetAttribute("iComputer") + "/" + pXmlDocument.GetAttribute("iSequence")] as XmlElement;
+					int iType = (CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iType")) as int?) ?? 0;
+
+					int iRow = m_pDataGrid.Rows.Add();
+					DataGridViewRow pRow = m_pDataGrid.Rows[iRow];
+					pRow.Cells["iComputer"].Value = CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iComputer"));
+					pRow.Cells["iSequence"].Value = CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iSequence"));
+					pRow.Cells["pXmlDocument"].Value = pXmlDocument;
+					pRow.Cells["pXmlReminder"].Value = pReminder;
+					pRow.Cells["sDocument"].Value = pXmlDocument.GetAttribute("sDocument");
+					pRow.Cells["pCreated"].Value = CXml.XmlToObj(typeof(DateTime), pXmlDocument.GetAttribute("pCreated"));
+					pRow.Cells["iCompany"].Value = pXmlDocument["Company"] != null ? pXmlDocument["Company"].GetAttribute("sTitle") : pXmlDocument.GetAttribute("iCompany");
+					pRow.Cells["iOffice"].Value = pXmlDocument["Office"] != null ? pXmlDocument["Office"].GetAttribute("sTitle") : pXmlDocument.GetAttribute("iOffice");
+					pRow.Cells["iType"].Value = iType;
+					pRow.Cells["sType"].Value = TypeTitle(iType);
+					pRow.Cells["iPaymentTerm"].Value = CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iPaymentTerm"));
+					// A paid document shows "Plačano" for its term (the column's translation of 1.1.2070).
+					pRow.Cells["pPaymentTerm"].Value = bPaid ? new DateTime(2070, 1, 1) : PaymentTerm(pXmlDocument);
+					pRow.Cells["sPartnerTitle"].Value = pXmlDocument["Partner"] != null ? pXmlDocument["Partner"].GetAttribute("sTitle") : null;
+					pRow.Cells["iTotal"].Value = CXml.XmlToObj(typeof(decimal), pXmlDocument.GetAttribute("iTotal"));
+					pRow.Cells["bPaid"].Value = bPaid;
+					pRow.Cells["iNonPayedTotal"].Value = NonPayedTotal(pXmlDocument);
+					pRow.Cells["pPaidDate"].Value = CXml.XmlToObj(typeof(DateTime), pXmlDocument.GetAttribute("pPaidDate"));
+					pRow.Cells["pLastReminder"].Value = pReminder != null ? CXml.XmlToObj(typeof(DateTime), pReminder.GetAttribute("pCreated")) : null;
+					pRow.Cells["sInternalNotice"].Value = CXml.XmlToObj(typeof(string), pXmlDocument.GetAttribute("sInternalNotice"));
+
+					if (iComputer != null && iComputer.Equals(pRow.Cells["iComputer"].Value) && iSequence != null && iSequence.Equals(pRow.Cells["iSequence"].Value))
+						m_pDataGrid.CurrentCell = pRow.Cells["sDocument"];
+				}
+			}
+			else if (pPrintType == PrintType.Printer)
+			{
+				bool bGroupByPartners = CWndPrintPreview.Instance.GetDisplayColumn("bGroupByPartners") != null && CWndPrintPreview.Instance.GetDisplayColumn("bGroupByPartners").Checked;
+
+				// the documents by partner title, in the order of the list otherwise
+				System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<XmlElement>> pGroups = new System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<XmlElement>>();
+				foreach (XmlElement pXmlDocument in aDocuments)
+				{
+					string sGroup = bGroupByPartners && pXmlDocument["Partner"] != null ? pXmlDocument["Partner"].GetAttribute("sTitle") : "";
+					if (!pGroups.ContainsKey(sGroup))
+						pGroups[sGroup] = new System.Collections.Generic.List<XmlElement>();
+					pGroups[sGroup].Add(pXmlDocument);
+				}
+
+				pResult = new StringBuilder();
+				pResult.Append("<h1>" + CXml.Escape(Text) + "</h1>");
+				pResult.Append("<p>" + CDate.Date(m_pFromDate.Value).ToString("dd.MM.yyyy") + " - " + CDate.Date(m_pToDate.Value).ToString("dd.MM.yyyy") + "</p>");
+				pResult.Append("<table width=\"100%\"><tr>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageDeferred_" + "DOCUMENT", "Dokument")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageDeferred_" + "DATE", "Datum")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageDeferred_" + "4BBF2407", "Rok plačila")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageDeferred_" + "PARTNER", "Partner")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageDeferred_" + "4BBF240D", "Vrednost")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageDeferred_" + "5270CF98", "Neplačano stanje")) + "</th></tr>");
+				decimal iTotal = 0;
+				decimal iNonPayedTotal = 0;
+				foreach (System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.List<XmlElement>> pGroup in pGroups)
+				{
+					if (bGroupByPartners)
+						pResult.Append("<tr><td colspan=\"6\"><b>" + CXml.Escape(pGroup.Key) + "</b></td></tr>");
+					foreach (XmlElement pXmlDocument in pGroup.Value)
+					{
+						decimal iDocumentTotal = (CXml.XmlToObj(typeof(decimal), pXmlDocument.GetAttribute("iTotal")) as decimal?) ?? 0;
+						bool bPaid = pXmlDocument.GetAttribute("bPaid") != "" && (bool)CXml.XmlToObj(typeof(bool), pXmlDocument.GetAttribute("bPaid"));
+						pResult.Append("<tr><td>" + CXml.Escape(pXmlDocument.GetAttribute("sDocument")) + "</td>" +
+							"<td>" + ((DateTime)CXml.XmlToObj(typeof(DateTime), pXmlDocument.GetAttribute("pCreated"))).ToString("dd.MM.yyyy") + "</td>" +
+							"<td>" + (bPaid ? CXml.Escape(CTranslator.Translate("PageDeferred_" + "5076B1E1", "Plačano")) : PaymentTerm(pXmlDocument).ToString("dd.MM.yyyy")) + "</td>" +
+							"<td>" + CXml.Escape(pXmlDocument["Partner"] != null ? pXmlDocument["Partner"].GetAttribute("sTitle") : "") + "</td>" +
+							"<td align=\"right\">" + iDocumentTotal.ToString("N2") + "</td>" +
+							"<td align=\"right\">" + NonPayedTotal(pXmlDocument).ToString("N2") + "</td></tr>");
+						iTotal += iDocumentTotal;
+						iNonPayedTotal += NonPayedTotal(pXmlDocument);
+					}
+				}
+				pResult.Append("<tr><td colspan=\"4\"><b>" + CXml.Escape(CTranslator.Translate("PageDeferred_" + "TOTAL", "Skupaj")) + "</b></td>" +
+					"<td align=\"right\"><b>" + iTotal.ToString("N2") + "</b></td><td align=\"right\"><b>" + iNonPayedTotal.ToString("N2") + "</b></td></tr></table>");
+			}
+			else if (pPrintType == PrintType.CreateReminders)
+			{
+				// the chosen documents that are still unpaid, by partner
+				System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<XmlElement>> pPartners = new System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<XmlElement>>();
+				foreach (XmlElement pXmlDocument in aDocuments)
+				{
+					bool bChosen = false;
+					if (aRows != null)
+						foreach (DataGridViewRow pRow in aRows)
+							if (CXml.ObjToXml(pRow.Cells["iComputer"].Value) == pXmlDocument.GetAttribute("iComputer") && CXml.ObjToXml(pRow.Cells["iSequence"].Value) == pXmlDocument.GetAttribute("iSequence"))
+								bChosen = true;
+					if (!bChosen || pXmlDocument["Partner"] == null || NonPayedTotal(pXmlDocument) <= 0)
+						continue;
+
+					string sPartner = pXmlDocument["Partner"].GetAttribute("iPartner");
+					if (!pPartners.ContainsKey(sPartner))
+						pPartners[sPartner] = new System.Collections.Generic.List<XmlElement>();
+					pPartners[sPartner].Add(pXmlDocument);
+				}
+
+				if (pPartners.Count == 0)
+				{
+					CDebug.Show(CTranslator.Translate("PageDeferred_" + "NOTHINGTOREMIND", "Izbrani dokumenti nimajo neplačanih zneskov partnerjev."), CDebug.Error);
+					return;
+				}
+
+				XmlElement pReminder = null;
+				foreach (System.Collections.Generic.List<XmlElement> aPartnerDocuments in pPartners.Values)
+				{
+					pReminder = CPageReminders.CreateReminder(aPartnerDocuments);
+					if (pReminder == null)
+						return;
+				}
+
+				Print(PrintType.DataGrid, true, null);
+
+				// the reminder (the last one, when there are several partners) to print
+				CPageReminders.PrintReminder((int)CXml.XmlToObj(typeof(int), pReminder.GetAttribute("iComputer")), (int)CXml.XmlToObj(typeof(int), pReminder.GetAttribute("iSequence")));
+			}
+		}
+		catch (Exception exc)
+		{
+			string strError;
+			strError = exc.Message + "(" + exc.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(strError);
+			CDebug.Write(strError);
+			CDebug.SendMail("Debug report", strError);
+			CDebug.Show(strError, CDebug.Error);
+		}
+	}
+
+	private static DateTime ReminderDate(XmlElement pDocument)
+	{
+		return (CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")) as DateTime?) ?? DateTime.MinValue;
+	}
+
+	/// <summary>
+	/// The selected rows, or null after telling that none is selected.
+	/// </summary>
+	private ArrayList SelectedRows()
+	{
+		ArrayList aRows = new ArrayList();
+		foreach (DataGridViewRow pRow in m_pDataGrid.SelectedRows)
+			aRows.Add(pRow);
+		if (aRows.Count == 0 && m_pDataGrid.CurrentRow != null)
+			aRows.Add(m_pDataGrid.CurrentRow);
+		if (aRows.Count == 0)
+		{
+			CDebug.Show(CTranslator.Translate("PageDeferred_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+			return null;
+		}
+		return aRows;
+	}
+
+	/// <summary>
+	/// Stores the document pXmlDocument (as the list read it) with what pChange sets on it.
+	/// </summary>
+	private static bool UpdateDocument(XmlElement pXmlDocument, Action<XmlElement> pChange)
+	{
+		CCommunicationDocument pSend = new CCommunicationDocument();
+		XmlElement pCommand = pSend.CreateElement("UpdateDocument");
+		pSend["Packet"].AppendChild(pCommand);
+		foreach (XmlAttribute pAttribute in pXmlDocument.Attributes)
+			pCommand.SetAttribute(pAttribute.Name, pAttribute.Value);
+		foreach (XmlNode pChild in pXmlDocument.ChildNodes)
+		{
+			// The extended office/company/cashier elements come from the registries, not the document.
+			if (pChild.Name == "Office" || pChild.Name == "Company" || pChild.Name == "Cashier")
+				continue;
+			pCommand.AppendChild(pSend.ImportNode(pChild, true));
+		}
+		pChange(pCommand);
+
+		return Send(pSend) != null;
+	}
+
+	/// <summary>
+	/// Marks the selected documents paid today (bPaid, pPaidDate) or unpaid again.
+	/// </summary>
+	private void SetPaid(bool bPaid)
+	{
+		ArrayList aRows = SelectedRows();
+		if (aRows == null)
+			return;
+
+		foreach (DataGridViewRow pRow in aRows)
+		{
+			bool bStored = UpdateDocument(pRow.Cells["pXmlDocument"].Value as XmlElement, delegate (XmlElement pCommand)
+			{
+				pCommand.SetAttribute("bPaid", CXml.ObjToXml(bPaid));
+				if (bPaid)
+					pCommand.SetAttribute("pPaidDate", CXml.ObjToXml(CDate.Date(DateTime.Now)));
+				else
+					pCommand.RemoveAttribute("pPaidDate");
+			});
+			if (!bStored)
+				break;
+		}
+
+		Print(PrintType.DataGrid, true, null);
+	}
+
+	/// <summary>
+	/// The partial payments of the selected document in CWndDeferredPayments; they are stored as
+	/// its DeferredPayment{iPaidTotal, pPaidDate} children. Paid in full, the document is paid on
+	/// the date of the last payment.
+	/// </summary>
+	private void DeferredPayments()
+	{
+		if (m_pDataGrid.CurrentRow == null)
+		{
+			CDebug.Show(CTranslator.Translate("PageDeferred_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+			return;
+		}
+
+		XmlElement pXmlDocument = m_pDataGrid.CurrentRow.Cells["pXmlDocument"].Value as XmlElement;
+		if (true.Equals(m_pDataGrid.CurrentRow.Cells["bPaid"].Value) && pXmlDocument.SelectNodes("DeferredPayment").Count == 0)
+		{
+			CDebug.Show(CTranslator.Translate("PageDeferred_" + "ALREADYPAID", "Dokument je že označen kot plačan."), CDebug.Error);
+			return;
+		}
+
+		CWndDeferredPayments pWindow = CWndDeferredPayments.Instance;
+		pWindow.m_iTotal = (CXml.XmlToObj(typeof(decimal), pXmlDocument.GetAttribute("iTotal")) as decimal?) ?? 0;
+		pWindow.m_aPayments = new System.Collections.Generic.List<CWndDeferredPayments.TPayment>();
+		foreach (XmlElement pPayment in pXmlDocument.SelectNodes("DeferredPayment"))
+		{
+			CWndDeferredPayments.TPayment pItem = new CWndDeferredPayments.TPayment();
+			pItem.m_iPaidTotal = (CXml.XmlToObj(typeof(decimal), pPayment.GetAttribute("iPaidTotal")) as decimal?) ?? 0;
+			pItem.m_pPaidDate = (CXml.XmlToObj(typeof(DateTime), pPayment.GetAttribute("pPaidDate")) as DateTime?) ?? DateTime.Now;
+			pWindow.m_aPayments.Add(pItem);
+		}
+
+		if (pWindow.ShowDialog() != DialogResult.OK)
+			return;
+
+		UpdateDocument(pXmlDocument, delegate (XmlElement pCommand)
+		{
+			XmlNode pOld;
+			while ((pOld = pCommand.SelectSingleNode("DeferredPayment")) != null)
+				pCommand.RemoveChild(pOld);
+
+			decimal iPaid = 0;
+			DateTime? pLastDate = null;
+			foreach (CWndDeferredPayments.TPayment pItem in pWindow.m_aPayments)
+			{
+				XmlElement pPayment = pCommand.OwnerDocument.CreateElement("DeferredPayment");
+				pPayment.SetAttribute("iPaidTotal", CXml.ObjToXml(pItem.m_iPaidTotal));
+				pPayment.SetAttribute("pPaidDate", CXml.ObjToXml(pItem.m_pPaidDate));
+				pCommand.AppendChild(pPayment);
+				iPaid += pItem.m_iPaidTotal;
+				if (pLastDate == null || pItem.m_pPaidDate > pLastDate)
+					pLastDate = pItem.m_pPaidDate;
+			}
+
+			bool bPaid = iPaid == pWindow.m_iTotal && pLastDate != null;
+			pCommand.SetAttribute("bPaid", CXml.ObjToXml(bPaid));
+			if (bPaid)
+				pCommand.SetAttribute("pPaidDate", CXml.ObjToXml(pLastDate.Value));
+			else
+				pCommand.RemoveAttribute("pPaidDate");
+		});
+
+		Print(PrintType.DataGrid, true, null);
+	}
+
+	/// <summary>
+	/// Reprint / double click: the selected document in the print preview.
+	/// </summary>
+	public void PrintDocument()
+	{
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageDeferred_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+				return;
+			}
+
+			CDocument.PrintDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value, null);
+		}
+		catch (Exception exc)
+		{
+			string strError;
+			strError = exc.Message + "(" + exc.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(strError);
+			CDebug.Write(strError);
+			CDebug.SendMail("Debug report", strError);
+			CDebug.Show(strError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The last reminder of the selected document in the print preview.
+	/// </summary>
+	private void PrintReminder()
+	{
+		XmlElement pReminder = m_pDataGrid.CurrentRow != null ? m_pDataGrid.CurrentRow.Cells["pXmlReminder"].Value as XmlElement : null;
+		if (pReminder == null)
+		{
+			CDebug.Show(CTranslator.Translate("PageDeferred_" + "NOREMINDER", "Za dokument ni opomina."), CDebug.Error);
+			return;
+		}
+
+		CPageReminders.PrintReminder((int)CXml.XmlToObj(typeof(int), pReminder.GetAttribute("iComputer")), (int)CXml.XmlToObj(typeof(int), pReminder.GetAttribute("iSequence")));
+	}
+
+	public void OnKeyDown(object sender, KeyEventArgs e)
+	{
+		try
+		{
+			// The handler hangs on the main window (and the partner box), so it acts only for the
+			// selected page.
+			if (e.Handled || m_pParent == null || m_pParent.SelectedPage != this)
+				return;
+
+			// F5 "išči dokument": the documents of the filters are searched again.
+			if (e.KeyCode == Keys.F5)
+			{
+				Print(PrintType.DataGrid, true, null);
+				e.Handled = true;
+			}
+		}
+		catch (Exception exc)
+		{
+			string strError;
+			strError = exc.Message + "(" + exc.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(strError);
+			CDebug.Write(strError);
+			CDebug.SendMail("Debug report", strError);
+			CDebug.Show(strError, CDebug.Error);
+		}
+	}
+
+	public void OnValueChanged(object sender, EventArgs e)
+	{
+		try
+		{
+			if (sender == m_pCompany)
+			{
+				m_pOffice.m_bEventsDisabled = true;
+				m_pCashier.m_bEventsDisabled = true;
+				CPageReminders.FillSelector(m_pOffice, CTranslator.Translate("PageDeferred_" + "ALLOFFICES", "Vse poslovalnice"), "GetOffices", "iCompany", m_pCompany.m_pValue, "Office");
+				CPageReminders.FillSelector(m_pCashier, CTranslator.Translate("PageDeferred_" + "ALLCASHIERS", "Vse blagajne"), "GetCashiers", "iOffice", m_pOffice.m_pValue, "Cashier");
+				m_pOffice.m_bEventsDisabled = false;
+				m_pCashier.m_bEventsDisabled = false;
+			}
+
+			if (sender == m_pOffice)
+			{
+				m_pCashier.m_bEventsDisabled = true;
+				CPageReminders.FillSelector(m_pCashier, CTranslator.Translate("PageDeferred_" + "ALLCASHIERS", "Vse blagajne"), "GetCashiers", "iOffice", m_pOffice.m_pValue, "Cashier");
+				m_pCashier.m_bEventsDisabled = false;
+			}
+
+			// Typing a partner opens the partner selector with the text typed so far; an emptied box
+			// lists the documents of all partners.
+			if (sender == m_pPartnerSearch)
+			{
+				string sSearch = m_pPartnerSearch.m_pValue as string;
+				string sTitle = null;
+
+				if (sSearch != null && sSearch.Trim() != "")
+				{
+					CWndPartners pPartners = CWndPartners.Instance;
+					pPartners.m_pInput.m_bEventsDisabled = true;
+					pPartners.m_pInput.m_pValue = sSearch;
+					pPartners.m_pInput.m_bEventsDisabled = false;
+
+					if (pPartners.ShowDialog() == DialogResult.OK)
+						m_iPartner = pPartners.m_iPartner;
+				}
+				else
+					m_iPartner = null;
+
+				if (m_iPartner != null)
+				{
+					CCommunicationDocument pSend = new CCommunicationDocument();
+					pSend["Packet"].AppendChild(pSend.CreateElement("GetPartners"));
+					pSend["Packet"]["GetPartners"].SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+					CCommunicationDocument pReceive = Send(pSend);
+					if (pReceive != null && pReceive["Packet"]["Partner"] != null)
+						sTitle = pReceive["Packet"]["Partner"].GetAttribute("sTitle");
+				}
+
+				m_pPartnerSearch.m_bEventsDisabled = true;
+				m_pPartnerSearch.m_pValue = sTitle;
+				m_pPartnerSearch.m_bEventsDisabled = false;
+			}
+
+			Print(PrintType.DataGrid, true, null);
+		}
+		catch (Exception exc)
+		{
+			string strError;
+			strError = exc.Message + "(" + exc.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(strError);
+			CDebug.Write(strError);
+			CDebug.SendMail("Debug report", strError);
+			CDebug.Show(strError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The menu opens only on a selected document; its items fit the selection.
+	/// </summary>
+	public void OnOpening(object sender, System.ComponentModel.CancelEventArgs e)
+	{
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null)
+			{
+				e.Cancel = true;
+				return;
+			}
+
+			bool bPaid = true.Equals(m_pDataGrid.CurrentRow.Cells["bPaid"].Value);
+			m_pMenu.Items["Paid"].Enabled = !bPaid;
+			m_pMenu.Items["UnPaid"].Enabled = bPaid;
+			m_pMenu.Items["PrintReminder"].Enabled = m_pDataGrid.CurrentRow.Cells["pXmlReminder"].Value != null;
+			m_pMenu.Items["CreateReminders"].Enabled = !bPaid;
+
+			// The e-mail submenu is filled when it opens; an entry makes it open.
+			CToolStripMenuItem pSendMail = m_pMenu.Items["SendMail"] as CToolStripMenuItem;
+			if (pSendMail.DropDownItems.Count == 0)
+				pSendMail.DropDownItems.Add("...");
+		}
+		catch (Exception exc)
+		{
+			string strError;
+			strError = exc.Message + "(" + exc.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(strError);
+			CDebug.Write(strError);
+			CDebug.SendMail("Debug report", strError);
+			CDebug.Show(strError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// "Pošlji na e-mail": the selected document, as printed, to the partner by e-mail.
+	/// </summary>
+	public void OnDropDownOpening(object sender, EventArgs e)
+	{
+		try
+		{
+			if (sender != m_pMenu.Items["SendMail"] || m_pDataGrid.CurrentRow == null)
+				return;
+
+			CCommunicationDocument pDocument = CDocument.GetDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value);
+			if (pDocument == null || pDocument["Packet"]["Document"] == null)
+				return;
+
+			XmlElement pXmlDocument = pDocument["Packet"]["Document"];
+			ValueType iPartner = pXmlDocument["Partner"] != null ? CXml.XmlToObj(typeof(int), pXmlDocument["Partner"].GetAttribute("iPartner")) as ValueType : null;
+			StringBuilder pData = new StringBuilder();
+			CDocument.GetDocumentString(pDocument, null, null, pData);
+
+			CManager.SendMailMenu((sender as ToolStripMenuItem).DropDownItems, pData, null, null, iPartner, (m_pDataGrid.CurrentRow.Cells["sType"].Value + " " + pXmlDocument.GetAttribute("sDocument")).Trim(), null);
+		}
+		catch (Exception exc)
+		{
+			string strError;
+			strError = exc.Message + "(" + exc.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(strError);
+			CDebug.Write(strError);
+			CDebug.SendMail("Debug report", strError);
+			CDebug.Show(strError, CDebug.Error);
+		}
+	}
+
+	#endregion Deferred documents
 }

@@ -332,11 +332,409 @@ partial class CPageReminders : CPage
     }
   }
 
+  public void InitializeCompanies()
+  {
+    try
+    {
+      FillSelector(m_pCompany, CTranslator.Translate("PageReminders_ALLCOMPANIES", "Vsa podjetja"), "GetCompanies", null, null, "Company");
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  public void InitializeOffices()
+  {
+    try
+    {
+      // The offices of the chosen company, all offices without one.
+      FillSelector(m_pOffice, CTranslator.Translate("PageReminders_ALLOFFICES", "Vse poslovalnice"), "GetOffices", "iCompany", m_pCompany.m_pValue, "Office");
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Fills a filter selector with a first "all" item (null) and the rows sRow of the reply to
+  /// sCommand (filtered by sFilter = pFilter when given); the earlier choice stays when it is
+  /// still there.
+  /// </summary>
+  public static void FillSelector(CComboBox pComboBox, string sAll, string sCommand, string sFilter, object pFilter, string sRow)
+  {
+    object pPrevious = pComboBox.m_pValue;
+
+    pComboBox.Items.Clear();
+    pComboBox.Items.Add(new CComboBoxItem(null, sAll));
+
+    CCommunicationDocument pSend = new CCommunicationDocument();
+    pSend["Packet"].AppendChild(pSend.CreateElement(sCommand));
+    if (sFilter != null && pFilter != null) pSend["Packet"][sCommand].SetAttribute(sFilter, CXml.ObjToXml(pFilter));
+
+    CCommunicationDocument pReceive = CManager.Send(CManager.m_pSession, pSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+    if (pReceive != null)
+      foreach (XmlElement pNode in pReceive["Packet"].GetElementsByTagName(sRow))
+        pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pNode.GetAttribute("i" + sRow)), CXml.XmlToObj(typeof(string), pNode.GetAttribute("sTitle")) as string));
+
+    pComboBox.SelectedIndex = 0;
+    if (pPrevious != null) pComboBox.m_pValue = pPrevious;
+  }
+
+  /// <summary>
+  /// Lists the reminders (documents of type 38) of the chosen company, office and partner in the
+  /// date range; the current row stays on the same reminder.
+  /// </summary>
+  public void InitializeDataGrid()
+  {
+    try
+    {
+      object iComputer = null;
+      object iSequence = null;
+
+      if (m_pDataGrid.CurrentRow != null)
+      {
+        iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+        iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+      }
+
+      InitializeDataGrid(iComputer, iSequence);
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  public void InitializeDataGrid(object iComputer, object iSequence)
+  {
+    try
+    {
+      // The row to select may come as the reply's text.
+      if (iComputer is string) iComputer = CXml.XmlToObj(typeof(int), iComputer as string);
+      if (iSequence is string) iSequence = CXml.XmlToObj(typeof(int), iSequence as string);
+
+      CCommunicationDocument pSend = new CCommunicationDocument();
+      pSend["Packet"].AppendChild(pSend.CreateElement("GetDocuments"));
+      XmlElement pGet = pSend["Packet"]["GetDocuments"];
+      pGet.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_REMINDER));
+      pGet.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+      pGet.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+      pGet.SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+      pGet.SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value));
+      pGet.SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value));
+      pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+      pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+
+      CCommunicationDocument pReceive = CManager.Send(CManager.m_pSession, pSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+      m_pDataGrid.Rows.Clear();
+      if (pReceive == null) return;
+
+      foreach (XmlNode pNode in pReceive["Packet"].ChildNodes)
+      {
+        XmlElement pDocument = pNode as XmlElement;
+        if (pDocument == null || pDocument.Name != "Document") continue;
+
+        int iRow = m_pDataGrid.Rows.Add();
+        DataGridViewRow pRow = m_pDataGrid.Rows[iRow];
+
+        pRow.Cells["iComputer"].Value = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer"));
+        pRow.Cells["iSequence"].Value = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence"));
+        // A reminder is known by its sequence number while it has no number of its own.
+        pRow.Cells["sDocument"].Value = pDocument.GetAttribute("sDocument") != "" ? pDocument.GetAttribute("sDocument") : pDocument.GetAttribute("iSequence");
+        pRow.Cells["pCreated"].Value = CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated"));
+        pRow.Cells["iCompany"].Value = pDocument["Company"] != null ? pDocument["Company"].GetAttribute("sTitle") : pDocument.GetAttribute("iCompany");
+        pRow.Cells["iOffice"].Value = pDocument["Office"] != null ? pDocument["Office"].GetAttribute("sTitle") : pDocument.GetAttribute("iOffice");
+        pRow.Cells["sPartner"].Value = pDocument["Partner"] != null ? pDocument["Partner"].GetAttribute("sTitle") : null;
+        pRow.Cells["iOriginalTotal"].Value = CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iOriginalTotal"));
+        pRow.Cells["iTotal"].Value = CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iTotal"));
+        pRow.Cells["bBooked"].Value = pDocument.GetAttribute("bBooked") != "" && (bool)CXml.XmlToObj(typeof(bool), pDocument.GetAttribute("bBooked"));
+
+        if (iComputer != null && iComputer.Equals(pRow.Cells["iComputer"].Value) && iSequence != null && iSequence.Equals(pRow.Cells["iSequence"].Value))
+          m_pDataGrid.CurrentCell = pRow.Cells["sDocument"];
+      }
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Print / double click: the selected reminder in the print preview.
+  /// </summary>
+  public void PrintDocument()
+  {
+    try
+    {
+      DataGridViewRow pRow = SelectedRow();
+      if (pRow == null) return;
+
+      PrintReminder((int)pRow.Cells["iComputer"].Value, (int)pRow.Cells["iSequence"].Value);
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Shows the stored reminder in the print preview.
+  /// </summary>
+  public static void PrintReminder(int iComputer, int iSequence)
+  {
+    try
+    {
+      CCommunicationDocument pDocument = CDocument.GetDocument(iComputer, iSequence);
+      if (pDocument == null || pDocument["Packet"]["Document"] == null)
+      {
+        CDebug.Show(CTranslator.Translate("Document_NOTFOUND", "Dokumenta ni mogoče najti."), CDebug.Error);
+        return;
+      }
+
+      XmlElement pReminder = pDocument["Packet"]["Document"];
+      ValueType iPartner = pReminder["Partner"] != null ? CXml.XmlToObj(typeof(int), pReminder["Partner"].GetAttribute("iPartner")) as ValueType : null;
+
+      CCommon.SetPrintPreviewDefaults(null, 1, iPartner, (CTranslator.Translate("PageReminders_54863F85", "Opomin") + " " + pReminder.GetAttribute("sDocument")).Trim());
+      CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(PrintReminderCallBack), new object[] { pDocument });
+      CWndPrintPreview.Instance.ShowDialog();
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// The reminder as HTML: the partner, the documents with their payment terms and unpaid
+  /// amounts, the unpaid total and the request to pay.
+  /// </summary>
+  public static System.Text.StringBuilder PrintReminderCallBack(object pData)
+  {
+    try
+    {
+      XmlElement pReminder = ((pData as object[])[0] as CCommunicationDocument)["Packet"]["Document"];
+      System.Text.StringBuilder pOutput = new System.Text.StringBuilder();
+
+      pOutput.Append("<h1>" + CXml.Escape(CTranslator.Translate("PageReminders_TITLE", "OPOMIN")) + " " + CXml.Escape(pReminder.GetAttribute("sDocument")) + "</h1>");
+      if (pReminder["Partner"] != null) pOutput.Append("<p><b>" + CXml.Escape(pReminder["Partner"].GetAttribute("sTitle")) + "</b></p>");
+      object pCreated = CXml.XmlToObj(typeof(DateTime), pReminder.GetAttribute("pCreated"));
+      if (pCreated != null) pOutput.Append("<p>" + CXml.Escape(CTranslator.Translate("PageReminders_DATE", "Datum")) + ": " + ((DateTime)pCreated).ToString("dd.MM.yyyy") + "</p>");
+
+      pOutput.Append("<table width=\"100%\"><tr>" +
+        "<th>" + CXml.Escape(CTranslator.Translate("PageReminders_DOCUMENT", "Dokument")) + "</th>" +
+        "<th>" + CXml.Escape(CTranslator.Translate("PageReminders_DATE", "Datum")) + "</th>" +
+        "<th>" + CXml.Escape(CTranslator.Translate("PageReminders_PAYMENTTERM", "Rok plačila")) + "</th>" +
+        "<th>" + CXml.Escape(CTranslator.Translate("PageReminders_54864064", "Skupni znesek")) + "</th>" +
+        "<th>" + CXml.Escape(CTranslator.Translate("PageReminders_54864065", "Neplačan znesek")) + "</th></tr>");
+      foreach (XmlElement pLine in pReminder.SelectNodes("ReminderDocument"))
+      {
+        object pLineCreated = CXml.XmlToObj(typeof(DateTime), pLine.GetAttribute("pCreated"));
+        object pPaymentTerm = CXml.XmlToObj(typeof(DateTime), pLine.GetAttribute("pPaymentTerm"));
+        pOutput.Append("<tr><td>" + CXml.Escape(pLine.GetAttribute("sDocument")) + "</td>" +
+          "<td>" + (pLineCreated != null ? ((DateTime)pLineCreated).ToString("dd.MM.yyyy") : "") + "</td>" +
+          "<td>" + (pPaymentTerm != null ? ((DateTime)pPaymentTerm).ToString("dd.MM.yyyy") : "") + "</td>" +
+          "<td align=\"right\">" + ((CXml.XmlToObj(typeof(decimal), pLine.GetAttribute("iTotal")) as decimal?) ?? 0).ToString("N2") + "</td>" +
+          "<td align=\"right\">" + ((CXml.XmlToObj(typeof(decimal), pLine.GetAttribute("iNonPayedTotal")) as decimal?) ?? 0).ToString("N2") + "</td></tr>");
+      }
+      pOutput.Append("<tr><td colspan=\"4\"><b>" + CXml.Escape(CTranslator.Translate("PageReminders_TOTAL", "Skupaj za plačilo")) + "</b></td>" +
+        "<td align=\"right\"><b>" + ((CXml.XmlToObj(typeof(decimal), pReminder.GetAttribute("iTotal")) as decimal?) ?? 0).ToString("N2") + "</b></td></tr></table>");
+      pOutput.Append("<p>" + CXml.Escape(CTranslator.Translate("PageReminders_TEXT", "Prosimo vas, da takoj poravnate navedeni znesek. V primeru, da ste odprte postavke že poravnali, smatrajte ta opomin kot brezpredmeten.")) + "</p>");
+
+      return pOutput;
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+
+    return null;
+  }
+
+  /// <summary>
+  /// F12: books the selected reminder (BookDocument); a booked reminder is booked once only.
+  /// </summary>
+  private void Book()
+  {
+    DataGridViewRow pRow = SelectedRow();
+    if (pRow == null) return;
+
+    if (true.Equals(pRow.Cells["bBooked"].Value))
+    {
+      CDebug.Show(CTranslator.Translate("PageReminders_BOOKED", "Opomin je že knjižen."), CDebug.Error);
+      return;
+    }
+
+    CCommunicationDocument pSend = new CCommunicationDocument();
+    pSend["Packet"].AppendChild(pSend.CreateElement("BookDocument"));
+    pSend["Packet"]["BookDocument"].SetAttribute("iComputer", CXml.ObjToXml(pRow.Cells["iComputer"].Value));
+    pSend["Packet"]["BookDocument"].SetAttribute("iSequence", CXml.ObjToXml(pRow.Cells["iSequence"].Value));
+
+    if (CManager.Send(CManager.m_pSession, pSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null) return;
+
+    InitializeDataGrid();
+  }
+
+  public void OnKeyDown(object pSender, KeyEventArgs pArgs)
+  {
+    try
+    {
+      // The handler hangs on the main window, so it acts only for the selected page.
+      if (pArgs.Handled || m_pParent == null || m_pParent.SelectedPage != this) return;
+
+      switch (pArgs.KeyCode)
+      {
+        case Keys.F1:
+          Add();
+          pArgs.Handled = true;
+          break;
+        case Keys.F2:
+          Update();
+          pArgs.Handled = true;
+          break;
+        case Keys.F12:
+          Book();
+          pArgs.Handled = true;
+          break;
+      }
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  public void OnValueChanged(object pSender, EventArgs pArgs)
+  {
+    try
+    {
+      if (pSender == m_pCompany)
+      {
+        m_pOffice.m_bEventsDisabled = true;
+        InitializeOffices();
+        m_pOffice.m_bEventsDisabled = false;
+      }
+
+      // Typing a partner opens the partner selector with the text typed so far; an emptied box
+      // lists the reminders of all partners.
+      if (pSender == m_pPartnerSearch)
+      {
+        string sSearch = m_pPartnerSearch.m_pValue as string;
+
+        if (sSearch != null && sSearch.Trim() != "")
+        {
+          CWndPartners pPartners = CWndPartners.Instance;
+          pPartners.m_pInput.m_bEventsDisabled = true;
+          pPartners.m_pInput.m_pValue = sSearch;
+          pPartners.m_pInput.m_bEventsDisabled = false;
+
+          if (pPartners.ShowDialog() == DialogResult.OK) m_iPartner = pPartners.m_iPartner;
+        }
+        else m_iPartner = null;
+
+        InitializePartner();
+        return;
+      }
+
+      InitializeDataGrid();
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
   #region CRUD (Create, Read, Update, Delete)
+  /// <summary>
+  /// F1: a reminder for the chosen partner of his deferred documents (of the chosen company and
+  /// office) that are not paid and whose payment term has passed. It is selected in the list.
+  /// </summary>
   public void Add()
   {
     try
     {
+      if (m_iPartner == null)
+      {
+        CDebug.Show(CTranslator.Translate("PageReminders_PARTNERNOTSELECTED", "Partner ni izbran."), CDebug.Error);
+        return;
+      }
+
+      CCommunicationDocument pSend = new CCommunicationDocument();
+      pSend["Packet"].AppendChild(pSend.CreateElement("GetDocuments"));
+      pSend["Packet"]["GetDocuments"].SetAttribute("iStatus", CXml.ObjToXml(3));
+      pSend["Packet"]["GetDocuments"].SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+      pSend["Packet"]["GetDocuments"].SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+      pSend["Packet"]["GetDocuments"].SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+
+      CCommunicationDocument pReceive = CManager.Send(CManager.m_pSession, pSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+      if (pReceive == null) return;
+
+      System.Collections.Generic.List<XmlElement> aDocuments = new System.Collections.Generic.List<XmlElement>();
+      foreach (XmlNode pNode in pReceive["Packet"].ChildNodes)
+      {
+        XmlElement pDocument = pNode as XmlElement;
+        if (pDocument == null || pDocument.Name != "Document" || !CPageDeferred.IsDeferred(pDocument)) continue;
+
+        if (CPageDeferred.NonPayedTotal(pDocument) > 0 && CPageDeferred.PaymentTerm(pDocument) < DateTime.Now) aDocuments.Add(pDocument);
+      }
+
+      if (aDocuments.Count == 0)
+      {
+        CDebug.Show(CTranslator.Translate("PageReminders_NOTHINGTOREMIND", "Partner nima neplačanih dokumentov s preteklim rokom plačila."), CDebug.Error);
+        return;
+      }
+
+      XmlElement pReminder = CreateReminder(aDocuments);
+      if (pReminder == null) return;
+
+      InitializeDataGrid(pReminder.GetAttribute("iComputer"), pReminder.GetAttribute("iSequence"));
     }
 
     catch (Exception e)
@@ -349,10 +747,162 @@ partial class CPageReminders : CPage
     }
   }
 
-  public void Update()
+  /// <summary>
+  /// Stores a reminder (document type 38) of the partner of aDocuments: a ReminderDocument line per
+  /// document with its unpaid amount, the total of the documents (iOriginalTotal) and of what is
+  /// unpaid (iTotal). Returns the stored reminder, or null.
+  /// </summary>
+  public static XmlElement CreateReminder(System.Collections.Generic.List<XmlElement> aDocuments)
   {
     try
     {
+      ValueType iComputer = CManager.Computer;
+      if (iComputer == null) return null;
+
+      XmlElement pFirst = aDocuments[0];
+
+      CCommunicationDocument pSend = new CCommunicationDocument();
+      XmlElement pCommand = pSend.CreateElement("AddDocument");
+      pSend["Packet"].AppendChild(pCommand);
+      pCommand.SetAttribute("iComputer", CXml.ObjToXml(iComputer));
+      pCommand.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_REMINDER));
+      pCommand.SetAttribute("iStatus", CXml.ObjToXml(3));
+      pCommand.SetAttribute("bBooked", CXml.ObjToXml(false));
+      pCommand.SetAttribute("pCreated", CXml.ObjToXml(DateTime.Now));
+      pCommand.SetAttribute("iCompany", pFirst.GetAttribute("iCompany"));
+      pCommand.SetAttribute("iOffice", pFirst.GetAttribute("iOffice"));
+      if (pFirst["Partner"] != null)
+      {
+        XmlElement pPartner = pSend.CreateElement("Partner");
+        pPartner.SetAttribute("iPartner", pFirst["Partner"].GetAttribute("iPartner"));
+        pPartner.SetAttribute("sTitle", pFirst["Partner"].GetAttribute("sTitle"));
+        pCommand.AppendChild(pPartner);
+      }
+
+      SetReminderDocuments(pCommand, aDocuments);
+
+      CCommunicationDocument pReceive = CManager.Send(CManager.m_pSession, pSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+      if (pReceive == null || pReceive["Packet"]["Document"] == null) return null;
+
+      return pReceive["Packet"]["Document"];
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+
+    return null;
+  }
+
+  /// <summary>
+  /// Writes the ReminderDocument lines of aDocuments into the reminder pCommand (replacing the
+  /// ones it had) and its totals.
+  /// </summary>
+  private static void SetReminderDocuments(XmlElement pCommand, System.Collections.Generic.List<XmlElement> aDocuments)
+  {
+    XmlNode pOld;
+    while ((pOld = pCommand.SelectSingleNode("ReminderDocument")) != null) pCommand.RemoveChild(pOld);
+
+    decimal iOriginalTotal = 0;
+    decimal iTotal = 0;
+    foreach (XmlElement pDocument in aDocuments)
+    {
+      decimal iDocumentTotal = (CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iTotal")) as decimal?) ?? 0;
+      decimal iNonPayedTotal = CPageDeferred.NonPayedTotal(pDocument);
+
+      XmlElement pLine = pCommand.OwnerDocument.CreateElement("ReminderDocument");
+      pLine.SetAttribute("iComputer", pDocument.GetAttribute("iComputer"));
+      pLine.SetAttribute("iSequence", pDocument.GetAttribute("iSequence"));
+      pLine.SetAttribute("sDocument", pDocument.GetAttribute("sDocument"));
+      pLine.SetAttribute("pCreated", pDocument.GetAttribute("pCreated"));
+      pLine.SetAttribute("pPaymentTerm", CXml.ObjToXml(CPageDeferred.PaymentTerm(pDocument)));
+      pLine.SetAttribute("iTotal", CXml.ObjToXml(iDocumentTotal));
+      pLine.SetAttribute("iNonPayedTotal", CXml.ObjToXml(iNonPayedTotal));
+      pCommand.AppendChild(pLine);
+
+      iOriginalTotal += iDocumentTotal;
+      iTotal += iNonPayedTotal;
+    }
+
+    pCommand.SetAttribute("iOriginalTotal", CXml.ObjToXml(iOriginalTotal));
+    pCommand.SetAttribute("iTotal", CXml.ObjToXml(iTotal));
+  }
+
+  /// <summary>
+  /// The selected reminder, or null after telling that none is selected.
+  /// </summary>
+  private DataGridViewRow SelectedRow()
+  {
+    if (m_pDataGrid.CurrentRow == null)
+    {
+      CDebug.Show(CTranslator.Translate("PageReminders_NOTSELECTED", "Opomin ni izbran."), CDebug.Error);
+      return null;
+    }
+
+    return m_pDataGrid.CurrentRow;
+  }
+
+  /// <summary>
+  /// The stored reminder of the row, or null after telling that it does not exist.
+  /// </summary>
+  private static XmlElement GetReminder(DataGridViewRow pRow)
+  {
+    CCommunicationDocument pDocument = CDocument.GetDocument((int)pRow.Cells["iComputer"].Value, (int)pRow.Cells["iSequence"].Value);
+    if (pDocument == null || pDocument["Packet"]["Document"] == null)
+    {
+      CDebug.Show(CTranslator.Translate("Document_NOTFOUND", "Dokumenta ni mogoče najti."), CDebug.Error);
+      return null;
+    }
+
+    return pDocument["Packet"]["Document"];
+  }
+
+  /// <summary>
+  /// F2: the selected reminder is brought up to date: its documents are read again, the ones paid
+  /// since drop out and the unpaid amounts and totals are recalculated. A booked reminder stays as
+  /// it was sent.
+  /// </summary>
+  public new void Update()
+  {
+    try
+    {
+      DataGridViewRow pRow = SelectedRow();
+      if (pRow == null) return;
+
+      if (true.Equals(pRow.Cells["bBooked"].Value))
+      {
+        CDebug.Show(CTranslator.Translate("PageReminders_BOOKEDUPDATE", "Opomin je že knjižen in ga ni mogoče popraviti."), CDebug.Error);
+        return;
+      }
+
+      XmlElement pReminder = GetReminder(pRow);
+      if (pReminder == null) return;
+
+      System.Collections.Generic.List<XmlElement> aDocuments = new System.Collections.Generic.List<XmlElement>();
+      foreach (XmlElement pLine in pReminder.SelectNodes("ReminderDocument"))
+      {
+        CCommunicationDocument pDocument = CDocument.GetDocument((int)CXml.XmlToObj(typeof(int), pLine.GetAttribute("iComputer")), (int)CXml.XmlToObj(typeof(int), pLine.GetAttribute("iSequence")));
+        if (pDocument == null || pDocument["Packet"]["Document"] == null) continue;
+
+        if (CPageDeferred.NonPayedTotal(pDocument["Packet"]["Document"]) > 0) aDocuments.Add(pDocument["Packet"]["Document"]);
+      }
+
+      CCommunicationDocument pSend = new CCommunicationDocument();
+      XmlElement pCommand = pSend.CreateElement("UpdateDocument");
+      pSend["Packet"].AppendChild(pCommand);
+      foreach (XmlAttribute pAttribute in pReminder.Attributes) pCommand.SetAttribute(pAttribute.Name, pAttribute.Value);
+      foreach (XmlNode pChild in pReminder.ChildNodes) pCommand.AppendChild(pSend.ImportNode(pChild, true));
+
+      SetReminderDocuments(pCommand, aDocuments);
+
+      if (CManager.Send(CManager.m_pSession, pSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null) return;
+
+      InitializeDataGrid(pRow.Cells["iComputer"].Value, pRow.Cells["iSequence"].Value);
     }
 
     catch (Exception e)
@@ -365,10 +915,30 @@ partial class CPageReminders : CPage
     }
   }
 
+  /// <summary>
+  /// Toolbar Delete: removes the selected reminder; a booked one stays.
+  /// </summary>
   public void Delete()
   {
     try
     {
+      DataGridViewRow pRow = SelectedRow();
+      if (pRow == null) return;
+
+      if (true.Equals(pRow.Cells["bBooked"].Value))
+      {
+        CDebug.Show(CTranslator.Translate("PageReminders_BOOKEDDELETE", "Opomin je že knjižen in ga ni mogoče brisati."), CDebug.Error);
+        return;
+      }
+
+      CCommunicationDocument pSend = new CCommunicationDocument();
+      pSend["Packet"].AppendChild(pSend.CreateElement("DeleteDocument"));
+      pSend["Packet"]["DeleteDocument"].SetAttribute("iComputer", CXml.ObjToXml(pRow.Cells["iComputer"].Value));
+      pSend["Packet"]["DeleteDocument"].SetAttribute("iSequence", CXml.ObjToXml(pRow.Cells["iSequence"].Value));
+
+      if (CManager.Send(CManager.m_pSession, pSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null) return;
+
+      InitializeDataGrid(null, null);
     }
 
     catch (Exception e)

@@ -311,6 +311,151 @@ partial class CWndDeferredPayments : CWindow
   }
 
   /// <summary>
+  /// What is left to pay: the document's total less every amount entered in the ten rows.
+  /// </summary>
+  public void CalculatePaymentLeft()
+  {
+    try
+    {
+      decimal iPaid = 0;
+
+      for (int i = 0; i < 10; i++)
+      {
+        CTextBox pTextBox = m_pPaidTotal[i] as CTextBox;
+        if (pTextBox.m_pValue != null) iPaid += (decimal)pTextBox.m_pValue;
+      }
+
+      m_iPaymentLeft = m_iTotal - iPaid;
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Shows the rows that hold a payment and one empty row after them (while something is left to
+  /// pay), the payment date beside every row with an amount, and the remainder.
+  /// </summary>
+  public void InitializeScreen()
+  {
+    try
+    {
+      // The last row with an amount; the row after it is where the next payment is entered.
+      int iLast = -1;
+      for (int i = 0; i < 10; i++)
+      {
+        CTextBox pTextBox = m_pPaidTotal[i] as CTextBox;
+        if (pTextBox.m_pValue != null && (decimal)pTextBox.m_pValue != 0) iLast = i;
+      }
+
+      for (int i = 0; i < 10; i++)
+      {
+        CTextBox pTextBox = m_pPaidTotal[i] as CTextBox;
+        bool bPaid = pTextBox.m_pValue != null && (decimal)pTextBox.m_pValue != 0;
+        bool bVisible = i <= iLast || (i == iLast + 1 && (m_iPaymentLeft > 0 || iLast < 0));
+
+        m_pLayout["pPayment[" + i.ToString() + "]"].m_bVisible = bVisible;
+        m_pLayout["pPaidDateTitle[" + i.ToString() + "]"].m_bVisible = bVisible && bPaid;
+        m_pLayout["pPaidDate[" + i.ToString() + "]"].m_bVisible = bVisible && bPaid;
+      }
+
+      m_pLayout["pPaymentLeft"].Label.Text = m_iPaymentLeft.ToString("N2");
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  public void OnKeyDown(object pSender, KeyEventArgs pArgs)
+  {
+    try
+    {
+      // The shortcut buttons reach this handler as their keys.
+      switch (pArgs.KeyCode)
+      {
+        case Keys.F12:
+          Submit();
+          pArgs.Handled = true;
+          break;
+        case Keys.Escape:
+          DialogResult = DialogResult.Cancel;
+          pArgs.Handled = true;
+          break;
+      }
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// F12: the rows with an amount become m_aPayments (in row order, with their dates) and the
+  /// window closes with OK; the caller stores them. Payments can't exceed the total, nor be
+  /// negative.
+  /// </summary>
+  public void Submit()
+  {
+    try
+    {
+      CalculatePaymentLeft();
+
+      if (m_iPaymentLeft < 0)
+      {
+        CDebug.Show(CTranslator.Translate("WndDeferredPayments_OVERPAID", "Vsota plačil presega znesek dokumenta."), CDebug.Error);
+        return;
+      }
+
+      System.Collections.Generic.List<TPayment> aPayments = new System.Collections.Generic.List<TPayment>();
+      for (int i = 0; i < 10; i++)
+      {
+        CTextBox pTextBox = m_pPaidTotal[i] as CTextBox;
+        if (pTextBox.m_pValue == null || (decimal)pTextBox.m_pValue == 0) continue;
+
+        if ((decimal)pTextBox.m_pValue < 0)
+        {
+          CDebug.Show(CTranslator.Translate("WndDeferredPayments_NEGATIVE", "Znesek plačila ne sme biti negativen."), CDebug.Error);
+          return;
+        }
+
+        TPayment pItem = new TPayment();
+        pItem.m_iPaidTotal = (decimal)pTextBox.m_pValue;
+        pItem.m_pPaidDate = CDate.Date((m_pPaidDate[i] as CDateTimePicker).Value);
+        aPayments.Add(pItem);
+      }
+
+      m_aPayments = aPayments;
+      DialogResult = DialogResult.OK;
+    }
+
+    catch (Exception e)
+    {
+      string sError = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
   /// base.Dispose sits in the finally, so it runs even if OnHide throws.
   /// </summary>
   protected override void Dispose(bool Disposing)
