@@ -528,6 +528,452 @@ partial class CPageCashBalance : CPage
   }
 
   /// <summary>
+  /// The sElement rows of one sCommand request, filtered by sAttribute = pValue when given.
+  /// </summary>
+  private System.Collections.ArrayList Get(string sCommand, string sElement, string sAttribute, object pValue)
+  {
+    System.Collections.ArrayList aRows = new System.Collections.ArrayList();
+
+    CCommunicationDocument pRequest = new CCommunicationDocument();
+    pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+    pRequest["Packet"][sCommand].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+
+    if (sAttribute != null)
+    {
+      pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+    }
+
+    CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+    if (pResponse == null)
+    {
+      return aRows;
+    }
+
+    foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+    {
+      if (pNode is System.Xml.XmlElement && pNode.Name == sElement)
+      {
+        aRows.Add(pNode);
+      }
+    }
+
+    return aRows;
+  }
+
+  /// <summary>
+  /// Fills pComboBox with the empty entry (sAll, no filter) and the sElement rows of sCommand. The
+  /// earlier choice stays when it is still in the list.
+  /// </summary>
+  private void FillSelector(CComboBox pComboBox, string sAll, string sCommand, string sElement, string sAttribute, object pValue)
+  {
+    object pPrevious = pComboBox.m_pValue;
+    bool bEventsDisabled = pComboBox.m_bEventsDisabled;
+
+    pComboBox.m_bEventsDisabled = true;
+    pComboBox.Items.Clear();
+    pComboBox.Items.Add(new CComboBoxItem(null, sAll));
+
+    if (sAttribute == null || pValue != null)
+    {
+      foreach (System.Xml.XmlElement pRow in Get(sCommand, sElement, sAttribute, pValue))
+      {
+        pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pRow.GetAttribute("i" + sElement)), CXml.XmlToObj(typeof(string), pRow.GetAttribute("sTitle")) as string));
+      }
+    }
+
+    pComboBox.SelectedIndex = 0;
+
+    if (pPrevious != null)
+    {
+      pComboBox.m_pValue = pPrevious;
+    }
+
+    pComboBox.m_bEventsDisabled = bEventsDisabled;
+  }
+
+  public void InitializeCompanies()
+  {
+    string sError;
+
+    try
+    {
+      FillSelector(m_pCompany, CTranslator.Translate("PageCashBalance_ALLCOMPANIES", "Vsa podjetja"), "GetCompanies", "Company", null, null);
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// The offices of the chosen company; without a company only the empty entry (every office).
+  /// </summary>
+  public void InitializeOffices()
+  {
+    string sError;
+
+    try
+    {
+      FillSelector(m_pOffice, CTranslator.Translate("PageCashBalance_ALLOFFICES", "Vse poslovalnice"), "GetOffices", "Office", "iCompany", m_pCompany.m_pValue);
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// The cash registers of the chosen office; without an office only the empty entry (every one).
+  /// </summary>
+  public void InitializeCashiers()
+  {
+    string sError;
+
+    try
+    {
+      FillSelector(m_pCashier, CTranslator.Translate("PageCashBalance_ALLCASHIERS", "Vse blagajne"), "GetCashiers", "Cashier", "iOffice", m_pOffice.m_pValue);
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Lists the cash books (documents of type 16) of the chosen company, office and cash register
+  /// created between the two dates. The balance (iCashBalance) of a book is the balance the cash
+  /// register had after it: the receipts less the payouts of all its books up to this one, so the
+  /// books are asked for without the dates and only the ones in the range are shown. The row that
+  /// was current stays current.
+  /// </summary>
+  public void InitializeDataGrid()
+  {
+    string sError;
+
+    try
+    {
+      object iCurrentComputer = null;
+      object iCurrentSequence = null;
+
+      if (m_pDataGrid.CurrentRow != null)
+      {
+        iCurrentComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+        iCurrentSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+      }
+
+      InitializeDataGrid(iCurrentComputer, iCurrentSequence);
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  public void InitializeDataGrid(object iCurrentComputer, object iCurrentSequence)
+  {
+    string sError;
+
+    try
+    {
+      m_pDataGrid.Rows.Clear();
+
+      CCommunicationDocument pRequest = new CCommunicationDocument();
+      pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+
+      System.Xml.XmlElement pGet = pRequest["Packet"]["GetDocuments"];
+      pGet.SetAttribute("iType", CXml.ObjToXml(16));
+      pGet.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+      pGet.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+      pGet.SetAttribute("iCashier", CXml.ObjToXml(m_pCashier.m_pValue));
+      pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+      pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+
+      CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+      if (pResponse == null)
+      {
+        return;
+      }
+
+      System.Collections.Generic.List<System.Xml.XmlElement> aDocuments = new System.Collections.Generic.List<System.Xml.XmlElement>();
+
+      foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+      {
+        if (pNode is System.Xml.XmlElement && pNode.Name == "Document")
+        {
+          aDocuments.Add(pNode as System.Xml.XmlElement);
+        }
+      }
+
+      // Oldest first, so each register's balance runs through its books in order.
+      aDocuments.Sort(delegate(System.Xml.XmlElement pA, System.Xml.XmlElement pB)
+      {
+        return Created(pA).CompareTo(Created(pB));
+      });
+
+      System.Collections.Generic.Dictionary<string, decimal> aBalances = new System.Collections.Generic.Dictionary<string, decimal>();
+
+      foreach (System.Xml.XmlElement pDocument in aDocuments)
+      {
+        decimal iTotal = Amount(pDocument, "iTotal");
+        decimal iOriginalTotal = Amount(pDocument, "iOriginalTotal");
+        string sCashier = pDocument.GetAttribute("iCashier");
+
+        decimal iCashBalance = (aBalances.ContainsKey(sCashier) ? aBalances[sCashier] : 0) + iTotal - iOriginalTotal;
+        aBalances[sCashier] = iCashBalance;
+
+        DateTime pCreated = Created(pDocument);
+
+        if (pCreated < m_pFromDate.Value || pCreated > m_pToDate.Value)
+        {
+          continue;
+        }
+
+        int iRow = m_pDataGrid.Rows.Add();
+        DataGridViewRow pRow = m_pDataGrid.Rows[iRow];
+
+        pRow.Cells["iComputer"].Value = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer"));
+        pRow.Cells["iSequence"].Value = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence"));
+        pRow.Cells["iCashier"].Value = CXml.XmlToObj(typeof(int), sCashier);
+        pRow.Cells["sDocument"].Value = CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sDocument"));
+        pRow.Cells["pCreated"].Value = pCreated;
+        pRow.Cells["iCompany"].Value = pDocument["Company"] != null ? pDocument["Company"].GetAttribute("sTitle") : pDocument.GetAttribute("iCompany");
+        pRow.Cells["iOffice"].Value = pDocument["Office"] != null ? pDocument["Office"].GetAttribute("sTitle") : pDocument.GetAttribute("iOffice");
+        pRow.Cells["iTotal"].Value = iTotal;
+        pRow.Cells["iOriginalTotal"].Value = iOriginalTotal;
+        pRow.Cells["iCashBalance"].Value = iCashBalance;
+        pRow.Cells["bBooked"].Value = true.Equals(CXml.XmlToObj(typeof(bool), pDocument.GetAttribute("bBooked")));
+
+        if (iCurrentComputer != null && iCurrentComputer.Equals(pRow.Cells["iComputer"].Value) && iCurrentSequence != null && iCurrentSequence.Equals(pRow.Cells["iSequence"].Value))
+        {
+          m_pDataGrid.CurrentCell = pRow.Cells["sDocument"];
+        }
+      }
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  private static DateTime Created(System.Xml.XmlElement pDocument)
+  {
+    object pCreated = CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated"));
+
+    return pCreated is DateTime ? (DateTime)pCreated : DateTime.MinValue;
+  }
+
+  private static decimal Amount(System.Xml.XmlElement pDocument, string sAttribute)
+  {
+    object pValue = CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute(sAttribute));
+
+    return pValue is decimal ? (decimal)pValue : 0;
+  }
+
+  /// <summary>
+  /// The current book, or null after telling that none is chosen.
+  /// </summary>
+  private DataGridViewRow SelectedRow()
+  {
+    if (m_pDataGrid.CurrentRow == null)
+    {
+      CDebug.Show(CTranslator.Translate("PageCashBalance_NOTSELECTED", "Blagajniški dnevnik ni izbran."), CDebug.Error);
+
+      return null;
+    }
+
+    return m_pDataGrid.CurrentRow;
+  }
+
+  /// <summary>
+  /// F1: a new cash book in CWndAddCashBalance; the stored one becomes the current row.
+  /// </summary>
+  public void Add()
+  {
+    string sError;
+
+    try
+    {
+      CWndAddCashBalance pWindow = CWndAddCashBalance.Instance;
+
+      pWindow.m_iComputer = null;
+      pWindow.m_iSequence = null;
+
+      if (pWindow.ShowDialog() == DialogResult.OK)
+      {
+        InitializeDataGrid(pWindow.m_iComputer, pWindow.m_iSequence);
+      }
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// F2: the current cash book in CWndAddCashBalance. A booked one is not changed any more.
+  /// </summary>
+  public new void Update()
+  {
+    string sError;
+
+    try
+    {
+      DataGridViewRow pRow = SelectedRow();
+
+      if (pRow == null)
+      {
+        return;
+      }
+
+      if (true.Equals(pRow.Cells["bBooked"].Value))
+      {
+        CDebug.Show(CTranslator.Translate("PageCashBalance_BOOKED", "Blagajniški dnevnik je že knjižen."), CDebug.Error);
+
+        return;
+      }
+
+      CWndAddCashBalance pWindow = CWndAddCashBalance.Instance;
+
+      pWindow.m_iComputer = pRow.Cells["iComputer"].Value as int?;
+      pWindow.m_iSequence = pRow.Cells["iSequence"].Value as int?;
+
+      if (pWindow.ShowDialog() == DialogResult.OK)
+      {
+        InitializeDataGrid(pWindow.m_iComputer, pWindow.m_iSequence);
+      }
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// F12: books the current cash book (BookDocument); a booked one is booked once only.
+  /// </summary>
+  public void Book()
+  {
+    string sError;
+
+    try
+    {
+      DataGridViewRow pRow = SelectedRow();
+
+      if (pRow == null)
+      {
+        return;
+      }
+
+      if (true.Equals(pRow.Cells["bBooked"].Value))
+      {
+        CDebug.Show(CTranslator.Translate("PageCashBalance_BOOKED", "Blagajniški dnevnik je že knjižen."), CDebug.Error);
+
+        return;
+      }
+
+      CCommunicationDocument pRequest = new CCommunicationDocument();
+      pRequest["Packet"].AppendChild(pRequest.CreateElement("BookDocument"));
+      pRequest["Packet"]["BookDocument"].SetAttribute("iComputer", CXml.ObjToXml(pRow.Cells["iComputer"].Value));
+      pRequest["Packet"]["BookDocument"].SetAttribute("iSequence", CXml.ObjToXml(pRow.Cells["iSequence"].Value));
+
+      // Send has reported a refused booking already.
+      if (CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+      {
+        return;
+      }
+
+      InitializeDataGrid();
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Print / double click: the current cash book (CDocument.GetDocument, with its office, company
+  /// and cash register) in the print preview, which builds it through PrintCallBack.
+  /// </summary>
+  public void PrintDocument()
+  {
+    string sError;
+
+    try
+    {
+      DataGridViewRow pRow = SelectedRow();
+
+      if (pRow == null)
+      {
+        return;
+      }
+
+      CCommunicationDocument pPacket = CDocument.GetDocument((int)pRow.Cells["iComputer"].Value, (int)pRow.Cells["iSequence"].Value);
+
+      if (pPacket == null || pPacket["Packet"]["Document"] == null)
+      {
+        CDebug.Show(CTranslator.Translate("PageCashBalance_NOTFOUND", "Dokumenta ni mogoče najti."), CDebug.Error);
+
+        return;
+      }
+
+      CCommon.SetPrintPreviewDefaults(null, 1, null, (this.Text + " " + pRow.Cells["sDocument"].Value).Trim());
+      CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(PrintCallBack), new object[] { pPacket });
+      CWndPrintPreview.Instance.ShowDialog();
+    }
+    catch (Exception e)
+    {
+      sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report", sError);
+      CDebug.Show(sError, CDebug.Error);
+    }
+  }
+
+  /// <summary>
   /// Cleanup runs first, and the finally still reaches the base dispose if Cleanup throws.
   /// </summary>
   protected override void Dispose(bool bDisposing)

@@ -631,8 +631,685 @@ partial class CWndAddCashBalance : CWindow
 				CDebug.Show(sMessage, CDebug.Error);
 			}
 		}
+
+		/// <summary>
+		/// The sElement rows of one sCommand request, filtered by sAttribute = pValue when given.
+		/// </summary>
+		private System.Collections.ArrayList Get(string sCommand, string sElement, string sAttribute, object pValue)
+		{
+			System.Collections.ArrayList aRows = new System.Collections.ArrayList();
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+			pRequest["Packet"][sCommand].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+
+			if (sAttribute != null)
+				pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+			if (pResponse == null)
+				return aRows;
+
+			foreach (XmlNode pNode in pResponse["Packet"].ChildNodes)
+			{
+				if (pNode is XmlElement && pNode.Name == sElement)
+					aRows.Add(pNode);
+			}
+
+			return aRows;
+		}
+
+		/// <summary>
+		/// Fills pComboBox with the sElement rows of sCommand (for sAttribute = pValue; none while
+		/// pValue is not chosen). The earlier choice stays when it is still in the list.
+		/// </summary>
+		private void FillSelector(CComboBox pComboBox, string sCommand, string sElement, string sAttribute, object pValue)
+		{
+			object pPrevious = pComboBox.m_pValue;
+
+			pComboBox.m_bEventsDisabled = true;
+			pComboBox.Items.Clear();
+
+			if (sAttribute == null || pValue != null)
+			{
+				foreach (XmlElement pRow in Get(sCommand, sElement, sAttribute, pValue))
+					pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pRow.GetAttribute("i" + sElement)), CXml.XmlToObj(typeof(string), pRow.GetAttribute("sTitle")) as string));
+			}
+
+			pComboBox.m_pValue = pPrevious;
+			pComboBox.m_bEventsDisabled = false;
+		}
+
+		public void InitializeCompanies()
+		{
+			try
+			{
+				FillSelector(m_pCompany, "GetCompanies", "Company", null, null);
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
+
+		/// <summary>
+		/// The offices of the chosen company.
+		/// </summary>
+		public void InitializeOffices()
+		{
+			try
+			{
+				FillSelector(m_pOffice, "GetOffices", "Office", "iCompany", m_pCompany.m_pValue);
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
+
+		/// <summary>
+		/// The cash registers of the chosen office.
+		/// </summary>
+		public void InitializeCashiers()
+		{
+			try
+			{
+				FillSelector(m_pCashier, "GetCashiers", "Cashier", "iOffice", m_pOffice.m_pValue);
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
+
+		/// <summary>
+		/// Reads the cash book m_iComputer/m_iSequence (GetDocuments) into the header and its
+		/// entries (Item children) into the grid.
+		/// </summary>
+		public void InitializeDocument()
+		{
+			try
+			{
+				CCommunicationDocument pRequest = new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+				pRequest["Packet"]["GetDocuments"].SetAttribute("iComputer", CXml.ObjToXml(this.m_iComputer));
+				pRequest["Packet"]["GetDocuments"].SetAttribute("iSequence", CXml.ObjToXml(this.m_iSequence));
+
+				CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				XmlElement pDocument = pResponse == null ? null : pResponse["Packet"]["Document"];
+
+				if (pDocument == null)
+				{
+					CDebug.Show(CTranslator.Translate("WndAddCashBalance" + "_" + "NOTFOUND", "Blagajniški dnevnik ne obstaja več."), CDebug.Error);
+					this.DialogResult = DialogResult.Abort;
+					return;
+				}
+
+				this.m_pCompany.m_pValue = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iCompany"));
+				this.InitializeOffices();
+				this.m_pOffice.m_pValue = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iOffice"));
+				this.InitializeCashiers();
+				this.m_pCashier.m_pValue = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iCashier"));
+
+				if (CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")) is DateTime)
+					this.m_pCreated.Value = (DateTime)CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated"));
+
+				foreach (XmlNode pNode in pDocument.ChildNodes)
+				{
+					XmlElement pItem = pNode as XmlElement;
+
+					if (pItem == null || pItem.Name != "Item")
+						continue;
+
+					this.m_pDataGrid.Rows.Add(
+						this.m_iComputer,
+						this.m_iSequence,
+						CXml.XmlToObj(typeof(int), pItem.GetAttribute("iDocumentItem")),
+						CXml.XmlToObj(typeof(string), pItem.GetAttribute("sTitle")),
+						CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iTotal")),
+						CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iOriginalTotal")));
+				}
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
+
+		/// <summary>
+		/// F2 / double click: the current entry goes back into the fields to be changed; F3 then
+		/// replaces it (m_iDocumentItem).
+		/// </summary>
+		public void UpdateItem()
+		{
+			try
+			{
+				if (m_pDataGrid.CurrentRow == null)
+					return;
+
+				DataGridViewRow pRow = m_pDataGrid.CurrentRow;
+				decimal iTotal = pRow.Cells["iTotal"].Value is decimal ? (decimal)pRow.Cells["iTotal"].Value : 0;
+				decimal iOriginalTotal = pRow.Cells["iOriginalTotal"].Value is decimal ? (decimal)pRow.Cells["iOriginalTotal"].Value : 0;
+
+				this.m_iDocumentItem = pRow.Cells["iDocumentItem"].Value as int?;
+				this.m_pTitle.m_pValue = pRow.Cells["sTitle"].Value;
+
+				if (iTotal != 0 && iOriginalTotal != 0)
+					this.m_pInlayOutlay.Checked = true;
+				else if (iOriginalTotal != 0)
+					this.m_pOutlay.Checked = true;
+				else
+					this.m_pInlay.Checked = true;
+
+				this.m_pValue.m_pValue = iTotal != 0 ? iTotal : iOriginalTotal;
+				this.m_pValue.Focus();
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
+
+		/// <summary>
+		/// F3: the event in the fields becomes an entry (or replaces the one taken with F2): a
+		/// receipt goes to iTotal, a payout to iOriginalTotal, a receipt and payout (money taken in
+		/// and handed on at once, as card payments) to both. The fields are cleared for the next one.
+		/// </summary>
+		public void FinishItem()
+		{
+			try
+			{
+				if (!m_pInlay.Checked && !m_pOutlay.Checked && !m_pInlayOutlay.Checked)
+				{
+					CDebug.Show(CTranslator.Translate("WndAddCashBalance" + "_" + "TYPENOTSELECTED", "Dogodek ni izbran."), CDebug.Error);
+					this.m_pInlay.Focus();
+					return;
+				}
+
+				if (!(this.m_pValue.m_pValue is decimal) || (decimal)this.m_pValue.m_pValue <= 0)
+				{
+					CDebug.Show(CTranslator.Translate("WndAddCashBalance" + "_" + "VALUEEMPTY", "Vrednost ni vnešena."), CDebug.Error);
+					this.m_pValue.Focus();
+					return;
+				}
+
+				string sTitle = this.m_pTitle.m_pValue as string;
+
+				if (sTitle == null || sTitle.Trim().Equals(""))
+				{
+					CDebug.Show(CTranslator.Translate("WndAddCashBalance" + "_" + "TITLEEMPTY", "Opis ni vnešen."), CDebug.Error);
+					this.m_pTitle.Focus();
+					return;
+				}
+
+				decimal iValue = (decimal)this.m_pValue.m_pValue;
+				DataGridViewRow pRow = null;
+
+				if (this.m_iDocumentItem != null)
+				{
+					foreach (DataGridViewRow pLine in m_pDataGrid.Rows)
+					{
+						if (this.m_iDocumentItem.Equals(pLine.Cells["iDocumentItem"].Value))
+							pRow = pLine;
+					}
+				}
+
+				if (pRow == null)
+				{
+					// A new entry gets the next entry number of the book.
+					int iDocumentItem = 1;
+
+					foreach (DataGridViewRow pLine in m_pDataGrid.Rows)
+					{
+						if (pLine.Cells["iDocumentItem"].Value is int && (int)pLine.Cells["iDocumentItem"].Value >= iDocumentItem)
+							iDocumentItem = (int)pLine.Cells["iDocumentItem"].Value + 1;
+					}
+
+					pRow = m_pDataGrid.Rows[m_pDataGrid.Rows.Add()];
+					pRow.Cells["iDocumentItem"].Value = iDocumentItem;
+				}
+
+				pRow.Cells["iComputer"].Value = this.m_iComputer;
+				pRow.Cells["iSequence"].Value = this.m_iSequence;
+				pRow.Cells["sTitle"].Value = sTitle;
+				pRow.Cells["iTotal"].Value = m_pOutlay.Checked ? 0m : iValue;
+				pRow.Cells["iOriginalTotal"].Value = m_pInlay.Checked ? 0m : iValue;
+				m_pDataGrid.CurrentCell = pRow.Cells["sTitle"];
+
+				this.m_iDocumentItem = null;
+				this.m_pValue.m_pValue = null;
+				this.m_pTitle.m_pValue = null;
+				this.InitializeScreen();
+				this.m_pValue.Focus();
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
+
+		/// <summary>
+		/// F4: removes the current entry.
+		/// </summary>
+		public void DeleteItem()
+		{
+			try
+			{
+				if (m_pDataGrid.CurrentRow == null)
+					return;
+
+				m_pDataGrid.Rows.Remove(m_pDataGrid.CurrentRow);
+				this.m_iDocumentItem = null;
+				this.InitializeScreen();
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
+
+		/// <summary>
+		/// The document command of the book: iType 16 (Blagajniški dnevnik), its cash register,
+		/// date, the sums of receipts (iTotal) and payouts (iOriginalTotal) and the entries as Item
+		/// children.
+		/// </summary>
+		private CCommunicationDocument DocumentCommand(string sCommand, object iComputer, object iSequence)
+		{
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			XmlElement pDocument = pRequest.CreateElement(sCommand);
+			pRequest["Packet"].AppendChild(pDocument);
+
+			if (iComputer != null)
+				pDocument.SetAttribute("iComputer", CXml.ObjToXml(iComputer));
+
+			if (iSequence != null)
+			{
+				pDocument.SetAttribute("iSequence", CXml.ObjToXml(iSequence));
+				pDocument.SetAttribute("sDocument", CXml.ObjToXml(iSequence));
+			}
+
+			pDocument.SetAttribute("iType", CXml.ObjToXml(16));
+			pDocument.SetAttribute("iStatus", CXml.ObjToXml(3));
+			pDocument.SetAttribute("bBooked", CXml.ObjToXml(false));
+			pDocument.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+			pDocument.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+			pDocument.SetAttribute("iCashier", CXml.ObjToXml(m_pCashier.m_pValue));
+			pDocument.SetAttribute("pCreated", CXml.ObjToXml(m_pCreated.Value));
+
+			decimal iTotal = 0;
+			decimal iOriginalTotal = 0;
+
+			foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+			{
+				XmlElement pItem = pRequest.CreateElement("Item");
+				pItem.SetAttribute("iDocumentItem", CXml.ObjToXml(pRow.Cells["iDocumentItem"].Value));
+				pItem.SetAttribute("sTitle", CXml.ObjToXml(pRow.Cells["sTitle"].Value));
+				pItem.SetAttribute("iTotal", CXml.ObjToXml(pRow.Cells["iTotal"].Value));
+				pItem.SetAttribute("iOriginalTotal", CXml.ObjToXml(pRow.Cells["iOriginalTotal"].Value));
+				pDocument.AppendChild(pItem);
+
+				iTotal += pRow.Cells["iTotal"].Value is decimal ? (decimal)pRow.Cells["iTotal"].Value : 0;
+				iOriginalTotal += pRow.Cells["iOriginalTotal"].Value is decimal ? (decimal)pRow.Cells["iOriginalTotal"].Value : 0;
+			}
+
+			pDocument.SetAttribute("iTotal", CXml.ObjToXml(iTotal));
+			pDocument.SetAttribute("iOriginalTotal", CXml.ObjToXml(iOriginalTotal));
+
+			return pRequest;
+		}
+
+		/// <summary>
+		/// F12: stores the book (AddDocument for this workstation, numbered by its sequence, or
+		/// UpdateDocument of a loaded one). On success m_iComputer and m_iSequence name it.
+		/// </summary>
+		public bool UpdateDocument()
+		{
+			try
+			{
+				if (m_pCompany.m_pValue == null)
+				{
+					CDebug.Show(CTranslator.Translate("WndAddCashBalance" + "_" + "COMPANYNOTSELECTED", "Podjetje ni izbrano."), CDebug.Error);
+					m_pCompany.Focus();
+					return false;
+				}
+
+				if (m_pOffice.m_pValue == null)
+				{
+					CDebug.Show(CTranslator.Translate("WndAddCashBalance" + "_" + "OFFICENOTSELECTED", "Poslovalnica ni izbrana."), CDebug.Error);
+					m_pOffice.Focus();
+					return false;
+				}
+
+				if (m_pCashier.m_pValue == null)
+				{
+					CDebug.Show(CTranslator.Translate("WndAddCashBalance" + "_" + "CASHIERNOTSELECTED", "Blagajna ni izbrana."), CDebug.Error);
+					m_pCashier.Focus();
+					return false;
+				}
+
+				if (m_pDataGrid.Rows.Count == 0)
+				{
+					CDebug.Show(CTranslator.Translate("WndAddCashBalance" + "_" + "NOITEMS", "Blagajniški dnevnik nima dogodkov."), CDebug.Error);
+					m_pValue.Focus();
+					return false;
+				}
+
+				object iComputer = this.m_iComputer;
+
+				if (iComputer == null)
+				{
+					// A new book belongs to this workstation.
+					iComputer = CManager.Computer;
+
+					if (iComputer == null)
+						return false;
+				}
+
+				CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, DocumentCommand(this.m_iSequence == null ? "AddDocument" : "UpdateDocument", iComputer, this.m_iSequence), CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+				// Send has reported a refused write already; the window stays open.
+				if (pResponse == null || pResponse["Packet"]["Document"] == null)
+					return false;
+
+				this.m_iComputer = CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iComputer")) as int?;
+
+				if (this.m_iSequence == null)
+				{
+					// The number of a new book is its sequence, given by the service.
+					this.m_iSequence = CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iSequence")) as int?;
+
+					if (CManager.Send(CManager.m_pSession, DocumentCommand("UpdateDocument", this.m_iComputer, this.m_iSequence), CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+						return false;
+				}
+
+				return true;
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+
+			return false;
+		}
+
+		/// <summary>
+		/// The import buttons: the value becomes the sum of the payments of the chosen cash
+		/// register's receipts (documents of type 1) of the book's day, of cash payments (payment
+		/// type 0) or of bank card payments (7 bank card, 1 EFT terminal). A payment line without its
+		/// own iType has the type of its payment (GetPayments).
+		/// </summary>
+		public void ImportPayments(bool bBankCards)
+		{
+			try
+			{
+				if (m_pCashier.m_pValue == null)
+				{
+					CDebug.Show(CTranslator.Translate("WndAddCashBalance" + "_" + "CASHIERNOTSELECTED", "Blagajna ni izbrana."), CDebug.Error);
+					m_pCashier.Focus();
+					return;
+				}
+
+				System.Collections.Generic.Dictionary<string, int> aPaymentTypes = new System.Collections.Generic.Dictionary<string, int>();
+
+				foreach (XmlElement pPayment in Get("GetPayments", "Payment", null, null))
+				{
+					if (CXml.XmlToObj(typeof(int), pPayment.GetAttribute("iType")) is int)
+						aPaymentTypes[pPayment.GetAttribute("iPayment")] = (int)CXml.XmlToObj(typeof(int), pPayment.GetAttribute("iType"));
+				}
+
+				CCommunicationDocument pRequest = new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+				pRequest["Packet"]["GetDocuments"].SetAttribute("iType", CXml.ObjToXml(1));
+				pRequest["Packet"]["GetDocuments"].SetAttribute("iCashier", CXml.ObjToXml(m_pCashier.m_pValue));
+				pRequest["Packet"]["GetDocuments"].SetAttribute("pFromDate", CXml.ObjToXml(m_pCreated.Value.Date));
+				pRequest["Packet"]["GetDocuments"].SetAttribute("pToDate", CXml.ObjToXml(m_pCreated.Value.Date.AddDays(1).AddSeconds(-1)));
+
+				CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+				if (pResponse == null)
+					return;
+
+				decimal iValue = 0;
+
+				foreach (XmlElement pDocument in pResponse["Packet"].GetElementsByTagName("Document"))
+				{
+					foreach (XmlNode pNode in pDocument.ChildNodes)
+					{
+						XmlElement pPayment = pNode as XmlElement;
+
+						if (pPayment == null || pPayment.Name != "Payment")
+							continue;
+
+						int iType = -1;
+
+						if (CXml.XmlToObj(typeof(int), pPayment.GetAttribute("iType")) is int)
+							iType = (int)CXml.XmlToObj(typeof(int), pPayment.GetAttribute("iType"));
+						else if (aPaymentTypes.ContainsKey(pPayment.GetAttribute("iPayment")))
+							iType = aPaymentTypes[pPayment.GetAttribute("iPayment")];
+
+						if (bBankCards ? (iType == 7 || iType == 1) : iType == 0)
+						{
+							object pValue = CXml.XmlToObj(typeof(decimal), pPayment.GetAttribute("iValue"));
+							iValue += pValue is decimal ? (decimal)pValue : 0;
+						}
+					}
+				}
+
+				this.m_pValue.m_pValue = iValue;
+
+				if (this.m_pTitle.m_pValue == null || (this.m_pTitle.m_pValue as string).Trim().Equals(""))
+					this.m_pTitle.m_pValue = bBankCards ? m_pImportBankCardPayments.Text : m_pImportNormalPayments.Text;
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
 	#endregion
 	#region Event handlers
+
+		/// <summary>
+		/// Starts empty (a new book for now, dated now) and reads the book m_iComputer/m_iSequence
+		/// when one is given.
+		/// </summary>
+		public void OnLoad(object sender, EventArgs e)
+		{
+			try
+			{
+				this.m_pDataGrid.Rows.Clear();
+				this.m_iDocumentItem = null;
+
+				this.m_pCompany.m_bEventsDisabled = true;
+				this.m_pCompany.m_pValue = null;
+				this.m_pCompany.m_bEventsDisabled = false;
+				this.m_pOffice.m_bEventsDisabled = true;
+				this.m_pOffice.m_pValue = null;
+				this.m_pOffice.m_bEventsDisabled = false;
+				this.m_pCashier.m_bEventsDisabled = true;
+				this.m_pCashier.m_pValue = null;
+				this.m_pCashier.m_bEventsDisabled = false;
+
+				this.m_pInlay.Checked = false;
+				this.m_pOutlay.Checked = false;
+				this.m_pInlayOutlay.Checked = false;
+				this.m_pValue.m_pValue = null;
+				this.m_pTitle.m_pValue = null;
+				this.m_pCreated.Value = DateTime.Now;
+
+				this.InitializeCompanies();
+				this.InitializeOffices();
+				this.InitializeCashiers();
+
+				if (this.m_iComputer != null && this.m_iSequence != null)
+					this.InitializeDocument();
+
+				this.InitializeScreen();
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
+
+		/// <summary>
+		/// F2 change, F3 finish and F4 delete an entry; F12 stores the book and closes; Escape
+		/// closes without storing.
+		/// </summary>
+		public void OnKeyDown(object sender, KeyEventArgs e)
+		{
+			try
+			{
+				switch (e.KeyCode)
+				{
+					case Keys.F2:
+						this.UpdateItem();
+						e.Handled = true;
+						break;
+
+					case Keys.F3:
+						this.FinishItem();
+						e.Handled = true;
+						break;
+
+					case Keys.F4:
+						this.DeleteItem();
+						e.Handled = true;
+						break;
+
+					case Keys.F12:
+						if (this.UpdateDocument())
+							this.DialogResult = DialogResult.OK;
+						e.Handled = true;
+						break;
+
+					case Keys.Escape:
+						this.DialogResult = DialogResult.Cancel;
+						e.Handled = true;
+						break;
+				}
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
+
+		/// <summary>
+		/// A quick-title button puts its text in the description; the import buttons fill the value;
+		/// the shortcut buttons go on to the base as their keys.
+		/// </summary>
+		public override void OnSubmit(object sender, EventArgs e)
+		{
+			try
+			{
+				if (sender == m_pImportNormalPayments)
+				{
+					this.ImportPayments(false);
+					return;
+				}
+
+				if (sender == m_pImportBankCardPayments)
+				{
+					this.ImportPayments(true);
+					return;
+				}
+
+				if (sender is CButton && (sender as CButton).Parent == m_pTitles)
+				{
+					this.m_pTitle.m_pValue = (sender as CButton).Text;
+					this.m_pValue.Focus();
+					return;
+				}
+
+				base.OnSubmit(sender, e);
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
+
+		/// <summary>
+		/// A double click on an entry changes it, as F2 does.
+		/// </summary>
+		public void OnDoubleClick(object sender, EventArgs e)
+		{
+			try
+			{
+				if (sender == m_pDataGrid)
+					this.UpdateItem();
+			}
+			catch (Exception ex)
+			{
+			    string sMessage = (ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace);
+			    
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
 
 		/// <summary>
 		/// Focus goes to the first of company, office and cashier that has no value yet. Once all
