@@ -287,6 +287,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_CASHIER","Blagajna"),delegate { if(m_pPageCashier==null) m_pPageCashier=new CPageCashier(); return m_pPageCashier; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_DEFERRED","Odložena plačila"),delegate { return CPageDeferred.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_REMINDERS","Opomini"),delegate { return CPageReminders.Instance; });
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_CASHBALANCE","Blag. dnev."),delegate { return CPageCashBalance.Instance; });
 
 			//registries
 
