@@ -68,7 +68,7 @@ public class ClientTests : MainTests
         CWndManager pWnd = m_pMain.Window;
         m_pMain.On(() =>
         {
-            Assert.Equal(new[] { "Program", "Registries", "Stock", "Settings" }, new[] { pWnd.m_pMenu.Items[0].Name, pWnd.m_pMenu.Items[1].Name, pWnd.m_pMenu.Items[2].Name, pWnd.m_pMenu.Items[3].Name });
+            Assert.Equal(new[] { "Program", "Cashier", "Registries", "Stock", "Settings" }, new[] { pWnd.m_pMenu.Items[0].Name, pWnd.m_pMenu.Items[1].Name, pWnd.m_pMenu.Items[2].Name, pWnd.m_pMenu.Items[3].Name, pWnd.m_pMenu.Items[4].Name });
             foreach (ToolStripMenuItem pGroup in pWnd.m_pMenu.Items)
                 Assert.NotEmpty(pGroup.DropDownItems);
             Assert.Equal("Administrator", (pWnd.m_pLayout["pUsername"].Label as Label).Text);

@@ -256,6 +256,163 @@ internal partial class CPageFinalize : CPage {
         }
     }
 
+    public void InitializeCompanies() {
+        try {
+            FillComboBox(m_pCompany, "GetCompanies", "Company", "iCompany", null, null, CTranslator.Translate("PageFinalize_ALLCOMPANIES", "Vsa podjetja"));
+        }
+        catch (Exception pException) {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Offices are offered only within a chosen company.
+    /// </summary>
+    public void InitializeOffices() {
+        try {
+            FillComboBox(m_pOffice, "GetOffices", "Office", "iOffice", "iCompany", m_pCompany.m_pValue, CTranslator.Translate("PageFinalize_ALLOFFICES", "Vse poslovalnice"));
+        }
+        catch (Exception pException) {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Cash registers are offered only within a chosen office.
+    /// </summary>
+    public void InitializeCashiers() {
+        try {
+            FillComboBox(m_pCashier, "GetCashiers", "Cashier", "iCashier", "iOffice", m_pOffice.m_pValue, CTranslator.Translate("PageFinalize_ALLCASHIERS", "Vse blagajne"));
+        }
+        catch (Exception pException) {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Fills a filter with an empty entry sAll and the sRow rows sCommand answers (narrowed by
+    /// sFilter = pFilter when sFilter is given, none while that value is not chosen). The choice is
+    /// kept when the new list has it, and filling it starts no events.
+    /// </summary>
+    private void FillComboBox(CComboBox pComboBox, string sCommand, string sRow, string sKey, string sFilter, object pFilter, string sAll) {
+        try {
+            object pPrevious = pComboBox.m_pValue;
+            bool bEventsDisabled = pComboBox.m_bEventsDisabled;
+            pComboBox.m_bEventsDisabled = true;
+            pComboBox.Items.Clear();
+            pComboBox.Items.Add(new CComboBoxItem(null, sAll));
+            if (sFilter == null || pFilter != null) {
+                CCommunicationDocument pRequest = new CCommunicationDocument();
+                pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+                if (sFilter != null) {
+                    pRequest["Packet"][sCommand].SetAttribute(sFilter, CXml.ObjToXml(pFilter));
+                }
+                CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                if (pReply != null) {
+                    foreach (System.Xml.XmlNode pNode in pReply["Packet"].ChildNodes) {
+                        System.Xml.XmlElement pRow = pNode as System.Xml.XmlElement;
+                        if (pRow != null && pRow.Name == sRow) {
+                            pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pRow.GetAttribute(sKey)), CXml.XmlToObj(typeof(string), pRow.GetAttribute("sTitle")) as string));
+                        }
+                    }
+                }
+            }
+            pComboBox.SelectedIndex = 0;
+            if (pPrevious != null) {
+                pComboBox.m_pValue = pPrevious;
+            }
+            pComboBox.m_bEventsDisabled = bEventsDisabled;
+        }
+        catch (Exception pException) {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Shows the closings (documents of type 7) of the chosen company, office and cash register
+    /// made in the chosen period, with the titles of their company and office.
+    /// </summary>
+    public void InitializeDataGrid() {
+        try {
+            m_pDataGrid.Rows.Clear();
+
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+            System.Xml.XmlElement pGetDocuments = pRequest["Packet"]["GetDocuments"];
+            pGetDocuments.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_FINALIZE));
+            pGetDocuments.SetAttribute("iStatus", CXml.ObjToXml(3));
+            pGetDocuments.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+            pGetDocuments.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+            pGetDocuments.SetAttribute("iCashier", CXml.ObjToXml(m_pCashier.m_pValue));
+            pGetDocuments.SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value));
+            pGetDocuments.SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value));
+            pGetDocuments.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+            pGetDocuments.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+            if (pReply == null) {
+                return;
+            }
+
+            foreach (System.Xml.XmlNode pNode in pReply["Packet"].ChildNodes) {
+                System.Xml.XmlElement pDocument = pNode as System.Xml.XmlElement;
+                if (pDocument == null || pDocument.Name != "Document") {
+                    continue;
+                }
+                m_pDataGrid.Rows.Add(
+                    CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer")),
+                    CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence")),
+                    pDocument.GetAttribute("sDocument"),
+                    CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")),
+                    (pDocument["Company"] != null) ? pDocument["Company"].GetAttribute("sTitle") : pDocument.GetAttribute("iCompany"),
+                    (pDocument["Office"] != null) ? pDocument["Office"].GetAttribute("sTitle") : pDocument.GetAttribute("iOffice"),
+                    CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iTotal")));
+            }
+        }
+        catch (Exception pException) {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Shows the selected closing in the print preview.
+    /// </summary>
+    public void PrintDocument() {
+        try {
+            if (m_pDataGrid.CurrentRow == null) {
+                CDebug.Show(CTranslator.Translate("PageFinalize_NOTSELECTED", "Zaključek ni izbran."), CDebug.Error);
+                return;
+            }
+            CDocument.PrintDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value, CCommon.DOCUMENT_FINALIZE);
+        }
+        catch (Exception pException) {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
     public override void OnSubmit(object pSender, EventArgs pArgs) {
         try {
             // Toolbar buttons are shared by all pages, so clicks are ignored unless this page is

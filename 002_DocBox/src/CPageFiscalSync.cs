@@ -13,6 +13,11 @@ internal partial class CPageFiscalSync : CPage {
     public CButton m_pRefresh;
 
     /// <summary>
+    /// The receipts Print loaded last, shown again when it is called without fetching.
+    /// </summary>
+    public CCommunicationDocument m_pRDocuments;
+
+    /// <summary>
     /// The value passed to Print to reload the grid.
     /// </summary>
     public enum PrintType : int {
@@ -182,6 +187,70 @@ internal partial class CPageFiscalSync : CPage {
         try {
             // No extra toolbar buttons are shown. Refreshing uses F5.
             base.InitializeButtons();
+        }
+        catch (Exception pException) {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Loads (bFetchData) the issued receipts and shows those still without their fiscal
+    /// confirmation: a receipt FURS has confirmed carries the EOR it got back (sEOR), one still
+    /// waiting has none, only the error of its last attempt (sErrorMessage).
+    /// </summary>
+    public void Print(PrintType pPrintType, bool bFetchData) {
+        try {
+            if (bFetchData) {
+                CCommunicationDocument pRequest = new CCommunicationDocument();
+                pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+                pRequest["Packet"]["GetDocuments"].SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_RECEIPT));
+                pRequest["Packet"]["GetDocuments"].SetAttribute("iStatus", CXml.ObjToXml(3));
+                CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                m_pRDocuments = (pReply != null) ? pReply : new CCommunicationDocument();
+            }
+            if (m_pRDocuments == null) {
+                return;
+            }
+
+            if (pPrintType == PrintType.DataGrid) {
+                m_pDataGrid.Rows.Clear();
+                foreach (System.Xml.XmlNode pNode in m_pRDocuments["Packet"].ChildNodes) {
+                    System.Xml.XmlElement pDocument = pNode as System.Xml.XmlElement;
+                    if (pDocument == null || pDocument.Name != "Document" || pDocument.GetAttribute("sEOR") != "") {
+                        continue;
+                    }
+                    m_pDataGrid.Rows.Add(
+                        CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer")),
+                        CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence")),
+                        pDocument.GetAttribute("sDocument"),
+                        CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")),
+                        pDocument.GetAttribute("sErrorMessage"));
+                }
+            }
+        }
+        catch (Exception pException) {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Shows the selected document in the print preview.
+    /// </summary>
+    public void PrintDocument() {
+        try {
+            if (m_pDataGrid.CurrentRow == null) {
+                CDebug.Show(CTranslator.Translate("PageFiscalSync_NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+                return;
+            }
+            CDocument.PrintDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value, null);
         }
         catch (Exception pException) {
             string sMessage = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;

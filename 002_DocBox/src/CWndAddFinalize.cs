@@ -316,4 +316,362 @@ partial class CWndAddFinalize : CWindow
 			CDebug.Show(sError, CDebug.Error);
 		}
 	}
+
+//  --------------------------------------------------------------------------------
+///	<summary>
+///	Each showing starts with an empty grid: OnShown fills it once the window is on the screen.
+///	</summary>
+//  --------------------------------------------------------------------------------
+	public void OnLoad(object pSender, EventArgs pArgs)
+	{
+		try
+		{
+			m_pDataGrid.Rows.Clear();
+			ActiveControl = m_pDataGrid;
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+//  --------------------------------------------------------------------------------
+///	<summary>
+///	With bFetchData the grid is filled anew: one row for each cash register and day that has
+///	issued receipts (documents of type 1) not yet closed (bFinalized), the day's receipts kept in
+///	the row's Tag. Every row's Zaključi tick is then set to bFinalize.
+///	</summary>
+//  --------------------------------------------------------------------------------
+	public void InitializeDataGrid(bool bFetchData, bool bFinalize)
+	{
+		try
+		{
+			if (bFetchData)
+			{
+				m_pDataGrid.Rows.Clear();
+
+				CCommunicationDocument pRequest = new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCompanies"));
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetOffices"));
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCashiers"));
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+				pRequest["Packet"]["GetDocuments"].SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_RECEIPT));
+				pRequest["Packet"]["GetDocuments"].SetAttribute("iStatus", CXml.ObjToXml(3));
+				CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if (pReply == null)
+					return;
+
+				// Titles by "Company.1", "Office.1", "Cashier.1"; the company of each office.
+				Hashtable pTitles = new Hashtable();
+				Hashtable pOfficesCompanies = new Hashtable();
+				// The rows by day, office and cash register, in that order.
+				SortedList pRows = new SortedList(StringComparer.Ordinal);
+				foreach (System.Xml.XmlNode pNode in pReply["Packet"].ChildNodes)
+				{
+					System.Xml.XmlElement pElement = pNode as System.Xml.XmlElement;
+					if (pElement == null)
+						continue;
+					if (pElement.Name == "Company" || pElement.Name == "Office" || pElement.Name == "Cashier")
+					{
+						pTitles[pElement.Name + "." + pElement.GetAttribute("i" + pElement.Name)] = pElement.GetAttribute("sTitle");
+						if (pElement.Name == "Office")
+							pOfficesCompanies[pElement.GetAttribute("iOffice")] = pElement.GetAttribute("iCompany");
+						continue;
+					}
+					if (pElement.Name != "Document" || true.Equals(CXml.XmlToObj(typeof(bool), pElement.GetAttribute("bFinalized"))))
+						continue;
+					object pCreated = CXml.XmlToObj(typeof(DateTime), pElement.GetAttribute("pCreated"));
+					if (pCreated == null)
+						continue;
+					object iOffice = CXml.XmlToObj(typeof(int), pElement.GetAttribute("iOffice"));
+					object iCashier = CXml.XmlToObj(typeof(int), pElement.GetAttribute("iCashier"));
+					string sKey = ((DateTime)pCreated).ToString("yyyyMMdd") + "." + (iOffice == null ? "" : ((int)iOffice).ToString("D9")) + "." + (iCashier == null ? "" : ((int)iCashier).ToString("D9"));
+					object[] aRow = pRows[sKey] as object[];
+					if (aRow == null)
+					{
+						string sCompany = pElement.GetAttribute("iCompany");
+						if (sCompany == "" && pOfficesCompanies[pElement.GetAttribute("iOffice")] != null)
+							sCompany = pOfficesCompanies[pElement.GetAttribute("iOffice")] as string;
+						aRow = new object[] { iOffice, iCashier, pTitles["Company." + sCompany], pTitles["Office." + pElement.GetAttribute("iOffice")], pTitles["Cashier." + pElement.GetAttribute("iCashier")], ((DateTime)pCreated).Date, new ArrayList() };
+						pRows[sKey] = aRow;
+					}
+					((ArrayList)aRow[6]).Add(pElement);
+				}
+
+				foreach (object[] aRow in pRows.Values)
+				{
+					int iRow = m_pDataGrid.Rows.Add(aRow[0], aRow[1], bFinalize, aRow[2], aRow[3], aRow[4], aRow[5]);
+					m_pDataGrid.Rows[iRow].Tag = aRow[6];
+				}
+			}
+
+			foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+				pRow.Cells["bFinalize"].Value = bFinalize;
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+//  --------------------------------------------------------------------------------
+///	<summary>
+///	The buttons of the status bar: tick all rows, none, or only the days before today; close the
+///	ticked ones, or show their closing as information only.
+///	</summary>
+//  --------------------------------------------------------------------------------
+	public override void OnSubmit(object pSender, EventArgs pArgs)
+	{
+		try
+		{
+			if (pSender == m_pSelectAll)
+				InitializeDataGrid(false, true);
+			else if (pSender == m_pUnselectAll)
+				InitializeDataGrid(false, false);
+			else if (pSender == m_pSelectPreviousDays)
+			{
+				foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+					pRow.Cells["bFinalize"].Value = pRow.Cells["pDate"].Value is DateTime && (DateTime)pRow.Cells["pDate"].Value < DateTime.Today;
+			}
+			else if (pSender == m_pFinalize)
+				FinalizeCashiers(false);
+			else if (pSender == m_pInfoFinalize)
+				FinalizeCashiers(true);
+
+			base.OnSubmit(pSender, pArgs);
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+//  --------------------------------------------------------------------------------
+///	<summary>
+///	Closes each ticked row: its receipts are summed up in a closing (AddDocument of type 7) and
+///	then marked closed (UpdateDocument with bFinalized), after which the window ends with OK.
+///	With bInfo the ticked rows are only summed up together and shown in the print preview as
+///	"Info zaključek" over their days; nothing is stored.
+///	</summary>
+//  --------------------------------------------------------------------------------
+	public void FinalizeCashiers(bool bInfo)
+	{
+		try
+		{
+			m_pDataGrid.EndEdit();
+
+			if (m_pDataGrid.Rows.Count == 0)
+			{
+				CDebug.Show(CTranslator.Translate(CWndAddFinalize.LogicalName + "_" + "NORECEIPTS", "Ni nezaključenih računov."), CDebug.Error);
+				return;
+			}
+			ArrayList aRows = new ArrayList();
+			foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+				if (true.Equals(pRow.Cells["bFinalize"].Value))
+					aRows.Add(pRow);
+			if (aRows.Count == 0)
+			{
+				CDebug.Show(CTranslator.Translate(CWndAddFinalize.LogicalName + "_" + "NOTHINGSELECTED", "Nobena blagajna ni označena za zaključek."), CDebug.Error);
+				return;
+			}
+
+			if (bInfo)
+			{
+				ArrayList aReceipts = new ArrayList();
+				CDocument.TFinalizeSettings pSettings = new CDocument.TFinalizeSettings();
+				pSettings.m_sForceTitle = CTranslator.Translate(CWndAddFinalize.LogicalName + "_" + "INFOTITLE", "Info zaključek");
+				foreach (DataGridViewRow pRow in aRows)
+				{
+					aReceipts.AddRange((ArrayList)pRow.Tag);
+					DateTime pDate = (DateTime)pRow.Cells["pDate"].Value;
+					if (pSettings.m_pForceFromDate == null || pDate < (DateTime)pSettings.m_pForceFromDate)
+						pSettings.m_pForceFromDate = pDate;
+					if (pSettings.m_pForceToDate == null || pDate > (DateTime)pSettings.m_pForceToDate)
+						pSettings.m_pForceToDate = pDate;
+				}
+				CCommunicationDocument pInfo = new CCommunicationDocument();
+				AppendFinalize(pInfo, "Document", aReceipts);
+				CCommon.SetPrintPreviewDefaults(null, 1, null, pSettings.m_sForceTitle);
+				CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(PrintCallBack), new object[] { pInfo, pSettings });
+				CWndPrintPreview.Instance.ShowDialog();
+				return;
+			}
+
+			foreach (DataGridViewRow pRow in aRows)
+			{
+				ArrayList aReceipts = (ArrayList)pRow.Tag;
+
+				CCommunicationDocument pRequest = new CCommunicationDocument();
+				AppendFinalize(pRequest, "AddDocument", aReceipts);
+				// Send has already reported a refusal; the rows not closed stay in the window.
+				if (CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+				{
+					InitializeDataGrid(true, false);
+					return;
+				}
+
+				CCommunicationDocument pUpdate = new CCommunicationDocument();
+				foreach (System.Xml.XmlElement pReceipt in aReceipts)
+				{
+					System.Xml.XmlElement pCommand = pUpdate.CreateElement("UpdateDocument");
+					foreach (System.Xml.XmlAttribute pAttribute in pReceipt.Attributes)
+						pCommand.SetAttribute(pAttribute.Name, pAttribute.Value);
+					foreach (System.Xml.XmlNode pChild in pReceipt.ChildNodes)
+						pCommand.AppendChild(pUpdate.ImportNode(pChild, true));
+					pCommand.SetAttribute("bFinalized", CXml.ObjToXml(true));
+					pUpdate["Packet"].AppendChild(pCommand);
+				}
+				if (CManager.Send(CManager.m_pSession, pUpdate, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+				{
+					InitializeDataGrid(true, false);
+					return;
+				}
+			}
+
+			DialogResult = System.Windows.Forms.DialogResult.OK;
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+//  --------------------------------------------------------------------------------
+///	<summary>
+///	Appends to pPacket's Packet a closing sName (type 7) of aReceipts: the company, office and
+///	cash register they share, one line for each item, price and tax rate with the amounts and
+///	values summed, and the receipts' total.
+///	</summary>
+//  --------------------------------------------------------------------------------
+	private static System.Xml.XmlElement AppendFinalize(CCommunicationDocument pPacket, string sName, ArrayList aReceipts)
+	{
+		System.Xml.XmlElement pDocument = pPacket.CreateElement(sName);
+		pPacket["Packet"].AppendChild(pDocument);
+		DateTime pCreated = DateTime.Now;
+		pDocument.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_FINALIZE));
+		pDocument.SetAttribute("iStatus", CXml.ObjToXml(3));
+		foreach (string sAttribute in new string[] { "iCompany", "iOffice", "iCashier" })
+		{
+			string sValue = null;
+			foreach (System.Xml.XmlElement pReceipt in aReceipts)
+			{
+				if (sValue == null)
+					sValue = pReceipt.GetAttribute(sAttribute);
+				else if (sValue != pReceipt.GetAttribute(sAttribute))
+					sValue = "";
+			}
+			if (sValue != null && sValue != "")
+				pDocument.SetAttribute(sAttribute, sValue);
+		}
+		pDocument.SetAttribute("pCreated", CXml.ObjToXml(pCreated));
+		pDocument.SetAttribute("iYear", CXml.ObjToXml(pCreated.Year));
+
+		decimal iTotal = 0;
+		decimal iTotalNett = 0;
+		decimal iOutputTaxTotal = 0;
+		SortedList pLines = new SortedList(StringComparer.Ordinal);
+		foreach (System.Xml.XmlElement pReceipt in aReceipts)
+		{
+			decimal iReceiptTotal = 0;
+			foreach (System.Xml.XmlNode pNode in pReceipt.ChildNodes)
+			{
+				System.Xml.XmlElement pItem = pNode as System.Xml.XmlElement;
+				if (pItem == null || pItem.Name != "Item")
+					continue;
+				string sCipher = pItem.GetAttribute("sItemCipher") != "" ? pItem.GetAttribute("sItemCipher") : pItem.GetAttribute("sCipher");
+				string sTitle = pItem.GetAttribute("sItemTitle") != "" ? pItem.GetAttribute("sItemTitle") : pItem.GetAttribute("sTitle");
+				string sKey = pItem.GetAttribute("iItem") + "|" + sCipher + "|" + pItem.GetAttribute("iValue") + "|" + pItem.GetAttribute("iOutputTaxPercent");
+				System.Xml.XmlElement pLine = pLines[sKey] as System.Xml.XmlElement;
+				if (pLine == null)
+				{
+					pLine = pPacket.CreateElement("Item");
+					pLine.SetAttribute("iItem", pItem.GetAttribute("iItem"));
+					pLine.SetAttribute("sCipher", sCipher);
+					pLine.SetAttribute("sTitle", sTitle);
+					pLine.SetAttribute("sUnit", pItem.GetAttribute("sUnit"));
+					pLine.SetAttribute("iValue", pItem.GetAttribute("iValue"));
+					pLine.SetAttribute("iOutputTaxPercent", pItem.GetAttribute("iOutputTaxPercent"));
+					pLines[sKey] = pLine;
+				}
+				decimal iItemTotal = Number(pItem, "iTotal");
+				decimal iItemTax = Number(pItem, "iOutputTaxTotal");
+				decimal iItemNett = pItem.GetAttribute("iTotalNett") != "" ? Number(pItem, "iTotalNett") : iItemTotal - iItemTax;
+				foreach (string sAttribute in new string[] { "iAmount", "iDiscountTotal" })
+					pLine.SetAttribute(sAttribute, CXml.ObjToXml(Number(pLine, sAttribute) + Number(pItem, sAttribute)));
+				pLine.SetAttribute("iTotal", CXml.ObjToXml(Number(pLine, "iTotal") + iItemTotal));
+				pLine.SetAttribute("iOutputTaxTotal", CXml.ObjToXml(Number(pLine, "iOutputTaxTotal") + iItemTax));
+				pLine.SetAttribute("iTotalNett", CXml.ObjToXml(Number(pLine, "iTotalNett") + iItemNett));
+				iReceiptTotal += iItemTotal;
+				iTotalNett += iItemNett;
+				iOutputTaxTotal += iItemTax;
+			}
+			// The receipt's own total counts where it has one, its lines' otherwise.
+			iTotal += pReceipt.GetAttribute("iTotal") != "" ? Number(pReceipt, "iTotal") : iReceiptTotal;
+		}
+		foreach (System.Xml.XmlElement pLine in pLines.Values)
+			pDocument.AppendChild(pLine);
+		pDocument.SetAttribute("iTotal", CXml.ObjToXml(iTotal));
+		pDocument.SetAttribute("iTotalNett", CXml.ObjToXml(iTotalNett));
+		pDocument.SetAttribute("iOutputTaxTotal", CXml.ObjToXml(iOutputTaxTotal));
+		return pDocument;
+	}
+
+	private static decimal Number(System.Xml.XmlElement pElement, string sAttribute)
+	{
+		object pValue = CXml.XmlToObj(typeof(decimal), pElement.GetAttribute(sAttribute));
+		return (pValue is decimal) ? (decimal)pValue : 0;
+	}
+
+//  --------------------------------------------------------------------------------
+///	<summary>
+///	The print preview's content for the information closing: pData is { document, settings },
+///	built for the printer chosen in the preview.
+///	</summary>
+//  --------------------------------------------------------------------------------
+	public static System.Text.StringBuilder PrintCallBack(object pData)
+	{
+		try
+		{
+			object[] aData = pData as object[];
+			System.Text.StringBuilder pOutput = new System.Text.StringBuilder();
+			string sErrorLevel = null;
+			CDocument.GetDocumentString(aData[0] as CCommunicationDocument, CCommon.DOCUMENT_FINALIZE, CWndPrintPreview.Instance.GetPrinter(), pOutput, ref sErrorLevel, aData[1] as CDocument.TSettings);
+			return pOutput;
+		}
+		catch (Exception e)
+		{
+			string sError=e.Message + "(" + e.StackTrace + ")\n" + "\nSTACK TRACE: \n" + Environment.StackTrace;
+							
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			
+			CDebug.Show(sError, CDebug.Error);
+		}
+		return null;
+	}
 }

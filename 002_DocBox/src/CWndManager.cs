@@ -262,6 +262,7 @@ partial class CWndManager : CWindow
 			m_pMenu.Items.Clear();
 
 			ToolStripMenuItem pProgram=AddMenuGroup("Program",CTranslator.Translate("WndManager_PROGRAM","Program"));
+			ToolStripMenuItem pCashier=AddMenuGroup("Cashier",CTranslator.Translate("WndManager_CASHIER","Blagajna"));
 			ToolStripMenuItem pRegistries=AddMenuGroup("Registries",CTranslator.Translate("WndManager_REGISTRIES","Šifranti"));
 			ToolStripMenuItem pStock=AddMenuGroup("Stock",CTranslator.Translate("WndManager_STOCK","Zaloga"));
 			ToolStripMenuItem pSettings=AddMenuGroup("Settings",CTranslator.Translate("WndManager_SETTINGS","Nastavitve"));
@@ -275,6 +276,11 @@ partial class CWndManager : CWindow
 			AddMenuCommand(pProgram,"License",CTranslator.Translate("WndManager_LICENSE","Licenca"));
 			pProgram.DropDownItems.Add(new ToolStripSeparator());
 			AddMenuCommand(pProgram,"Exit",CTranslator.Translate("WndManager_EXIT","Izhod"));
+
+			//cashier
+
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_FINALIZE","Zaključek"),delegate { return CPageFinalize.Instance; });
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_FISCALSYNC","FURS čakalna vrsta"),delegate { return CPageFiscalSync.Instance; });
 
 			//registries
 
