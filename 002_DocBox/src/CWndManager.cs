@@ -288,6 +288,8 @@ partial class CWndManager : CWindow
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_DEFERRED","Odložena plačila"),delegate { return CPageDeferred.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_REMINDERS","Opomini"),delegate { return CPageReminders.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_CASHBALANCE","Blag. dnev."),delegate { return CPageCashBalance.Instance; });
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_FINALIZE","Zaključek"),delegate { return CPageFinalize.Instance; });
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_FISCALSYNC","FURS čakalna vrsta"),delegate { return CPageFiscalSync.Instance; });
 
 			//registries
 
