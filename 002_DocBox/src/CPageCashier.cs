@@ -93,6 +93,10 @@ partial class CPageCashier : CPage {
     public bool m_bDisplayRelaxPrestigeCustomersCredit;
     public CRelaxPrestige.Answer m_pRelaxPrestigeAnswer;
     public event CPageCashier.DocumentEventHandler DocumentAdded;
+    /// <summary>
+    /// The buyer's statistics asked for at the end of the sale, stored with the document.
+    /// </summary>
+    public System.Collections.Generic.Dictionary<int, CPageCashier.TBuyerStatValue> m_pBuyerStatValues;
     protected override void Dispose(bool bDisposing) {
         base.Dispose(bDisposing);
     }
@@ -1515,6 +1519,18 @@ partial class CPageCashier : CPage {
                 return false;
             }
             CalculateTotal();
+            // With buyer statistics in the registry, the buyer's are asked for first.
+            m_pBuyerStatValues = null;
+            CCommunicationDocument pBuyerStats = Send(Request("GetBuyerStats"));
+            if (pBuyerStats != null && pBuyerStats["Packet"]["BuyerStat"] != null) {
+                CWndBuyerStats.Instance.m_pPageCashier = this;
+                CWndBuyerStats.Instance.m_pBuyerStats = new System.Collections.Generic.Dictionary<int, CPageCashier.TBuyerStatValue>();
+                if (CWndBuyerStats.Instance.ShowDialog() != System.Windows.Forms.DialogResult.OK) {
+                    LastRow();
+                    return false;
+                }
+                m_pBuyerStatValues = CWndBuyerStats.Instance.m_pBuyerStats;
+            }
             CWndPayment pPayment = CWndPayment.Instance;
             pPayment.m_pPageCashier = this;
             pPayment.m_iFastPayment = iFastPayment;
@@ -1606,7 +1622,17 @@ partial class CPageCashier : CPage {
                 pItem.AppendChild(pRequest.ImportNode((System.Xml.XmlElement)pRow.Cells["pEntriesDates"].Value, true));
             }
         }
+        if (m_pBuyerStatValues != null) {
+            foreach (System.Collections.Generic.KeyValuePair<int, CPageCashier.TBuyerStatValue> pValue in m_pBuyerStatValues) {
+                System.Xml.XmlElement pBuyerStat = pDocument.AppendChild(pRequest.CreateElement("BuyerStat")) as System.Xml.XmlElement;
+                pBuyerStat.SetAttribute("iBuyerStat", CXml.ObjToXml(pValue.Key));
+                pBuyerStat.SetAttribute("sValue", CXml.ObjToXml(pValue.Value.m_sValue));
+            }
+        }
         foreach (System.Xml.XmlElement pXmlPayment in pPayment.GetPayments()) {
+            if (pXmlPayment.GetAttribute("iPaymentTerm") != "") {
+                pDocument.SetAttribute("iPaymentTerm", pXmlPayment.GetAttribute("iPaymentTerm"));
+            }
             pDocument.AppendChild(pRequest.ImportNode(pXmlPayment, true));
         }
         return pRequest;

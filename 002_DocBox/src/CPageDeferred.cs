@@ -539,6 +539,22 @@ internal partial class CPageDeferred : CPage
 					case "DeferredPayments":
 						DeferredPayments();
 						break;
+					case "OpenCashier":
+						// The chosen documents' items go into a new document at the cash register.
+						ArrayList aRows = SelectedRows();
+						if (aRows == null)
+							break;
+						System.Collections.Generic.List<CPageCashier.TDocument> aDocuments = new System.Collections.Generic.List<CPageCashier.TDocument>();
+						foreach (DataGridViewRow pRow in aRows)
+						{
+							CPageCashier.TDocument pDocument = new CPageCashier.TDocument();
+							pDocument.m_iComputer = (int)pRow.Cells["iComputer"].Value;
+							pDocument.m_iSequence = (int)pRow.Cells["iSequence"].Value;
+							aDocuments.Add(pDocument);
+						}
+						CWndManager.Instance.SelectPage(CWndManager.Instance.m_pPageCashier);
+						CWndManager.Instance.m_pPageCashier.LoadDocuments(aDocuments, null, null);
+						break;
 				}
 			}
 

@@ -633,8 +633,7 @@ partial class CPagePrinters : CPage
         try
 		{
             CManager.Instance.InitializePrinters();
-            // joins with the cash register page (CPageCashier, still out of the build):
-            // CWndManager.Instance.m_pPageCashier.InitializePrinters();
+            CWndManager.Instance.m_pPageCashier.InitializePrinters();
             CWndPrintPreview.Instance.InitializePrinters();
 		}
 		catch(Exception ex)

@@ -30,7 +30,7 @@ partial class CWndManager : CWindow
 	public bool m_bFullScreen;
 
 	/// <summary>
-	/// The cash register page, made when the menu first opens it.
+	/// The cash register page, made with the menu; other pages and CWndCashier open documents on it.
 	/// </summary>
 	public CPageCashier m_pPageCashier;
 
@@ -284,7 +284,9 @@ partial class CWndManager : CWindow
 
 			//cashier
 
-			AddMenuPage(pCashier,CTranslator.Translate("WndManager_CASHIER","Blagajna"),delegate { if(m_pPageCashier==null) m_pPageCashier=new CPageCashier(); return m_pPageCashier; });
+			if(m_pPageCashier==null)
+				m_pPageCashier=new CPageCashier();
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_CASHIER","Blagajna"),delegate { return m_pPageCashier; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_DEFERRED","Odložena plačila"),delegate { return CPageDeferred.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_REMINDERS","Opomini"),delegate { return CPageReminders.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_CASHBALANCE","Blag. dnev."),delegate { return CPageCashBalance.Instance; });

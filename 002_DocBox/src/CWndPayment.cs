@@ -983,6 +983,10 @@ internal partial class CWndPayment : CWindow
             pXmlPayment.SetAttribute("sTitle", pPayment.GetAttribute("sTitle"));
             pXmlPayment.SetAttribute("iValue", CXml.ObjToXml(iAmount));
             pXmlPayment.SetAttribute("sNotice", CXml.ObjToXml(pRow.Cells["iNotice"].Value as string));
+            if (pPayment.GetAttribute("iPaymentTerm") != "")
+            {
+                pXmlPayment.SetAttribute("iPaymentTerm", pPayment.GetAttribute("iPaymentTerm"));
+            }
             aPayments.Add(pXmlPayment);
         }
         return aPayments;
