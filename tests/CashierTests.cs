@@ -32,10 +32,11 @@ public class CashierTests : MainTests
             string sCompany = Add("<AddCompany sTitle=\"Trgovina d.o.o.\"/>", "Company");
             string sOffice = Add("<AddOffice sTitle=\"Trgovina 1\" iCompany=\"" + sCompany + "\" iRegion=\"" + sRegion + "\"/>", "Office");
             string sStorage = Add("<AddStorage sTitle=\"Skladišče trgovine\" iOffice=\"" + sOffice + "\"/>", "Storage");
-            m_sCashier = Add("<AddCashier sTitle=\"Blagajna 1\" iCompany=\"" + sCompany + "\" iOffice=\"" + sOffice + "\"><Storage iStorage=\"" + sStorage + "\"/></AddCashier>", "Cashier");
-            Add("<AddPayment sTitle=\"Gotovina\" iType=\"0\" iRegion=\"" + sRegion + "\" bDefault=\"true\" bCashierVisible=\"true\"/>", "Payment");
             m_sItem1 = Add("<AddItem sCipher=\"K1\" sTitle=\"Kava\" sUnit=\"kos\" iValue=\"1.50\" iOutputTaxPercent=\"22\"/>", "Item");
             m_sItem2 = Add("<AddItem sCipher=\"S1\" sTitle=\"Sendvič\" sUnit=\"kos\" iValue=\"4.20\" iOutputTaxPercent=\"9.5\"/>", "Item");
+            string sTouchKeyboard = Add("<AddTouchKeyboard sTitle=\"Bar\" iRows=\"1\" iColumns=\"2\"><Key iRow=\"0\" iColumn=\"0\" iKeyType=\"1\" iItem=\"" + m_sItem1 + "\" iAmount=\"2\" sTitle=\"2x Kava\"/></AddTouchKeyboard>", "TouchKeyboard");
+            m_sCashier = Add("<AddCashier sTitle=\"Blagajna 1\" iCompany=\"" + sCompany + "\" iOffice=\"" + sOffice + "\" iTouchKeyboard=\"" + sTouchKeyboard + "\"><Storage iStorage=\"" + sStorage + "\"/></AddCashier>", "Cashier");
+            Add("<AddPayment sTitle=\"Gotovina\" iType=\"0\" iRegion=\"" + sRegion + "\" bDefault=\"true\" bCashierVisible=\"true\"/>", "Payment");
             XmlElement pComputer = m_pMain.Send("<GetComputers iComputer=\"" + CManager.Computer + "\"/>")["Computer"];
             XmlDocument pDocument = new XmlDocument();
             XmlElement pUpdate = pDocument.CreateElement("UpdateComputer");
@@ -140,6 +141,24 @@ public class CashierTests : MainTests
         Assert.Equal(2.8m, pPayment.m_iPayback);
         // A new, empty receipt waits for the next customer.
         Assert.True(m_pMain.On(() => pPage.TableIsEmpty()));
+    }
+
+    [Fact]
+    public void TouchKeyPutsItsItemAndAmountInTheBasket()
+    {
+        CPageCashier pPage = Page();
+        m_pMain.On(() =>
+        {
+            foreach (CPageCashier.TTouchMenu pMenu in pPage.m_pTouchMenus.Values)
+                if (pMenu.m_pTouchMenu.Keys(0, 0).Text == "2x Kava")
+                {
+                    pMenu.m_pTouchMenu.Keys(0, 0).RaiseSubmit();
+                    return true;
+                }
+            throw new Exception("no touch key");
+        });
+        MainSession.WaitFor(() => m_pMain.On(() => pPage.m_pTotal.m_pValue as decimal? == 3.00m), "item of the touch key in the basket");
+        Assert.Equal("K1", m_pMain.On(() => pPage.m_pDataGrid.Rows[0].Cells["sCipher"].Value as string));
     }
 
     [Fact]

@@ -1373,8 +1373,8 @@ partial class CPageCashier : CPage {
     /// Puts the item iItem into the row (pXmlItem when the caller already has it, else GetItems in
     /// the cashier's region and price list): cipher, title, unit, retail price, output tax, the
     /// document's discount and an amount of 1. A null item empties the row. bReadOnly keeps the
-    /// cipher and the amount from being changed; with bRecurseNormatives the item's normatives
-    /// that are sold with it (Normative{iItem, iAmount}) follow it as read-only rows.
+    /// cipher and the amount from being changed. bRecurseNormatives is kept for the callers: the
+    /// normatives of an item are its production materials and are not sold with it.
     /// </summary>
     public void SetRowByItem(System.Windows.Forms.DataGridViewRow pRow, System.ValueType iItem, bool bReadOnly, bool bRecurseNormatives, System.Xml.XmlElement pXmlItem) {
         try {
@@ -1400,19 +1400,6 @@ partial class CPageCashier : CPage {
             CalculateRow(pRow);
             if (pXmlItem != null) {
                 DisplayItem(pXmlItem.GetAttribute("sTitle"), pRow.Cells["iValue"].Value as System.ValueType, null);
-            }
-            if (bRecurseNormatives && pXmlItem != null) {
-                foreach (System.Xml.XmlNode pNode in pXmlItem.ChildNodes) {
-                    if (pNode.Name != "Normative" || ((System.Xml.XmlElement)pNode).GetAttribute("iItem") == "") {
-                        continue;
-                    }
-                    System.Windows.Forms.DataGridViewRow pNormativeRow = AddRow();
-                    SetRowByItem(pNormativeRow, CXml.XmlToObj(typeof(int), ((System.Xml.XmlElement)pNode).GetAttribute("iItem")) as System.ValueType, true, false, null);
-                    if (((System.Xml.XmlElement)pNode).GetAttribute("iAmount") != "") {
-                        pNormativeRow.Cells["iAmount"].Value = CXml.XmlToObj(typeof(decimal), ((System.Xml.XmlElement)pNode).GetAttribute("iAmount"));
-                        CalculateRow(pNormativeRow);
-                    }
-                }
             }
             CalculateTotal();
         } catch (System.Exception pException) {
