@@ -29,7 +29,7 @@ public class CashierTests : MainTests
         if (m_sCashier == null)
         {
             string sRegion = Add("<AddRegion sTitle=\"Regija blagajne\" sCurrency=\"EUR\"/>", "Region");
-            string sCompany = Add("<AddCompany sTitle=\"Trgovina d.o.o.\"/>", "Company");
+            string sCompany = Add("<AddCompany sTitle=\"Trgovina d.o.o.\" sCountry=\"SI\"/>", "Company");
             string sOffice = Add("<AddOffice sTitle=\"Trgovina 1\" iCompany=\"" + sCompany + "\" iRegion=\"" + sRegion + "\"/>", "Office");
             string sStorage = Add("<AddStorage sTitle=\"Skladišče trgovine\" iOffice=\"" + sOffice + "\"/>", "Storage");
             m_sItem1 = Add("<AddItem sCipher=\"K1\" sTitle=\"Kava\" sUnit=\"kos\" iValue=\"1.50\" iOutputTaxPercent=\"22\"/>", "Item");
@@ -132,7 +132,8 @@ public class CashierTests : MainTests
         pPreview.BeginInvoke((Action)(() => pPreview.ForceOnKeyDown(new KeyEventArgs(Keys.Escape))));
         MainSession.WaitFor(() => !MainSession.Shown(pPreview), "receipt preview closed");
 
-        XmlElement pDocument = m_pMain.Send("<GetDocuments iType=\"1\" iCashier=\"" + m_sCashier + "\"/>")["Document"];
+        XmlNodeList aDocuments = m_pMain.Send("<GetDocuments iType=\"1\" iCashier=\"" + m_sCashier + "\"/>").SelectNodes("Document");
+        XmlElement pDocument = (XmlElement)aDocuments[aDocuments.Count - 1];
         Assert.Equal("7.2", pDocument.GetAttribute("iTotal").TrimEnd('0'));
         Assert.Equal("2.8", pDocument.GetAttribute("iPayback").TrimEnd('0'));
         Assert.Equal(2, pDocument.SelectNodes("Item").Count);
@@ -141,6 +142,45 @@ public class CashierTests : MainTests
         Assert.Equal(2.8m, pPayment.m_iPayback);
         // A new, empty receipt waits for the next customer.
         Assert.True(m_pMain.On(() => pPage.TableIsEmpty()));
+    }
+
+    // Chooses the row titled sTitle in a selector's grid and confirms it with Return.
+    void Choose(CWindow pSelector, DataGridView pGrid, string sTitle, string sWhat)
+    {
+        MainSession.WaitFor(() => MainSession.Shown(pSelector) && MainSession.On(pGrid, () =>
+        {
+            foreach (DataGridViewRow pRow in pGrid.Rows)
+                if (Convert.ToString(pRow.Cells["sTitle"].Value) == sTitle)
+                {
+                    pGrid.CurrentCell = pRow.Cells["sTitle"];
+                    return true;
+                }
+            return false;
+        }), sWhat + " lists " + sTitle);
+        pSelector.BeginInvoke((Action)(() => pSelector.ForceOnKeyDown(new KeyEventArgs(Keys.Return))));
+        MainSession.WaitFor(() => !MainSession.Shown(pSelector), sWhat + " closed");
+    }
+
+    [Fact]
+    public void SaleToAPartnersCostCentre()
+    {
+        string sPartner = Add("<AddPartner sTitle=\"Podjetje kupec\" sCity=\"Celje\"/>", "Partner");
+        string sCostCenter = Add("<AddPartnersCostCenter iPartner=\"" + sPartner + "\" sCipher=\"SM2\" sTitle=\"Skladišče Celje\"/>", "PartnersCostCenter");
+        CPageCashier pPage = Page();
+        pPage.BeginInvoke((Action)(() => pPage.OnSubmit(pPage.m_pPartner, EventArgs.Empty)));
+        MainSession.WaitFor(() => MainSession.Shown(CWndPartners.m_pInstance), "partner selector");
+        Choose(CWndPartners.m_pInstance, CWndPartners.m_pInstance.m_pDataGrid, "Podjetje kupec", "partner selector");
+        MainSession.WaitFor(() => MainSession.Shown(CWndPartnersCostCenters.m_pInstance), "cost centres");
+        Choose(CWndPartnersCostCenters.m_pInstance, CWndPartnersCostCenters.m_pInstance.m_pDataGrid, "Skladišče Celje", "cost centres");
+        Type(pPage, "sCipher", "K1");
+        Finish(m_pMain.Window);
+        Pay(Payment(), "1.50");
+        MainSession.WaitFor(() => MainSession.Shown(CWndPrintPreview.m_pInstance), "receipt preview");
+        CWndPrintPreview.m_pInstance.BeginInvoke((Action)(() => CWndPrintPreview.m_pInstance.ForceOnKeyDown(new KeyEventArgs(Keys.Escape))));
+        MainSession.WaitFor(() => !MainSession.Shown(CWndPrintPreview.m_pInstance), "receipt preview closed");
+
+        XmlElement pDocument = m_pMain.Send("<GetDocuments iType=\"1\" iPartner=\"" + sPartner + "\"/>")["Document"];
+        Assert.Equal(sCostCenter, pDocument.GetAttribute("iPartnersCostCenter"));
     }
 
     [Fact]

@@ -1593,6 +1593,10 @@ partial class CPageCashier : CPage {
         if (m_pXmlPartner != null) {
             pDocument.SetAttribute("iPartner", m_pXmlPartner.GetAttribute("iPartner"));
             pDocument.AppendChild(pRequest.ImportNode(m_pXmlPartner, false));
+            if (m_pXmlPartnersCostCenter != null) {
+                pDocument.SetAttribute("iPartnersCostCenter", m_pXmlPartnersCostCenter.GetAttribute("iPartnersCostCenter"));
+                pDocument.AppendChild(pRequest.ImportNode(m_pXmlPartnersCostCenter, false));
+            }
         }
         for (int i = 0; i < m_pDataGrid.Rows.Count; i++) {
             System.Windows.Forms.DataGridViewRow pRow = m_pDataGrid.Rows[i];
@@ -1723,11 +1727,8 @@ partial class CPageCashier : CPage {
                     return;
                 }
                 if (iPartnersCostCenter != null) {
-                    foreach (System.Xml.XmlNode pNode in m_pXmlPartner.ChildNodes) {
-                        if (pNode.Name == "PartnersCostCenter" && ((System.Xml.XmlElement)pNode).GetAttribute("iPartnersCostCenter") == CXml.ObjToXml(iPartnersCostCenter)) {
-                            m_pXmlPartnersCostCenter = pNode as System.Xml.XmlElement;
-                        }
-                    }
+                    CCommunicationDocument pCostCenters = Send(Request("GetPartnersCostCenters", "iPartner", iPartner, "iPartnersCostCenter", iPartnersCostCenter));
+                    m_pXmlPartnersCostCenter = pCostCenters == null ? null : pCostCenters["Packet"]["PartnersCostCenter"];
                 }
             }
             m_pToolTip.SetToolTip(m_pPartner, m_pXmlPartner == null ? CTranslator.Translate("PageCashier_PARTNER", "Izberi partnerja") : m_pXmlPartner.GetAttribute("sTitle"));
@@ -1899,7 +1900,19 @@ partial class CPageCashier : CPage {
                 InitializeExtraDiscount();
             } else if (pSender == m_pPartner || pSender == m_pPartnerUpdate) {
                 if (CWndPartners.Instance.ShowDialog() == System.Windows.Forms.DialogResult.OK && CWndPartners.Instance.m_iPartner != null) {
-                    SelectPartner(true, CWndPartners.Instance.m_iPartner, null);
+                    // A partner with cost centres is sold to at one of them.
+                    System.ValueType iPartnersCostCenter = null;
+                    CCommunicationDocument pCostCenters = Send(Request("GetPartnersCostCenters", "iPartner", CWndPartners.Instance.m_iPartner));
+                    if (pCostCenters != null && pCostCenters["Packet"]["PartnersCostCenter"] != null) {
+                        CWndPartnersCostCenters.Instance.m_iPartner = CWndPartners.Instance.m_iPartner;
+                        CCommunicationDocument pPartners = Send(Request("GetPartners", "iPartner", CWndPartners.Instance.m_iPartner));
+                        CWndPartnersCostCenters.Instance.m_sPartnerTitle = pPartners == null || pPartners["Packet"]["Partner"] == null ? null : pPartners["Packet"]["Partner"].GetAttribute("sTitle");
+                        if (CWndPartnersCostCenters.Instance.ShowDialog() != System.Windows.Forms.DialogResult.OK) {
+                            return;
+                        }
+                        iPartnersCostCenter = CWndPartnersCostCenters.Instance.m_pDataGrid.CurrentRow.Cells["iCostCenter"].Value as System.ValueType;
+                    }
+                    SelectPartner(true, CWndPartners.Instance.m_iPartner, iPartnersCostCenter);
                 }
             } else if (pSender == m_pPartnerRemove) {
                 SelectPartner(true, null, null);
