@@ -2235,6 +2235,57 @@ partial class CPageCashier : CPage {
         InitializeLoyaltESystem();
         CWndPayment.Instance.InitializeLoyaltESystem();
     }
+    /// <summary>
+    /// Shows the credit of the Relax Prestige customer set on the document (m_iRelaxPrestigeCustomer1/2,
+    /// SetRelaxPrestigeCustomer) as Relax Prestige gave it in its last answer (m_pRelaxPrestigeAnswer):
+    /// each credit item's title, amount, value and expiry. False when Relax Prestige is off
+    /// (Options/RelaxPrestige@bEnabled) or no customer is set; false, with the reason shown, when
+    /// there is no answer for this customer or Relax Prestige answered with an error.
+    /// </summary>
+    public bool DisplayRelaxPrestigeCustomersCredit() {
+        try {
+            m_bDisplayRelaxPrestigeCustomersCredit = false;
+            System.Xml.XmlElement pXmlOptions = COptions.m_pOptions["Options"]["RelaxPrestige"];
+            if (pXmlOptions == null || CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bEnabled")) as bool? != true) {
+                return false;
+            }
+            if (m_iRelaxPrestigeCustomer1 == null && m_iRelaxPrestigeCustomer2 == null) {
+                return false;
+            }
+            CRelaxPrestige.Answer pAnswer = m_pRelaxPrestigeAnswer;
+            if (pAnswer == null || !object.Equals(pAnswer.m_iCustomer1, m_iRelaxPrestigeCustomer1) || !object.Equals(pAnswer.m_iCustomer2, m_iRelaxPrestigeCustomer2)) {
+                CDebug.Show(CTranslator.Translate("PageCashier_RELAXPRESTIGENOCREDIT", "Relax Prestige ni vrnil dobroimetja stranke."), CDebug.Error);
+                return false;
+            }
+            if (pAnswer.m_iErrorCode != CRelaxPrestige.Error.Successful) {
+                CDebug.Show(pAnswer.m_sErrorMessage, CDebug.Error);
+                return false;
+            }
+            System.Text.StringBuilder pText = new System.Text.StringBuilder();
+            pText.AppendLine(pAnswer.m_sCustomerTitle != null ? pAnswer.m_sCustomerTitle : m_sRelaxPrestigeCustomerTitle);
+            if (pAnswer.m_aCreditItems == null || pAnswer.m_aCreditItems.Count == 0) {
+                pText.AppendLine(CTranslator.Translate("PageCashier_RELAXPRESTIGEEMPTYCREDIT", "Stranka nima dobroimetja."));
+            } else {
+                foreach (CRelaxPrestige.CreditItem pCreditItem in pAnswer.m_aCreditItems) {
+                    pText.Append(pCreditItem.m_sTitle + ": " + pCreditItem.m_iAmount.ToString("0.####") + " (" + pCreditItem.m_iValue.ToString("N2") + ")");
+                    if (pCreditItem.m_pExpirity is System.DateTime) {
+                        pText.Append(" " + CTranslator.Translate("PageCashier_RELAXPRESTIGEEXPIRITY", "velja do") + " " + ((System.DateTime)pCreditItem.m_pExpirity).ToString("dd.MM.yyyy"));
+                    }
+                    pText.AppendLine();
+                }
+            }
+            m_bDisplayRelaxPrestigeCustomersCredit = true;
+            CDebug.Show(pText.ToString(), CDebug.Notice);
+            return true;
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+            return false;
+        }
+    }
     public delegate bool ProcessBarcodeDelegate(CScanner pScanner, string sBarcode, string sOriginalBuffer);
     public delegate void DocumentEventHandler(object pSender, CPageCashier.DocumentEventArgs pArgs);
     public class DocumentEventArgs : System.EventArgs {

@@ -725,6 +725,103 @@ public void ExportCsv(int iComputer, int iSequence, int iType)
   }
 }
 
+/// <summary>
+/// Makes a storno of the issued document iComputer/iSequence: the same document (type, cashier,
+/// partner, items, payments) stored on this workstation now, with negative amounts and quantities,
+/// referring to its source (iSourceComputer/iSourceSequence); sNotice, when given, is its notice.
+/// The new document's key goes to iNewSequence/iNewComputer. False, with the reason shown, when
+/// the document does not exist or can't be stored.
+/// </summary>
+public static bool Storno(int iComputer, int iSequence, string sNotice, ref int iNewSequence, ref int iNewComputer)
+{
+
+  // A - Lokalne spremenljivke
+  CCommunicationDocument pDocument;
+  CCommunicationDocument pRequest;
+  CCommunicationDocument pResponse;
+  System.Xml.XmlElement pXmlDocument;
+  System.Xml.XmlElement pCommand;
+
+  try
+  {
+    // B1 - Pridobimo dokument
+    pDocument = CDocument.GetDocument(iComputer, iSequence);
+
+    if((pDocument == null) || (pDocument["Packet"]["Document"] == null))
+    {
+      CDebug.Show(CTranslator.Translate("PageDocuments" + "_" + "51DE5BBC", "Dokument ne obstaja."), CDebug.Error);
+      return false;
+    }
+    pXmlDocument = pDocument["Packet"]["Document"];
+
+    // B1 - Pripravimo storno dokument
+    // The key, the number and the booking belong to the source; the storno gets its own.
+    pRequest = new CCommunicationDocument();
+    pCommand = pRequest.CreateElement("AddDocument");
+    foreach(System.Xml.XmlAttribute pAttribute in pXmlDocument.Attributes)
+    {
+      if(pAttribute.Name == "iComputer" || pAttribute.Name == "iSequence" || pAttribute.Name == "sDocument" || pAttribute.Name == "bBooked")
+      {
+        continue;
+      }
+      pCommand.SetAttribute(pAttribute.Name, pAttribute.Value);
+    }
+    foreach(System.Xml.XmlNode pChild in pXmlDocument.ChildNodes)
+    {
+      // The extended office/company/cashier elements come from the registries, not the document.
+      if(pChild.Name == "Office" || pChild.Name == "Company" || pChild.Name == "Cashier")
+      {
+        continue;
+      }
+      pCommand.AppendChild(pRequest.ImportNode(pChild, true));
+    }
+    pCommand.SetAttribute("iComputer", CXml.ObjToXml(CManager.Computer));
+    pCommand.SetAttribute("pCreated", CXml.ObjToXml(DateTime.Now));
+    pCommand.SetAttribute("iSourceComputer", CXml.ObjToXml(iComputer));
+    pCommand.SetAttribute("iSourceSequence", CXml.ObjToXml(iSequence));
+    if(sNotice != null)
+    {
+      pCommand.SetAttribute("sNotice", CXml.ObjToXml(sNotice));
+    }
+
+    // B1 - Negiramo zneske in količine
+    foreach(System.Xml.XmlNode pNode in pCommand.SelectNodes("self::*|Item|Payment"))
+    {
+      System.Xml.XmlElement pElement = pNode as System.Xml.XmlElement;
+      string[] aAmounts = (pElement.Name == "Item") ? new string[] { "iAmount", "iTotal", "iTotalNett", "iOutputTaxTotal", "iDiscountTotal" } : ((pElement.Name == "Payment") ? new string[] { "iValue" } : new string[] { "iTotal", "iTotalNett", "iPayment", "iPayback" });
+      foreach(string sAmount in aAmounts)
+      {
+        if(pElement.GetAttribute(sAmount) != "")
+        {
+          pElement.SetAttribute(sAmount, CXml.ObjToXml(-(decimal)CXml.XmlToObj(typeof(decimal), pElement.GetAttribute(sAmount))));
+        }
+      }
+    }
+    pRequest["Packet"].AppendChild(pCommand);
+
+    // B1 - Shranimo storno dokument
+    pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+    if((pResponse == null) || (pResponse["Packet"]["Document"] == null))
+    {
+      return false;
+    }
+
+    // B1 - Vrnemo ključ novega dokumenta
+    iNewComputer = (int)CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iComputer"));
+    iNewSequence = (int)CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iSequence"));
+    return true;
+  }
+  catch(Exception pException)
+  {
+    string sFatalExceptionMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+    CDebug.Debug(sFatalExceptionMessage);
+    CDebug.Write(sFatalExceptionMessage);
+    CDebug.SendMail("Debug report", sFatalExceptionMessage);
+    CDebug.Show(sFatalExceptionMessage, CDebug.Error);
+  }
+  return false;
+}
+
 public override void OnSubmit(object pSender, EventArgs pEvent)
 {
   try

@@ -299,6 +299,110 @@ partial class CWndCashier
 	}
 
 	/**
+	 * Adds an item to a document
+	 *
+	 * \param pXmlItem Item{iItem, iAmount, bReadOnly, iOriginalValue, iDiscount, iValue, iUser}
+	 * \return True if the operation was successful
+	 */
+
+	public bool AddItem(XmlElement pXmlItem)
+	{
+		CPageCashier pPageCashier;
+		DataGridViewRow pRow;
+		ValueType iItem;
+		ValueType iOriginalValue;
+		ValueType iDiscount;
+		ValueType iValue;
+		string sException;
+
+		try
+		{
+			if(CManager.m_iStatus != CManager.Status.Running)
+			{
+				return false;
+			}
+
+			pPageCashier = CWndManager.Instance.m_pPageCashier;
+
+			if(pPageCashier == null || pXmlItem == null)
+			{
+				return false;
+			}
+
+			iItem = CXml.XmlToObj(typeof(int), pXmlItem.GetAttribute("iItem")) as ValueType;
+
+			if(iItem == null)
+			{
+				return false;
+			}
+
+			// The page puts the item (and the normatives sold with it) into the basket's trailing
+			// empty row; an unknown item leaves the row empty, with the reason shown by the page.
+			pRow = pPageCashier.AddItem(iItem, CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute("iAmount")) as ValueType);
+
+			if(pRow == null || pRow.Cells["iItem"].Value == null)
+			{
+				return false;
+			}
+
+			// A read-only row keeps its item and amount: the cashier can't change them.
+			if(CXml.XmlToObj(typeof(bool), pXmlItem.GetAttribute("bReadOnly")) as bool? == true)
+			{
+				pRow.Cells["sCipher"].ReadOnly = true;
+				pRow.Cells["iAmount"].ReadOnly = true;
+			}
+
+			// Given prices replace the item's: the original (retail) price, the special discount in
+			// percent, or the price with the discount, which sets the discount that gives it.
+			iOriginalValue = CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute("iOriginalValue")) as ValueType;
+			iDiscount = CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute("iDiscount")) as ValueType;
+			iValue = CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute("iValue")) as ValueType;
+
+			if(iOriginalValue != null)
+			{
+				pRow.Cells["iOriginalValue"].Value = (decimal) iOriginalValue;
+			}
+
+			if(iDiscount != null)
+			{
+				pRow.Cells["iDiscount"].Value = (decimal) iDiscount == 0m ? null : (object) (decimal) iDiscount;
+			}
+
+			if(iValue != null)
+			{
+				if(!(pRow.Cells["iOriginalValue"].Value is decimal) || (decimal) pRow.Cells["iOriginalValue"].Value == 0m)
+				{
+					pRow.Cells["iOriginalValue"].Value = (decimal) iValue;
+					pRow.Cells["iDiscount"].Value = null;
+				}
+				else
+				{
+					decimal iNewDiscount = (1m - (decimal) iValue / (decimal) pRow.Cells["iOriginalValue"].Value) * 100m;
+
+					pRow.Cells["iDiscount"].Value = iNewDiscount == 0m ? null : (object) iNewDiscount;
+				}
+			}
+
+			pPageCashier.CalculateRow(pRow);
+			pPageCashier.CalculateTotal();
+
+			return true;
+		}
+
+		catch(Exception pException)
+		{
+			sException = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sException);
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
+
+		return false;
+	}
+
+	/**
 	 * Adds an item to a document.
 	 *
 	 * \param iItem Item
@@ -396,6 +500,100 @@ partial class CWndCashier
 	{
 		// The last two arguments are passed as null.
 		return ShowDialog(iWidth, iHeight, sTitle, null, null);
+	}
+
+	/**
+	 * Shows the cash register to the user as a dialog
+	 *
+	 * \param iWidth Width
+	 * \param iHeight Height
+	 * \param sTitle Title
+	 * \param iLeft Left edge on the screen (null: centred)
+	 * \param iTop Top edge on the screen (null: centred)
+	 * \return Array (computer, sequence) of the stored document, null if the dialog was closed
+	 * without one
+	 */
+
+	public int[] ShowDialog(int iWidth, int iHeight, string sTitle, ValueType iLeft, ValueType iTop)
+	{
+		CWndManager pWndManager;
+		CPageCashier pPageCashier;
+		string sException;
+
+		try
+		{
+			if(CManager.m_iStatus != CManager.Status.Running)
+			{
+				return null;
+			}
+
+			pWndManager = CWndManager.Instance;
+			pPageCashier = pWndManager.m_pPageCashier;
+
+			if(pPageCashier == null)
+			{
+				return null;
+			}
+
+			// A form that is on the screen can't be shown modally, so the main window is hidden
+			// first; it is shown again only by the next dialog.
+			if(pWndManager.Visible == true)
+			{
+				pWndManager.Hide();
+			}
+
+			pWndManager.WindowState = FormWindowState.Normal;
+			pWndManager.Size = new System.Drawing.Size(iWidth, iHeight);
+			pWndManager.Text = sTitle;
+
+			if(iLeft != null && iTop != null)
+			{
+				pWndManager.StartPosition = FormStartPosition.Manual;
+				pWndManager.Location = new System.Drawing.Point(Convert.ToInt32(iLeft), Convert.ToInt32(iTop));
+			}
+			else
+			{
+				pWndManager.StartPosition = FormStartPosition.CenterScreen;
+			}
+
+			pWndManager.SelectPage((CPage) pPageCashier);
+
+			m_iLastComputer = -1;
+			m_iLastSequence = -1;
+
+			// The stored document ends the dialog (OnDocumentAdded). Closing the dialog hands control
+			// back to the calling program, which ends the program itself (Die), so the window's
+			// closing must not end it meanwhile.
+			pPageCashier.DocumentAdded += new CPageCashier.DocumentEventHandler(OnDocumentAdded);
+			pWndManager.FormClosed -= new FormClosedEventHandler(pWndManager.OnClosed);
+
+			try
+			{
+				if(pWndManager.ShowDialog() != DialogResult.OK)
+				{
+					return null;
+				}
+			}
+			finally
+			{
+				pWndManager.FormClosed += new FormClosedEventHandler(pWndManager.OnClosed);
+				pPageCashier.DocumentAdded -= new CPageCashier.DocumentEventHandler(OnDocumentAdded);
+			}
+
+			return new int[]{m_iLastComputer, m_iLastSequence};
+		}
+
+		catch(Exception pException)
+		{
+			sException = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sException);
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
+
+		return null;
 	}
 
 	/**
