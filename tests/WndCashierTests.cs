@@ -28,7 +28,7 @@ public class WndCashierTests : MainTests
         if (m_sCashier == null)
         {
             string sRegion = Add("<AddRegion sTitle=\"Regija zunanje blagajne\" sCurrency=\"EUR\"/>", "Region");
-            string sCompany = Add("<AddCompany sTitle=\"Zunanja d.o.o.\"/>", "Company");
+            string sCompany = Add("<AddCompany sTitle=\"Zunanja d.o.o.\" sId=\"87654321\" sCountry=\"SI\"/>", "Company");
             string sOffice = Add("<AddOffice sTitle=\"Zunanja 1\" iCompany=\"" + sCompany + "\" iRegion=\"" + sRegion + "\"/>", "Office");
             string sStorage = Add("<AddStorage sTitle=\"Skladišče zunanje\" iOffice=\"" + sOffice + "\"/>", "Storage");
             m_sCashier = Add("<AddCashier sTitle=\"Zunanja blagajna\" iCompany=\"" + sCompany + "\" iOffice=\"" + sOffice + "\"><Storage iStorage=\"" + sStorage + "\"/></AddCashier>", "Cashier");
