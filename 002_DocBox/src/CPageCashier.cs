@@ -1899,6 +1899,11 @@ partial class CPageCashier : CPage {
                 m_pDocumentType.Text = CDocument.DocumentTypeTitle(m_iDocumentType);
                 InitializeExtraDiscount();
             } else if (pSender == m_pPartner || pSender == m_pPartnerUpdate) {
+                // The selector lists every partner, with the document's current.
+                CWndPartners.Instance.m_pInput.m_bEventsDisabled = true;
+                CWndPartners.Instance.m_pInput.m_pValue = null;
+                CWndPartners.Instance.m_pInput.m_bEventsDisabled = false;
+                CWndPartners.Instance.m_iPartner = m_pXmlPartner == null ? null : CXml.XmlToObj(typeof(int), m_pXmlPartner.GetAttribute("iPartner")) as System.ValueType;
                 if (CWndPartners.Instance.ShowDialog() == System.Windows.Forms.DialogResult.OK && CWndPartners.Instance.m_iPartner != null) {
                     // A partner with cost centres is sold to at one of them.
                     System.ValueType iPartnersCostCenter = null;
