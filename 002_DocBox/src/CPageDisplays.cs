@@ -9,6 +9,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows.Forms;
 using System.Management;
+using CSerialPort = System.IO.Ports.SerialPort;
 
 partial class CPageDisplays : CPage
 {
@@ -550,6 +551,103 @@ partial class CPageDisplays : CPage
 			CDebug.Write(text);
 			CDebug.SendMail("Debug report", text);
 			CDebug.Show(text, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Shows the settings stored in Options/Displays for the port of the current row: the serial
+	/// parameters for a COM port, the display type, driver and TSDisplay.exe for USB. A port
+	/// without a stored Display node shows the first entry of every list. The values are set with
+	/// the controls' events disabled, so loading them saves nothing.
+	/// </summary>
+	public void SelectDisplay()
+	{
+		try {
+			if (m_pDataGrid.CurrentRow == null) {
+				m_pLayout["pSettings"].m_bVisible = false;
+				return;
+			}
+			string sPortName = m_pDataGrid.CurrentRow.Cells["sPortName"].Value as string;
+			XmlElement pNode = null;
+			for (int i=0; i<COptions.m_pOptions["Options"]["Displays"].ChildNodes.Count; i++) {
+				XmlElement _pNode = COptions.m_pOptions["Options"]["Displays"].ChildNodes[i] as XmlElement;
+				if (_pNode != null && (CXml.XmlToObj(typeof(string), _pNode.GetAttribute("sPortName")) as string) == sPortName) {
+					pNode = _pNode;
+					break;
+				}
+			}
+			bool bCom = sPortName.StartsWith("COM");
+			bool bUsb = sPortName.StartsWith("USB");
+
+			m_pEnabled.m_bEventsDisabled = true;
+			m_pBaudRate.m_bEventsDisabled = true;
+			m_pDataBits.m_bEventsDisabled = true;
+			m_pParity.m_bEventsDisabled = true;
+			m_pHandshake.m_bEventsDisabled = true;
+			m_pStopBits.m_bEventsDisabled = true;
+			m_pWidth.m_bEventsDisabled = true;
+			m_pHeight.m_bEventsDisabled = true;
+			m_pType.m_bEventsDisabled = true;
+			m_pDriver.m_bEventsDisabled = true;
+			m_pTSDisplay.m_bEventsDisabled = true;
+			try {
+				object pEnabled = pNode == null ? null : CXml.XmlToObj(typeof(bool), pNode.GetAttribute("bEnabled"));
+				m_pEnabled.Checked = pEnabled is bool && (bool)pEnabled;
+				SelectValue(m_pBaudRate, pNode, "iBaudRate");
+				SelectValue(m_pDataBits, pNode, "iDataBits");
+				SelectValue(m_pParity, pNode, "iParity");
+				SelectValue(m_pHandshake, pNode, "iHandshake");
+				SelectValue(m_pStopBits, pNode, "iStopBits");
+				SelectValue(m_pWidth, pNode, "iWidth");
+				SelectValue(m_pHeight, pNode, "iHeight");
+				SelectValue(m_pType, pNode, "iType");
+				m_pDriver.m_pValue = pNode == null ? null : CXml.XmlToObj(typeof(string), pNode.GetAttribute("sDriver")) as string;
+				string sTSDisplay = pNode == null ? null : CXml.XmlToObj(typeof(string), pNode.GetAttribute("sTSDisplay")) as string;
+				m_pTSDisplay.Checked = sTSDisplay != null && sTSDisplay != "";
+			} finally {
+				m_pEnabled.m_bEventsDisabled = false;
+				m_pBaudRate.m_bEventsDisabled = false;
+				m_pDataBits.m_bEventsDisabled = false;
+				m_pParity.m_bEventsDisabled = false;
+				m_pHandshake.m_bEventsDisabled = false;
+				m_pStopBits.m_bEventsDisabled = false;
+				m_pWidth.m_bEventsDisabled = false;
+				m_pHeight.m_bEventsDisabled = false;
+				m_pType.m_bEventsDisabled = false;
+				m_pDriver.m_bEventsDisabled = false;
+				m_pTSDisplay.m_bEventsDisabled = false;
+			}
+
+			// The serial parameters are stored only for COM ports and the type, driver and
+			// TSDisplay.exe only for USB (see OnValueChanged), so only those rows are shown.
+			m_pLayout["iBaudRateContainer"].m_bVisible = bCom;
+			m_pLayout["iDataBitsContainer"].m_bVisible = bCom;
+			m_pLayout["iParityContainer"].m_bVisible = bCom;
+			m_pLayout["iHandshakeContainer"].m_bVisible = bCom;
+			m_pLayout["iStopBitsContainer"].m_bVisible = bCom;
+			m_pLayout["iTypeContainer"].m_bVisible = bUsb;
+			m_pLayout["sDriverContainer"].m_bVisible = bUsb;
+			m_pLayout["pTSDisplayContainer"].m_bVisible = bUsb;
+			m_pLayout["pSettings"].m_bVisible = true;
+		} catch(Exception exc) {
+			string text = exc.Message +"(" +exc.StackTrace +")"+ "\n\n" + "STACK TRACE: " + "\n" +Environment.StackTrace;
+			CDebug.Debug(text);
+			CDebug.Write(text);
+			CDebug.SendMail("Debug report", text);
+			CDebug.Show(text, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Selects in pComboBox the stored int value of the attribute sAttribute, or the first entry
+	/// when the node or the attribute is missing.
+	/// </summary>
+	void SelectValue(CComboBox pComboBox, XmlElement pNode, string sAttribute)
+	{
+		pComboBox.SelectedIndex = 0;
+		object pValue = pNode == null ? null : CXml.XmlToObj(typeof(int), pNode.GetAttribute(sAttribute));
+		if (pValue is int) {
+			pComboBox.m_pValue = pValue;
 		}
 	}
 
