@@ -193,7 +193,7 @@ internal partial class CPageBalances : CPage
 			this.m_pLayout["iType"].Controls.Add(this.m_pType);
 			this.m_pType.Items.Add(new CComboBoxItem((Int32)BalanceType.MettlerToledo, "Mettler Toledo"));
 			this.m_pType.Items.Add(new CComboBoxItem((Int32)BalanceType.CAS, "CAS"));
-			this.m_pType.Items.Add(new CComboBoxItem((Int32)BalanceType.AGram, "A-grAm"));
+			this.m_pType.Items.Add(new CComboBoxItem((Int32)BalanceType.AgrAm, "A-grAm"));
 			this.m_pType.Items.Add(new CComboBoxItem((Int32)BalanceType.OHAUS, "OHAUS"));
 			this.m_pType.Items.Add(new CComboBoxItem((Int32)BalanceType.Dibal, "Dibal"));
 			this.m_pType.Items.Add(new CComboBoxItem((Int32)BalanceType.Digi, "Digi"));
@@ -451,7 +451,7 @@ internal partial class CPageBalances : CPage
 
 				List<DataGridViewRow> pDataGridRows = new List<DataGridViewRow>();
 				// One grid row per returned port name, in the order returned.
-				String[] aPortNames = CSerialPort.GetPortNames();
+				String[] aPortNames = SerialPort.GetPortNames();
 				for (int i = 0; i < aPortNames.Length; i++)
 				{
 					DataGridViewRow pDataGridRow;
@@ -490,6 +490,222 @@ internal partial class CPageBalances : CPage
 		try
 		{
 			base.InitializeButtons();
+		}
+		catch (Exception pException)
+		{
+			string sException = pException.Message + "(" + pException.StackTrace + ")";
+			sException += "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sException);
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Shows the settings of the selected port's scale (defaults while the port has none). The
+	/// settings show only for an enabled scale, the output format only for Mettler Toledo.
+	/// </summary>
+	public void SelectBalance()
+	{
+		try
+		{
+			if (this.m_pDataGrid.CurrentRow == null)
+			{
+				this.m_pLayout["pSerial"].m_bVisible = false;
+				return;
+			}
+			String sPortName = this.m_pDataGrid.CurrentRow.Cells["sPortName"].Value as String;
+			XmlElement pBalance = null;
+			XmlElement pBalances = COptions.m_pOptions["Options"]["Balances"];
+			for (XmlElement pNode = pBalances == null ? null : pBalances.FirstChild as XmlElement; pNode != null; pNode = pNode.NextSibling as XmlElement)
+			{
+				if (pNode.Name == "Balance" && (CXml.XmlToObj(typeof(String), pNode.GetAttribute("sPortName")) as String) == sPortName) pBalance = pNode;
+			}
+			// A port without a stored scale shows the defaults.
+			if (pBalance == null) pBalance = COptions.m_pOptions.CreateElement("Balance");
+
+			this.m_pEnabled.m_bEventsDisabled = true;
+			this.m_pEnabled.Checked = (CXml.XmlToObj(typeof(Boolean), pBalance.GetAttribute("bEnabled")) as Boolean?) == true;
+			this.m_pEnabled.m_bEventsDisabled = false;
+
+			this.m_pType.m_bEventsDisabled = true;
+			this.m_pType.m_pValue = CXml.XmlToObj(typeof(Int32), pBalance.GetAttribute("iType")) ?? (Int32)BalanceType.MettlerToledo;
+			this.m_pType.m_bEventsDisabled = false;
+
+			this.m_pFormat.m_bEventsDisabled = true;
+			this.m_pFormat.m_pValue = CXml.XmlToObj(typeof(Int32), pBalance.GetAttribute("iFormat")) ?? (Int32)BalanceFormat.MTSICS;
+			this.m_pFormat.m_bEventsDisabled = false;
+
+			this.m_pBaudRate.m_bEventsDisabled = true;
+			this.m_pBaudRate.m_pValue = CXml.XmlToObj(typeof(Int32), pBalance.GetAttribute("iBaudRate")) ?? 300;
+			this.m_pBaudRate.m_bEventsDisabled = false;
+
+			this.m_pDataBits.m_bEventsDisabled = true;
+			this.m_pDataBits.m_pValue = CXml.XmlToObj(typeof(Int32), pBalance.GetAttribute("iDataBits")) ?? 5;
+			this.m_pDataBits.m_bEventsDisabled = false;
+
+			this.m_pParity.m_bEventsDisabled = true;
+			this.m_pParity.m_pValue = CXml.XmlToObj(typeof(Parity), pBalance.GetAttribute("iParity")) ?? Parity.None;
+			this.m_pParity.m_bEventsDisabled = false;
+
+			this.m_pHandshake.m_bEventsDisabled = true;
+			this.m_pHandshake.m_pValue = CXml.XmlToObj(typeof(Handshake), pBalance.GetAttribute("iHandshake")) ?? Handshake.None;
+			this.m_pHandshake.m_bEventsDisabled = false;
+
+			this.m_pStopBits.m_bEventsDisabled = true;
+			this.m_pStopBits.m_pValue = CXml.XmlToObj(typeof(StopBits), pBalance.GetAttribute("iStopBits")) ?? StopBits.One;
+			this.m_pStopBits.m_bEventsDisabled = false;
+
+			this.m_pMinWeight.m_bEventsDisabled = true;
+			this.m_pMinWeight.m_pValue = CXml.XmlToObj(typeof(Decimal), pBalance.GetAttribute("iMinWeight"));
+			this.m_pMinWeight.m_bEventsDisabled = false;
+
+			this.m_pMaxWeight.m_bEventsDisabled = true;
+			this.m_pMaxWeight.m_pValue = CXml.XmlToObj(typeof(Decimal), pBalance.GetAttribute("iMaxWeight"));
+			this.m_pMaxWeight.m_bEventsDisabled = false;
+
+			// An empty round is the "Ne zaokroži" entry.
+			this.m_pRound.m_bEventsDisabled = true;
+			this.m_pRound.m_pValue = CXml.XmlToObj(typeof(Int32), pBalance.GetAttribute("iRound"));
+			this.m_pRound.m_bEventsDisabled = false;
+
+			this.m_pSimulator.m_bEventsDisabled = true;
+			this.m_pSimulator.Checked = (CXml.XmlToObj(typeof(Boolean), pBalance.GetAttribute("bSimulator")) as Boolean?) == true;
+			this.m_pSimulator.m_bEventsDisabled = false;
+
+			this.m_pLog.m_bEventsDisabled = true;
+			this.m_pLog.Checked = (CXml.XmlToObj(typeof(Boolean), pBalance.GetAttribute("bLog")) as Boolean?) == true;
+			this.m_pLog.m_bEventsDisabled = false;
+
+			// unit factors
+			foreach (DictionaryEntry pEntry in this.m_pUnitMultiplies)
+			{
+				CTextBox pUnitMultiply = pEntry.Value as CTextBox;
+				pUnitMultiply.m_bEventsDisabled = true;
+				pUnitMultiply.m_pValue = null;
+				for (XmlElement pUnit = pBalance.FirstChild as XmlElement; pUnit != null; pUnit = pUnit.NextSibling as XmlElement)
+				{
+					if (pUnit.Name == "UnitMultiply" && (CXml.XmlToObj(typeof(String), pUnit.GetAttribute("sUnit")) as String) == (pEntry.Key as String))
+						pUnitMultiply.m_pValue = CXml.XmlToObj(typeof(Decimal), pUnit.GetAttribute("iMultiply"));
+				}
+				pUnitMultiply.m_bEventsDisabled = false;
+			}
+
+			this.m_pLayout["pFormatContainer"].m_bVisible = (this.m_pType.m_pValue as Int32?) == (Int32)BalanceType.MettlerToledo;
+			this.m_pLayout["pSettings"].m_bVisible = this.m_pEnabled.Checked;
+			this.m_pLayout["pSerial"].m_bVisible = true;
+		}
+		catch (Exception pException)
+		{
+			string sException = pException.Message + "(" + pException.StackTrace + ")";
+			sException += "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sException);
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Every change of a setting is stored at once in the selected port's Options/Balances/Balance
+	/// (created on the first change) with its unit factors as UnitMultiply children; the cash
+	/// register then relabels its amount shortcut.
+	/// </summary>
+	public void OnValueChanged(object pSender, EventArgs pArgs)
+	{
+		try
+		{
+			if (this.m_pDataGrid.CurrentRow == null) return;
+			String sPortName = this.m_pDataGrid.CurrentRow.Cells["sPortName"].Value as String;
+
+			XmlElement pBalance = null;
+			XmlElement pBalances = COptions.m_pOptions["Options"]["Balances"];
+			for (XmlElement pNode = pBalances == null ? null : pBalances.FirstChild as XmlElement; pNode != null; pNode = pNode.NextSibling as XmlElement)
+			{
+				if (pNode.Name == "Balance" && (CXml.XmlToObj(typeof(String), pNode.GetAttribute("sPortName")) as String) == sPortName) pBalance = pNode;
+			}
+			if (pBalances == null)
+				pBalances = COptions.m_pOptions["Options"].AppendChild(COptions.m_pOptions.CreateElement("Balances")) as XmlElement;
+			if (pBalance == null)
+			{
+				pBalance = COptions.m_pOptions.CreateElement("Balance");
+				pBalance.SetAttribute("sPortName", CXml.ObjToXml(sPortName));
+				pBalances.AppendChild(pBalance);
+			}
+
+			pBalance.SetAttribute("bEnabled", CXml.ObjToXml(this.m_pEnabled.Checked));
+			pBalance.SetAttribute("iType", CXml.ObjToXml(this.m_pType.m_pValue));
+			pBalance.SetAttribute("iFormat", CXml.ObjToXml(this.m_pFormat.m_pValue));
+			pBalance.SetAttribute("iBaudRate", CXml.ObjToXml(this.m_pBaudRate.m_pValue));
+			pBalance.SetAttribute("iDataBits", CXml.ObjToXml(this.m_pDataBits.m_pValue));
+			pBalance.SetAttribute("iParity", CXml.ObjToXml(this.m_pParity.m_pValue));
+			pBalance.SetAttribute("iHandshake", CXml.ObjToXml(this.m_pHandshake.m_pValue));
+			pBalance.SetAttribute("iStopBits", CXml.ObjToXml(this.m_pStopBits.m_pValue));
+			pBalance.SetAttribute("iMinWeight", CXml.ObjToXml(this.m_pMinWeight.m_pValue));
+			pBalance.SetAttribute("iMaxWeight", CXml.ObjToXml(this.m_pMaxWeight.m_pValue));
+			pBalance.SetAttribute("iRound", CXml.ObjToXml(this.m_pRound.m_pValue));
+			pBalance.SetAttribute("bSimulator", CXml.ObjToXml(this.m_pSimulator.Checked));
+			pBalance.SetAttribute("bLog", CXml.ObjToXml(this.m_pLog.Checked));
+
+			// unit factors
+			while (pBalance.FirstChild != null) pBalance.RemoveChild(pBalance.FirstChild);
+			foreach (DictionaryEntry pEntry in this.m_pUnitMultiplies)
+			{
+				Object iMultiply = (pEntry.Value as CTextBox).m_pValue;
+				if (iMultiply == null) continue;
+				XmlElement pUnit = COptions.m_pOptions.CreateElement("UnitMultiply");
+				pUnit.SetAttribute("sUnit", CXml.ObjToXml(pEntry.Key));
+				pUnit.SetAttribute("iMultiply", CXml.ObjToXml(iMultiply));
+				pBalance.AppendChild(pUnit);
+			}
+
+			COptions.SaveOptions();
+			this.SelectBalance();
+			CWndManager.Instance.m_pPageCashier.InitializeWeight();
+		}
+		catch (Exception pException)
+		{
+			string sException = pException.Message + "(" + pException.StackTrace + ")";
+			sException += "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sException);
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// "Izvedi test" reads a weight from the selected port's scale with the settings on the page
+	/// through CWndBalance and shows what it read.
+	/// </summary>
+	public override void OnSubmit(object pSender, EventArgs pArgs)
+	{
+		try
+		{
+			// test
+			if (pSender == this.m_pTest && this.m_pDataGrid.CurrentRow != null)
+			{
+				CWndBalance pBalance = CWndBalance.Instance;
+				pBalance.m_bSimulator = this.m_pSimulator.Checked;
+				pBalance.m_iType = (BalanceType)(Int32)this.m_pType.m_pValue;
+				pBalance.m_iFormat = (BalanceFormat)(Int32)this.m_pFormat.m_pValue;
+				pBalance.m_sPortName = this.m_pDataGrid.CurrentRow.Cells["sPortName"].Value as String;
+				pBalance.m_iBaudRate = (Int32)this.m_pBaudRate.m_pValue;
+				pBalance.m_iDataBits = (Int32)this.m_pDataBits.m_pValue;
+				pBalance.m_pParity = (Parity)this.m_pParity.m_pValue;
+				pBalance.m_pHandshake = (Handshake)this.m_pHandshake.m_pValue;
+				pBalance.m_pStopBits = (StopBits)this.m_pStopBits.m_pValue;
+				pBalance.m_iMinWeight = this.m_pMinWeight.m_pValue as ValueType;
+				pBalance.m_iMaxWeight = this.m_pMaxWeight.m_pValue as ValueType;
+				pBalance.m_iRound = this.m_pRound.m_pValue as ValueType;
+				pBalance.m_bLog = this.m_pLog.Checked;
+				if (pBalance.ShowDialog() == DialogResult.OK)
+					CDebug.Show(pBalance.m_pResponse.m_sMessage, CDebug.Notice);
+			}
+
+			// default
+			base.OnSubmit(pSender, pArgs);
 		}
 		catch (Exception pException)
 		{

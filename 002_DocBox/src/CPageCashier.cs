@@ -1831,6 +1831,38 @@ partial class CPageCashier : CPage {
                 case System.Windows.Forms.Keys.F3:
                     pEvent.Handled = true;
                     if (pRow != null && !RowIsEmpty(pRow) && !pRow.Cells["iAmount"].ReadOnly) {
+                        // With a scale on, its weight (times the factor of the row's unit) is the amount;
+                        // only the scale window's manual entry goes on to edit the amount.
+                        System.Xml.XmlElement pXmlBalance = COptions.m_pOptions.SelectSingleNode("Options/Balances/Balance[@bEnabled='true']") as System.Xml.XmlElement;
+                        if (pXmlBalance != null) {
+                            CWndBalance pBalance = CWndBalance.Instance;
+                            pBalance.m_sPortName = pXmlBalance.GetAttribute("sPortName");
+                            pBalance.m_iType = (BalanceType)(CXml.XmlToObj(typeof(BalanceType), pXmlBalance.GetAttribute("iType")) ?? BalanceType.MettlerToledo);
+                            pBalance.m_iFormat = (BalanceFormat)(CXml.XmlToObj(typeof(BalanceFormat), pXmlBalance.GetAttribute("iFormat")) ?? BalanceFormat.MTSICS);
+                            pBalance.m_iBaudRate = (int)(CXml.XmlToObj(typeof(int), pXmlBalance.GetAttribute("iBaudRate")) ?? 9600);
+                            pBalance.m_iDataBits = (int)(CXml.XmlToObj(typeof(int), pXmlBalance.GetAttribute("iDataBits")) ?? 8);
+                            pBalance.m_pParity = (System.IO.Ports.Parity)(CXml.XmlToObj(typeof(System.IO.Ports.Parity), pXmlBalance.GetAttribute("iParity")) ?? System.IO.Ports.Parity.None);
+                            pBalance.m_pHandshake = (System.IO.Ports.Handshake)(CXml.XmlToObj(typeof(System.IO.Ports.Handshake), pXmlBalance.GetAttribute("iHandshake")) ?? System.IO.Ports.Handshake.None);
+                            pBalance.m_pStopBits = (System.IO.Ports.StopBits)(CXml.XmlToObj(typeof(System.IO.Ports.StopBits), pXmlBalance.GetAttribute("iStopBits")) ?? System.IO.Ports.StopBits.One);
+                            pBalance.m_iMinWeight = CXml.XmlToObj(typeof(decimal), pXmlBalance.GetAttribute("iMinWeight")) as System.ValueType;
+                            pBalance.m_iMaxWeight = CXml.XmlToObj(typeof(decimal), pXmlBalance.GetAttribute("iMaxWeight")) as System.ValueType;
+                            pBalance.m_iRound = CXml.XmlToObj(typeof(int), pXmlBalance.GetAttribute("iRound")) as System.ValueType;
+                            pBalance.m_bSimulator = CXml.XmlToObj(typeof(bool), pXmlBalance.GetAttribute("bSimulator")) as bool? == true;
+                            pBalance.m_bLog = CXml.XmlToObj(typeof(bool), pXmlBalance.GetAttribute("bLog")) as bool? == true;
+                            if (pBalance.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
+                                decimal iMultiply = 1m;
+                                foreach (System.Xml.XmlElement pXmlUnit in pXmlBalance.SelectNodes("UnitMultiply")) {
+                                    if (pXmlUnit.GetAttribute("sUnit") == System.Convert.ToString(pRow.Cells["sUnit"].Value)) {
+                                        iMultiply = (CXml.XmlToObj(typeof(decimal), pXmlUnit.GetAttribute("iMultiply")) as decimal?) ?? 1m;
+                                    }
+                                }
+                                pRow.Cells["iAmount"].Value = pBalance.m_pResponse.m_iWeight * iMultiply;
+                                CalculateTotal();
+                            }
+                            if (!pBalance.m_bCustomAmount) {
+                                break;
+                            }
+                        }
                         m_pDataGrid.CurrentCell = pRow.Cells["iAmount"];
                         m_pDataGrid.BeginEdit(true);
                     }
@@ -2169,12 +2201,11 @@ partial class CPageCashier : CPage {
         }
     }
     /// <summary>
-    /// The amount shortcut reads the weight from the scale while the scale is on
-    /// (Options/Balance@bEnabled, set on the scales page).
+    /// The amount shortcut reads the weight from the scale while a scale is on
+    /// (Options/Balances/Balance@bEnabled, set on the scales page).
     /// </summary>
     public void InitializeWeight() {
-        System.Xml.XmlElement pXmlBalance = COptions.m_pOptions["Options"]["Balance"];
-        bool bEnabled = pXmlBalance != null && CXml.XmlToObj(typeof(bool), pXmlBalance.GetAttribute("bEnabled")) as bool? == true;
+        bool bEnabled = COptions.m_pOptions.SelectSingleNode("Options/Balances/Balance[@bEnabled='true']") != null;
         m_pAmount.Text = bEnabled ? CTranslator.Translate("PageCashier_WEIGHTLOWER", "tehtnica") : CTranslator.Translate("PageCashier_AMOUNTLOWER", "količina");
     }
     /// <summary>
