@@ -112,7 +112,7 @@ public class ScalesTests : MainTests
         if (m_sCashier == null)
         {
             string sRegion = Add("<AddRegion sTitle=\"Regija tehtnice\" sCurrency=\"EUR\"/>", "Region");
-            string sCompany = Add("<AddCompany sTitle=\"Sadje d.o.o.\"/>", "Company");
+            string sCompany = Add("<AddCompany sTitle=\"Sadje d.o.o.\" sCountry=\"SI\"/>", "Company");
             string sOffice = Add("<AddOffice sTitle=\"Tržnica\" iCompany=\"" + sCompany + "\" iRegion=\"" + sRegion + "\"/>", "Office");
             string sStorage = Add("<AddStorage sTitle=\"Skladišče tržnice\" iOffice=\"" + sOffice + "\"/>", "Storage");
             m_sCashier = Add("<AddCashier sTitle=\"Tehtalna blagajna\" iCompany=\"" + sCompany + "\" iOffice=\"" + sOffice + "\"><Storage iStorage=\"" + sStorage + "\"/></AddCashier>", "Cashier");
