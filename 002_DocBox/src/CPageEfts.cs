@@ -511,6 +511,338 @@ internal partial class CPageEfts: CPage
 
 
 	//========================================
+	// InitializeEft
+	//========================================
+	/// <summary>
+	/// Shows the selected terminal's settings (Options/Efts/Eft with its iEft; the controls'
+	/// defaults where none are stored): the payment methods that can be bound to it are the EFT
+	/// payments (Payment iType 1), the port list is the machine's ports with the stored one. The
+	/// rows shown follow the terminal's state and type.
+	/// </summary>
+	public void InitializeEft()
+	{
+		try
+		{
+			if(m_pDataGrid.CurrentRow == null)
+			{
+				m_pLayout["pSettingsContainer"].m_bVisible=false;
+				return;
+			}
+			System.Xml.XmlElement	pEft=GetEft((int)m_pDataGrid.CurrentRow.Cells["iEft"].Value, false);
+			// Filling the controls raises their ValueChanged; nothing is saved meanwhile.
+			m_bInitializeEft=true;
+			try
+			{
+				//----------------
+				// Ports
+				//----------------
+				string	sPortName=pEft == null ? null : CXml.XmlToObj(typeof(string), pEft.GetAttribute("sPortName")) as string;
+				m_pPortName.Items.Clear();
+				m_pPortName.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageEfts_PORTSELECT", "Izberite port")));
+				foreach(string sPort in System.IO.Ports.SerialPort.GetPortNames())
+					m_pPortName.Items.Add(new CComboBoxItem(sPort, sPort));
+				if(sPortName != null && m_pPortName.FindStringExact(sPortName) < 0)
+					m_pPortName.Items.Add(new CComboBoxItem(sPortName, sPortName));
+				//----------------
+				// Payments
+				//----------------
+				m_pPayment.Items.Clear();
+				m_pPayment.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageEfts_PAYMENTSELECT", "Izberite način plačila")));
+				CCommunicationDocument	pRequest=new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPayments"));
+				pRequest["Packet"]["GetPayments"].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+				CCommunicationDocument	pResponse=CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if(pResponse != null)
+				{
+					foreach(System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+					{
+						System.Xml.XmlElement	pPayment=pNode as System.Xml.XmlElement;
+						if(pPayment != null && pPayment.Name == "Payment" && pPayment.GetAttribute("iType") == CXml.ObjToXml(CCommon.PAYMENT_EFT))
+							m_pPayment.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pPayment.GetAttribute("iPayment")), pPayment.GetAttribute("sTitle")));
+					}
+				}
+				//----------------
+				// Values
+				//----------------
+				m_pEnabled.m_pValue=pEft != null && CXml.XmlToObj(typeof(bool), pEft.GetAttribute("bEnabled")) as bool? == true;
+				m_pType.m_pValue=pEft == null ? null : CXml.XmlToObj(typeof(int), pEft.GetAttribute("iType"));
+				m_pPortName.m_pValue=sPortName;
+				m_pAddress.m_pValue=pEft == null ? null : CXml.XmlToObj(typeof(string), pEft.GetAttribute("sAddress"));
+				m_pTerminalId.m_pValue=pEft == null ? null : CXml.XmlToObj(typeof(int), pEft.GetAttribute("iTerminalId"));
+				if(pEft != null && pEft.GetAttribute("iBaudRate") != "")
+				{
+					m_pBaudRate.m_pValue=CXml.XmlToObj(typeof(int), pEft.GetAttribute("iBaudRate"));
+					m_pDataBits.m_pValue=CXml.XmlToObj(typeof(int), pEft.GetAttribute("iDataBits"));
+					m_pParity.m_pValue=CXml.XmlToObj(typeof(int), pEft.GetAttribute("iParity"));
+					m_pHandshake.m_pValue=CXml.XmlToObj(typeof(int), pEft.GetAttribute("iHandshake"));
+					m_pStopBits.m_pValue=CXml.XmlToObj(typeof(int), pEft.GetAttribute("iStopBits"));
+				}
+				else
+				{
+					m_pBaudRate.SelectedIndex=0;
+					m_pDataBits.SelectedIndex=0;
+					m_pParity.SelectedIndex=0;
+					m_pHandshake.SelectedIndex=0;
+					m_pStopBits.SelectedIndex=0;
+				}
+				m_pCashier.m_pValue=pEft != null && CXml.XmlToObj(typeof(bool), pEft.GetAttribute("bCashier")) as bool? == true;
+				m_pPayment.m_pValue=pEft == null ? null : CXml.XmlToObj(typeof(int), pEft.GetAttribute("iPayment"));
+				m_pLogging.m_pValue=pEft != null && CXml.XmlToObj(typeof(bool), pEft.GetAttribute("bLogging")) as bool? == true;
+				m_pSimulator.m_pValue=pEft != null && CXml.XmlToObj(typeof(bool), pEft.GetAttribute("bSimulator")) as bool? == true;
+				m_pLanguage.m_pValue=pEft == null ? null : CXml.XmlToObj(typeof(string), pEft.GetAttribute("sLanguage"));
+			}
+			finally
+			{
+				m_bInitializeEft=false;
+			}
+			InitializeContainers();
+		}
+		catch(Exception pException)
+		{
+			String sException=pException.Message+"("+pException.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sException);
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
+	}
+	private bool m_bInitializeEft;
+
+
+	//========================================
+	// InitializeContainers
+	//========================================
+	/// <summary>
+	/// A selected terminal shows its switch; a terminal that is on shows its type, payment,
+	/// logging, simulator and test; a Hypercom its serial port and its settings and whether the
+	/// cashier is sent, a Xenta its service's address and the slips' language; both the terminal ID.
+	/// </summary>
+	private void InitializeContainers()
+	{
+		bool	bEnabled=m_pEnabled.m_pValue as bool? == true;
+		int?	iType=m_pType.m_pValue as int?;
+		bool	bHypercom=bEnabled && iType == (int)EftType.Hypercom;
+		bool	bXenta=bEnabled && iType == (int)EftType.Xenta;
+		// The list shows the type of each terminal that is on.
+		m_pDataGrid.CurrentRow.Cells["sType"].Value=bEnabled && m_pType.SelectedIndex > 0 ? m_pType.Text : null;
+		m_pLayout["pSettingsContainer"].m_bVisible=true;
+		m_pLayout["pTypeContainer"].m_bVisible=bEnabled;
+		m_pLayout["pPortNameContainer"].m_bVisible=bHypercom;
+		m_pLayout["pBaudRateContainer"].m_bVisible=bHypercom;
+		m_pLayout["pDataBitsContainer"].m_bVisible=bHypercom;
+		m_pLayout["pParityContainer"].m_bVisible=bHypercom;
+		m_pLayout["pHandshakeContainer"].m_bVisible=bHypercom;
+		m_pLayout["pStopBitsContainer"].m_bVisible=bHypercom;
+		m_pLayout["pCashierContainer"].m_bVisible=bHypercom;
+		m_pLayout["pAddressContainer"].m_bVisible=bXenta;
+		m_pLayout["pLanguageContainer"].m_bVisible=bXenta;
+		m_pLayout["pTerminalIdContainer"].m_bVisible=bHypercom || bXenta;
+		m_pLayout["pPaymentContainer"].m_bVisible=bEnabled;
+		m_pLayout["pLoggingContainer"].m_bVisible=bEnabled;
+		m_pLayout["pSimulatorContainer"].m_bVisible=bEnabled;
+		m_pLayout["pAmountContainer"].m_bVisible=bHypercom || bXenta;
+		m_pLayout["pTestContainer"].m_bVisible=bHypercom || bXenta;
+	}
+
+
+	//========================================
+	// OnValueChanged
+	//========================================
+	/// <summary>
+	/// Every change of a setting is saved at once into the selected terminal's
+	/// Options/Efts/Eft (created on the first change) and the rows shown follow it.
+	/// </summary>
+	public void OnValueChanged(Object pSender, EventArgs pArgs)
+	{
+		try
+		{
+			if(m_bInitializeEft || m_pDataGrid.CurrentRow == null)
+				return;
+			System.Xml.XmlElement	pEft=GetEft((int)m_pDataGrid.CurrentRow.Cells["iEft"].Value, true);
+			pEft.SetAttribute("bEnabled", CXml.ObjToXml(m_pEnabled.m_pValue as bool? == true));
+			pEft.SetAttribute("iType", CXml.ObjToXml(m_pType.m_pValue));
+			pEft.SetAttribute("sPortName", CXml.ObjToXml(m_pPortName.m_pValue));
+			pEft.SetAttribute("sAddress", CXml.ObjToXml(m_pAddress.m_pValue));
+			pEft.SetAttribute("iTerminalId", CXml.ObjToXml(m_pTerminalId.m_pValue));
+			pEft.SetAttribute("iBaudRate", CXml.ObjToXml(m_pBaudRate.m_pValue));
+			pEft.SetAttribute("iDataBits", CXml.ObjToXml(m_pDataBits.m_pValue));
+			pEft.SetAttribute("iParity", CXml.ObjToXml(m_pParity.m_pValue));
+			pEft.SetAttribute("iHandshake", CXml.ObjToXml(m_pHandshake.m_pValue));
+			pEft.SetAttribute("iStopBits", CXml.ObjToXml(m_pStopBits.m_pValue));
+			pEft.SetAttribute("bCashier", CXml.ObjToXml(m_pCashier.m_pValue as bool? == true));
+			pEft.SetAttribute("iPayment", CXml.ObjToXml(m_pPayment.m_pValue));
+			pEft.SetAttribute("bLogging", CXml.ObjToXml(m_pLogging.m_pValue as bool? == true));
+			pEft.SetAttribute("bSimulator", CXml.ObjToXml(m_pSimulator.m_pValue as bool? == true));
+			pEft.SetAttribute("sLanguage", CXml.ObjToXml(m_pLanguage.m_pValue));
+			COptions.SaveOptions();
+			InitializeContainers();
+		}
+		catch(Exception pException)
+		{
+			String sException=pException.Message+"("+pException.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sException);
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
+	}
+
+
+	//========================================
+	// Test
+	//========================================
+	/// <summary>
+	/// "Test bo naredil transakcijo in jo nato storniral": a sale of the test amount on the
+	/// selected terminal, then the void of that transaction. The outcome is shown.
+	/// </summary>
+	public void Test()
+	{
+		try
+		{
+			if(m_pDataGrid.CurrentRow == null)
+				return;
+			System.Xml.XmlElement	pEft=GetEft((int)m_pDataGrid.CurrentRow.Cells["iEft"].Value, false);
+			decimal					iAmount=m_pAmount.m_pValue is decimal ? (decimal)m_pAmount.m_pValue : 0;
+			EftEventArgs.Response	pResponse;
+			string					sError;
+			if(pEft == null || iAmount <= 0)
+			{
+				CDebug.Show(CTranslator.Translate("PageEfts_TESTNOTSET", "Terminal ali znesek testa ni nastavljen."), CDebug.Error);
+				return;
+			}
+			if(Transaction(pEft, EftTransactionType.Sale, iAmount, 0, null, out pResponse, out sError) == false)
+			{
+				CDebug.Show(CTranslator.Translate("PageEfts_TESTSALEFAILED", "Test terminala ni uspel.") + (sError == null ? "" : " [" + sError + "]"), CDebug.Error);
+				return;
+			}
+			if(Transaction(pEft, EftTransactionType.Void, iAmount, pResponse.m_iTransactionNumber, null, out pResponse, out sError) == false)
+			{
+				CDebug.Show(CTranslator.Translate("PageEfts_TESTVOIDFAILED", "Stornacija testne transakcije ni uspela.") + (sError == null ? "" : " [" + sError + "]"), CDebug.Error);
+				return;
+			}
+			CDebug.Show(CTranslator.Translate("PageEfts_TESTOK", "Test terminala je uspel."), CDebug.Notice);
+		}
+		catch(Exception pException)
+		{
+			String sException=pException.Message+"("+pException.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sException);
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
+	}
+
+
+	//========================================
+	// GetEft
+	//========================================
+	/// <summary>
+	/// The stored settings of terminal iEft (Options/Efts/Eft@iEft, 0 to 4); with bCreate they are
+	/// made when missing.
+	/// </summary>
+	public static System.Xml.XmlElement GetEft(int iEft, bool bCreate)
+	{
+		System.Xml.XmlElement	pEfts=COptions.m_pOptions["Options"]["Efts"];
+		if(pEfts == null)
+		{
+			if(bCreate == false)
+				return null;
+			pEfts=COptions.m_pOptions["Options"].AppendChild(COptions.m_pOptions.CreateElement("Efts")) as System.Xml.XmlElement;
+		}
+		foreach(System.Xml.XmlNode pNode in pEfts.ChildNodes)
+		{
+			System.Xml.XmlElement	pEft=pNode as System.Xml.XmlElement;
+			if(pEft != null && pEft.Name == "Eft" && pEft.GetAttribute("iEft") == CXml.ObjToXml(iEft))
+				return pEft;
+		}
+		if(bCreate == false)
+			return null;
+		System.Xml.XmlElement	pNew=COptions.m_pOptions.CreateElement("Eft");
+		pNew.SetAttribute("iEft", CXml.ObjToXml(iEft));
+		pEfts.AppendChild(pNew);
+		return pNew;
+	}
+
+
+	//========================================
+	// GetPaymentEft
+	//========================================
+	/// <summary>
+	/// The terminal that is on, has its type and is bound to the payment method sPayment (its
+	/// iPayment), or null.
+	/// </summary>
+	public static System.Xml.XmlElement GetPaymentEft(string sPayment)
+	{
+		System.Xml.XmlElement	pEfts=COptions.m_pOptions["Options"]["Efts"];
+		if(pEfts == null)
+			return null;
+		foreach(System.Xml.XmlNode pNode in pEfts.ChildNodes)
+		{
+			System.Xml.XmlElement	pEft=pNode as System.Xml.XmlElement;
+			if(pEft != null && pEft.Name == "Eft" && CXml.XmlToObj(typeof(bool), pEft.GetAttribute("bEnabled")) as bool? == true && pEft.GetAttribute("iType") != "" && pEft.GetAttribute("iPayment") == sPayment)
+				return pEft;
+		}
+		return null;
+	}
+
+
+	//========================================
+	// Transaction
+	//========================================
+	/// <summary>
+	/// Runs one transaction on the terminal pEft in the EFT window (CWndEft), with the terminal's
+	/// type, port or address, ids, logging and simulator; a terminal that sends the cashier gets
+	/// iCashier. True when the terminal completed it (pResponse: card, company, transaction
+	/// number); else sError is the terminal's last error, if it gave one.
+	/// </summary>
+	public static bool Transaction(System.Xml.XmlElement pEft, EftTransactionType iTransactionType, decimal iAmount, int iTransactionId, ValueType iCashier, out EftEventArgs.Response pResponse, out string sError)
+	{
+		pResponse=null;
+		sError=null;
+		CWndEft	pWnd=CWndEft.Instance;
+		pWnd.m_pType=(EftType)(int)CXml.XmlToObj(typeof(int), pEft.GetAttribute("iType"));
+		pWnd.m_sPortName=CXml.XmlToObj(typeof(string), pEft.GetAttribute("sPortName")) as string;
+		pWnd.m_iBaudRate=(CXml.XmlToObj(typeof(int), pEft.GetAttribute("iBaudRate")) as int?) ?? 9600;
+		pWnd.m_iDataBits=(CXml.XmlToObj(typeof(int), pEft.GetAttribute("iDataBits")) as int?) ?? 8;
+		pWnd.m_pParity=(System.IO.Ports.Parity)((CXml.XmlToObj(typeof(int), pEft.GetAttribute("iParity")) as int?) ?? 0);
+		pWnd.m_pHandshake=(System.IO.Ports.Handshake)((CXml.XmlToObj(typeof(int), pEft.GetAttribute("iHandshake")) as int?) ?? 0);
+		pWnd.m_pStopBits=(System.IO.Ports.StopBits)((CXml.XmlToObj(typeof(int), pEft.GetAttribute("iStopBits")) as int?) ?? 1);
+		pWnd.m_sAddress=CXml.XmlToObj(typeof(string), pEft.GetAttribute("sAddress")) as string;
+		pWnd.m_iTerminalId=(CXml.XmlToObj(typeof(int), pEft.GetAttribute("iTerminalId")) as int?) ?? 0;
+		pWnd.m_sLanguage=(CXml.XmlToObj(typeof(string), pEft.GetAttribute("sLanguage")) as string) ?? "en";
+		pWnd.m_bLogging=CXml.XmlToObj(typeof(bool), pEft.GetAttribute("bLogging")) as bool? == true;
+		pWnd.m_bSimulator=CXml.XmlToObj(typeof(bool), pEft.GetAttribute("bSimulator")) as bool? == true;
+		pWnd.m_iCashierId=CXml.XmlToObj(typeof(bool), pEft.GetAttribute("bCashier")) as bool? == true && iCashier is int ? (int)iCashier : 1;
+		pWnd.m_iTransactionType=iTransactionType;
+		pWnd.m_iAmount=iAmount;
+		pWnd.m_iTransactionId=iTransactionId;
+		// The window keeps only the last response; the terminal's error shown before the cashier
+		// closes the window is kept here.
+		string		sLastError=null;
+		EftEventHandler	pHandler=delegate(object pSender, EftEventArgs pArgs)
+		{
+			if(pArgs.m_pResponse.m_iStatus == EftStatus.Error)
+				sLastError=pArgs.m_pResponse.m_sMessage;
+		};
+		pWnd.m_pEft.Response+=pHandler;
+		try
+		{
+			if(pWnd.ShowDialog() != DialogResult.OK)
+			{
+				sError=sLastError;
+				return false;
+			}
+		}
+		finally
+		{
+			pWnd.m_pEft.Response-=pHandler;
+		}
+		pResponse=pWnd.m_pResponse;
+		return true;
+	}
+
+
+	//========================================
 	// Dispose
 	//========================================
 	protected override void Dispose(bool bDisposing)

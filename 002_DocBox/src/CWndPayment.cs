@@ -938,6 +938,15 @@ internal partial class CWndPayment : CWindow
                 CWindow.ErrorBox(CTranslator.Translate("WndPayment_PAYBACK", "Vračilo je mogoče samo pri gotovinskem plačilu."));
                 return false;
             }
+            // A payment by the bank terminal (EFT) is made on its terminal before the payment ends.
+            foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+            {
+                XmlElement pPayment = pRow.IsNewRow ? null : pRow.Cells["iPaymentTerm"].Tag as XmlElement;
+                if (pPayment != null && pPayment.GetAttribute("iType") == CXml.ObjToXml(CCommon.PAYMENT_EFT) && pRow.Cells["iAmount"].Value is decimal && (decimal)pRow.Cells["iAmount"].Value != 0 && EftPayment(pPayment, (decimal)pRow.Cells["iAmount"].Value) == false)
+                {
+                    return false;
+                }
+            }
             m_iPayment = iPayment;
             m_iPayback = iPayment - iTotal;
             m_bCashDrawer = bCashDrawer;
@@ -952,6 +961,30 @@ internal partial class CWndPayment : CWindow
             CDebug.Show(sMessage, CDebug.Error);
         }
         return false;
+    }
+
+    /// <summary>
+    /// The amount is paid on the bank terminal bound to the payment method (Nastavitve → EFT
+    /// terminali) in the EFT window, a negative amount as a refund. False, with the reason shown,
+    /// when no terminal is on for the method or the terminal did not complete the transaction.
+    /// </summary>
+    public bool EftPayment(XmlElement pPayment, decimal iAmount)
+    {
+        XmlElement pEft = CPageEfts.GetPaymentEft(pPayment.GetAttribute("iPayment"));
+        if (pEft == null)
+        {
+            CWindow.ErrorBox(CTranslator.Translate("WndPayment_NOEFT", "Bančni terminal za ta način plačila ni nastavljen."));
+            return false;
+        }
+        EftEventArgs.Response pResponse;
+        string sError;
+        ValueType iCashier = m_pPageCashier.m_pXmlCashier == null ? null : CXml.XmlToObj(typeof(int), m_pPageCashier.m_pXmlCashier.GetAttribute("iCashier")) as ValueType;
+        if (CPageEfts.Transaction(pEft, iAmount > 0 ? EftTransactionType.Sale : EftTransactionType.Refund, Math.Abs(iAmount), 0, iCashier, out pResponse, out sError) == false)
+        {
+            CWindow.ErrorBox(CTranslator.Translate("WndPayment_EFTFAILED", "Plačilo z bančnim terminalom ni bilo izvedeno.") + (sError == null ? "" : " " + sError));
+            return false;
+        }
+        return true;
     }
 
     /// <summary>
