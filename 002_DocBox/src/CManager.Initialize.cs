@@ -271,6 +271,7 @@ internal partial class CManager
     "AccessControl/Gantner",
     "AccessControl/Metra",
     "ExportBalances",
+    "ExportCashiers",
     "GisPrestige/Offices",
     "KSPrestige",
     "LoyaltESystem",

@@ -260,6 +260,237 @@ partial class CPageExportCashiersSettings : CPage
     /// </summary>
     public void OnSelectionChanged(object oSender, EventArgs oArgs) { try { if (oSender == this.m_pDataGrid) { this.InitializeExportCashiers(); } } catch (Exception exc) { string sStackTrace = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace; CDebug.Debug(sStackTrace); CDebug.Write(sStackTrace); CDebug.SendMail("Debug report", sStackTrace); CDebug.Show(sStackTrace, CDebug.Error); } }
 
+    /// <summary>
+    /// Lists the cash registers (GetCashiers) and shows the settings of the selected one.
+    /// </summary>
+    public override void InitializePage()
+    {
+        try
+        {
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCashiers"));
+            CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+            this.m_pDataGrid.SelectionChanged -= new EventHandler(OnSelectionChanged);
+            this.m_pDataGrid.Rows.Clear();
+            if (pReply != null)
+            {
+                foreach (System.Xml.XmlNode pCashier in pReply.SelectNodes("Packet/Cashier"))
+                {
+                    this.m_pDataGrid.AddRow(new object[] { CXml.GetAttribute(pCashier, "iCashier", -1), CXml.GetAttribute(pCashier, "sTitle", "") });
+                }
+            }
+            this.m_pDataGrid.SelectionChanged += new EventHandler(OnSelectionChanged);
+
+            this.InitializeExportCashiers();
+        }
+        catch (Exception exc) { string sStackTrace = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace; CDebug.Debug(sStackTrace); CDebug.Write(sStackTrace); CDebug.SendMail("Debug report", sStackTrace); CDebug.Show(sStackTrace, CDebug.Error); }
+    }
+
+    /// <summary>
+    /// The settings of the register selected in the grid, kept in WellaRix.xml as
+    /// Options/ExportCashiers/Cashier{iCashier}. With bCreate the element is added when missing;
+    /// null when no register is selected.
+    /// </summary>
+    public System.Xml.XmlElement GetExportCashier(bool bCreate)
+    {
+        try
+        {
+            if (this.m_pDataGrid.CurrentRow == null || !(this.m_pDataGrid.CurrentRow.Cells["iCashier"].Value is int))
+            {
+                return null;
+            }
+            int iCashier = (int)this.m_pDataGrid.CurrentRow.Cells["iCashier"].Value;
+
+            System.Xml.XmlElement pExportCashiers = COptions.m_pOptions["Options"]["ExportCashiers"];
+            foreach (System.Xml.XmlNode pNode in pExportCashiers.ChildNodes)
+            {
+                System.Xml.XmlElement pCashier = pNode as System.Xml.XmlElement;
+                if (pCashier != null && pCashier.Name.Equals("Cashier") && iCashier.Equals(CXml.XmlToObj(typeof(int), pCashier.GetAttribute("iCashier"))))
+                {
+                    return pCashier;
+                }
+            }
+            if (!bCreate)
+            {
+                return null;
+            }
+            System.Xml.XmlElement pNew = COptions.m_pOptions.CreateElement("Cashier");
+            pNew.SetAttribute("iCashier", CXml.ObjToXml(iCashier));
+            pExportCashiers.AppendChild(pNew);
+            return pNew;
+        }
+        catch (Exception exc) { string sStackTrace = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace; CDebug.Debug(sStackTrace); CDebug.Write(sStackTrace); CDebug.SendMail("Debug report", sStackTrace); CDebug.Show(sStackTrace, CDebug.Error); }
+        return null;
+    }
+
+    /// <summary>
+    /// Fills the fields with the selected register's settings and shows only the rows they need:
+    /// the type when enabled, the connection type once a type is chosen, the serial parameters or
+    /// the address for the chosen connection, and the test once a connection is chosen.
+    /// </summary>
+    public void InitializeExportCashiers()
+    {
+        try
+        {
+            System.Xml.XmlElement pSettings = this.GetExportCashier(false);
+            bool bSelected = this.m_pDataGrid.CurrentRow != null && this.m_pDataGrid.CurrentRow.Cells["iCashier"].Value is int;
+            this.m_pLayout["pSettingsContainer"].m_bVisible = bSelected;
+            if (!bSelected)
+            {
+                return;
+            }
+
+            this.m_pEnabled.m_bEventsDisabled = true;
+            this.m_pType.m_bEventsDisabled = true;
+            this.m_pExportCashiersFolder.m_bEventsDisabled = true;
+            this.m_pConnectionType.m_bEventsDisabled = true;
+            this.m_pPortName.m_bEventsDisabled = true;
+            this.m_pAddress.m_bEventsDisabled = true;
+            this.m_pBaudRate.m_bEventsDisabled = true;
+            this.m_pDataBits.m_bEventsDisabled = true;
+            this.m_pParity.m_bEventsDisabled = true;
+            this.m_pHandshake.m_bEventsDisabled = true;
+            this.m_pStopBits.m_bEventsDisabled = true;
+
+            this.m_pPortName.Items.Clear();
+            foreach (string sPortName in System.IO.Ports.SerialPort.GetPortNames())
+            {
+                this.m_pPortName.Items.Add(new CComboBoxItem(sPortName, sPortName));
+            }
+
+            this.m_pEnabled.Checked = pSettings != null && CXml.XmlToObj(typeof(bool), pSettings.GetAttribute("bEnabled")) is bool && (bool)CXml.XmlToObj(typeof(bool), pSettings.GetAttribute("bEnabled"));
+            this.m_pType.m_pValue = pSettings == null ? null : CXml.XmlToObj(typeof(int), pSettings.GetAttribute("iType"));
+            this.m_pExportCashiersFolder.m_pValue = pSettings == null ? null : CXml.XmlToObj(typeof(string), pSettings.GetAttribute("sExportCashiersFolder"));
+            this.m_pConnectionType.m_pValue = pSettings == null ? null : CXml.XmlToObj(typeof(int), pSettings.GetAttribute("iConnectionType"));
+            string sPortNameValue = pSettings == null ? null : CXml.XmlToObj(typeof(string), pSettings.GetAttribute("sPortName")) as string;
+            bool bPortListed = false;
+            foreach (CComboBoxItem pItem in this.m_pPortName.Items)
+            {
+                if (sPortNameValue != null && sPortNameValue.Equals(pItem.m_pValue))
+                {
+                    bPortListed = true;
+                }
+            }
+            if (sPortNameValue != null && !bPortListed)
+            {
+                // A port that is not plugged in now stays chosen.
+                this.m_pPortName.Items.Add(new CComboBoxItem(sPortNameValue, sPortNameValue));
+            }
+            this.m_pPortName.m_pValue = sPortNameValue;
+            this.m_pAddress.m_pValue = pSettings == null ? null : CXml.XmlToObj(typeof(string), pSettings.GetAttribute("sAddress"));
+            this.m_pBaudRate.m_pValue = (pSettings == null ? null : CXml.XmlToObj(typeof(int), pSettings.GetAttribute("iBaudRate"))) ?? (Int32)300;
+            this.m_pDataBits.m_pValue = (pSettings == null ? null : CXml.XmlToObj(typeof(int), pSettings.GetAttribute("iDataBits"))) ?? (Int32)5;
+            this.m_pParity.m_pValue = (pSettings == null ? null : CXml.XmlToObj(typeof(int), pSettings.GetAttribute("iParity"))) ?? (Int32)Parity.None;
+            this.m_pHandshake.m_pValue = (pSettings == null ? null : CXml.XmlToObj(typeof(int), pSettings.GetAttribute("iHandshake"))) ?? (Int32)Handshake.None;
+            this.m_pStopBits.m_pValue = (pSettings == null ? null : CXml.XmlToObj(typeof(int), pSettings.GetAttribute("iStopBits"))) ?? (Int32)StopBits.One;
+
+            this.m_pEnabled.m_bEventsDisabled = false;
+            this.m_pType.m_bEventsDisabled = false;
+            this.m_pExportCashiersFolder.m_bEventsDisabled = false;
+            this.m_pConnectionType.m_bEventsDisabled = false;
+            this.m_pPortName.m_bEventsDisabled = false;
+            this.m_pAddress.m_bEventsDisabled = false;
+            this.m_pBaudRate.m_bEventsDisabled = false;
+            this.m_pDataBits.m_bEventsDisabled = false;
+            this.m_pParity.m_bEventsDisabled = false;
+            this.m_pHandshake.m_bEventsDisabled = false;
+            this.m_pStopBits.m_bEventsDisabled = false;
+
+            bool bEnabled = this.m_pEnabled.Checked;
+            bool bType = bEnabled && this.m_pType.m_pValue is int;
+            bool bSerial = bType && this.m_pConnectionType.m_pValue is int && (int)this.m_pConnectionType.m_pValue == (int)CExportCashiers.ConnectionType.Serial;
+            bool bTcp = bType && this.m_pConnectionType.m_pValue is int && (int)this.m_pConnectionType.m_pValue == (int)CExportCashiers.ConnectionType.Tcp;
+
+            this.m_pLayout["pSettings"].m_bVisible = bEnabled;
+            this.m_pLayout["pTypeContainer"].m_bVisible = bEnabled;
+            this.m_pLayout["pExportCashiersFolder"].m_bVisible = bType;
+            this.m_pLayout["pConnectionTypeContainer"].m_bVisible = bType;
+            this.m_pLayout["pPortNameContainer"].m_bVisible = bSerial;
+            this.m_pLayout["pBaudRateContainer"].m_bVisible = bSerial;
+            this.m_pLayout["pDataBitsContainer"].m_bVisible = bSerial;
+            this.m_pLayout["pParityContainer"].m_bVisible = bSerial;
+            this.m_pLayout["pHandshakeContainer"].m_bVisible = bSerial;
+            this.m_pLayout["pStopBitsContainer"].m_bVisible = bSerial;
+            this.m_pLayout["pAddressContainer"].m_bVisible = bTcp;
+            this.m_pLayout["pTestContainer"].m_bVisible = bSerial || bTcp;
+        }
+        catch (Exception exc) { string sStackTrace = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace; CDebug.Debug(sStackTrace); CDebug.Write(sStackTrace); CDebug.SendMail("Debug report", sStackTrace); CDebug.Show(sStackTrace, CDebug.Error); }
+    }
+
+    /// <summary>
+    /// Every edit stores the whole form for the selected register in WellaRix.xml at once and
+    /// redraws the rows the new values need.
+    /// </summary>
+    public void OnValueChanged(object oSender, EventArgs oArgs)
+    {
+        try
+        {
+            if (oSender == this.m_pEnabled || oSender == this.m_pType || oSender == this.m_pExportCashiersFolder || oSender == this.m_pConnectionType || oSender == this.m_pPortName || oSender == this.m_pAddress || oSender == this.m_pBaudRate || oSender == this.m_pDataBits || oSender == this.m_pParity || oSender == this.m_pHandshake || oSender == this.m_pStopBits)
+            {
+                System.Xml.XmlElement pSettings = this.GetExportCashier(true);
+                if (pSettings == null)
+                {
+                    return;
+                }
+                pSettings.SetAttribute("bEnabled", CXml.ObjToXml(this.m_pEnabled.Checked));
+                pSettings.SetAttribute("iType", CXml.ObjToXml(this.m_pType.m_pValue));
+                pSettings.SetAttribute("sExportCashiersFolder", CXml.ObjToXml(this.m_pExportCashiersFolder.m_pValue));
+                pSettings.SetAttribute("iConnectionType", CXml.ObjToXml(this.m_pConnectionType.m_pValue));
+                pSettings.SetAttribute("sPortName", CXml.ObjToXml(this.m_pPortName.m_pValue));
+                pSettings.SetAttribute("sAddress", CXml.ObjToXml(this.m_pAddress.m_pValue));
+                pSettings.SetAttribute("iBaudRate", CXml.ObjToXml(this.m_pBaudRate.m_pValue));
+                pSettings.SetAttribute("iDataBits", CXml.ObjToXml(this.m_pDataBits.m_pValue));
+                pSettings.SetAttribute("iParity", CXml.ObjToXml(this.m_pParity.m_pValue));
+                pSettings.SetAttribute("iHandshake", CXml.ObjToXml(this.m_pHandshake.m_pValue));
+                pSettings.SetAttribute("iStopBits", CXml.ObjToXml(this.m_pStopBits.m_pValue));
+                COptions.SaveOptions();
+
+                this.InitializeExportCashiers();
+            }
+        }
+        catch (Exception exc) { string sStackTrace = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace; CDebug.Debug(sStackTrace); CDebug.Write(sStackTrace); CDebug.SendMail("Debug report", sStackTrace); CDebug.Show(sStackTrace, CDebug.Error); }
+    }
+
+    /// <summary>
+    /// "..." picks the folder of QDRIVER.EXE; "Izvedi test" tries the connection the selected
+    /// register's settings name (CExportCashiers.Test) and says how it went.
+    /// </summary>
+    public override void OnSubmit(object oSender, EventArgs oArgs)
+    {
+        try
+        {
+            if (oSender == this.m_pExportCashiersFolderSearch)
+            {
+                FolderBrowserDialog pDlgFolder = new FolderBrowserDialog();
+                pDlgFolder.Description = CTranslator.Translate("PageExportCashiersSettings" + "_" + "530696B5", "Mapa gonilnika");
+                if (pDlgFolder.ShowDialog() != DialogResult.OK) return;
+
+                this.m_pExportCashiersFolder.m_pValue = pDlgFolder.SelectedPath;
+            }
+
+            if (oSender == this.m_pTest)
+            {
+                System.Xml.XmlElement pSettings = this.GetExportCashier(false);
+                if (pSettings == null)
+                {
+                    return;
+                }
+                if (CExportCashiers.Test(pSettings))
+                {
+                    CDebug.Show(CTranslator.Translate("PageExportCashiersSettings" + "_" + "TESTOK", "Povezava z blagajno deluje."), CDebug.Notice);
+                }
+                else
+                {
+                    CDebug.Show(CTranslator.Translate("PageExportCashiersSettings" + "_" + "TESTERROR", "Povezava z blagajno ni uspela.") + "\n" + CExportCashiers.m_sLastError, CDebug.Error);
+                }
+            }
+
+            base.OnSubmit(oSender, oArgs);
+        }
+        catch (Exception exc) { string sStackTrace = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace; CDebug.Debug(sStackTrace); CDebug.Write(sStackTrace); CDebug.SendMail("Debug report", sStackTrace); CDebug.Show(sStackTrace, CDebug.Error); }
+    }
+
     #endregion
     #region Overrides
 

@@ -347,6 +347,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_EMAIL","E-mail"),delegate { return CPageEmailSettings.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_GENERALOPTIONS","Splošne nastavitve"),delegate { return CPageGeneralOptions.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_CASHDRAWER","Predalnik"),delegate { return CPageCashDrawer.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_EXPORTCASHIERS","Zunanja blagajna"),delegate { return CPageExportCashiersSettings.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_ARCHIVE","Arhiv dogodkov"),delegate { return CPageArchive.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_DOCUMENTS","Dokumenti"),delegate { return CPageDocuments.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_SUBSCRIPTIONITEMS","Naročniški artikli"),delegate { return CPageSubscriptionItems.Instance; });
