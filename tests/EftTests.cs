@@ -211,7 +211,16 @@ public class EftTests : MainTests
             MainSession.WaitFor(() => m_pMain.On(() => pEft.m_pMessages.Text.Contains("Transakcija je bila zavrnjena. [ZAVRNJENO]")), "refusal shown");
             // the cashier closes the EFT window with Escape; while the program still ends the
             // exchange with the terminal, Escape only says so and the cashier presses it again
-            MainSession.WaitFor(() => { MainSession.SubmitShortcut(pEft, Keys.Escape); return !MainSession.Shown(pEft); }, "EFT window closed");
+            // (pressed only while the window is still open, on its own thread)
+            MainSession.WaitFor(() => !pEft.IsHandleCreated || !MainSession.On(pEft, () =>
+            {
+                if (!pEft.Visible)
+                    return false;
+                foreach (CButton pButton in pEft.m_aShortcutsButtons)
+                    if (pButton.m_pData is Keys && (Keys)pButton.m_pData == Keys.Escape)
+                        pButton.RaiseSubmit();
+                return pEft.Visible;
+            }), "EFT window closed");
         });
         Assert.Equal("Plačilo z bančnim terminalom ni bilo izvedeno. Transakcija je bila zavrnjena. [ZAVRNJENO]", MessageBox());
         CWndPayment pPayment = CWndPayment.m_pInstance;
