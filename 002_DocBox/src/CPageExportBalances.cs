@@ -276,6 +276,8 @@ internal partial class CPageExportBalances : CPage
 
 				// F1 on this button matches the F1 case in OnKeyDown. Both call Add.
 				CWndManager.Instance.AddShortcutButton(pShortcuts, Keys.F1, CTranslator.Translate("PageExportBalances_ADDLOWER", "dodaj"));
+				// F12 matches the F12 case in OnKeyDown. Both call Export.
+				CWndManager.Instance.AddShortcutButton(pShortcuts, Keys.F12, CTranslator.Translate("PageExportBalances_EXPORTLOWER", "izvozi"));
 			}
 		}
 		catch(Exception e)
@@ -395,6 +397,321 @@ internal partial class CPageExportBalances : CPage
 	#endregion
 
 	#region FUNCTIONS
+	
+	/// <summary>
+	/// The ExportBalance element of the current row, found by its title; null without a row or
+	/// element.
+	/// </summary>
+	private XmlElement CurrentExportBalance()
+	{
+		if(m_pDataGrid.CurrentRow == null)
+			return null;
+		String sTitle = m_pDataGrid.CurrentRow.Cells["sTitle"].Value as string;
+		XmlElement pRoot = COptions.m_pOptions["Options"]["ExportBalances"].FirstChild as XmlElement;
+		while(pRoot != null)
+		{
+			if(pRoot.Name == "ExportBalance" && (CXml.XmlToObj(typeof(string), pRoot.GetAttribute("sTitle")) as string) == sTitle)
+				return pRoot;
+			pRoot = pRoot.NextSibling as XmlElement;
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Shows the editors of the current row: nothing without a row, only "Vklopljen" while the scale
+	/// is switched off, and of the settings only the rows of the chosen type.
+	/// </summary>
+	public void InitializeScreen()
+	{
+		try
+		{
+			String sType = this.m_pType.m_pValue as String;
+
+			m_pLayout["pExportBalance"].m_bVisible = m_pDataGrid.CurrentRow != null;
+			m_pLayout["pSettings"].m_bVisible = m_pEnabled.Checked;
+			m_pLayout["pBizerbaNumber"].m_bVisible = sType == "Bizerba";
+			m_pLayout["pBizerbaFolder"].m_bVisible = sType == "Bizerba";
+			m_pLayout["pDigiFolder"].m_bVisible = sType == "DigiSM25" || sType == "DigiSM80";
+			m_pLayout["pLibelaElsiNumber"].m_bVisible = sType == "LibelaElsi";
+			m_pLayout["pLibelaElsiDibalComFolder"].m_bVisible = sType == "LibelaElsi";
+			m_pLayout["pMettlerToledoFilename"].m_bVisible = sType == "MettlerToledo";
+			m_pLayout["pMettlerToledoFolder"].m_bVisible = sType == "MettlerToledo";
+		}
+		catch(Exception e)
+		{
+			String s = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(s);
+			CDebug.Write(s);
+			CDebug.SendMail("Debug report", s);
+			CDebug.Show(s, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Loads the scale of the current row into the editors. Their events are off meanwhile, so
+	/// loading writes nothing back through OnValueChanged (a type change there would wipe the
+	/// element's attributes).
+	/// </summary>
+	public void SelectExportBalance()
+	{
+		try
+		{
+			XmlElement pRoot = CurrentExportBalance();
+			String sType = pRoot == null ? null : CXml.XmlToObj(typeof(string), pRoot.GetAttribute("sType")) as String;
+			Object pEnabled = pRoot == null ? null : CXml.XmlToObj(typeof(bool), pRoot.GetAttribute("bEnabled"));
+			Object pDepartment = pRoot == null ? null : CXml.XmlToObj(typeof(int), pRoot.GetAttribute("iDepartment"));
+			Object pNumber = pRoot == null ? null : CXml.XmlToObj(typeof(int), pRoot.GetAttribute("iNumber"));
+			String sFolder = pRoot == null ? null : CXml.XmlToObj(typeof(string), pRoot.GetAttribute("sFolder")) as String;
+
+			m_pEnabled.m_bEventsDisabled = true;
+			m_pType.m_bEventsDisabled = true;
+			m_pDepartment.m_bEventsDisabled = true;
+			m_pBizerbaNumber.m_bEventsDisabled = true;
+			m_pBizerbaFolder.m_bEventsDisabled = true;
+			m_pDigiFolder.m_bEventsDisabled = true;
+			m_pLibelaElsiNumber.m_bEventsDisabled = true;
+			m_pLibelaElsiDibalComFolder.m_bEventsDisabled = true;
+			m_pMettlerToledoFolder.m_bEventsDisabled = true;
+			m_pMettlerToledoFilename.m_bEventsDisabled = true;
+			try
+			{
+				m_pEnabled.Checked = pEnabled != null && (bool)pEnabled;
+				m_pType.m_pValue = sType;
+				// A missing number keeps the first entry, as a new page shows it.
+				m_pDepartment.SelectedIndex = 0;
+				if(pDepartment != null)
+					m_pDepartment.m_pValue = pDepartment;
+				m_pBizerbaNumber.SelectedIndex = 0;
+				if(sType == "Bizerba" && pNumber != null)
+					m_pBizerbaNumber.m_pValue = pNumber;
+				m_pLibelaElsiNumber.SelectedIndex = 0;
+				if(sType == "LibelaElsi" && pNumber != null)
+					m_pLibelaElsiNumber.m_pValue = pNumber;
+				// sFolder belongs to the chosen brand; the other brands' boxes stay empty.
+				m_pBizerbaFolder.m_pValue = sType == "Bizerba" ? sFolder : null;
+				m_pDigiFolder.m_pValue = sType == "DigiSM25" || sType == "DigiSM80" ? sFolder : null;
+				m_pMettlerToledoFolder.m_pValue = sType == "MettlerToledo" ? sFolder : null;
+				m_pLibelaElsiDibalComFolder.m_pValue = pRoot == null ? null : CXml.XmlToObj(typeof(string), pRoot.GetAttribute("sDibalComFolder")) as String;
+				m_pMettlerToledoFilename.m_pValue = pRoot == null ? null : CXml.XmlToObj(typeof(string), pRoot.GetAttribute("sFilename")) as String;
+			}
+			finally
+			{
+				m_pEnabled.m_bEventsDisabled = false;
+				m_pType.m_bEventsDisabled = false;
+				m_pDepartment.m_bEventsDisabled = false;
+				m_pBizerbaNumber.m_bEventsDisabled = false;
+				m_pBizerbaFolder.m_bEventsDisabled = false;
+				m_pDigiFolder.m_bEventsDisabled = false;
+				m_pLibelaElsiNumber.m_bEventsDisabled = false;
+				m_pLibelaElsiDibalComFolder.m_bEventsDisabled = false;
+				m_pMettlerToledoFolder.m_bEventsDisabled = false;
+				m_pMettlerToledoFilename.m_bEventsDisabled = false;
+			}
+
+			this.InitializeScreen();
+		}
+		catch(Exception e)
+		{
+			String s = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(s);
+			CDebug.Write(s);
+			CDebug.SendMail("Debug report", s);
+			CDebug.Show(s, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// F12: sends the item list (GetItems) to every switched-on scale of a chosen type. For each
+	/// scale the list is written to the data file its type names, in the folder of its transfer
+	/// program, and the program is run there; the first scale that fails stops the export.
+	/// </summary>
+	public void Export()
+	{
+		try
+		{
+			System.Collections.Generic.List<XmlElement> aBalances = new System.Collections.Generic.List<XmlElement>();
+			{
+				XmlElement pRoot = COptions.m_pOptions["Options"]["ExportBalances"].FirstChild as XmlElement;
+				while(pRoot != null)
+				{
+					if(pRoot.Name == "ExportBalance")
+					{
+						Object pEnabled = CXml.XmlToObj(typeof(bool), pRoot.GetAttribute("bEnabled"));
+						String sType = CXml.XmlToObj(typeof(string), pRoot.GetAttribute("sType")) as String;
+						if(pEnabled != null && (bool)pEnabled && !(sType == null || sType.Equals("")))
+							aBalances.Add(pRoot);
+					}
+					pRoot = pRoot.NextSibling as XmlElement;
+				}
+			}
+			if(aBalances.Count == 0)
+			{
+				CDebug.Show(CTranslator.Translate("PageExportBalances_NOBALANCES", "Nobena tehtnica ni vklopljena."), CDebug.Error);
+				return;
+			}
+
+			System.Collections.Generic.List<XmlElement> aItems = new System.Collections.Generic.List<XmlElement>();
+			{
+				CCommunicationDocument pRequest = new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetItems"));
+				pRequest["Packet"]["GetItems"].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+				CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest,
+					CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer,
+					true, false, true, false) as CCommunicationDocument;
+				// Send has already reported a failed request.
+				if(pResponse == null)
+					return;
+				for(XmlElement pItem = pResponse["Packet"].FirstChild as XmlElement; pItem != null; pItem = pItem.NextSibling as XmlElement)
+					if(pItem.Name == "Item")
+						aItems.Add(pItem);
+			}
+			if(aItems.Count == 0)
+			{
+				CDebug.Show(CTranslator.Translate("PageExportBalances_NOITEMS", "Ni artiklov za izvoz."), CDebug.Error);
+				return;
+			}
+
+			foreach(XmlElement pBalance in aBalances)
+				if(!ExportBalance(pBalance, aItems))
+					return;
+
+			CDebug.Show(string.Format(CTranslator.Translate("PageExportBalances_EXPORTED", "Na tehtnice je izvoženih {0} artiklov."), aItems.Count), CDebug.Notice);
+		}
+		catch(Exception e)
+		{
+			String s = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(s);
+			CDebug.Write(s);
+			CDebug.SendMail("Debug report", s);
+			CDebug.Show(s, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Writes aItems for one scale and runs its transfer program. The attributes are those
+	/// OnValueChanged writes for the type: the folder (sDibalComFolder for Libela Elsi), the program
+	/// (sExecuteFilename, sDibalComFilename or the chosen Mettler Toledo sFilename) and the data file
+	/// (sPlstFilename, sFis3DLabFilename, sTxFilename, sInputFilename). One line per item:
+	/// [scale number;]department;cipher (PLU);title;price with two decimals. Libela Elsi gets
+	/// iItemsPerMessage items per run and each run may take iResponseTimeout milliseconds. Reports
+	/// the failure and returns false when the folder, the program or the data file is not there to
+	/// be used, or the program fails.
+	/// </summary>
+	private bool ExportBalance(XmlElement pBalance, System.Collections.Generic.List<XmlElement> aItems)
+	{
+		String sTitle = CXml.XmlToObj(typeof(string), pBalance.GetAttribute("sTitle")) as String;
+		String sType = CXml.XmlToObj(typeof(string), pBalance.GetAttribute("sType")) as String;
+		Object pDepartment = CXml.XmlToObj(typeof(int), pBalance.GetAttribute("iDepartment"));
+		Object pNumber = CXml.XmlToObj(typeof(int), pBalance.GetAttribute("iNumber"));
+		String sFolder, sProgram, sDataFilename;
+		int iItemsPerMessage = aItems.Count, iTimeout = 60 * 1000;
+
+		if(sType == "Bizerba")
+		{
+			sFolder = pBalance.GetAttribute("sFolder");
+			sProgram = pBalance.GetAttribute("sExecuteFilename");
+			sDataFilename = pBalance.GetAttribute("sPlstFilename");
+		}
+		else if(sType == "DigiSM25" || sType == "DigiSM80")
+		{
+			sFolder = pBalance.GetAttribute("sFolder");
+			sProgram = pBalance.GetAttribute("sExecuteFilename");
+			sDataFilename = pBalance.GetAttribute("sFis3DLabFilename");
+		}
+		else if(sType == "LibelaElsi")
+		{
+			sFolder = pBalance.GetAttribute("sDibalComFolder");
+			sProgram = pBalance.GetAttribute("sDibalComFilename");
+			sDataFilename = pBalance.GetAttribute("sTxFilename");
+			Object pItemsPerMessage = CXml.XmlToObj(typeof(int), pBalance.GetAttribute("iItemsPerMessage"));
+			Object pResponseTimeout = CXml.XmlToObj(typeof(int), pBalance.GetAttribute("iResponseTimeout"));
+			if(pItemsPerMessage != null && (int)pItemsPerMessage > 0)
+				iItemsPerMessage = (int)pItemsPerMessage;
+			if(pResponseTimeout != null && (int)pResponseTimeout > 0)
+				iTimeout = (int)pResponseTimeout;
+		}
+		else
+		{
+			sFolder = pBalance.GetAttribute("sFolder");
+			sProgram = pBalance.GetAttribute("sFilename");
+			sDataFilename = pBalance.GetAttribute("sInputFilename");
+		}
+		sFolder = CXml.XmlToObj(typeof(string), sFolder) as String;
+		sProgram = CXml.XmlToObj(typeof(string), sProgram) as String;
+		sDataFilename = CXml.XmlToObj(typeof(string), sDataFilename) as String;
+
+		if(sFolder == null || sFolder.Equals("") || !System.IO.Directory.Exists(sFolder))
+		{
+			CDebug.Show(string.Format(CTranslator.Translate("PageExportBalances_FOLDERMISSING", "Tehtnica {0}: mapa programa za prenos ne obstaja."), sTitle), CDebug.Error);
+			return false;
+		}
+		if(sProgram == null || sProgram.Equals(""))
+		{
+			CDebug.Show(CTranslator.Translate("PageExportBalances_52D02D53", "Program za prenos ni izbran."), CDebug.Error);
+			return false;
+		}
+		if(!System.IO.File.Exists(System.IO.Path.Combine(sFolder, sProgram)))
+		{
+			CDebug.Show(string.Format(CTranslator.Translate("PageExportBalances_PROGRAMMISSING", "Tehtnica {0}: program za prenos {1} ne obstaja."), sTitle, sProgram), CDebug.Error);
+			return false;
+		}
+
+		for(int iFirst = 0;iFirst < aItems.Count;iFirst += iItemsPerMessage)
+		{
+			System.Text.StringBuilder pLines = new System.Text.StringBuilder();
+			for(int i = iFirst;i < aItems.Count && i < iFirst + iItemsPerMessage;i++)
+			{
+				XmlElement pItem = aItems[i];
+				Object pPrice = CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iValue"));
+				if(sType == "Bizerba" || sType == "LibelaElsi")
+					pLines.Append(pNumber).Append(';');
+				pLines.Append(pDepartment).Append(';');
+				// The separator cannot stand in a field, so it is left out of the cipher and title.
+				pLines.Append(pItem.GetAttribute("sCipher").Replace(";", " ")).Append(';');
+				pLines.Append(pItem.GetAttribute("sTitle").Replace(";", " ")).Append(';');
+				pLines.Append(((decimal)(pPrice == null ? 0m : pPrice)).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+				pLines.Append("\r\n");
+			}
+			try
+			{
+				System.IO.File.WriteAllText(System.IO.Path.Combine(sFolder, sDataFilename), pLines.ToString(), new System.Text.UTF8Encoding(false));
+			}
+			catch(Exception e)
+			{
+				CDebug.Show(string.Format(CTranslator.Translate("PageExportBalances_WRITEFAILED", "Tehtnica {0}: datoteke {1} ni mogoče zapisati ({2})."), sTitle, sDataFilename, e.Message), CDebug.Error);
+				return false;
+			}
+
+			System.Diagnostics.ProcessStartInfo pInfo = new System.Diagnostics.ProcessStartInfo(System.IO.Path.Combine(sFolder, sProgram));
+			pInfo.WorkingDirectory = sFolder;
+			pInfo.UseShellExecute = false;
+			pInfo.CreateNoWindow = true;
+			// The program gets its own streams, not this program's; what it prints is not used.
+			pInfo.RedirectStandardInput = true;
+			pInfo.RedirectStandardOutput = true;
+			pInfo.RedirectStandardError = true;
+			using(System.Diagnostics.Process pProcess = System.Diagnostics.Process.Start(pInfo))
+			{
+				pProcess.StandardInput.Close();
+				pProcess.OutputDataReceived += delegate { };
+				pProcess.ErrorDataReceived += delegate { };
+				pProcess.BeginOutputReadLine();
+				pProcess.BeginErrorReadLine();
+				if(!pProcess.WaitForExit(iTimeout))
+				{
+					pProcess.Kill();
+					CDebug.Show(string.Format(CTranslator.Translate("PageExportBalances_TIMEOUT", "Tehtnica {0}: program za prenos se ni pravočasno končal."), sTitle), CDebug.Error);
+					return false;
+				}
+				if(pProcess.ExitCode != 0)
+				{
+					CDebug.Show(string.Format(CTranslator.Translate("PageExportBalances_TRANSFERFAILED", "Tehtnica {0}: prenos ni uspel (koda {1})."), sTitle, pProcess.ExitCode), CDebug.Error);
+					return false;
+				}
+			}
+		}
+		return true;
+	}
 	
 	/// <summary>
 	/// Asks for a title, refuses empty or duplicate titles, then appends an element that carries
@@ -815,6 +1132,12 @@ internal partial class CPageExportBalances : CPage
 				case Keys.F1:
 				{
 					this.Add();
+					oArgs.Handled = true;
+				}
+				break;
+				case Keys.F12:
+				{
+					this.Export();
 					oArgs.Handled = true;
 				}
 				break;

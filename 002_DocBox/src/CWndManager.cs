@@ -351,6 +351,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_DOCUMENTS","Dokumenti"),delegate { return CPageDocuments.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_SUBSCRIPTIONITEMS","Naročniški artikli"),delegate { return CPageSubscriptionItems.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_CARPEDIEM","Carpe Diem"),delegate { return CPageCarpeDiem.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_EXPORTBALANCES","Izvoz na tehtnice"),delegate { return CPageExportBalances.Instance; });
 
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)
