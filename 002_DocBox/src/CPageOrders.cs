@@ -446,7 +446,7 @@ partial class CPageOrders : CPage
 			pFlow.Dock											= DockStyle.Fill;
 			pShortcutsContainer["pShortcuts"].Controls.Add(pFlow);
 			// - shortcuts
-			Button pShortcut									= CWndManager.Instance.AddShortcutButton(pFlow, Keys.F5, CTranslator.Translate("PageOrders" + "_" + "52383B1D", "išči dokument"));
+			CButton pShortcut									= CWndManager.Instance.AddShortcutButton(pFlow, Keys.F5, CTranslator.Translate("PageOrders" + "_" + "52383B1D", "išči dokument"));
 			pShortcut.Width										= 90;
 		}
 		catch(Exception exc)
@@ -616,6 +616,853 @@ partial class CPageOrders : CPage
 			CDebug.Write(sMessage);
 			CDebug.SendMail("Debug report", sMessage);
 			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	// sends a request to the service (errors already reported by CManager.Send give null)
+	private static CCommunicationDocument	Send									(CCommunicationDocument pSend)
+	{
+		return CManager.Send(CManager.m_pSession, pSend, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+	}
+
+	// report an exception the way the page does
+	private static void			Report											(Exception exc)
+	{
+		string sMessage										= exc.Message + "(" + exc.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+		CDebug.Debug(sMessage);
+		CDebug.Write(sMessage);
+		CDebug.SendMail("Debug report", sMessage);
+		CDebug.Show(sMessage, CDebug.Error);
+	}
+
+	// an option of the page (Options/PageOrders), or the default when not set
+	private static bool			Option											(string sName, bool bDefault)
+	{
+		System.Xml.XmlElement pOptions						= COptions.m_pOptions["Options"]["PageOrders"];
+		if(pOptions == null || pOptions.GetAttribute(sName) == "") { return bDefault; }
+		return (bool)CXml.XmlToObj(typeof(bool), pOptions.GetAttribute(sName));
+	}
+
+	// - initialize page: filters (with their events off), default dates and the list
+	public override void			InitializePage									()
+	{
+		try
+		{
+			m_pCompany.m_bEventsDisabled						= true;
+			m_pOffice.m_bEventsDisabled							= true;
+			m_pCashier.m_bEventsDisabled						= true;
+			m_pFromDate.m_bEventsDisabled						= true;
+			m_pToDate.m_bEventsDisabled							= true;
+
+			CPageReminders.FillSelector(m_pCompany, CTranslator.Translate("PageOrders" + "_" + "ALLCOMPANIES", "Vsa podjetja"), "GetCompanies", null, null, "Company");
+			CPageReminders.FillSelector(m_pOffice, CTranslator.Translate("PageOrders" + "_" + "ALLOFFICES", "Vse poslovalnice"), "GetOffices", "iCompany", m_pCompany.m_pValue, "Office");
+			CPageReminders.FillSelector(m_pCashier, CTranslator.Translate("PageOrders" + "_" + "ALLCASHIERS", "Vse blagajne"), "GetCashiers", "iOffice", m_pOffice.m_pValue, "Cashier");
+
+			// default dates (Nastavitve): first day of the month or the last iDefaultDateFromLastDays
+			// days; last day of the month or the next iDefaultDateToNextDays days
+			System.Xml.XmlElement pOptions						= COptions.m_pOptions["Options"]["PageOrders"];
+			DateTime pNow										= DateTime.Now;
+			if(pOptions != null && pOptions.GetAttribute("iDefaultDateFromLastDays") != "")
+			{
+				m_pFromDate.Value								= CDate.Date(pNow).AddDays(-(int)CXml.XmlToObj(typeof(int), pOptions.GetAttribute("iDefaultDateFromLastDays")));
+			}
+			else
+			{
+				m_pFromDate.Value								= new DateTime(pNow.Year, pNow.Month, 1, 0, 0, 0);
+			}
+			if(pOptions != null && pOptions.GetAttribute("iDefaultDateToNextDays") != "")
+			{
+				m_pToDate.Value									= CDate.EndOfDate(CDate.Date(pNow).AddDays((int)CXml.XmlToObj(typeof(int), pOptions.GetAttribute("iDefaultDateToNextDays"))));
+			}
+			else
+			{
+				m_pToDate.Value									= new DateTime(pNow.Year, pNow.Month, DateTime.DaysInMonth(pNow.Year, pNow.Month), 23, 59, 59);
+			}
+			m_pLayout["pFromDateTitle"].Label.Text				= CTranslator.Translate("PageOrders" + "_" + "FROMDATE", "Od");
+			m_pLayout["pToDateTitle"].Label.Text				= CTranslator.Translate("PageOrders" + "_" + "TODATE", "Do");
+
+			// columns switched on in Prikazuj
+			m_pDataGrid.Columns["sPartnersCostCenter"].Visible	= Option("bDisplayPartnersCostCenter", true);
+			m_pDataGrid.Columns["bTargetPacket"].Visible		= Option("bDisplayTargetPacketDocument", true);
+			m_pDataGrid.Columns["sTargetPacketDocument"].Visible	= Option("bDisplayTargetPacketDocument", true);
+
+			m_pCompany.m_bEventsDisabled						= false;
+			m_pOffice.m_bEventsDisabled							= false;
+			m_pCashier.m_bEventsDisabled						= false;
+			m_pFromDate.m_bEventsDisabled						= false;
+			m_pToDate.m_bEventsDisabled							= false;
+
+			Print(PrintType.DataGrid, true);
+		}
+		catch(Exception exc)
+		{
+			Report(exc);
+		}
+	}
+
+	// - print: reads the orders (Document iType 27) of the filters and the production orders made
+	//   from them, and hands them to the grid or, through the print preview, to the printer
+	public void					Print											(PrintType pPrintType, bool bFetchData)
+	{
+		try
+		{
+			CCommunicationDocument pDocument					= new CCommunicationDocument();
+			Hashtable pDocuments								= new Hashtable();
+
+			if(bFetchData)
+			{
+				bool bCreated									= "pCreated".Equals(m_pDateColumn.m_pValue);
+				CCommunicationDocument pSend					= new CCommunicationDocument();
+				System.Xml.XmlElement pGet						= pSend.CreateElement("GetDocuments");
+				pSend["Packet"].AppendChild(pGet);
+				pGet.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_ORDER));
+				pGet.SetAttribute("iStatus", CXml.ObjToXml(3));
+				pGet.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+				pGet.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+				pGet.SetAttribute("iCashier", CXml.ObjToXml(m_pCashier.m_pValue));
+				pGet.SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+				// the order date (pServiced) is compared below
+				if(bCreated)
+				{
+					pGet.SetAttribute("pFromDate", CXml.ObjToXml(CDate.Date(m_pFromDate.Value)));
+					pGet.SetAttribute("pToDate", CXml.ObjToXml(CDate.EndOfDate(m_pToDate.Value)));
+				}
+				pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+				pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+
+				// the production orders, for those made from an order
+				System.Xml.XmlElement pGetPackets				= pSend.CreateElement("GetDocuments");
+				pSend["Packet"].AppendChild(pGetPackets);
+				pGetPackets.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_PACKET));
+
+				CCommunicationDocument pReceive					= Send(pSend);
+				if(pReceive == null) { return; }
+
+				foreach(System.Xml.XmlNode pNode in pReceive["Packet"].ChildNodes)
+				{
+					System.Xml.XmlElement pXmlDocument			= pNode as System.Xml.XmlElement;
+					if(pXmlDocument == null || pXmlDocument.Name != "Document") { continue; }
+					if(pXmlDocument.GetAttribute("iType") == CXml.ObjToXml(CCommon.DOCUMENT_PACKET))
+					{
+						if(pXmlDocument.GetAttribute("iSourceComputer") != "" && pXmlDocument.GetAttribute("iSourceSequence") != "")
+						{
+							pDocuments[CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iSourceComputer")) + "/" + CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iSourceSequence"))] = pXmlDocument.GetAttribute("sDocument") != "" ? pXmlDocument.GetAttribute("sDocument") : pXmlDocument.GetAttribute("iSequence");
+						}
+						continue;
+					}
+					if(!bCreated)
+					{
+						object pServiced						= CXml.XmlToObj(typeof(DateTime), pXmlDocument.GetAttribute("pServiced"));
+						if(pServiced == null || (DateTime)pServiced < CDate.Date(m_pFromDate.Value) || (DateTime)pServiced > CDate.EndOfDate(m_pToDate.Value)) { continue; }
+					}
+					if(m_pNonRealizedOnly.Checked && pXmlDocument.GetAttribute("bRealized") != "" && (bool)CXml.XmlToObj(typeof(bool), pXmlDocument.GetAttribute("bRealized"))) { continue; }
+					pDocument["Packet"].AppendChild(pDocument.ImportNode(pXmlDocument, true));
+				}
+			}
+
+			if(pPrintType == PrintType.Printer)
+			{
+				CWndPrintPreview.Instance.ClearDisplayColumns();
+				CWndPrintPreview.Instance.AddDisplayColumn("bGroupByPartners", CTranslator.Translate("PageOrders" + "_" + "GROUPBYPARTNERS", "Združi po partnerjih"), Option("bGroupByPartners", false));
+				CWndPrintPreview.Instance.AddDisplayColumn("bSummaryOnly", CTranslator.Translate("PageOrders" + "_" + "SUMMARYONLY", "Samo povzetek"), Option("bSummaryOnly", false));
+				CWndPrintPreview.Instance.AddDisplayColumn("bDisplayItems", CTranslator.Translate("PageOrders" + "_" + "DISPLAYITEMS", "Prikaži artikle"), Option("bDisplayItems", false));
+				CCommon.SetPrintPreviewDefaults(null, 1, m_iPartner, Text);
+				CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(PrintCallBack), new object[] { pDocument, pDocuments });
+				CWndPrintPreview.Instance.ShowDialog();
+			}
+			else
+			{
+				StringBuilder pMessage							= null;
+				Print(pPrintType, pDocument, pDocuments, ref pMessage);
+			}
+			m_bRefreshOnPageSelected							= false;
+		}
+		catch(Exception exc)
+		{
+			Report(exc);
+		}
+	}
+
+	// - print: the orders of pDocument to the grid (DataGrid) or as an HTML list into pMessage
+	//   (Printer); pDocuments has the production order made from each order ("iComputer/iSequence")
+	public void					Print											(PrintType pPrintType, CCommunicationDocument pDocument, Hashtable pDocuments, ref StringBuilder pMessage)
+	{
+		try
+		{
+			System.Collections.Generic.List<System.Xml.XmlElement> aDocuments	= new System.Collections.Generic.List<System.Xml.XmlElement>();
+			foreach(System.Xml.XmlNode pNode in pDocument["Packet"].ChildNodes)
+			{
+				if(pNode is System.Xml.XmlElement && pNode.Name == "Document") { aDocuments.Add(pNode as System.Xml.XmlElement); }
+			}
+
+			if(pPrintType == PrintType.DataGrid)
+			{
+				object iComputer								= m_pDataGrid.CurrentRow != null ? m_pDataGrid.CurrentRow.Cells["iComputer"].Value : null;
+				object iSequence								= m_pDataGrid.CurrentRow != null ? m_pDataGrid.CurrentRow.Cells["iSequence"].Value : null;
+
+				m_pDataGrid.Rows.Clear();
+				foreach(System.Xml.XmlElement pXmlDocument in aDocuments)
+				{
+					string sKey									= CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iComputer")) + "/" + CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iSequence"));
+					DataGridViewRow pRow						= m_pDataGrid.Rows[m_pDataGrid.Rows.Add()];
+					pRow.Cells["iComputer"].Value				= CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iComputer"));
+					pRow.Cells["iSequence"].Value				= CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iSequence"));
+					pRow.Cells["pXmlDocument"].Value			= pXmlDocument;
+					pRow.Cells["iStatus"].Value					= CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iStatus"));
+					pRow.Cells["sDocument"].Value				= pXmlDocument.GetAttribute("sDocument");
+					pRow.Cells["pCreated"].Value				= CXml.XmlToObj(typeof(DateTime), pXmlDocument.GetAttribute("pCreated"));
+					pRow.Cells["pServiced"].Value				= CXml.XmlToObj(typeof(DateTime), pXmlDocument.GetAttribute("pServiced"));
+					pRow.Cells["iCompany"].Value				= pXmlDocument["Company"] != null ? pXmlDocument["Company"].GetAttribute("sTitle") : pXmlDocument.GetAttribute("iCompany");
+					pRow.Cells["iOffice"].Value					= pXmlDocument["Office"] != null ? pXmlDocument["Office"].GetAttribute("sTitle") : pXmlDocument.GetAttribute("iOffice");
+					pRow.Cells["sPartnerTitle"].Value			= pXmlDocument["Partner"] != null ? pXmlDocument["Partner"].GetAttribute("sTitle") : null;
+					pRow.Cells["sPartnersCostCenter"].Value		= pXmlDocument["PartnersCostCenter"] != null ? pXmlDocument["PartnersCostCenter"].GetAttribute("sTitle") : null;
+					pRow.Cells["iTotal"].Value					= CXml.XmlToObj(typeof(decimal), pXmlDocument.GetAttribute("iTotal"));
+					pRow.Cells["bRealized"].Value				= pXmlDocument.GetAttribute("bRealized") != "" && (bool)CXml.XmlToObj(typeof(bool), pXmlDocument.GetAttribute("bRealized"));
+					pRow.Cells["pRealizedDate"].Value			= CXml.XmlToObj(typeof(DateTime), pXmlDocument.GetAttribute("pRealizedDate"));
+					pRow.Cells["bTargetPacket"].Value			= pDocuments != null && pDocuments.ContainsKey(sKey);
+					pRow.Cells["sTargetPacketDocument"].Value	= pDocuments != null ? pDocuments[sKey] as string : null;
+					pRow.Cells["sInternalNotice"].Value			= CXml.XmlToObj(typeof(string), pXmlDocument.GetAttribute("sInternalNotice"));
+
+					if(iComputer != null && iComputer.Equals(pRow.Cells["iComputer"].Value) && iSequence != null && iSequence.Equals(pRow.Cells["iSequence"].Value))
+					{
+						m_pDataGrid.CurrentCell					= pRow.Cells["sDocument"];
+					}
+				}
+			}
+			else if(pPrintType == PrintType.Printer)
+			{
+				bool bGroupByPartners							= CWndPrintPreview.Instance.GetDisplayColumn("bGroupByPartners") != null && CWndPrintPreview.Instance.GetDisplayColumn("bGroupByPartners").Checked;
+				bool bSummaryOnly								= CWndPrintPreview.Instance.GetDisplayColumn("bSummaryOnly") != null && CWndPrintPreview.Instance.GetDisplayColumn("bSummaryOnly").Checked;
+				bool bDisplayItems								= CWndPrintPreview.Instance.GetDisplayColumn("bDisplayItems") != null && CWndPrintPreview.Instance.GetDisplayColumn("bDisplayItems").Checked;
+
+				// the orders by partner title when grouped, in the order of the list otherwise
+				System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<System.Xml.XmlElement>> pGroups	= new System.Collections.Generic.SortedDictionary<string, System.Collections.Generic.List<System.Xml.XmlElement>>();
+				foreach(System.Xml.XmlElement pXmlDocument in aDocuments)
+				{
+					string sGroup								= bGroupByPartners && pXmlDocument["Partner"] != null ? pXmlDocument["Partner"].GetAttribute("sTitle") : "";
+					if(!pGroups.ContainsKey(sGroup)) { pGroups[sGroup] = new System.Collections.Generic.List<System.Xml.XmlElement>(); }
+					pGroups[sGroup].Add(pXmlDocument);
+				}
+
+				pMessage										= new StringBuilder();
+				pMessage.Append("<h1>" + CXml.Escape(Text) + "</h1>");
+				pMessage.Append("<p>" + CDate.Date(m_pFromDate.Value).ToString("dd.MM.yyyy") + " - " + CDate.Date(m_pToDate.Value).ToString("dd.MM.yyyy") + "</p>");
+				pMessage.Append("<table width=\"100%\"><tr>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageOrders" + "_" + "DOCUMENT", "Dokument")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageOrders" + "_" + "DATE", "Datum izdaje dokumenta")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageOrders" + "_" + "54D8A33D", "Datum naročila")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageOrders" + "_" + "PARTNER", "Partner")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageOrders" + "_" + "529C9035", "Realizirano")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageOrders" + "_" + "4BBF240D", "Vrednost")) + "</th></tr>");
+				decimal iTotal									= 0;
+				foreach(System.Collections.Generic.KeyValuePair<string, System.Collections.Generic.List<System.Xml.XmlElement>> pGroup in pGroups)
+				{
+					decimal iGroupTotal							= 0;
+					foreach(System.Xml.XmlElement pXmlDocument in pGroup.Value)
+					{
+						iGroupTotal								+= (CXml.XmlToObj(typeof(decimal), pXmlDocument.GetAttribute("iTotal")) as decimal?) ?? 0;
+					}
+					if(bGroupByPartners)
+					{
+						pMessage.Append("<tr><td colspan=\"5\"><b>" + CXml.Escape(pGroup.Key) + "</b></td><td align=\"right\"><b>" + iGroupTotal.ToString("N2") + "</b></td></tr>");
+					}
+					iTotal										+= iGroupTotal;
+					if(bSummaryOnly) { continue; }
+					foreach(System.Xml.XmlElement pXmlDocument in pGroup.Value)
+					{
+						object pServiced						= CXml.XmlToObj(typeof(DateTime), pXmlDocument.GetAttribute("pServiced"));
+						bool bRealized							= pXmlDocument.GetAttribute("bRealized") != "" && (bool)CXml.XmlToObj(typeof(bool), pXmlDocument.GetAttribute("bRealized"));
+						pMessage.Append("<tr><td>" + CXml.Escape(pXmlDocument.GetAttribute("sDocument")) + "</td>" +
+							"<td>" + ((DateTime)CXml.XmlToObj(typeof(DateTime), pXmlDocument.GetAttribute("pCreated"))).ToString("dd.MM.yyyy") + "</td>" +
+							"<td>" + (pServiced != null ? ((DateTime)pServiced).ToString("dd.MM.yyyy") : "") + "</td>" +
+							"<td>" + CXml.Escape(pXmlDocument["Partner"] != null ? pXmlDocument["Partner"].GetAttribute("sTitle") : "") + "</td>" +
+							"<td>" + (bRealized ? "X" : "") + "</td>" +
+							"<td align=\"right\">" + ((CXml.XmlToObj(typeof(decimal), pXmlDocument.GetAttribute("iTotal")) as decimal?) ?? 0).ToString("N2") + "</td></tr>");
+						if(!bDisplayItems) { continue; }
+						foreach(System.Xml.XmlElement pItem in pXmlDocument.SelectNodes("Item"))
+						{
+							pMessage.Append("<tr><td></td><td colspan=\"3\">" + CXml.Escape(pItem.GetAttribute("sCipher") + " " + pItem.GetAttribute("sTitle")) + "</td>" +
+								"<td align=\"right\">" + ((CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iAmount")) as decimal?) ?? 0).ToString("N2") + " " + CXml.Escape(pItem.GetAttribute("sUnit")) + "</td>" +
+								"<td align=\"right\">" + ((CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iTotal")) as decimal?) ?? 0).ToString("N2") + "</td></tr>");
+						}
+					}
+				}
+				pMessage.Append("<tr><td colspan=\"5\"><b>" + CXml.Escape(CTranslator.Translate("PageOrders" + "_" + "TOTAL", "Skupaj")) + "</b></td><td align=\"right\"><b>" + iTotal.ToString("N2") + "</b></td></tr></table>");
+			}
+		}
+		catch(Exception exc)
+		{
+			Report(exc);
+		}
+	}
+
+	// - reprint / double click: the selected order in the print preview
+	public void					PrintDocument									()
+	{
+		try
+		{
+			if(m_pDataGrid.CurrentRow == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+				return;
+			}
+			CDocument.PrintDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value, null);
+		}
+		catch(Exception exc)
+		{
+			Report(exc);
+		}
+	}
+
+	// the selected rows, or null after telling that none is selected
+	private ArrayList			SelectedRows									()
+	{
+		ArrayList aRows										= new ArrayList();
+		foreach(DataGridViewRow pRow in m_pDataGrid.SelectedRows) { aRows.Add(pRow); }
+		if(aRows.Count == 0 && m_pDataGrid.CurrentRow != null) { aRows.Add(m_pDataGrid.CurrentRow); }
+		if(aRows.Count == 0)
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+			return null;
+		}
+		return aRows;
+	}
+
+	// stores the order pXmlDocument (as the list read it) with what pChange sets on it
+	private static bool			UpdateDocument									(System.Xml.XmlElement pXmlDocument, Action<System.Xml.XmlElement> pChange)
+	{
+		CCommunicationDocument pSend						= new CCommunicationDocument();
+		System.Xml.XmlElement pCommand						= pSend.CreateElement("UpdateDocument");
+		pSend["Packet"].AppendChild(pCommand);
+		foreach(System.Xml.XmlAttribute pAttribute in pXmlDocument.Attributes) { pCommand.SetAttribute(pAttribute.Name, pAttribute.Value); }
+		foreach(System.Xml.XmlNode pChild in pXmlDocument.ChildNodes)
+		{
+			// the extended office/company/cashier elements come from the registries, not the document
+			if(pChild.Name == "Office" || pChild.Name == "Company" || pChild.Name == "Cashier") { continue; }
+			pCommand.AppendChild(pSend.ImportNode(pChild, true));
+		}
+		pChange(pCommand);
+		return Send(pSend) != null;
+	}
+
+	// the current order as stored, or null after telling that none is selected / it is gone
+	private System.Xml.XmlElement	CurrentDocument								()
+	{
+		if(m_pDataGrid.CurrentRow == null)
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+			return null;
+		}
+		CCommunicationDocument pDocument					= CDocument.GetDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value);
+		if(pDocument == null) { return null; }
+		if(pDocument["Packet"]["Document"] == null)
+		{
+			CDebug.Show(CTranslator.Translate("Document_NOTFOUND", "Dokumenta ni mogoče najti."), CDebug.Error);
+			return null;
+		}
+		return pDocument["Packet"]["Document"];
+	}
+
+	// "Označi kot (ne)realizirano": the selected orders realised today, or not realised again
+	private void				SetRealized										(bool bRealized)
+	{
+		ArrayList aRows										= SelectedRows();
+		if(aRows == null) { return; }
+		foreach(DataGridViewRow pRow in aRows)
+		{
+			bool bStored									= UpdateDocument(pRow.Cells["pXmlDocument"].Value as System.Xml.XmlElement, delegate(System.Xml.XmlElement pCommand)
+			{
+				pCommand.SetAttribute("bRealized", CXml.ObjToXml(bRealized));
+				if(bRealized) { pCommand.SetAttribute("pRealizedDate", CXml.ObjToXml(CDate.Date(DateTime.Now))); }
+				else { pCommand.RemoveAttribute("pRealizedDate"); }
+			});
+			if(!bStored) { break; }
+		}
+		Print(PrintType.DataGrid, true);
+	}
+
+	// "Spremeni datum realizacije": the realisation date of a realised order
+	private void				SetRealizedDate									()
+	{
+		if(m_pDataGrid.CurrentRow == null)
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+			return;
+		}
+		if(!true.Equals(m_pDataGrid.CurrentRow.Cells["bRealized"].Value))
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOTREALIZED", "Naročilo ni realizirano."), CDebug.Error);
+			return;
+		}
+		CWndInput.Instance.SetDefaults();
+		CWndInput.Instance.m_pType							= typeof(DateTime);
+		CWndInput.Instance.m_pValue							= m_pDataGrid.CurrentRow.Cells["pRealizedDate"].Value;
+		CWndInput.Instance.m_sDescription					= CTranslator.Translate("PageOrders" + "_" + "529C901A", "Spremeni datum realizacije");
+		if(CWndInput.Instance.ShowDialog() != DialogResult.OK || !(CWndInput.Instance.m_pValue is DateTime)) { return; }
+		DateTime pDate										= (DateTime)CWndInput.Instance.m_pValue;
+		UpdateDocument(m_pDataGrid.CurrentRow.Cells["pXmlDocument"].Value as System.Xml.XmlElement, delegate(System.Xml.XmlElement pCommand)
+		{
+			pCommand.SetAttribute("pRealizedDate", CXml.ObjToXml(CDate.Date(pDate)));
+		});
+		Print(PrintType.DataGrid, true);
+	}
+
+	// "Interne opombe": the order's internal notice
+	private void				InternalNotice									()
+	{
+		if(m_pDataGrid.CurrentRow == null)
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+			return;
+		}
+		CWndInput.Instance.SetDefaults();
+		CWndInput.Instance.m_pType							= typeof(string);
+		CWndInput.Instance.m_bMultiLine						= true;
+		CWndInput.Instance.m_bAllowNull						= true;
+		CWndInput.Instance.m_pValue							= m_pDataGrid.CurrentRow.Cells["sInternalNotice"].Value;
+		CWndInput.Instance.m_sDescription					= CTranslator.Translate("PageOrders" + "_" + "4C8F85B0", "Interne opombe");
+		if(CWndInput.Instance.ShowDialog() != DialogResult.OK) { return; }
+		string sNotice										= CWndInput.Instance.m_pValue as string;
+		UpdateDocument(m_pDataGrid.CurrentRow.Cells["pXmlDocument"].Value as System.Xml.XmlElement, delegate(System.Xml.XmlElement pCommand)
+		{
+			if(sNotice == null || sNotice == "") { pCommand.RemoveAttribute("sInternalNotice"); }
+			else { pCommand.SetAttribute("sInternalNotice", CXml.ObjToXml(sNotice)); }
+		});
+		Print(PrintType.DataGrid, true);
+	}
+
+	// "Kreiraj prevzemni list": the goods receipt made from the current order (CWndAddAcceptance
+	// loads its items through ImportDocument)
+	private void				CreateAcceptance								()
+	{
+		if(m_pDataGrid.CurrentRow == null)
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+			return;
+		}
+		CWndAddAcceptance.Instance.m_iComputer				= null;
+		CWndAddAcceptance.Instance.m_iSequence				= null;
+		CWndAddAcceptance.Instance.m_iSourceComputer		= m_pDataGrid.CurrentRow.Cells["iComputer"].Value as ValueType;
+		CWndAddAcceptance.Instance.m_iSourceSequence		= m_pDataGrid.CurrentRow.Cells["iSequence"].Value as ValueType;
+		if(CWndAddAcceptance.Instance.ShowDialog() == DialogResult.OK) { Print(PrintType.DataGrid, true); }
+	}
+
+	// "Kreiraj proizvodni nalog": a new production order in CWndAddPacket with the order's company,
+	// office, storage and its items as the products made; once stored it refers to the order
+	private void				CreatePacket									()
+	{
+		System.Xml.XmlElement pOrder						= CurrentDocument();
+		if(pOrder == null) { return; }
+		if(pOrder.SelectNodes("Item").Count == 0)
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOITEMS", "Dokument nima artiklov."), CDebug.Error);
+			return;
+		}
+
+		CWndAddPacket pDialog								= CWndAddPacket.Instance;
+		pDialog.m_iComputer									= null;
+		pDialog.m_iSequence									= null;
+		// filled after the dialog's own OnLoad has emptied it
+		EventHandler pFill									= delegate(object pSender, EventArgs pArgs)
+		{
+			try
+			{
+				if(pOrder.GetAttribute("iCompany") != "")
+				{
+					pDialog.m_pCompany.m_pValue				= CXml.XmlToObj(typeof(int), pOrder.GetAttribute("iCompany"));
+					pDialog.InitializeOffices();
+				}
+				if(pOrder.GetAttribute("iOffice") != "")
+				{
+					pDialog.m_pSourceOffice.m_pValue		= CXml.XmlToObj(typeof(int), pOrder.GetAttribute("iOffice"));
+					pDialog.InitializeSourceStorages();
+				}
+				if(pOrder.GetAttribute("iStorage") != "")
+				{
+					pDialog.m_pSourceStorage.m_pValue		= CXml.XmlToObj(typeof(int), pOrder.GetAttribute("iStorage"));
+				}
+				pDialog.m_pNotice.m_pValue					= pOrder.GetAttribute("sDocument") == "" ? null : pOrder.GetAttribute("sDocument");
+				CDataGridView pMade							= pDialog.m_pTargets[CWndAddPacket.TargetType.Made].m_pDataGrid;
+				foreach(System.Xml.XmlElement pItem in pOrder.SelectNodes("Item"))
+				{
+					// the item with its normatives, from which the spent materials follow
+					CCommunicationDocument pSend			= new CCommunicationDocument();
+					pSend["Packet"].AppendChild(pSend.CreateElement("GetItems"));
+					pSend["Packet"]["GetItems"].SetAttribute("iItem", pItem.GetAttribute("iItem"));
+					CCommunicationDocument pReceive			= Send(pSend);
+					DataGridViewRow pRow					= pMade.Rows[pMade.Rows.Add(CXml.XmlToObj(typeof(int), pItem.GetAttribute("iItem")), pItem.GetAttribute("sCipher"), pItem.GetAttribute("sTitle"), CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iAmount")), pItem.GetAttribute("sUnit"))];
+					pRow.Tag								= pReceive != null ? pReceive["Packet"]["Item"] : null;
+				}
+				pDialog.InitializeScreen();
+			}
+			catch(Exception exc)
+			{
+				Report(exc);
+			}
+		};
+		pDialog.Load										+= pFill;
+		DialogResult iResult;
+		try
+		{
+			iResult											= pDialog.ShowDialog();
+		}
+		finally
+		{
+			pDialog.Load									-= pFill;
+		}
+		if(iResult != DialogResult.OK || pDialog.m_iComputer == null || pDialog.m_iSequence == null) { return; }
+
+		// the production order refers to the order it was made from
+		CCommunicationDocument pPacket						= CDocument.GetDocument((int)pDialog.m_iComputer, (int)pDialog.m_iSequence);
+		if(pPacket != null && pPacket["Packet"]["Document"] != null)
+		{
+			UpdateDocument(pPacket["Packet"]["Document"], delegate(System.Xml.XmlElement pCommand)
+			{
+				pCommand.SetAttribute("iSourceComputer", pOrder.GetAttribute("iComputer"));
+				pCommand.SetAttribute("iSourceSequence", pOrder.GetAttribute("iSequence"));
+			});
+		}
+		Print(PrintType.DataGrid, true);
+	}
+
+	// "Kreiraj dobavnico": a delivery note (Document iType 3) to the order's partner with the
+	// order's items, made from the order
+	private void				CreatePackingList								()
+	{
+		System.Xml.XmlElement pOrder						= CurrentDocument();
+		if(pOrder == null) { return; }
+		if(pOrder["Partner"] == null && pOrder.GetAttribute("iPartner") == "")
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOPARTNER", "Dokument nima partnerja."), CDebug.Error);
+			return;
+		}
+		if(pOrder.SelectNodes("Item").Count == 0)
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOITEMS", "Dokument nima artiklov."), CDebug.Error);
+			return;
+		}
+		if(CDebug.Question(CTranslator.Translate("PageOrders" + "_" + "CREATEPACKINGLIST", "Ali želite iz naročila kreirati dobavnico?"), CDebug.Warning, false) == false) { return; }
+
+		CCommunicationDocument pSend						= new CCommunicationDocument();
+		System.Xml.XmlElement pCommand						= pSend.CreateElement("AddDocument");
+		pSend["Packet"].AppendChild(pCommand);
+		foreach(System.Xml.XmlAttribute pAttribute in pOrder.Attributes)
+		{
+			// the key, the number and the order's own state belong to the order
+			if(pAttribute.Name == "iComputer" || pAttribute.Name == "iSequence" || pAttribute.Name == "sDocument" || pAttribute.Name == "bBooked" || pAttribute.Name == "bRealized" || pAttribute.Name == "pRealizedDate" || pAttribute.Name == "sInternalNotice") { continue; }
+			pCommand.SetAttribute(pAttribute.Name, pAttribute.Value);
+		}
+		foreach(System.Xml.XmlNode pChild in pOrder.ChildNodes)
+		{
+			if(pChild.Name == "Office" || pChild.Name == "Company" || pChild.Name == "Cashier" || pChild.Name == "Payment") { continue; }
+			pCommand.AppendChild(pSend.ImportNode(pChild, true));
+		}
+		pCommand.SetAttribute("iComputer", CXml.ObjToXml(CManager.Computer));
+		pCommand.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_PACKINGLIST));
+		pCommand.SetAttribute("iStatus", CXml.ObjToXml(3));
+		pCommand.SetAttribute("bBooked", CXml.ObjToXml(false));
+		pCommand.SetAttribute("pCreated", CXml.ObjToXml(DateTime.Now));
+		pCommand.SetAttribute("iSourceComputer", pOrder.GetAttribute("iComputer"));
+		pCommand.SetAttribute("iSourceSequence", pOrder.GetAttribute("iSequence"));
+		pCommand.SetAttribute("sSourceDocument", pOrder.GetAttribute("sDocument"));
+		CCommunicationDocument pReceive						= Send(pSend);
+		if(pReceive == null || pReceive["Packet"]["Document"] == null) { return; }
+		Print(PrintType.DataGrid, true);
+		// the delivery note in the print preview
+		CDocument.PrintDocument((int)CXml.XmlToObj(typeof(int), pReceive["Packet"]["Document"].GetAttribute("iComputer")), (int)CXml.XmlToObj(typeof(int), pReceive["Packet"]["Document"].GetAttribute("iSequence")), null);
+	}
+
+	// "Odpri v blagajni kot nov dokument": the chosen orders' items go into a new document at the
+	// cash register
+	private void				OpenCashier										()
+	{
+		ArrayList aRows										= SelectedRows();
+		if(aRows == null) { return; }
+		System.Collections.Generic.List<CPageCashier.TDocument> aDocuments	= new System.Collections.Generic.List<CPageCashier.TDocument>();
+		foreach(DataGridViewRow pRow in aRows)
+		{
+			CPageCashier.TDocument pDocument				= new CPageCashier.TDocument();
+			pDocument.m_iComputer							= (int)pRow.Cells["iComputer"].Value;
+			pDocument.m_iSequence							= (int)pRow.Cells["iSequence"].Value;
+			aDocuments.Add(pDocument);
+		}
+		CWndManager.Instance.SelectPage(CWndManager.Instance.m_pPageCashier);
+		CWndManager.Instance.m_pPageCashier.LoadDocuments(aDocuments, null, null);
+	}
+
+	// a storno: made from another order, with the negated total
+	private static bool			IsStorno										(System.Xml.XmlElement pXmlDocument)
+	{
+		return pXmlDocument != null && pXmlDocument.GetAttribute("iSourceComputer") != "" && ((CXml.XmlToObj(typeof(decimal), pXmlDocument.GetAttribute("iTotal")) as decimal?) ?? 0) < 0;
+	}
+
+	// the storno made from the order iComputer/iSequence (a document of the same type referring to
+	// it), or null
+	private static System.Xml.XmlElement	StornoDocument						(object iComputer, object iSequence)
+	{
+		CCommunicationDocument pSend						= new CCommunicationDocument();
+		pSend["Packet"].AppendChild(pSend.CreateElement("GetDocuments"));
+		pSend["Packet"]["GetDocuments"].SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_ORDER));
+		pSend["Packet"]["GetDocuments"].SetAttribute("iSourceComputer", CXml.ObjToXml(iComputer));
+		pSend["Packet"]["GetDocuments"].SetAttribute("iSourceSequence", CXml.ObjToXml(iSequence));
+		CCommunicationDocument pReceive						= Send(pSend);
+		return pReceive == null ? null : pReceive["Packet"]["Document"];
+	}
+
+	// "Storno dokumenta": the storno of the current order (CPageDocuments.Storno); an order is
+	// cancelled once
+	private void				Storno											()
+	{
+		if(m_pDataGrid.CurrentRow == null)
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+			return;
+		}
+		object iComputer									= m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+		object iSequence									= m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+		System.Xml.XmlElement pXmlDocument					= m_pDataGrid.CurrentRow.Cells["pXmlDocument"].Value as System.Xml.XmlElement;
+		if(IsStorno(pXmlDocument) || StornoDocument(iComputer, iSequence) != null)
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "ALREADYSTORNO", "Dokument je že storniran."), CDebug.Error);
+			return;
+		}
+		if(CDebug.Question(CTranslator.Translate("PageOrders" + "_" + "STORNOQUESTION", "Ali želite stornirati dokument?"), CDebug.Warning, false) == false) { return; }
+		int iNewSequence									= 0;
+		int iNewComputer									= 0;
+		CPageDocuments.Storno((int)iComputer, (int)iSequence, null, ref iNewSequence, ref iNewComputer);
+		Print(PrintType.DataGrid, true);
+	}
+
+	// "Razveljavi storno dokumenta": the storno of the current order is removed
+	private void				UnStorno										()
+	{
+		if(m_pDataGrid.CurrentRow == null)
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+			return;
+		}
+		System.Xml.XmlElement pStorno						= StornoDocument(m_pDataGrid.CurrentRow.Cells["iComputer"].Value, m_pDataGrid.CurrentRow.Cells["iSequence"].Value);
+		if(pStorno == null)
+		{
+			CDebug.Show(CTranslator.Translate("PageOrders" + "_" + "NOTSTORNO", "Dokument ni storniran."), CDebug.Error);
+			return;
+		}
+		if(CDebug.Question(CTranslator.Translate("PageOrders" + "_" + "UNSTORNOQUESTION", "Ali želite razveljaviti storno dokumenta?"), CDebug.Warning, false) == false) { return; }
+		CCommunicationDocument pSend						= new CCommunicationDocument();
+		pSend["Packet"].AppendChild(pSend.CreateElement("DeleteDocument"));
+		pSend["Packet"]["DeleteDocument"].SetAttribute("iComputer", pStorno.GetAttribute("iComputer"));
+		pSend["Packet"]["DeleteDocument"].SetAttribute("iSequence", pStorno.GetAttribute("iSequence"));
+		Send(pSend);
+		Print(PrintType.DataGrid, true);
+	}
+
+	// default dates (Nastavitve): iDays in the option sOption, or the month's default when null
+	private void				SetDefaultDate									(string sOption, bool bAskDays)
+	{
+		ValueType iDays										= null;
+		if(bAskDays)
+		{
+			CWndInput.Instance.SetDefaults();
+			CWndInput.Instance.m_pType						= typeof(int);
+			CWndInput.Instance.m_pValue						= null;
+			CWndInput.Instance.m_sDescription				= CTranslator.Translate("PageOrders" + "_" + "DAYS", "Število dni");
+			if(CWndInput.Instance.ShowDialog() != DialogResult.OK || !(CWndInput.Instance.m_pValue is int) || (int)CWndInput.Instance.m_pValue < 0)
+			{
+				return;
+			}
+			iDays											= (int)CWndInput.Instance.m_pValue;
+		}
+		if(iDays == null) { COptions.m_pOptions["Options"]["PageOrders"].RemoveAttribute(sOption); }
+		else { COptions.m_pOptions["Options"]["PageOrders"].SetAttribute(sOption, CXml.ObjToXml(iDays)); }
+		COptions.SaveOptions();
+		InitializePage();
+	}
+
+	// - menu items
+	public void					OnSubmit										(object objReceiver, MenuEventArgs pParams)
+	{
+		try
+		{
+			if(m_pParent == null || m_pParent.SelectedPage != this) { return; }
+			CToolStripMenuItem pItem						= pParams.m_pItem;
+			switch(pItem.Name)
+			{
+				case "PrintDocument":					PrintDocument();	break;
+				case "Realized":						SetRealized(true);	break;
+				case "UnRealized":						SetRealized(false);	break;
+				case "RealizedDate":					SetRealizedDate();	break;
+				case "CreateAcceptance":				CreateAcceptance();	break;
+				case "CreatePacket":					CreatePacket();		break;
+				case "CreatePackingList":				CreatePackingList();	break;
+				case "InternalNotice":					InternalNotice();	break;
+				case "OpenCashier":						OpenCashier();		break;
+				case "Storno":							Storno();			break;
+				case "UnStorno":						UnStorno();			break;
+				case "DefaultDateFromFirstDayInMonth":	SetDefaultDate("iDefaultDateFromLastDays", false);	break;
+				case "DefaultDateFromLastDays":			SetDefaultDate("iDefaultDateFromLastDays", true);	break;
+				case "DefaultDateToLastDayInMonth":		SetDefaultDate("iDefaultDateToNextDays", false);	break;
+				case "DefaultDateToNextDays":			SetDefaultDate("iDefaultDateToNextDays", true);		break;
+				case "DisplayPartnersCostCenter":
+					COptions.m_pOptions["Options"]["PageOrders"].SetAttribute("bDisplayPartnersCostCenter", CXml.ObjToXml(!m_pDataGrid.Columns["sPartnersCostCenter"].Visible));
+					COptions.SaveOptions();
+					m_pDataGrid.Columns["sPartnersCostCenter"].Visible	= Option("bDisplayPartnersCostCenter", true);
+					break;
+				case "DisplayTargetPacketDocument":
+					COptions.m_pOptions["Options"]["PageOrders"].SetAttribute("bDisplayTargetPacketDocument", CXml.ObjToXml(!m_pDataGrid.Columns["sTargetPacketDocument"].Visible));
+					COptions.SaveOptions();
+					m_pDataGrid.Columns["bTargetPacket"].Visible			= Option("bDisplayTargetPacketDocument", true);
+					m_pDataGrid.Columns["sTargetPacketDocument"].Visible	= Option("bDisplayTargetPacketDocument", true);
+					break;
+			}
+		}
+		catch(Exception exc)
+		{
+			Report(exc);
+		}
+	}
+
+	// - keys: F5 "išči dokument" searches the orders of the filters again
+	public void					OnKeyDown										(object objReceiver, KeyEventArgs pParams)
+	{
+		try
+		{
+			// hooked on the main window (and the partner box), so it acts only for the selected page
+			if(pParams.Handled || m_pParent == null || m_pParent.SelectedPage != this) { return; }
+			if(pParams.KeyCode == Keys.F5)
+			{
+				Print(PrintType.DataGrid, true);
+				pParams.Handled								= true;
+			}
+		}
+		catch(Exception exc)
+		{
+			Report(exc);
+		}
+	}
+
+	// - filters: a company reloads the offices and cashiers, an office the cashiers, a typed partner
+	//   is chosen in CWndPartners; every change reloads the list
+	public void					OnValueChanged									(object objReceiver, EventArgs pParams)
+	{
+		try
+		{
+			if(objReceiver == m_pCompany)
+			{
+				m_pOffice.m_bEventsDisabled					= true;
+				m_pCashier.m_bEventsDisabled				= true;
+				CPageReminders.FillSelector(m_pOffice, CTranslator.Translate("PageOrders" + "_" + "ALLOFFICES", "Vse poslovalnice"), "GetOffices", "iCompany", m_pCompany.m_pValue, "Office");
+				CPageReminders.FillSelector(m_pCashier, CTranslator.Translate("PageOrders" + "_" + "ALLCASHIERS", "Vse blagajne"), "GetCashiers", "iOffice", m_pOffice.m_pValue, "Cashier");
+				m_pOffice.m_bEventsDisabled					= false;
+				m_pCashier.m_bEventsDisabled				= false;
+			}
+			if(objReceiver == m_pOffice)
+			{
+				m_pCashier.m_bEventsDisabled				= true;
+				CPageReminders.FillSelector(m_pCashier, CTranslator.Translate("PageOrders" + "_" + "ALLCASHIERS", "Vse blagajne"), "GetCashiers", "iOffice", m_pOffice.m_pValue, "Cashier");
+				m_pCashier.m_bEventsDisabled				= false;
+			}
+			if(objReceiver == m_pPartnerSearch)
+			{
+				string sSearch								= m_pPartnerSearch.m_pValue as string;
+				string sTitle								= null;
+				if(sSearch != null && sSearch.Trim() != "")
+				{
+					CWndPartners pPartners					= CWndPartners.Instance;
+					pPartners.m_pInput.m_bEventsDisabled	= true;
+					pPartners.m_pInput.m_pValue				= sSearch;
+					pPartners.m_pInput.m_bEventsDisabled	= false;
+					if(pPartners.ShowDialog() == DialogResult.OK) { m_iPartner = pPartners.m_iPartner; }
+				}
+				else
+				{
+					m_iPartner								= null;
+				}
+				if(m_iPartner != null)
+				{
+					CCommunicationDocument pSend			= new CCommunicationDocument();
+					pSend["Packet"].AppendChild(pSend.CreateElement("GetPartners"));
+					pSend["Packet"]["GetPartners"].SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+					CCommunicationDocument pReceive			= Send(pSend);
+					if(pReceive != null && pReceive["Packet"]["Partner"] != null) { sTitle = pReceive["Packet"]["Partner"].GetAttribute("sTitle"); }
+				}
+				m_pPartnerSearch.m_bEventsDisabled			= true;
+				m_pPartnerSearch.m_pValue					= sTitle;
+				m_pPartnerSearch.m_bEventsDisabled			= false;
+			}
+			Print(PrintType.DataGrid, true);
+		}
+		catch(Exception exc)
+		{
+			Report(exc);
+		}
+	}
+
+	// - context menu: opens only on a selected order; its items fit the selection
+	public void					OnOpening										(object objReceiver, System.ComponentModel.CancelEventArgs pParams)
+	{
+		try
+		{
+			if(m_pDataGrid.CurrentRow == null)
+			{
+				pParams.Cancel								= true;
+				return;
+			}
+			DataGridViewRow pRow							= m_pDataGrid.CurrentRow;
+			bool bRealized									= true.Equals(pRow.Cells["bRealized"].Value);
+			System.Xml.XmlElement pXmlDocument				= pRow.Cells["pXmlDocument"].Value as System.Xml.XmlElement;
+			bool bIsStorno									= IsStorno(pXmlDocument);
+			m_pMenu.Items["Realized"].Enabled				= !bRealized;
+			m_pMenu.Items["UnRealized"].Enabled				= bRealized;
+			m_pMenu.Items["RealizedDate"].Enabled			= bRealized;
+			m_pMenu.Items["Storno"].Enabled					= !bIsStorno;
+			m_pMenu.Items["UnStorno"].Enabled				= !bIsStorno;
+			m_pMenu.Items["CreatePacket"].Enabled			= !true.Equals(pRow.Cells["bTargetPacket"].Value);
+
+			// the default-date items show the stored number of days
+			System.Xml.XmlElement pOptions					= COptions.m_pOptions["Options"]["PageOrders"];
+			CToolStripMenuItem pSettings					= m_pMenu.Items["Settings"] as CToolStripMenuItem;
+			CToolStripMenuItem pFrom						= pSettings.DropDownItems["DefaultDateFrom"] as CToolStripMenuItem;
+			CToolStripMenuItem pTo							= pSettings.DropDownItems["DefaultDateTo"] as CToolStripMenuItem;
+			string sFromDays								= pOptions != null ? pOptions.GetAttribute("iDefaultDateFromLastDays") : "";
+			string sToDays									= pOptions != null ? pOptions.GetAttribute("iDefaultDateToNextDays") : "";
+			pFrom.DropDownItems["DefaultDateFromLastDays"].Text		= CTranslator.Translate("PageOrders" + "_" + "LASTDAYS", "Zadnjih dni") + (sFromDays != "" ? ": " + sFromDays : "...");
+			(pFrom.DropDownItems["DefaultDateFromLastDays"] as CToolStripMenuItem).Checked			= sFromDays != "";
+			(pFrom.DropDownItems["DefaultDateFromFirstDayInMonth"] as CToolStripMenuItem).Checked	= sFromDays == "";
+			pTo.DropDownItems["DefaultDateToNextDays"].Text			= CTranslator.Translate("PageOrders" + "_" + "NEXTDAYS", "Naslednjih dni") + (sToDays != "" ? ": " + sToDays : "...");
+			(pTo.DropDownItems["DefaultDateToNextDays"] as CToolStripMenuItem).Checked				= sToDays != "";
+			(pTo.DropDownItems["DefaultDateToLastDayInMonth"] as CToolStripMenuItem).Checked		= sToDays == "";
+
+			CToolStripMenuItem pDisplay						= m_pMenu.Items["Display"] as CToolStripMenuItem;
+			(pDisplay.DropDownItems["DisplayPartnersCostCenter"] as CToolStripMenuItem).Checked		= m_pDataGrid.Columns["sPartnersCostCenter"].Visible;
+			(pDisplay.DropDownItems["DisplayTargetPacketDocument"] as CToolStripMenuItem).Checked	= m_pDataGrid.Columns["sTargetPacketDocument"].Visible;
+
+			// the e-mail submenu is filled when it opens; an entry makes it open
+			CToolStripMenuItem pSendMail					= m_pMenu.Items["SendMail"] as CToolStripMenuItem;
+			if(pSendMail.DropDownItems.Count == 0) { pSendMail.DropDownItems.Add("..."); }
+		}
+		catch(Exception exc)
+		{
+			Report(exc);
+		}
+	}
+
+	// - "Pošlji na e-mail": the current order, as printed, to the partner by e-mail
+	public void					OnDropDownOpening								(object objReceiver, EventArgs pParams)
+	{
+		try
+		{
+			if(objReceiver != m_pMenu.Items["SendMail"] || m_pDataGrid.CurrentRow == null) { return; }
+			CCommunicationDocument pDocument				= CDocument.GetDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value);
+			if(pDocument == null || pDocument["Packet"]["Document"] == null) { return; }
+			System.Xml.XmlElement pXmlDocument				= pDocument["Packet"]["Document"];
+			ValueType iPartner								= pXmlDocument["Partner"] != null ? CXml.XmlToObj(typeof(int), pXmlDocument["Partner"].GetAttribute("iPartner")) as ValueType : null;
+			StringBuilder pData								= new StringBuilder();
+			CDocument.GetDocumentString(pDocument, null, null, pData);
+			CManager.SendMailMenu((objReceiver as ToolStripMenuItem).DropDownItems, pData, null, null, iPartner, (CDocument.DocumentTypeTitle(CCommon.DOCUMENT_ORDER) + " " + pXmlDocument.GetAttribute("sDocument")).Trim(), null);
+		}
+		catch(Exception exc)
+		{
+			Report(exc);
 		}
 	}
 
