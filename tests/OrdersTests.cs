@@ -207,4 +207,44 @@ public class OrdersTests : MainTests
         Menu(pPage, "Storno");
         Assert.Equal("Dokument je že storniran.", WaitBox("second storno error"));
     }
+
+    [Fact]
+    public void DocumentsAreChosenInCWndDocuments()
+    {
+        StoreOrder("N53-5");
+        string sPartner = Add("<AddPartner sTitle=\"Naročnik W\"/>", "Partner");
+        string sNow = DateTime.Now.AddMinutes(-1).ToString("yyyy-MM-ddTHH:mm:ss");
+        foreach (string sDocument in new[] { "N53-6", "N53-7" })
+            m_pMain.Send("<AddDocument iComputer=\"1\" iType=\"27\" iStatus=\"3\" sDocument=\"" + sDocument + "\" pCreated=\"" + sNow + "\" iPartner=\"" + sPartner + "\" iTotal=\"10\"><Partner iPartner=\"" + sPartner + "\" sTitle=\"Naročnik W\"/></AddDocument>");
+
+        // the orders of the partner, one of them to be chosen
+        CWndDocuments pWindow = m_pMain.On(() => CWndDocuments.Instance);
+        m_pMain.On(() =>
+        {
+            pWindow.m_aDocumentTypes.Add(27);
+            pWindow.m_iPartner = int.Parse(sPartner);
+            pWindow.m_bDisallowMultipleDocuments = true;
+            return true;
+        });
+        Post(m_pMain.Window, () => pWindow.ShowDialog());
+        MainSession.WaitFor(() => MainSession.Shown(pWindow) && m_pMain.On(() => pWindow.m_pDataGrid.Rows.Count) == 2, "the partner's two orders");
+
+        // two are refused
+        m_pMain.On(() => { pWindow.OnSubmit(pWindow.m_pSelectAll, EventArgs.Empty); return true; });
+        Post(pWindow, () => pWindow.m_pSubmit.RaiseSubmit());
+        Assert.Equal("Izberete lahko samo en dokument.", WaitBox("one document error"));
+
+        m_pMain.On(() =>
+        {
+            pWindow.OnSubmit(pWindow.m_pUnselectAll, EventArgs.Empty);
+            foreach (DataGridViewRow pRow in pWindow.m_pDataGrid.Rows)
+                if (Convert.ToString(pRow.Cells["sDocument"].Value) == "N53-7")
+                    pRow.Cells["bCollect"].Value = true;
+            return true;
+        });
+        Post(pWindow, () => pWindow.m_pSubmit.RaiseSubmit());
+        MainSession.WaitFor(() => !MainSession.Shown(pWindow), "window closed");
+        Assert.Equal(DialogResult.OK, m_pMain.On(() => pWindow.DialogResult));
+        Assert.Equal(new[] { "N53-7" }, m_pMain.On(() => pWindow.m_aDocuments.ConvertAll(p => p.m_sDocument).ToArray()));
+    }
 }
