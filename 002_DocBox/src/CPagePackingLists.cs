@@ -344,6 +344,252 @@ partial class CPagePackingLists : CPage {
     }
   }
   /// <summary>
+  /// Fills the company filter (GetCompanies); the first entry stands for every company. A company
+  /// chosen before stays chosen.
+  /// </summary>
+  public void InitializeCompanies() {
+    try {
+      object pPrevious = this.m_pCompany.m_pValue;
+      this.m_pCompany.Items.Clear();
+      this.m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PagePackingLists" + "_" + "ALLCOMPANIES", "Vsa podjetja")));
+      foreach (XmlElement pCompany in this.Get("GetCompanies", "Company", null, null)) {
+        this.m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof (int), pCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof (string), pCompany.GetAttribute("sTitle")) as string));
+      }
+      this.m_pCompany.SelectedIndex = 0;
+      if (pPrevious != null) {
+        this.m_pCompany.m_pValue = pPrevious;
+      }
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  /// <summary>
+  /// Fills the office filter with the offices of the chosen company (GetOffices{iCompany}); with no
+  /// company chosen only the entry for every office is there.
+  /// </summary>
+  public void InitializeOffices() {
+    try {
+      object pPrevious = this.m_pOffice.m_pValue;
+      bool bEventsDisabled = this.m_pOffice.m_bEventsDisabled;
+      this.m_pOffice.m_bEventsDisabled = true;
+      this.m_pOffice.Items.Clear();
+      this.m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PagePackingLists" + "_" + "ALLOFFICES", "Vse poslovalnice")));
+      if (this.m_pCompany.m_pValue != null) {
+        foreach (XmlElement pOffice in this.Get("GetOffices", "Office", "iCompany", this.m_pCompany.m_pValue)) {
+          this.m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof (int), pOffice.GetAttribute("iOffice")), CXml.XmlToObj(typeof (string), pOffice.GetAttribute("sTitle")) as string));
+        }
+      }
+      this.m_pOffice.SelectedIndex = 0;
+      if (pPrevious != null) {
+        this.m_pOffice.m_pValue = pPrevious;
+      }
+      this.m_pOffice.m_bEventsDisabled = bEventsDisabled;
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  /// <summary>
+  /// The sElement rows of one sCommand request, filtered by sAttribute = pValue when given.
+  /// </summary>
+  private System.Collections.ArrayList Get(string sCommand, string sElement, string sAttribute, object pValue) {
+    System.Collections.ArrayList aRows = new System.Collections.ArrayList();
+    CCommunicationDocument cCommunicationDocument = new CCommunicationDocument();
+    cCommunicationDocument["Packet"].AppendChild(cCommunicationDocument.CreateElement(sCommand));
+    cCommunicationDocument["Packet"][sCommand].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+    if (sAttribute != null) {
+      cCommunicationDocument["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+    }
+    CCommunicationDocument cCommunicationDocument1 = CManager.Send(CManager.m_pSession, cCommunicationDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+    if (cCommunicationDocument1 == null) {
+      return aRows;
+    }
+    foreach (XmlNode pNode in cCommunicationDocument1["Packet"].ChildNodes) {
+      if (pNode is XmlElement && pNode.Name == sElement) {
+        aRows.Add(pNode);
+      }
+    }
+    return aRows;
+  }
+  /// <summary>
+  /// Lists the invoices of delivery notes (documents of type 13, CCommon.DOCUMENT_PACKINGLISTS) of
+  /// the chosen company, office and partner created between the two dates (GetDocuments, extended
+  /// by their office and company for the titles). The row that was current stays current.
+  /// </summary>
+  public void InitializeDataGrid() {
+    try {
+      object iCurrentComputer = null;
+      object iCurrentSequence = null;
+      if (this.m_pDataGrid.CurrentRow != null) {
+        iCurrentComputer = this.m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+        iCurrentSequence = this.m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+      }
+      this.m_pDataGrid.Rows.Clear();
+      CCommunicationDocument cCommunicationDocument = new CCommunicationDocument();
+      cCommunicationDocument["Packet"].AppendChild(cCommunicationDocument.CreateElement("GetDocuments"));
+      XmlElement pGet = cCommunicationDocument["Packet"]["GetDocuments"];
+      pGet.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_PACKINGLISTS));
+      pGet.SetAttribute("iCompany", CXml.ObjToXml(this.m_pCompany.m_pValue));
+      pGet.SetAttribute("iOffice", CXml.ObjToXml(this.m_pOffice.m_pValue));
+      pGet.SetAttribute("iPartner", CXml.ObjToXml(this.m_iPartner));
+      pGet.SetAttribute("pFromDate", CXml.ObjToXml(this.m_pFromDate.Value));
+      pGet.SetAttribute("pToDate", CXml.ObjToXml(this.m_pToDate.Value));
+      pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+      pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+      CCommunicationDocument cCommunicationDocument1 = CManager.Send(CManager.m_pSession, cCommunicationDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+      if (cCommunicationDocument1 == null) {
+        return;
+      }
+      foreach (XmlNode pNode in cCommunicationDocument1["Packet"].ChildNodes) {
+        XmlElement pDocument = pNode as XmlElement;
+        if (pDocument == null || pDocument.Name != "Document") {
+          continue;
+        }
+        // The payment type is the title of the invoice's payment.
+        string sPaymentType = pDocument["Payment"] == null ? null : CXml.XmlToObj(typeof (string), pDocument["Payment"].GetAttribute("sTitle")) as string;
+        int iIndex = this.m_pDataGrid.Rows.Add(
+          CXml.XmlToObj(typeof (int), pDocument.GetAttribute("iComputer")),
+          CXml.XmlToObj(typeof (int), pDocument.GetAttribute("iSequence")),
+          pDocument.OuterXml,
+          CXml.XmlToObj(typeof (string), pDocument.GetAttribute("sDocument")),
+          CXml.XmlToObj(typeof (DateTime), pDocument.GetAttribute("pCreated")),
+          pDocument["Company"] == null ? null : CXml.XmlToObj(typeof (string), pDocument["Company"].GetAttribute("sTitle")),
+          pDocument["Office"] == null ? null : CXml.XmlToObj(typeof (string), pDocument["Office"].GetAttribute("sTitle")),
+          pDocument["Partner"] == null ? null : CXml.XmlToObj(typeof (string), pDocument["Partner"].GetAttribute("sTitle")),
+          sPaymentType,
+          CXml.XmlToObj(typeof (decimal), pDocument.GetAttribute("iTotal")));
+        if (iCurrentComputer != null && iCurrentComputer.Equals(this.m_pDataGrid.Rows[iIndex].Cells["iComputer"].Value) && iCurrentSequence != null && iCurrentSequence.Equals(this.m_pDataGrid.Rows[iIndex].Cells["iSequence"].Value)) {
+          this.m_pDataGrid.CurrentCell = this.m_pDataGrid.Rows[iIndex].Cells["sDocument"];
+        }
+      }
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  /// <summary>
+  /// Reprint, toolbar print and double click: the current invoice in the print preview.
+  /// </summary>
+  public void PrintDocument() {
+    try {
+      if (this.m_pDataGrid.CurrentRow == null) {
+        CDebug.Show(CTranslator.Translate("PagePackingLists" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+        return;
+      }
+      CDocument.PrintDocument((int) this.m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int) this.m_pDataGrid.CurrentRow.Cells["iSequence"].Value, null);
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  public void OnKeyDown(object pSender, KeyEventArgs pEventArgs) {
+    try {
+      // The handler hangs on the main window, so it acts only for the selected page. F1 matches
+      // the shortcut button of the constructor.
+      if (pEventArgs.Handled || this.m_pParent == null || this.m_pParent.SelectedPage != this) {
+        return;
+      }
+      if (pEventArgs.KeyCode == Keys.F1) {
+        this.Add();
+        pEventArgs.Handled = true;
+      }
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  public void OnValueChanged(object pSender, EventArgs pEventArgs) {
+    try {
+      // A company change refreshes the offices before the list.
+      if (pSender == this.m_pCompany) {
+        this.InitializeOffices();
+        this.InitializeDataGrid();
+      }
+      if (pSender == this.m_pOffice || pSender == this.m_pFromDate || pSender == this.m_pToDate) {
+        this.InitializeDataGrid();
+      }
+      // Typed partner text opens the partner selector with it; an emptied box lists the invoices
+      // of every partner. InitializePartner shows the chosen partner and reloads the list.
+      if (pSender == this.m_pPartnerSearch) {
+        string sSearch = this.m_pPartnerSearch.m_pValue as string;
+        if (sSearch != null && sSearch.Trim() != "") {
+          CWndPartners pPartners = CWndPartners.Instance;
+          pPartners.m_pInput.m_bEventsDisabled = true;
+          pPartners.m_pInput.m_pValue = sSearch;
+          pPartners.m_pInput.m_bEventsDisabled = false;
+          if (pPartners.ShowDialog() == DialogResult.OK) {
+            this.m_iPartner = pPartners.m_iPartner;
+          }
+        } else {
+          this.m_iPartner = null;
+        }
+        this.InitializePartner();
+      }
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  /// <summary>
+  /// "Pošlji na e-mail": the current invoice, as printed, to its partner by e-mail.
+  /// </summary>
+  public void OnDropDownOpening(object pSender, EventArgs pEventArgs) {
+    try {
+      if (pSender != this.m_pMenu.Items["SendMail"] || this.m_pDataGrid.CurrentRow == null) {
+        return;
+      }
+      CCommunicationDocument cCommunicationDocument = CDocument.GetDocument((int) this.m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int) this.m_pDataGrid.CurrentRow.Cells["iSequence"].Value);
+      if (cCommunicationDocument == null || cCommunicationDocument["Packet"]["Document"] == null) {
+        return;
+      }
+      XmlElement pXmlDocument = cCommunicationDocument["Packet"]["Document"];
+      ValueType iPartner = pXmlDocument["Partner"] != null ? CXml.XmlToObj(typeof (int), pXmlDocument["Partner"].GetAttribute("iPartner")) as ValueType : null;
+      System.Text.StringBuilder pData = new System.Text.StringBuilder();
+      CDocument.GetDocumentString(cCommunicationDocument, null, null, pData);
+      string sDocumentName = (CTranslator.Translate("PagePackingLists" + "_" + "TYPE13", "Faktura dobavnic") + " " + pXmlDocument.GetAttribute("sDocument")).Trim();
+      CManager.SendMailMenu((pSender as ToolStripMenuItem).DropDownItems, pData, null, null, iPartner, sDocumentName, null);
+    } catch (Exception exception1) {
+      Exception exception = exception1;
+      string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+      string str = string.Concat(message);
+      CDebug.Debug(str);
+      CDebug.Write(str);
+      CDebug.SendMail("Debug report", str);
+      CDebug.Show(str, CDebug.Error);
+    }
+  }
+  /// <summary>
   /// The try/finally makes base disposal run even if Cleanup throws.
   /// </summary>
   protected override void Dispose(bool bDisposing) {

@@ -292,6 +292,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_CASHBALANCE","Blag. dnev."),delegate { return CPageCashBalance.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_FINALIZE","Zaključek"),delegate { return CPageFinalize.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_FISCALSYNC","FURS čakalna vrsta"),delegate { return CPageFiscalSync.Instance; });
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_PACKINGLISTS","Fakt. dobav."),delegate { return CPagePackingLists.Instance; });
 
 			//registries
 
