@@ -730,4 +730,486 @@ internal partial class CPageBookArchiveReceipts : CPage
         base.Dispose(false);
         return;
     }
+
+    /// <summary>
+    /// Fills pComboBox with the empty entry (sAll, no filter) and the sElement rows sCommand returns,
+    /// limited to the rows whose sAttribute is pValue when sAttribute is given. Without a chosen
+    /// parent only the empty entry stays. The earlier choice stays when it is still in the list.
+    /// </summary>
+    private void FillSelector(CComboBox pComboBox, string sAll, string sCommand, string sElement, string sAttribute, object pValue)
+    {
+        object pPrevious = pComboBox.m_pValue;
+        bool bEventsDisabled = pComboBox.m_bEventsDisabled;
+
+        pComboBox.m_bEventsDisabled = true;
+        pComboBox.Items.Clear();
+        pComboBox.Items.Add(new CComboBoxItem(null, sAll));
+
+        if(sAttribute == null || pValue != null)
+        {
+            CCommunicationDocument pRequest = new CCommunicationDocument();
+            pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+            if(sAttribute != null)
+            {
+                pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+            }
+
+            CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+            if(pResponse != null && pResponse["Packet"] != null)
+            {
+                foreach(System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+                {
+                    System.Xml.XmlElement pRow = pNode as System.Xml.XmlElement;
+                    if(pRow == null || pRow.Name != sElement)
+                    {
+                        continue;
+                    }
+                    pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pRow.GetAttribute("i" + sElement)), CXml.XmlToObj(typeof(string), pRow.GetAttribute("sTitle")) as string));
+                }
+            }
+        }
+
+        pComboBox.SelectedIndex = 0;
+        if(pPrevious != null)
+        {
+            pComboBox.m_pValue = pPrevious;
+        }
+
+        pComboBox.m_bEventsDisabled = bEventsDisabled;
+    }
+
+    public void InitializeCompanies()
+    {
+        try
+        {
+            FillSelector(m_pCompany, CTranslator.Translate("PageBookArchiveReceipts" + "_" + "ALLCOMPANIES", "Vsa podjetja"), "GetCompanies", "Company", null, null);
+        }
+        catch (Exception e)
+        {
+            string sOutput =
+                e.Message + "(" + e.StackTrace + ")" +
+                "\n\n" +
+                "STACK TRACE: " + "\n" +
+                System.Environment.StackTrace;
+            CDebug.Debug(sOutput);
+            CDebug.Write(sOutput);
+            CDebug.SendMail("Debug report", sOutput);
+            CDebug.Show(sOutput, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The offices of the chosen company; without a company only the empty entry (every office).
+    /// </summary>
+    public void InitializeOffices()
+    {
+        try
+        {
+            FillSelector(m_pOffice, CTranslator.Translate("PageBookArchiveReceipts" + "_" + "ALLOFFICES", "Vse poslovalnice"), "GetOffices", "Office", "iCompany", m_pCompany.m_pValue);
+        }
+        catch (Exception e)
+        {
+            string sOutput =
+                e.Message + "(" + e.StackTrace + ")" +
+                "\n\n" +
+                "STACK TRACE: " + "\n" +
+                System.Environment.StackTrace;
+            CDebug.Debug(sOutput);
+            CDebug.Write(sOutput);
+            CDebug.SendMail("Debug report", sOutput);
+            CDebug.Show(sOutput, CDebug.Error);
+        }
+    }
+
+    private static decimal Amount(System.Xml.XmlElement pElement, string sAttribute)
+    {
+        object pValue = CXml.XmlToObj(typeof(decimal), pElement.GetAttribute(sAttribute));
+        return pValue is decimal ? (decimal)pValue : 0;
+    }
+
+    private static string AttributeText(System.Xml.XmlElement pElement, string sAttribute)
+    {
+        return pElement == null ? null : CXml.XmlToObj(typeof(string), pElement.GetAttribute(sAttribute)) as string;
+    }
+
+    /// <summary>
+    /// The archive code of a document type (the sTipDokumenta labels): 0 a receipt, 1 a packing
+    /// list, 2 a packing list of the reception.
+    /// </summary>
+    private static string ArchiveType(object iType)
+    {
+        if(CCommon.DOCUMENT_PACKINGLIST.Equals(iType))
+        {
+            return "1";
+        }
+        if(CCommon.DOCUMENT_RECEPTIONPACKINGLIST.Equals(iType))
+        {
+            return "2";
+        }
+        return "0";
+    }
+
+    /// <summary>
+    /// Fills m_aGlave (a Hashtable a document, keyed by the m_pGlave column names) and m_aPostavke (a
+    /// Hashtable a line, keyed by the m_pPostavke column names) from a GetDocuments reply. A header
+    /// gives the company's tax number, the number, time, office and cash register of the document,
+    /// its buyer, its value, the tax at 9,5 % and 22 %, the cash, card and other payments, and for a
+    /// storno (a document with a source) the change with its notice as the reason; the checks [S]
+    /// compare it with its lines and payments. m_bErrors tells whether any check differs.
+    /// </summary>
+    private void Load(CCommunicationDocument pResponse)
+    {
+        m_aGlave = new ArrayList();
+        m_aPostavke = new ArrayList();
+        m_bErrors = false;
+
+        if(pResponse == null || pResponse["Packet"] == null)
+        {
+            return;
+        }
+
+        ArrayList aDocuments = new ArrayList();
+        foreach(System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+        {
+            if(pNode is System.Xml.XmlElement && pNode.Name == "Document")
+            {
+                aDocuments.Add(pNode);
+            }
+        }
+        aDocuments.Sort(new DocumentsComparer());
+
+        foreach(System.Xml.XmlElement pDocument in aDocuments)
+        {
+            object pCreated = CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated"));
+            string sTipDokumenta = ArchiveType(CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iType")));
+            string sPEId = pDocument["Office"] != null ? AttributeText(pDocument["Office"], "iOffice") : AttributeText(pDocument, "iOffice");
+            string sBlagId = pDocument["Cashier"] != null && AttributeText(pDocument["Cashier"], "sId") != null ? AttributeText(pDocument["Cashier"], "sId") : AttributeText(pDocument, "iCashier");
+            bool bStorno = pDocument.GetAttribute("iSourceComputer") != "" && pDocument.GetAttribute("iSourceSequence") != "";
+
+            Hashtable pGlava = new Hashtable();
+            pGlava["iComputer"] = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer"));
+            pGlava["iSequence"] = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence"));
+            pGlava["sDavSt"] = AttributeText(pDocument["Company"], "sId");
+            pGlava["sRacSt"] = AttributeText(pDocument, "sDocument");
+            pGlava["pRacDatUra"] = pCreated;
+            pGlava["sPEId"] = sPEId;
+            pGlava["sBlagId"] = sBlagId;
+            pGlava["sKupec"] = AttributeText(pDocument["Partner"], "sTitle");
+            pGlava["sISZaDDV"] = AttributeText(pDocument["Partner"], "sId");
+            pGlava["sRacOpombe"] = bStorno ? null : AttributeText(pDocument, "sNotice");
+            pGlava["sTipDokumenta"] = sTipDokumenta;
+            if(bStorno)
+            {
+                pGlava["pSpremDatUra"] = pCreated;
+                pGlava["iSpremSt"] = 1;
+                pGlava["sSpremRazlog"] = AttributeText(pDocument, "sNotice");
+            }
+
+            decimal iRacZnesek = Amount(pDocument, "iTotal");
+            decimal iRac95DDV = 0, iRac22DDV = 0, iItemsTotal = 0;
+            int iPostSt = 0;
+            foreach(System.Xml.XmlNode pNode in pDocument.ChildNodes)
+            {
+                System.Xml.XmlElement pItem = pNode as System.Xml.XmlElement;
+                if(pItem == null || pItem.Name != "Item")
+                {
+                    continue;
+                }
+
+                decimal iAmount = Amount(pItem, "iAmount");
+                decimal iTotal = Amount(pItem, "iTotal");
+                decimal iOutputTaxPercent = Amount(pItem, "iOutputTaxPercent");
+                decimal iOutputTaxTotal = pItem.GetAttribute("iOutputTaxTotal") != "" ? Amount(pItem, "iOutputTaxTotal") : iTotal - Amount(pItem, "iTotalNett");
+                decimal iValue = Amount(pItem, "iValue");
+                decimal iRealValue = iAmount != 0 ? iTotal / iAmount : 0;
+
+                Hashtable pPostavka = new Hashtable();
+                pPostavka["iComputer"] = pGlava["iComputer"];
+                pPostavka["iSequence"] = pGlava["iSequence"];
+                pPostavka["sDavSt"] = pGlava["sDavSt"];
+                pPostavka["sRacSt"] = pGlava["sRacSt"];
+                pPostavka["pRacDat"] = pCreated is DateTime ? (object)((DateTime)pCreated).Date : null;
+                pPostavka["sPEId"] = sPEId;
+                pPostavka["sBlagId"] = sBlagId;
+                pPostavka["iPostSt"] = ++iPostSt;
+                pPostavka["sPostId"] = AttributeText(pItem, "sCipher");
+                pPostavka["sPostOpis"] = AttributeText(pItem, "sTitle");
+                pPostavka["iPostKol"] = iAmount;
+                pPostavka["sPostEm"] = AttributeText(pItem, "sUnit");
+                pPostavka["iPostZnesek"] = iValue;
+                pPostavka["iPostRealValue"] = iRealValue;
+                pPostavka["iPostRealValueDiff"] = iValue - iRealValue;
+                pPostavka["iPostTotal"] = iTotal;
+                pPostavka["iPostRealTotal"] = Math.Round(iValue * iAmount, 2);
+                pPostavka["iPostRealTotalDiff"] = Math.Round(iValue * iAmount, 2) - iTotal;
+                pPostavka["iPost95DDV"] = iOutputTaxPercent == 9.5m ? iOutputTaxTotal : 0;
+                pPostavka["iPost22DDV"] = iOutputTaxPercent == 22m ? iOutputTaxTotal : 0;
+                pPostavka["iSpremSt"] = pGlava["iSpremSt"];
+                pPostavka["sTipDokumenta"] = sTipDokumenta;
+                m_aPostavke.Add(pPostavka);
+
+                iItemsTotal += iTotal;
+                iRac95DDV += (decimal)pPostavka["iPost95DDV"];
+                iRac22DDV += (decimal)pPostavka["iPost22DDV"];
+            }
+
+            // Payments: 0 cash, 7 bank card and 1 bank terminal (EFT) are card payments, the rest
+            // other payments; 6 (deferred payment) is paid to the bank account.
+            decimal iPlacGot = 0, iPlacKart = 0, iPlacOstalo = 0, iPlacTrr = 0;
+            foreach(System.Xml.XmlNode pNode in pDocument.ChildNodes)
+            {
+                System.Xml.XmlElement pPayment = pNode as System.Xml.XmlElement;
+                if(pPayment == null || pPayment.Name != "Payment")
+                {
+                    continue;
+                }
+                string sType = pPayment.GetAttribute("iType");
+                decimal iValue = Amount(pPayment, "iValue");
+                if(sType == "0")
+                {
+                    iPlacGot += iValue;
+                }
+                else if(sType == "7" || sType == "1")
+                {
+                    iPlacKart += iValue;
+                }
+                else
+                {
+                    iPlacOstalo += iValue;
+                    if(sType == "6")
+                    {
+                        iPlacTrr += iValue;
+                    }
+                }
+            }
+
+            pGlava["iRacZnesek"] = iRacZnesek;
+            pGlava["iRacZnesekDiff"] = iRacZnesek - iItemsTotal;
+            pGlava["iRac95DDV"] = iRac95DDV;
+            pGlava["iRac22DDV"] = iRac22DDV;
+            pGlava["iPlacGot"] = iPlacGot;
+            pGlava["iPlacKart"] = iPlacKart;
+            pGlava["iPlacOstalo"] = iPlacOstalo;
+            pGlava["iPlacTrr"] = iPlacTrr;
+            pGlava["iPlacDiff"] = iRacZnesek - iPlacGot - iPlacKart - iPlacOstalo;
+            m_aGlave.Add(pGlava);
+
+            m_bErrors = m_bErrors || iRacZnesek != iItemsTotal;
+        }
+    }
+
+    private class DocumentsComparer : IComparer
+    {
+        public int Compare(object pA, object pB)
+        {
+            object pCreatedA = CXml.XmlToObj(typeof(DateTime), (pA as System.Xml.XmlElement).GetAttribute("pCreated"));
+            object pCreatedB = CXml.XmlToObj(typeof(DateTime), (pB as System.Xml.XmlElement).GetAttribute("pCreated"));
+            return (pCreatedA is DateTime ? (DateTime)pCreatedA : DateTime.MinValue).CompareTo(pCreatedB is DateTime ? (DateTime)pCreatedB : DateTime.MinValue);
+        }
+    }
+
+    private static void Fill(CDataGridView pDataGrid, ArrayList aRows)
+    {
+        pDataGrid.Rows.Clear();
+        foreach(Hashtable pValues in aRows)
+        {
+            DataGridViewRow pRow = pDataGrid.Rows[pDataGrid.Rows.Add()];
+            foreach(DataGridViewColumn pColumn in pDataGrid.Columns)
+            {
+                pRow.Cells[pColumn.Index].Value = pValues[pColumn.Name];
+            }
+        }
+    }
+
+    /// <summary>
+    /// One export file of a grid's rows: a line of field names, then a line a row, the fields
+    /// separated by ';'. The fields are the grid's visible columns but the checks [S], named without their type prefix
+    /// (sDavSt: DavSt); a date and time column ("Rac dat + Rac ura") gives a date field and a time
+    /// field (RacDat, RacUra). Dates are dd.MM.yyyy, times HH:mm:ss, amounts with a decimal point.
+    /// </summary>
+    private static void Export(CDataGridView pDataGrid, ArrayList aRows, string sFile)
+    {
+        System.Globalization.CultureInfo pCulture = System.Globalization.CultureInfo.InvariantCulture;
+        System.Text.StringBuilder pOutput = new System.Text.StringBuilder();
+        System.Collections.Generic.List<string> aFields = new System.Collections.Generic.List<string>();
+
+        foreach(DataGridViewColumn pColumn in pDataGrid.Columns)
+        {
+            if(!pColumn.Visible || pColumn.HeaderText.EndsWith("[S]"))
+            {
+                continue;
+            }
+            string sName = pColumn.Name.Substring(1);
+            if(pColumn.HeaderText.Contains(" + "))
+            {
+                aFields.Add(sName.Substring(0, sName.Length - 3));
+                aFields.Add(sName.Substring(0, sName.Length - 6) + sName.Substring(sName.Length - 3));
+            }
+            else
+            {
+                aFields.Add(sName);
+            }
+        }
+        pOutput.Append(string.Join(";", aFields.ToArray()) + "\r\n");
+
+        foreach(Hashtable pValues in aRows)
+        {
+            aFields.Clear();
+            foreach(DataGridViewColumn pColumn in pDataGrid.Columns)
+            {
+                if(!pColumn.Visible || pColumn.HeaderText.EndsWith("[S]"))
+                {
+                    continue;
+                }
+                object pValue = pValues[pColumn.Name];
+                if(pColumn.HeaderText.Contains(" + "))
+                {
+                    aFields.Add(pValue is DateTime ? ((DateTime)pValue).ToString("dd.MM.yyyy", pCulture) : "");
+                    aFields.Add(pValue is DateTime ? ((DateTime)pValue).ToString("HH:mm:ss", pCulture) : "");
+                }
+                else if(pValue is DateTime)
+                {
+                    aFields.Add(((DateTime)pValue).ToString("dd.MM.yyyy", pCulture));
+                }
+                else if(pValue is decimal)
+                {
+                    aFields.Add(((decimal)pValue).ToString("0.00######", pCulture));
+                }
+                else
+                {
+                    aFields.Add(pValue == null ? "" : Convert.ToString(pValue, pCulture).Replace(";", ",").Replace("\r", " ").Replace("\n", " "));
+                }
+            }
+            pOutput.Append(string.Join(";", aFields.ToArray()) + "\r\n");
+        }
+
+        System.IO.File.WriteAllText(sFile, pOutput.ToString(), System.Text.Encoding.UTF8);
+    }
+
+    /// <summary>
+    /// Shows the archive. With bFetchData the documents (receipts and packing lists issued, iStatus
+    /// 3) of the chosen company, office and period, and of the number when one is typed, are read
+    /// from the service into m_aGlave and m_aPostavke; without it the lists stay as they are (the
+    /// filters empty them). DataGrid shows them in the two grids; ExportDurs shows them and writes
+    /// them for the tax administration (DURS): the headers to glave.txt and the lines to
+    /// postavke.txt in the folder the user chooses.
+    /// </summary>
+    public void Print(PrintType pPrintType, bool bFetchData)
+    {
+        try
+        {
+            if(bFetchData)
+            {
+                CCommunicationDocument pRequest = new CCommunicationDocument();
+                pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+                System.Xml.XmlElement pGet = pRequest["Packet"]["GetDocuments"];
+
+                pGet.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+                pGet.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+                pGet.SetAttribute("pFromDate", CXml.ObjToXml(new DateTime(m_pFromDate.Value.Year, m_pFromDate.Value.Month, m_pFromDate.Value.Day, 0, 0, 0)));
+                pGet.SetAttribute("pToDate", CXml.ObjToXml(new DateTime(m_pToDate.Value.Year, m_pToDate.Value.Month, m_pToDate.Value.Day, 23, 59, 59)));
+                pGet.SetAttribute("iStatus", CXml.ObjToXml(3));
+                string sDocument = m_pDocument.m_pValue as string;
+                pGet.SetAttribute("sDocument", CXml.ObjToXml(string.IsNullOrEmpty(sDocument) ? null : sDocument));
+                pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+                pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+                pGet.SetAttribute("bExtendCashier", CXml.ObjToXml(true));
+                foreach(int iType in new int[] { CCommon.DOCUMENT_RECEIPT, CCommon.DOCUMENT_PACKINGLIST, CCommon.DOCUMENT_RECEPTIONPACKINGLIST })
+                {
+                    System.Xml.XmlElement pType = pRequest.CreateElement("Type");
+                    pType.SetAttribute("iType", CXml.ObjToXml(iType));
+                    pGet.AppendChild(pType);
+                }
+
+                CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                Load(pResponse);
+            }
+
+            Fill(m_pGlave, m_aGlave);
+            Fill(m_pPostavke, m_aPostavke);
+
+            if(pPrintType == PrintType.ExportDurs)
+            {
+                SaveFileDialog pDialog = new SaveFileDialog();
+                pDialog.Title = CTranslator.Translate("PageBookArchiveReceipts" + "_" + "SELECTFOLDER", "Izberite mapo, kamor bo izvoz shranjen");
+                pDialog.FileName = "glave.txt";
+                pDialog.DefaultExt = "txt";
+                pDialog.Filter = "TXT (*.txt)|*.txt";
+                if(pDialog.ShowDialog() != DialogResult.OK)
+                {
+                    return;
+                }
+
+                string sFolder = System.IO.Path.GetDirectoryName(pDialog.FileName);
+                try
+                {
+                    Export(m_pGlave, m_aGlave, System.IO.Path.Combine(sFolder, "glave.txt"));
+                    Export(m_pPostavke, m_aPostavke, System.IO.Path.Combine(sFolder, "postavke.txt"));
+                }
+                catch(Exception pException)
+                {
+                    CDebug.Show(CTranslator.Translate("PageBookArchiveReceipts" + "_" + "WRITEERROR", "Napaka pri zapisovanju datoteke na izbrano lokacijo.") + " [" + pException.Message + "]", CDebug.Error);
+                }
+            }
+        }
+        catch (Exception e)
+        {
+            string sOutput =
+                e.Message + "(" + e.StackTrace + ")" +
+                "\n\n" +
+                "STACK TRACE: " + "\n" +
+                System.Environment.StackTrace;
+            CDebug.Debug(sOutput);
+            CDebug.Write(sOutput);
+            CDebug.SendMail("Debug report", sOutput);
+            CDebug.Show(sOutput, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// A double click on a header prints its document (CDocument.PrintDocument); on a line it goes
+    /// to the line's header.
+    /// </summary>
+    public void OnDoubleClick(object sender, EventArgs e)
+    {
+        try
+        {
+            CDataGridView pDataGrid = sender as CDataGridView;
+            if(pDataGrid == null || pDataGrid.CurrentRow == null)
+            {
+                return;
+            }
+            object iComputer = pDataGrid.CurrentRow.Cells["iComputer"].Value;
+            object iSequence = pDataGrid.CurrentRow.Cells["iSequence"].Value;
+
+            if(sender == m_pGlave && iComputer is int && iSequence is int)
+            {
+                CDocument.PrintDocument((int)iComputer, (int)iSequence, null);
+            }
+            if(sender == m_pPostavke)
+            {
+                foreach(DataGridViewRow pRow in m_pGlave.Rows)
+                {
+                    if(object.Equals(pRow.Cells["iComputer"].Value, iComputer) && object.Equals(pRow.Cells["iSequence"].Value, iSequence))
+                    {
+                        m_pGlave.CurrentCell = pRow.Cells["sRacSt"];
+                        break;
+                    }
+                }
+            }
+        }
+        catch (Exception exc)
+        {
+            string sOutput =
+                exc.Message + "(" + exc.StackTrace + ")" +
+                "\n\n" +
+                "STACK TRACE: " + "\n" +
+                System.Environment.StackTrace;
+            CDebug.Debug(sOutput);
+            CDebug.Write(sOutput);
+            CDebug.SendMail("Debug report", sOutput);
+            CDebug.Show(sOutput, CDebug.Error);
+        }
+    }
 }

@@ -681,4 +681,455 @@ partial class CPageBookReceipts : CPage
 			base.Dispose(false);
 		}
 	}
+
+	/// <summary>
+	/// Loads the page: the options of the book (Options/Documents/BookReceipts, created when missing)
+	/// give the "separate non taxable" choice, the company, office and cash register lists are
+	/// filled with events off (offices follow the company, cash registers the office) and the grid
+	/// starts empty until Refresh, Print or Export.
+	/// </summary>
+	public override void InitializePage()
+	{
+		try
+		{
+			if (COptions.m_pOptions["Options"]["Documents"] == null)
+				COptions.m_pOptions["Options"].AppendChild(COptions.m_pOptions.CreateElement("Documents"));
+			if (COptions.m_pOptions["Options"]["Documents"]["BookReceipts"] == null)
+				COptions.m_pOptions["Options"]["Documents"].AppendChild(COptions.m_pOptions.CreateElement("BookReceipts"));
+
+			CCheckBox pSeperateNonTaxable = m_pBookReceiptsOptions["bSeperateNonTaxable"] as CCheckBox;
+			pSeperateNonTaxable.m_bEventsDisabled = true;
+			pSeperateNonTaxable.m_pValue = true.Equals(CXml.XmlToObj(typeof(bool), COptions.m_pOptions["Options"]["Documents"]["BookReceipts"].GetAttribute("bSeperateNonTaxable")));
+			pSeperateNonTaxable.m_bEventsDisabled = false;
+
+			m_pCompany.m_bEventsDisabled = true;
+			m_pOffice.m_bEventsDisabled = true;
+			m_pCashier.m_bEventsDisabled = true;
+
+			InitializeCompanies();
+			InitializeOffices();
+			InitializeCashiers();
+
+			m_pCompany.m_bEventsDisabled = false;
+			m_pOffice.m_bEventsDisabled = false;
+			m_pCashier.m_bEventsDisabled = false;
+
+			Print(PrintType.DataGrid, false);
+		}
+		catch (Exception pException)
+		{
+			string sError = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Fills pComboBox with the empty entry (sAll, no filter) and the sElement rows sCommand returns,
+	/// limited to the rows whose sAttribute is pValue when sAttribute is given. Without a chosen
+	/// parent only the empty entry stays. The earlier choice stays when it is still in the list.
+	/// </summary>
+	private void FillSelector(CComboBox pComboBox, string sAll, string sCommand, string sElement, string sAttribute, object pValue)
+	{
+		object pPrevious = pComboBox.m_pValue;
+		bool bEventsDisabled = pComboBox.m_bEventsDisabled;
+
+		pComboBox.m_bEventsDisabled = true;
+		pComboBox.Items.Clear();
+		pComboBox.Items.Add(new CComboBoxItem(null, sAll));
+
+		if (sAttribute == null || pValue != null)
+		{
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+			if (sAttribute != null)
+				pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+			if (pResponse != null && pResponse["Packet"] != null)
+			{
+				foreach (XmlNode pNode in pResponse["Packet"].ChildNodes)
+				{
+					XmlElement pRow = pNode as XmlElement;
+					if (pRow == null || pRow.Name != sElement)
+						continue;
+					pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pRow.GetAttribute("i" + sElement)), CXml.XmlToObj(typeof(string), pRow.GetAttribute("sTitle")) as string));
+				}
+			}
+		}
+
+		pComboBox.SelectedIndex = 0;
+		if (pPrevious != null)
+			pComboBox.m_pValue = pPrevious;
+
+		pComboBox.m_bEventsDisabled = bEventsDisabled;
+	}
+
+	public void InitializeCompanies()
+	{
+		try
+		{
+			FillSelector(m_pCompany, CTranslator.Translate("PageBookReceipts" + "_" + "ALLCOMPANIES", "Vsa podjetja"), "GetCompanies", "Company", null, null);
+		}
+		catch (Exception pException)
+		{
+			string sError = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The offices of the chosen company; without a company only the empty entry (every office).
+	/// </summary>
+	public void InitializeOffices()
+	{
+		try
+		{
+			FillSelector(m_pOffice, CTranslator.Translate("PageBookReceipts" + "_" + "ALLOFFICES", "Vse poslovalnice"), "GetOffices", "Office", "iCompany", m_pCompany.m_pValue);
+		}
+		catch (Exception pException)
+		{
+			string sError = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The cash registers of the chosen office; without an office only the empty entry (every one).
+	/// </summary>
+	public void InitializeCashiers()
+	{
+		try
+		{
+			FillSelector(m_pCashier, CTranslator.Translate("PageBookReceipts" + "_" + "ALLCASHIERS", "Vse blagajne"), "GetCashiers", "Cashier", "iOffice", m_pOffice.m_pValue);
+		}
+		catch (Exception pException)
+		{
+			string sError = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	private static decimal Amount(XmlElement pElement, string sAttribute)
+	{
+		object pValue = CXml.XmlToObj(typeof(decimal), pElement.GetAttribute(sAttribute));
+
+		return pValue is decimal ? (decimal)pValue : 0;
+	}
+
+	private static bool Option(string sOption)
+	{
+		XmlElement pOptions = COptions.m_pOptions["Options"]["Documents"] == null ? null : COptions.m_pOptions["Options"]["Documents"]["BookReceipts"];
+
+		return pOptions != null && true.Equals(CXml.XmlToObj(typeof(bool), pOptions.GetAttribute(sOption)));
+	}
+
+	/// <summary>
+	/// The book's rows of a GetDocuments reply, oldest first: one TBookReceiptsRow a document with
+	/// its partner and its sums, in total and per tax rate (m_pTaxes: rate -> decimal[] { base, tax,
+	/// value }), from its Item lines (a line's value before discount is its iOriginalTotal, else its
+	/// value and discount); a document without lines gives its own totals.
+	/// </summary>
+	private static ArrayList BookRows(CCommunicationDocument pResponse)
+	{
+		ArrayList aRows = new ArrayList();
+
+		if (pResponse == null || pResponse["Packet"] == null)
+			return aRows;
+
+		foreach (XmlNode pNode in pResponse["Packet"].ChildNodes)
+		{
+			XmlElement pDocument = pNode as XmlElement;
+			if (pDocument == null || pDocument.Name != "Document")
+				continue;
+
+			TBookReceiptsRow pRow = new TBookReceiptsRow();
+			pRow.m_iComputer = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer")) as ValueType;
+			pRow.m_iSequence = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence")) as ValueType;
+			pRow.m_sDocument = CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sDocument")) as string;
+			pRow.m_pCreated = CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")) as ValueType;
+			pRow.m_iType = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iType")) as ValueType;
+			pRow.m_pTaxes = new Hashtable();
+
+			XmlElement pPartner = pDocument["Partner"];
+			if (pPartner != null)
+			{
+				pRow.m_sPartnerId = CXml.XmlToObj(typeof(string), pPartner.GetAttribute("sId")) as string;
+				pRow.m_sPartnerTitle = CXml.XmlToObj(typeof(string), pPartner.GetAttribute("sTitle")) as string;
+				pRow.m_sPartnerCipher = CXml.XmlToObj(typeof(string), pPartner.GetAttribute("sCipher")) as string;
+				pRow.m_sPartnerCountry = CXml.XmlToObj(typeof(string), pPartner.GetAttribute("sCountry")) as string;
+				pRow.m_iPartnerStatus = CXml.XmlToObj(typeof(int), pPartner.GetAttribute("iStatus")) as ValueType;
+			}
+
+			bool bItems = false;
+			foreach (XmlNode pItemNode in pDocument.ChildNodes)
+			{
+				XmlElement pItem = pItemNode as XmlElement;
+				if (pItem == null || pItem.Name != "Item")
+					continue;
+				bItems = true;
+
+				decimal iTotalNett = Amount(pItem, "iTotalNett");
+				decimal iTotal = Amount(pItem, "iTotal");
+				decimal iOutputTaxTotal = pItem.GetAttribute("iOutputTaxTotal") != "" ? Amount(pItem, "iOutputTaxTotal") : iTotal - iTotalNett;
+
+				pRow.m_iTotalNett += iTotalNett;
+				pRow.m_iOutputTaxTotal += iOutputTaxTotal;
+				pRow.m_iTotal += iTotal;
+				pRow.m_iOriginalTotal += pItem.GetAttribute("iOriginalTotal") != "" ? Amount(pItem, "iOriginalTotal") : iTotal + Amount(pItem, "iDiscountTotal");
+
+				decimal iTaxPercent = Amount(pItem, "iOutputTaxPercent");
+				pRow.m_iTaxPercent = iTaxPercent;
+				decimal[] aTax = pRow.m_pTaxes[iTaxPercent] as decimal[];
+				if (aTax == null)
+					pRow.m_pTaxes[iTaxPercent] = aTax = new decimal[3];
+				aTax[0] += iTotalNett;
+				aTax[1] += iOutputTaxTotal;
+				aTax[2] += iTotal;
+			}
+			if (bItems == false)
+			{
+				pRow.m_iTotalNett = Amount(pDocument, "iTotalNett");
+				pRow.m_iTotal = Amount(pDocument, "iTotal");
+				pRow.m_iOutputTaxTotal = pRow.m_iTotal - pRow.m_iTotalNett;
+				pRow.m_iOriginalTotal = pRow.m_iTotal;
+			}
+
+			aRows.Add(pRow);
+		}
+
+		aRows.Sort(new BookRowsComparer());
+
+		return aRows;
+	}
+
+	private class BookRowsComparer : IComparer
+	{
+		public int Compare(object pA, object pB)
+		{
+			TBookReceiptsRow pRowA = pA as TBookReceiptsRow;
+			TBookReceiptsRow pRowB = pB as TBookReceiptsRow;
+			DateTime pCreatedA = pRowA.m_pCreated is DateTime ? (DateTime)pRowA.m_pCreated : DateTime.MinValue;
+			DateTime pCreatedB = pRowB.m_pCreated is DateTime ? (DateTime)pRowB.m_pCreated : DateTime.MinValue;
+			int iCompare = pCreatedA.CompareTo(pCreatedB);
+
+			return iCompare != 0 ? iCompare : string.Compare(pRowA.m_sDocument, pRowB.m_sDocument, StringComparison.Ordinal);
+		}
+	}
+
+	/// <summary>
+	/// A partner who is a VAT payer (iStatus 1, as CWndAddPartner sets it); the others are buyers
+	/// without a VAT number, shown apart when the book separates non taxable buyers.
+	/// </summary>
+	private static bool Taxable(TBookReceiptsRow pRow)
+	{
+		return pRow.m_iPartnerStatus is int && (int)pRow.m_iPartnerStatus == 1;
+	}
+
+	/// <summary>
+	/// Shows the book of the documents of pResponse (a GetDocuments reply; an empty document empties
+	/// it): in the grid, or as HTML for the print preview (pHtml): the chosen company, office, cash
+	/// register and period, a line a document (without its discounts when the preview hides them,
+	/// none when it asks for the summary only), the totals and the sums per tax rate. With "Loči ne
+	/// DDV zavezance" the VAT payers' documents come first and the others after them, each part
+	/// with its own totals.
+	/// </summary>
+	public void Print(PrintType pPrintType, CCommunicationDocument pResponse, ref StringBuilder pHtml)
+	{
+		try
+		{
+			ArrayList aRows = BookRows(pResponse);
+
+			bool bSeperateNonTaxable = true.Equals((m_pBookReceiptsOptions["bSeperateNonTaxable"] as CCheckBox).m_pValue);
+
+			ArrayList aParts = new ArrayList();
+			if (bSeperateNonTaxable)
+			{
+				ArrayList aTaxable = new ArrayList();
+				ArrayList aNonTaxable = new ArrayList();
+				foreach (TBookReceiptsRow pRow in aRows)
+					(Taxable(pRow) ? aTaxable : aNonTaxable).Add(pRow);
+				aParts.Add(new object[] { CTranslator.Translate("PageBookReceipts" + "_" + "TAXABLE", "DDV zavezanci"), aTaxable });
+				aParts.Add(new object[] { CTranslator.Translate("PageBookReceipts" + "_" + "NONTAXABLE", "Ne DDV zavezanci"), aNonTaxable });
+			}
+			else
+				aParts.Add(new object[] { null, aRows });
+
+			if (pPrintType == PrintType.DataGrid)
+			{
+				m_pDataGrid.Rows.Clear();
+				foreach (object[] aPart in aParts)
+				{
+					foreach (TBookReceiptsRow pBookRow in aPart[1] as ArrayList)
+					{
+						DataGridViewRow pRow = m_pDataGrid.Rows[m_pDataGrid.Rows.Add()];
+						pRow.Cells["iComputer"].Value = pBookRow.m_iComputer;
+						pRow.Cells["iSequence"].Value = pBookRow.m_iSequence;
+						pRow.Cells["sDocument"].Value = pBookRow.m_sDocument;
+						pRow.Cells["pCreated"].Value = pBookRow.m_pCreated;
+						pRow.Cells["sType"].Value = pBookRow.m_iType is int ? CDocument.DocumentTypeTitle((int)pBookRow.m_iType) : null;
+						pRow.Cells["sPartnerCipher"].Value = pBookRow.m_sPartnerCipher;
+						pRow.Cells["sPartnerTitle"].Value = pBookRow.m_sPartnerTitle;
+						pRow.Cells["sPartnerId"].Value = pBookRow.m_sPartnerId;
+						pRow.Cells["iTotalNett"].Value = pBookRow.m_iTotalNett;
+						pRow.Cells["iOutputTaxTotal"].Value = pBookRow.m_iOutputTaxTotal;
+						pRow.Cells["iTotal"].Value = pBookRow.m_iTotal;
+						pRow.Cells["iDiscountTotal"].Value = pBookRow.m_iOriginalTotal - pBookRow.m_iTotal;
+						pRow.Cells["iOriginalTotal"].Value = pBookRow.m_iOriginalTotal;
+					}
+				}
+				return;
+			}
+
+			if (pPrintType != PrintType.Printer)
+				return;
+
+			bool bSummaryOnly = Option("bSummaryOnly");
+			bool bHideDiscounts = Option("bHideDiscounts");
+			int iColumns = bHideDiscounts ? 9 : 11;
+
+			pHtml = new StringBuilder();
+			pHtml.Append("<h1>" + CXml.Escape(CTranslator.Translate("PageBookReceipts" + "_" + "4BBF1CB7", "Knjiga I-RAČ")) + "</h1>");
+			pHtml.Append("<p>" +
+				CXml.Escape(CTranslator.Translate("PageBookReceipts" + "_" + "COMPANY", "Podjetje")) + ": " + CXml.Escape(m_pCompany.Text) + "<br/>" +
+				CXml.Escape(CTranslator.Translate("PageBookReceipts" + "_" + "OFFICE", "Poslovalnica")) + ": " + CXml.Escape(m_pOffice.Text) + "<br/>" +
+				CXml.Escape(CTranslator.Translate("PageBookReceipts" + "_" + "CASHIER", "Blagajna")) + ": " + CXml.Escape(m_pCashier.Text) + "<br/>" +
+				CXml.Escape(m_pFromDate.Value.ToString("dd.MM.yyyy") + " - " + m_pToDate.Value.ToString("dd.MM.yyyy")) + "</p>");
+
+			Hashtable pTaxes = new Hashtable();
+
+			pHtml.Append("<table width=\"100%\"><tr>");
+			foreach (string sColumn in new string[] { "sDocument", "pCreated", "sType", "sPartnerCipher", "sPartnerTitle", "sPartnerId", "iTotalNett", "iOutputTaxTotal", "iTotal", "iDiscountTotal", "iOriginalTotal" })
+			{
+				if (bHideDiscounts && (sColumn == "iDiscountTotal" || sColumn == "iOriginalTotal"))
+					continue;
+				pHtml.Append("<th>" + CXml.Escape(m_pDataGrid.Columns[sColumn].HeaderText) + "</th>");
+			}
+			pHtml.Append("</tr>");
+
+			foreach (object[] aPart in aParts)
+			{
+				if (aPart[0] != null)
+					pHtml.Append("<tr><td colspan=\"" + iColumns + "\"><b>" + CXml.Escape(aPart[0] as string) + "</b></td></tr>");
+
+				decimal[] aTotals = new decimal[5];
+				foreach (TBookReceiptsRow pBookRow in aPart[1] as ArrayList)
+				{
+					aTotals[0] += pBookRow.m_iTotalNett;
+					aTotals[1] += pBookRow.m_iOutputTaxTotal;
+					aTotals[2] += pBookRow.m_iTotal;
+					aTotals[3] += pBookRow.m_iOriginalTotal - pBookRow.m_iTotal;
+					aTotals[4] += pBookRow.m_iOriginalTotal;
+
+					foreach (DictionaryEntry pTax in pBookRow.m_pTaxes)
+					{
+						decimal[] aTax = pTaxes[pTax.Key] as decimal[];
+						if (aTax == null)
+							pTaxes[pTax.Key] = aTax = new decimal[3];
+						for (int i = 0; i < 3; i++)
+							aTax[i] += (pTax.Value as decimal[])[i];
+					}
+
+					if (bSummaryOnly)
+						continue;
+
+					pHtml.Append("<tr>" +
+						"<td>" + CXml.Escape(pBookRow.m_sDocument ?? "") + "</td>" +
+						"<td>" + (pBookRow.m_pCreated is DateTime ? ((DateTime)pBookRow.m_pCreated).ToString("dd.MM.yyyy") : "") + "</td>" +
+						"<td>" + CXml.Escape(pBookRow.m_iType is int ? CDocument.DocumentTypeTitle((int)pBookRow.m_iType) : "") + "</td>" +
+						"<td>" + CXml.Escape(pBookRow.m_sPartnerCipher ?? "") + "</td>" +
+						"<td>" + CXml.Escape(pBookRow.m_sPartnerTitle ?? "") + "</td>" +
+						"<td>" + CXml.Escape(pBookRow.m_sPartnerId ?? "") + "</td>" +
+						"<td align=\"right\">" + pBookRow.m_iTotalNett.ToString("N2") + "</td>" +
+						"<td align=\"right\">" + pBookRow.m_iOutputTaxTotal.ToString("N2") + "</td>" +
+						"<td align=\"right\">" + pBookRow.m_iTotal.ToString("N2") + "</td>");
+					if (bHideDiscounts == false)
+						pHtml.Append("<td align=\"right\">" + (pBookRow.m_iOriginalTotal - pBookRow.m_iTotal).ToString("N2") + "</td>" +
+							"<td align=\"right\">" + pBookRow.m_iOriginalTotal.ToString("N2") + "</td>");
+					pHtml.Append("</tr>");
+				}
+
+				pHtml.Append("<tr><td colspan=\"6\"><b>" + CXml.Escape(CTranslator.Translate("PageBookReceipts" + "_" + "TOTAL", "Skupaj")) + "</b></td>");
+				for (int i = 0; i < (bHideDiscounts ? 3 : 5); i++)
+					pHtml.Append("<td align=\"right\"><b>" + aTotals[i].ToString("N2") + "</b></td>");
+				pHtml.Append("</tr>");
+			}
+			pHtml.Append("</table>");
+
+			// The sums per tax rate, lowest rate first.
+			ArrayList aRates = new ArrayList(pTaxes.Keys);
+			aRates.Sort();
+			pHtml.Append("<table width=\"50%\"><tr>" +
+				"<th>" + CXml.Escape(CTranslator.Translate("PageBookReceipts" + "_" + "TAXRATE", "Stopnja DDV")) + "</th>" +
+				"<th>" + CXml.Escape(m_pDataGrid.Columns["iTotalNett"].HeaderText) + "</th>" +
+				"<th>" + CXml.Escape(m_pDataGrid.Columns["iOutputTaxTotal"].HeaderText) + "</th>" +
+				"<th>" + CXml.Escape(m_pDataGrid.Columns["iTotal"].HeaderText) + "</th></tr>");
+			foreach (decimal iRate in aRates)
+			{
+				decimal[] aTax = pTaxes[iRate] as decimal[];
+				pHtml.Append("<tr><td>" + iRate.ToString("0.##") + " %</td>" +
+					"<td align=\"right\">" + aTax[0].ToString("N2") + "</td>" +
+					"<td align=\"right\">" + aTax[1].ToString("N2") + "</td>" +
+					"<td align=\"right\">" + aTax[2].ToString("N2") + "</td></tr>");
+			}
+			pHtml.Append("</table>");
+		}
+		catch (Exception pException)
+		{
+			string sError = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Prints the document of the current row of the book (CDocument.PrintDocument).
+	/// </summary>
+	public void PrintDocument()
+	{
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null)
+				return;
+
+			object iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+			object iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+			if (iComputer is int && iSequence is int)
+				CDocument.PrintDocument((int)iComputer, (int)iSequence, null);
+		}
+		catch (Exception pException)
+		{
+			string sError = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
 }

@@ -585,4 +585,315 @@ partial class CPageControllingTrack : CPage
 		else
 			base.Dispose(false);
 	}
+
+	/// <summary>
+	/// Fills pComboBox with the empty entry (sAll, no filter) and the sElement rows sCommand returns,
+	/// limited to the rows whose sAttribute is pValue when sAttribute is given (offices of the chosen
+	/// company, cash registers of the chosen office). Without a chosen parent only the empty entry
+	/// stays. The earlier choice stays when it is still in the list.
+	/// </summary>
+	private void FillSelector(CComboBox pComboBox, string sAll, string sCommand, string sElement, string sAttribute, object pValue)
+	{
+		object pPrevious = pComboBox.m_pValue;
+		bool bEventsDisabled = pComboBox.m_bEventsDisabled;
+
+		pComboBox.m_bEventsDisabled = true;
+		pComboBox.Items.Clear();
+		pComboBox.Items.Add(new CComboBoxItem(null, sAll));
+
+		if (null == sAttribute || null != pValue)
+		{
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+			if (null != sAttribute)
+				pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+
+			CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+			if (null != pResponse && null != pResponse["Packet"])
+			{
+				foreach (XmlNode pNode in pResponse["Packet"].ChildNodes)
+				{
+					XmlElement pRow = pNode as XmlElement;
+					if (null == pRow || pRow.Name != sElement)
+						continue;
+					pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pRow.GetAttribute("i" + sElement)), CXml.XmlToObj(typeof(string), pRow.GetAttribute("sTitle")) as string));
+				}
+			}
+		}
+
+		pComboBox.SelectedIndex = 0;
+		if (null != pPrevious)
+			pComboBox.m_pValue = pPrevious;
+
+		pComboBox.m_bEventsDisabled = bEventsDisabled;
+	}
+
+	public void InitializeCompanies()
+	{
+		try
+		{
+			FillSelector(m_pCompany, CTranslator.Translate(CObject.GuidFromString("PageControllingTrack" + "_" + "ALLCOMPANIES"), "Vsa podjetja"), "GetCompanies", "Company", null, null);
+		}
+		catch (Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The offices of the chosen company; without a company only the empty entry (every office).
+	/// </summary>
+	public void InitializeOffices()
+	{
+		try
+		{
+			FillSelector(m_pOffice, CTranslator.Translate(CObject.GuidFromString("PageControllingTrack" + "_" + "ALLOFFICES"), "Vse poslovalnice"), "GetOffices", "Office", "iCompany", m_pCompany.m_pValue);
+		}
+		catch (Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The cash registers of the chosen office; without an office only the empty entry (every one).
+	/// </summary>
+	public void InitializeCashiers()
+	{
+		try
+		{
+			FillSelector(m_pCashier, CTranslator.Translate(CObject.GuidFromString("PageControllingTrack" + "_" + "ALLCASHIERS"), "Vse blagajne"), "GetCashiers", "Cashier", "iOffice", m_pOffice.m_pValue);
+		}
+		catch (Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	private static decimal Amount(XmlElement pElement, string sAttribute)
+	{
+		object pValue = CXml.XmlToObj(typeof(decimal), pElement.GetAttribute(sAttribute));
+
+		return pValue is decimal ? (decimal)pValue : 0;
+	}
+
+	/// <summary>
+	/// The documents of a GetDocuments reply as the tape lists them, oldest first: one object[] a
+	/// document in the order of the grid's columns (iComputer, iSequence, iStatus, sDocument,
+	/// pCreated, sType, sPartnerCipher, sPartnerTitle, sPartnerId, iTotalNett, iOutputTaxTotal,
+	/// iTotal, iDiscountTotal, iOriginalTotal). The amounts are the sums of its Item lines (a line's
+	/// value before discount is its iOriginalTotal, else its value and discount); a document without
+	/// lines gives its own totals.
+	/// </summary>
+	private static System.Collections.Generic.List<object[]> TapeRows(CCommunicationDocument pDocument)
+	{
+		System.Collections.Generic.List<object[]> aRows = new System.Collections.Generic.List<object[]>();
+
+		if (null == pDocument || null == pDocument["Packet"])
+			return aRows;
+
+		foreach (XmlNode pNode in pDocument["Packet"].ChildNodes)
+		{
+			XmlElement pXmlDocument = pNode as XmlElement;
+			if (null == pXmlDocument || pXmlDocument.Name != "Document")
+				continue;
+
+			decimal iTotalNett = 0, iOutputTaxTotal = 0, iTotal = 0, iDiscountTotal = 0, iOriginalTotal = 0;
+			bool bItems = false;
+			foreach (XmlNode pItemNode in pXmlDocument.ChildNodes)
+			{
+				XmlElement pItem = pItemNode as XmlElement;
+				if (null == pItem || pItem.Name != "Item")
+					continue;
+				bItems = true;
+				iTotalNett += Amount(pItem, "iTotalNett");
+				iOutputTaxTotal += Amount(pItem, "iOutputTaxTotal");
+				iTotal += Amount(pItem, "iTotal");
+				iDiscountTotal += Amount(pItem, "iDiscountTotal");
+				iOriginalTotal += pItem.GetAttribute("iOriginalTotal") != "" ? Amount(pItem, "iOriginalTotal") : Amount(pItem, "iTotal") + Amount(pItem, "iDiscountTotal");
+			}
+			if (false == bItems)
+			{
+				iTotalNett = Amount(pXmlDocument, "iTotalNett");
+				iTotal = Amount(pXmlDocument, "iTotal");
+				iOutputTaxTotal = iTotal - iTotalNett;
+				iOriginalTotal = iTotal;
+			}
+
+			XmlElement pPartner = pXmlDocument["Partner"];
+			object iType = CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iType"));
+
+			aRows.Add(new object[] {
+				CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iComputer")),
+				CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iSequence")),
+				CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iStatus")),
+				CXml.XmlToObj(typeof(string), pXmlDocument.GetAttribute("sDocument")),
+				CXml.XmlToObj(typeof(DateTime), pXmlDocument.GetAttribute("pCreated")),
+				null == iType ? null : CDocument.DocumentTypeTitle((int)iType),
+				null == pPartner ? null : CXml.XmlToObj(typeof(string), pPartner.GetAttribute("sCipher")),
+				null == pPartner ? null : CXml.XmlToObj(typeof(string), pPartner.GetAttribute("sTitle")),
+				null == pPartner ? null : CXml.XmlToObj(typeof(string), pPartner.GetAttribute("sId")),
+				iTotalNett, iOutputTaxTotal, iTotal, iDiscountTotal, iOriginalTotal });
+		}
+
+		aRows.Sort(delegate(object[] pA, object[] pB)
+		{
+			DateTime pCreatedA = pA[4] is DateTime ? (DateTime)pA[4] : DateTime.MinValue;
+			DateTime pCreatedB = pB[4] is DateTime ? (DateTime)pB[4] : DateTime.MinValue;
+			int iCompare = pCreatedA.CompareTo(pCreatedB);
+			return 0 != iCompare ? iCompare : string.Compare(pA[3] as string, pB[3] as string, StringComparison.Ordinal);
+		});
+
+		return aRows;
+	}
+
+	/// <summary>
+	/// Shows the documents of pPrintDocument (a GetDocuments reply; an empty document empties the
+	/// tape): in the grid, as the tape's HTML for the print preview (pStringBuilder: the chosen
+	/// company, office, cash register and period, a line a document and the totals), or exported to
+	/// a file the user chooses, the grid's visible columns separated by ';'.
+	/// </summary>
+	public void Print(PrintType pPrintType, CCommunicationDocument pPrintDocument, ref StringBuilder pStringBuilder)
+	{
+		try
+		{
+			System.Collections.Generic.List<object[]> aRows = TapeRows(pPrintDocument);
+			string[] aColumns = { "iComputer", "iSequence", "iStatus", "sDocument", "pCreated", "sType", "sPartnerCipher", "sPartnerTitle", "sPartnerId", "iTotalNett", "iOutputTaxTotal", "iTotal", "iDiscountTotal", "iOriginalTotal" };
+
+			if (pPrintType == PrintType.DataGrid)
+			{
+				m_pDataGrid.Rows.Clear();
+				foreach (object[] aRow in aRows)
+				{
+					DataGridViewRow pRow = m_pDataGrid.Rows[m_pDataGrid.Rows.Add()];
+					for (int i = 0; i < aColumns.Length; i++)
+						pRow.Cells[aColumns[i]].Value = aRow[i];
+				}
+				return;
+			}
+
+			if (pPrintType == PrintType.Printer)
+			{
+				decimal[] aTotals = new decimal[5];
+
+				pStringBuilder = new StringBuilder();
+				pStringBuilder.Append("<h1>" + CXml.Escape(CTranslator.Translate(CObject.GuidFromString("PageControllingTrack" + "_" + "4F55F299"), "Kontrolni trak")) + "</h1>");
+				pStringBuilder.Append("<p>" +
+					CXml.Escape(CTranslator.Translate(CObject.GuidFromString("PageControllingTrack" + "_" + "COMPANY"), "Podjetje")) + ": " + CXml.Escape(m_pCompany.Text) + "<br/>" +
+					CXml.Escape(CTranslator.Translate(CObject.GuidFromString("PageControllingTrack" + "_" + "OFFICE"), "Poslovalnica")) + ": " + CXml.Escape(m_pOffice.Text) + "<br/>" +
+					CXml.Escape(CTranslator.Translate(CObject.GuidFromString("PageControllingTrack" + "_" + "CASHIER"), "Blagajna")) + ": " + CXml.Escape(m_pCashier.Text) + "<br/>" +
+					CXml.Escape(m_pFromDate.Value.ToString("dd.MM.yyyy") + " - " + m_pToDate.Value.ToString("dd.MM.yyyy")) + "</p>");
+
+				pStringBuilder.Append("<table width=\"100%\"><tr>");
+				for (int i = 3; i < aColumns.Length; i++)
+					pStringBuilder.Append("<th>" + CXml.Escape(m_pDataGrid.Columns[aColumns[i]].HeaderText) + "</th>");
+				pStringBuilder.Append("</tr>");
+
+				foreach (object[] aRow in aRows)
+				{
+					pStringBuilder.Append("<tr>");
+					pStringBuilder.Append("<td>" + CXml.Escape(aRow[3] as string ?? "") + "</td>");
+					pStringBuilder.Append("<td>" + (aRow[4] is DateTime ? ((DateTime)aRow[4]).ToString("dd.MM.yyyy") : "") + "</td>");
+					for (int i = 5; i <= 8; i++)
+						pStringBuilder.Append("<td>" + CXml.Escape(aRow[i] as string ?? "") + "</td>");
+					for (int i = 9; i < aColumns.Length; i++)
+					{
+						aTotals[i - 9] += (decimal)aRow[i];
+						pStringBuilder.Append("<td align=\"right\">" + ((decimal)aRow[i]).ToString("N2") + "</td>");
+					}
+					pStringBuilder.Append("</tr>");
+				}
+
+				pStringBuilder.Append("<tr><td colspan=\"6\"><b>" + CXml.Escape(CTranslator.Translate(CObject.GuidFromString("PageControllingTrack" + "_" + "TOTAL"), "Skupaj")) + "</b></td>");
+				foreach (decimal iTotal in aTotals)
+					pStringBuilder.Append("<td align=\"right\"><b>" + iTotal.ToString("N2") + "</b></td>");
+				pStringBuilder.Append("</tr></table>");
+				return;
+			}
+
+			if (pPrintType == PrintType.ExportCSV)
+			{
+				SaveFileDialog pDialog = new SaveFileDialog();
+				pDialog.FileName = "controllingtrack";
+				pDialog.DefaultExt = "csv";
+				pDialog.Filter = "CSV (*.csv)|*.csv";
+				if (pDialog.ShowDialog() != DialogResult.OK)
+					return;
+
+				StringBuilder pOutput = new StringBuilder();
+				System.Collections.Generic.List<string> aCells = new System.Collections.Generic.List<string>();
+				for (int i = 3; i < aColumns.Length; i++)
+					aCells.Add(m_pDataGrid.Columns[aColumns[i]].HeaderText);
+				pOutput.AppendLine(string.Join(";", aCells.ToArray()));
+				foreach (object[] aRow in aRows)
+				{
+					aCells.Clear();
+					aCells.Add(aRow[3] as string ?? "");
+					aCells.Add(aRow[4] is DateTime ? ((DateTime)aRow[4]).ToString("dd.MM.yyyy") : "");
+					for (int i = 5; i <= 8; i++)
+						aCells.Add((aRow[i] as string ?? "").Replace(";", ","));
+					for (int i = 9; i < aColumns.Length; i++)
+						aCells.Add(((decimal)aRow[i]).ToString("0.00"));
+					pOutput.AppendLine(string.Join(";", aCells.ToArray()));
+				}
+				System.IO.File.WriteAllText(pDialog.FileName, pOutput.ToString(), Encoding.UTF8);
+			}
+		}
+		catch (Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// A double click on a document of the tape prints it (CDocument.PrintDocument).
+	/// </summary>
+	public void OnDoubleClick(Object sender, EventArgs e)
+	{
+		try
+		{
+			if (sender != m_pDataGrid || null == m_pDataGrid.CurrentRow)
+				return;
+
+			object iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+			object iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+			if (iComputer is int && iSequence is int)
+				CDocument.PrintDocument((int)iComputer, (int)iSequence, null);
+		}
+		catch (Exception x)
+		{
+			string sMessage = x.Message + "(" + x.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+			CDebug.Debug(sMessage);
+
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
 }

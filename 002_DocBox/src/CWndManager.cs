@@ -292,6 +292,9 @@ partial class CWndManager : CWindow
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_CASHBALANCE","Blag. dnev."),delegate { return CPageCashBalance.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_FINALIZE","Zaključek"),delegate { return CPageFinalize.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_FISCALSYNC","FURS čakalna vrsta"),delegate { return CPageFiscalSync.Instance; });
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_CONTROLLINGTRACK","Kontrolni trak"),delegate { return CPageControllingTrack.Instance; });
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_BOOKRECEIPTS","Knjiga I-RAČ"),delegate { return CPageBookReceipts.Instance; });
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_BOOKARCHIVERECEIPTS","Arhiv računov"),delegate { return CPageBookArchiveReceipts.Instance; });
 
 			//registries
 
