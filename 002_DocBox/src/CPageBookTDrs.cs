@@ -317,6 +317,348 @@ internal class CPageBookTDrs : CPage
     }
   }
 
+  /// <summary>
+  /// Fills the company filter (GetCompanies); the empty entry stands for every company. A company
+  /// chosen before stays chosen.
+  /// </summary>
+  public void InitializeCompanies()
+  {
+    try
+    {
+      object pPrevious = m_pCompany.m_pValue;
+      m_pCompany.Items.Clear();
+      m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageBookTDrs_ALLCOMPANIES", "Vsa podjetja")));
+      foreach (System.Xml.XmlElement pCompany in Get("GetCompanies", "Company", null, null))
+        m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sTitle")) as string));
+      m_pCompany.SelectedIndex = 0;
+      if (pPrevious != null)
+        m_pCompany.m_pValue = pPrevious;
+    }
+
+    catch (Exception Error)
+    {
+      string sMessage = Error.Message + "(" + Error.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Fills the office filter with the offices of the chosen company (GetOffices{iCompany}); with no
+  /// company chosen only the empty entry (every office) is there.
+  /// </summary>
+  public void InitializeOffices()
+  {
+    bool bEventsDisabled = m_pOffice.m_bEventsDisabled;
+
+    try
+    {
+      object pPrevious = m_pOffice.m_pValue;
+      m_pOffice.m_bEventsDisabled = true;
+      m_pOffice.Items.Clear();
+      m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageBookTDrs_ALLOFFICES", "Vse poslovalnice")));
+      if (m_pCompany.m_pValue != null)
+        foreach (System.Xml.XmlElement pOffice in Get("GetOffices", "Office", "iCompany", m_pCompany.m_pValue))
+          m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice")), CXml.XmlToObj(typeof(string), pOffice.GetAttribute("sTitle")) as string));
+      m_pOffice.SelectedIndex = 0;
+      if (pPrevious != null)
+        m_pOffice.m_pValue = pPrevious;
+    }
+
+    catch (Exception Error)
+    {
+      string sMessage = Error.Message + "(" + Error.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+    finally
+    {
+      m_pOffice.m_bEventsDisabled = bEventsDisabled;
+    }
+  }
+
+  /// <summary>
+  /// Fills the storage filter with the storages of the chosen office (GetStorages{iOffice}).
+  /// </summary>
+  public void InitializeStorages()
+  {
+    bool bEventsDisabled = m_pStorage.m_bEventsDisabled;
+
+    try
+    {
+      object pPrevious = m_pStorage.m_pValue;
+      m_pStorage.m_bEventsDisabled = true;
+      m_pStorage.Items.Clear();
+      m_pStorage.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageBookTDrs_ALLSTORAGES", "Vsa skladišča")));
+      if (m_pOffice.m_pValue != null)
+        foreach (System.Xml.XmlElement pStorage in Get("GetStorages", "Storage", "iOffice", m_pOffice.m_pValue))
+          m_pStorage.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pStorage.GetAttribute("iStorage")), CXml.XmlToObj(typeof(string), pStorage.GetAttribute("sTitle")) as string));
+      m_pStorage.SelectedIndex = 0;
+      if (pPrevious != null)
+        m_pStorage.m_pValue = pPrevious;
+    }
+
+    catch (Exception Error)
+    {
+      string sMessage = Error.Message + "(" + Error.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+    finally
+    {
+      m_pStorage.m_bEventsDisabled = bEventsDisabled;
+    }
+  }
+
+  /// <summary>
+  /// The sElement rows of one sCommand request, filtered by sAttribute = pValue when given; none
+  /// when the request failed (Send has reported it).
+  /// </summary>
+  private System.Collections.Generic.List<System.Xml.XmlElement> Get(string sCommand, string sElement, string sAttribute, object pValue)
+  {
+    System.Collections.Generic.List<System.Xml.XmlElement> aRows = new System.Collections.Generic.List<System.Xml.XmlElement>();
+    CCommunicationDocument pRequest = new CCommunicationDocument();
+    pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+    if (sAttribute != null)
+      pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+    CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+    if (pReply == null)
+      return aRows;
+    foreach (System.Xml.XmlNode pNode in pReply["Packet"].ChildNodes)
+      if (pNode is System.Xml.XmlElement && pNode.Name == sElement)
+        aRows.Add((System.Xml.XmlElement)pNode);
+    return aRows;
+  }
+
+  /// <summary>
+  /// Lists the manual TDr entries (documents of type 17, CCommon.DOCUMENT_BOOKTDR) of the chosen
+  /// company, office and storage dated between the two dates, with their company and office titles
+  /// (GetDocuments bExtendOffice, bExtendCompany). The row that was current stays current.
+  /// </summary>
+  public void InitializeDataGrid()
+  {
+    try
+    {
+      object iCurrentComputer = null, iCurrentSequence = null;
+      if (m_pDataGrid.CurrentRow != null)
+      {
+        iCurrentComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value;
+        iCurrentSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+      }
+      m_pDataGrid.Rows.Clear();
+
+      CCommunicationDocument pRequest = new CCommunicationDocument();
+      pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments"));
+      System.Xml.XmlElement pGet = pRequest["Packet"]["GetDocuments"];
+      pGet.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_BOOKTDR));
+      pGet.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+      pGet.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+      pGet.SetAttribute("iStorage", CXml.ObjToXml(m_pStorage.m_pValue));
+      pGet.SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value));
+      pGet.SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value));
+      pGet.SetAttribute("bExtendOffice", CXml.ObjToXml(true));
+      pGet.SetAttribute("bExtendCompany", CXml.ObjToXml(true));
+      CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+      if (pReply == null)
+        return;
+
+      foreach (System.Xml.XmlNode pNode in pReply["Packet"].ChildNodes)
+      {
+        System.Xml.XmlElement pDocument = pNode as System.Xml.XmlElement;
+        if (pDocument == null || pDocument.Name != "Document")
+          continue;
+
+        int iIndex = m_pDataGrid.Rows.Add(
+          CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer")),
+          CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence")),
+          pDocument.GetAttribute("sDocument") != "" ? CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sDocument")) : CXml.XmlToObj(typeof(string), pDocument.GetAttribute("iSequence")),
+          CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")),
+          pDocument["Company"] == null ? null : CXml.XmlToObj(typeof(string), pDocument["Company"].GetAttribute("sTitle")),
+          pDocument["Office"] == null ? null : CXml.XmlToObj(typeof(string), pDocument["Office"].GetAttribute("sTitle")),
+          CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iIInputTotalNett")),
+          CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iIOriginalTotalNett")),
+          CXml.XmlToObj(typeof(decimal), pDocument.GetAttribute("iInputTotal")),
+          CXml.XmlToObj(typeof(bool), pDocument.GetAttribute("bBooked")) ?? false);
+
+        if (iCurrentComputer != null && iCurrentComputer.Equals(m_pDataGrid.Rows[iIndex].Cells["iComputer"].Value) && iCurrentSequence != null && iCurrentSequence.Equals(m_pDataGrid.Rows[iIndex].Cells["iSequence"].Value))
+          m_pDataGrid.CurrentCell = m_pDataGrid.Rows[iIndex].Cells["sDocument"];
+      }
+    }
+
+    catch (Exception Error)
+    {
+      string sMessage = Error.Message + "(" + Error.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Selects the row of the entry iComputer/iSequence, when the list shows it.
+  /// </summary>
+  private void SelectDocument(ValueType iComputer, ValueType iSequence)
+  {
+    foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+    {
+      if (iComputer != null && iComputer.Equals(pRow.Cells["iComputer"].Value) && iSequence != null && iSequence.Equals(pRow.Cells["iSequence"].Value))
+      {
+        m_pDataGrid.CurrentCell = pRow.Cells["sDocument"];
+        return;
+      }
+    }
+  }
+
+  /// <summary>
+  /// A new manual entry in CWndAddBookTDr; the stored one becomes the current row of the list.
+  /// </summary>
+  public void Add()
+  {
+    try
+    {
+      CWndAddBookTDr pWnd = CWndAddBookTDr.Instance;
+      pWnd.m_iComputer = null;
+      pWnd.m_iSequence = null;
+      if (pWnd.ShowDialog() != DialogResult.OK)
+        return;
+      InitializeDataGrid();
+      SelectDocument(pWnd.m_iComputer, pWnd.m_iSequence);
+    }
+
+    catch (Exception Error)
+    {
+      string sMessage = Error.Message + "(" + Error.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// The current entry in CWndAddBookTDr. A booked one is in the book already and is not changed
+  /// any more.
+  /// </summary>
+  public new void Update()
+  {
+    try
+    {
+      if (m_pDataGrid.CurrentRow == null)
+      {
+        CDebug.Show(CTranslator.Translate("PageBookTDrs_NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+        return;
+      }
+      if (true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+      {
+        CDebug.Show(CTranslator.Translate("PageBookTDrs_BOOKED", "Dokument je že knjižen."), CDebug.Error);
+        return;
+      }
+      CWndAddBookTDr pWnd = CWndAddBookTDr.Instance;
+      pWnd.m_iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value as ValueType;
+      pWnd.m_iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value as ValueType;
+      if (pWnd.ShowDialog() != DialogResult.OK)
+        return;
+      InitializeDataGrid();
+      SelectDocument(pWnd.m_iComputer, pWnd.m_iSequence);
+    }
+
+    catch (Exception Error)
+    {
+      string sMessage = Error.Message + "(" + Error.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Books the current entry (BookDocument): from then on the TDr book counts it. A booked one is
+  /// not booked again.
+  /// </summary>
+  public void Book()
+  {
+    try
+    {
+      if (m_pDataGrid.CurrentRow == null)
+      {
+        CDebug.Show(CTranslator.Translate("PageBookTDrs_NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+        return;
+      }
+      if (true.Equals(m_pDataGrid.CurrentRow.Cells["bBooked"].Value))
+      {
+        CDebug.Show(CTranslator.Translate("PageBookTDrs_BOOKED", "Dokument je že knjižen."), CDebug.Error);
+        return;
+      }
+      CCommunicationDocument pRequest = new CCommunicationDocument();
+      pRequest["Packet"].AppendChild(pRequest.CreateElement("BookDocument"));
+      pRequest["Packet"]["BookDocument"].SetAttribute("iComputer", CXml.ObjToXml(m_pDataGrid.CurrentRow.Cells["iComputer"].Value));
+      pRequest["Packet"]["BookDocument"].SetAttribute("iSequence", CXml.ObjToXml(m_pDataGrid.CurrentRow.Cells["iSequence"].Value));
+      // Send has reported a refused booking already.
+      if (CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+        return;
+      InitializeDataGrid();
+    }
+
+    catch (Exception Error)
+    {
+      string sMessage = Error.Message + "(" + Error.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+  }
+
+  /// <summary>
+  /// Shows the current entry in the print preview: the document (CDocument.GetDocument) goes to
+  /// PrintCallBack, which builds it for the printer chosen there.
+  /// </summary>
+  public void PrintDocument()
+  {
+    try
+    {
+      if (m_pDataGrid.CurrentRow == null)
+      {
+        CDebug.Show(CTranslator.Translate("PageBookTDrs_NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+        return;
+      }
+      CCommunicationDocument pDocument = CDocument.GetDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value);
+      if (pDocument == null || pDocument["Packet"]["Document"] == null)
+      {
+        CDebug.Show(CTranslator.Translate("Document_NOTFOUND", "Dokumenta ni mogoče najti."), CDebug.Error);
+        return;
+      }
+      CCommon.SetPrintPreviewDefaults(null, 1, null, (this.Text + " " + Convert.ToString(m_pDataGrid.CurrentRow.Cells["sDocument"].Value)).Trim());
+      CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(PrintCallBack), new object[] { pDocument });
+      CWndPrintPreview.Instance.ShowDialog();
+    }
+
+    catch (Exception Error)
+    {
+      string sMessage = Error.Message + "(" + Error.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+  }
+
   public void Delete()
   {
     try

@@ -576,6 +576,415 @@ internal partial class CPageBookTSt : CPage
         }
     }
 
+    /// <summary>
+    /// Fills the company filter (GetCompanies); a company chosen before stays chosen, and the only
+    /// company is chosen at once.
+    /// </summary>
+    public void InitializeCompanies()
+    {
+        try
+        {
+            object pPrevious = m_pCompany.m_pValue;
+            m_pCompany.Items.Clear();
+            m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageBookTSt" + "_" + "CHOOSECOMPANY", "Izberite podjetje")));
+            foreach (XmlElement pCompany in Get("GetCompanies", "Company", null, null))
+            {
+                m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof(string), pCompany.GetAttribute("sTitle")) as string));
+            }
+            m_pCompany.SelectedIndex = (m_pCompany.Items.Count == 2) ? 1 : 0;
+            if (pPrevious != null)
+            {
+                m_pCompany.m_pValue = pPrevious;
+            }
+        }
+        catch (Exception e)
+        {
+            string sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Fills the office filter with the offices of the chosen company (GetOffices{iCompany}); the
+    /// empty entry stands for every office of it.
+    /// </summary>
+    public void InitializeOffices()
+    {
+        bool bEventsDisabled = m_pOffice.m_bEventsDisabled;
+        try
+        {
+            object pPrevious = m_pOffice.m_pValue;
+            m_pOffice.m_bEventsDisabled = true;
+            m_pOffice.Items.Clear();
+            m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageBookTSt" + "_" + "ALLOFFICES", "Vse poslovalnice")));
+            if (m_pCompany.m_pValue != null)
+            {
+                foreach (XmlElement pOffice in Get("GetOffices", "Office", "iCompany", m_pCompany.m_pValue))
+                {
+                    m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice")), CXml.XmlToObj(typeof(string), pOffice.GetAttribute("sTitle")) as string));
+                }
+            }
+            m_pOffice.SelectedIndex = 0;
+            if (pPrevious != null)
+            {
+                m_pOffice.m_pValue = pPrevious;
+            }
+        }
+        catch (Exception e)
+        {
+            string sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+        finally
+        {
+            m_pOffice.m_bEventsDisabled = bEventsDisabled;
+        }
+    }
+
+    /// <summary>
+    /// The sElement rows of one sCommand request, filtered by sAttribute = pValue when given; none
+    /// when the request failed (Send has reported it).
+    /// </summary>
+    private System.Collections.Generic.List<XmlElement> Get(string sCommand, string sElement, string sAttribute, object pValue)
+    {
+        System.Collections.Generic.List<XmlElement> aRows = new System.Collections.Generic.List<XmlElement>();
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+        if (sAttribute != null)
+        {
+            pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+        }
+        CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        if (pReply == null)
+        {
+            return aRows;
+        }
+        foreach (XmlNode pNode in pReply["Packet"].ChildNodes)
+        {
+            if (pNode is XmlElement && pNode.Name == sElement)
+            {
+                aRows.Add((XmlElement)pNode);
+            }
+        }
+        return aRows;
+    }
+
+    private static decimal Number(object pValue)
+    {
+        return (pValue is decimal) ? (decimal)pValue : 0;
+    }
+
+    /// <summary>
+    /// The book of pMessageData's documents: a row for each document with service items (Item
+    /// bService) holding their net value, VAT and value, and the cumulative value of the year up to
+    /// it (the documents before the from-date count in it but have no row). DataGrid fills the
+    /// grid; Printer writes the book as HTML into sOut (the rows, unless the preview's
+    /// bSummaryOnly is checked, then the sums per VAT rate and the total).
+    /// </summary>
+    public void Print(PrintType pPrintType, CCommunicationDocument pMessageData, ref StringBuilder sOut)
+    {
+        try
+        {
+            System.Collections.Generic.List<TBookTStRow> aDocuments = new System.Collections.Generic.List<TBookTStRow>();
+            if (pMessageData != null && pMessageData["Packet"] != null)
+            {
+                foreach (XmlNode pNode in pMessageData["Packet"].ChildNodes)
+                {
+                    XmlElement pDocument = pNode as XmlElement;
+                    if (pDocument == null || pDocument.Name != "Document")
+                    {
+                        continue;
+                    }
+                    TBookTStRow pRow = new TBookTStRow();
+                    pRow.m_pTaxes = new System.Collections.Hashtable();
+                    decimal iTotalNett = 0, iOutputTaxTotal = 0, iTotal = 0;
+                    bool bServices = false;
+                    foreach (XmlNode pItemNode in pDocument.ChildNodes)
+                    {
+                        XmlElement pItem = pItemNode as XmlElement;
+                        if (pItem == null || pItem.Name != "Item" || !true.Equals(CXml.XmlToObj(typeof(bool), pItem.GetAttribute("bService"))))
+                        {
+                            continue;
+                        }
+                        bServices = true;
+                        decimal iItemTotal = Number(CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iTotal")));
+                        object pItemTotalNett = CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iTotalNett"));
+                        decimal iItemTotalNett = (pItemTotalNett is decimal) ? (decimal)pItemTotalNett : iItemTotal - Number(CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iOutputTaxTotal")));
+                        decimal iPercent = Number(CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iOutputTaxPercent")));
+                        iTotalNett += iItemTotalNett;
+                        iOutputTaxTotal += iItemTotal - iItemTotalNett;
+                        iTotal += iItemTotal;
+                        decimal[] aTax = pRow.m_pTaxes[iPercent] as decimal[];
+                        if (aTax == null)
+                        {
+                            pRow.m_pTaxes[iPercent] = aTax = new decimal[] { 0, 0, 0 };
+                        }
+                        aTax[0] += iItemTotalNett;
+                        aTax[1] += iItemTotal - iItemTotalNett;
+                        aTax[2] += iItemTotal;
+                    }
+                    if (!bServices)
+                    {
+                        continue;
+                    }
+                    pRow.m_iComputer = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer")) as ValueType;
+                    pRow.m_iSequence = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence")) as ValueType;
+                    pRow.m_iDocument = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iDocument")) as ValueType;
+                    pRow.m_iType = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iType")) as ValueType;
+                    pRow.m_iOffice = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iOffice")) as ValueType;
+                    pRow.m_iStatus = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iStatus")) as ValueType;
+                    pRow.m_pCreated = CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")) as ValueType;
+                    pRow.m_sDocument = CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sDocument")) as string;
+                    if (string.IsNullOrEmpty(pRow.m_sDocument) && pRow.m_iSequence != null)
+                    {
+                        pRow.m_sDocument = pRow.m_iSequence.ToString();
+                    }
+                    // The content names the document's type, then its partner and notes.
+                    pRow.m_sDescription = CDocument.DocumentTypeTitle(pRow.m_iType == null ? 0 : (int)pRow.m_iType);
+                    string sPartner = (pDocument["Partner"] == null) ? null : CXml.XmlToObj(typeof(string), pDocument["Partner"].GetAttribute("sTitle")) as string;
+                    string sNotice = CXml.XmlToObj(typeof(string), pDocument.GetAttribute("sNotice")) as string;
+                    if (sPartner != null && sPartner != "")
+                    {
+                        pRow.m_sDescription += ", " + sPartner;
+                    }
+                    if (sNotice != null && sNotice != "")
+                    {
+                        pRow.m_sDescription += ", " + sNotice;
+                    }
+                    pRow.m_iTotalNett = iTotalNett;
+                    pRow.m_iOutputTaxTotal = iOutputTaxTotal;
+                    pRow.m_iTotal = iTotal;
+                    aDocuments.Add(pRow);
+                }
+            }
+            // In the order of their dates (the same date in the order they were stored).
+            aDocuments.Sort(delegate (TBookTStRow pA, TBookTStRow pB)
+            {
+                int iCompare = ((DateTime)(pA.m_pCreated ?? DateTime.MinValue)).CompareTo((DateTime)(pB.m_pCreated ?? DateTime.MinValue));
+                if (iCompare == 0)
+                {
+                    iCompare = ((int)(pA.m_iComputer ?? 0)).CompareTo((int)(pB.m_iComputer ?? 0));
+                }
+                if (iCompare == 0)
+                {
+                    iCompare = ((int)(pA.m_iSequence ?? 0)).CompareTo((int)(pB.m_iSequence ?? 0));
+                }
+                return iCompare;
+            });
+
+            decimal iServicesTotalNett = 0, iServicesOutputTaxTotal = 0, iServicesTotal = 0;
+            System.Collections.Generic.List<TBookTStRow> aRows = new System.Collections.Generic.List<TBookTStRow>();
+            System.Collections.Generic.SortedDictionary<decimal, decimal[]> aTaxes = new System.Collections.Generic.SortedDictionary<decimal, decimal[]>();
+            decimal iPeriodTotalNett = 0, iPeriodOutputTaxTotal = 0, iPeriodTotal = 0;
+            foreach (TBookTStRow pRow in aDocuments)
+            {
+                iServicesTotalNett += (decimal)pRow.m_iTotalNett;
+                iServicesOutputTaxTotal += (decimal)pRow.m_iOutputTaxTotal;
+                iServicesTotal += (decimal)pRow.m_iTotal;
+                pRow.m_iServicesTotalNett = iServicesTotalNett;
+                pRow.m_iServicesOutputTaxTotal = iServicesOutputTaxTotal;
+                pRow.m_iServicesTotal = iServicesTotal;
+                if (pRow.m_pCreated != null && ((DateTime)pRow.m_pCreated).Date < m_pFromDate.Value.Date)
+                {
+                    continue;
+                }
+                aRows.Add(pRow);
+                iPeriodTotalNett += (decimal)pRow.m_iTotalNett;
+                iPeriodOutputTaxTotal += (decimal)pRow.m_iOutputTaxTotal;
+                iPeriodTotal += (decimal)pRow.m_iTotal;
+                foreach (System.Collections.DictionaryEntry pTax in pRow.m_pTaxes)
+                {
+                    decimal[] aRowTax = (decimal[])pTax.Value;
+                    if (!aTaxes.ContainsKey((decimal)pTax.Key))
+                    {
+                        aTaxes[(decimal)pTax.Key] = new decimal[] { 0, 0, 0 };
+                    }
+                    for (int i = 0; i < 3; i++)
+                    {
+                        aTaxes[(decimal)pTax.Key][i] += aRowTax[i];
+                    }
+                }
+            }
+
+            if (pPrintType == PrintType.DataGrid)
+            {
+                m_pDataGrid.Rows.Clear();
+                foreach (TBookTStRow pRow in aRows)
+                {
+                    m_pDataGrid.Rows.Add(pRow.m_iComputer, pRow.m_iSequence, pRow.m_iDocument, pRow.m_iStatus, pRow.m_iOffice, pRow.m_iType, pRow.m_sDocument, pRow.m_pCreated, pRow.m_sDescription, pRow.m_iTotal, pRow.m_iServicesTotal);
+                }
+                return;
+            }
+
+            if (pPrintType != PrintType.Printer)
+            {
+                return;
+            }
+            bool bSummaryOnly = CWndPrintPreview.Instance.GetDisplayColumn("bSummaryOnly") != null && CWndPrintPreview.Instance.GetDisplayColumn("bSummaryOnly").Checked;
+            sOut = new StringBuilder();
+            sOut.Append("<h1>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "4BBF1CD5", "Knjiga TST")) + "</h1>");
+            sOut.Append("<p>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "COMPANY", "Podjetje")) + ": " + CXml.Escape(m_pCompany.Text) + "<br/>" +
+                CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "OFFICE", "Poslovalnica")) + ": " + CXml.Escape(m_pOffice.Text) + "<br/>" +
+                CXml.Escape(m_pFromDate.Value.ToString("dd.MM.yyyy") + " - " + m_pToDate.Value.ToString("dd.MM.yyyy")) + "</p>");
+            if (!bSummaryOnly)
+            {
+                sOut.Append("<table width=\"100%\"><tr>" +
+                    "<th>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "DOCUMENT", "Dokument")) + "</th>" +
+                    "<th>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "DATE", "Datum")) + "</th>" +
+                    "<th>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "4BBF23AA", "Vsebina")) + "</th>" +
+                    "<th>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "NETT", "Osnova")) + "</th>" +
+                    "<th>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "TAX", "DDV")) + "</th>" +
+                    "<th>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "4BBF23AD", "Znesek")) + "</th>" +
+                    "<th>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "4BBF23B0", "Kumulat. znesek")) + "</th></tr>");
+                foreach (TBookTStRow pRow in aRows)
+                {
+                    sOut.Append("<tr><td>" + CXml.Escape(pRow.m_sDocument ?? "") + "</td>" +
+                        "<td>" + (pRow.m_pCreated == null ? "" : ((DateTime)pRow.m_pCreated).ToString("dd.MM.yyyy")) + "</td>" +
+                        "<td>" + CXml.Escape(pRow.m_sDescription ?? "") + "</td>" +
+                        "<td align=\"right\">" + ((decimal)pRow.m_iTotalNett).ToString("N2") + "</td>" +
+                        "<td align=\"right\">" + ((decimal)pRow.m_iOutputTaxTotal).ToString("N2") + "</td>" +
+                        "<td align=\"right\">" + ((decimal)pRow.m_iTotal).ToString("N2") + "</td>" +
+                        "<td align=\"right\">" + ((decimal)pRow.m_iServicesTotal).ToString("N2") + "</td></tr>");
+                }
+                sOut.Append("</table>");
+            }
+            sOut.Append("<table width=\"100%\"><tr>" +
+                "<th>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "TAXPERCENT", "DDV %")) + "</th>" +
+                "<th>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "NETT", "Osnova")) + "</th>" +
+                "<th>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "TAX", "DDV")) + "</th>" +
+                "<th>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "4BBF23AD", "Znesek")) + "</th></tr>");
+            foreach (System.Collections.Generic.KeyValuePair<decimal, decimal[]> pTax in aTaxes)
+            {
+                sOut.Append("<tr><td>" + pTax.Key.ToString("N2") + " %</td>" +
+                    "<td align=\"right\">" + pTax.Value[0].ToString("N2") + "</td>" +
+                    "<td align=\"right\">" + pTax.Value[1].ToString("N2") + "</td>" +
+                    "<td align=\"right\">" + pTax.Value[2].ToString("N2") + "</td></tr>");
+            }
+            sOut.Append("<tr><td><b>" + CXml.Escape(CTranslator.Translate("PageBookTSt" + "_" + "TOTAL", "Skupaj")) + "</b></td>" +
+                "<td align=\"right\"><b>" + iPeriodTotalNett.ToString("N2") + "</b></td>" +
+                "<td align=\"right\"><b>" + iPeriodOutputTaxTotal.ToString("N2") + "</b></td>" +
+                "<td align=\"right\"><b>" + iPeriodTotal.ToString("N2") + "</b></td></tr>");
+            sOut.Append("</table>");
+        }
+        catch (Exception e)
+        {
+            string sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// F2: the current manual entry (a balance document, as CWndAddBookTSt stores them) in
+    /// CWndAddBookTSt; the book is shown again from the service when it is confirmed.
+    /// </summary>
+    public new void Update()
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageBookTSt" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+                return;
+            }
+            if (!((int)CManager.Document.Type.BalanceSheet).Equals(m_pDataGrid.CurrentRow.Cells["iType"].Value))
+            {
+                CDebug.Show(CTranslator.Translate("PageBookTSt" + "_" + "NOTMANUAL", "Popraviti je mogoče le ročni vnos."), CDebug.Error);
+                return;
+            }
+            CWndAddBookTSt.Instance.m_iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value as ValueType;
+            CWndAddBookTSt.Instance.m_iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value as ValueType;
+            if (CWndAddBookTSt.Instance.ShowDialog() == DialogResult.OK)
+            {
+                Print(PrintType.DataGrid, true);
+            }
+        }
+        catch (Exception e)
+        {
+            string sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// F12: books the selected documents of the book (BookDocument each), then shows the book again
+    /// from the service.
+    /// </summary>
+    public void Book()
+    {
+        try
+        {
+            if (m_pDataGrid.SelectedRows.Count == 0 && m_pDataGrid.CurrentRow == null)
+            {
+                CDebug.Show(CTranslator.Translate("PageBookTSt" + "_" + "NOTSELECTED", "Dokument ni izbran."), CDebug.Error);
+                return;
+            }
+            System.Collections.Generic.List<DataGridViewRow> aRows = new System.Collections.Generic.List<DataGridViewRow>();
+            foreach (DataGridViewRow pRow in m_pDataGrid.SelectedRows)
+            {
+                aRows.Add(pRow);
+            }
+            if (aRows.Count == 0)
+            {
+                aRows.Add(m_pDataGrid.CurrentRow);
+            }
+            foreach (DataGridViewRow pRow in aRows)
+            {
+                CCommunicationDocument pRequest = new CCommunicationDocument();
+                pRequest["Packet"].AppendChild(pRequest.CreateElement("BookDocument"));
+                pRequest["Packet"]["BookDocument"].SetAttribute("iComputer", CXml.ObjToXml(pRow.Cells["iComputer"].Value));
+                pRequest["Packet"]["BookDocument"].SetAttribute("iSequence", CXml.ObjToXml(pRow.Cells["iSequence"].Value));
+                // Send has reported a refused booking already.
+                if (CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
+                {
+                    break;
+                }
+            }
+            Print(PrintType.DataGrid, true);
+        }
+        catch (Exception e)
+        {
+            string sError = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// A double-click on a row shows its document in the print preview (CDocument.PrintDocument).
+    /// </summary>
+    public void OnDoubleClick(object pSender, EventArgs e)
+    {
+        try
+        {
+            if (pSender == m_pDataGrid && m_pDataGrid.CurrentRow != null)
+            {
+                CDocument.PrintDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value, null);
+            }
+        }
+        catch (Exception x)
+        {
+            string sError = x.Message + "(" + x.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+    }
+
     private void ReleaseResources()
     {
         try

@@ -292,6 +292,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_CASHBALANCE","Blag. dnev."),delegate { return CPageCashBalance.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_FINALIZE","Zaključek"),delegate { return CPageFinalize.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_FISCALSYNC","FURS čakalna vrsta"),delegate { return CPageFiscalSync.Instance; });
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_BOOKTST","Knjiga TST"),delegate { return CPageBookTSt.Instance; });
 
 			//registries
 
@@ -334,6 +335,8 @@ partial class CWndManager : CWindow
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_REVERSES","Reverz"),delegate { return CPageReverses.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_ALTERNATES","Zamenjava"),delegate { return CPageAlternates.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_PACKETS","Proizvodnja"),delegate { return CPagePackets.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_BOOKTDR","Knjiga TDr"),delegate { return CPageBookTDr.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_BOOKTDRS","Ročni vnos v TDR"),delegate { return CPageBookTDrs.Instance; });
 
 			//settings
 
