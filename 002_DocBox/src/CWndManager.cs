@@ -297,6 +297,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_CONTROLLINGTRACK","Kontrolni trak"),delegate { return CPageControllingTrack.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_BOOKRECEIPTS","Knjiga I-RAČ"),delegate { return CPageBookReceipts.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_BOOKARCHIVERECEIPTS","Arhiv računov"),delegate { return CPageBookArchiveReceipts.Instance; });
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_BOOKTST","Knjiga TST"),delegate { return CPageBookTSt.Instance; });
 
 			//registries
 
@@ -339,6 +340,8 @@ partial class CWndManager : CWindow
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_REVERSES","Reverz"),delegate { return CPageReverses.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_ALTERNATES","Zamenjava"),delegate { return CPageAlternates.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_PACKETS","Proizvodnja"),delegate { return CPagePackets.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_BOOKTDR","Knjiga TDr"),delegate { return CPageBookTDr.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_BOOKTDRS","Ročni vnos v TDR"),delegate { return CPageBookTDrs.Instance; });
 
 			//settings
 
