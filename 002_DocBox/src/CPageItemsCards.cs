@@ -887,6 +887,578 @@ internal partial class CPageItemsCards : CPage
 	}
 
 	/// <summary>
+	/// Fills the company list (GetCompanies). The office is required for the card, so there is no
+	/// empty entry: the company chosen before stays chosen, otherwise the first one.
+	/// </summary>
+	public void InitializeCompanies()
+	{
+		CCommunicationDocument cCommunicationDocument;
+		string str;
+		try
+		{
+			object mPValue = this.m_pCompany.m_pValue;
+			bool mBEventsDisabled = this.m_pCompany.m_bEventsDisabled;
+			this.m_pCompany.m_bEventsDisabled = true;
+			this.m_pCompany.Items.Clear();
+			cCommunicationDocument = new CCommunicationDocument();
+			cCommunicationDocument["Packet"].AppendChild(cCommunicationDocument.CreateElement("GetCompanies"));
+			this.m_pRCompanies = CManager.Send(CManager.m_pSession, cCommunicationDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (this.m_pRCompanies != null)
+			{
+				foreach (XmlElement xmlElement in this.m_pRCompanies["Packet"].GetElementsByTagName("Company"))
+				{
+					this.m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), xmlElement.GetAttribute("iCompany")), CXml.XmlToObj(typeof(string), xmlElement.GetAttribute("sTitle")) as string));
+				}
+			}
+			if (this.m_pCompany.Items.Count > 0)
+			{
+				this.m_pCompany.SelectedIndex = 0;
+			}
+			if (mPValue != null)
+			{
+				this.m_pCompany.m_pValue = mPValue;
+			}
+			this.m_pCompany.m_bEventsDisabled = mBEventsDisabled;
+		}
+		catch (Exception exception1)
+		{
+			Exception exception = exception1;
+			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+			str = string.Concat(message);
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Fills the office list with the offices of the chosen company (GetOffices{iCompany}); the office
+	/// chosen before stays chosen, otherwise the first one.
+	/// </summary>
+	public void InitializeOffices()
+	{
+		CCommunicationDocument cCommunicationDocument;
+		string str;
+		try
+		{
+			object mPValue = this.m_pOffice.m_pValue;
+			bool mBEventsDisabled = this.m_pOffice.m_bEventsDisabled;
+			this.m_pOffice.m_bEventsDisabled = true;
+			this.m_pOffice.Items.Clear();
+			this.m_pROffices = null;
+			if (this.m_pCompany.m_pValue != null)
+			{
+				cCommunicationDocument = new CCommunicationDocument();
+				cCommunicationDocument["Packet"].AppendChild(cCommunicationDocument.CreateElement("GetOffices"));
+				cCommunicationDocument["Packet"]["GetOffices"].SetAttribute("iCompany", CXml.ObjToXml(this.m_pCompany.m_pValue));
+				this.m_pROffices = CManager.Send(CManager.m_pSession, cCommunicationDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			}
+			if (this.m_pROffices != null)
+			{
+				foreach (XmlElement xmlElement in this.m_pROffices["Packet"].GetElementsByTagName("Office"))
+				{
+					this.m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), xmlElement.GetAttribute("iOffice")), CXml.XmlToObj(typeof(string), xmlElement.GetAttribute("sTitle")) as string));
+				}
+			}
+			if (this.m_pOffice.Items.Count > 0)
+			{
+				this.m_pOffice.SelectedIndex = 0;
+			}
+			if (mPValue != null)
+			{
+				this.m_pOffice.m_pValue = mPValue;
+			}
+			this.m_pOffice.m_bEventsDisabled = mBEventsDisabled;
+		}
+		catch (Exception exception1)
+		{
+			Exception exception = exception1;
+			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+			str = string.Concat(message);
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Fills the storage list with the storages of the chosen office (GetStorages{iOffice}); the empty
+	/// entry stands for every storage of the office. The reply stays in m_pRStorages, where the card
+	/// looks up the storage titles.
+	/// </summary>
+	public void InitializeStorages()
+	{
+		CCommunicationDocument cCommunicationDocument;
+		string str;
+		try
+		{
+			object mPValue = this.m_pStorage.m_pValue;
+			bool mBEventsDisabled = this.m_pStorage.m_bEventsDisabled;
+			this.m_pStorage.m_bEventsDisabled = true;
+			this.m_pStorage.Items.Clear();
+			this.m_pStorage.Items.Add(new CComboBoxItem(null, CTranslator.Translate(string.Concat("PageItemsCards", "_", "ALLSTORAGES"), "Vsa skladišča")));
+			this.m_pRStorages = new CCommunicationDocument();
+			if (this.m_pOffice.m_pValue != null)
+			{
+				cCommunicationDocument = new CCommunicationDocument();
+				cCommunicationDocument["Packet"].AppendChild(cCommunicationDocument.CreateElement("GetStorages"));
+				cCommunicationDocument["Packet"]["GetStorages"].SetAttribute("iOffice", CXml.ObjToXml(this.m_pOffice.m_pValue));
+				CCommunicationDocument cCommunicationDocument1 = CManager.Send(CManager.m_pSession, cCommunicationDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				if (cCommunicationDocument1 != null)
+				{
+					this.m_pRStorages = cCommunicationDocument1;
+				}
+			}
+			foreach (XmlElement xmlElement in this.m_pRStorages["Packet"].GetElementsByTagName("Storage"))
+			{
+				this.m_pStorage.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), xmlElement.GetAttribute("iStorage")), CXml.XmlToObj(typeof(string), xmlElement.GetAttribute("sTitle")) as string));
+			}
+			this.m_pStorage.SelectedIndex = 0;
+			if (mPValue != null)
+			{
+				this.m_pStorage.m_pValue = mPValue;
+			}
+			this.m_pStorage.m_bEventsDisabled = mBEventsDisabled;
+		}
+		catch (Exception exception1)
+		{
+			Exception exception = exception1;
+			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+			str = string.Concat(message);
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Renders a GetItemsCard reply: Packet/ItemsCard{iStock} is the stock before the period, then each
+	/// Document with the item's Item lines, each line with iAmountDiff, the stock it moved. The running
+	/// stock (iStock) starts at the stock before the period. DataGrid fills the grid (one row a line);
+	/// any other type builds the HTML of the card in pStream.
+	/// </summary>
+	public void Print(CPageItemsCards.PrintType pType, CCommunicationDocument pDocument, ref StringBuilder pStream)
+	{
+		string str;
+		try
+		{
+			System.Globalization.CultureInfo cultureInfo = new System.Globalization.CultureInfo("sl-SI");
+			XmlElement item = (pDocument == null ? null : pDocument["Packet"]);
+			decimal num = new decimal(0);
+			if (item != null && item["ItemsCard"] != null && item["ItemsCard"].GetAttribute("iStock") != "")
+			{
+				num = (decimal)CXml.XmlToObj(typeof(decimal), item["ItemsCard"].GetAttribute("iStock"));
+			}
+			decimal num1 = num;
+			if (pType == CPageItemsCards.PrintType.DataGrid)
+			{
+				this.m_pDataGrid.Rows.Clear();
+				this.m_pDataGridRows = new Hashtable();
+			}
+			else
+			{
+				pStream = new StringBuilder();
+				pStream.Append(string.Concat("<h1>", CXml.Escape(CTranslator.Translate(string.Concat("PageItemsCards", "_", "TITLE"), "Kartica artikla")), "</h1>"));
+				pStream.Append(string.Concat("<p>", CXml.Escape(CTranslator.Translate(string.Concat("PageItemsCards", "_", "ITEM"), "Artikel")), ": ", CXml.Escape(string.Concat(this.m_sItemCipher, " ", this.m_sItemTitle).Trim()), "<br/>"));
+				pStream.Append(string.Concat(CXml.Escape(CTranslator.Translate(string.Concat("PageItemsCards", "_", "OFFICE"), "Poslovalnica")), ": ", CXml.Escape(this.m_pOffice.Text), "<br/>"));
+				pStream.Append(string.Concat(CXml.Escape(CTranslator.Translate(string.Concat("PageItemsCards", "_", "STORAGE"), "Skladišče")), ": ", CXml.Escape(this.m_pStorage.Text), "<br/>"));
+				pStream.Append(string.Concat(this.m_pFromDate.Value.ToString("dd.MM.yyyy"), " - ", this.m_pToDate.Value.ToString("dd.MM.yyyy"), "</p>"));
+				pStream.Append(string.Concat(new string[] { "<table width=\"100%\"><tr><th>", CXml.Escape(CTranslator.Translate(string.Concat("PageItemsCards", "_", "DATE"), "Datum")), "</th><th>", CXml.Escape(CTranslator.Translate(string.Concat("PageItemsCards", "_", "DOCUMENT"), "Dokument")), "</th><th>", CXml.Escape(CTranslator.Translate(string.Concat("PageItemsCards", "_", "4BBF24AA"), "Tip dokumenta")), "</th><th>", CXml.Escape(CTranslator.Translate(string.Concat("PageItemsCards", "_", "4BBF24B0"), "Prevzem")), "</th><th>", CXml.Escape(CTranslator.Translate(string.Concat("PageItemsCards", "_", "4BBF24B3"), "Prodaja oz. poraba")), "</th><th>", CXml.Escape(CTranslator.Translate(string.Concat("PageItemsCards", "_", "4BBF24DE"), "Zaloga")), "</th></tr>" }));
+				pStream.Append(string.Concat("<tr><td colspan=\"5\">", CXml.Escape(CTranslator.Translate(string.Concat("PageItemsCards", "_", "OPENINGSTOCK"), "Začetna zaloga")), "</td><td>", num.ToString("N4", cultureInfo), "</td></tr>"));
+			}
+			if (item != null)
+			{
+				foreach (XmlElement xmlElement in item.GetElementsByTagName("Document"))
+				{
+					int num2 = (int)CXml.XmlToObj(typeof(int), xmlElement.GetAttribute("iType"));
+					string str1 = CXml.XmlToObj(typeof(string), xmlElement.GetAttribute("sDocument")) as string;
+					string str2 = (xmlElement["Partner"] == null ? null : CXml.XmlToObj(typeof(string), xmlElement["Partner"].GetAttribute("sTitle")) as string);
+					DateTime dateTime = (DateTime)CXml.XmlToObj(typeof(DateTime), xmlElement.GetAttribute("pCreated"));
+					foreach (XmlNode childNode in xmlElement.ChildNodes)
+					{
+						XmlElement xmlElement1 = childNode as XmlElement;
+						if (xmlElement1 == null || xmlElement1.Name != "Item")
+						{
+							continue;
+						}
+						decimal num3 = (decimal)CXml.XmlToObj(typeof(decimal), xmlElement1.GetAttribute("iAmount"));
+						decimal num4 = (decimal)CXml.XmlToObj(typeof(decimal), xmlElement1.GetAttribute("iAmountDiff"));
+						num1 = num1 + num4;
+						if (pType != CPageItemsCards.PrintType.DataGrid)
+						{
+							pStream.Append(string.Concat(new string[] { "<tr><td>", dateTime.ToString("dd.MM.yyyy HH:mm"), "</td><td>", CXml.Escape(str1), "</td><td>", CXml.Escape(CDocument.DocumentTypeTitle(num2)), "</td><td>", (num4 > new decimal(0) ? num4.ToString("N4", cultureInfo) : ""), "</td><td>", (num4 < new decimal(0) ? (-num4).ToString("N4", cultureInfo) : ""), "</td><td>", num1.ToString("N4", cultureInfo), "</td></tr>" }));
+							continue;
+						}
+						DataGridViewRow dataGridViewRow = this.m_pDataGrid.Rows[this.m_pDataGrid.Rows.Add()];
+						dataGridViewRow.Cells["iComputer"].Value = CXml.XmlToObj(typeof(int), xmlElement.GetAttribute("iComputer"));
+						dataGridViewRow.Cells["iSequence"].Value = CXml.XmlToObj(typeof(int), xmlElement.GetAttribute("iSequence"));
+						dataGridViewRow.Cells["iDocumentItem"].Value = CXml.XmlToObj(typeof(int), xmlElement1.GetAttribute("iDocumentItem"));
+						dataGridViewRow.Cells["iCashier"].Value = CXml.XmlToObj(typeof(int), xmlElement.GetAttribute("iCashier"));
+						dataGridViewRow.Cells["iDocument"].Value = CXml.XmlToObj(typeof(int), xmlElement.GetAttribute("iDocument"));
+						dataGridViewRow.Cells["iYear"].Value = CXml.XmlToObj(typeof(int), xmlElement.GetAttribute("iYear"));
+						dataGridViewRow.Cells["iStatus"].Value = CXml.XmlToObj(typeof(int), xmlElement.GetAttribute("iStatus"));
+						bool flag = CXml.XmlToObj(typeof(bool), xmlElement1.GetAttribute("bService")) is bool && (bool)CXml.XmlToObj(typeof(bool), xmlElement1.GetAttribute("bService"));
+						dataGridViewRow.Cells["bService"].Value = flag;
+						dataGridViewRow.Cells["sService"].Value = (flag ? CTranslator.Translate(string.Concat("PageItemsCards", "_", "SERVICE"), "Storitev") : CTranslator.Translate(string.Concat("PageItemsCards", "_", "MATERIAL"), "Material"));
+						object obj = CXml.XmlToObj(typeof(int), xmlElement.GetAttribute("iStorage"));
+						dataGridViewRow.Cells["iStorage"].Value = obj;
+						if (obj != null && this.m_pRStorages != null && this.m_pRStorages["Packet"] != null)
+						{
+							foreach (XmlElement xmlElement2 in this.m_pRStorages["Packet"].GetElementsByTagName("Storage"))
+							{
+								if (obj.Equals(CXml.XmlToObj(typeof(int), xmlElement2.GetAttribute("iStorage"))))
+								{
+									dataGridViewRow.Cells["sStorage"].Value = CXml.XmlToObj(typeof(string), xmlElement2.GetAttribute("sTitle"));
+								}
+							}
+						}
+						dataGridViewRow.Cells["pCreated"].Value = dateTime;
+						dataGridViewRow.Cells["pModified"].Value = CXml.XmlToObj(typeof(DateTime), xmlElement.GetAttribute("pModified"));
+						dataGridViewRow.Cells["sDocument"].Value = str1;
+						dataGridViewRow.Cells["iType"].Value = num2;
+						dataGridViewRow.Cells["sType"].Value = CDocument.DocumentTypeTitle(num2);
+						dataGridViewRow.Cells["iAmount"].Value = num3;
+						dataGridViewRow.Cells["iAmountDiff"].Value = num4;
+						dataGridViewRow.Cells["iAmountIncrement"].Value = (num4 > new decimal(0) ? num4 : new decimal(0));
+						dataGridViewRow.Cells["iAmountDecrement"].Value = (num4 < new decimal(0) ? -num4 : new decimal(0));
+						dataGridViewRow.Cells["iStock"].Value = num1;
+						// A goods receipt is its own receipt; its partner is the supplier.
+						if (num2 == CCommon.DOCUMENT_ACCEPTANCE)
+						{
+							dataGridViewRow.Cells["sAcceptance"].Value = str1;
+							dataGridViewRow.Cells["sSupplier"].Value = str2;
+						}
+						else
+						{
+							dataGridViewRow.Cells["sPartner"].Value = str2;
+						}
+						object obj1 = CXml.XmlToObj(typeof(decimal), xmlElement1.GetAttribute("iInputValueNett"));
+						if (obj1 != null)
+						{
+							dataGridViewRow.Cells["sInputValueNett"].Value = ((decimal)obj1).ToString("N4", cultureInfo);
+							dataGridViewRow.Cells["iInputTotalNett"].Value = (xmlElement1.GetAttribute("iInputTotalNett") != "" ? CXml.XmlToObj(typeof(decimal), xmlElement1.GetAttribute("iInputTotalNett")) : (decimal)obj1 * num3);
+						}
+						dataGridViewRow.Cells["iOutputTaxPercent"].Value = CXml.XmlToObj(typeof(decimal), xmlElement1.GetAttribute("iOutputTaxPercent"));
+						dataGridViewRow.Cells["iPreviousValue"].Value = CXml.XmlToObj(typeof(decimal), xmlElement1.GetAttribute("iPreviousValue"));
+						dataGridViewRow.Cells["iOriginalValue"].Value = CXml.XmlToObj(typeof(decimal), xmlElement1.GetAttribute("iOriginalValue"));
+						object obj2 = CXml.XmlToObj(typeof(decimal), xmlElement1.GetAttribute("iValue"));
+						dataGridViewRow.Cells["iValue"].Value = obj2;
+						dataGridViewRow.Cells["iTotal"].Value = CXml.XmlToObj(typeof(decimal), xmlElement1.GetAttribute("iTotal"));
+						if (obj2 != null)
+						{
+							dataGridViewRow.Cells["iStockTotal"].Value = num1 * (decimal)obj2;
+						}
+						dataGridViewRow.Cells["iUpdateStockOrder"].Value = CXml.XmlToObj(typeof(int), xmlElement1.GetAttribute("iUpdateStockOrder"));
+						this.m_pDataGridRows[string.Concat(xmlElement.GetAttribute("iComputer"), ".", xmlElement.GetAttribute("iSequence"), ".", xmlElement1.GetAttribute("iDocumentItem"), ".", dataGridViewRow.Index.ToString())] = dataGridViewRow;
+					}
+				}
+			}
+			if (pType != CPageItemsCards.PrintType.DataGrid)
+			{
+				pStream.Append(string.Concat("<tr><td colspan=\"5\">", CXml.Escape(CTranslator.Translate(string.Concat("PageItemsCards", "_", "CLOSINGSTOCK"), "Končna zaloga")), "</td><td>", num1.ToString("N4", cultureInfo), "</td></tr>"));
+				pStream.Append("</table>");
+			}
+		}
+		catch (Exception exception1)
+		{
+			Exception exception = exception1;
+			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+			str = string.Concat(message);
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The document of the current row in the print preview, rendered through PrintDocumentCallBack.
+	/// </summary>
+	public void PrintDocument()
+	{
+		string str;
+		try
+		{
+			if (this.m_pDataGrid.CurrentRow == null || this.m_pDataGrid.CurrentRow.Cells["iComputer"].Value == null || this.m_pDataGrid.CurrentRow.Cells["iSequence"].Value == null)
+			{
+				CDebug.Show(CTranslator.Translate(string.Concat("PageItemsCards", "_", "DOCUMENTNOTSELECTED"), "Dokument ni izbran."), CDebug.Error);
+				return;
+			}
+			CCommunicationDocument document = CDocument.GetDocument((int)this.m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)this.m_pDataGrid.CurrentRow.Cells["iSequence"].Value);
+			if (document == null || document["Packet"] == null || document["Packet"]["Document"] == null)
+			{
+				CDebug.Show(CTranslator.Translate("Document_NOTFOUND", "Dokumenta ni mogoče najti."), CDebug.Error);
+				return;
+			}
+			XmlElement item = document["Packet"]["Document"];
+			ValueType valueType = (item["Partner"] == null ? null : CXml.XmlToObj(typeof(int), item["Partner"].GetAttribute("iPartner")) as ValueType);
+			string str1 = string.Concat(this.m_pDataGrid.CurrentRow.Cells["sType"].Value, " ", this.m_pDataGrid.CurrentRow.Cells["sDocument"].Value).Trim();
+			object[] pDatum = new object[] { document };
+			CWndPrintPreview.Instance.SetCallBack(new CWndPrintPreview.CallBack(CPageItemsCards.PrintDocumentCallBack), pDatum);
+			CCommon.SetPrintPreviewDefaults(null, 1, valueType, str1);
+			CWndPrintPreview.Instance.ShowDialog();
+		}
+		catch (Exception exception1)
+		{
+			Exception exception = exception1;
+			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+			str = string.Concat(message);
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Sends one UpdateItemsCard for the document line of pRow with the given attribute; false when
+	/// the service refused it (the error is shown by Send).
+	/// </summary>
+	private bool UpdateItemsCard(DataGridViewRow pRow, string sAttribute, object pValue)
+	{
+		CCommunicationDocument cCommunicationDocument = new CCommunicationDocument();
+		cCommunicationDocument["Packet"].AppendChild(cCommunicationDocument.CreateElement("UpdateItemsCard"));
+		cCommunicationDocument["Packet"]["UpdateItemsCard"].SetAttribute("iComputer", CXml.ObjToXml(pRow.Cells["iComputer"].Value));
+		cCommunicationDocument["Packet"]["UpdateItemsCard"].SetAttribute("iSequence", CXml.ObjToXml(pRow.Cells["iSequence"].Value));
+		cCommunicationDocument["Packet"]["UpdateItemsCard"].SetAttribute("iDocumentItem", CXml.ObjToXml(pRow.Cells["iDocumentItem"].Value));
+		cCommunicationDocument["Packet"]["UpdateItemsCard"].SetAttribute("iItem", CXml.ObjToXml(this.m_iItem));
+		cCommunicationDocument["Packet"]["UpdateItemsCard"].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+		return CManager.Send(CManager.m_pSession, cCommunicationDocument, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) != null;
+	}
+
+	/// <summary>
+	/// The selected rows, the current one when none is selected.
+	/// </summary>
+	private ArrayList SelectedRows()
+	{
+		ArrayList arrayLists = new ArrayList();
+		foreach (DataGridViewRow selectedRow in this.m_pDataGrid.SelectedRows)
+		{
+			arrayLists.Add(selectedRow);
+		}
+		foreach (DataGridViewCell selectedCell in this.m_pDataGrid.SelectedCells)
+		{
+			if (!arrayLists.Contains(selectedCell.OwningRow))
+			{
+				arrayLists.Add(selectedCell.OwningRow);
+			}
+		}
+		if (arrayLists.Count == 0 && this.m_pDataGrid.CurrentRow != null)
+		{
+			arrayLists.Add(this.m_pDataGrid.CurrentRow);
+		}
+		return arrayLists;
+	}
+
+	/// <summary>
+	/// Moves the documents of the selected rows to the storage chosen in the storage list of the
+	/// office (UpdateItemsCard{iStorage}), then reads the card again.
+	/// </summary>
+	public void UpdateStorage()
+	{
+		string str;
+		try
+		{
+			ArrayList arrayLists = this.SelectedRows();
+			CWndStorages instance = CWndStorages.Instance;
+			instance.m_iOffice = this.m_pOffice.m_pValue as ValueType;
+			instance.m_iStorage = this.m_pDataGrid.CurrentRow.Cells["iStorage"].Value as ValueType;
+			if (instance.ShowDialog() != DialogResult.OK || instance.m_pDataGrid.CurrentRow == null)
+			{
+				return;
+			}
+			object value = instance.m_pDataGrid.CurrentRow.Cells["iStorage"].Value;
+			Hashtable hashtables = new Hashtable();
+			foreach (DataGridViewRow arrayList in arrayLists)
+			{
+				string str1 = string.Concat(arrayList.Cells["iComputer"].Value, ".", arrayList.Cells["iSequence"].Value);
+				if (hashtables.ContainsKey(str1))
+				{
+					continue;
+				}
+				hashtables[str1] = arrayList;
+				if (!this.UpdateItemsCard(arrayList, "iStorage", value))
+				{
+					break;
+				}
+			}
+			this.Print(CPageItemsCards.PrintType.DataGrid, true);
+		}
+		catch (Exception exception1)
+		{
+			Exception exception = exception1;
+			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+			str = string.Concat(message);
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Asks for the order in which the stock of the selected lines is drawn (an empty entry clears
+	/// it) and stores it on each line (UpdateItemsCard{iUpdateStockOrder}), then reads the card again.
+	/// </summary>
+	public void UpdateStockOrder()
+	{
+		string str;
+		try
+		{
+			ArrayList arrayLists = this.SelectedRows();
+			CWndInput instance = CWndInput.Instance;
+			instance.SetDefaults();
+			instance.m_pType = typeof(int);
+			instance.m_bAllowNull = true;
+			instance.m_bCapsLock = false;
+			instance.m_pValue = this.m_pDataGrid.CurrentRow.Cells["iUpdateStockOrder"].Value;
+			instance.m_sDescription = CTranslator.Translate(string.Concat("PageItemsCards", "_", "527BA757"), "Vrstni red črpanja zaloge");
+			if (instance.ShowDialog() != DialogResult.OK)
+			{
+				return;
+			}
+			object mPValue = instance.m_pValue;
+			foreach (DataGridViewRow arrayList in arrayLists)
+			{
+				if (!this.UpdateItemsCard(arrayList, "iUpdateStockOrder", mPValue))
+				{
+					break;
+				}
+			}
+			this.Print(CPageItemsCards.PrintType.DataGrid, true);
+		}
+		catch (Exception exception1)
+		{
+			Exception exception = exception1;
+			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+			str = string.Concat(message);
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Marks the item on the selected lines as a service (bService true) or as material (false)
+	/// (UpdateItemsCard{bService}), then reads the card again.
+	/// </summary>
+	public void UpdateAsService(bool bService)
+	{
+		string str;
+		try
+		{
+			foreach (DataGridViewRow arrayList in this.SelectedRows())
+			{
+				if (!this.UpdateItemsCard(arrayList, "bService", bService))
+				{
+					break;
+				}
+			}
+			this.Print(CPageItemsCards.PrintType.DataGrid, true);
+		}
+		catch (Exception exception1)
+		{
+			Exception exception = exception1;
+			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+			str = string.Concat(message);
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Company: its offices and their storages are listed again; office: its storages. Text typed in
+	/// the item search box is looked up in the item list (CWndItems); the chosen item's card is then
+	/// read with Refresh. An emptied box means no item.
+	/// </summary>
+	public void OnValueChanged(object pSender, EventArgs pArgs)
+	{
+		string str;
+		try
+		{
+			if (pSender == this.m_pCompany)
+			{
+				this.InitializeOffices();
+				this.InitializeStorages();
+			}
+			if (pSender == this.m_pOffice)
+			{
+				this.InitializeStorages();
+			}
+			if (pSender == this.m_pItemSearch)
+			{
+				if (this.m_pItemSearch.m_pValue == null || this.m_pItemSearch.m_pValue.Equals(""))
+				{
+					this.m_iItem = null;
+					this.InitializeItem();
+				}
+				else
+				{
+					CWndItems instance = CWndItems.Instance;
+					instance.m_iOffice = this.m_pOffice.m_pValue as ValueType;
+					instance.m_pInput.m_bEventsDisabled = true;
+					instance.m_pInput.m_pValue = this.m_pItemSearch.m_pValue;
+					instance.m_pInput.m_bEventsDisabled = false;
+					if (instance.ShowDialog() == DialogResult.OK && instance.m_pDataGrid.CurrentRow != null)
+					{
+						this.m_iItem = instance.m_pDataGrid.CurrentRow.Cells["iItem"].Value as ValueType;
+					}
+					// The box shows the chosen item's title again, the previous one's when the
+					// choice was abandoned.
+					this.InitializeItem();
+				}
+			}
+		}
+		catch (Exception exception1)
+		{
+			Exception exception = exception1;
+			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+			str = string.Concat(message);
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// F5 reads the card of the chosen item again, as Refresh does. The handler hangs on the main
+	/// window, so it acts only for the selected page.
+	/// </summary>
+	public void OnKeyDown(object pSender, KeyEventArgs pKeyEventArgs)
+	{
+		string str;
+		try
+		{
+			if (pKeyEventArgs.Handled || this.m_pParent == null || this.m_pParent.SelectedPage != this)
+			{
+				return;
+			}
+			if (pKeyEventArgs.KeyCode == Keys.F5)
+			{
+				pKeyEventArgs.Handled = true;
+				this.Print(CPageItemsCards.PrintType.DataGrid, true);
+			}
+		}
+		catch (Exception exception1)
+		{
+			Exception exception = exception1;
+			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
+			str = string.Concat(message);
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
+	}
+
+	/// <summary>
 	/// Values are explicit and not in declaration order, so reordering the members leaves them
 	/// unchanged. Printer goes through the print preview; any other value renders through the Print
 	/// overload that takes a builder.

@@ -177,6 +177,13 @@ internal class CServiceHandler
 				BookDocument(pCommand, pReply);
 				bChanged = true;
 				return;
+			case "GetItemsCard":
+				GetItemsCard(pCommand, pReply);
+				return;
+			case "UpdateItemsCard":
+				UpdateItemsCard(pCommand, pReply);
+				bChanged = true;
+				return;
 		}
 
 		if (sName.StartsWith("Get") && (sTable = m_pStore.TableOfPlural(sName.Substring(3))) != null)
@@ -762,6 +769,159 @@ internal class CServiceHandler
 		pStock.SetAttribute("iStorage", sStorage);
 		pStock.SetAttribute("iAmount", (iSetAmount ?? iAmount).ToString(CultureInfo.InvariantCulture));
 		m_pStore.Table("TStock").AppendChild(pStock);
+	}
+
+	// ---------------------------------------------------------------- item card (CPageItemsCards)
+
+	/// <summary>
+	/// The booked stock documents (m_pStockSigns) of the office (and storage, when given) holding the
+	/// item, oldest first, as the stock moved by them: sign by type as BookDocument moves it (a stock
+	/// taking sets the stock, its change is the difference).
+	/// </summary>
+	private List<KeyValuePair<XmlElement, decimal>> ItemsCardLines(XmlElement pCommand)
+	{
+		string sItem = pCommand.GetAttribute("iItem");
+		string sStorage = pCommand.GetAttribute("iStorage");
+		List<XmlElement> aDocuments = new List<XmlElement>();
+		foreach (XmlElement pDocument in m_pStore.Rows("TDocuments"))
+		{
+			int iType;
+			if (!CServiceStore.SameValue(pDocument.GetAttribute("bBooked"), "true") || !int.TryParse(pDocument.GetAttribute("iType"), NumberStyles.Integer, CultureInfo.InvariantCulture, out iType) || !m_pStockSigns.ContainsKey(iType))
+				continue;
+			if (pCommand.GetAttribute("iOffice") != "" && !CServiceStore.SameValue(RowValue(pDocument, "TDocuments", "iOffice"), pCommand.GetAttribute("iOffice")))
+				continue;
+			if (sStorage != "" && !CServiceStore.SameValue(pDocument.GetAttribute("iStorage"), sStorage))
+				continue;
+			aDocuments.Add(pDocument);
+		}
+		aDocuments.Sort(delegate (XmlElement pA, XmlElement pB) { return CServiceStore.CompareDates(pA.GetAttribute("pCreated"), pB.GetAttribute("pCreated")); });
+
+		List<KeyValuePair<XmlElement, decimal>> aLines = new List<KeyValuePair<XmlElement, decimal>>();
+		Dictionary<string, decimal> aStock = new Dictionary<string, decimal>();
+		foreach (XmlElement pDocument in aDocuments)
+		{
+			int iType = int.Parse(pDocument.GetAttribute("iType"), CultureInfo.InvariantCulture);
+			string sDocumentStorage = pDocument.GetAttribute("iStorage");
+			foreach (XmlElement pItem in ChildElements(pDocument))
+			{
+				decimal iAmount;
+				if (pItem.Name != "Item" || !CServiceStore.SameValue(pItem.GetAttribute("iItem"), sItem) || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
+					continue;
+				int iSign = (iType == 29 && pItem.GetAttribute("iType") == "28") || (iType == 12 && pItem.GetAttribute("iTargetType") != "1") ? -1 : m_pStockSigns[iType];
+				decimal iOld;
+				aStock.TryGetValue(sDocumentStorage, out iOld);
+				decimal iDiff = iType == 14 ? iAmount - iOld : iSign * iAmount;
+				aStock[sDocumentStorage] = iOld + iDiff;
+				aLines.Add(new KeyValuePair<XmlElement, decimal>(pItem, iDiff));
+			}
+		}
+		return aLines;
+	}
+
+	/// <summary>
+	/// GetItemsCard{iOffice, iItem, iStorage, pFromDate, pToDate}: ItemsCard{iItem, iOffice, iStorage,
+	/// iStock} with the stock before the period, then each document of the period that moved the item
+	/// (ItemsCardLines) with only the item's lines, each Item line with iAmountDiff, the stock it moved.
+	/// </summary>
+	private void GetItemsCard(XmlElement pCommand, XmlDocument pReply)
+	{
+		if (pCommand.GetAttribute("iItem") == "")
+			throw new ArgumentException("iItem is missing.");
+		List<KeyValuePair<XmlElement, decimal>> aLines = ItemsCardLines(pCommand);
+		string sFromDate = pCommand.GetAttribute("pFromDate");
+		string sToDate = pCommand.GetAttribute("pToDate");
+
+		decimal iStock = 0;
+		XmlElement pCard = pReply.CreateElement("ItemsCard");
+		foreach (string sAttribute in new string[] { "iItem", "iOffice", "iStorage" })
+			pCard.SetAttribute(sAttribute, pCommand.GetAttribute(sAttribute));
+		pReply.DocumentElement.AppendChild(pCard);
+		XmlElement pLast = null;
+		XmlElement pCopy = null;
+		foreach (KeyValuePair<XmlElement, decimal> pLine in aLines)
+		{
+			XmlElement pDocument = (XmlElement)pLine.Key.ParentNode;
+			string sCreated = pDocument.GetAttribute("pCreated");
+			if (sFromDate != "" && CServiceStore.CompareDates(sCreated, sFromDate) < 0)
+			{
+				iStock += pLine.Value;
+				continue;
+			}
+			if (sToDate != "" && CServiceStore.CompareDates(sCreated, sToDate) > 0)
+				continue;
+			if (pDocument != pLast)
+			{
+				pCopy = pReply.CreateElement("Document");
+				foreach (XmlAttribute pAttribute in pDocument.Attributes)
+					pCopy.SetAttribute(pAttribute.Name, pAttribute.Value);
+				if (pDocument["Partner"] != null)
+					pCopy.AppendChild(pReply.ImportNode(pDocument["Partner"], true));
+				pReply.DocumentElement.AppendChild(pCopy);
+				pLast = pDocument;
+			}
+			XmlElement pItem = pReply.ImportNode(pLine.Key, true) as XmlElement;
+			pItem.SetAttribute("iAmountDiff", pLine.Value.ToString(CultureInfo.InvariantCulture));
+			pCopy.AppendChild(pItem);
+		}
+		pCard.SetAttribute("iStock", iStock.ToString(CultureInfo.InvariantCulture));
+	}
+
+	/// <summary>
+	/// UpdateItemsCard{iComputer, iSequence, iDocumentItem | iItem} with iStorage, iUpdateStockOrder or
+	/// bService (CPageItemsCards' row actions): iStorage moves the document to that storage (a booked
+	/// one takes its items' stock along); the others are stored on the document's Item line
+	/// (iDocumentItem, else every line of iItem).
+	/// </summary>
+	private void UpdateItemsCard(XmlElement pCommand, XmlDocument pReply)
+	{
+		List<XmlElement> aFound = RowsWithKey("TDocuments", new string[] { "iComputer", "iSequence" }, pCommand);
+		if (aFound.Count == 0)
+			throw new ArgumentException("Document " + pCommand.GetAttribute("iComputer") + "/" + pCommand.GetAttribute("iSequence") + " not found.");
+		XmlElement pDocument = aFound[0];
+
+		if (pCommand.GetAttribute("iStorage") != "")
+		{
+			string sOld = pDocument.GetAttribute("iStorage");
+			string sNew = pCommand.GetAttribute("iStorage");
+			if (FindRow("TStorages", "iStorage", sNew) == null)
+				throw new ArgumentException("Storage iStorage=\"" + sNew + "\" not found.");
+			if (!CServiceStore.SameValue(sOld, sNew) && CServiceStore.SameValue(pDocument.GetAttribute("bBooked"), "true"))
+			{
+				int iType;
+				int.TryParse(pDocument.GetAttribute("iType"), NumberStyles.Integer, CultureInfo.InvariantCulture, out iType);
+				int iSign;
+				if (iType != 14 && m_pStockSigns.TryGetValue(iType, out iSign))
+					foreach (XmlElement pItem in ChildElements(pDocument))
+					{
+						decimal iAmount;
+						if (pItem.Name != "Item" || pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
+							continue;
+						int iItemSign = (iType == 29 && pItem.GetAttribute("iType") == "28") || (iType == 12 && pItem.GetAttribute("iTargetType") != "1") ? -1 : iSign;
+						MoveStock(pItem.GetAttribute("iItem"), sOld, -iItemSign * iAmount);
+						MoveStock(pItem.GetAttribute("iItem"), sNew, iItemSign * iAmount);
+					}
+			}
+			pDocument.SetAttribute("iStorage", sNew);
+		}
+
+		foreach (string sAttribute in new string[] { "iUpdateStockOrder", "bService" })
+		{
+			if (!pCommand.HasAttribute(sAttribute))
+				continue;
+			int iLines = 0;
+			foreach (XmlElement pItem in ChildElements(pDocument))
+			{
+				if (pItem.Name != "Item")
+					continue;
+				if (pCommand.GetAttribute("iDocumentItem") != "" ? !CServiceStore.SameValue(pItem.GetAttribute("iDocumentItem"), pCommand.GetAttribute("iDocumentItem")) : !CServiceStore.SameValue(pItem.GetAttribute("iItem"), pCommand.GetAttribute("iItem")))
+					continue;
+				pItem.SetAttribute(sAttribute, pCommand.GetAttribute(sAttribute));
+				iLines++;
+			}
+			if (iLines == 0)
+				throw new ArgumentException("the document has no such item line.");
+		}
+		pReply.DocumentElement.AppendChild(pReply.ImportNode(pDocument, true));
 	}
 
 	// ---------------------------------------------------------------- services (CPageServices, CWndSync)
