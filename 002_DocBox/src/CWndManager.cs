@@ -342,6 +342,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_PACKETS","Proizvodnja"),delegate { return CPagePackets.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_BOOKTDR","Knjiga TDr"),delegate { return CPageBookTDr.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_BOOKTDRS","Ročni vnos v TDR"),delegate { return CPageBookTDrs.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_ITEMSCARDS","Kartice art."),delegate { return CPageItemsCards.Instance; });
 
 			//settings
 
