@@ -501,6 +501,378 @@ internal partial class CPageErrors : CPage
 		}
 	}
 
+	/**
+	 * Fills the companies list (GetCompanies); the first entry stands for every company.
+	 */
+	public void InitializeCompanies()
+	{
+		string sMessage;
+		try
+		{
+			object pPrevious = m_pCompany.m_pValue;
+			m_pCompany.Items.Clear();
+			m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageErrors" + "_" + "ALLCOMPANIES", "Vsa podjetja")));
+			foreach (XmlElement pCompany in Get("GetCompanies", "Company", null, null))
+				m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof(String), pCompany.GetAttribute("sTitle")) as String));
+			m_pCompany.SelectedIndex = 0;
+			if (pPrevious != null)
+				m_pCompany.m_pValue = pPrevious;
+		}
+		catch (Exception e)
+		{
+			sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/**
+	 * Fills the offices list with the offices of the chosen company (GetOffices).
+	 */
+	public void InitializeOffices()
+	{
+		string sMessage;
+		try
+		{
+			object pPrevious = m_pOffice.m_pValue;
+			bool bEventsDisabled = m_pOffice.m_bEventsDisabled;
+			m_pOffice.m_bEventsDisabled = true;
+			m_pOffice.Items.Clear();
+			m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageErrors" + "_" + "ALLOFFICES", "Vse poslovalnice")));
+			foreach (XmlElement pOffice in Get("GetOffices", "Office", "iCompany", m_pCompany.m_pValue))
+				m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice")), CXml.XmlToObj(typeof(String), pOffice.GetAttribute("sTitle")) as String));
+			m_pOffice.SelectedIndex = 0;
+			if (pPrevious != null)
+				m_pOffice.m_pValue = pPrevious;
+			m_pOffice.m_bEventsDisabled = bEventsDisabled;
+		}
+		catch (Exception e)
+		{
+			sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/**
+	 * Fills the storages list with the storages of the chosen office (GetStorages, kept in
+	 * m_pRStorages).
+	 */
+	public void InitializeStorages()
+	{
+		string sMessage;
+		try
+		{
+			object pPrevious = m_pStorage.m_pValue;
+			bool bEventsDisabled = m_pStorage.m_bEventsDisabled;
+			m_pStorage.m_bEventsDisabled = true;
+			m_pStorage.Items.Clear();
+			m_pStorage.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageErrors" + "_" + "ALLSTORAGES", "Vsa skladišča")));
+			m_pRStorages = new CCommunicationDocument();
+			foreach (XmlElement pStorage in Get("GetStorages", "Storage", "iOffice", m_pOffice.m_pValue))
+			{
+				m_pRStorages["Packet"].AppendChild(m_pRStorages.ImportNode(pStorage, true));
+				m_pStorage.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pStorage.GetAttribute("iStorage")), CXml.XmlToObj(typeof(String), pStorage.GetAttribute("sTitle")) as String));
+			}
+			m_pStorage.SelectedIndex = 0;
+			if (pPrevious != null)
+				m_pStorage.m_pValue = pPrevious;
+			m_pStorage.m_bEventsDisabled = bEventsDisabled;
+		}
+		catch (Exception e)
+		{
+			sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/**
+	 * Fills the groups (GetGroups) into m_pGroups and the group list.
+	 */
+	public void InitializeGroups()
+	{
+		string sMessage;
+		try
+		{
+			object pPrevious = m_pGroup.m_pValue;
+			m_pGroups = new Hashtable();
+			m_pGroup.Items.Clear();
+			m_pGroup.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageErrors" + "_" + "ALLGROUPS", "Vse skupine")));
+			foreach (XmlElement pGroup in Get("GetGroups", "Group", null, null))
+			{
+				object iGroup = CXml.XmlToObj(typeof(int), pGroup.GetAttribute("iGroup"));
+				if (iGroup == null)
+					continue;
+				m_pGroups[iGroup] = pGroup;
+				m_pGroup.Items.Add(new CComboBoxItem(iGroup, CXml.XmlToObj(typeof(String), pGroup.GetAttribute("sTitle")) as String));
+			}
+			m_pGroup.SelectedIndex = 0;
+			if (pPrevious != null)
+				m_pGroup.m_pValue = pPrevious;
+		}
+		catch (Exception e)
+		{
+			sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/**
+	 * Shows the chosen article and the errors of the chosen period.
+	 */
+	public void InitializeScreen()
+	{
+		string sMessage;
+		try
+		{
+			InitializeItem();
+		}
+		catch (Exception e)
+		{
+			sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/**
+	 * The sElement rows a one-command request sCommand answers, filtered by sAttribute = pValue when
+	 * given; none when the request failed (Send has reported it).
+	 */
+	private System.Collections.Generic.List<XmlElement> Get(string sCommand, string sElement, string sAttribute, object pValue)
+	{
+		System.Collections.Generic.List<XmlElement> aRows = new System.Collections.Generic.List<XmlElement>();
+		CCommunicationDocument pSql = new CCommunicationDocument();
+		pSql["Packet"].AppendChild(pSql.CreateElement(sCommand));
+		if (sAttribute != null)
+			pSql["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+		CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pSql, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+		if (pResult == null)
+			return aRows;
+		foreach (XmlNode pNode in pResult["Packet"].ChildNodes)
+			if (pNode is XmlElement && pNode.Name == sElement)
+				aRows.Add((XmlElement)pNode);
+		return aRows;
+	}
+	/**
+	 * Lists the document items that carry an error (sErrorMessage) in the documents of the chosen
+	 * company, office, storage and period (GetDocuments, kept in m_pRDocuments), for the chosen
+	 * article and group only when one is chosen. With "Združi enake artikle" the same error of the
+	 * same article is one row with the amounts summed. The documents are fetched when bFetchData
+	 * is set or none are kept.
+	 */
+	public void Print(PrintType pPrintType, bool bFetchData)
+	{
+		string sMessage;
+		try
+		{
+			if (bFetchData || m_pRDocuments == null || m_pRDocuments["Packet"].ChildNodes.Count == 0)
+			{
+				CCommunicationDocument pSql = new CCommunicationDocument();
+				pSql["Packet"].AppendChild(pSql.CreateElement("GetDocuments"));
+				pSql["Packet"]["GetDocuments"].SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+				pSql["Packet"]["GetDocuments"].SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+				pSql["Packet"]["GetDocuments"].SetAttribute("iStorage", CXml.ObjToXml(m_pStorage.m_pValue));
+				pSql["Packet"]["GetDocuments"].SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value));
+				pSql["Packet"]["GetDocuments"].SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value));
+				CCommunicationDocument pResult = CManager.Send(CManager.m_pSession, pSql, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+				m_pRDocuments = (pResult != null) ? pResult : new CCommunicationDocument();
+			}
+
+			if (pPrintType != PrintType.DataGrid)
+				return;
+
+			m_pDataGrid.Rows.Clear();
+			// rows of merged articles, by article and error
+			Hashtable pMerged = new Hashtable();
+			foreach (XmlNode pNode in m_pRDocuments["Packet"].ChildNodes)
+			{
+				XmlElement pDocument = pNode as XmlElement;
+				if (pDocument == null || pDocument.Name != "Document")
+					continue;
+				object iCompany = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iCompany"));
+				object iOffice = CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iOffice"));
+				foreach (XmlNode pItemNode in pDocument.ChildNodes)
+				{
+					XmlElement pItem = pItemNode as XmlElement;
+					if (pItem == null || pItem.Name != "Item" || pItem.GetAttribute("sErrorMessage") == "")
+						continue;
+					object iItem = CXml.XmlToObj(typeof(int), pItem.GetAttribute("iItem"));
+					if (m_iItem != null && !m_iItem.Equals(iItem))
+						continue;
+					object iGroup = CXml.XmlToObj(typeof(int), pItem.GetAttribute("iGroup"));
+					if (m_pGroup.m_pValue != null && !m_pGroup.m_pValue.Equals(iGroup))
+						continue;
+					string sErrorMessage = CXml.XmlToObj(typeof(String), pItem.GetAttribute("sErrorMessage")) as String;
+					object iAmount = CXml.XmlToObj(typeof(decimal), pItem.GetAttribute("iAmount"));
+
+					string sKey = Convert.ToString(iItem) + "\n" + sErrorMessage;
+					if (m_pGroupByItem.Checked && pMerged[sKey] != null)
+					{
+						DataGridViewRow pRow = pMerged[sKey] as DataGridViewRow;
+						pRow.Cells["iAmount"].Value = (pRow.Cells["iAmount"].Value == null ? 0m : (decimal)pRow.Cells["iAmount"].Value) + (iAmount == null ? 0m : (decimal)iAmount);
+						continue;
+					}
+					int iRow = m_pDataGrid.Rows.Add(new object[] {
+						CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iComputer")),
+						CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iSequence")),
+						iItem,
+						CXml.XmlToObj(typeof(String), pDocument.GetAttribute("sDocument")),
+						CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")),
+						Title(m_pCompany, iCompany),
+						Title(m_pOffice, iOffice),
+						CXml.XmlToObj(typeof(int), pDocument.GetAttribute("iType")),
+						CXml.XmlToObj(typeof(String), pItem.GetAttribute("sCipher")),
+						CXml.XmlToObj(typeof(String), pItem.GetAttribute("sTitle")),
+						(iGroup != null && m_pGroups[iGroup] != null) ? CXml.XmlToObj(typeof(String), (m_pGroups[iGroup] as XmlElement).GetAttribute("sTitle")) : null,
+						iAmount,
+						sErrorMessage
+					});
+					if (m_pGroupByItem.Checked)
+						pMerged[sKey] = m_pDataGrid.Rows[iRow];
+				}
+			}
+		}
+		catch (Exception e)
+		{
+			sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/**
+	 * The title a filter list shows for iValue; the value itself when the list doesn't have it.
+	 */
+	private static string Title(CComboBox pList, object iValue)
+	{
+		if (iValue == null)
+			return null;
+		foreach (object pEntry in pList.Items)
+		{
+			CComboBoxItem pItem = pEntry as CComboBoxItem;
+			if (pItem != null && iValue.Equals(pItem.m_pValue))
+				return pItem.ToString();
+		}
+		return Convert.ToString(iValue);
+	}
+	/**
+	 * Shows the document of the current row in the print preview.
+	 */
+	public void PrintDocument()
+	{
+		string sMessage;
+		try
+		{
+			if (m_pDataGrid.CurrentRow == null || m_pDataGrid.CurrentRow.Cells["iComputer"].Value == null || m_pDataGrid.CurrentRow.Cells["iSequence"].Value == null)
+				return;
+			CDocument.PrintDocument((int)m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int)m_pDataGrid.CurrentRow.Cells["iSequence"].Value, null);
+		}
+		catch (Exception e)
+		{
+			sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/**
+	 * Chooses the article in CWndItems, searched by the text of the article box.
+	 */
+	public void SelectItem()
+	{
+		string sMessage;
+		try
+		{
+			CWndItems pItems = CWndItems.Instance;
+			pItems.m_pInput.m_bEventsDisabled = true;
+			pItems.m_pInput.m_pValue = m_pItemSearch.m_pValue;
+			pItems.m_pInput.m_bEventsDisabled = false;
+			if (pItems.ShowDialog() != DialogResult.OK || pItems.m_pDataGrid.CurrentRow == null)
+				return;
+			m_iItem = pItems.m_pDataGrid.CurrentRow.Cells["iItem"].Value as ValueType;
+			InitializeItem();
+		}
+		catch (Exception e)
+		{
+			sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/**
+	 * Enter in the article box chooses the article (CWndItems).
+	 */
+	public void OnKeyDown(Object sender, KeyEventArgs e)
+	{
+		string sMessage;
+		try
+		{
+			if (e.Handled || m_pParent == null || m_pParent.SelectedPage != this)
+				return;
+			if (e.KeyCode == Keys.Return && m_pItemSearch.Focused)
+			{
+				e.Handled = true;
+				SelectItem();
+			}
+		}
+		catch (Exception ex)
+		{
+			sMessage = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+	/**
+	 * A filter change refills the lists below it and lists the errors again; an emptied article
+	 * box drops the article.
+	 */
+	public void OnValueChanged(Object sender, EventArgs e)
+	{
+		string sMessage;
+		try
+		{
+			if (sender == m_pItemSearch)
+			{
+				if (m_pItemSearch.m_pValue == null || m_pItemSearch.m_pValue.Equals(""))
+				{
+					m_iItem = null;
+					Print(PrintType.DataGrid, true);
+				}
+				return;
+			}
+			if (sender == m_pCompany)
+			{
+				InitializeOffices();
+				InitializeStorages();
+			}
+			if (sender == m_pOffice)
+				InitializeStorages();
+			Print(PrintType.DataGrid, sender != m_pGroupByItem && sender != m_pGroup);
+		}
+		catch (Exception ex)
+		{
+			sMessage = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
 //EVENTS
 	/**
 	 * This method is triggered when a button of the form is being clicked.

@@ -670,6 +670,564 @@ partial class CPageItemsTraffic : CPage
         }
     }
 
+    /// <summary>
+    /// Fills the filter lists (companies, offices, storages, cash registers, document types,
+    /// groups) with events off; the report itself is made by Osveži.
+    /// </summary>
+    public override void InitializePage()
+    {
+        try
+        {
+            m_pCompany.m_bEventsDisabled = true; m_pOffice.m_bEventsDisabled = true; m_pStorage.m_bEventsDisabled = true;
+            m_pCashier.m_bEventsDisabled = true; m_pType.m_bEventsDisabled = true; m_pGroup.m_bEventsDisabled = true;
+
+            Object pPrevious = m_pCompany.m_pValue;
+            m_pCompany.Items.Clear();
+            m_pCompany.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageItemsTraffic"+"_"+"ALLCOMPANIES", "Vsa podjetja")));
+            foreach (System.Xml.XmlElement pCompany in Get("GetCompanies", "Company", null, null)) { m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(Int32), pCompany.GetAttribute("iCompany")), CXml.XmlToObj(typeof(String), pCompany.GetAttribute("sTitle")) as String)); }
+            m_pCompany.SelectedIndex = 0;
+            if (pPrevious != null) { m_pCompany.m_pValue = pPrevious; }
+
+            m_pGroups = new Hashtable();
+            m_pGroup.Items.Clear();
+            m_pGroup.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageItemsTraffic"+"_"+"ALLGROUPS", "Vse skupine")));
+            foreach (System.Xml.XmlElement pGroup in Get("GetGroups", "Group", null, null))
+            {
+                Object iGroup = CXml.XmlToObj(typeof(Int32), pGroup.GetAttribute("iGroup"));
+                if (iGroup == null) { continue; }
+                m_pGroups[iGroup] = pGroup;
+                m_pGroup.Items.Add(new CComboBoxItem(iGroup, CXml.XmlToObj(typeof(String), pGroup.GetAttribute("sTitle")) as String));
+            }
+            m_pGroup.SelectedIndex = 0;
+
+            InitializeOffices();
+
+            m_pCompany.m_bEventsDisabled = false; m_pOffice.m_bEventsDisabled = false; m_pStorage.m_bEventsDisabled = false;
+            m_pCashier.m_bEventsDisabled = false; m_pType.m_bEventsDisabled = false; m_pGroup.m_bEventsDisabled = false;
+        }
+        catch (Exception pEx)
+        {
+            String sMsg = pEx.Message + "(" + pEx.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Refills the offices of the chosen company (m_pOffices), then their storages (m_pStorages)
+    /// and cash registers (m_pCashiers) within the chosen office, and the document types those
+    /// allow.
+    /// </summary>
+    public void InitializeOffices()
+    {
+        try
+        {
+            Boolean bEvents = m_pOffice.m_bEventsDisabled; m_pOffice.m_bEventsDisabled = true;
+            Object pPrevious = m_pOffice.m_pValue;
+            m_pOffices = new Hashtable();
+            m_pOffice.Items.Clear();
+            m_pOffice.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageItemsTraffic"+"_"+"ALLOFFICES", "Vse poslovalnice")));
+            foreach (System.Xml.XmlElement pOffice in Get("GetOffices", "Office", "iCompany", m_pCompany.m_pValue))
+            {
+                Object iOffice = CXml.XmlToObj(typeof(Int32), pOffice.GetAttribute("iOffice"));
+                m_pOffices[iOffice] = pOffice;
+                m_pOffice.Items.Add(new CComboBoxItem(iOffice, CXml.XmlToObj(typeof(String), pOffice.GetAttribute("sTitle")) as String));
+            }
+            m_pOffice.SelectedIndex = 0;
+            if (pPrevious != null) { m_pOffice.m_pValue = pPrevious; }
+            m_pOffice.m_bEventsDisabled = bEvents;
+            InitializeStoragesAndCashiers();
+        }
+        catch (Exception pEx)
+        {
+            String sMsg = pEx.Message + "(" + pEx.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+        }
+    }
+
+    public void InitializeStoragesAndCashiers()
+    {
+        try
+        {
+            Boolean bStorage = m_pStorage.m_bEventsDisabled; m_pStorage.m_bEventsDisabled = true;
+            Boolean bCashier = m_pCashier.m_bEventsDisabled; m_pCashier.m_bEventsDisabled = true;
+            Boolean bType = m_pType.m_bEventsDisabled; m_pType.m_bEventsDisabled = true;
+            Object pStorage = m_pStorage.m_pValue; Object pCashier = m_pCashier.m_pValue; Object pType = m_pType.m_pValue;
+
+            m_pStorages = new Hashtable();
+            m_pStorage.Items.Clear();
+            m_pStorage.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageItemsTraffic"+"_"+"ALLSTORAGES", "Vsa skladišča")));
+            m_pCashiers = new Hashtable();
+            m_pCashier.Items.Clear();
+            m_pCashier.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageItemsTraffic"+"_"+"ALLCASHIERS", "Vse blagajne")));
+            foreach (DictionaryEntry pOffice in m_pOffices)
+            {
+                if (m_pOffice.m_pValue != null && !m_pOffice.m_pValue.Equals(pOffice.Key)) { continue; }
+                foreach (System.Xml.XmlElement pXStorage in Get("GetStorages", "Storage", "iOffice", pOffice.Key))
+                {
+                    Object iStorage = CXml.XmlToObj(typeof(Int32), pXStorage.GetAttribute("iStorage"));
+                    m_pStorages[iStorage] = pXStorage;
+                    m_pStorage.Items.Add(new CComboBoxItem(iStorage, CXml.XmlToObj(typeof(String), pXStorage.GetAttribute("sTitle")) as String));
+                }
+                foreach (System.Xml.XmlElement pXCashier in Get("GetCashiers", "Cashier", "iOffice", pOffice.Key))
+                {
+                    Object iCashier = CXml.XmlToObj(typeof(Int32), pXCashier.GetAttribute("iCashier"));
+                    m_pCashiers[iCashier] = pXCashier;
+                    m_pCashier.Items.Add(new CComboBoxItem(iCashier, CXml.XmlToObj(typeof(String), pXCashier.GetAttribute("sTitle")) as String));
+                }
+            }
+            m_pStorage.SelectedIndex = 0; if (pStorage != null) { m_pStorage.m_pValue = pStorage; }
+            m_pCashier.SelectedIndex = 0; if (pCashier != null) { m_pCashier.m_pValue = pCashier; }
+            InitializeTypes();
+            if (pType != null) { m_pType.m_pValue = pType; }
+            m_pStorage.m_bEventsDisabled = bStorage; m_pCashier.m_bEventsDisabled = bCashier; m_pType.m_bEventsDisabled = bType;
+        }
+        catch (Exception pEx)
+        {
+            String sMsg = pEx.Message + "(" + pEx.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The sElement rows a one-command request sCommand answers, filtered by sAttribute = pValue
+    /// when given; none when the request failed (Send has reported it).
+    /// </summary>
+    private List<System.Xml.XmlElement> Get(String sCommand, String sElement, String sAttribute, Object pValue)
+    {
+        List<System.Xml.XmlElement> aRows = new List<System.Xml.XmlElement>();
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+        if (sAttribute != null) { pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue)); }
+        CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+        if (pReply == null) { return aRows; }
+        foreach (System.Xml.XmlNode pNode in pReply["Packet"].ChildNodes) { if (pNode is System.Xml.XmlElement && pNode.Name == sElement) { aRows.Add((System.Xml.XmlElement)pNode); } }
+        return aRows;
+    }
+
+    private Boolean Option(String sOption)
+    {
+        CCheckBox pCheckBox = m_pItemsTrafficOptions[sOption] as CCheckBox;
+        return pCheckBox != null && pCheckBox.Checked;
+    }
+
+    private static Decimal ToDecimal(Object pValue) { return pValue == null ? 0m : Convert.ToDecimal(pValue); }
+
+    /// <summary>
+    /// bFetchData: reads the documents of the chosen company, office, storage, cash register,
+    /// document type and period (GetDocuments) and sums their items' amounts and values into
+    /// m_pItemsTraffic, one level per chosen "Loči po" option and the items last when "Prikazuj
+    /// artikle" is on; the chosen item, partner and user keep only their lines. Then shows the
+    /// report in the grid, or builds it as HTML (pSb, Printer) or writes it to a CSV/TXT file.
+    /// </summary>
+    public void Print(TItemsTraffic.PrintType pType, [MarshalAs(UnmanagedType.U1)] Boolean bFetchData, ref StringBuilder pSb)
+    {
+        try
+        {
+            if (bFetchData)
+            {
+                List<String> aColumns = new List<String>();
+                if (Option("bGroupByOffices")) { aColumns.Add("sOffice"); }
+                if (Option("bGroupByMonths")) { aColumns.Add("sMonth"); }
+                if (Option("bGroupByDays")) { aColumns.Add("sDay"); }
+                if (Option("bGroupByHours")) { aColumns.Add("sHour"); }
+                if (Option("bGroupByDocument")) { aColumns.Add("sDocument"); }
+                if (Option("bGroupByPartners")) { aColumns.Add("sPartner"); }
+                if (Option("bGroupByUsers")) { aColumns.Add("iUser"); }
+                if (Option("bGroupByTargetStorages")) { aColumns.Add("sTargetStorage"); }
+                if (Option("bGroupByTaxes")) { aColumns.Add("iOutputTaxPercent"); }
+                if (Option("bGroupByDiscounts")) { aColumns.Add("iDiscount"); }
+                if (Option("bItems")) { aColumns.Add("iItem"); }
+                TItemsTraffic pTraffic = new TItemsTraffic(aColumns.ToArray(), 0);
+
+                CCommunicationDocument pRequest = new CCommunicationDocument();
+                System.Xml.XmlElement pGet = pRequest["Packet"].AppendChild(pRequest.CreateElement("GetDocuments")) as System.Xml.XmlElement;
+                pGet.SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+                pGet.SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+                pGet.SetAttribute("iStorage", CXml.ObjToXml(m_pStorage.m_pValue));
+                pGet.SetAttribute("iCashier", CXml.ObjToXml(m_pCashier.m_pValue));
+                pGet.SetAttribute("iPartner", CXml.ObjToXml(m_iPartner));
+                // The combined entries (1000 and up) stand for the document types their titles name.
+                Int32[] aTypes = null;
+                if (m_pType.m_pValue != null)
+                {
+                    Int32 iType = (Int32)m_pType.m_pValue;
+                    if (iType == 1003) { aTypes = new Int32[] { 1, 3 }; }
+                    else if (iType == 1004) { aTypes = new Int32[] { 1, 13 }; }
+                    else if (iType == 1007) { aTypes = new Int32[] { 23, 24, 25, 26 }; }
+                    else if (iType == 1000) { aTypes = new Int32[] { 2 }; }
+                    else if (iType == 1001 || iType == 1002 || iType == 1005) { aTypes = new Int32[] { 1 }; }
+                    else if (iType == 1006) { aTypes = new Int32[] { 2, 1 }; }
+                    else { aTypes = new Int32[] { iType }; }
+                    foreach (Int32 i in aTypes) { (pGet.AppendChild(pRequest.CreateElement("Type")) as System.Xml.XmlElement).SetAttribute("iType", CXml.ObjToXml(i)); }
+                }
+                String sDateColumn = m_pDateColumn.m_pValue as String;
+                if (sDateColumn == "pCreated")
+                {
+                    pGet.SetAttribute("pFromDate", CXml.ObjToXml(m_pFromDate.Value));
+                    pGet.SetAttribute("pToDate", CXml.ObjToXml(m_pToDate.Value));
+                }
+                CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+                Hashtable pUsers = new Hashtable();
+                if (aColumns.Contains("iUser")) { foreach (System.Xml.XmlElement pUser in Get("GetUsers", "User", null, null)) { pUsers[CXml.XmlToObj(typeof(Int32), pUser.GetAttribute("iUser"))] = CXml.XmlToObj(typeof(String), pUser.GetAttribute("sTitle")); } }
+
+                if (pReply != null)
+                {
+                    foreach (System.Xml.XmlNode pNode in pReply["Packet"].ChildNodes)
+                    {
+                        System.Xml.XmlElement pDocument = pNode as System.Xml.XmlElement;
+                        if (pDocument == null || pDocument.Name != "Document") { continue; }
+                        Object pDate = CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute(sDateColumn));
+                        if (pDate == null) { pDate = CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")); }
+                        if (pDate == null || (DateTime)pDate < m_pFromDate.Value || (DateTime)pDate > m_pToDate.Value) { continue; }
+                        Object iUser = CXml.XmlToObj(typeof(Int32), pDocument.GetAttribute("iUser"));
+                        if (m_iUser != null && !m_iUser.Equals(iUser)) { continue; }
+                        String sPartner = pDocument["Partner"] != null ? pDocument["Partner"].GetAttribute("sTitle") : null;
+                        Object iOffice = CXml.XmlToObj(typeof(Int32), pDocument.GetAttribute("iOffice"));
+                        Object iTargetStorage = CXml.XmlToObj(typeof(Int32), pDocument.GetAttribute("iTargetStorage"));
+                        String sDocument = pDocument.GetAttribute("sDocument");
+                        if (sDocument == "") { sDocument = pDocument.GetAttribute("iComputer") + "-" + pDocument.GetAttribute("iSequence"); }
+
+                        foreach (System.Xml.XmlNode pItemNode in pDocument.ChildNodes)
+                        {
+                            System.Xml.XmlElement pItem = pItemNode as System.Xml.XmlElement;
+                            if (pItem == null || pItem.Name != "Item") { continue; }
+                            Object iItem = CXml.XmlToObj(typeof(Int32), pItem.GetAttribute("iItem"));
+                            if (m_iItem != null && !m_iItem.Equals(iItem)) { continue; }
+
+                            TItemsTraffic pLevel = pTraffic;
+                            for (int i = 0; i <= aColumns.Count; i++)
+                            {
+                                if (aColumns.Count > 0 && i == aColumns.Count) { break; }
+                                Object pKey = null; String sTitle = null;
+                                String sColumn = aColumns.Count > 0 ? aColumns[i] : null;
+                                if (sColumn == "sOffice") { pKey = iOffice; sTitle = (iOffice != null && m_pOffices[iOffice] != null) ? (m_pOffices[iOffice] as System.Xml.XmlElement).GetAttribute("sTitle") : Convert.ToString(iOffice); }
+                                else if (sColumn == "sMonth") { sTitle = ((DateTime)pDate).ToString("MM.yyyy"); pKey = sTitle; }
+                                else if (sColumn == "sDay") { sTitle = ((DateTime)pDate).ToString("dd.MM.yyyy"); pKey = sTitle; }
+                                else if (sColumn == "sHour") { sTitle = ((DateTime)pDate).ToString("HH") + ":00"; pKey = sTitle; }
+                                else if (sColumn == "sDocument") { pKey = pDocument.GetAttribute("iComputer") + "-" + pDocument.GetAttribute("iSequence"); sTitle = sDocument; }
+                                else if (sColumn == "sPartner") { pKey = sPartner; sTitle = sPartner; }
+                                else if (sColumn == "iUser") { pKey = iUser; sTitle = (iUser != null && pUsers[iUser] != null) ? pUsers[iUser] as String : Convert.ToString(iUser); }
+                                else if (sColumn == "sTargetStorage") { pKey = iTargetStorage; sTitle = (iTargetStorage != null && m_pStorages[iTargetStorage] != null) ? (m_pStorages[iTargetStorage] as System.Xml.XmlElement).GetAttribute("sTitle") : Convert.ToString(iTargetStorage); }
+                                else if (sColumn == "iOutputTaxPercent") { pKey = CXml.XmlToObj(typeof(Decimal), pItem.GetAttribute("iOutputTaxPercent")); sTitle = Convert.ToString(pKey); }
+                                else if (sColumn == "iDiscount") { pKey = CXml.XmlToObj(typeof(Decimal), pItem.GetAttribute("iDiscount")); sTitle = Convert.ToString(pKey); }
+                                else if (sColumn == "iItem") { pKey = iItem; sTitle = pItem.GetAttribute("sTitle"); }
+                                if (pKey == null) { pKey = pLevel.m_pNullElement; }
+
+                                TItemsTrafficElement pElement;
+                                if (!pLevel.m_pElements.TryGetValue(pKey, out pElement))
+                                {
+                                    pElement = new TItemsTrafficElement();
+                                    pElement.m_pValues = new Hashtable();
+                                    pElement.m_pValues["sTitle"] = sTitle;
+                                    if (sColumn == "sDocument") { pElement.m_pValues["iComputer"] = CXml.XmlToObj(typeof(Int32), pDocument.GetAttribute("iComputer")); pElement.m_pValues["iSequence"] = CXml.XmlToObj(typeof(Int32), pDocument.GetAttribute("iSequence")); }
+                                    if (sColumn == "iItem") { pElement.m_pValues["sCipher"] = pItem.GetAttribute("sCipher"); pElement.m_pValues["sUnit"] = pItem.GetAttribute("sUnit"); }
+                                    pLevel.m_pElements[pKey] = pElement;
+                                }
+                                foreach (String sSum in new String[] { "iAmount", "iTotalNett", "iOutputTaxTotal", "iDiscountTotal", "iTotal" })
+                                {
+                                    pElement.m_pValues[sSum] = ToDecimal(pElement.m_pValues[sSum]) + ToDecimal(CXml.XmlToObj(typeof(Decimal), pItem.GetAttribute(sSum)));
+                                }
+                                if (i + 1 >= aColumns.Count) { break; }
+                                if (pElement.m_pChildNode == null) { pElement.m_pChildNode = new TItemsTraffic(pTraffic.m_aColumns, i + 1); }
+                                pLevel = pElement.m_pChildNode;
+                            }
+                        }
+                    }
+                }
+                m_pItemsTraffic = pTraffic;
+            }
+
+            // The report's columns: one per level (the item level as cipher, title and unit), then
+            // the sums.
+            List<String> aNames = new List<String>(); List<String> aTitles = new List<String>();
+            String[] aLevels = m_pItemsTraffic.m_aColumns == null ? new String[0] : m_pItemsTraffic.m_aColumns;
+            foreach (String sColumn in aLevels)
+            {
+                if (sColumn == "iItem")
+                {
+                    aNames.Add("sCipher"); aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"CIPHER", "Šifra"));
+                    aNames.Add("sTitle"); aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"ITEM", "Artikel"));
+                    aNames.Add("sUnit"); aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"UNIT", "Enota"));
+                    continue;
+                }
+                aNames.Add(sColumn);
+                if (sColumn == "sOffice") { aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"OFFICE", "Poslovalnica")); }
+                if (sColumn == "sMonth") { aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"MONTH", "Mesec")); }
+                if (sColumn == "sDay") { aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"DAY", "Dan")); }
+                if (sColumn == "sHour") { aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"HOUR", "Ura")); }
+                if (sColumn == "sDocument") { aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"DOCUMENT", "Dokument")); }
+                if (sColumn == "sPartner") { aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"532B1128", "Partner")); }
+                if (sColumn == "iUser") { aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"4EDBF5C0", "Uporabnik")); }
+                if (sColumn == "sTargetStorage") { aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"TARGETSTORAGE", "Ciljno skladišče")); }
+                if (sColumn == "iOutputTaxPercent") { aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"TAX", "DDV %")); }
+                if (sColumn == "iDiscount") { aTitles.Add(CTranslator.Translate("PageItemsTraffic"+"_"+"DISCOUNT", "Popust %")); }
+            }
+            String[] aSums = new String[] { "iAmount", "iTotalNett", "iOutputTaxTotal", "iDiscountTotal", "iTotal" };
+            String[] aSumTitles = new String[] {
+                CTranslator.Translate("PageItemsTraffic"+"_"+"AMOUNT", "Količina"), CTranslator.Translate("PageItemsTraffic"+"_"+"TOTALNETT", "Neto vrednost"),
+                CTranslator.Translate("PageItemsTraffic"+"_"+"OUTPUTTAX", "DDV"), CTranslator.Translate("PageItemsTraffic"+"_"+"DISCOUNTTOTAL", "Popust"),
+                CTranslator.Translate("PageItemsTraffic"+"_"+"TOTAL", "Vrednost") };
+
+            // One row per element of the deepest level, with the titles of the levels above it.
+            List<Object[]> aRows = new List<Object[]>();
+            List<Object[]> aKeys = new List<Object[]>();
+            Object[] pTotals = new Object[aSums.Length];
+            for (int i = 0; i < aSums.Length; i++) { pTotals[i] = 0m; }
+            List<TItemsTrafficElement> aLeaves = new List<TItemsTrafficElement>();
+            List<List<Object>> aLeafTitles = new List<List<Object>>();
+            Walk(m_pItemsTraffic, new List<Object>(), aLeaves, aLeafTitles);
+            for (int i = 0; i < aLeaves.Count; i++)
+            {
+                List<Object> aCells = new List<Object>(aLeafTitles[i]);
+                Object[] aKey = new Object[] { aLeaves[i].m_pValues["iComputer"], aLeaves[i].m_pValues["iSequence"] };
+                for (int j = 0; j < aSums.Length; j++)
+                {
+                    aCells.Add(ToDecimal(aLeaves[i].m_pValues[aSums[j]]));
+                    pTotals[j] = (Decimal)pTotals[j] + ToDecimal(aLeaves[i].m_pValues[aSums[j]]);
+                }
+                aRows.Add(aCells.ToArray());
+                aKeys.Add(aKey);
+            }
+
+            if (pType == TItemsTraffic.PrintType.DataGrid)
+            {
+                DataTable pTable = new DataTable();
+                for (int i = 0; i < aNames.Count; i++) { pTable.Columns.Add(aNames[i], typeof(String)).Caption = aTitles[i]; }
+                for (int i = 0; i < aSums.Length; i++) { pTable.Columns.Add(aSums[i], typeof(Decimal)).Caption = aSumTitles[i]; }
+                pTable.Columns.Add("iComputer", typeof(Int32)); pTable.Columns.Add("iSequence", typeof(Int32));
+                for (int i = 0; i < aRows.Count; i++)
+                {
+                    List<Object> aCells = new List<Object>(aRows[i]);
+                    aCells.Add(aKeys[i][0] ?? (Object)DBNull.Value); aCells.Add(aKeys[i][1] ?? (Object)DBNull.Value);
+                    pTable.Rows.Add(aCells.ToArray());
+                }
+                m_pDataGrid.DataSource = pTable;
+                foreach (DataGridViewColumn pColumn in m_pDataGrid.Columns)
+                {
+                    pColumn.HeaderText = pTable.Columns[pColumn.DataPropertyName].Caption;
+                    if (pColumn.Name == "iComputer" || pColumn.Name == "iSequence") { pColumn.Visible = false; }
+                    if (pTable.Columns[pColumn.DataPropertyName].DataType == typeof(Decimal)) { pColumn.DefaultCellStyle.Format = pColumn.Name == "iAmount" ? "N4" : "N2"; pColumn.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight; }
+                }
+                return;
+            }
+
+            if (pType == TItemsTraffic.PrintType.Printer)
+            {
+                pSb = new StringBuilder();
+                pSb.Append("<h1>" + CXml.Escape(CTranslator.Translate("PageItemsTraffic"+"_"+"4BBF1D66", "Po artiklih")) + "</h1>");
+                pSb.Append("<p>" + CXml.Escape(m_pFromDate.Value.ToString("dd.MM.yyyy") + " - " + m_pToDate.Value.ToString("dd.MM.yyyy")) + "</p>");
+                pSb.Append("<table width=\"100%\"><tr>");
+                foreach (String sTitle in aTitles) { pSb.Append("<th>" + CXml.Escape(sTitle) + "</th>"); }
+                foreach (String sTitle in aSumTitles) { pSb.Append("<th>" + CXml.Escape(sTitle) + "</th>"); }
+                pSb.Append("</tr>");
+                foreach (Object[] aCells in aRows)
+                {
+                    pSb.Append("<tr>");
+                    for (int i = 0; i < aCells.Length; i++)
+                    {
+                        if (i < aNames.Count) { pSb.Append("<td>" + CXml.Escape(Convert.ToString(aCells[i])) + "</td>"); }
+                        else { pSb.Append("<td align=\"right\">" + ((Decimal)aCells[i]).ToString(aSums[i - aNames.Count] == "iAmount" ? "N4" : "N2") + "</td>"); }
+                    }
+                    pSb.Append("</tr>");
+                }
+                pSb.Append("<tr><td colspan=\"" + Math.Max(aNames.Count, 1) + "\"><b>" + CXml.Escape(CTranslator.Translate("PageItemsTraffic"+"_"+"TOTALS", "SKUPAJ")) + "</b></td>");
+                for (int i = 0; i < aSums.Length; i++) { pSb.Append("<td align=\"right\"><b>" + ((Decimal)pTotals[i]).ToString(aSums[i] == "iAmount" ? "N4" : "N2") + "</b></td>"); }
+                pSb.Append("</tr></table>");
+                return;
+            }
+
+            if (pType == TItemsTraffic.PrintType.ExportCSV || pType == TItemsTraffic.PrintType.ExportTXT)
+            {
+                String sSeparator = (pType == TItemsTraffic.PrintType.ExportCSV) ? ";" : "\t";
+                SaveFileDialog pDialog = new SaveFileDialog();
+                pDialog.FileName = "itemstraffic";
+                pDialog.DefaultExt = (pType == TItemsTraffic.PrintType.ExportCSV) ? "csv" : "txt";
+                pDialog.Filter = pDialog.DefaultExt.ToUpper() + " (*." + pDialog.DefaultExt + ")|*." + pDialog.DefaultExt;
+                if (pDialog.ShowDialog() != DialogResult.OK) { return; }
+                StringBuilder pOutput = new StringBuilder();
+                List<String> aHeader = new List<String>(aTitles); aHeader.AddRange(aSumTitles);
+                pOutput.AppendLine(String.Join(sSeparator, aHeader.ToArray()));
+                foreach (Object[] aCells in aRows)
+                {
+                    String[] aText = new String[aCells.Length];
+                    for (int i = 0; i < aCells.Length; i++) { aText[i] = Convert.ToString(aCells[i]); }
+                    pOutput.AppendLine(String.Join(sSeparator, aText));
+                }
+                try { System.IO.File.WriteAllText(pDialog.FileName, pOutput.ToString(), Encoding.UTF8); }
+                catch (Exception pException) { CDebug.Show(CTranslator.Translate("PageItemsTraffic"+"_"+"4BBF2C0C", "Napaka pri zapisovanju datoteke na izbrano lokacijo.") + " [" + pException.Message + "]", CDebug.Error); }
+            }
+        }
+        catch (Exception pEx)
+        {
+            String sMsg = pEx.Message + "(" + pEx.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Collects the elements of the deepest level under pLevel, each with the titles of the levels
+    /// above it and its own (an item as cipher, title and unit).
+    /// </summary>
+    private static void Walk(TItemsTraffic pLevel, List<Object> aTitles, List<TItemsTrafficElement> aLeaves, List<List<Object>> aLeafTitles)
+    {
+        foreach (TItemsTrafficElement pElement in pLevel.m_pElements.Values)
+        {
+            List<Object> aCells = new List<Object>(aTitles);
+            if (pLevel.m_aColumns != null && pLevel.m_iColumn >= 0 && pLevel.m_iColumn < pLevel.m_aColumns.Length)
+            {
+                if (pLevel.m_aColumns[pLevel.m_iColumn] == "iItem") { aCells.Add(pElement.m_pValues["sCipher"]); aCells.Add(pElement.m_pValues["sTitle"]); aCells.Add(pElement.m_pValues["sUnit"]); }
+                else { aCells.Add(pElement.m_pValues["sTitle"]); }
+            }
+            if (pElement.m_pChildNode != null) { Walk(pElement.m_pChildNode, aCells, aLeaves, aLeafTitles); continue; }
+            aLeaves.Add(pElement);
+            aLeafTitles.Add(aCells);
+        }
+    }
+
+    /// <summary>
+    /// The print preview's callback: the report of the state registered by Print as HTML.
+    /// </summary>
+    public static StringBuilder PrintCallBack(Object pData)
+    {
+        try
+        {
+            Object[] pArrObs = pData as Object[];
+            StringBuilder pSb = null;
+            Instance.Print(TItemsTraffic.PrintType.Printer, (Boolean)pArrObs[0], ref pSb);
+            return pSb;
+        }
+        catch (Exception pEx)
+        {
+            String sMsg = pEx.Message + "(" + pEx.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// Company and office changes refill the lists below them; the transfer type shows the target
+    /// storage option; an emptied user box drops the user.
+    /// </summary>
+    public void OnValueChanged(Object pSender, EventArgs pArgs)
+    {
+        try
+        {
+            if (pSender == m_pCompany) { InitializeOffices(); }
+            if (pSender == m_pOffice) { InitializeStoragesAndCashiers(); }
+            if (pSender == m_pType)
+            {
+                Boolean bTransfer = m_pType.m_pValue != null && (Int32)m_pType.m_pValue == 10;
+                m_pLayout["pItemsTrafficOptionsContainer[bGroupByTargetStorages]"].m_bVisible = bTransfer;
+                if (!bTransfer) { ((CCheckBox)m_pItemsTrafficOptions["bGroupByTargetStorages"]).Checked = false; }
+            }
+            if (pSender == m_pUserSearch && (m_pUserSearch.m_pValue == null || m_pUserSearch.m_pValue.Equals(""))) { m_iUser = null; }
+        }
+        catch (Exception pEx)
+        {
+            String sMsg = pEx.Message + "(" + pEx.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// F5 (or Enter in the item box) chooses the item in CWndItems, Enter in the partner box the
+    /// partner in CWndPartners, Enter in the user box the user in CWndUsers.
+    /// </summary>
+    public void OnKeyDown(Object pSender, KeyEventArgs pArgs)
+    {
+        try
+        {
+            if (pArgs.Handled || m_pParent == null || (Object)m_pParent.SelectedPage != (Object)this) { return; }
+            if (pArgs.KeyCode == Keys.F5 || (pArgs.KeyCode == Keys.Return && m_pItemSearch.Focused))
+            {
+                pArgs.Handled = true;
+                CWndItems pItems = CWndItems.Instance;
+                pItems.m_pInput.m_bEventsDisabled = true; pItems.m_pInput.m_pValue = m_pItemSearch.m_pValue; pItems.m_pInput.m_bEventsDisabled = false;
+                if (pItems.ShowDialog() != DialogResult.OK || pItems.m_pDataGrid.CurrentRow == null) { return; }
+                m_iItem = pItems.m_pDataGrid.CurrentRow.Cells["iItem"].Value as ValueType;
+                m_pItemSearch.m_pValue = pItems.m_pDataGrid.CurrentRow.Cells["sTitle"].Value as String;
+            }
+            else if (pArgs.KeyCode == Keys.Return && m_pPartnerSearch.Focused)
+            {
+                pArgs.Handled = true;
+                CWndPartners pPartners = CWndPartners.Instance;
+                pPartners.m_pInput.m_bEventsDisabled = true; pPartners.m_pInput.m_pValue = m_pPartnerSearch.m_pValue; pPartners.m_pInput.m_bEventsDisabled = false;
+                if (pPartners.ShowDialog() != DialogResult.OK || pPartners.m_iPartner == null) { return; }
+                m_iPartner = pPartners.m_iPartner;
+                System.Xml.XmlElement pPartner = Get("GetPartners", "Partner", "iPartner", m_iPartner).Find(delegate (System.Xml.XmlElement p) { return true; });
+                m_pPartnerSearch.m_pValue = pPartner == null ? null : pPartner.GetAttribute("sTitle");
+            }
+            else if (pSender == m_pUserSearch && pArgs.KeyCode == Keys.Return)
+            {
+                pArgs.Handled = true;
+                CWndUsers.Instance.m_iUser = m_iUser;
+                if (CWndUsers.Instance.ShowDialog() != DialogResult.OK) { return; }
+                m_iUser = CWndUsers.Instance.m_iUser;
+                System.Xml.XmlElement pUser = Get("GetUsers", "User", "iUser", m_iUser).Find(delegate (System.Xml.XmlElement p) { return true; });
+                m_pUserSearch.m_bEventsDisabled = true;
+                m_pUserSearch.m_pValue = pUser == null ? null : pUser.GetAttribute("sTitle");
+                m_pUserSearch.m_bEventsDisabled = false;
+            }
+        }
+        catch (Exception pEx)
+        {
+            String sMsg = pEx.Message + "(" + pEx.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// A double click on a row of a report split by document shows that document.
+    /// </summary>
+    public void OnDoubleClick(Object pSender, EventArgs pArgs)
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null || !m_pDataGrid.Columns.Contains("iComputer")) { return; }
+            Object iComputer = m_pDataGrid.CurrentRow.Cells["iComputer"].Value; Object iSequence = m_pDataGrid.CurrentRow.Cells["iSequence"].Value;
+            if (!(iComputer is Int32) || !(iSequence is Int32)) { return; }
+            CDocument.PrintDocument((Int32)iComputer, (Int32)iSequence, null);
+        }
+        catch (Exception pEx)
+        {
+            String sMsg = pEx.Message + "(" + pEx.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The grid's menu opens only over a row.
+    /// </summary>
+    public void OnOpening(Object pSender, System.ComponentModel.CancelEventArgs pArgs)
+    {
+        try
+        {
+            if (m_pDataGrid.CurrentRow == null) { pArgs.Cancel = true; }
+        }
+        catch (Exception pEx)
+        {
+            String sMsg = pEx.Message + "(" + pEx.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The summary row is labelled in the report's first column.
+    /// </summary>
+    public void OnSummaryColumnsBeforeDisplayValues(Object pSender, CDataGridView.SummaryColumnsEventArgs pArgs)
+    {
+        try
+        {
+            if (m_pDataGrid.Columns.Count > 0 && pArgs.m_pSummary != null) { pArgs.m_pSummary[m_pDataGrid.Columns[0].Name] = CTranslator.Translate("PageItemsTraffic"+"_"+"TOTALS", "SKUPAJ") + ":"; }
+        }
+        catch (Exception pEx)
+        {
+            String sMsg = pEx.Message + "(" + pEx.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+        }
+    }
+
     public override void OnSubmit(Object pSender, EventArgs pArgs)
     {
         try
