@@ -298,6 +298,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_BOOKRECEIPTS","Knjiga I-RAČ"),delegate { return CPageBookReceipts.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_BOOKARCHIVERECEIPTS","Arhiv računov"),delegate { return CPageBookArchiveReceipts.Instance; });
 			AddMenuPage(pCashier,CTranslator.Translate("WndManager_BOOKTST","Knjiga TST"),delegate { return CPageBookTSt.Instance; });
+			AddMenuPage(pCashier,CTranslator.Translate("WndManager_ITEMSTRAFFIC","Po artiklih"),delegate { return CPageItemsTraffic.Instance; });
 
 			//registries
 
@@ -343,6 +344,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_BOOKTDR","Knjiga TDr"),delegate { return CPageBookTDr.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_BOOKTDRS","Ročni vnos v TDR"),delegate { return CPageBookTDrs.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_ITEMSCARDS","Kartice art."),delegate { return CPageItemsCards.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_ERRORS","Napake"),delegate { return CPageErrors.Instance; });
 
 			//settings
 
