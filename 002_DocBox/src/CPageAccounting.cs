@@ -476,6 +476,194 @@ partial class CPageAccounting : CPage
         }
     }
 
+    /// <summary>
+    /// Fills the company filter with an empty entry (all companies) and the service's companies.
+    /// </summary>
+    public void InitializeCompanies()
+    {
+        try
+        {
+            FillComboBox(m_pCompany, "GetCompanies", "Company", "iCompany", null, null, CTranslator.Translate(CPageAccounting.m_sLocalHeader + "ALLCOMPANIES", "Vsa podjetja"));
+        }
+        catch (Exception pException)
+        {
+            string sStackTrace = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sStackTrace);
+            CDebug.Write(sStackTrace);
+            CDebug.SendMail("Debug report", sStackTrace);
+            CDebug.Show(sStackTrace, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Offices are offered only within a chosen company.
+    /// </summary>
+    public void InitializeOffices()
+    {
+        try
+        {
+            FillComboBox(m_pOffice, "GetOffices", "Office", "iOffice", "iCompany", m_pCompany.m_pValue, CTranslator.Translate(CPageAccounting.m_sLocalHeader + "ALLOFFICES", "Vse poslovalnice"));
+        }
+        catch (Exception pException)
+        {
+            string sStackTrace = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sStackTrace);
+            CDebug.Write(sStackTrace);
+            CDebug.SendMail("Debug report", sStackTrace);
+            CDebug.Show(sStackTrace, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Loads the postings and shows or exports them. With bFetchData the service's Accounting rows
+    /// (table TAccounting of CCommon.m_aTables) of the chosen company, office, period and account
+    /// are fetched into m_pRDocuments; without it the rows already in m_pRDocuments are used (an
+    /// empty document after a filter change, so the grid is cleared until Refresh).
+    /// A row carries the fields of TTargetRow: one iValue with its iAccountType (1 debit,
+    /// 2 credit), shown in the Breme or the Dobro column.
+    /// </summary>
+    public void Print(CPageAccounting.PrintType pPrintType, bool bFetchData)
+    {
+        try
+        {
+            if (bFetchData)
+            {
+                CCommunicationDocument pRequest = new CCommunicationDocument();
+
+                pRequest["Packet"].AppendChild(pRequest.CreateElement("GetAccounting"));
+
+                pRequest["Packet"]["GetAccounting"].SetAttribute("iCompany", CXml.ObjToXml(m_pCompany.m_pValue));
+                pRequest["Packet"]["GetAccounting"].SetAttribute("iOffice", CXml.ObjToXml(m_pOffice.m_pValue));
+                // Whole days, whatever time the pickers hold.
+                pRequest["Packet"]["GetAccounting"].SetAttribute("pFromDate", CXml.ObjToXml(new DateTime(m_pFromDate.Value.Year, m_pFromDate.Value.Month, m_pFromDate.Value.Day, 0, 0, 0)));
+                pRequest["Packet"]["GetAccounting"].SetAttribute("pToDate", CXml.ObjToXml(new DateTime(m_pToDate.Value.Year, m_pToDate.Value.Month, m_pToDate.Value.Day, 23, 59, 59)));
+
+                // An empty account box asks for every account.
+                string sAccount = m_pAccount.m_pValue as string;
+                if (sAccount != null && sAccount.Trim() != "") pRequest["Packet"]["GetAccounting"].SetAttribute("sAccount", CXml.ObjToXml(sAccount.Trim()));
+
+                CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+                m_pRDocuments = (pResponse != null) ? pResponse : new CCommunicationDocument();
+            }
+
+            ArrayList aRows = new ArrayList();
+
+            foreach (System.Xml.XmlNode pNode in m_pRDocuments["Packet"].ChildNodes)
+            {
+                System.Xml.XmlElement pElement = pNode as System.Xml.XmlElement;
+
+                if (pElement == null || pElement.Name != "Accounting") continue;
+
+                CPageAccounting.TTargetRow pRow = new CPageAccounting.TTargetRow();
+
+                pRow.m_sDocument = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sDocument")) as string;
+                object pType = CXml.XmlToObj(typeof(int), pElement.GetAttribute("iAccountType"));
+                pRow.m_iAccountType = (pType != null) ? (CPageAccounting.AccountType)(int)pType : CPageAccounting.AccountType.Unknown;
+                object pCreated = CXml.XmlToObj(typeof(DateTime), pElement.GetAttribute("pCreated"));
+                if (pCreated != null) pRow.m_pCreated = (DateTime)pCreated;
+                pRow.m_sCostCenter = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sCostCenter")) as string;
+                pRow.m_sAccount = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sAccount")) as string;
+                pRow.m_sFunction = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sFunction")) as string;
+                pRow.m_sDescription = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sDescription")) as string;
+                object pValue = CXml.XmlToObj(typeof(decimal), pElement.GetAttribute("iValue"));
+                pRow.m_iValue = (pValue != null) ? (decimal)pValue : 0m;
+                pRow.m_sPartnerCipher = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sPartnerCipher")) as string;
+                pRow.m_sPartnerTitle = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sPartnerTitle")) as string;
+
+                aRows.Add(pRow);
+            }
+
+            if (pPrintType == CPageAccounting.PrintType.DataGrid)
+            {
+                m_pDataGrid.Rows.Clear();
+
+                foreach (CPageAccounting.TTargetRow pRow in aRows)
+                {
+                    m_pDataGrid.Rows.Add(new object[]
+                    {
+                        pRow.m_pCreated,
+                        pRow.m_sDocument,
+                        pRow.m_sCostCenter,
+                        pRow.m_sAccount,
+                        pRow.m_sFunction,
+                        pRow.m_sDescription,
+                        pRow.m_sPartnerCipher,
+                        pRow.m_sPartnerTitle,
+                        (pRow.m_iAccountType == CPageAccounting.AccountType.Debit) ? (object)pRow.m_iValue : null,
+                        (pRow.m_iAccountType == CPageAccounting.AccountType.Credit) ? (object)pRow.m_iValue : null
+                    });
+                }
+            }
+
+            // PrintType.ExportSaop: the tree names the SAOP export but defines neither its file
+            // layout nor where it is written (no setting, no dialog), so nothing is written for it.
+        }
+        catch (Exception pException)
+        {
+            string sStackTrace = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sStackTrace);
+            CDebug.Write(sStackTrace);
+            CDebug.SendMail("Debug report", sStackTrace);
+            CDebug.Show(sStackTrace, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Fills a filter with an empty entry sAll and the sRow rows sCommand answers (narrowed by
+    /// sFilter = pFilter when sFilter is given, none while that value is not chosen). The choice is
+    /// kept when the new list has it, and filling it starts no events.
+    /// </summary>
+    private void FillComboBox(CComboBox pComboBox, string sCommand, string sRow, string sKey, string sFilter, object pFilter, string sAll)
+    {
+        try
+        {
+            object pPrevious = pComboBox.m_pValue;
+            bool bEventsDisabled = pComboBox.m_bEventsDisabled;
+
+            pComboBox.m_bEventsDisabled = true;
+            pComboBox.Items.Clear();
+            pComboBox.Items.Add(new CComboBoxItem(null, sAll));
+
+            if (sFilter == null || pFilter != null)
+            {
+                CCommunicationDocument pRequest = new CCommunicationDocument();
+
+                pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+                if (sFilter != null) pRequest["Packet"][sCommand].SetAttribute(sFilter, CXml.ObjToXml(pFilter));
+
+                CCommunicationDocument pResponse = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+                if (pResponse != null)
+                {
+                    foreach (System.Xml.XmlNode pNode in pResponse["Packet"].ChildNodes)
+                    {
+                        System.Xml.XmlElement pElement = pNode as System.Xml.XmlElement;
+
+                        if (pElement != null && pElement.Name == sRow) pComboBox.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pElement.GetAttribute(sKey)), CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string));
+                    }
+                }
+            }
+
+            pComboBox.SelectedIndex = 0;
+            if (pPrevious != null) pComboBox.m_pValue = pPrevious;
+
+            pComboBox.m_bEventsDisabled = bEventsDisabled;
+        }
+        catch (Exception pException)
+        {
+            string sStackTrace = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sStackTrace);
+            CDebug.Write(sStackTrace);
+            CDebug.SendMail("Debug report", sStackTrace);
+            CDebug.Show(sStackTrace, CDebug.Error);
+        }
+    }
+
     /* Protected overridden methods */
     protected override void Dispose(bool bDisposing)
     {
