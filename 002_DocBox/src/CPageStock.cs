@@ -569,6 +569,32 @@ internal partial class CPageStock : CPage
 				// items added in the constructor.
 				Print((PrintType)m_pExportType.m_pValue, false);
 			}
+			// the list's context menu (and the choices its document-creation items offer, which
+			// carry their item's name)
+			CToolStripMenuItem pMenuItem = sender as CToolStripMenuItem;
+			if (pMenuItem != null && (m_pMenu.Items.Contains(pMenuItem) || pMenuItem.OwnerItem != null))
+			{
+				switch (pMenuItem.Name)
+				{
+				case "OpenCashierReceipt":
+					OpenCashier(CCommon.DOCUMENT_RECEIPT, pMenuItem.m_pData as ValueType);
+					break;
+				case "OpenCashierPackingList":
+					OpenCashier(CCommon.DOCUMENT_PACKINGLIST, pMenuItem.m_pData as ValueType);
+					break;
+				case "OpenCashierShift":
+					CreateShift(pMenuItem.m_pData as ValueType);
+					break;
+				case "DisplayBarcodes":
+					m_pDataGrid.Columns["sBarcodes"].Visible = !m_pDataGrid.Columns["sBarcodes"].Visible;
+					pMenuItem.Checked = m_pDataGrid.Columns["sBarcodes"].Visible;
+					break;
+				case "DisplayInternalTitle":
+					m_pDataGrid.Columns["sInternalTitle"].Visible = !m_pDataGrid.Columns["sInternalTitle"].Visible;
+					pMenuItem.Checked = m_pDataGrid.Columns["sInternalTitle"].Visible;
+					break;
+				}
+			}
 			// This runs for every sender, including the context menu items, after this page's own
 			// buttons are handled.
 			base.OnSubmit(sender, EventArgs);
@@ -654,6 +680,993 @@ internal partial class CPageStock : CPage
 			CDebug.Write(error);
 			CDebug.SendMail("Debug report", error);
 			CDebug.Show(error, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Fills the company, office, storage and group filters (GetCompanies, GetOffices, GetStorages,
+	/// GetGroups), keeping what was chosen while it is still listed. The grid is filled by Refresh.
+	/// </summary>
+	public override void InitializePage()
+	{
+		try
+		{
+			base.InitializePage();
+			m_pCompany.m_bEventsDisabled = true;
+			m_pOffice.m_bEventsDisabled = true;
+			m_pStorage.m_bEventsDisabled = true;
+			m_pGroup.m_bEventsDisabled = true;
+			object iCompany = m_pCompany.m_pValue;
+			object iGroup = m_pGroup.m_pValue;
+			m_pCompany.Items.Clear();
+			m_pCompany.Items.Add(new CComboBoxItem(null, ""));
+			foreach (XmlElement pCompany in Get("GetCompanies", "Company", null, null))
+			{
+				m_pCompany.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pCompany.GetAttribute("iCompany")), pCompany.GetAttribute("sTitle")));
+			}
+			m_pCompany.m_pValue = iCompany;
+			InitializeOffices();
+			InitializeStorages();
+			m_pGroups = new Hashtable();
+			m_pGroup.Items.Clear();
+			m_pGroup.Items.Add(new CComboBoxItem(null, ""));
+			foreach (XmlElement pGroup in Get("GetGroups", "Group", null, null))
+			{
+				m_pGroups[CXml.XmlToObj(typeof(int), pGroup.GetAttribute("iGroup"))] = pGroup;
+				m_pGroup.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pGroup.GetAttribute("iGroup")), pGroup.GetAttribute("sTitle")));
+			}
+			m_pGroup.m_pValue = iGroup;
+			m_pCompany.m_bEventsDisabled = false;
+			m_pOffice.m_bEventsDisabled = false;
+			m_pStorage.m_bEventsDisabled = false;
+			m_pGroup.m_bEventsDisabled = false;
+			// Items are shown unless the user asked for the group totals only.
+			if (m_pRStock["Packet"] == null || !m_pRStock["Packet"].HasChildNodes)
+			{
+				(m_pStockOptions["bItems"] as CCheckBox).Checked = true;
+			}
+			InitializeGroupProperties();
+			InitializeScreen();
+		}
+		catch (Exception ex)
+		{
+			string error = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(error);
+			CDebug.Write(error);
+			CDebug.SendMail("Debug report", error);
+			CDebug.Show(error, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The offices of the chosen company (every office for none); m_pOffices keeps them by iOffice.
+	/// </summary>
+	private void InitializeOffices()
+	{
+		bool bEventsDisabled = m_pOffice.m_bEventsDisabled;
+		m_pOffice.m_bEventsDisabled = true;
+		object iOffice = m_pOffice.m_pValue;
+		m_pOffices = new Hashtable();
+		m_pOffice.Items.Clear();
+		m_pOffice.Items.Add(new CComboBoxItem(null, ""));
+		foreach (XmlElement pOffice in Get("GetOffices", "Office", "iCompany", m_pCompany.m_pValue))
+		{
+			m_pOffices[CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice"))] = pOffice;
+			m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pOffice.GetAttribute("iOffice")), pOffice.GetAttribute("sTitle")));
+		}
+		m_pOffice.m_pValue = iOffice != null && m_pOffices.ContainsKey(iOffice) ? iOffice : null;
+		m_pOffice.m_bEventsDisabled = bEventsDisabled;
+	}
+
+	/// <summary>
+	/// The storages of the chosen office (of the listed offices for none); m_pStorages keeps them by
+	/// iStorage.
+	/// </summary>
+	private void InitializeStorages()
+	{
+		bool bEventsDisabled = m_pStorage.m_bEventsDisabled;
+		m_pStorage.m_bEventsDisabled = true;
+		object iStorage = m_pStorage.m_pValue;
+		m_pStorages = new Hashtable();
+		m_pStorage.Items.Clear();
+		m_pStorage.Items.Add(new CComboBoxItem(null, ""));
+		foreach (XmlElement pStorage in Get("GetStorages", "Storage", "iOffice", m_pOffice.m_pValue))
+		{
+			object iStorageOffice = CXml.XmlToObj(typeof(int), pStorage.GetAttribute("iOffice"));
+			if (iStorageOffice == null || !m_pOffices.ContainsKey(iStorageOffice))
+			{
+				continue;
+			}
+			m_pStorages[CXml.XmlToObj(typeof(int), pStorage.GetAttribute("iStorage"))] = pStorage;
+			m_pStorage.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pStorage.GetAttribute("iStorage")), pStorage.GetAttribute("sTitle")));
+		}
+		m_pStorage.m_pValue = iStorage != null && m_pStorages.ContainsKey(iStorage) ? iStorage : null;
+		m_pStorage.m_bEventsDisabled = bEventsDisabled;
+	}
+
+	/// <summary>
+	/// The group property slots, their grouping options and their columns show only when a slot
+	/// holds a property; the items carry no property values, so none is filled here.
+	/// </summary>
+	private void InitializeGroupProperties()
+	{
+		for (int i = 0; i < 20; i++)
+		{
+			bool bUsed = m_pGroupProperties[i].m_iProperty != null;
+			m_pGroupProperties[i].m_pContainer.m_bVisible = bUsed;
+			m_pLayout["pStockOptionsContainer[bGroupByGroupsProperties][" + i + "]"].m_bVisible = bUsed;
+			m_pDataGrid.Columns["iGroupProperty[" + i + "]"].Visible = bUsed;
+		}
+	}
+
+	/// <summary>
+	/// The office and storage grouping is offered only when the stock of several offices or
+	/// storages can be in the list; the group filter shows only when there are groups.
+	/// </summary>
+	private void InitializeScreen()
+	{
+		m_pLayout["pGroupByOfficesContainer"].m_bVisible = m_pOffice.m_pValue == null;
+		m_pLayout["pGroupByStoragesContainer"].m_bVisible = m_pStorage.m_pValue == null;
+		m_pLayout["pGroupContainer"].m_bVisible = m_pGroups.Count > 0;
+	}
+
+	/// <summary>
+	/// The rows (sElement) a one-command request (sCommand) answers, filtered by sAttribute = pValue
+	/// when given; none when the request failed (Send has reported it).
+	/// </summary>
+	private static ArrayList Get(string sCommand, string sElement, string sAttribute, object pValue)
+	{
+		ArrayList aRows = new ArrayList();
+		CCommunicationDocument pRequest = new CCommunicationDocument();
+		pRequest["Packet"].AppendChild(pRequest.CreateElement(sCommand));
+		if (sAttribute != null)
+		{
+			pRequest["Packet"][sCommand].SetAttribute(sAttribute, CXml.ObjToXml(pValue));
+		}
+		pRequest["Packet"][sCommand].SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+		CCommunicationDocument pReply = Send(pRequest);
+		if (pReply == null)
+		{
+			return aRows;
+		}
+		foreach (XmlNode pNode in pReply["Packet"].ChildNodes)
+		{
+			if (pNode is XmlElement && pNode.Name == sElement)
+			{
+				aRows.Add(pNode);
+			}
+		}
+		return aRows;
+	}
+
+	private static CCommunicationDocument Send(CCommunicationDocument pRequest)
+	{
+		return CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+	}
+
+	/// <summary>
+	/// One line of the report: the stock of an item (in an office or storage when grouped by them)
+	/// with its values, and the keys of the groups it belongs to.
+	/// </summary>
+	private class TLine
+	{
+		public object m_iOffice;
+		public object m_iStorage;
+		public object m_iItem;
+		public XmlElement m_pXmlItem;
+		public string m_sSupplierTitle = "";
+		public object m_iSupplier;
+		public decimal? m_iInputValueNett;
+		public decimal m_iAmount;
+		public string m_sGroup = "";
+		public string m_sGroupKey = "";
+	}
+
+	/// <summary>
+	/// With bFetchData the stock is read again (GetStock of the chosen item and storage, with the
+	/// storages, offices, items, groups, partners and the booked goods receipts for the last
+	/// purchase price and supplier) into m_pRStock. The stock rows that pass the filters make the
+	/// lines, grouped by the chosen options, which go to the grid (DataGrid), into pResult as HTML
+	/// (Printer) or into a file (ExportCSV, ExportTXT, ExportXML).
+	/// </summary>
+	public void Print(PrintType pType, [MarshalAs(UnmanagedType.U1)] bool bFetchData, ref StringBuilder pResult)
+	{
+		try
+		{
+			if (bFetchData)
+			{
+				CCommunicationDocument pRequest = new CCommunicationDocument();
+				XmlElement pGetStock = pRequest.CreateElement("GetStock");
+				pGetStock.SetAttribute("iItem", CXml.ObjToXml(m_iItem));
+				pGetStock.SetAttribute("iStorage", CXml.ObjToXml(m_pStorage.m_pValue));
+				pRequest["Packet"].AppendChild(pGetStock);
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetStorages"));
+				XmlElement pGetOffices = pRequest.CreateElement("GetOffices");
+				pGetOffices.SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+				pRequest["Packet"].AppendChild(pGetOffices);
+				XmlElement pGetItems = pRequest.CreateElement("GetItems");
+				pGetItems.SetAttribute("iItem", CXml.ObjToXml(m_iItem));
+				pGetItems.SetAttribute("sLanguage", CXml.ObjToXml(CManager.RegistryLanguage));
+				pRequest["Packet"].AppendChild(pGetItems);
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetGroups"));
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPartners"));
+				XmlElement pGetDocuments = pRequest.CreateElement("GetDocuments");
+				pGetDocuments.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_ACCEPTANCE));
+				pGetDocuments.SetAttribute("bBooked", CXml.ObjToXml(true));
+				pGetDocuments.SetAttribute("pToDate", CXml.ObjToXml(CDate.EndOfDate(m_pDate.Value)));
+				pRequest["Packet"].AppendChild(pGetDocuments);
+				CCommunicationDocument pReply = Send(pRequest);
+				if (pReply == null)
+				{
+					return;
+				}
+				m_pRStock = pReply;
+			}
+			if (m_pRStock["Packet"] == null)
+			{
+				m_pRStock = new CCommunicationDocument();
+			}
+
+			// the registries of the reply
+			Hashtable pStorages = new Hashtable();
+			Hashtable pOffices = new Hashtable();
+			Hashtable pGroups = new Hashtable();
+			Hashtable pPartners = new Hashtable();
+			m_pItems = new Hashtable();
+			// the last booked goods receipt line of each item: its document and line
+			Hashtable pInputs = new Hashtable();
+			ArrayList aStock = new ArrayList();
+			foreach (XmlNode pNode in m_pRStock["Packet"].ChildNodes)
+			{
+				XmlElement pElement = pNode as XmlElement;
+				if (pElement == null)
+				{
+					continue;
+				}
+				switch (pElement.Name)
+				{
+				case "Stock":
+					aStock.Add(pElement);
+					break;
+				case "Storage":
+					pStorages[pElement.GetAttribute("iStorage")] = pElement;
+					break;
+				case "Office":
+					pOffices[pElement.GetAttribute("iOffice")] = pElement;
+					break;
+				case "Item":
+					m_pItems[pElement.GetAttribute("iItem")] = pElement;
+					break;
+				case "Group":
+					pGroups[pElement.GetAttribute("iGroup")] = pElement;
+					break;
+				case "Partner":
+					pPartners[pElement.GetAttribute("iPartner")] = pElement;
+					break;
+				case "Document":
+					foreach (XmlNode pChild in pElement.ChildNodes)
+					{
+						XmlElement pLine = pChild as XmlElement;
+						if (pLine == null || pLine.Name != "Item" || pLine.GetAttribute("iItem") == "")
+						{
+							continue;
+						}
+						XmlElement[] aLast = pInputs[pLine.GetAttribute("iItem")] as XmlElement[];
+						if (aLast == null || Created(aLast[0]) <= Created(pElement))
+						{
+							pInputs[pLine.GetAttribute("iItem")] = new XmlElement[] { pElement, pLine };
+						}
+					}
+					break;
+				}
+			}
+
+			bool bItems = (m_pStockOptions["bItems"] as CCheckBox).Checked;
+			bool bGroupByOffices = (m_pStockOptions["bGroupByOffices"] as CCheckBox).Checked && m_pLayout["pGroupByOfficesContainer"].m_bVisible;
+			bool bGroupByStorages = (m_pStockOptions["bGroupByStorages"] as CCheckBox).Checked && m_pLayout["pGroupByStoragesContainer"].m_bVisible;
+			string sOldGroup = m_pOldGroup.m_pValue as string;
+
+			// the lines by item (and office/storage when grouped by them)
+			Hashtable pLines = new Hashtable();
+			ArrayList aLines = new ArrayList();
+			foreach (XmlElement pStock in aStock)
+			{
+				XmlElement pXmlStorage = pStorages[pStock.GetAttribute("iStorage")] as XmlElement;
+				XmlElement pXmlOffice = pXmlStorage == null ? null : pOffices[pXmlStorage.GetAttribute("iOffice")] as XmlElement;
+				XmlElement pXmlItem = m_pItems[pStock.GetAttribute("iItem")] as XmlElement;
+				if (pXmlItem == null || pXmlStorage == null)
+				{
+					continue;
+				}
+				// company, office and storage filters
+				if (m_pCompany.m_pValue != null && (pXmlOffice == null || pXmlOffice.GetAttribute("iCompany") != CXml.ObjToXml(m_pCompany.m_pValue)))
+				{
+					continue;
+				}
+				if (m_pOffice.m_pValue != null && pXmlStorage.GetAttribute("iOffice") != CXml.ObjToXml(m_pOffice.m_pValue))
+				{
+					continue;
+				}
+				if (m_pStorage.m_pValue != null && pXmlStorage.GetAttribute("iStorage") != CXml.ObjToXml(m_pStorage.m_pValue))
+				{
+					continue;
+				}
+				// item, group and old group filters
+				if (m_iItem != null && pXmlItem.GetAttribute("iItem") != CXml.ObjToXml(m_iItem))
+				{
+					continue;
+				}
+				if (m_pGroup.m_pValue != null && pXmlItem.GetAttribute("iGroup") != CXml.ObjToXml(m_pGroup.m_pValue))
+				{
+					continue;
+				}
+				if (sOldGroup != null && sOldGroup.Trim() != "" && pXmlItem.GetAttribute("sOldGroup").IndexOf(sOldGroup.Trim(), StringComparison.OrdinalIgnoreCase) < 0)
+				{
+					continue;
+				}
+				// the supplier is the partner of the item's last booked goods receipt
+				XmlElement[] aInput = pInputs[pXmlItem.GetAttribute("iItem")] as XmlElement[];
+				string sSupplier = aInput == null ? "" : aInput[0]["Partner"] != null && aInput[0]["Partner"].GetAttribute("iPartner") != "" ? aInput[0]["Partner"].GetAttribute("iPartner") : aInput[0].GetAttribute("iPartner");
+				if (m_iSupplier != null && sSupplier != CXml.ObjToXml(m_iSupplier))
+				{
+					continue;
+				}
+				string sKey = (bGroupByOffices ? pXmlStorage.GetAttribute("iOffice") : "") + "/" + (bGroupByStorages ? pXmlStorage.GetAttribute("iStorage") : "") + "/" + pXmlItem.GetAttribute("iItem");
+				TLine pLine = pLines[sKey] as TLine;
+				if (pLine == null)
+				{
+					pLine = new TLine();
+					pLine.m_iOffice = bGroupByOffices || m_pOffice.m_pValue != null ? CXml.XmlToObj(typeof(int), pXmlStorage.GetAttribute("iOffice")) : null;
+					pLine.m_iStorage = bGroupByStorages || m_pStorage.m_pValue != null ? CXml.XmlToObj(typeof(int), pXmlStorage.GetAttribute("iStorage")) : null;
+					pLine.m_iItem = CXml.XmlToObj(typeof(int), pXmlItem.GetAttribute("iItem"));
+					pLine.m_pXmlItem = pXmlItem;
+					pLine.m_iSupplier = sSupplier == "" ? null : CXml.XmlToObj(typeof(int), sSupplier);
+					XmlElement pXmlPartner = pPartners[sSupplier] as XmlElement;
+					pLine.m_sSupplierTitle = pXmlPartner != null ? pXmlPartner.GetAttribute("sTitle") : aInput != null && aInput[0]["Partner"] != null ? aInput[0]["Partner"].GetAttribute("sTitle") : "";
+					if (aInput != null)
+					{
+						decimal? iInputTotalNett = CXml.XmlToObj(typeof(decimal), aInput[1].GetAttribute("iInputTotalNett")) as decimal?;
+						decimal? iInputAmount = CXml.XmlToObj(typeof(decimal), aInput[1].GetAttribute("iAmount")) as decimal?;
+						decimal? iInputValueNett = CXml.XmlToObj(typeof(decimal), aInput[1].GetAttribute("iInputValueNett")) as decimal?;
+						pLine.m_iInputValueNett = iInputValueNett ?? (iInputTotalNett != null && iInputAmount != null && iInputAmount.Value != 0 ? (decimal?)decimal.Round(iInputTotalNett.Value / iInputAmount.Value, 4) : null);
+					}
+					XmlElement pXmlGroup = pGroups[pXmlItem.GetAttribute("iGroup")] as XmlElement;
+					pLine.m_sGroup = pXmlGroup == null ? "" : pXmlGroup.GetAttribute("sTitle");
+
+					// the groups the line belongs to, in the order of the options
+					ArrayList aGroupKey = new ArrayList();
+					if (bGroupByOffices)
+					{
+						aGroupKey.Add(pXmlOffice == null ? CXml.ObjToXml(pLine.m_iOffice) : pXmlOffice.GetAttribute("sTitle"));
+					}
+					if (bGroupByStorages)
+					{
+						aGroupKey.Add(pXmlStorage.GetAttribute("sTitle"));
+					}
+					if ((m_pStockOptions["bGroupByOldGroups"] as CCheckBox).Checked)
+					{
+						aGroupKey.Add(pXmlItem.GetAttribute("sOldGroup"));
+					}
+					if ((m_pStockOptions["bGroupByGroups"] as CCheckBox).Checked)
+					{
+						aGroupKey.Add(pLine.m_sGroup);
+					}
+					if ((m_pStockOptions["bGroupByTaxes"] as CCheckBox).Checked)
+					{
+						aGroupKey.Add(CTranslator.Translate("PageStock" + "_" + "4BBF25E9", "DDV %") + " " + ToDecimal(pXmlItem.GetAttribute("iOutputTaxPercent")).ToString("N2"));
+					}
+					if ((m_pStockOptions["bGroupBySuppliers"] as CCheckBox).Checked)
+					{
+						aGroupKey.Add(pLine.m_sSupplierTitle);
+					}
+					pLine.m_sGroupKey = string.Join(" / ", (string[])aGroupKey.ToArray(typeof(string)));
+					pLines[sKey] = pLine;
+					aLines.Add(pLine);
+				}
+				pLine.m_iAmount += ToDecimal(pStock.GetAttribute("iAmount"));
+			}
+
+			// grouped lines in the order of their groups, the items by cipher within a group
+			aLines.Sort(new LineComparer());
+
+			if (pType == PrintType.DataGrid)
+			{
+				m_pDataGrid.Rows.Clear();
+				m_pDataGrid.Columns["iOffice"].Visible = bGroupByOffices;
+				m_pDataGrid.Columns["iStorage"].Visible = bGroupByStorages;
+				TLine pGroup = null;
+				decimal[] aGroupTotals = null;
+				foreach (TLine pLine in aLines)
+				{
+					if (!bItems)
+					{
+						if (pGroup == null || pGroup.m_sGroupKey != pLine.m_sGroupKey)
+						{
+							if (pGroup != null)
+							{
+								AddGroupRow(pGroup, aGroupTotals);
+							}
+							pGroup = pLine;
+							aGroupTotals = new decimal[6];
+						}
+						decimal[] aValues = Values(pLine);
+						for (int i = 0; i < aGroupTotals.Length; i++)
+						{
+							aGroupTotals[i] += aValues[i];
+						}
+						continue;
+					}
+					DataGridViewRow pRow = m_pDataGrid.Rows[m_pDataGrid.Rows.Add()];
+					decimal[] aLineValues = Values(pLine);
+					pRow.Cells["iOffice"].Value = pLine.m_iOffice;
+					pRow.Cells["iStorage"].Value = pLine.m_iStorage;
+					pRow.Cells["iItem"].Value = pLine.m_iItem;
+					pRow.Cells["sCipher"].Value = pLine.m_pXmlItem.GetAttribute("sCipher");
+					pRow.Cells["sTitle"].Value = pLine.m_pXmlItem.GetAttribute("sTitle");
+					pRow.Cells["sInternalTitle"].Value = pLine.m_pXmlItem.GetAttribute("sInternalTitle");
+					pRow.Cells["sBarcodes"].Value = Barcodes(pLine.m_pXmlItem);
+					pRow.Cells["sSupplierTitle"].Value = pLine.m_sSupplierTitle;
+					pRow.Cells["sOldGroup"].Value = pLine.m_pXmlItem.GetAttribute("sOldGroup");
+					pRow.Cells["iGroup"].Value = pLine.m_sGroup;
+					pRow.Cells["iAmount"].Value = pLine.m_iAmount;
+					pRow.Cells["sUnit"].Value = pLine.m_pXmlItem.GetAttribute("sUnit");
+					pRow.Cells["iInputValueNett"].Value = pLine.m_iInputValueNett;
+					pRow.Cells["iInputTotalNett"].Value = pLine.m_iInputValueNett == null ? null : (object)aLineValues[0];
+					pRow.Cells["iMargin"].Value = pLine.m_iInputValueNett == null || aLineValues[0] == 0 ? null : (object)decimal.Round(aLineValues[1] * 100 / aLineValues[0] - 100, 2);
+					pRow.Cells["iMarginTotal"].Value = pLine.m_iInputValueNett == null ? null : (object)(aLineValues[1] - aLineValues[0]);
+					pRow.Cells["iTotalNett"].Value = aLineValues[1];
+					pRow.Cells["iOutputTaxPercent"].Value = ToDecimal(pLine.m_pXmlItem.GetAttribute("iOutputTaxPercent"));
+					pRow.Cells["iOutputTaxTotal"].Value = aLineValues[2];
+					pRow.Cells["iValue"].Value = CXml.XmlToObj(typeof(decimal), pLine.m_pXmlItem.GetAttribute("iValue"));
+					pRow.Cells["iTotal"].Value = aLineValues[3];
+				}
+				if (pGroup != null)
+				{
+					AddGroupRow(pGroup, aGroupTotals);
+				}
+			}
+			else if (pType == PrintType.Printer)
+			{
+				pResult = new StringBuilder();
+				pResult.Append("<h1>" + CXml.Escape(Text) + "</h1>");
+				pResult.Append("<p>" + CXml.Escape(CTranslator.Translate("PageStock" + "_" + "DATE", "Datum")) + ": " + m_pDate.Value.ToString("dd.MM.yyyy") +
+					(m_pStorage.m_pValue != null ? ", " + CXml.Escape(CTranslator.Translate("PageStock" + "_" + "STORAGE", "Skladišče")) + ": " + CXml.Escape(m_pStorage.Text) : "") +
+					(m_pOffice.m_pValue != null ? ", " + CXml.Escape(CTranslator.Translate("PageStock" + "_" + "OFFICE", "Poslovalnica")) + ": " + CXml.Escape(m_pOffice.Text) : "") + "</p>");
+				pResult.Append("<table width=\"100%\"><tr>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageStock" + "_" + "CIPHER", "Šifra")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageStock" + "_" + "4BBF25C0", "Naziv")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageStock" + "_" + "4BBF25C6", "Zaloga")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageStock" + "_" + "UNIT", "Enota")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageStock" + "_" + "4BBF25D0", "Nab. vred.")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageStock" + "_" + "4BBF25E5", "Vred. zal. brez DDV")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageStock" + "_" + "4BBF25EC", "Vred. DDV")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageStock" + "_" + "4BBF25F0", "MP cena")) + "</th>" +
+					"<th>" + CXml.Escape(CTranslator.Translate("PageStock" + "_" + "4BBF25F3", "Vred. zal.")) + "</th></tr>");
+				decimal[] aTotals = new decimal[6];
+				decimal[] aGroupTotals = null;
+				string sGroupKey = null;
+				foreach (TLine pLine in aLines)
+				{
+					if (sGroupKey == null || sGroupKey != pLine.m_sGroupKey)
+					{
+						if (sGroupKey != null && sGroupKey != "")
+						{
+							AppendTotal(pResult, sGroupKey, aGroupTotals);
+						}
+						sGroupKey = pLine.m_sGroupKey;
+						aGroupTotals = new decimal[6];
+						if (sGroupKey != "" && bItems)
+						{
+							pResult.Append("<tr><td colspan=\"9\"><b>" + CXml.Escape(sGroupKey) + "</b></td></tr>");
+						}
+					}
+					decimal[] aValues = Values(pLine);
+					for (int i = 0; i < aTotals.Length; i++)
+					{
+						aTotals[i] += aValues[i];
+						aGroupTotals[i] += aValues[i];
+					}
+					if (bItems)
+					{
+						pResult.Append("<tr><td>" + CXml.Escape(pLine.m_pXmlItem.GetAttribute("sCipher")) + "</td>" +
+							"<td>" + CXml.Escape(pLine.m_pXmlItem.GetAttribute("sTitle")) + "</td>" +
+							"<td align=\"right\">" + pLine.m_iAmount.ToString("N4") + "</td>" +
+							"<td>" + CXml.Escape(pLine.m_pXmlItem.GetAttribute("sUnit")) + "</td>" +
+							"<td align=\"right\">" + (pLine.m_iInputValueNett == null ? "" : aValues[0].ToString("N2")) + "</td>" +
+							"<td align=\"right\">" + aValues[1].ToString("N2") + "</td>" +
+							"<td align=\"right\">" + aValues[2].ToString("N2") + "</td>" +
+							"<td align=\"right\">" + ToDecimal(pLine.m_pXmlItem.GetAttribute("iValue")).ToString("N2") + "</td>" +
+							"<td align=\"right\">" + aValues[3].ToString("N2") + "</td></tr>");
+					}
+				}
+				if (sGroupKey != null && sGroupKey != "")
+				{
+					AppendTotal(pResult, sGroupKey, aGroupTotals);
+				}
+				AppendTotal(pResult, CTranslator.Translate("PageStock" + "_" + "TOTAL", "Skupaj"), aTotals);
+				pResult.Append("</table>");
+			}
+			else
+			{
+				Export(pType, aLines);
+			}
+		}
+		catch (Exception ex)
+		{
+			string error = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(error);
+			CDebug.Write(error);
+			CDebug.SendMail("Debug report", error);
+			CDebug.Show(error, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The lines of one group go together; within a group, by cipher.
+	/// </summary>
+	private class LineComparer : IComparer
+	{
+		public int Compare(object x, object y)
+		{
+			TLine pX = (TLine)x;
+			TLine pY = (TLine)y;
+			int iCompare = string.Compare(pX.m_sGroupKey, pY.m_sGroupKey, StringComparison.CurrentCulture);
+			if (iCompare != 0)
+			{
+				return iCompare;
+			}
+			iCompare = string.Compare(pX.m_pXmlItem.GetAttribute("sCipher"), pY.m_pXmlItem.GetAttribute("sCipher"), StringComparison.CurrentCulture);
+			if (iCompare != 0)
+			{
+				return iCompare;
+			}
+			return string.Compare(CXml.ObjToXml(pX.m_iStorage), CXml.ObjToXml(pY.m_iStorage), StringComparison.Ordinal);
+		}
+	}
+
+	private static DateTime Created(XmlElement pDocument)
+	{
+		return (CXml.XmlToObj(typeof(DateTime), pDocument.GetAttribute("pCreated")) as DateTime?) ?? DateTime.MinValue;
+	}
+
+	private static decimal ToDecimal(string sValue)
+	{
+		return (CXml.XmlToObj(typeof(decimal), sValue) as decimal?) ?? 0m;
+	}
+
+	/// <summary>
+	/// The values of a line: purchase value (amount times the last purchase price), stock value
+	/// without VAT, its VAT, stock value (amount times the retail price with VAT), the amount, and
+	/// the margin value.
+	/// </summary>
+	private static decimal[] Values(TLine pLine)
+	{
+		decimal iTotal = decimal.Round(pLine.m_iAmount * ToDecimal(pLine.m_pXmlItem.GetAttribute("iValue")), 2);
+		decimal iOutputTaxPercent = ToDecimal(pLine.m_pXmlItem.GetAttribute("iOutputTaxPercent"));
+		decimal iTotalNett = decimal.Round(iTotal * 100 / (100 + iOutputTaxPercent), 2);
+		decimal iInputTotalNett = pLine.m_iInputValueNett == null ? 0m : decimal.Round(pLine.m_iAmount * pLine.m_iInputValueNett.Value, 2);
+		return new decimal[] { iInputTotalNett, iTotalNett, iTotal - iTotalNett, iTotal, pLine.m_iAmount, pLine.m_iInputValueNett == null ? 0m : iTotalNett - iInputTotalNett };
+	}
+
+	/// <summary>
+	/// The barcodes of an item (its Barcode children), separated by commas.
+	/// </summary>
+	private static string Barcodes(XmlElement pItem)
+	{
+		ArrayList aBarcodes = new ArrayList();
+		foreach (XmlNode pNode in pItem.ChildNodes)
+		{
+			if (pNode is XmlElement && pNode.Name == "Barcode")
+			{
+				aBarcodes.Add(((XmlElement)pNode).GetAttribute("sBarcode"));
+			}
+		}
+		return string.Join(", ", (string[])aBarcodes.ToArray(typeof(string)));
+	}
+
+	/// <summary>
+	/// A row with the totals of a group, when the items are not shown.
+	/// </summary>
+	private void AddGroupRow(TLine pGroup, decimal[] aTotals)
+	{
+		DataGridViewRow pRow = m_pDataGrid.Rows[m_pDataGrid.Rows.Add()];
+		pRow.Cells["sTitle"].Value = pGroup.m_sGroupKey;
+		pRow.Cells["iInputTotalNett"].Value = aTotals[0];
+		pRow.Cells["iTotalNett"].Value = aTotals[1];
+		pRow.Cells["iOutputTaxTotal"].Value = aTotals[2];
+		pRow.Cells["iTotal"].Value = aTotals[3];
+		pRow.Cells["iAmount"].Value = aTotals[4];
+		pRow.Cells["iMarginTotal"].Value = aTotals[5];
+	}
+
+	private static void AppendTotal(StringBuilder pResult, string sTitle, decimal[] aTotals)
+	{
+		pResult.Append("<tr><td colspan=\"2\"><b>" + CXml.Escape(sTitle) + "</b></td>" +
+			"<td align=\"right\"><b>" + aTotals[4].ToString("N4") + "</b></td><td></td>" +
+			"<td align=\"right\"><b>" + aTotals[0].ToString("N2") + "</b></td>" +
+			"<td align=\"right\"><b>" + aTotals[1].ToString("N2") + "</b></td>" +
+			"<td align=\"right\"><b>" + aTotals[2].ToString("N2") + "</b></td><td></td>" +
+			"<td align=\"right\"><b>" + aTotals[3].ToString("N2") + "</b></td></tr>");
+	}
+
+	/// <summary>
+	/// The lines into a file the user chooses: CSV (semicolons), TXT (tabs) or XML (Stock with an
+	/// Item per line).
+	/// </summary>
+	private void Export(PrintType pType, ArrayList aLines)
+	{
+		SaveFileDialog pDialog = new SaveFileDialog();
+		pDialog.FileName = "Zaloga." + (pType == PrintType.ExportCSV ? "csv" : pType == PrintType.ExportTXT ? "txt" : "xml");
+		pDialog.Filter = pType == PrintType.ExportCSV ? "CSV|*.csv" : pType == PrintType.ExportTXT ? "TXT|*.txt" : "XML|*.xml";
+		if (pDialog.ShowDialog() != DialogResult.OK)
+		{
+			return;
+		}
+		string[] aColumns = new string[] { "sCipher", "sTitle", "iAmount", "sUnit", "iInputTotalNett", "iTotalNett", "iOutputTaxTotal", "iValue", "iTotal" };
+		if (pType == PrintType.ExportXML)
+		{
+			XmlDocument pXml = new XmlDocument();
+			XmlElement pRoot = pXml.CreateElement("Stock");
+			pRoot.SetAttribute("pDate", CXml.ObjToXml(m_pDate.Value));
+			pXml.AppendChild(pRoot);
+			foreach (TLine pLine in aLines)
+			{
+				string[] aValues = ExportValues(pLine, false);
+				XmlElement pItem = pXml.CreateElement("Item");
+				pItem.SetAttribute("iItem", CXml.ObjToXml(pLine.m_iItem));
+				pItem.SetAttribute("iStorage", CXml.ObjToXml(pLine.m_iStorage));
+				for (int i = 0; i < aColumns.Length; i++)
+				{
+					pItem.SetAttribute(aColumns[i], aValues[i]);
+				}
+				pRoot.AppendChild(pItem);
+			}
+			pXml.Save(pDialog.FileName);
+			return;
+		}
+		string sSeparator = pType == PrintType.ExportCSV ? ";" : "\t";
+		StringBuilder pText = new StringBuilder();
+		pText.Append(string.Join(sSeparator, aColumns) + "\r\n");
+		foreach (TLine pLine in aLines)
+		{
+			pText.Append(string.Join(sSeparator, ExportValues(pLine, true)) + "\r\n");
+		}
+		System.IO.File.WriteAllText(pDialog.FileName, pText.ToString(), Encoding.UTF8);
+	}
+
+	private static string[] ExportValues(TLine pLine, bool bText)
+	{
+		decimal[] aValues = Values(pLine);
+		string[] aResult = new string[] { pLine.m_pXmlItem.GetAttribute("sCipher"), pLine.m_pXmlItem.GetAttribute("sTitle"), CXml.ObjToXml(pLine.m_iAmount), pLine.m_pXmlItem.GetAttribute("sUnit"), CXml.ObjToXml(aValues[0]), CXml.ObjToXml(aValues[1]), CXml.ObjToXml(aValues[2]), pLine.m_pXmlItem.GetAttribute("iValue"), CXml.ObjToXml(aValues[3]) };
+		if (bText)
+		{
+			for (int i = 0; i < aResult.Length; i++)
+			{
+				aResult[i] = (aResult[i] ?? "").Replace(";", ",").Replace("\t", " ").Replace("\r", " ").Replace("\n", " ");
+			}
+		}
+		return aResult;
+	}
+
+	/// <summary>
+	/// The preview's renderer: the report as HTML (Print with PrintType.Printer), reading the stock
+	/// again when the first argument says so.
+	/// </summary>
+	public static StringBuilder PrintCallBack(object pData)
+	{
+		try
+		{
+			bool bFetchData = (bool)(pData as object[])[0];
+			StringBuilder pResult = null;
+			Instance.Print(PrintType.Printer, bFetchData, ref pResult);
+			return pResult;
+		}
+		catch (Exception ex)
+		{
+			string error = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(error);
+			CDebug.Write(error);
+			CDebug.SendMail("Debug report", error);
+			CDebug.Show(error, CDebug.Error);
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// The item to show: a typed cipher that names an item is taken as it is; otherwise the item
+	/// list (CWndItems) opens with the typed text. Nothing chosen clears the item.
+	/// </summary>
+	public void SelectItem()
+	{
+		try
+		{
+			string sSearch = m_pItemSearch.m_pValue as string;
+			XmlElement pXmlItem = null;
+			if (sSearch != null && sSearch.Trim() != "")
+			{
+				ArrayList aItems = Get("GetItems", "Item", "sCipher", sSearch.Trim());
+				pXmlItem = aItems.Count == 1 ? aItems[0] as XmlElement : null;
+			}
+			if (pXmlItem == null)
+			{
+				CWndItems pItems = CWndItems.Instance;
+				pItems.m_pInput.m_bEventsDisabled = true;
+				pItems.m_pInput.m_pValue = sSearch;
+				pItems.m_pInput.m_bEventsDisabled = false;
+				if (pItems.ShowDialog() != DialogResult.OK || pItems.m_pDataGrid.CurrentRow == null || pItems.m_pDataGrid.CurrentRow.Cells["iItem"].Value == null)
+				{
+					m_iItem = null;
+					m_pItemSearch.m_bEventsDisabled = true;
+					m_pItemSearch.m_pValue = null;
+					m_pItemSearch.m_bEventsDisabled = false;
+					return;
+				}
+				ArrayList aItems = Get("GetItems", "Item", "iItem", pItems.m_pDataGrid.CurrentRow.Cells["iItem"].Value);
+				pXmlItem = aItems.Count > 0 ? aItems[0] as XmlElement : null;
+				if (pXmlItem == null)
+				{
+					CDebug.Show(CTranslator.Translate("PageStock" + "_" + "ITEMNOTEXISTS", "Artikel ne obstaja."), CDebug.Error);
+					return;
+				}
+			}
+			m_iItem = CXml.XmlToObj(typeof(int), pXmlItem.GetAttribute("iItem")) as ValueType;
+			m_pItemSearch.m_bEventsDisabled = true;
+			m_pItemSearch.m_pValue = pXmlItem.GetAttribute("sCipher");
+			m_pItemSearch.m_bEventsDisabled = false;
+		}
+		catch (Exception ex)
+		{
+			string error = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(error);
+			CDebug.Write(error);
+			CDebug.SendMail("Debug report", error);
+			CDebug.Show(error, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The supplier to show the items of, chosen in the partner list (CWndPartners) searched by the
+	/// typed text. Nothing chosen clears the supplier.
+	/// </summary>
+	public void SelectSupplier()
+	{
+		try
+		{
+			CWndPartners pPartners = CWndPartners.Instance;
+			pPartners.m_pInput.m_bEventsDisabled = true;
+			pPartners.m_pInput.m_pValue = m_pSupplierSearch.m_pValue;
+			pPartners.m_pInput.m_bEventsDisabled = false;
+			ArrayList aPartners = null;
+			if (pPartners.ShowDialog() == DialogResult.OK && pPartners.m_iPartner != null)
+			{
+				aPartners = Get("GetPartners", "Partner", "iPartner", pPartners.m_iPartner);
+			}
+			XmlElement pXmlPartner = aPartners != null && aPartners.Count > 0 ? aPartners[0] as XmlElement : null;
+			m_iSupplier = pXmlPartner == null ? null : CXml.XmlToObj(typeof(int), pXmlPartner.GetAttribute("iPartner")) as ValueType;
+			m_pSupplierSearch.m_bEventsDisabled = true;
+			m_pSupplierSearch.m_pValue = pXmlPartner == null ? null : pXmlPartner.GetAttribute("sTitle");
+			m_pSupplierSearch.m_bEventsDisabled = false;
+		}
+		catch (Exception ex)
+		{
+			string error = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(error);
+			CDebug.Write(error);
+			CDebug.SendMail("Debug report", error);
+			CDebug.Show(error, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// A company reloads its offices and an office its storages; the
+	/// grouping options offered follow the filters.
+	/// </summary>
+	public void OnValueChanged(object sender, EventArgs EventArgs)
+	{
+		try
+		{
+			if (sender == m_pCompany)
+			{
+				InitializeOffices();
+				InitializeStorages();
+			}
+			if (sender == m_pOffice)
+			{
+				InitializeStorages();
+			}
+			InitializeScreen();
+		}
+		catch (Exception ex)
+		{
+			string error = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(error);
+			CDebug.Write(error);
+			CDebug.SendMail("Debug report", error);
+			CDebug.Show(error, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The document-creation items offer where to create: the cashiers for an invoice or a delivery
+	/// note (GetCashiers), the target storages for a transfer (GetStorages). Each choice carries its
+	/// id in m_pData and keeps the name of its item, so OnSubmit treats it like the item itself.
+	/// </summary>
+	public void OnDropDownOpening(object sender, EventArgs EventArgs)
+	{
+		try
+		{
+			CToolStripMenuItem pItem = sender as CToolStripMenuItem;
+			if (pItem == null)
+			{
+				return;
+			}
+			pItem.DropDownItems.Clear();
+			bool bShift = pItem.Name == "OpenCashierShift";
+			foreach (XmlElement pXmlChoice in bShift ? Get("GetStorages", "Storage", null, null) : Get("GetCashiers", "Cashier", null, null))
+			{
+				CToolStripMenuItem pChoice = new CToolStripMenuItem();
+				pChoice.Name = pItem.Name;
+				pChoice.Text = pXmlChoice.GetAttribute("sTitle");
+				pChoice.m_pData = CXml.XmlToObj(typeof(int), pXmlChoice.GetAttribute(bShift ? "iStorage" : "iCashier"));
+				pChoice.Submit += OnSubmit;
+				pItem.DropDownItems.Add(pChoice);
+			}
+		}
+		catch (Exception ex)
+		{
+			string error = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(error);
+			CDebug.Write(error);
+			CDebug.SendMail("Debug report", error);
+			CDebug.Show(error, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The item rows chosen in the list (the selected ones, else the current one), or null after
+	/// telling that none is chosen.
+	/// </summary>
+	private ArrayList SelectedRows()
+	{
+		ArrayList aRows = new ArrayList();
+		foreach (DataGridViewRow pRow in m_pDataGrid.SelectedRows)
+		{
+			if (pRow.Cells["iItem"].Value != null)
+			{
+				aRows.Add(pRow);
+			}
+		}
+		if (aRows.Count == 0 && m_pDataGrid.CurrentRow != null && m_pDataGrid.CurrentRow.Cells["iItem"].Value != null)
+		{
+			aRows.Add(m_pDataGrid.CurrentRow);
+		}
+		if (aRows.Count == 0)
+		{
+			CDebug.Show(CTranslator.Translate("PageStock" + "_" + "ITEMNOTSELECTED", "Artikel ni izbran."), CDebug.Error);
+			return null;
+		}
+		aRows.Sort(new RowComparer());
+		return aRows;
+	}
+
+	private class RowComparer : IComparer
+	{
+		public int Compare(object x, object y)
+		{
+			return ((DataGridViewRow)x).Index.CompareTo(((DataGridViewRow)y).Index);
+		}
+	}
+
+	/// <summary>
+	/// "Kreiraj račun" / "Kreiraj dobavnico": a new document of iDocumentType at the cash register
+	/// (on the cashier iCashier, the register's own for null) with the chosen items and their stock
+	/// as the amounts.
+	/// </summary>
+	private void OpenCashier(int iDocumentType, ValueType iCashier)
+	{
+		ArrayList aRows = SelectedRows();
+		if (aRows == null)
+		{
+			return;
+		}
+		CPageCashier pPageCashier = CWndManager.Instance.m_pPageCashier;
+		CWndManager.Instance.SelectPage(pPageCashier);
+		if (iCashier == null)
+		{
+			if (pPageCashier.m_pXmlCashier == null)
+			{
+				return;
+			}
+			iCashier = CXml.XmlToObj(typeof(int), pPageCashier.m_pXmlCashier.GetAttribute("iCashier")) as ValueType;
+		}
+		if (!pPageCashier.OpenDocument((int)iCashier, iDocumentType, true, false))
+		{
+			return;
+		}
+		foreach (DataGridViewRow pRow in aRows)
+		{
+			pPageCashier.AddItem(pRow.Cells["iItem"].Value as ValueType, pRow.Cells["iAmount"].Value as ValueType);
+		}
+	}
+
+	/// <summary>
+	/// "Kreiraj premik med skladišči": a transfer of the chosen items with their stock out of their
+	/// storage (to iTargetStorage when chosen) is stored and opened in the transfer dialog; it is
+	/// removed again when the dialog is left without saving.
+	/// </summary>
+	private void CreateShift(ValueType iTargetStorage)
+	{
+		ArrayList aRows = SelectedRows();
+		if (aRows == null)
+		{
+			return;
+		}
+		object iStorage = m_pStorage.m_pValue;
+		foreach (DataGridViewRow pRow in aRows)
+		{
+			if (pRow.Cells["iStorage"].Value != null)
+			{
+				if (iStorage != null && !iStorage.Equals(pRow.Cells["iStorage"].Value))
+				{
+					CDebug.Show(CTranslator.Translate("PageStock" + "_" + "ONESTORAGE", "Izbrani artikli morajo biti iz enega skladišča."), CDebug.Error);
+					return;
+				}
+				iStorage = pRow.Cells["iStorage"].Value;
+			}
+		}
+		XmlElement pXmlStorage = iStorage == null ? null : m_pStorages[iStorage] as XmlElement;
+		if (pXmlStorage == null)
+		{
+			CDebug.Show(CTranslator.Translate("PageStock" + "_" + "STORAGENOTSELECTED", "Skladišče ni izbrano."), CDebug.Error);
+			return;
+		}
+		object iOffice = CXml.XmlToObj(typeof(int), pXmlStorage.GetAttribute("iOffice"));
+		XmlElement pXmlOffice = iOffice == null ? null : m_pOffices[iOffice] as XmlElement;
+
+		CCommunicationDocument pRequest = new CCommunicationDocument();
+		XmlElement pDocument = pRequest.CreateElement("AddDocument");
+		pRequest["Packet"].AppendChild(pDocument);
+		pDocument.SetAttribute("iComputer", CXml.ObjToXml(CManager.Computer));
+		pDocument.SetAttribute("iType", CXml.ObjToXml(CCommon.DOCUMENT_SHIFT));
+		pDocument.SetAttribute("iStatus", CXml.ObjToXml(3));
+		pDocument.SetAttribute("iCompany", pXmlOffice == null ? "" : pXmlOffice.GetAttribute("iCompany"));
+		pDocument.SetAttribute("iOffice", pXmlStorage.GetAttribute("iOffice"));
+		pDocument.SetAttribute("iStorage", pXmlStorage.GetAttribute("iStorage"));
+		XmlElement pXmlTarget = iTargetStorage == null ? null : Get("GetStorages", "Storage", "iStorage", iTargetStorage).Count > 0 ? Get("GetStorages", "Storage", "iStorage", iTargetStorage)[0] as XmlElement : null;
+		if (pXmlTarget != null)
+		{
+			ArrayList aTargetOffices = Get("GetOffices", "Office", "iOffice", CXml.XmlToObj(typeof(int), pXmlTarget.GetAttribute("iOffice")));
+			pDocument.SetAttribute("iTargetCompany", aTargetOffices.Count > 0 ? (aTargetOffices[0] as XmlElement).GetAttribute("iCompany") : "");
+			pDocument.SetAttribute("iTargetOffice", pXmlTarget.GetAttribute("iOffice"));
+			pDocument.SetAttribute("iTargetStorage", pXmlTarget.GetAttribute("iStorage"));
+		}
+		pDocument.SetAttribute("pCreated", CXml.ObjToXml(DateTime.Now));
+		pDocument.SetAttribute("iYear", CXml.ObjToXml(DateTime.Now.Year));
+		foreach (DataGridViewRow pRow in aRows)
+		{
+			XmlElement pXmlItem = m_pItems[CXml.ObjToXml(pRow.Cells["iItem"].Value)] as XmlElement;
+			XmlElement pItem = pRequest.CreateElement("Item");
+			pItem.SetAttribute("iItem", CXml.ObjToXml(pRow.Cells["iItem"].Value));
+			pItem.SetAttribute("sCipher", CXml.ObjToXml(pRow.Cells["sCipher"].Value));
+			pItem.SetAttribute("sBarcodes", CXml.ObjToXml(pRow.Cells["sBarcodes"].Value));
+			pItem.SetAttribute("sTitle", CXml.ObjToXml(pRow.Cells["sTitle"].Value));
+			pItem.SetAttribute("sUnit", CXml.ObjToXml(pRow.Cells["sUnit"].Value));
+			pItem.SetAttribute("iValue", pXmlItem == null ? "" : pXmlItem.GetAttribute("iValue"));
+			pItem.SetAttribute("iAmount", CXml.ObjToXml(pRow.Cells["iAmount"].Value));
+			pDocument.AppendChild(pItem);
+		}
+		CCommunicationDocument pReply = Send(pRequest);
+		if (pReply == null || pReply["Packet"]["Document"] == null)
+		{
+			return;
+		}
+		ValueType iComputer = CXml.XmlToObj(typeof(int), pReply["Packet"]["Document"].GetAttribute("iComputer")) as ValueType;
+		ValueType iSequence = CXml.XmlToObj(typeof(int), pReply["Packet"]["Document"].GetAttribute("iSequence")) as ValueType;
+		CWndAddShift.Instance.m_iComputer = iComputer;
+		CWndAddShift.Instance.m_iSequence = iSequence;
+		if (CWndAddShift.Instance.ShowDialog() != DialogResult.OK)
+		{
+			CWndAddShift.DeleteDocument((int)iComputer, (int)iSequence);
 		}
 	}
 
