@@ -345,6 +345,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_BOOKTDRS","Ročni vnos v TDR"),delegate { return CPageBookTDrs.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_ITEMSCARDS","Kartice art."),delegate { return CPageItemsCards.Instance; });
 			AddMenuPage(pStock,CTranslator.Translate("WndManager_ERRORS","Napake"),delegate { return CPageErrors.Instance; });
+			AddMenuPage(pStock,CTranslator.Translate("WndManager_STOCKITEMS","Zaloga art."),delegate { return CPageStock.Instance; });
 
 			//settings
 
