@@ -585,6 +585,15 @@ internal partial class CPageStock : CPage
 				case "OpenCashierShift":
 					CreateShift(pMenuItem.m_pData as ValueType);
 					break;
+				case "ItemsCard":
+					// The item card of the current line's item.
+					if (m_pDataGrid.CurrentRow != null && m_pDataGrid.CurrentRow.Cells["iItem"].Value != null)
+					{
+						CPageItemsCards.Instance.m_iItem = m_pDataGrid.CurrentRow.Cells["iItem"].Value as ValueType;
+						CPageItemsCards.Instance.InitializeItem();
+						CWndManager.Instance.SelectPage(CPageItemsCards.Instance);
+					}
+					break;
 				case "DisplayBarcodes":
 					m_pDataGrid.Columns["sBarcodes"].Visible = !m_pDataGrid.Columns["sBarcodes"].Visible;
 					pMenuItem.Checked = m_pDataGrid.Columns["sBarcodes"].Visible;
