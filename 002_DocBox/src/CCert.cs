@@ -30,30 +30,21 @@ internal class CCert
   /// <returns></returns>
   public static X509CertificateCollection GetMyX509Certificates()
   {
-    uint pEnumerator, pCertStore;
-
     X509CertificateCollection pResult = new X509CertificateCollection();
 
     try
     {
-      pCertStore = CCertExternalInvokes.CertOpenSystemStore( 0, "My" );
+      // The user's "My" store, read through X509Store (Crypt32's CertOpenSystemStore is Windows
+      // only; under Mono the same store is kept by X509Store).
+      X509Store pCertStore = new X509Store( StoreName.My, StoreLocation.CurrentUser );
+      pCertStore.Open( OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly );
 
-      if( pCertStore == 0 )
+      foreach( X509Certificate2 pCertificate in pCertStore.Certificates )
       {
-        return pResult;
+        pResult.Add( pCertificate );
       }
 
-      // Passing the previous context back advances the enumeration and releases it, so each
-      // certificate is wrapped before the next call. A result of 0 ends the walk.
-      pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, 0 );
-      while( pEnumerator != 0 )
-      {
-        System.IntPtr pintptrPointer = new System.IntPtr( (int) pEnumerator );
-        pResult.Add( new X509Certificate( pintptrPointer ) );
-        pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, pEnumerator );
-      }
-
-      CCertExternalInvokes.CertCloseStore( pCertStore, 0 );
+      pCertStore.Close();
     } catch( System.Exception ex )
     {
     }
@@ -85,28 +76,16 @@ internal class CCert
   /// <returns></returns>
   public static X509Certificate2Collection GetMyX509Certificates2()
   {
-    uint pEnumerator, pCertStore;
-
     X509Certificate2Collection pResult = new X509Certificate2Collection();
 
     try
     {
-      pCertStore = CCertExternalInvokes.CertOpenSystemStore( 0, "My" );
+      X509Store pCertStore = new X509Store( StoreName.My, StoreLocation.CurrentUser );
+      pCertStore.Open( OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly );
 
-      if( pCertStore == 0 )
-      {
-        return pResult;
-      }
+      pResult.AddRange( pCertStore.Certificates );
 
-      pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, 0 );
-      while( pEnumerator != 0 )
-      {
-        System.IntPtr pintptrPointer = new System.IntPtr( (int) pEnumerator );
-        pResult.Add( new X509Certificate2( pintptrPointer ) );
-        pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, pEnumerator );
-      }
-
-      CCertExternalInvokes.CertCloseStore( pCertStore, 0 );
+      pCertStore.Close();
     } catch( System.Exception ex )
     {
     }

@@ -275,6 +275,7 @@ internal partial class CManager
     "GisPrestige/Offices",
     "KSPrestige",
     "LoyaltESystem",
+    "Moneta",
     "RelaxPrestige",
     "MailTemplates",
     "SendMail",

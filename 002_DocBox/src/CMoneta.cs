@@ -103,6 +103,13 @@ class CMoneta : IDisposable
 	Reversed = 14,
 	Confirmed = 15,
 	TokenConfirmed = 16,
+	// The names the payment window (CWndMoneta) reads the same codes by: a created transaction is
+	// prepared and a confirmed token waits for its entry; an expired-and-failed one is not
+	// confirmed, and a reversed one is a failure.
+	Prepared = Created,
+	WaitForApproval = TokenConfirmed,
+	NotConfirmed = ExpiredFailed,
+	Failure = Reversed,
     };
 
     public string m_sPin;

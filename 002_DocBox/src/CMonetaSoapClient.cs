@@ -28,6 +28,12 @@ internal class CMonetaSoapClient : System.Web.Services.Protocols.SoapHttpClientP
 			{
 				this.Url = "https://eterminal.moneta.si/mpay.mgw.public/public.asmx";
 			}
+			// Options/Moneta sAddress, when set, takes the place of the gateway's address.
+			string sAddress = CXml.XmlToObj(typeof(string), COptions.m_pOptions["Options"]["Moneta"].GetAttribute("sAddress")) as string;
+			if (sAddress != null && sAddress.Length > 0)
+			{
+				this.Url = sAddress;
+			}
 
 			// The gateway authenticates the terminal with this client certificate. The constructor
 			// throws when the certificate is not found, so a client without a certificate is never

@@ -154,6 +154,119 @@ partial class CWndMoneta : CWindow
 
   // Dogodki //
 
+  /// <summary>
+  /// Asks the gateway for a token for the cash register's total (m_pPageCashier) with the
+  /// terminal's certificate and PIN (Options/Moneta sCertificate, sPin, bTesting), shows the token
+  /// the buyer enters in the phone and starts polling its transaction. A token that can't be had
+  /// is reported and the window closes with Abort.
+  /// </summary>
+  public void OnLoad(object a, EventArgs b)
+  {
+    try
+    {
+      m_sToken = null;
+      m_sTransactionId = null;
+      m_pValidUntil = null;
+      m_pTransactionStatus = null;
+      (m_pLayout["sToken"].Label as Label).Text = "";
+
+      System.Xml.XmlElement pOptions = COptions.m_pOptions["Options"]["Moneta"];
+      CMoneta.TToken pToken = null;
+
+      try
+      {
+        m_pMoneta = new CMoneta(CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sCertificate")) as string,
+                                CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sPin")) as string,
+                                CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bTesting")) as bool? == true);
+        pToken = m_pMoneta.GetToken((decimal)m_pPageCashier.m_pTotal.m_pValue);
+      }
+      catch(Exception e)
+      {
+        CDebug.Show(CTranslator.Translate(CT.T("WndMoneta") + "_" + "TOKENERROR", "Napaka pri pridobivanju žetona.") + " [" + e.Message + "]", CDebug.Error);
+        DialogResult = System.Windows.Forms.DialogResult.Abort;
+        return;
+      }
+
+      if(pToken.m_iErrorCode != 0)
+      {
+        CDebug.Show(CTranslator.Translate(CT.T("WndMoneta") + "_" + "TOKENERROR", "Napaka pri pridobivanju žetona.") + " [" + pToken.m_sErrorDescription + "]", CDebug.Error);
+        DialogResult = System.Windows.Forms.DialogResult.Abort;
+        return;
+      }
+
+      m_sToken = pToken.m_sToken;
+      m_sTransactionId = pToken.m_sTransactionId;
+      m_pValidUntil = pToken.m_pValidUntil;
+      (m_pLayout["sToken"].Label as Label).Text = 
+        CTranslator.Translate(CT.T("WndMoneta") + "_" + "5017C158", "Žeton") + ": " +
+        m_sToken + " (" +
+        CTranslator.Translate(CT.T("WndMoneta") + "_" + "5017C167", "čakam na vnos žetona") + ")";
+      m_pTimer.Start();
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
+  /// <summary>
+  /// Polling ends with the window. A window closed while its transaction is still open (neither
+  /// paid nor aborted) cancels it at the gateway as Escape does, and stays open when the gateway
+  /// refuses the cancellation.
+  /// </summary>
+  public void OnClosing(object a, System.ComponentModel.CancelEventArgs b)
+  {
+    try
+    {
+      m_pTimer.Stop();
+
+      if(DialogResult != System.Windows.Forms.DialogResult.OK && DialogResult != System.Windows.Forms.DialogResult.Abort && m_pMoneta != null && m_sTransactionId != null)
+      {
+        CMoneta.TTransactionCancellation pCancellation = null;
+        string sError = null;
+
+        try
+        {
+          pCancellation = m_pMoneta.CancelTransaction(m_sTransactionId);
+          if(pCancellation.m_iErrorCode != 0)
+            sError = pCancellation.m_sErrorDescription;
+        }
+        catch(Exception e)
+        {
+          sError = e.Message;
+        }
+
+        if(sError != null)
+        {
+          CDebug.Show(CTranslator.Translate(CT.T("WndMoneta") + "_" + "4BBF2F5B", "Napaka poskusu prekinitve transakcije.") + " [" + sError + "]", CDebug.Error);
+          m_pTimer.Start();
+          b.Cancel = true;
+          return;
+        }
+      }
+
+      if(m_pMoneta != null)
+      {
+        m_pMoneta.Dispose();
+        m_pMoneta = null;
+      }
+    }
+    catch(Exception e)
+    {
+      string s;
+
+      s = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(s);
+      CDebug.Write(s);
+      CDebug.SendMail("Debug report", s);
+      CDebug.Show(s, CDebug.Error);
+    }
+  }
   public void OnKeyDown(object a, KeyEventArgs b)
   {
     try

@@ -946,6 +946,11 @@ internal partial class CWndPayment : CWindow
                 {
                     return false;
                 }
+                // A payment by Moneta is paid from the buyer's phone in the Moneta window.
+                if (pPayment != null && pPayment.GetAttribute("iType") == CXml.ObjToXml(CCommon.PAYMENT_MONETA) && pRow.Cells["iAmount"].Value is decimal && (decimal)pRow.Cells["iAmount"].Value != 0 && MonetaPayment((decimal)pRow.Cells["iAmount"].Value) == false)
+                {
+                    return false;
+                }
             }
             m_iPayment = iPayment;
             m_iPayback = iPayment - iTotal;
@@ -985,6 +990,23 @@ internal partial class CWndPayment : CWindow
             return false;
         }
         return true;
+    }
+
+    /// <summary>
+    /// The Moneta window (CWndMoneta) asks the gateway for a token for the document's total, which
+    /// the buyer confirms in the phone; so only the whole total is paid by Moneta. False when it
+    /// was not paid (the window shows why) or was cancelled.
+    /// </summary>
+    public bool MonetaPayment(decimal iAmount)
+    {
+        if (iAmount != (decimal)m_pPageCashier.m_pTotal.m_pValue)
+        {
+            CWindow.ErrorBox(CTranslator.Translate("WndPayment_MONETAWHOLE", "Z Moneto je mogoče plačati samo celoten znesek."));
+            return false;
+        }
+        CWndMoneta pWnd = CWndMoneta.Instance;
+        pWnd.m_pPageCashier = m_pPageCashier;
+        return pWnd.ShowDialog() == DialogResult.OK;
     }
 
     /// <summary>
