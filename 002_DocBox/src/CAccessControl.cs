@@ -62,6 +62,141 @@ internal partial class CAccessControl
             string sCard = "00090011" + CFormat.Format(sBarcode, CFormat.Right, "0", 28);
             return sCard;
         }
+
+        /// <summary>
+        /// Same connection handling as CGantner.Send, on the Metra port 6771 when the address has
+        /// no ":port" part. The reply is a package like the request, read up to its closing
+        /// </package> tag, with package/result/errorcode (0 = done) and errormessage.
+        /// </summary>
+        private static System.Xml.XmlDocument Send(string sAddress, string sRequest, ref int iErrorCode, [MarshalAs(UnmanagedType.U1)] bool bReadResponse)
+        {
+            string sMessage;
+            try
+            {
+                // A stream idle for more than 10 seconds is dropped and a new connection is made.
+                if (m_pNetworkStreamLastUsed == null || (DateTime.Now - (DateTime)m_pNetworkStreamLastUsed).TotalSeconds > 10.0)
+                {
+                    m_pNetworkStream = null;
+                }
+
+                if (m_pNetworkStream == null)
+                {
+                    if (sAddress == null || sAddress.Equals(""))
+                    {
+                        m_sLastError = "Address not set.";
+                        return null;
+                    }
+
+                    string[] aParts = sAddress.Split(new char[1] { ':' });
+                    int port = 6771;
+                    if (aParts.Length >= 2)
+                    {
+                        port = int.Parse(aParts[1]);
+                    }
+
+                    System.Net.Sockets.TcpClient tcpClient = new System.Net.Sockets.TcpClient();
+                    tcpClient.Connect(aParts[0], port);
+                    m_pNetworkStream = tcpClient.GetStream();
+                    m_pNetworkStream.ReadTimeout = 5000;
+                }
+
+                m_pNetworkStreamLastUsed = DateTime.Now;
+                if (sRequest != null && !sRequest.Equals(""))
+                {
+                    if (m_bLog)
+                    {
+                        sMessage = "CAccessControl: Sending request [" + sRequest + "]";
+                        CDebug.Debug(sMessage);
+                        CDebug.Write(sMessage);
+                    }
+
+                    byte[] bytes = System.Text.Encoding.ASCII.GetBytes(sRequest);
+                    m_pNetworkStream.Write(bytes, 0, bytes.Length);
+                }
+
+                if (!bReadResponse)
+                {
+                    return null;
+                }
+
+                // Bytes are read one at a time until the closing </package> tag or end of stream.
+                StringBuilder stringBuilder = new StringBuilder();
+                StringBuilder stringBuilder2 = null;
+                char cPrevChar = '\0';
+                string sEndOfResponse = "package";
+                while (true)
+                {
+                    int iByte = m_pNetworkStream.ReadByte();
+                    if (iByte == -1)
+                    {
+                        break;
+                    }
+
+                    char cChar = (char)iByte;
+                    stringBuilder.Append(cChar);
+                    if (cChar == '/' && cPrevChar == '<')
+                    {
+                        stringBuilder2 = new StringBuilder();
+                    }
+                    else if (cChar == '>')
+                    {
+                        if (stringBuilder2 != null && stringBuilder2.ToString() == sEndOfResponse)
+                        {
+                            break;
+                        }
+
+                        stringBuilder2 = null;
+                    }
+                    else if (stringBuilder2 != null)
+                    {
+                        stringBuilder2.Append(cChar);
+                        if (!sEndOfResponse.StartsWith(stringBuilder2.ToString()))
+                        {
+                            stringBuilder2 = null;
+                        }
+                    }
+
+                    cPrevChar = cChar;
+                }
+
+                string sResponse = stringBuilder.ToString();
+                if (m_bLog)
+                {
+                    sMessage = "CAccessControl: Received response [" + sResponse + "]";
+                    CDebug.Debug(sMessage);
+                    CDebug.Write(sMessage);
+                }
+
+                System.Xml.XmlDocument xmlDocument = new System.Xml.XmlDocument();
+                xmlDocument.LoadXml(sResponse);
+                iErrorCode = int.Parse(xmlDocument["package"]["result"]["errorcode"].InnerText);
+                if (iErrorCode != 0)
+                {
+                    m_sLastError = xmlDocument["package"]["result"]["errormessage"].InnerText;
+                    return null;
+                }
+
+                return xmlDocument;
+            }
+            catch (System.Net.Sockets.SocketException ex2)
+            {
+                m_pNetworkStream = null;
+                m_pNetworkStreamLastUsed = null;
+                m_sLastError = ex2.Message;
+                return null;
+            }
+            catch (Exception ex)
+            {
+                m_pNetworkStream = null;
+                m_pNetworkStreamLastUsed = null;
+                sMessage = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+                CDebug.Debug(sMessage);
+                CDebug.Write(sMessage);
+                CDebug.SendMail("Debug report", sMessage);
+                m_sLastError = ex.Message;
+                return null;
+            }
+        }
     }
 
     public class CGantner
@@ -269,6 +404,57 @@ internal partial class CAccessControl
                 m_sLastError = ex.Message;
                 return null;
             }
+        }
+    }
+
+    /// <summary>
+    /// Cancels sBarcode in each access-control system switched on in Options/AccessControl
+    /// (CPageAccessControl), at its address and with its log flag. False, with m_sLastError set,
+    /// when none is switched on or one of them fails.
+    /// </summary>
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static bool StornoBarcode(string sBarcode)
+    {
+        string sMessage;
+        try
+        {
+            bool bSent = false;
+            foreach (string sSystem in new string[] { "Gantner", "Metra" })
+            {
+                System.Xml.XmlElement pOptions = COptions.m_pOptions["Options"]["AccessControl"][sSystem];
+                object bEnabled = CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bEnabled"));
+                if (bEnabled == null || !(bool)bEnabled)
+                {
+                    continue;
+                }
+
+                object bLog = CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bLog"));
+                m_bLog = bLog != null && (bool)bLog;
+                string sAddress = CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sAddress")) as string;
+                bool bResult = sSystem == "Gantner" ? CGantner.StornoBarcode(sAddress, sBarcode) : CMetra.StornoBarcode(sAddress, sBarcode);
+                if (!bResult)
+                {
+                    return false;
+                }
+
+                bSent = true;
+            }
+
+            if (!bSent)
+            {
+                m_sLastError = CTranslator.Translate("AccessControl_NOSYSTEM", "Kontrola pristopa ni vklopljena.");
+            }
+
+            return bSent;
+        }
+        catch (Exception ex)
+        {
+            sMessage = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            m_sLastError = ex.Message;
+            return false;
         }
     }
 

@@ -190,6 +190,53 @@ internal partial class CPageAccessControl : CPage
     }
 
     /// <summary>
+    /// Fills each system's switch, address and log flag from Options/AccessControl and shows the
+    /// address and log row of a system only while its connection is switched on. Events stay off
+    /// while the controls are filled, so loading saves nothing.
+    /// </summary>
+    public void InitializeSettings()
+    {
+        try
+        {
+            InitializeSettings(COptions.m_pOptions["Options"]["AccessControl"]["Gantner"], m_pGantner, m_pGantnerAddress, m_pGantnerLog, "pGantnerSettings");
+            InitializeSettings(COptions.m_pOptions["Options"]["AccessControl"]["Metra"], m_pMetra, m_pMetraAddress, m_pMetraLog, "pMetraSettings");
+            m_pLayout.PerformLayout();
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    private void InitializeSettings(System.Xml.XmlElement pOptions, CCheckBox pEnabled, CTextBox pAddress, CCheckBox pLog, string sSettings)
+    {
+        object bEnabled = CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bEnabled"));
+        object bLog = CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bLog"));
+
+        pEnabled.m_bEventsDisabled = true;
+        pAddress.m_bEventsDisabled = true;
+        pLog.m_bEventsDisabled = true;
+        try
+        {
+            pEnabled.Checked = bEnabled != null && (bool)bEnabled;
+            pAddress.m_pValue = CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sAddress")) as string;
+            pLog.m_pValue = bLog != null && (bool)bLog;
+        }
+        finally
+        {
+            pEnabled.m_bEventsDisabled = false;
+            pAddress.m_bEventsDisabled = false;
+            pLog.m_bEventsDisabled = false;
+        }
+
+        m_pLayout[sSettings].m_bVisible = pEnabled.Checked;
+    }
+
+    /// <summary>
     /// A change to any one of a system's three controls writes all three attributes for that system
     /// and saves the options at once; there is no separate save step. Each system is stored under
     /// its own element below Options/AccessControl.

@@ -1189,6 +1189,10 @@ partial class CPageCashier : CPage {
             m_pMenuFastPayments = new System.Windows.Forms.ContextMenuStrip();
             pFastPayments.DropDown = m_pMenuFastPayments;
             m_pMenu.Items.Add(pFastPayments);
+            System.Windows.Forms.ToolStripMenuItem pStornoTicket = new System.Windows.Forms.ToolStripMenuItem(CTranslator.Translate("PageCashier_STORNOTICKET", "Storno vstopnice"));
+            pStornoTicket.Name = "StornoTicket";
+            pStornoTicket.Click += new System.EventHandler(OnSubmit);
+            m_pMenu.Items.Add(pStornoTicket);
 
             PageSelected += new System.EventHandler(OnPageSelected);
             PageBeforeUnselected += new System.EventHandler(OnPageBeforeUnselected);
@@ -1984,6 +1988,8 @@ partial class CPageCashier : CPage {
                 pXmlOptions["Positions"][CWndManager.Instance.m_bFullScreen ? "FullScreen" : "Normal"].RemoveAll();
                 COptions.SaveOptions();
                 PositionTouchMenu();
+            } else if (pSender is System.Windows.Forms.ToolStripItem && ((System.Windows.Forms.ToolStripItem)pSender).Name == "StornoTicket") {
+                StornoTicket();
             } else if (pSender is System.Windows.Forms.ToolStripItem && ((System.Windows.Forms.ToolStripItem)pSender).Owner == m_pMenuFastPayments) {
                 Finish(((System.Windows.Forms.ToolStripItem)pSender).Tag as System.ValueType);
             }
@@ -2320,6 +2326,38 @@ partial class CPageCashier : CPage {
             CDebug.SendMail("Debug report", sLog);
             CDebug.Show(sLog, CDebug.Error);
             return false;
+        }
+    }
+    /// <summary>
+    /// "Storno vstopnice": the barcode of a ticket, typed or scanned, is cancelled in the
+    /// access-control systems switched on (CAccessControl); a failure is shown.
+    /// </summary>
+    public void StornoTicket() {
+        try {
+            CWndInput.Instance.SetDefaults();
+            CWndInput.Instance.m_pType = typeof(string);
+            CWndInput.Instance.m_sDescription = CTranslator.Translate("PageCashier_TICKETBARCODE", "Črtna koda vstopnice");
+            CWndInput.Instance.m_pValue = null;
+            if (CWndInput.Instance.ShowDialog() != System.Windows.Forms.DialogResult.OK) {
+                LastRow();
+                return;
+            }
+            string sBarcode = CWndInput.Instance.m_pValue as string;
+            if (sBarcode == null || sBarcode.Trim() == "") {
+                CDebug.Show(CTranslator.Translate("PageCashier_NOTICKETBARCODE", "Črtna koda vstopnice ni vnesena."), CDebug.Error);
+                return;
+            }
+            if (!CAccessControl.StornoBarcode(sBarcode.Trim())) {
+                CDebug.Show(CTranslator.Translate("PageCashier_STORNOTICKETFAILED", "Storno vstopnice ni uspel.") + "\n" + CAccessControl.m_sLastError, CDebug.Error);
+                return;
+            }
+            LastRow();
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
         }
     }
     public delegate bool ProcessBarcodeDelegate(CScanner pScanner, string sBarcode, string sOriginalBuffer);
