@@ -212,6 +212,16 @@ internal class CLoyaltESystem
         return sValue;
     }
 
+    // The Loyalt.e server's address: Options/LoyaltESystem sAddress, else the published one.
+    private static string Address(string sPath)
+    {
+        string sAddress = null;
+        XmlElement pOptions = COptions.m_pOptions["Options"]["LoyaltESystem"];
+        if (pOptions != null) { sAddress = CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sAddress")) as string; }
+        if ((sAddress == null) || (sAddress.Length == 0)) { sAddress = "http://www.loyaltymanager.nl"; }
+        return sAddress.TrimEnd(new char[] { '/' }) + sPath;
+    }
+
     private static XmlDocument Send(string sUrl, XmlDocument pDocument)
     {
         StringBuilder pLog = null;
@@ -409,7 +419,7 @@ internal class CLoyaltESystem
                         "<CardNbr>" + iCardNumber + "</CardNbr>" +
                     "</LGRequest>"
                 );
-            XmlDocument pReceive = Send("http://www.loyaltymanager.nl/Webservices/Account/Account.dll", pSend);
+            XmlDocument pReceive = Send(Address("/Webservices/Account/Account.dll"), pSend);
 
             if (pReceive == null)
             {
@@ -639,7 +649,7 @@ internal class CLoyaltESystem
                     "<Id__Customer>" + pCardInformation.m_iCustomerId + "</Id__Customer>" +
                 "</LGRequest>"
             );
-            XmlDocument pReceive = CLoyaltESystem.Send("http://www.loyaltymanager.nl/Webservices/Transact/Transact.dll", pSend);
+            XmlDocument pReceive = CLoyaltESystem.Send(Address("/Webservices/Transact/Transact.dll"), pSend);
 
             if (pReceive == null)
             {
@@ -741,7 +751,7 @@ internal class CLoyaltESystem
                     "<TransactionId>" + iTransactionId + "</TransactionId>" +
                 "</LGRequest>"
             );
-            XmlDocument pReceive = CLoyaltESystem.Send("http://www.loyaltymanager.nl/Webservices/CancelTransaction/CancelTransaction.dll", pSend);
+            XmlDocument pReceive = CLoyaltESystem.Send(Address("/Webservices/CancelTransaction/CancelTransaction.dll"), pSend);
 
             if (pReceive == null)
             {

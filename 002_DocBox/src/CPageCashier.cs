@@ -1537,6 +1537,7 @@ partial class CPageCashier : CPage {
                 return false;
             }
             System.Xml.XmlElement pXmlDocument = pResponse["Packet"]["Document"];
+            LoyaltESystem.EndTransaction(this, pPayment);
             CPageCashier.DocumentEventArgs pArgs = new CPageCashier.DocumentEventArgs();
             pArgs.m_iComputer = CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iComputer")) as System.ValueType;
             pArgs.m_iSequence = CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iSequence")) as System.ValueType;
@@ -2235,6 +2236,25 @@ partial class CPageCashier : CPage {
         if (m_pLoyaltESystemLogin != null) {
             m_pLoyaltESystemLogin.Visible = bEnabled && m_pLoyaltESystemAnswer == null;
             m_pLoyaltESystemLogout.Visible = bEnabled && m_pLoyaltESystemAnswer != null;
+        }
+        // With the smart card on (bSmartCard), the card reader sReaderName reports its cards to
+        // this page.
+        CLoyaltESystem.CardInserted -= OnCardInserted;
+        CLoyaltESystem.CardProjectSettings -= OnCardProjectSettings;
+        CLoyaltESystem.CardDataReceived -= OnCardDataReceived;
+        CLoyaltESystem.CardRemoved -= OnCardRemoved;
+        if (bEnabled && CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bSmartCard")) as bool? == true) {
+            CLoyaltESystem.m_bLog = CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bLog")) as bool? == true;
+            if (CLoyaltESystem.InitializeSmartCard(CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sReaderName")) as string)) {
+                CLoyaltESystem.CardInserted += OnCardInserted;
+                CLoyaltESystem.CardProjectSettings += OnCardProjectSettings;
+                CLoyaltESystem.CardDataReceived += OnCardDataReceived;
+                CLoyaltESystem.CardRemoved += OnCardRemoved;
+            } else {
+                CDebug.Debug("CPageCashier::InitializeLoyaltESystem: " + CLoyaltESystem.m_sLastError);
+            }
+        } else {
+            CLoyaltESystem.Die();
         }
     }
     /// <summary>

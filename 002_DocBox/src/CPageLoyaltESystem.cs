@@ -307,6 +307,92 @@ partial class CPageLoyaltESystem : CPage
     // --------------------------------- FUNCTION -----------------------------
 
 	/**
+	 * @brief nalaganje nastavitev iz Options/LoyaltESystem (čitalci kartic iz CLoyaltESystem.ListReaders); med nalaganjem se nič ne zapiše
+	 */
+	public override void InitializePage()
+	{
+        string sDebug;
+
+        try
+        {
+			XmlElement pLoyaltESystem = COptions.m_pOptions["Options"]["LoyaltESystem"];
+			string sReaderName = CXml.XmlToObj(typeof(string), pLoyaltESystem.GetAttribute("sReaderName")) as string;
+
+			m_pReaderName.m_bEventsDisabled = true;
+			m_pReaderName.Items.Clear();
+			foreach (string sReader in CLoyaltESystem.ListReaders())
+			{
+				m_pReaderName.Items.Add(new CComboBoxItem(sReader, sReader));
+			}
+			if ((sReaderName != null) && (Array.IndexOf(CLoyaltESystem.ListReaders(), sReaderName) < 0))
+			{
+				m_pReaderName.Items.Add(new CComboBoxItem(sReaderName, sReaderName));
+			}
+			m_pReaderName.m_pValue = sReaderName;
+			m_pReaderName.m_bEventsDisabled = false;
+
+			CCheckBox[] apCheckBoxes = new CCheckBox[] { m_pEnabled, m_pLog, m_pSmartCard, m_pCardNumber, m_pBarcode, m_pPrintCredit, m_pDisableSendDiscountItems };
+			string[] asCheckBoxes = new string[] { "bEnabled", "bLog", "bSmartCard", "bCardNumber", "bBarcode", "bPrintCredit", "bDisableSendDiscountItems" };
+			for (int i = 0; i < apCheckBoxes.Length; i++)
+			{
+				apCheckBoxes[i].m_bEventsDisabled = true;
+				apCheckBoxes[i].Checked = CXml.XmlToObj(typeof(bool), pLoyaltESystem.GetAttribute(asCheckBoxes[i])) as bool? == true;
+				apCheckBoxes[i].m_bEventsDisabled = false;
+			}
+
+			CTextBox[] apTextBoxes = new CTextBox[] { m_pProjectCode, m_pProjectPassword, m_pActivationCode, m_pTerminal };
+			string[] asTextBoxes = new string[] { "sProjectCode", "sProjectPassword", "sActivationCode", "sTerminal" };
+			for (int i = 0; i < apTextBoxes.Length; i++)
+			{
+				apTextBoxes[i].m_bEventsDisabled = true;
+				apTextBoxes[i].m_pValue = CXml.XmlToObj(typeof(string), pLoyaltESystem.GetAttribute(asTextBoxes[i])) as string;
+				apTextBoxes[i].m_bEventsDisabled = false;
+			}
+
+			InitializeScreen();
+        }
+        catch (Exception pException)
+        {
+			sDebug = pException.Message+"("+pException.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sDebug);
+            CDebug.Write(sDebug);
+        #if WITH_DEBUG_TO_MAIL
+			CDebug.SendMail("Debug report", sDebug);
+        #endif // #if WITH_DEBUG_TO_MAIL
+			CDebug.Show(sDebug, CDebug.Error);
+        }
+	} // InitializePage
+
+	/**
+	 * @brief nastavitve so vidne, ko je LoyaltESystem vklopljen, čitalec ob ploskovnem čitalcu; ikonice (gumbi kartice) in čitalec blagajne se osvežijo
+	 */
+	public void InitializeScreen()
+	{
+        string sDebug;
+
+        try
+        {
+			m_pLayout["pSettingsContainer"].m_bVisible = m_pEnabled.Checked;
+			m_pReaderName.Enabled = m_pSmartCard.Checked;
+
+			if (CWndManager.Instance.m_pPageCashier != null)
+			{
+				CWndManager.Instance.m_pPageCashier.InitializeLoyaltESystem();
+			}
+        }
+        catch (Exception pException)
+        {
+			sDebug = pException.Message+"("+pException.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sDebug);
+            CDebug.Write(sDebug);
+        #if WITH_DEBUG_TO_MAIL
+			CDebug.SendMail("Debug report", sDebug);
+        #endif // #if WITH_DEBUG_TO_MAIL
+			CDebug.Show(sDebug, CDebug.Error);
+        }
+	} // InitializeScreen
+
+	/**
 	 * @brief Sprememba vrednosti nastavitev
 	 */	
 	public void OnValueChanged(object oSrc, EventArgs oEvent)

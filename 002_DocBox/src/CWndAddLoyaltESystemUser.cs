@@ -305,6 +305,59 @@ class CWndAddLoyaltESystemUser : CWindow
         }
     }
 
+    // F12 saves the user: with the first and last name given, the card's data (m_pCardData, the
+    // card m_iCardNumber) gets the entered customer and the window closes with OK for its caller.
+    //
+    public void OnKeyUp(object pSender, KeyEventArgs pArgs)
+    {
+        try
+        {
+            switch (pArgs.KeyCode)
+            {
+                case Keys.F12:
+                {
+                    string sLastName = m_pLastName.m_pValue as string;
+                    string sFirstName = m_pFirstName.m_pValue as string;
+                    if (sLastName == null || sLastName.Equals("") || sFirstName == null || sFirstName.Equals(""))
+                    {
+                        CDebug.Show(CTranslator.Translate("WndAddLoyaltESystemUser" + "_" + "NONAME", "Ime in priimek morata biti podana."), CDebug.Error);
+                        return;
+                    }
+
+                    CLoyaltESystem.TCardData pCardData = (m_pCardData is CLoyaltESystem.TCardData) ? (CLoyaltESystem.TCardData)m_pCardData : new CLoyaltESystem.TCardData();
+                    pCardData.m_iCardNumber = m_iCardNumber;
+                    pCardData.m_bCustomerEmpty = false;
+                    pCardData.m_sLastName = sLastName;
+                    pCardData.m_sFirstName = sFirstName;
+                    pCardData.m_iGender = (m_pGender.m_pValue is CLoyaltESystem.Gender) ? (CLoyaltESystem.Gender)m_pGender.m_pValue : CLoyaltESystem.Gender.Unknown;
+                    pCardData.m_pDateOfBirth = m_pDateOfBirth.Value.Date;
+                    pCardData.m_sStreet = m_pStreet.m_pValue as string;
+                    pCardData.m_iHouseNumber = m_pHouseNumber.m_pValue as ValueType;
+                    pCardData.m_sHouseNumberAddition = m_pHouseNumberAddition.m_pValue as string;
+                    pCardData.m_sPostalCode = m_pPostalCode.m_pValue as string;
+                    pCardData.m_sCity = m_pCity.m_pValue as string;
+                    pCardData.m_sCountry = m_pCountry.m_pValue as string;
+                    pCardData.m_sPhone = m_pPhone.m_pValue as string;
+                    pCardData.m_sMobile = m_pMobile.m_pValue as string;
+                    pCardData.m_sEmailAddress = m_pEmailAddress.m_pValue as string;
+                    m_pCardData = pCardData;
+
+                    DialogResult = DialogResult.OK;
+                    pArgs.Handled = true;
+                    break;
+                }
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
     /* ********************************************************************** */
     /* DISPOSE METHODS                                                        */
     /* ********************************************************************** */

@@ -231,8 +231,53 @@ internal static class LoyaltESystem
     {
         CLoyaltESystem.TCardData pCard = (CLoyaltESystem.TCardData)Page.m_pLoyaltESystemAnswer;
         if (pCard.m_bInBlacklist)
-            m_sError = pCard.m_sErrorMessage;
+            m_sError = CTranslator.Translate("AOLoyaltESystem" + "_" + "50213155", "Kartica je blokirana.");
         m_aTransaction = new object[] { iPage, sPriceList, sNumber, sCurrency, iRate, iSumWithout, iSum, pCard.m_iCardNumber };
+    }
+
+    /// <summary>
+    /// At the end of the sale the card the page has read gets its transactions (CLoyaltESystem.
+    /// Transaction, with the project, activation code and terminal of Options/LoyaltESystem): the
+    /// sale's payments by the card (payment type Loyalt.e system) are subtracted from its balance,
+    /// and the sale's sum (without the discounted rows with bDisableSendDiscountItems) is added for
+    /// its reward. The card's new balance is kept; a card in the blacklist gets none, and a refused
+    /// or unanswered transaction is reported.
+    /// </summary>
+    public static void EndTransaction(CPageCashier pPage, CWndPayment pPayment)
+    {
+        m_aTransaction = null;
+        if (Options == null || Options.GetAttribute("bEnabled") != "true" || !(pPage.m_pLoyaltESystemAnswer is CLoyaltESystem.TCardData))
+            return;
+        CLoyaltESystem.TCardData pCard = (CLoyaltESystem.TCardData)pPage.m_pLoyaltESystemAnswer;
+        if (pCard.m_bInBlacklist)
+        {
+            CWindow.ErrorBox(CTranslator.Translate("AOLoyaltESystem" + "_" + "50213155", "Kartica je blokirana."));
+            return;
+        }
+        decimal iPaid = 0;
+        foreach (DataGridViewRow pRow in pPayment.m_pDataGrid.Rows)
+        {
+            XmlElement pPaymentTerm = pRow.IsNewRow ? null : pRow.Cells["iPaymentTerm"].Tag as XmlElement;
+            if (pPaymentTerm != null && pPaymentTerm.GetAttribute("iType") == CXml.ObjToXml(CCommon.PAYMENT_LOYALTESYSTEM) && pRow.Cells["iAmount"].Value is decimal)
+                iPaid += (decimal)pRow.Cells["iAmount"].Value;
+        }
+        decimal iSum = Options.GetAttribute("bDisableSendDiscountItems") == "true" ? CPageCashier.SumGrossWithout(pPage.m_pDataGrid, false, true, true) : CPageCashier.SumGross(pPage.m_pDataGrid, true, true, true);
+        string sProjectCode = Options.GetAttribute("sProjectCode"), sProjectPassword = Options.GetAttribute("sProjectPassword");
+        string sActivationCode = Options.GetAttribute("sActivationCode"), sTerminal = Options.GetAttribute("sTerminal");
+        foreach (object[] aStep in new object[][] { new object[] { iPaid, CLoyaltESystem.TransactionType.Subtract }, new object[] { iSum, CLoyaltESystem.TransactionType.Add } })
+        {
+            if ((decimal)aStep[0] <= 0)
+                continue;
+            CLoyaltESystem.TTransaction pTransaction = CLoyaltESystem.Transaction(sProjectCode, sProjectPassword, sActivationCode, sTerminal, pCard.m_iCardNumber, (decimal)aStep[0], (CLoyaltESystem.TransactionType)aStep[1]);
+            pPage.m_pLoyaltESystemTransaction = pTransaction;
+            if (pTransaction.m_bError)
+            {
+                CWindow.ErrorBox(CTranslator.Translate("WndPayment_4EF4597E", "Napaka: Sistem za zvestobo kupcev je vrnil napako") + ":\n" + pTransaction.m_sErrorMessage);
+                return;
+            }
+            pCard.m_iBalance = pTransaction.m_iNewBalance;
+            pPage.m_pLoyaltESystemAnswer = pCard;
+        }
     }
 
     public static void AddDataToShow(XmlElement pPartner)
