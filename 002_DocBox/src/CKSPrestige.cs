@@ -329,4 +329,127 @@ class CKSPrestige : IDisposable
 
         return pResult;
     }
+
+    /// <summary>
+    /// The request element sName under KS_Prestige with the cashier's credentials (as ItemGroups
+    /// sends them) and the card number.
+    /// </summary>
+    private static XmlElement CreateRequest(XmlDocument pDocument, string sName, string sApplication, string sCashierUsername, string sCashierPassword, int iCashierNumber, string sCardNumber)
+    {
+        XmlElement pElement = pDocument["KS_Prestige"].AppendChild(pDocument.CreateElement(sName)) as XmlElement;
+        pElement.SetAttribute("Aplikacija", CXml.ObjToXml(sApplication));
+        pElement.SetAttribute("BlagUpo", CXml.ObjToXml(sCashierUsername));
+        pElement.SetAttribute("BlagGeslo", CXml.ObjToXml(sCashierPassword));
+        pElement.SetAttribute("StBlagajna", CXml.ObjToXml(iCashierNumber));
+        pElement.SetAttribute("sCardNumber", CXml.ObjToXml(sCardNumber));
+        return pElement;
+    }
+
+    /// <summary>
+    /// The Answer read from the reply's element sName (its attributes named after the Answer's
+    /// fields, Message and ItemGroup children); null, with the reason shown, when KS Prestige can't
+    /// be reached or its reply has no such element.
+    /// </summary>
+    private static Answer ReadAnswer(XmlDocument pResultDocument, string sName)
+    {
+        if (pResultDocument == null)
+        {
+            CDebug.Show("Napaka pri povezavi na KS Prestige servis." + "\r\n\r\n" +
+                "Opis napake" + ": " + m_sLastError, CDebug.Error);
+            return null;
+        }
+        XmlElement pElement = pResultDocument["KS_Prestige"] == null ? null : pResultDocument["KS_Prestige"][sName];
+        if (pElement == null)
+        {
+            CDebug.Show("Napaka pri povezavi na KS Prestige servis.", CDebug.Error);
+            return null;
+        }
+        Answer pAnswer = new Answer();
+        pAnswer.m_pOriginalDocument = pResultDocument;
+        pAnswer.m_iErrorCode = (Error)((CXml.XmlToObj(typeof(int), pElement.GetAttribute("iErrorCode")) as int?) ?? (int)Error.Error);
+        pAnswer.m_sErrorMessage = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sErrorMessage")) as string;
+        pAnswer.m_iDocumentType = (DocumentType)((CXml.XmlToObj(typeof(int), pElement.GetAttribute("iDocumentType")) as int?) ?? 0);
+        pAnswer.m_sRegisterNumber = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sRegisterNumber")) as string;
+        pAnswer.m_sCardNumber = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sCardNumber")) as string;
+        pAnswer.m_sTitle = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sTitle")) as string;
+        pAnswer.m_sCompanyCipher = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sCompanyCipher")) as string;
+        pAnswer.m_sSifraSTRM = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sSifraSTRM")) as string;
+        pAnswer.m_sNazivSTRM = CXml.XmlToObj(typeof(string), pElement.GetAttribute("sNazivSTRM")) as string;
+        pAnswer.m_iCardType = (CardType)((CXml.XmlToObj(typeof(int), pElement.GetAttribute("iCardType")) as int?) ?? 0);
+        pAnswer.m_iState = (CXml.XmlToObj(typeof(decimal), pElement.GetAttribute("iState")) as decimal?) ?? 0;
+        pAnswer.m_iRegime = (Regime)((CXml.XmlToObj(typeof(int), pElement.GetAttribute("iRegime")) as int?) ?? 0);
+        pAnswer.m_iLimit = (CXml.XmlToObj(typeof(decimal), pElement.GetAttribute("iLimit")) as decimal?) ?? 0;
+        pAnswer.m_iAvailable = (CXml.XmlToObj(typeof(decimal), pElement.GetAttribute("iAvailable")) as decimal?) ?? 0;
+        foreach (XmlNode pNode in pElement.ChildNodes)
+        {
+            XmlElement pChild = pNode as XmlElement;
+            if (pChild != null && pChild.Name == "Message")
+                pAnswer.m_aMessages.Add(pChild.InnerText);
+            else if (pChild != null && pChild.Name == "ItemGroup")
+                pAnswer.m_pItemGroups[pChild.GetAttribute("sItemGroup")] = (Regime)((CXml.XmlToObj(typeof(int), pChild.GetAttribute("iRegime")) as int?) ?? 0);
+        }
+        return pAnswer;
+    }
+
+    /// <summary>
+    /// The customer's card (Kartica): its owner, regime, limit, what is available and the item
+    /// groups with their regimes. Null when KS Prestige can't be reached (reported).
+    /// </summary>
+    public static Answer Login(string sAddress, string sApplication, string sCashierUsername, string sCashierPassword, int iCashierNumber, string sCardNumber)
+    {
+        string sError;
+        try
+        {
+            XmlDocument pDocument = CreateDocument();
+            CreateRequest(pDocument, "Kartica", sApplication, sCashierUsername, sCashierPassword, iCashierNumber, sCardNumber);
+            return ReadAnswer(Send(sAddress, pDocument, false), "Kartica");
+        }
+        catch (Exception err)
+        {
+            sError = err.Message +
+              "(" + err.StackTrace + ")" +
+              "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// A document paid with the card's credit (Racun): the totals per item group (ItemsRequest),
+    /// the document's type, storno and offline flags. The answer carries the card's state after
+    /// it; null when KS Prestige can't be reached (reported).
+    /// </summary>
+    public static Answer Payment(string sAddress, string sApplication, string sCashierUsername, string sCashierPassword, int iCashierNumber, string sCardNumber, DocumentType iDocumentType, Storno iStorno, Offline iOffline, List<ItemsRequest> aItems)
+    {
+        string sError;
+        try
+        {
+            XmlDocument pDocument = CreateDocument();
+            XmlElement pElement = CreateRequest(pDocument, "Racun", sApplication, sCashierUsername, sCashierPassword, iCashierNumber, sCardNumber);
+            pElement.SetAttribute("iDocumentType", CXml.ObjToXml((int)iDocumentType));
+            pElement.SetAttribute("iStorno", CXml.ObjToXml((int)iStorno));
+            pElement.SetAttribute("iOffline", CXml.ObjToXml((int)iOffline));
+            foreach (ItemsRequest pItem in aItems)
+            {
+                XmlElement pXmlItem = pElement.AppendChild(pDocument.CreateElement("Item")) as XmlElement;
+                pXmlItem.SetAttribute("sItemGroup", CXml.ObjToXml(pItem.m_sItemGroup));
+                pXmlItem.SetAttribute("iTotal", CXml.ObjToXml(pItem.m_iTotal));
+            }
+            return ReadAnswer(Send(sAddress, pDocument, false), "Racun");
+        }
+        catch (Exception err)
+        {
+            sError = err.Message +
+              "(" + err.StackTrace + ")" +
+              "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+        return null;
+    }
 }

@@ -2220,6 +2220,18 @@ partial class CPageCashier : CPage {
     public void InitializeKSPrestige() {
         System.Xml.XmlElement pXmlOptions = COptions.m_pOptions["Options"]["KSPrestige"];
         bool bEnabled = pXmlOptions != null && CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bEnabled")) as bool? == true;
+        if (m_pKSPrestigeLogin == null && bEnabled && m_pShortcutsRight != null) {
+            m_pKSPrestigeLogin = new CButton();
+            m_pKSPrestigeLogin.Text = CTranslator.Translate("PageCashier_KSPRESTIGELOGIN", "KS Prestige prijava");
+            m_pKSPrestigeLogin.AutoSize = true;
+            m_pKSPrestigeLogin.Submit += new System.EventHandler(OnKSPrestigeSubmit);
+            m_pShortcutsRight.Controls.Add(m_pKSPrestigeLogin);
+            m_pKSPrestigeLogout = new CButton();
+            m_pKSPrestigeLogout.Text = CTranslator.Translate("PageCashier_KSPRESTIGELOGOUT", "KS Prestige odjava");
+            m_pKSPrestigeLogout.AutoSize = true;
+            m_pKSPrestigeLogout.Submit += new System.EventHandler(OnKSPrestigeSubmit);
+            m_pShortcutsRight.Controls.Add(m_pKSPrestigeLogout);
+        }
         if (m_pKSPrestigeLogin != null) {
             m_pKSPrestigeLogin.Visible = bEnabled && m_pKSPrestigeAnswer == null;
             m_pKSPrestigeLogout.Visible = bEnabled && m_pKSPrestigeAnswer != null;
@@ -2290,28 +2302,32 @@ partial class CPageCashier : CPage {
             }
             CRelaxPrestige.Answer pAnswer = m_pRelaxPrestigeAnswer;
             if (pAnswer == null || !object.Equals(pAnswer.m_iCustomer1, m_iRelaxPrestigeCustomer1) || !object.Equals(pAnswer.m_iCustomer2, m_iRelaxPrestigeCustomer2)) {
-                CDebug.Show(CTranslator.Translate("PageCashier_RELAXPRESTIGENOCREDIT", "Relax Prestige ni vrnil dobroimetja stranke."), CDebug.Error);
-                return false;
+                // The customer's credit is asked of Relax Prestige (Options/RelaxPrestige) once per customer.
+                pAnswer = CRelaxPrestige.CustomersCredit(CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sAddress")) as string, CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sApplication")) as string, CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sCashierUsername")) as string, CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sCashierPassword")) as string, CXml.XmlToObj(typeof(int), pXmlOptions.GetAttribute("iCashierNumber")) as System.ValueType, m_iRelaxPrestigeCustomer1, m_iRelaxPrestigeCustomer2);
+                if (pAnswer == null) {
+                    CDebug.Show(CTranslator.Translate("PageCashier_RELAXPRESTIGENOCREDIT", "Relax Prestige ni vrnil dobroimetja stranke."), CDebug.Error);
+                    return false;
+                }
+                m_pRelaxPrestigeAnswer = pAnswer;
             }
             if (pAnswer.m_iErrorCode != CRelaxPrestige.Error.Successful) {
                 CDebug.Show(pAnswer.m_sErrorMessage, CDebug.Error);
                 return false;
             }
-            System.Text.StringBuilder pText = new System.Text.StringBuilder();
-            pText.AppendLine(pAnswer.m_sCustomerTitle != null ? pAnswer.m_sCustomerTitle : m_sRelaxPrestigeCustomerTitle);
             if (pAnswer.m_aCreditItems == null || pAnswer.m_aCreditItems.Count == 0) {
-                pText.AppendLine(CTranslator.Translate("PageCashier_RELAXPRESTIGEEMPTYCREDIT", "Stranka nima dobroimetja."));
-            } else {
-                foreach (CRelaxPrestige.CreditItem pCreditItem in pAnswer.m_aCreditItems) {
-                    pText.Append(pCreditItem.m_sTitle + ": " + pCreditItem.m_iAmount.ToString("0.####") + " (" + pCreditItem.m_iValue.ToString("N2") + ")");
-                    if (pCreditItem.m_pExpirity is System.DateTime) {
-                        pText.Append(" " + CTranslator.Translate("PageCashier_RELAXPRESTIGEEXPIRITY", "velja do") + " " + ((System.DateTime)pCreditItem.m_pExpirity).ToString("dd.MM.yyyy"));
-                    }
-                    pText.AppendLine();
-                }
+                CDebug.Show((pAnswer.m_sCustomerTitle != null ? pAnswer.m_sCustomerTitle : m_sRelaxPrestigeCustomerTitle) + "\r\n" + CTranslator.Translate("PageCashier_RELAXPRESTIGEEMPTYCREDIT", "Stranka nima dobroimetja."), CDebug.Notice);
+                return true;
             }
+            // The credit is shown in the credit window, where the amounts to use are chosen.
             m_bDisplayRelaxPrestigeCustomersCredit = true;
-            CDebug.Show(pText.ToString(), CDebug.Notice);
+            CWndRelaxPrestigeCustomersCredit pWnd = CWndRelaxPrestigeCustomersCredit.Instance;
+            pWnd.m_pRelaxPrestigeAnswer = pAnswer;
+            pWnd.m_pPageCashier = this;
+            pWnd.m_iItem = null;
+            pWnd.m_pCreditItemCell = null;
+            pWnd.m_pCreditItems = new System.Collections.Generic.Dictionary<CRelaxPrestige.CreditItem, decimal>();
+            pWnd.ShowDialog();
+            m_bDisplayRelaxPrestigeCustomersCredit = false;
             return true;
         } catch (System.Exception pException) {
             string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
@@ -2320,6 +2336,54 @@ partial class CPageCashier : CPage {
             CDebug.SendMail("Debug report", sLog);
             CDebug.Show(sLog, CDebug.Error);
             return false;
+        }
+    }
+    /// <summary>
+    /// KS Prestige login asks for the customer's card number and keeps the card KS Prestige gives
+    /// (m_pKSPrestigeAnswer) for the payment; logout forgets it.
+    /// </summary>
+    public void OnKSPrestigeSubmit(object pSender, System.EventArgs pArgs) {
+        try {
+            if (pSender == m_pKSPrestigeLogout) {
+                m_pKSPrestigeAnswer = null;
+            } else if (pSender == m_pKSPrestigeLogin) {
+                System.Windows.Forms.Form pForm = new System.Windows.Forms.Form();
+                pForm.Text = "KS Prestige";
+                pForm.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
+                pForm.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+                pForm.ClientSize = new System.Drawing.Size(300, 60);
+                System.Windows.Forms.Label pLabel = new System.Windows.Forms.Label();
+                pLabel.Text = CTranslator.Translate("PageCashier_KSPRESTIGECARD", "Številka kartice");
+                pLabel.Bounds = new System.Drawing.Rectangle(8, 8, 110, 20);
+                pForm.Controls.Add(pLabel);
+                CTextBox pCardNumber = new CTextBox(typeof(string));
+                pCardNumber.Name = "sCardNumber";
+                pCardNumber.Bounds = new System.Drawing.Rectangle(120, 6, 170, 20);
+                pForm.Controls.Add(pCardNumber);
+                System.Windows.Forms.Button pOk = new System.Windows.Forms.Button();
+                pOk.Text = "OK";
+                pOk.DialogResult = System.Windows.Forms.DialogResult.OK;
+                pOk.Bounds = new System.Drawing.Rectangle(215, 32, 75, 24);
+                pForm.Controls.Add(pOk);
+                pForm.AcceptButton = pOk;
+                if (pForm.ShowDialog() != System.Windows.Forms.DialogResult.OK || string.IsNullOrEmpty(pCardNumber.Text)) {
+                    return;
+                }
+                System.Xml.XmlElement pXmlOptions = COptions.m_pOptions["Options"]["KSPrestige"];
+                CKSPrestige.Answer pAnswer = CKSPrestige.Login(CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sAddress")) as string, CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sApplication")) as string, CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sCashierUsername")) as string, CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sCashierPassword")) as string, (CXml.XmlToObj(typeof(int), pXmlOptions.GetAttribute("iCashierNumber")) as int?) ?? 0, pCardNumber.Text);
+                if (pAnswer != null && pAnswer.m_iErrorCode != CKSPrestige.Error.Successful) {
+                    CDebug.Show(pAnswer.m_sErrorMessage, CDebug.Error);
+                } else if (pAnswer != null) {
+                    m_pKSPrestigeAnswer = pAnswer;
+                }
+            }
+            InitializeKSPrestige();
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
         }
     }
     public delegate bool ProcessBarcodeDelegate(CScanner pScanner, string sBarcode, string sOriginalBuffer);

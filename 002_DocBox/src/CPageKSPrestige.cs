@@ -153,6 +153,84 @@ partial class CPageKSPrestige : CPage
         catch(Exception ex) { string program_stack_trace = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(program_stack_trace); CDebug.Write(program_stack_trace); CDebug.SendMail("Debug report", program_stack_trace); CDebug.Show(program_stack_trace, CDebug.Error); }
     }
 
+    /// <summary>
+    /// The stored settings (Options/KSPrestige) in the controls, without saving them again.
+    /// </summary>
+    public override void InitializePage()
+    {
+        try
+        {
+            XmlElement pOptions = COptions.m_pOptions["Options"]["KSPrestige"];
+            m_pEnabled.m_bEventsDisabled = true;
+            m_pEnabled.Checked = CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bEnabled")) as bool? == true;
+            m_pEnabled.m_bEventsDisabled = false;
+            m_pAddress.m_bEventsDisabled = true;
+            m_pAddress.m_pValue = CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sAddress")) as string;
+            m_pAddress.m_bEventsDisabled = false;
+            m_pApplication.m_bEventsDisabled = true;
+            m_pApplication.m_pValue = CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sApplication")) as string;
+            m_pApplication.m_bEventsDisabled = false;
+            m_pCashierUsername.m_bEventsDisabled = true;
+            m_pCashierUsername.m_pValue = CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sCashierUsername")) as string;
+            m_pCashierUsername.m_bEventsDisabled = false;
+            m_pCashierPassword.m_bEventsDisabled = true;
+            m_pCashierPassword.m_pValue = CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sCashierPassword")) as string;
+            m_pCashierPassword.m_bEventsDisabled = false;
+            m_pCashierNumber.m_bEventsDisabled = true;
+            m_pCashierNumber.m_pValue = CXml.XmlToObj(typeof(int), pOptions.GetAttribute("iCashierNumber"));
+            m_pCashierNumber.m_bEventsDisabled = false;
+            m_pPrintTitleAndRegisterNumber.m_bEventsDisabled = true;
+            m_pPrintTitleAndRegisterNumber.Checked = CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bPrintTitleAndRegisterNumber")) as bool? == true;
+            m_pPrintTitleAndRegisterNumber.m_bEventsDisabled = false;
+            InitializeScreen();
+        }
+        catch (Exception ex) { string program_stack_trace = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(program_stack_trace); CDebug.Write(program_stack_trace); CDebug.SendMail("Debug report", program_stack_trace); CDebug.Show(program_stack_trace, CDebug.Error); }
+    }
+
+    /// <summary>
+    /// The settings show only while KS Prestige is on.
+    /// </summary>
+    public void InitializeScreen()
+    {
+        try
+        {
+            m_pLayout["pSettingsContainer"].m_bVisible = m_pEnabled.Checked;
+        }
+        catch (Exception ex) { string program_stack_trace = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(program_stack_trace); CDebug.Write(program_stack_trace); CDebug.SendMail("Debug report", program_stack_trace); CDebug.Show(program_stack_trace, CDebug.Error); }
+    }
+
+    /// <summary>
+    /// Test povezave: the item groups (VrsteArtiklov) are asked for with the cashier's settings;
+    /// the groups KS Prestige gives are listed, an unreachable service is reported by ItemGroups.
+    /// </summary>
+    public void OnSubmit(object _sender, EventArgs _data)
+    {
+        try
+        {
+            if (_sender == m_pTestConnection)
+            {
+                int? iCashierNumber = m_pCashierNumber.m_pValue as int?;
+                XmlElement pItemGroups = CKSPrestige.ItemGroups(m_pAddress.m_pValue as string, m_pApplication.m_pValue as string, m_pCashierUsername.m_pValue as string, m_pCashierPassword.m_pValue as string, iCashierNumber ?? 0);
+                if (pItemGroups == null)
+                {
+                    return;
+                }
+                System.Text.StringBuilder pText = new System.Text.StringBuilder(CTranslator.Translate("PageKSPrestige" + "_" + "TESTOK", "Test povezave je uspel."));
+                pText.AppendLine();
+                foreach (XmlNode pNode in pItemGroups.ChildNodes)
+                {
+                    XmlElement pGroup = pNode as XmlElement;
+                    if (pGroup != null)
+                    {
+                        pText.AppendLine(pGroup.GetAttribute("sItemGroup") + " " + pGroup.GetAttribute("sTitle"));
+                    }
+                }
+                CDebug.Show(pText.ToString(), CDebug.Notice);
+            }
+        }
+        catch (Exception ex) { string program_stack_trace = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(program_stack_trace); CDebug.Write(program_stack_trace); CDebug.SendMail("Debug report", program_stack_trace); CDebug.Show(program_stack_trace, CDebug.Error); }
+    }
+
     protected override void Dispose(bool _disposing)
     {
         if (_disposing)

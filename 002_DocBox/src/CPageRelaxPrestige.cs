@@ -131,6 +131,116 @@ partial class CPageRelaxPrestige : CPage
 		}
 	}
 
+	/// <summary>
+	/// The stored settings (Options/RelaxPrestige) in the controls; the payment methods are the
+	/// service's Relax Prestige ones (iType 11).
+	/// </summary>
+	public override void InitializePage()
+	{
+		try
+		{
+			System.Xml.XmlElement pOptions = COptions.m_pOptions["Options"]["RelaxPrestige"];
+			m_pEnabled.m_bEventsDisabled = true;
+			m_pEnabled.Checked = CXml.XmlToObj(typeof(bool), pOptions.GetAttribute("bEnabled")) as bool? == true;
+			m_pEnabled.m_bEventsDisabled = false;
+			m_pAddress.m_bEventsDisabled = true;
+			m_pAddress.m_pValue = CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sAddress")) as string;
+			m_pAddress.m_bEventsDisabled = false;
+			m_pApplication.m_bEventsDisabled = true;
+			m_pApplication.m_pValue = CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sApplication")) as string;
+			m_pApplication.m_bEventsDisabled = false;
+			m_pCashierUsername.m_bEventsDisabled = true;
+			m_pCashierUsername.m_pValue = CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sCashierUsername")) as string;
+			m_pCashierUsername.m_bEventsDisabled = false;
+			m_pCashierPassword.m_bEventsDisabled = true;
+			m_pCashierPassword.m_pValue = CXml.XmlToObj(typeof(string), pOptions.GetAttribute("sCashierPassword")) as string;
+			m_pCashierPassword.m_bEventsDisabled = false;
+			m_pCashierNumber.m_bEventsDisabled = true;
+			m_pCashierNumber.m_pValue = CXml.XmlToObj(typeof(int), pOptions.GetAttribute("iCashierNumber"));
+			m_pCashierNumber.m_bEventsDisabled = false;
+
+			m_pPayment.m_bEventsDisabled = true;
+			m_pPayment.Items.Clear();
+			m_pPayment.Items.Add(new CComboBoxItem(null, ""));
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			((System.Xml.XmlElement)pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPayments"))).SetAttribute("iType", CXml.ObjToXml(CCommon.PAYMENT_RELAXPRESTIGE));
+			CCommunicationDocument pPayments = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+			if (pPayments != null)
+			{
+				foreach (System.Xml.XmlNode pNode in pPayments["Packet"].SelectNodes("Payment"))
+				{
+					System.Xml.XmlElement pPayment = (System.Xml.XmlElement)pNode;
+					m_pPayment.Items.Add(new CComboBoxItem(CXml.XmlToObj(typeof(int), pPayment.GetAttribute("iPayment")), pPayment.GetAttribute("sTitle")));
+				}
+			}
+			m_pPayment.m_pValue = CXml.XmlToObj(typeof(int), pOptions.GetAttribute("iPayment"));
+			m_pPayment.m_bEventsDisabled = false;
+			InitializeScreen();
+		}
+		catch(Exception e1)
+		{
+			string sLog = e1.Message+"("+e1.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+
+			CDebug.Debug(sLog);
+			CDebug.Write(sLog);
+			CDebug.SendMail("Debug report",sLog);
+
+			CDebug.Show(sLog,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The settings show only while Relax Prestige is on.
+	/// </summary>
+	public void InitializeScreen()
+	{
+		try
+		{
+			m_pLayout["pSettingsContainer"].m_bVisible = m_pEnabled.Checked;
+		}
+		catch(Exception e1)
+		{
+			string sLog = e1.Message+"("+e1.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+
+			CDebug.Debug(sLog);
+			CDebug.Write(sLog);
+			CDebug.SendMail("Debug report",sLog);
+
+			CDebug.Show(sLog,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Test povezave: Relax Prestige must answer a request (any Relax_Prestige reply) at the address.
+	/// </summary>
+	public void OnSubmit(object sender, EventArgs e)
+	{
+		try
+		{
+			if(sender == m_pTestConnection)
+			{
+				System.Xml.XmlDocument pDocument = CRelaxPrestige.CreateDocument();
+				System.Xml.XmlDocument pResult = CRelaxPrestige.Send(m_pAddress.m_pValue as string, pDocument);
+				if(pResult == null || pResult["Relax_Prestige"] == null)
+				{
+					CDebug.Show(CTranslator.Translate("PageRelaxPrestige"+"_"+"CONNECTIONERROR","Napaka pri povezavi na Relax Prestige servis."), CDebug.Error);
+					return;
+				}
+				CDebug.Show(CTranslator.Translate("PageRelaxPrestige"+"_"+"TESTOK","Test povezave je uspel."), CDebug.Notice);
+			}
+		}
+		catch(Exception e1)
+		{
+			string sLog = e1.Message+"("+e1.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+
+			CDebug.Debug(sLog);
+			CDebug.Write(sLog);
+			CDebug.SendMail("Debug report",sLog);
+
+			CDebug.Show(sLog,CDebug.Error);
+		}
+	}
+
 	protected override void Dispose(bool bDisposing)
 	{
 		if(bDisposing)

@@ -272,4 +272,80 @@ class CRelaxPrestige : IDisposable
         Dispose(true);
         GC.SuppressFinalize(this);
     }
+
+    /// <summary>
+    /// The customer's credit (CustomersCredit) for the customer's ids: its credit items with the
+    /// items each may be used for. Null when Relax Prestige can't be reached; an Answer with the
+    /// error code and message when it refused.
+    /// </summary>
+    public static Answer CustomersCredit(string sAddress, string sApplication, string sCashierUsername, string sCashierPassword, ValueType iCashierNumber, ValueType iCustomer1, ValueType iCustomer2)
+    {
+        string sStack;
+
+        try
+        {
+            XmlDocument pDocument = CreateDocument();
+            XmlElement pElement = pDocument["Relax_Prestige"].AppendChild(pDocument.CreateElement("CustomersCredit")) as XmlElement;
+            pElement.SetAttribute("Aplikacija", CXml.ObjToXml(sApplication));
+            pElement.SetAttribute("BlagUpo", CXml.ObjToXml(sCashierUsername));
+            pElement.SetAttribute("BlagGeslo", CXml.ObjToXml(sCashierPassword));
+            pElement.SetAttribute("StBlagajna", CXml.ObjToXml(iCashierNumber));
+            pElement.SetAttribute("iCustomer1", CXml.ObjToXml(iCustomer1));
+            pElement.SetAttribute("iCustomer2", CXml.ObjToXml(iCustomer2));
+
+            XmlDocument pResult = Send(sAddress, pDocument);
+            XmlElement pXmlAnswer = pResult == null || pResult["Relax_Prestige"] == null ? null : pResult["Relax_Prestige"]["CustomersCredit"];
+            if (pXmlAnswer == null)
+            {
+                return null;
+            }
+            Answer pAnswer = new Answer();
+            pAnswer.m_pOriginalDocument = pResult;
+            pAnswer.m_iErrorCode = (Error)((CXml.XmlToObj(typeof(int), pXmlAnswer.GetAttribute("iErrorCode")) as int?) ?? (int)Error.Error);
+            pAnswer.m_sErrorMessage = CXml.XmlToObj(typeof(string), pXmlAnswer.GetAttribute("sErrorMessage")) as string;
+            pAnswer.m_iCustomer1 = iCustomer1;
+            pAnswer.m_iCustomer2 = iCustomer2;
+            pAnswer.m_iPartner = CXml.XmlToObj(typeof(int), pXmlAnswer.GetAttribute("iPartner")) as ValueType;
+            pAnswer.m_sCustomerCipher = CXml.XmlToObj(typeof(string), pXmlAnswer.GetAttribute("sCustomerCipher")) as string;
+            pAnswer.m_sCustomerTitle = CXml.XmlToObj(typeof(string), pXmlAnswer.GetAttribute("sCustomerTitle")) as string;
+            pAnswer.m_aCreditItems = new List<CreditItem>();
+            foreach (XmlNode pNode in pXmlAnswer.SelectNodes("CreditItem"))
+            {
+                XmlElement pXmlItem = (XmlElement)pNode;
+                CreditItem pItem = new CreditItem();
+                pItem.m_iCreditId = (CXml.XmlToObj(typeof(int), pXmlItem.GetAttribute("iCreditId")) as int?) ?? 0;
+                pItem.m_iItem = (CXml.XmlToObj(typeof(int), pXmlItem.GetAttribute("iItem")) as int?) ?? 0;
+                pItem.m_iAmount = (CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute("iAmount")) as decimal?) ?? 0;
+                pItem.m_iValue = (CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute("iValue")) as decimal?) ?? 0;
+                pItem.m_iDiscount = (CXml.XmlToObj(typeof(decimal), pXmlItem.GetAttribute("iDiscount")) as decimal?) ?? 0;
+                pItem.m_pExpirity = CXml.XmlToObj(typeof(DateTime), pXmlItem.GetAttribute("pExpirity")) as ValueType;
+                pItem.m_bPayed = CXml.XmlToObj(typeof(bool), pXmlItem.GetAttribute("bPayed")) as bool? == true;
+                pItem.m_bDecimal = CXml.XmlToObj(typeof(bool), pXmlItem.GetAttribute("bDecimal")) as bool? == true;
+                pItem.m_bValueItem = CXml.XmlToObj(typeof(bool), pXmlItem.GetAttribute("bValueItem")) as bool? == true;
+                pItem.m_sTitle = CXml.XmlToObj(typeof(string), pXmlItem.GetAttribute("sTitle")) as string;
+                foreach (XmlNode pAllowed in pXmlItem.SelectNodes("AllowedItem"))
+                {
+                    int? iAllowed = CXml.XmlToObj(typeof(int), ((XmlElement)pAllowed).GetAttribute("iItem")) as int?;
+                    if (iAllowed != null)
+                    {
+                        pItem.m_pAllowedItems[iAllowed.Value] = true;
+                    }
+                }
+                pAnswer.m_aCreditItems.Add(pItem);
+            }
+            return pAnswer;
+        }
+        catch (Exception pException)
+        {
+            sStack = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sStack);
+            CDebug.Write(sStack);
+
+            CDebug.SendMail("Debug report", sStack);
+
+            CDebug.Show(sStack, CDebug.Error);
+        }
+        return null;
+    }
 }

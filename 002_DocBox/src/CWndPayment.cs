@@ -947,6 +947,15 @@ internal partial class CWndPayment : CWindow
                     return false;
                 }
             }
+            // A payment with the KS Prestige card's credit is taken on KS Prestige before the payment ends.
+            foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+            {
+                XmlElement pPayment = pRow.IsNewRow ? null : pRow.Cells["iPaymentTerm"].Tag as XmlElement;
+                if (pPayment != null && pPayment.GetAttribute("iType") == CXml.ObjToXml(CCommon.PAYMENT_KSPRESTIGE) && pRow.Cells["iAmount"].Value is decimal && (decimal)pRow.Cells["iAmount"].Value != 0 && KSPrestigePayment((decimal)pRow.Cells["iAmount"].Value) == false)
+                {
+                    return false;
+                }
+            }
             m_iPayment = iPayment;
             m_iPayback = iPayment - iTotal;
             m_bCashDrawer = bCashDrawer;
@@ -982,6 +991,57 @@ internal partial class CWndPayment : CWindow
         if (CPageEfts.Transaction(pEft, iAmount > 0 ? EftTransactionType.Sale : EftTransactionType.Refund, Math.Abs(iAmount), 0, iCashier, out pResponse, out sError) == false)
         {
             CWindow.ErrorBox(CTranslator.Translate("WndPayment_EFTFAILED", "Plačilo z bančnim terminalom ni bilo izvedeno.") + (sError == null ? "" : " " + sError));
+            return false;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// The amount is taken from the credit of the KS Prestige card logged in on the cash register
+    /// (m_pKSPrestigeAnswer), split over the items' KS Prestige groups (Item sKSPrestigeGroup) by
+    /// their totals; a negative amount as a storno. False, with the reason shown, when no card is
+    /// logged in, KS Prestige can't be reached or refuses.
+    /// </summary>
+    public bool KSPrestigePayment(decimal iAmount)
+    {
+        CKSPrestige.Answer pCard = m_pPageCashier.m_pKSPrestigeAnswer;
+        if (pCard == null)
+        {
+            CWindow.ErrorBox(CTranslator.Translate("WndPayment_NOKSPRESTIGE", "Kartica KS Prestige ni prijavljena."));
+            return false;
+        }
+        System.Collections.Generic.Dictionary<string, decimal> pGroups = new System.Collections.Generic.Dictionary<string, decimal>();
+        decimal iTotal = 0;
+        foreach (DataGridViewRow pRow in m_pPageCashier.m_pDataGrid.Rows)
+        {
+            XmlElement pXmlItem = pRow.Cells["pXmlItem"].Value as XmlElement;
+            if (pXmlItem == null || !(pRow.Cells["iTotal"].Value is decimal))
+            {
+                continue;
+            }
+            string sGroup = pXmlItem.GetAttribute("sKSPrestigeGroup");
+            pGroups[sGroup] = (pGroups.ContainsKey(sGroup) ? pGroups[sGroup] : 0) + (decimal)pRow.Cells["iTotal"].Value;
+            iTotal += (decimal)pRow.Cells["iTotal"].Value;
+        }
+        System.Collections.Generic.List<CKSPrestige.ItemsRequest> aItems = new System.Collections.Generic.List<CKSPrestige.ItemsRequest>();
+        decimal iRest = Math.Abs(iAmount);
+        foreach (System.Collections.Generic.KeyValuePair<string, decimal> pGroup in pGroups)
+        {
+            CKSPrestige.ItemsRequest pItem = new CKSPrestige.ItemsRequest();
+            pItem.m_sItemGroup = pGroup.Key;
+            pItem.m_iTotal = aItems.Count == pGroups.Count - 1 ? iRest : Math.Round(Math.Abs(iAmount) * pGroup.Value / iTotal, 2);
+            iRest -= pItem.m_iTotal;
+            aItems.Add(pItem);
+        }
+        XmlElement pXmlOptions = COptions.m_pOptions["Options"]["KSPrestige"];
+        CKSPrestige.Answer pAnswer = CKSPrestige.Payment(CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sAddress")) as string, CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sApplication")) as string, CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sCashierUsername")) as string, CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sCashierPassword")) as string, (CXml.XmlToObj(typeof(int), pXmlOptions.GetAttribute("iCashierNumber")) as int?) ?? 0, pCard.m_sCardNumber, CKSPrestige.DocumentType.Receipt, iAmount > 0 ? CKSPrestige.Storno.Normal : CKSPrestige.Storno.Storno, CKSPrestige.Offline.Online, aItems);
+        if (pAnswer == null)
+        {
+            return false;
+        }
+        if (pAnswer.m_iErrorCode != CKSPrestige.Error.Successful)
+        {
+            CWindow.ErrorBox(pAnswer.m_sErrorMessage);
             return false;
         }
         return true;

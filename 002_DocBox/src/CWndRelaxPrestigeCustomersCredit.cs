@@ -421,6 +421,186 @@ partial class CWndRelaxPrestigeCustomersCredit : CWindow
 	}
 
     /// <summary>
+    /// One row for each credit item of the customer (m_pRelaxPrestigeAnswer) that may be used for
+    /// the item m_iItem (every credit item when no item is given): its title, expiry, whether it
+    /// is invoiced, the amount available and the amount chosen so far (m_pCreditItems).
+    /// </summary>
+    public void InitializeDataGrid()
+    {
+		try
+		{
+			m_pDataGrid.Rows.Clear();
+			if (m_pRelaxPrestigeAnswer == null || m_pRelaxPrestigeAnswer.m_aCreditItems == null)
+			{
+				return;
+			}
+			foreach (CRelaxPrestige.CreditItem pCreditItem in m_pRelaxPrestigeAnswer.m_aCreditItems)
+			{
+				if (m_iItem is int && pCreditItem.m_iItem != (int)m_iItem && !pCreditItem.m_pAllowedItems.ContainsKey((int)m_iItem))
+				{
+					continue;
+				}
+				decimal iAmount = 0;
+				if (m_pCreditItems != null && m_pCreditItems.ContainsKey(pCreditItem))
+				{
+					iAmount = m_pCreditItems[pCreditItem];
+				}
+				int i = m_pDataGrid.Rows.Add();
+				DataGridViewRow pRow = m_pDataGrid.Rows[i];
+				pRow.Cells["pCreditItem"].Value = pCreditItem;
+				pRow.Cells["sTitle"].Value = pCreditItem.m_sTitle;
+				pRow.Cells["pExpirity"].Value = pCreditItem.m_pExpirity;
+				pRow.Cells["bPayed"].Value = pCreditItem.m_bPayed ? "X" : "";
+				pRow.Cells["iAmountAvailable"].Value = pCreditItem.m_iAmount;
+				pRow.Cells["iAmountUsed"].Value = (decimal)0;
+				pRow.Cells["iAmount"].Value = iAmount;
+				pRow.Cells["pMoveValue"].Value = CTranslator.Translate("WndRelaxPrestigeCustomersCredit" + "_" + "MOVEVALUE", "koristi vse");
+			}
+			CalculateAmountUsed();
+		}
+		catch (Exception e1)
+		{
+			string sMessage = e1.Message
+				+ "(" + e1.StackTrace
+				+ ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace
+				;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+    }
+
+    /// <summary>
+    /// Že koriščeno: what the other rows of the document (their credit item cells on the cash
+    /// register) already take of each credit item.
+    /// </summary>
+    public void CalculateAmountUsed()
+    {
+		try
+		{
+			foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+			{
+				CRelaxPrestige.CreditItem pCreditItem = pRow.Cells["pCreditItem"].Value as CRelaxPrestige.CreditItem;
+				decimal iUsed = 0;
+				if (m_pPageCashier != null && pCreditItem != null)
+				{
+					foreach (DataGridViewRow pCashierRow in m_pPageCashier.m_pDataGrid.Rows)
+					{
+						foreach (DataGridViewCell pCell in pCashierRow.Cells)
+						{
+							CPageCashier.CRelaxPrestigeCreditItemCell pCreditCell = pCell as CPageCashier.CRelaxPrestigeCreditItemCell;
+							if (pCreditCell != null && pCreditCell != m_pCreditItemCell && pCreditCell.m_pCreditItems != null && pCreditCell.m_pCreditItems.ContainsKey(pCreditItem))
+							{
+								iUsed += pCreditCell.m_pCreditItems[pCreditItem];
+							}
+						}
+					}
+				}
+				if (!(pRow.Cells["iAmountUsed"].Value is decimal) || (decimal)pRow.Cells["iAmountUsed"].Value != iUsed)
+				{
+					pRow.Cells["iAmountUsed"].Value = iUsed;
+				}
+			}
+		}
+		catch (Exception e1)
+		{
+			string sMessage = e1.Message
+				+ "(" + e1.StackTrace
+				+ ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace
+				;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+    }
+
+    /// <summary>
+    /// The row's button puts all that is still free of its credit item into the amount (whole
+    /// units unless the credit item is decimal).
+    /// </summary>
+    public void OnCellMouseClick(Object oSender, DataGridViewCellMouseEventArgs e)
+    {
+		try
+		{
+			if (e.RowIndex >= 0 && e.ColumnIndex == m_pDataGrid.Columns["pMoveValue"].Index)
+			{
+				DataGridViewRow pRow = m_pDataGrid.Rows[e.RowIndex];
+				CRelaxPrestige.CreditItem pCreditItem = pRow.Cells["pCreditItem"].Value as CRelaxPrestige.CreditItem;
+				decimal iFree = pCreditItem.m_iAmount - (decimal)pRow.Cells["iAmountUsed"].Value;
+				if (!pCreditItem.m_bDecimal)
+				{
+					iFree = Math.Floor(iFree);
+				}
+				pRow.Cells["iAmount"].Value = Math.Max(0, iFree);
+			}
+		}
+		catch (Exception e1)
+		{
+			string sMessage = e1.Message
+				+ "(" + e1.StackTrace
+				+ ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace
+				;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+    }
+
+    /// <summary>
+    /// The chosen amounts become the credit items used (m_pCreditItems, and the cash register row's
+    /// credit cell when the window was opened from one). An amount over what is still free of its
+    /// credit item, or a part of a whole-unit credit item, is refused with the reason.
+    /// </summary>
+    public void Submit()
+    {
+		try
+		{
+			m_pDataGrid.EndEdit();
+			Dictionary<CRelaxPrestige.CreditItem, decimal> pCreditItems = new Dictionary<CRelaxPrestige.CreditItem, decimal>();
+			foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+			{
+				CRelaxPrestige.CreditItem pCreditItem = pRow.Cells["pCreditItem"].Value as CRelaxPrestige.CreditItem;
+				decimal iAmount = pRow.Cells["iAmount"].Value is decimal ? (decimal)pRow.Cells["iAmount"].Value : 0;
+				if (pCreditItem == null || iAmount == 0)
+				{
+					continue;
+				}
+				if (iAmount < 0 || iAmount > pCreditItem.m_iAmount - (decimal)pRow.Cells["iAmountUsed"].Value || (!pCreditItem.m_bDecimal && iAmount != Math.Floor(iAmount)))
+				{
+					m_pDataGrid.CurrentCell = pRow.Cells["iAmount"];
+					CWindow.ErrorBox(CTranslator.Translate("WndRelaxPrestigeCustomersCredit" + "_" + "AMOUNTERROR", "Količina presega dobroimetje.") + " " + pCreditItem.m_sTitle);
+					return;
+				}
+				pCreditItems[pCreditItem] = iAmount;
+			}
+			m_pCreditItems = pCreditItems;
+			if (m_pCreditItemCell != null)
+			{
+				m_pCreditItemCell.m_pCreditItems = pCreditItems;
+			}
+			DialogResult = DialogResult.OK;
+		}
+		catch (Exception e1)
+		{
+			string sMessage = e1.Message
+				+ "(" + e1.StackTrace
+				+ ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace
+				;
+
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+    }
+
+    /// <summary>
     /// Izvede se ko upravitelj zahteva izpraznitev
     /// predmeta
     /// </summary>
