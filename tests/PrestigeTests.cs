@@ -103,7 +103,7 @@ public class PrestigeTests : MainTests
         if (m_sCashier == null)
         {
             string sRegion = Add("<AddRegion sTitle=\"Regija KS\" sCurrency=\"EUR\"/>", "Region");
-            string sCompany = Add("<AddCompany sTitle=\"Prestige d.o.o.\"/>", "Company");
+            string sCompany = Add("<AddCompany sTitle=\"Prestige d.o.o.\" sCountry=\"SI\"/>", "Company");
             string sOffice = Add("<AddOffice sTitle=\"Poslovalnica KS\" iCompany=\"" + sCompany + "\" iRegion=\"" + sRegion + "\"/>", "Office");
             string sStorage = Add("<AddStorage sTitle=\"Skladišče KS\" iOffice=\"" + sOffice + "\"/>", "Storage");
             m_sCashier = Add("<AddCashier sTitle=\"Blagajna KS\" iCompany=\"" + sCompany + "\" iOffice=\"" + sOffice + "\"><Storage iStorage=\"" + sStorage + "\"/></AddCashier>", "Cashier");
