@@ -288,6 +288,208 @@ partial class CPageReceptions : CPage
 		}
 	}
 
+	/// <summary>
+	/// The reception settings as saved in WellaRix.xml: Options/Reception/Ros and
+	/// Options/Reception/HisUnikum; the payment lists offer the payment methods of type
+	/// "Plačilo na recepcijo" (12).
+	/// </summary>
+	public override void InitializePage()
+	{
+		try
+		{
+			base.InitializePage();
+
+			System.Xml.XmlElement pRos = COptions.m_pOptions["Options"]["Reception"]["Ros"];
+			System.Xml.XmlElement pHisUnikum = COptions.m_pOptions["Options"]["Reception"]["HisUnikum"];
+
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetPayments"));
+			pRequest["Packet"]["GetPayments"].SetAttribute("iType", CXml.ObjToXml(CCommon.PAYMENT_RECEPTION));
+			CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+			m_pRos.m_bEventsDisabled = true;
+			m_pRosCostCenter.m_bEventsDisabled = true;
+			m_pRosWhoisFile.m_bEventsDisabled = true;
+			m_pRosInRoomFile.m_bEventsDisabled = true;
+			m_pRosSubmitFile.m_bEventsDisabled = true;
+			m_pRosSubmitedFile.m_bEventsDisabled = true;
+			m_pRosPayment.m_bEventsDisabled = true;
+			m_pHisUnikum.m_bEventsDisabled = true;
+			m_pHisUnikumCostCenter.m_bEventsDisabled = true;
+			m_pHisUnikumPayment.m_bEventsDisabled = true;
+			m_pHisUnikumDriver.m_bEventsDisabled = true;
+			m_pHisUnikumAddress.m_bEventsDisabled = true;
+			m_pHisUnikumUsername.m_bEventsDisabled = true;
+			m_pHisUnikumPassword.m_bEventsDisabled = true;
+			m_pHisUnikumDatabase.m_bEventsDisabled = true;
+
+			m_pRosPayment.Items.Clear();
+			m_pHisUnikumPayment.Items.Clear();
+			m_pRosPayment.Items.Add(new CComboBoxItem(null, ""));
+			m_pHisUnikumPayment.Items.Add(new CComboBoxItem(null, ""));
+			if (pReply != null)
+			{
+				foreach (System.Xml.XmlNode pPayment in pReply.SelectNodes("Packet/Payment"))
+				{
+					object iPayment = CXml.XmlToObj(typeof(int), ((System.Xml.XmlElement)pPayment).GetAttribute("iPayment"));
+					string sTitle = ((System.Xml.XmlElement)pPayment).GetAttribute("sTitle");
+					m_pRosPayment.Items.Add(new CComboBoxItem(iPayment, sTitle));
+					m_pHisUnikumPayment.Items.Add(new CComboBoxItem(iPayment, sTitle));
+				}
+			}
+
+			// The driver stored is kept in the list even when it is not among the installed ones.
+			string sDriver = CXml.XmlToObj(typeof(string), pHisUnikum.GetAttribute("sDbDriver")) as string;
+			bool bListed = false;
+			foreach (CComboBoxItem pItem in m_pHisUnikumDriver.Items)
+			{
+				if (sDriver != null && sDriver.Equals(pItem.m_pValue))
+				{
+					bListed = true;
+				}
+			}
+			if (!(sDriver == null || sDriver.Equals("")) && !bListed)
+			{
+				m_pHisUnikumDriver.Items.Add(new CComboBoxItem(sDriver, sDriver));
+			}
+
+			object bRos = CXml.XmlToObj(typeof(bool), pRos.GetAttribute("bEnabled"));
+			m_pRos.Checked = bRos is bool && (bool)bRos;
+			m_pRosCostCenter.m_pValue = CXml.XmlToObj(typeof(string), pRos.GetAttribute("sCostCenter"));
+			m_pRosWhoisFile.m_pValue = CXml.XmlToObj(typeof(string), pRos.GetAttribute("sWhoisFile"));
+			m_pRosInRoomFile.m_pValue = CXml.XmlToObj(typeof(string), pRos.GetAttribute("sInRoomFile"));
+			m_pRosSubmitFile.m_pValue = CXml.XmlToObj(typeof(string), pRos.GetAttribute("sSubmitFile"));
+			m_pRosSubmitedFile.m_pValue = CXml.XmlToObj(typeof(string), pRos.GetAttribute("sSubmitedFile"));
+			m_pRosPayment.m_pValue = CXml.XmlToObj(typeof(int), pRos.GetAttribute("iPayment"));
+
+			object bHisUnikum = CXml.XmlToObj(typeof(bool), pHisUnikum.GetAttribute("bEnabled"));
+			m_pHisUnikum.Checked = bHisUnikum is bool && (bool)bHisUnikum;
+			m_pHisUnikumCostCenter.m_pValue = CXml.XmlToObj(typeof(string), pHisUnikum.GetAttribute("sCostCenter"));
+			m_pHisUnikumPayment.m_pValue = CXml.XmlToObj(typeof(int), pHisUnikum.GetAttribute("iPayment"));
+			m_pHisUnikumDriver.m_pValue = sDriver;
+			m_pHisUnikumAddress.m_pValue = CXml.XmlToObj(typeof(string), pHisUnikum.GetAttribute("sDbAddress"));
+			m_pHisUnikumUsername.m_pValue = CXml.XmlToObj(typeof(string), pHisUnikum.GetAttribute("sDbUsername"));
+			m_pHisUnikumPassword.m_pValue = CXml.XmlToObj(typeof(string), pHisUnikum.GetAttribute("sDbPassword"));
+			m_pHisUnikumDatabase.m_pValue = CXml.XmlToObj(typeof(string), pHisUnikum.GetAttribute("sDbDatabase"));
+
+			m_pRos.m_bEventsDisabled = false;
+			m_pRosCostCenter.m_bEventsDisabled = false;
+			m_pRosWhoisFile.m_bEventsDisabled = false;
+			m_pRosInRoomFile.m_bEventsDisabled = false;
+			m_pRosSubmitFile.m_bEventsDisabled = false;
+			m_pRosSubmitedFile.m_bEventsDisabled = false;
+			m_pRosPayment.m_bEventsDisabled = false;
+			m_pHisUnikum.m_bEventsDisabled = false;
+			m_pHisUnikumCostCenter.m_bEventsDisabled = false;
+			m_pHisUnikumPayment.m_bEventsDisabled = false;
+			m_pHisUnikumDriver.m_bEventsDisabled = false;
+			m_pHisUnikumAddress.m_bEventsDisabled = false;
+			m_pHisUnikumUsername.m_bEventsDisabled = false;
+			m_pHisUnikumPassword.m_bEventsDisabled = false;
+			m_pHisUnikumDatabase.m_bEventsDisabled = false;
+
+			m_pLayout["pRosSettings"].m_bVisible = m_pRos.Checked;
+			m_pLayout["pHisUnikumSettings"].m_bVisible = m_pHisUnikum.Checked;
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message+"("+ex.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// Every change is saved in WellaRix.xml at once; a ticked connection shows its settings.
+	/// </summary>
+	public void OnValueChanged(object sender, EventArgs e)
+	{
+		try
+		{
+			System.Xml.XmlElement pRos = COptions.m_pOptions["Options"]["Reception"]["Ros"];
+			System.Xml.XmlElement pHisUnikum = COptions.m_pOptions["Options"]["Reception"]["HisUnikum"];
+
+			if (sender == m_pRos || sender == m_pRosCostCenter || sender == m_pRosWhoisFile || sender == m_pRosInRoomFile || sender == m_pRosSubmitFile || sender == m_pRosSubmitedFile || sender == m_pRosPayment)
+			{
+				pRos.SetAttribute("bEnabled", CXml.ObjToXml(m_pRos.Checked));
+				pRos.SetAttribute("sCostCenter", CXml.ObjToXml(m_pRosCostCenter.m_pValue));
+				pRos.SetAttribute("sWhoisFile", CXml.ObjToXml(m_pRosWhoisFile.m_pValue));
+				pRos.SetAttribute("sInRoomFile", CXml.ObjToXml(m_pRosInRoomFile.m_pValue));
+				pRos.SetAttribute("sSubmitFile", CXml.ObjToXml(m_pRosSubmitFile.m_pValue));
+				pRos.SetAttribute("sSubmitedFile", CXml.ObjToXml(m_pRosSubmitedFile.m_pValue));
+				pRos.SetAttribute("iPayment", CXml.ObjToXml(m_pRosPayment.m_pValue));
+				COptions.SaveOptions();
+			}
+
+			if (sender == m_pHisUnikum || sender == m_pHisUnikumCostCenter || sender == m_pHisUnikumPayment || sender == m_pHisUnikumDriver || sender == m_pHisUnikumAddress || sender == m_pHisUnikumUsername || sender == m_pHisUnikumPassword || sender == m_pHisUnikumDatabase)
+			{
+				pHisUnikum.SetAttribute("bEnabled", CXml.ObjToXml(m_pHisUnikum.Checked));
+				pHisUnikum.SetAttribute("sCostCenter", CXml.ObjToXml(m_pHisUnikumCostCenter.m_pValue));
+				pHisUnikum.SetAttribute("iPayment", CXml.ObjToXml(m_pHisUnikumPayment.m_pValue));
+				pHisUnikum.SetAttribute("sDbDriver", CXml.ObjToXml(m_pHisUnikumDriver.m_pValue));
+				pHisUnikum.SetAttribute("sDbAddress", CXml.ObjToXml(m_pHisUnikumAddress.m_pValue));
+				pHisUnikum.SetAttribute("sDbUsername", CXml.ObjToXml(m_pHisUnikumUsername.m_pValue));
+				pHisUnikum.SetAttribute("sDbPassword", CXml.ObjToXml(m_pHisUnikumPassword.m_pValue));
+				pHisUnikum.SetAttribute("sDbDatabase", CXml.ObjToXml(m_pHisUnikumDatabase.m_pValue));
+				COptions.SaveOptions();
+			}
+
+			m_pLayout["pRosSettings"].m_bVisible = m_pRos.Checked;
+			m_pLayout["pHisUnikumSettings"].m_bVisible = m_pHisUnikum.Checked;
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message+"("+ex.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// "Test" asks for a room and opens the reception window on the saved settings in test mode
+	/// (m_bTest): the guests of the room are listed, nothing is charged.
+	/// </summary>
+	public override void OnSubmit(object sender, EventArgs e)
+	{
+		try
+		{
+			if (sender == m_pRosTest || sender == m_pHisUnikumTest)
+			{
+				CWndInput.Instance.SetDefaults();
+				CWndInput.Instance.m_bEnterSubmit = true;
+				CWndInput.Instance.m_pType = typeof(string);
+				CWndInput.Instance.m_bMultiLine = false;
+				CWndInput.Instance.m_sDescription = CTranslator.Translate("PageReceptions_ROOM", "Soba");
+				if (CWndInput.Instance.ShowDialog() != DialogResult.OK)
+				{
+					return;
+				}
+
+				CWndReception pReception = CWndReception.Instance;
+				pReception.m_iType = sender == m_pRosTest ? CCommon.RECEPTION_ROS : CCommon.RECEPTION_HISUNIKUM;
+				pReception.m_sInput = CWndInput.Instance.m_pValue as string;
+				pReception.m_iTotal = 0;
+				pReception.m_pPageCashier = null;
+				pReception.m_bTest = true;
+				pReception.ShowDialog();
+			}
+
+			base.OnSubmit(sender, e);
+		}
+		catch(Exception ex)
+		{
+			string sError = ex.Message+"("+ex.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
+	}
+
 	void Destroy()
 	{
 		try

@@ -360,6 +360,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_CASHDRAWER","Predalnik"),delegate { return CPageCashDrawer.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_EFTS","EFT terminali"),delegate { return CPageEfts.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_EXPORTCASHIERS","Zunanja blagajna"),delegate { return CPageExportCashiersSettings.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_RECEPTIONS","Recepcija"),delegate { return CPageReceptions.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_ARCHIVE","Arhiv dogodkov"),delegate { return CPageArchive.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_DOCUMENTS","Dokumenti"),delegate { return CPageDocuments.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_SUBSCRIPTIONITEMS","Naročniški artikli"),delegate { return CPageSubscriptionItems.Instance; });

@@ -947,6 +947,15 @@ internal partial class CWndPayment : CWindow
                     return false;
                 }
             }
+            // A payment to the reception is charged to a guest of the room in the reception window.
+            foreach (DataGridViewRow pRow in m_pDataGrid.Rows)
+            {
+                XmlElement pPayment = pRow.IsNewRow ? null : pRow.Cells["iPaymentTerm"].Tag as XmlElement;
+                if (pPayment != null && pPayment.GetAttribute("iType") == CXml.ObjToXml(CCommon.PAYMENT_RECEPTION) && pRow.Cells["iAmount"].Value is decimal && (decimal)pRow.Cells["iAmount"].Value != 0 && ReceptionPayment(pRow, pPayment, (decimal)pRow.Cells["iAmount"].Value) == false)
+                {
+                    return false;
+                }
+            }
             m_iPayment = iPayment;
             m_iPayback = iPayment - iTotal;
             m_bCashDrawer = bCashDrawer;
@@ -984,6 +993,47 @@ internal partial class CWndPayment : CWindow
             CWindow.ErrorBox(CTranslator.Translate("WndPayment_EFTFAILED", "Plačilo z bančnim terminalom ni bilo izvedeno.") + (sError == null ? "" : " " + sError));
             return false;
         }
+        return true;
+    }
+
+    /// <summary>
+    /// The amount is charged in the reception window (CWndReception) to a guest of the room
+    /// asked for (the payment's notice offered), on the reception (Nastavitve → Recepcija) whose payment
+    /// method this is; the notice then names the room and the guest. False when the charge was
+    /// not made.
+    /// </summary>
+    public bool ReceptionPayment(DataGridViewRow pRow, XmlElement pPayment, decimal iAmount)
+    {
+        XmlElement pReception = COptions.m_pOptions["Options"]["Reception"];
+        ValueType iType = null;
+        if (pReception["HisUnikum"].GetAttribute("bEnabled") == "true" && pReception["HisUnikum"].GetAttribute("iPayment") == pPayment.GetAttribute("iPayment"))
+        {
+            iType = CCommon.RECEPTION_HISUNIKUM;
+        }
+        else if (pReception["Ros"].GetAttribute("bEnabled") == "true" && pReception["Ros"].GetAttribute("iPayment") == pPayment.GetAttribute("iPayment"))
+        {
+            iType = CCommon.RECEPTION_ROS;
+        }
+        CWndInput.Instance.SetDefaults();
+        CWndInput.Instance.m_bEnterSubmit = true;
+        CWndInput.Instance.m_pType = typeof(string);
+        CWndInput.Instance.m_sDescription = CTranslator.Translate("WndPayment_ROOM", "Soba");
+        CWndInput.Instance.m_pValue = pRow.Cells["iNotice"].Value;
+        if (CWndInput.Instance.ShowDialog() != DialogResult.OK)
+        {
+            return false;
+        }
+        CWndReception pWnd = CWndReception.Instance;
+        pWnd.m_iType = iType;
+        pWnd.m_sInput = CWndInput.Instance.m_pValue as string;
+        pWnd.m_iTotal = iAmount;
+        pWnd.m_pPageCashier = m_pPageCashier;
+        pWnd.m_bTest = false;
+        if (pWnd.ShowDialog() != DialogResult.OK)
+        {
+            return false;
+        }
+        pRow.Cells["iNotice"].Value = pWnd.m_sInput + " " + pWnd.m_sTitle;
         return true;
     }
 

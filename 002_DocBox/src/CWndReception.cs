@@ -275,6 +275,196 @@ partial class CWndReception : CWindow
 		return false;
     }
 
+    /// <summary>
+    /// Each showing starts with an empty list and no guest chosen, and connects to the reception
+    /// (Connect reports what is missing or why the database can't be reached, then the window
+    /// closes with Abort).
+    /// </summary>
+    public void OnLoad(Object source, EventArgs e)
+    {
+        try
+        {
+			m_sId = null;
+			m_sTitle = null;
+			m_pTimer.Stop();
+			m_pDataGrid.Rows.Clear();
+			m_pLayout["pTouchKeyboardContainer"].m_bVisible = m_pTouchKeyboard != null;
+
+			if(!Connect())
+			{
+				DialogResult = DialogResult.Abort;
+			}
+        }
+        catch (Exception pError)
+        {
+            String sMessage = pError.Message + "(" + pError.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The guests of the room m_sInput. His Unikum: read from the reception database ("Gostje":
+    /// "Id", "Naziv" of the guests staying in "Soba"). ROS: the room is written to the KDOJE (who
+    /// is) file and the timer waits for the reception's VSOBI (in room) file (OnTick).
+    /// </summary>
+    public void InitializeDataGrid()
+    {
+        try
+        {
+			m_pDataGrid.Rows.Clear();
+
+			if((int)m_iType == RECEPTION_HIS_UNIKUM)
+			{
+				if(m_pDatabase == null)
+				{
+					return;
+				}
+
+				CDbQuery pQuery = new CDbQuery(m_pDatabase);
+				pQuery.AddParameter("@Soba", m_sInput);
+				if(!pQuery.Query("SELECT " + CDatabase.QuoteColumn(m_pDatabase, "Id") + ", " + CDatabase.QuoteColumn(m_pDatabase, "Naziv") + " FROM " + CDatabase.QuoteTable(m_pDatabase, "Gostje") + " WHERE " + CDatabase.QuoteColumn(m_pDatabase, "Soba") + " = ?", CDatabase.Alert.Never))
+				{
+                    CDebug.Show(CTranslator.Translate("WndReception" + "_" + "READERROR", "Napaka pri branju gostov iz baze podatkov.") + "\r\n\r\n" + m_pDatabase.m_sLastError, CDebug.Error);
+					return;
+				}
+
+				List<DataGridViewRow> aGuests = new List<DataGridViewRow>();
+				while(pQuery.Fetch())
+				{
+                    DataGridViewRow pRow = new DataGridViewRow();
+                    pRow.CreateCells(m_pDataGrid, Convert.ToString(pQuery.Value("Id", typeof(String))), pQuery.Value("Naziv", typeof(String)) as String);
+                    aGuests.Add(pRow);
+				}
+				pQuery.Close();
+
+				m_pDataGrid.Rows.AddRange(aGuests.ToArray());
+				m_pDataGrid.Sort(m_pDataGrid.Columns["sTitle"], System.ComponentModel.ListSortDirection.Ascending);
+			}
+			else if((int)m_iType == RECEPTION_HIS_ROS)
+			{
+				String sWhoisFile = CXml.XmlToObj(typeof(String), COptions.m_pOptions["Options"]["Reception"]["Ros"].GetAttribute("sWhoisFile")) as String;
+				String sInRoomFile = CXml.XmlToObj(typeof(String), COptions.m_pOptions["Options"]["Reception"]["Ros"].GetAttribute("sInRoomFile")) as String;
+
+				// An answer left from an earlier request is not this room's.
+				if(File.Exists(sInRoomFile))
+				{
+					File.Delete(sInRoomFile);
+				}
+
+				File.WriteAllText(sWhoisFile, m_sInput + "\r\n", Encoding.GetEncoding(852));
+
+				m_pStartTime = DateTime.Now;
+				m_pTimer.Start();
+			}
+        }
+        catch (Exception pError)
+        {
+            String sMessage = pError.Message + "(" + pError.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The guest chosen in the list (m_sId, m_sTitle) is charged m_iTotal, unless the window only
+    /// tests the connection (m_bTest). His Unikum: a row in the reception database's
+    /// "Bremenitve" (guest, room, cost center, amount, time). ROS: the VPISI (write in) file with
+    /// the guest, room, cost center and amount, confirmed by the reception's VPISOK file within
+    /// 3 seconds. The window closes with OK once the charge is written.
+    /// </summary>
+    public void Submit()
+    {
+        try
+        {
+			if(m_pDataGrid.CurrentRow == null)
+			{
+				return;
+			}
+
+			String sId = m_pDataGrid.CurrentRow.Cells["sId"].Value as String;
+			String sTitle = m_pDataGrid.CurrentRow.Cells["sTitle"].Value as String;
+
+			if(!m_bTest)
+			{
+				if((int)m_iType == RECEPTION_HIS_UNIKUM)
+				{
+					String sCostCenter = CXml.XmlToObj(typeof(String), COptions.m_pOptions["Options"]["Reception"]["HisUnikum"].GetAttribute("sCostCenter")) as String;
+
+					CDbQuery pQuery = new CDbQuery(m_pDatabase);
+					pQuery.AddParameter("@Gost", sId);
+					pQuery.AddParameter("@Soba", m_sInput);
+					pQuery.AddParameter("@StroskovnoMesto", sCostCenter);
+					pQuery.AddParameter("@Znesek", m_iTotal);
+					pQuery.AddParameter("@Datum", DateTime.Now);
+					if(!pQuery.Query("INSERT INTO " + CDatabase.QuoteTable(m_pDatabase, "Bremenitve") + " (" + CDatabase.QuoteColumn(m_pDatabase, "Gost") + ", " + CDatabase.QuoteColumn(m_pDatabase, "Soba") + ", " + CDatabase.QuoteColumn(m_pDatabase, "StroskovnoMesto") + ", " + CDatabase.QuoteColumn(m_pDatabase, "Znesek") + ", " + CDatabase.QuoteColumn(m_pDatabase, "Datum") + ") VALUES (?, ?, ?, ?, ?)", CDatabase.Alert.Never))
+					{
+						CDebug.Show(CTranslator.Translate("WndReception" + "_" + "CHARGEERROR", "Bremenitev sobe ni uspela.") + "\r\n\r\n" + m_pDatabase.m_sLastError, CDebug.Error);
+						return;
+					}
+				}
+				else if((int)m_iType == RECEPTION_HIS_ROS)
+				{
+					String sCostCenter = CXml.XmlToObj(typeof(String), COptions.m_pOptions["Options"]["Reception"]["Ros"].GetAttribute("sCostCenter")) as String;
+					String sSubmitFile = CXml.XmlToObj(typeof(String), COptions.m_pOptions["Options"]["Reception"]["Ros"].GetAttribute("sSubmitFile")) as String;
+					String sSubmitedFile = CXml.XmlToObj(typeof(String), COptions.m_pOptions["Options"]["Reception"]["Ros"].GetAttribute("sSubmitedFile")) as String;
+
+					if(File.Exists(sSubmitedFile))
+					{
+						File.Delete(sSubmitedFile);
+					}
+					File.WriteAllText(sSubmitFile, sId + "\r\n" + sTitle + "\r\n" + sCostCenter + "\r\n" + CXml.ObjToXml(m_iTotal) + "\r\n", Encoding.GetEncoding(852));
+
+					DateTime pTimeout = DateTime.Now.AddMilliseconds(3000);
+					while(!File.Exists(sSubmitedFile) && DateTime.Now < pTimeout)
+					{
+						Thread.Sleep(10);
+						Application.DoEvents();
+					}
+
+					if(!File.Exists(sSubmitedFile))
+					{
+						try
+						{
+							File.Delete(sSubmitFile);
+						}
+						catch (Exception pDeleteError)
+						{
+							CDebug.Debug(pDeleteError.Message);
+						}
+						MessageBox.Show(CTranslator.Translate("WndReception" + "_" + "4EBBF428", "Čas za zahtevko je potekel. Prosim, poskusite znova."), "Napaka");
+						return;
+					}
+
+					try
+					{
+						File.Delete(sSubmitedFile);
+					}
+					catch (Exception pDeleteError)
+					{
+						CDebug.Debug(pDeleteError.Message);
+					}
+				}
+			}
+
+			m_sId = sId;
+			m_sTitle = sTitle;
+			DialogResult = DialogResult.OK;
+        }
+        catch (Exception pError)
+        {
+            String sMessage = pError.Message + "(" + pError.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
     public void OnShown(Object source, EventArgs e)
     {
         try
