@@ -99,7 +99,7 @@ public class ReceptionTests : MainTests
         if (m_sCashier != null)
             return;
         string sRegion = Add("<AddRegion sTitle=\"Regija hotel\" sCurrency=\"EUR\"/>", "Region");
-        string sCompany = Add("<AddCompany sTitle=\"Hotel d.o.o.\"/>", "Company");
+        string sCompany = Add("<AddCompany sTitle=\"Hotel d.o.o.\" sCountry=\"SI\"/>", "Company");
         string sOffice = Add("<AddOffice sTitle=\"Hotelski bar\" iCompany=\"" + sCompany + "\" iRegion=\"" + sRegion + "\"/>", "Office");
         string sStorage = Add("<AddStorage sTitle=\"Skladišče bar\" iOffice=\"" + sOffice + "\"/>", "Storage");
         m_sCashier = Add("<AddCashier sTitle=\"Blagajna bar\" iCompany=\"" + sCompany + "\" iOffice=\"" + sOffice + "\"><Storage iStorage=\"" + sStorage + "\"/></AddCashier>", "Cashier");
