@@ -151,6 +151,8 @@ public class MailTests : MainTests
         MainSession.On(pPage, () => { pPage.m_pTemplates.CurrentCell = pPage.m_pTemplates.Rows[0].Cells["sTitle"]; return true; });
         pPage.BeginInvoke((Action)(() => pPage.m_pSubject.RaiseSubmit()));
         Input("Vaš račun");
+        // the page stores the subject once the input window has given it back
+        MainSession.WaitFor(() => Options("MailTemplates")["MailTemplate"].GetAttribute("sSubject") != "", "subject stored");
         XmlElement pTemplate = Options("MailTemplates")["MailTemplate"];
         Assert.Equal("Račun", pTemplate.GetAttribute("sTitle"));
         Assert.Equal("Vaš račun", pTemplate.GetAttribute("sSubject"));
