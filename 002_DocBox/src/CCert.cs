@@ -107,6 +107,19 @@ internal class CCert
       }
 
       CCertExternalInvokes.CertCloseStore( pCertStore, 0 );
+    } catch( System.DllNotFoundException ex )
+    {
+      // Crypt32 is there only on Windows; elsewhere the same store, the current user's "My", is
+      // read through X509Store.
+      X509Store pStore = new X509Store( StoreName.My, StoreLocation.CurrentUser );
+      try
+      {
+        pStore.Open( OpenFlags.ReadOnly );
+        pResult.AddRange( pStore.Certificates );
+      } catch( System.Exception ex2 )
+      {
+      }
+      pStore.Close();
     } catch( System.Exception ex )
     {
     }

@@ -1001,6 +1001,12 @@ partial class CPageBookReceipts : CPage
 				return;
 			}
 
+			if (pPrintType == PrintType.ExportESlog)
+			{
+				ExportESlog(pResponse);
+				return;
+			}
+
 			if (pPrintType != PrintType.Printer)
 				return;
 

@@ -321,6 +321,84 @@ internal partial class CPageDocBoxSettings : CPage
 	}
 
 	/// <summary>
+	/// Loads the page: the companies (their licence modules decide which export rows show), the
+	/// certificates of the current user's store for signing and the values saved in Options/DocBox.
+	/// </summary>
+	public override void InitializePage()
+	{
+		try
+		{
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].AppendChild(pRequest.CreateElement("GetCompanies"));
+			m_pRCompanies = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+			XmlElement pDocBox = COptions.m_pOptions["Options"]["DocBox"];
+
+			// The certificate is kept by its subject, which CCert.GetMyX509Certificate2 looks up.
+			m_pCertificate.m_bEventsDisabled = true;
+			m_pCertificate.Items.Clear();
+			m_pCertificate.Items.Add(new CComboBoxItem(null, CTranslator.Translate("PageDocBoxSettings_CERTIFICATE", "Izberite certifikat")));
+			foreach(System.Security.Cryptography.X509Certificates.X509Certificate2 pCertificate in CCert.GetMyX509Certificates2())
+			{
+				m_pCertificate.Items.Add(new CComboBoxItem(pCertificate.Subject, pCertificate.Subject));
+			}
+			m_pCertificate.m_pValue = CXml.XmlToObj(typeof(string), pDocBox.GetAttribute("sCertificate")) as string;
+			m_pCertificate.m_bEventsDisabled = false;
+
+			m_pEnabled.m_bEventsDisabled = true;
+			m_pEnabled.Checked = true.Equals(CXml.XmlToObj(typeof(bool), pDocBox.GetAttribute("bEnabled")));
+			m_pEnabled.m_bEventsDisabled = false;
+
+			m_pUjpDemo.m_bEventsDisabled = true;
+			m_pUjpDemo.Checked = true.Equals(CXml.XmlToObj(typeof(bool), pDocBox["Ujp"].GetAttribute("bDemo")));
+			m_pUjpDemo.m_bEventsDisabled = false;
+
+			CTextBox[] aTextBoxes = new CTextBox[] { m_pUsername, m_pPassword, m_pHalcomFileFolder, m_pPanteonFileFolder, m_pPanteonRacFileFolder };
+			string[] aValues = new string[] { pDocBox.GetAttribute("sUsername"), pDocBox.GetAttribute("sPassword"), pDocBox["HalcomFile"].GetAttribute("sFolder"), pDocBox["PanteonFile"].GetAttribute("sFolder"), pDocBox["PanteonRacFile"].GetAttribute("sFolder") };
+			for(int i = 0; i < aTextBoxes.Length; i++)
+			{
+				aTextBoxes[i].m_bEventsDisabled = true;
+				aTextBoxes[i].m_pValue = CXml.XmlToObj(typeof(string), aValues[i]) as string;
+				aTextBoxes[i].m_bEventsDisabled = false;
+			}
+
+			InitializeScreen();
+		}
+		catch(Exception eE)
+		{
+			string sMessage = eE.Message + "(" + eE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The settings show only while e-documents are enabled; the UJP, Halcom, Panteon and Panteon
+	/// RAC rows only when a company has the licence module of that export.
+	/// </summary>
+	public void InitializeScreen()
+	{
+		try
+		{
+			m_pLayout["pSettingsContainer"].m_bVisible = m_pEnabled.Checked;
+			m_pLayout["pUjpContainer"].m_bVisible = CCommon.HaveModule("TS_DocBox_Ujp", m_pRCompanies);
+			m_pLayout["pHalcomFileContainer"].m_bVisible = CCommon.HaveModule("TS_DocBox_HalcomFile", m_pRCompanies);
+			m_pLayout["pPanteonFileContainer"].m_bVisible = CCommon.HaveModule("TS_DocBox_PanteonFile", m_pRCompanies);
+			m_pLayout["pPanteonRacFileContainer"].m_bVisible = CCommon.HaveModule("TS_DocBox_PanteonRacFile", m_pRCompanies);
+		}
+		catch(Exception eE)
+		{
+			string sMessage = eE.Message + "(" + eE.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
 	/// Copies every control's current value into Options/DocBox and saves. The child elements Ujp,
 	/// HalcomFile, PanteonFile and PanteonRacFile must already exist. The XmlElement indexer
 	/// returns null for a missing child, so SetAttribute then throws into the catch. That happens

@@ -368,6 +368,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_BALANCES","Tehtnice"),delegate { return CPageBalances.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_EXPORTBALANCES","Izvoz na tehtnice"),delegate { return CPageExportBalances.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_ACCOUNTING","Izvoz v rač."),delegate { return CPageAccounting.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_DOCBOX","e-Dokumenti"),delegate { return CPageDocBoxSettings.Instance; });
 
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)
