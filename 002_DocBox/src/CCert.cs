@@ -30,21 +30,46 @@ internal class CCert
   /// <returns></returns>
   public static X509CertificateCollection GetMyX509Certificates()
   {
+    uint pEnumerator, pCertStore;
+
     X509CertificateCollection pResult = new X509CertificateCollection();
 
     try
     {
-      // The user's "My" store, read through X509Store (Crypt32's CertOpenSystemStore is Windows
-      // only; under Mono the same store is kept by X509Store).
-      X509Store pCertStore = new X509Store( StoreName.My, StoreLocation.CurrentUser );
-      pCertStore.Open( OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly );
+      pCertStore = CCertExternalInvokes.CertOpenSystemStore( 0, "My" );
 
-      foreach( X509Certificate2 pCertificate in pCertStore.Certificates )
+      if( pCertStore == 0 )
       {
-        pResult.Add( pCertificate );
+        return pResult;
       }
 
-      pCertStore.Close();
+      // Passing the previous context back advances the enumeration and releases it, so each
+      // certificate is wrapped before the next call. A result of 0 ends the walk.
+      pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, 0 );
+      while( pEnumerator != 0 )
+      {
+        System.IntPtr pintptrPointer = new System.IntPtr( (int) pEnumerator );
+        pResult.Add( new X509Certificate( pintptrPointer ) );
+        pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, pEnumerator );
+      }
+
+      CCertExternalInvokes.CertCloseStore( pCertStore, 0 );
+    } catch( System.DllNotFoundException ex )
+    {
+      // Crypt32 is there only on Windows; elsewhere the same store, the current user's "My", is
+      // read through X509Store.
+      X509Store pStore = new X509Store( StoreName.My, StoreLocation.CurrentUser );
+      try
+      {
+        pStore.Open( OpenFlags.ReadOnly );
+        foreach( X509Certificate2 pCertificate in pStore.Certificates )
+        {
+          pResult.Add( pCertificate );
+        }
+      } catch( System.Exception ex2 )
+      {
+      }
+      pStore.Close();
     } catch( System.Exception ex )
     {
     }
@@ -76,16 +101,41 @@ internal class CCert
   /// <returns></returns>
   public static X509Certificate2Collection GetMyX509Certificates2()
   {
+    uint pEnumerator, pCertStore;
+
     X509Certificate2Collection pResult = new X509Certificate2Collection();
 
     try
     {
-      X509Store pCertStore = new X509Store( StoreName.My, StoreLocation.CurrentUser );
-      pCertStore.Open( OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly );
+      pCertStore = CCertExternalInvokes.CertOpenSystemStore( 0, "My" );
 
-      pResult.AddRange( pCertStore.Certificates );
+      if( pCertStore == 0 )
+      {
+        return pResult;
+      }
 
-      pCertStore.Close();
+      pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, 0 );
+      while( pEnumerator != 0 )
+      {
+        System.IntPtr pintptrPointer = new System.IntPtr( (int) pEnumerator );
+        pResult.Add( new X509Certificate2( pintptrPointer ) );
+        pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, pEnumerator );
+      }
+
+      CCertExternalInvokes.CertCloseStore( pCertStore, 0 );
+    } catch( System.DllNotFoundException ex )
+    {
+      // Crypt32 is there only on Windows; elsewhere the same store, the current user's "My", is
+      // read through X509Store.
+      X509Store pStore = new X509Store( StoreName.My, StoreLocation.CurrentUser );
+      try
+      {
+        pStore.Open( OpenFlags.ReadOnly );
+        pResult.AddRange( pStore.Certificates );
+      } catch( System.Exception ex2 )
+      {
+      }
+      pStore.Close();
     } catch( System.Exception ex )
     {
     }

@@ -374,6 +374,7 @@ partial class CWndManager : CWindow
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_LOYALTESYSTEM","Loyalt.e"),delegate { return CPageLoyaltESystem.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_KSPRESTIGE","KS Prestige"),delegate { return CPageKSPrestige.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_RELAXPRESTIGE","Relax Prestige"),delegate { return CPageRelaxPrestige.Instance; });
+			AddMenuPage(pSettings,CTranslator.Translate("WndManager_DOCBOX","e-Dokumenti"),delegate { return CPageDocBoxSettings.Instance; });
 
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)
