@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
+using System.Xml;
 
 /// <summary>
 /// Panel that, when unlocked, can be dragged by its edge midpoints and resized from its edges and
@@ -31,6 +32,21 @@ class CMovableControl : Panel
     /// it to decide between move and resize.
     /// </summary>
     public MoveType m_iMoveType;
+    /// <summary>
+    /// Puts pControl where pPosition (iLeft, iTop, iWidth, iHeight, as a page saved it) says, or at
+    /// pDefault when nothing whole is saved.
+    /// </summary>
+    public static void Place(Control pControl, XmlElement pPosition, Rectangle pDefault)
+    {
+        if (pPosition != null && pPosition.GetAttribute("iLeft") != "" && pPosition.GetAttribute("iTop") != "" && pPosition.GetAttribute("iWidth") != "" && pPosition.GetAttribute("iHeight") != "")
+        {
+            pControl.Bounds = new Rectangle((int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iLeft")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iTop")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iWidth")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iHeight")));
+        }
+        else
+        {
+            pControl.Bounds = pDefault;
+        }
+    }
     public CMovableControl()
     {
         try

@@ -2114,31 +2114,8 @@ partial class CPageCashier : CPage {
             pTouchMenu.m_pTouchContainer.Controls.Add(pTouchMenu.m_pTouchMenu);
             m_pLayout["pWorkspace"].Controls.Add(pTouchMenu.m_pTouchContainer);
             m_pTouchMenus[(int)pEntry.Key] = pTouchMenu;
-            ShowTouchKeyboard(pTouchMenu.m_pTouchMenu, pXmlTouchKeyboard);
+            CTouchMenu.Show(pTouchMenu.m_pTouchMenu, pXmlTouchKeyboard);
         }
-    }
-    /// <summary>
-    /// Shows the keys of a touch keyboard (TouchKeyboard{iRows, iColumns} with Key{iRow, iColumn,
-    /// iKeyType, iItem, iTouchKeyboard, iAmount, sTitle} children) on a touch menu.
-    /// </summary>
-    private void ShowTouchKeyboard(CTouchScreen pTouchMenu, System.Xml.XmlElement pXmlTouchKeyboard) {
-        int iRows = pXmlTouchKeyboard.GetAttribute("iRows") == "" ? 0 : (int)CXml.XmlToObj(typeof(int), pXmlTouchKeyboard.GetAttribute("iRows"));
-        int iColumns = pXmlTouchKeyboard.GetAttribute("iColumns") == "" ? 0 : (int)CXml.XmlToObj(typeof(int), pXmlTouchKeyboard.GetAttribute("iColumns"));
-        pTouchMenu.AllocateKeys(iRows, iColumns);
-        foreach (System.Xml.XmlNode pNode in pXmlTouchKeyboard.ChildNodes) {
-            System.Xml.XmlElement pXmlKey = pNode as System.Xml.XmlElement;
-            if (pXmlKey == null || pXmlKey.Name != "Key") {
-                continue;
-            }
-            CTouchMenu.CKey pKey = pTouchMenu.Keys((int)CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iRow")), (int)CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iColumn"))) as CTouchMenu.CKey;
-            pKey.m_iKeyType = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iKeyType")) as System.ValueType;
-            pKey.m_iItem = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iItem")) as System.ValueType;
-            pKey.m_iTouchMenu = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iTouchKeyboard")) as System.ValueType;
-            pKey.m_iAmount = CXml.XmlToObj(typeof(decimal), pXmlKey.GetAttribute("iAmount")) as System.ValueType;
-            pKey.Text = pXmlKey.GetAttribute("sTitle");
-            pKey.Tag = pXmlTouchKeyboard;
-        }
-        pTouchMenu.ReDraw();
     }
     /// <summary>
     /// An item key adds its item (with the key's amount) and brings the menu back to its own
@@ -2155,11 +2132,11 @@ partial class CPageCashier : CPage {
                 AddItem(pKey.m_iItem, pKey.m_iAmount);
                 foreach (System.Collections.Generic.KeyValuePair<int, CPageCashier.TTouchMenu> pTouch in m_pTouchMenus) {
                     if (pTouch.Value.m_pTouchMenu == pTouchMenu && pKey.Tag != m_pRTouchKeyboards[pTouch.Key]) {
-                        ShowTouchKeyboard(pTouchMenu, m_pRTouchKeyboards[pTouch.Key] as System.Xml.XmlElement);
+                        CTouchMenu.Show(pTouchMenu, m_pRTouchKeyboards[pTouch.Key] as System.Xml.XmlElement);
                     }
                 }
             } else if ((int)pKey.m_iKeyType == CTouchMenu.KeyType.SubMenu && pKey.m_iTouchMenu != null && m_pRTouchKeyboards[(int)pKey.m_iTouchMenu] != null) {
-                ShowTouchKeyboard(pTouchMenu, m_pRTouchKeyboards[(int)pKey.m_iTouchMenu] as System.Xml.XmlElement);
+                CTouchMenu.Show(pTouchMenu, m_pRTouchKeyboards[(int)pKey.m_iTouchMenu] as System.Xml.XmlElement);
             }
         } catch (System.Exception pException) {
             string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
@@ -2179,7 +2156,7 @@ partial class CPageCashier : CPage {
             System.Xml.XmlElement pPositions = GetCurrentCashierOptions()["Positions"][CWndManager.Instance.m_bFullScreen ? "FullScreen" : "Normal"];
             System.Drawing.Size pSpace = m_pLayout["pWorkspace"].m_pPanel.Size;
             int iHalf = m_pTouchMenus.Count > 0 ? pSpace.Width / 2 : pSpace.Width;
-            Place(m_pDataGridContainer, pPositions["DataGrid"], new System.Drawing.Rectangle(0, 0, iHalf, pSpace.Height));
+            CMovableControl.Place(m_pDataGridContainer, pPositions["DataGrid"], new System.Drawing.Rectangle(0, 0, iHalf, pSpace.Height));
             if (pPositions["DataGrid"] != null && pPositions["DataGrid"]["Columns"] != null) {
                 foreach (System.Windows.Forms.DataGridViewColumn pColumn in m_pDataGrid.Columns) {
                     string sWidth = pPositions["DataGrid"]["Columns"].GetAttribute(pColumn.Name);
@@ -2191,7 +2168,7 @@ partial class CPageCashier : CPage {
             int iIndex = 0;
             foreach (System.Collections.Generic.KeyValuePair<int, CPageCashier.TTouchMenu> pTouchMenu in m_pTouchMenus) {
                 int iHeight = pSpace.Height / m_pTouchMenus.Count;
-                Place(pTouchMenu.Value.m_pTouchContainer, pPositions[string.Format("TouchMenu{0}", pTouchMenu.Key)], new System.Drawing.Rectangle(iHalf, iIndex * iHeight, pSpace.Width - iHalf, iHeight));
+                CMovableControl.Place(pTouchMenu.Value.m_pTouchContainer, pPositions[string.Format("TouchMenu{0}", pTouchMenu.Key)], new System.Drawing.Rectangle(iHalf, iIndex * iHeight, pSpace.Width - iHalf, iHeight));
                 iIndex++;
             }
         } catch (System.Exception pException) {
@@ -2204,13 +2181,6 @@ partial class CPageCashier : CPage {
     }
     public void OnWorkspaceResize(object pSender, System.EventArgs pEvent) {
         PositionTouchMenu();
-    }
-    private static void Place(System.Windows.Forms.Control pControl, System.Xml.XmlElement pPosition, System.Drawing.Rectangle pDefault) {
-        if (pPosition != null && pPosition.GetAttribute("iLeft") != "" && pPosition.GetAttribute("iTop") != "" && pPosition.GetAttribute("iWidth") != "" && pPosition.GetAttribute("iHeight") != "") {
-            pControl.Bounds = new System.Drawing.Rectangle((int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iLeft")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iTop")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iWidth")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iHeight")));
-        } else {
-            pControl.Bounds = pDefault;
-        }
     }
     /// <summary>
     /// The amount shortcut reads the weight from the scale while a scale is on

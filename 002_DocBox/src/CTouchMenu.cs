@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
+using System.Xml;
 
 /// <summary>
 /// Touch menu (touch keyboard) as the register shows it: a CTouchScreen whose keys are CKey, each
@@ -60,5 +61,36 @@ partial class CTouchMenu
         CDebug.Show(error, CDebug.Error);
       }
     }
+  }
+
+  /// <summary>
+  /// Shows the keys of a touch keyboard (TouchKeyboard{iRows, iColumns} with Key{iRow, iColumn,
+  /// iKeyType, iItem, iTouchKeyboard, iAmount, sTitle} children, as GetTouchKeyboards gives it) on
+  /// a touch menu; each key keeps its keyboard in Tag.
+  /// </summary>
+  public static void Show(CTouchScreen pTouchMenu, XmlElement pXmlTouchKeyboard)
+  {
+    pTouchMenu.Clear();
+    int iRows = pXmlTouchKeyboard.GetAttribute("iRows") == "" ? 0 : (int)CXml.XmlToObj(typeof(int), pXmlTouchKeyboard.GetAttribute("iRows"));
+    int iColumns = pXmlTouchKeyboard.GetAttribute("iColumns") == "" ? 0 : (int)CXml.XmlToObj(typeof(int), pXmlTouchKeyboard.GetAttribute("iColumns"));
+    pTouchMenu.AllocateKeys(iRows, iColumns);
+    pTouchMenu.m_iRows = iRows;
+    pTouchMenu.m_iColumns = iColumns;
+    foreach (XmlNode pNode in pXmlTouchKeyboard.ChildNodes)
+    {
+      XmlElement pXmlKey = pNode as XmlElement;
+      if (pXmlKey == null || pXmlKey.Name != "Key")
+      {
+        continue;
+      }
+      CTouchMenu.CKey pKey = pTouchMenu.Keys((int)CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iRow")), (int)CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iColumn"))) as CTouchMenu.CKey;
+      pKey.m_iKeyType = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iKeyType")) as ValueType;
+      pKey.m_iItem = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iItem")) as ValueType;
+      pKey.m_iTouchMenu = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iTouchKeyboard")) as ValueType;
+      pKey.m_iAmount = CXml.XmlToObj(typeof(decimal), pXmlKey.GetAttribute("iAmount")) as ValueType;
+      pKey.Text = CXml.XmlToObj(typeof(string), pXmlKey.GetAttribute("sTitle")) as string;
+      pKey.Tag = pXmlTouchKeyboard;
+    }
+    pTouchMenu.ReDraw();
   }
 }

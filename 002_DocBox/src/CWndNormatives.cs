@@ -852,7 +852,7 @@ internal partial class CWndNormatives : CWindow
       XmlElement pPositions = GetOptions()["Positions"][CWndManager.Instance.m_bFullScreen ? "FullScreen" : "Normal"];
       Size pSpace = m_pLayout["pWorkspace"].m_pPanel.Size;
       int iHalf = pSpace.Width / 2;
-      Place(m_pDataGridContainer, pPositions["DataGrid"], new Rectangle(0, 0, iHalf, pSpace.Height));
+      CMovableControl.Place(m_pDataGridContainer, pPositions["DataGrid"], new Rectangle(0, 0, iHalf, pSpace.Height));
       if (pPositions["DataGrid"] != null && pPositions["DataGrid"]["Columns"] != null)
       {
         foreach (DataGridViewColumn pColumn in m_pDataGrid.Columns)
@@ -869,7 +869,7 @@ internal partial class CWndNormatives : CWindow
       foreach (KeyValuePair<int, TTouchMenu> rE in m_pTouchMenus)
       {
         int iHeight = pSpace.Height / iCount;
-        Place(rE.Value.m_pTouchContainer, pPositions[string.Format("TouchMenu{0}", rE.Key)], new Rectangle(iHalf, iIndex * iHeight, pSpace.Width - iHalf, iHeight));
+        CMovableControl.Place(rE.Value.m_pTouchContainer, pPositions[string.Format("TouchMenu{0}", rE.Key)], new Rectangle(iHalf, iIndex * iHeight, pSpace.Width - iHalf, iHeight));
         iIndex++;
       }
     }
@@ -897,18 +897,6 @@ internal partial class CWndNormatives : CWindow
       CDebug.Write(xT);
       CDebug.SendMail("Debug report", xT);
       CDebug.Show(xT, CDebug.Error);
-    }
-  }
-
-  private static void Place(Control pControl, XmlElement pPosition, Rectangle pDefault)
-  {
-    if (pPosition != null && pPosition.GetAttribute("iLeft") != "" && pPosition.GetAttribute("iTop") != "" && pPosition.GetAttribute("iWidth") != "" && pPosition.GetAttribute("iHeight") != "")
-    {
-      pControl.Bounds = new Rectangle((int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iLeft")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iTop")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iWidth")), (int)CXml.XmlToObj(typeof(int), pPosition.GetAttribute("iHeight")));
-    }
-    else
-    {
-      pControl.Bounds = pDefault;
     }
   }
 
@@ -1049,7 +1037,7 @@ internal partial class CWndNormatives : CWindow
         pTouchMenu.m_pTouchContainer.Controls.Add(pTouchMenu.m_pTouchMenu);
         m_pLayout["pWorkspace"].Controls.Add(pTouchMenu.m_pTouchContainer);
         m_pTouchMenus[(int)rE.Key] = pTouchMenu;
-        ShowTouchKeyboard(pTouchMenu.m_pTouchMenu, pXmlTouchKeyboard);
+        CTouchMenu.Show(pTouchMenu.m_pTouchMenu, pXmlTouchKeyboard);
       }
 
       m_pDataGrid.Rows.Clear();
@@ -1069,36 +1057,6 @@ internal partial class CWndNormatives : CWindow
       CDebug.SendMail("Debug report", xT);
       CDebug.Show(xT, CDebug.Error);
     }
-  }
-
-  /// <summary>
-  /// Shows the keys of a touch keyboard (TouchKeyboard{iRows, iColumns} with Key{iRow, iColumn,
-  /// iKeyType, iItem, iTouchKeyboard, iAmount, sTitle} children) on a touch menu.
-  /// </summary>
-  private void ShowTouchKeyboard(CTouchScreen pTouchMenu, XmlElement pXmlTouchKeyboard)
-  {
-    pTouchMenu.Clear();
-    int iRows = pXmlTouchKeyboard.GetAttribute("iRows") == "" ? 0 : (int)CXml.XmlToObj(typeof(int), pXmlTouchKeyboard.GetAttribute("iRows"));
-    int iColumns = pXmlTouchKeyboard.GetAttribute("iColumns") == "" ? 0 : (int)CXml.XmlToObj(typeof(int), pXmlTouchKeyboard.GetAttribute("iColumns"));
-    pTouchMenu.AllocateKeys(iRows, iColumns);
-    pTouchMenu.m_iRows = iRows;
-    pTouchMenu.m_iColumns = iColumns;
-    foreach (XmlNode pNode in pXmlTouchKeyboard.ChildNodes)
-    {
-      XmlElement pXmlKey = pNode as XmlElement;
-      if (pXmlKey == null || pXmlKey.Name != "Key")
-      {
-        continue;
-      }
-      CTouchMenu.CKey pKey = pTouchMenu.Keys((int)CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iRow")), (int)CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iColumn"))) as CTouchMenu.CKey;
-      pKey.m_iKeyType = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iKeyType")) as ValueType;
-      pKey.m_iItem = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iItem")) as ValueType;
-      pKey.m_iTouchMenu = CXml.XmlToObj(typeof(int), pXmlKey.GetAttribute("iTouchKeyboard")) as ValueType;
-      pKey.m_iAmount = CXml.XmlToObj(typeof(decimal), pXmlKey.GetAttribute("iAmount")) as ValueType;
-      pKey.Text = CXml.XmlToObj(typeof(string), pXmlKey.GetAttribute("sTitle")) as string;
-      pKey.Tag = pXmlTouchKeyboard;
-    }
-    pTouchMenu.ReDraw();
   }
 
   /// <summary>
@@ -1123,13 +1081,13 @@ internal partial class CWndNormatives : CWindow
         {
           if (rE.Value.m_pTouchMenu == pTouchMenu && pKey.Tag != m_pRTouchKeyboards[rE.Key])
           {
-            ShowTouchKeyboard(pTouchMenu, m_pRTouchKeyboards[rE.Key] as XmlElement);
+            CTouchMenu.Show(pTouchMenu, m_pRTouchKeyboards[rE.Key] as XmlElement);
           }
         }
       }
       else if ((int)pKey.m_iKeyType == CTouchMenu.KeyType.SubMenu && pKey.m_iTouchMenu != null && m_pRTouchKeyboards[(int)pKey.m_iTouchMenu] != null)
       {
-        ShowTouchKeyboard(pTouchMenu, m_pRTouchKeyboards[(int)pKey.m_iTouchMenu] as XmlElement);
+        CTouchMenu.Show(pTouchMenu, m_pRTouchKeyboards[(int)pKey.m_iTouchMenu] as XmlElement);
       }
     }
     catch (Exception ex)
