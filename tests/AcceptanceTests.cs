@@ -197,8 +197,9 @@ public class AcceptanceTests : MainTests
         Confirm(pDialog, Keys.F12, "receipt dialog");
 
         MainSession.WaitFor(() => Row(pPage.m_pDataGrid, "sSourceDocument", "DOB-7") != null, "receipt in the list");
-        string[] aRow = Row(pPage.m_pDataGrid, "sSourceDocument", "DOB-7", "iComputer", "iSequence", "sPartner", "iStorage", "bBooked");
+        string[] aRow = Row(pPage.m_pDataGrid, "sSourceDocument", "DOB-7", "iComputer", "iSequence", "sPartner", "iStorage", "bBooked", "sDocument");
         Assert.Equal(new[] { "Dobavitelj A1", "Skladišče A1", "False" }, new[] { aRow[2], aRow[3], aRow[4] });
+        Assert.NotEqual("", aRow[5]);
         XmlElement pStored = Document(aRow[0], aRow[1]);
         Assert.Equal("2", pStored.GetAttribute("iType"));
         Assert.Equal(sItem, pStored["Item"].GetAttribute("iItem"));
@@ -216,6 +217,7 @@ public class AcceptanceTests : MainTests
         Confirm(pDialog, Keys.F12, "receipt dialog (edit)");
         MainSession.WaitFor(() => decimal.Parse(Document(aRow[0], aRow[1])["Item"].GetAttribute("iAmount"), System.Globalization.CultureInfo.InvariantCulture) == 12m, "changed receipt stored");
         Assert.Single(m_pMain.Send("<GetDocuments iComputer=\"" + aRow[0] + "\" iSequence=\"" + aRow[1] + "\"/>").GetElementsByTagName("Document"));
+        Assert.Equal(aRow[5], Document(aRow[0], aRow[1]).GetAttribute("sDocument"));
     }
 
     // A stored receipt (as the dialog writes it) selected in the list.

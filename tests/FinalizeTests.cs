@@ -6,7 +6,7 @@ using Xunit;
 
 // Blagajna → Zaključek (cash register closing: the receipts of a cash register and day summed up in
 // a closing, type 7) and Blagajna → FURS čakalna vrsta (receipts still without their fiscal
-// confirmation, sEOR); the receipts are stored on the service directly.
+// confirmation, sEOR); the receipts are stored on the service directly, a storno through CPageDocuments.Storno.
 [Collection("Main")]
 public class FinalizeTests : MainTests
 {
@@ -135,13 +135,24 @@ public class FinalizeTests : MainTests
         });
         m_pMain.Toolbar("Print");
         string sHtml = Preview();
-        Assert.Contains("<h1>Zaključek</h1>", sHtml);
+        Assert.Contains("<h1>Zaključek " + pClosing.GetAttribute("sDocument") + "</h1>", sHtml);
         Assert.Contains("<td>Kava</td>", sHtml);
 
         // the closed day is not offered again
         m_pMain.Key(Keys.F1);
         MainSession.WaitFor(() => MainSession.Shown(CWndAddFinalize.m_pInstance), "closing window");
         Assert.True(MainSession.On(pForm, () => { pForm.InitializeDataGrid(true, true); return Row(pForm.m_pDataGrid, "sCashierTitle", "Blagajna Z") == null; }));
+
+        // a storno of a closed receipt starts unclosed: the next closing sums it up
+        MainSession.On(pForm, () => { pForm.ForceOnKeyDown(new KeyEventArgs(Keys.Escape)); return true; });
+        MainSession.WaitFor(() => !MainSession.Shown(pForm), "closing window closed");
+        int iSequence = 0, iComputer = 0;
+        string sKava = m_pMain.Send("<GetDocuments iType=\"1\" sDocument=\"Blagajna Z-Kava\"/>")["Document"].GetAttribute("iSequence");
+        Assert.True(m_pMain.On(() => CPageDocuments.Storno(1, int.Parse(sKava), null, ref iSequence, ref iComputer)));
+        pForm = OpenClosingWithOnly("Blagajna Z");
+        Press(pForm.m_pFinalize);
+        MainSession.WaitFor(() => !MainSession.Shown(pForm), "closing window closed");
+        Assert.Equal(-3m, decimal.Parse(((XmlElement)m_pMain.Send("<GetDocuments iType=\"7\" iCashier=\"" + sCashier + "\"/>").LastChild).GetAttribute("iTotal"), CultureInfo.InvariantCulture));
     }
 
     [Fact]

@@ -124,6 +124,8 @@ public class WndCashierTests : MainTests
         Assert.Equal(m_sPartner, pReceipt.GetAttribute("iPartner"));
         Assert.Equal("Naročilo spletne trgovine", pReceipt.GetAttribute("sNotice"));
         Assert.Equal("3.15", ((XmlElement)pReceipt.SelectSingleNode("Item[@iItem='" + m_sItem2 + "']")).GetAttribute("iValue").TrimEnd('0'));
+        // the receipt is booked: its goods left the cashier's storage
+        Assert.Equal("-2", m_pMain.Send("<GetStock iItem=\"" + m_sItem1 + "\"/>")["Stock"].GetAttribute("iAmount"));
 
         // The storno: the same receipt with negative amounts, referring to it.
         int[] aStorno = m_pMain.On(() => pCashier.Storno(aKey[0], aKey[1]));
@@ -136,6 +138,8 @@ public class WndCashierTests : MainTests
         Assert.Equal(m_sPartner, pStorno.GetAttribute("iPartner"));
         Assert.Equal("-2", ((XmlElement)pStorno.SelectSingleNode("Item[@iItem='" + m_sItem1 + "']")).GetAttribute("iAmount").TrimEnd('0').TrimEnd('.'));
         Assert.Equal("-6.15", ((XmlElement)pStorno.SelectSingleNode("Payment")).GetAttribute("iValue").TrimEnd('0'));
+        // booked too, it brings the goods back
+        Assert.Equal("0", m_pMain.Send("<GetStock iItem=\"" + m_sItem1 + "\"/>")["Stock"].GetAttribute("iAmount"));
 
         Assert.True(m_pMain.On(() => pCashier.Logout("zunanji")));
         Assert.False(CManager.m_pSessions.ContainsKey("zunanji"));

@@ -1496,9 +1496,9 @@ partial class CPageCashier : CPage {
     /// <summary>
     /// Ends the document: an empty basket is refused; the payment window takes the payment (a
     /// fast payment iFastPayment, the iPayment of a payment method, pays the whole total at
-    /// once); the document with its items and payments is stored (AddDocument), the receipt is
-    /// printed on the chosen printer (or shown in the print preview when none is chosen), the
-    /// cash drawer opens for cash and a new document is opened.
+    /// once); the document with its items and payments is stored (AddDocument), a receipt booked
+    /// (BookDocument), the receipt is printed on the chosen printer (or shown in the print preview
+    /// when none is chosen), the cash drawer opens for cash and a new document is opened.
     /// </summary>
     public bool Finish(System.ValueType iFastPayment) {
         try {
@@ -1541,6 +1541,10 @@ partial class CPageCashier : CPage {
                 return false;
             }
             System.Xml.XmlElement pXmlDocument = pResponse["Packet"]["Document"];
+            // A receipt is booked as it is stored: its goods leave the cashier's storage.
+            if (m_iDocumentType == CCommon.DOCUMENT_RECEIPT) {
+                Send(Request("BookDocument", "iComputer", CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iComputer")), "iSequence", CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iSequence"))));
+            }
             LoyaltESystem.EndTransaction(this, pPayment);
             CPageCashier.DocumentEventArgs pArgs = new CPageCashier.DocumentEventArgs();
             pArgs.m_iComputer = CXml.XmlToObj(typeof(int), pXmlDocument.GetAttribute("iComputer")) as System.ValueType;
@@ -1612,6 +1616,8 @@ partial class CPageCashier : CPage {
             foreach (string sColumn in new string[] {"iItem", "iSequence", "sCipher", "sTitle", "sUnit", "iAmount", "iOriginalValue", "iDiscount", "iValue", "iOutputTaxPercent", "iTotalNett", "iTotal", "pSubscriptionBegin"}) {
                 pItem.SetAttribute(sColumn, CXml.ObjToXml(pRow.Cells[sColumn].Value));
             }
+            System.Xml.XmlElement pXmlItem = pRow.Cells["pXmlItem"].Value as System.Xml.XmlElement;
+            pItem.SetAttribute("bService", CXml.ObjToXml(pXmlItem != null && true.Equals(CXml.XmlToObj(typeof(bool), pXmlItem.GetAttribute("bService")))));
             pItem.SetAttribute("iOutputTaxTotal", CXml.ObjToXml(ToDecimal(pRow.Cells["iTotal"].Value) - ToDecimal(pRow.Cells["iTotalNett"].Value)));
             pItem.SetAttribute("iDiscountTotal", CXml.ObjToXml(System.Math.Round(ToDecimal(pRow.Cells["iOriginalValue"].Value) * ToDecimal(pRow.Cells["iAmount"].Value), 2) - ToDecimal(pRow.Cells["iTotal"].Value)));
             if (pRow.Cells["pEntriesDates"].Value is System.Xml.XmlElement) {

@@ -729,6 +729,7 @@ public void ExportCsv(int iComputer, int iSequence, int iType)
 /// Makes a storno of the issued document iComputer/iSequence: the same document (type, cashier,
 /// partner, items, payments) stored on this workstation now, with negative amounts and quantities,
 /// referring to its source (iSourceComputer/iSourceSequence); sNotice, when given, is its notice.
+/// The storno of a booked document is booked (BookDocument), which brings its goods back.
 /// The new document's key goes to iNewSequence/iNewComputer. False, with the reason shown, when
 /// the document does not exist or can't be stored.
 /// </summary>
@@ -755,12 +756,13 @@ public static bool Storno(int iComputer, int iSequence, string sNotice, ref int 
     pXmlDocument = pDocument["Packet"]["Document"];
 
     // B1 - Pripravimo storno dokument
-    // The key, the number and the booking belong to the source; the storno gets its own.
+    // The key, the number, the booking and the closing belong to the source; the storno gets its
+    // own and starts unclosed.
     pRequest = new CCommunicationDocument();
     pCommand = pRequest.CreateElement("AddDocument");
     foreach(System.Xml.XmlAttribute pAttribute in pXmlDocument.Attributes)
     {
-      if(pAttribute.Name == "iComputer" || pAttribute.Name == "iSequence" || pAttribute.Name == "sDocument" || pAttribute.Name == "bBooked")
+      if(pAttribute.Name == "iComputer" || pAttribute.Name == "iSequence" || pAttribute.Name == "sDocument" || pAttribute.Name == "bBooked" || pAttribute.Name == "bFinalized")
       {
         continue;
       }
@@ -809,6 +811,17 @@ public static bool Storno(int iComputer, int iSequence, string sNotice, ref int 
     // B1 - Vrnemo ključ novega dokumenta
     iNewComputer = (int)CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iComputer"));
     iNewSequence = (int)CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iSequence"));
+
+    // B1 - Storno knjiženega dokumenta knjižimo: blago se vrne v skladišče
+    if(true.Equals(CXml.XmlToObj(typeof(bool), pXmlDocument.GetAttribute("bBooked"))))
+    {
+      pRequest = new CCommunicationDocument();
+      pCommand = pRequest.CreateElement("BookDocument");
+      pCommand.SetAttribute("iComputer", CXml.ObjToXml(iNewComputer));
+      pCommand.SetAttribute("iSequence", CXml.ObjToXml(iNewSequence));
+      pRequest["Packet"].AppendChild(pCommand);
+      CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false);
+    }
     return true;
   }
   catch(Exception pException)

@@ -2019,7 +2019,6 @@ internal partial class CWndAddAcceptance : CWindow {
       pDocument.SetAttribute("iComputer", CXml.ObjToXml(iComputer));
       if (m_iSequence != null) {
         pDocument.SetAttribute("iSequence", CXml.ObjToXml(m_iSequence));
-        pDocument.SetAttribute("sDocument", CXml.ObjToXml(m_iSequence));
       }
       pDocument.SetAttribute("iType", CXml.ObjToXml(2));
       pDocument.SetAttribute("iStatus", CXml.ObjToXml(3));
@@ -2070,25 +2069,7 @@ internal partial class CWndAddAcceptance : CWindow {
       }
 
       m_iComputer = CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iComputer")) as ValueType;
-      if (m_iSequence == null) {
-        // The number of a new receipt is its sequence, given by the service.
-        m_iSequence = CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iSequence")) as ValueType;
-        XmlElement pUpdate = pResponse["Packet"]["Document"];
-        CCommunicationDocument pNumber = new CCommunicationDocument();
-        XmlElement pCommand = pNumber.ImportNode(pUpdate, true) as XmlElement;
-        XmlElement pRenamed = pNumber.CreateElement("UpdateDocument");
-        foreach (XmlAttribute pAttribute in pCommand.Attributes) {
-          pRenamed.SetAttribute(pAttribute.Name, pAttribute.Value);
-        }
-        while (pCommand.FirstChild != null) {
-          pRenamed.AppendChild(pCommand.FirstChild);
-        }
-        pRenamed.SetAttribute("sDocument", CXml.ObjToXml(m_iSequence));
-        pNumber["Packet"].AppendChild(pRenamed);
-        if (Send(pNumber) == null) {
-          return false;
-        }
-      }
+      m_iSequence = CXml.XmlToObj(typeof(int), pResponse["Packet"]["Document"].GetAttribute("iSequence")) as ValueType;
       return true;
     } catch (Exception pException) {
       Report(pException);

@@ -959,10 +959,7 @@ partial class CWndAddCashBalance : CWindow
 				pDocument.SetAttribute("iComputer", CXml.ObjToXml(iComputer));
 
 			if (iSequence != null)
-			{
 				pDocument.SetAttribute("iSequence", CXml.ObjToXml(iSequence));
-				pDocument.SetAttribute("sDocument", CXml.ObjToXml(iSequence));
-			}
 
 			pDocument.SetAttribute("iType", CXml.ObjToXml(16));
 			pDocument.SetAttribute("iStatus", CXml.ObjToXml(3));

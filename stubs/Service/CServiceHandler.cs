@@ -669,9 +669,11 @@ internal class CServiceHandler
 	/// <summary>
 	/// How a booked document of a type moves the stock of its storage (iStorage): + in, - out. A
 	/// transfer (10) takes them out of its storage; the goods receipt made from it at the target brings them in.
+	/// A receipt (1) takes its goods out of its cashier's storage; its storno, with negative amounts, brings them back.
 	/// </summary>
 	private static readonly Dictionary<int, int> m_pStockSigns = new Dictionary<int, int>()
 	{
+		{ 1, -1 },
 		{ 2, 1 },
 		{ 10, -1 },
 		{ 12, 1 },
@@ -1083,9 +1085,12 @@ internal class CServiceHandler
 
 		if (sSingular == "Document")
 		{
-			// A new document gets the next sequence number of its workstation.
+			// A new document gets the next sequence number of its workstation and, without a number
+			// of its own, that sequence as its number (sDocument).
 			if (pRow.GetAttribute("iSequence") == "")
 				pRow.SetAttribute("iSequence", NextFree(sTable, "iSequence", "iComputer", pRow.GetAttribute("iComputer")).ToString(CultureInfo.InvariantCulture));
+			if (pRow.GetAttribute("sDocument") == "")
+				pRow.SetAttribute("sDocument", pRow.GetAttribute("iSequence"));
 			aKey = new string[] { "iComputer", "iSequence" };
 		}
 		else if (sSingular == "Setting" || sSingular == "Data")
@@ -1118,6 +1123,9 @@ internal class CServiceHandler
 			throw new ArgumentException(sSingular + " " + KeyText(aKey, pCommand) + " not found.");
 
 		XmlElement pRow = Rename(pCommand, sSingular);
+		// A document stored again without a number keeps the one it has.
+		if (sSingular == "Document" && pRow.GetAttribute("sDocument") == "")
+			pRow.SetAttribute("sDocument", aFound[0].GetAttribute("sDocument") != "" ? aFound[0].GetAttribute("sDocument") : aFound[0].GetAttribute("iSequence"));
 		m_pStore.Table(sTable).ReplaceChild(pRow, aFound[0]);
 		pReply.DocumentElement.AppendChild(pReply.ImportNode(pRow, true));
 	}
