@@ -110,6 +110,15 @@ public class DisplaysTests : MainTests
         return Encoding.ASCII.GetString(aBuffer);
     }
 
+    // The pty device a socat link points at, as the port list would name it.
+    static string Device(string sLink)
+    {
+        ProcessStartInfo pReadLink = new ProcessStartInfo("readlink", sLink);
+        pReadLink.UseShellExecute = false;
+        pReadLink.RedirectStandardOutput = true;
+        return Process.Start(pReadLink).StandardOutput.ReadToEnd().Trim();
+    }
+
     static Process Socat(string sA, string sB)
     {
         ProcessStartInfo pInfo = new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + sA + " pty,raw,echo=0,link=" + sB);
@@ -127,10 +136,7 @@ public class DisplaysTests : MainTests
         Process pSocat = Socat(sA, sB);
         try
         {
-            ProcessStartInfo pReadLink = new ProcessStartInfo("readlink", sA);
-            pReadLink.UseShellExecute = false;
-            pReadLink.RedirectStandardOutput = true;
-            string sPort = Process.Start(pReadLink).StandardOutput.ReadToEnd().Trim();
+            string sPort = Device(sA);
             using (FileStream pDevice = new FileStream(sB, FileMode.Open, FileAccess.Read))
             {
                 CPageDisplays pPage = Page(sPort);
@@ -147,6 +153,34 @@ public class DisplaysTests : MainTests
 
                 Enable(Page(sPort), false);
                 Assert.Equal(0, m_pMain.On(() => CManager.Instance.m_aDisplays.Count));
+            }
+        }
+        finally
+        {
+            pSocat.Kill();
+            pSocat.WaitForExit();
+            StandIns.Delete(sDir);
+        }
+    }
+
+    // "Izvedi test" on the page shows the test text on the display switched on at the port.
+    [Fact]
+    public void TestButtonShowsTestTextOnDisplay()
+    {
+        string sDir = StandIns.TempFolder("displays");
+        string sA = Path.Combine(sDir, "A"), sB = Path.Combine(sDir, "B");
+        Process pSocat = Socat(sA, sB);
+        try
+        {
+            using (FileStream pDevice = new FileStream(sB, FileMode.Open, FileAccess.Read))
+            {
+                string sPort = Device(sA);
+                CPageDisplays pPage = Page(sPort);
+                Size(pPage);
+                Enable(pPage, true);
+                pPage.BeginInvoke((Action)(() => pPage.m_pTest.RaiseSubmit()));
+                Assert.Equal("\f" + "Test prikazovalnika".PadRight(20) + sPort.PadRight(20), Read(pDevice, 1));
+                Enable(pPage, false);
             }
         }
         finally

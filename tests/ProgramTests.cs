@@ -110,6 +110,46 @@ public class ProgramTests : MainTests
         Assert.Equal("admin", CManager.m_pSession.m_sUsername);
     }
 
+    // Gives the user sUsername the code sCipher (User@sCipher), as the users page stores it.
+    void SetCode(string sUsername, string sCipher)
+    {
+        XmlElement pUser = m_pMain.Send("<GetUsers sUsername=\"" + sUsername + "\"/>")["User"];
+        pUser.SetAttribute("sCipher", sCipher);
+        m_pMain.Send(pUser.OuterXml.Replace("<User ", "<UpdateUser "));
+    }
+
+    [Fact]
+    public void TypedUserCodeMakesThatUserCurrent()
+    {
+        SetCode("service", "srv7");
+        try
+        {
+            Program("Zamenjava uporabnika");
+            MainSession.WaitFor(() => MainSession.Shown(CWndSwitchUser.m_pInstance), "switch user dialog");
+            CWndSwitchUser pDialog = CWndSwitchUser.m_pInstance;
+            CWndLogin pLogin = LogInAnother(pDialog, "service", "service");
+            MainSession.WaitFor(() => !MainSession.Shown(pLogin), "login dialog closed");
+            ChooseKey(pDialog, pDialog.m_pSessions, k => k.Text == "Administrator", pDialog.SelectKey);
+            Assert.Equal("Administrator", StatusUser());
+
+            Program("Zamenjava uporabnika");
+            MainSession.WaitFor(() => MainSession.Shown(CWndSwitchUser.m_pInstance), "switch user dialog");
+            // an unknown code chooses nobody
+            MainSession.On(pDialog, () => pDialog.m_pCipher.Text = "xyz");
+            Assert.True(MainSession.Shown(pDialog));
+            MainSession.On(pDialog, () => pDialog.m_pCipher.Text = "srv7");
+            MainSession.WaitFor(() => !MainSession.Shown(pDialog), "switch user dialog closed");
+            Assert.Equal("Service", StatusUser());
+            Assert.Equal("service", CManager.m_pSession.m_sUsername);
+        }
+        finally
+        {
+            m_pMain.CloseDialogs();
+            SwitchTo("admin");
+            SetCode("service", "");
+        }
+    }
+
     [Fact]
     public void SwitchUserRefusesAWrongPassword()
     {
@@ -129,27 +169,20 @@ public class ProgramTests : MainTests
         Assert.Equal("admin", CManager.m_pSession.m_sUsername);
     }
 
+    // The languages of packets/Translations.xml are offered; the chosen one is stored and translates the menu.
     [Fact]
     public void SwitchLanguageTranslatesTheMenu()
     {
-        // what packets/Translations.xml would hold; the languages offered are the ones translated to
-        XmlDocument pOld = CTranslator.m_pTranslations;
-        XmlDocument pTranslations = new XmlDocument();
-        pTranslations.LoadXml("<Translations><WellaRix>" +
-            "<WndManager_SETTINGS SL=\"Nastavitve\" EN=\"Settings\"/>" +
-            "<WndManager_SWITCHLANGUAGE SL=\"Zamenjava jezika\" EN=\"Switch language\"/>" +
-            "</WellaRix></Translations>");
-        m_pMain.On(() => CTranslator.Load(pTranslations));
         try
         {
-            foreach (string[] aStep in new[] { new[] { "Zamenjava jezika", "EN", "Settings" }, new[] { "Switch language", "SL", "Nastavitve" } })
+            foreach (string[] aStep in new[] { new[] { "Zamenjava jezika", "EN", "Switch language" }, new[] { "Switch language", "SL", "Zamenjava jezika" } })
             {
                 Program(aStep[0]);
                 MainSession.WaitFor(() => MainSession.Shown(CWndSwitchLanguage.m_pInstance), "switch language dialog");
                 CWndSwitchLanguage pDialog = CWndSwitchLanguage.m_pInstance;
                 ChooseKey(pDialog, pDialog.m_pLanguagesDisplay, k => k.m_pData as string == aStep[1], pDialog.SelectKey);
 
-                Assert.Equal(aStep[2], m_pMain.On(() => m_pMain.Window.m_pMenu.Items["Settings"].Text));
+                Assert.Equal(aStep[2], m_pMain.On(() => ((ToolStripMenuItem)m_pMain.Window.m_pMenu.Items["Program"]).DropDownItems["SwitchLanguage"].Text));
                 XmlDocument pOptions = new XmlDocument();
                 pOptions.Load(Path.Combine(StandIns.Bin, "WellaRix.xml"));
                 Assert.Equal(aStep[1], (pOptions.SelectSingleNode("Options/Manager") as XmlElement).GetAttribute("sLanguage"));
@@ -160,7 +193,6 @@ public class ProgramTests : MainTests
             m_pMain.CloseDialogs();
             m_pMain.On(() =>
             {
-                CTranslator.Load(pOld);
                 CTranslator.SetLanguage("SL");
                 m_pMain.Window.InitializeMenu(false);
                 return true;

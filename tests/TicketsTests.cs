@@ -47,6 +47,15 @@ public class TicketsTests : MainTests
         return null;
     }
 
+    // Types sText into the template cell of the place as the user does.
+    static bool Type(CPageTickets pPage, string sPlace, string sText)
+    {
+        pPage.m_pPlaces.CurrentCell = FindRow(pPage.m_pPlaces, "iPlace", sPlace).Cells["iTemplate"];
+        pPage.m_pPlaces.BeginEdit(true);
+        pPage.m_pPlaces.EditingControl.Text = sText;
+        return pPage.m_pPlaces.EndEdit();
+    }
+
     [Fact]
     public void TicketsPageAssignsTemplateToPlace()
     {
@@ -57,14 +66,14 @@ public class TicketsTests : MainTests
         MainSession.WaitFor(() => MainSession.On(pPage, () => FindRow(pPage.m_pPlaces, "iPlace", sPlace) != null && FindRow(pPage.m_pTemplates, "iTemplate", sTemplate) != null), "place and template on the page");
 
         // the template number typed at the place is stored with it
-        MainSession.On(pPage, () => { FindRow(pPage.m_pPlaces, "iPlace", sPlace).Cells["iTemplate"].Value = int.Parse(sTemplate); return true; });
+        MainSession.On(pPage, () => Type(pPage, sPlace, sTemplate));
         MainSession.WaitFor(() => m_pMain.Send("<GetPlaces iPlace=\"" + sPlace + "\"/>")["Place"].GetAttribute("iTemplate") == sTemplate, "template stored with the place");
         XmlElement pPlace = m_pMain.Send("<GetPlaces iPlace=\"" + sPlace + "\"/>")["Place"];
         Assert.Equal("Bazen vstopnice", pPlace.GetAttribute("sTitle"));
         Assert.Equal("BZV", pPlace.GetAttribute("sCipher"));
 
         // a number that is no template is refused, and the place keeps its template
-        pPage.BeginInvoke((Action)(() => FindRow(pPage.m_pPlaces, "iPlace", sPlace).Cells["iTemplate"].Value = 987654));
+        pPage.BeginInvoke((Action)(() => Type(pPage, sPlace, "987654")));
         CloseMessageBox("unknown template refused");
         MainSession.WaitFor(() => MainSession.On(pPage, () => Convert.ToString(FindRow(pPage.m_pPlaces, "iPlace", sPlace).Cells["iTemplate"].Value) == sTemplate), "place shows its stored template again");
         Assert.Equal(sTemplate, m_pMain.Send("<GetPlaces iPlace=\"" + sPlace + "\"/>")["Place"].GetAttribute("iTemplate"));

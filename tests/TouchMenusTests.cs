@@ -142,6 +142,31 @@ public class TouchMenusTests : MainTests
         MainSession.On(pPage, () => { pPage.m_pDisplayItems.Checked = false; return true; });
     }
 
+    // The tree of the keyboards is drawn: a click at a keyboard's node selects it, F2 edits it.
+    [Fact]
+    public void ClickedKeyboardIsSelectedAndEdited()
+    {
+        m_pMain.Send("<AddTouchKeyboard sTitle=\"Sladice\" bRoot=\"true\" iRows=\"1\" iColumns=\"1\"/>");
+        m_pMain.Send("<AddTouchKeyboard sTitle=\"Solate\" bRoot=\"true\" iRows=\"1\" iColumns=\"1\"/>");
+        CPageTouchMenus pPage = Assert.IsType<CPageTouchMenus>(m_pMain.OpenMenu("Registries", "Touch tipk."));
+        MainSession.WaitFor(() => Node(pPage, "Solate") != null, "keyboards in the tree");
+        MainSession.On(pPage, () =>
+        {
+            System.Drawing.Rectangle pBounds = Node(pPage, "Solate").Bounds;
+            MouseEventArgs pClick = new MouseEventArgs(MouseButtons.Left, 1, pBounds.X + pBounds.Width / 2, pBounds.Y + pBounds.Height / 2, 0);
+            foreach (string sEvent in new[] { "OnMouseDown", "OnMouseUp" })
+                typeof(Control).GetMethod(sEvent, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(pPage.m_pTreeView, new object[] { pClick });
+            return true;
+        });
+        Assert.Equal("Solate", MainSession.On(pPage, () => pPage.m_pTreeView.SelectedNode == null ? null : pPage.m_pTreeView.SelectedNode.Text));
+
+        m_pMain.Key(Keys.F2);
+        MainSession.WaitFor(() => MainSession.Shown(CWndAddTouchMenu.m_pInstance), "touch menu dialog");
+        Assert.Equal("Solate", MainSession.On(CWndAddTouchMenu.m_pInstance, () => CWndAddTouchMenu.m_pInstance.m_pTitle.m_pValue));
+        MainSession.SubmitShortcut(CWndAddTouchMenu.m_pInstance, Keys.Escape);
+        MainSession.WaitFor(() => !MainSession.Shown(CWndAddTouchMenu.m_pInstance), "touch menu dialog closed");
+    }
+
     [Fact]
     public void EmptyNamesAreRefused()
     {

@@ -20,7 +20,7 @@ internal partial class CDisplay
 	/// <summary>
 	/// Clears the screen and homes the cursor (CLR) before each content.
 	/// </summary>
-	private const byte CLEAR = 0x0C;
+	public const byte CLEAR = 0x0C;
 
 	public string m_sPortName = null;
 	public int m_iWidth = 20;
@@ -161,6 +161,24 @@ internal partial class CDisplay
 			byte[] aContent = new byte[aText.Length + 1];
 			aContent[0] = CLEAR;
 			Array.Copy(aText, 0, aContent, 1, aText.Length);
+			return Send(aContent);
+		}
+		catch (Exception e)
+		{
+			m_sLastError = "CDisplay::Display: " + e.Message;
+			CDebug.Debug(m_sLastError);
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Sends aContent to the display as it is (its character codes and escape sequences): on the
+	/// port, or through TSDisplay.exe for USB.
+	/// </summary>
+	public bool Send(byte[] aContent)
+	{
+		try
+		{
 			if (m_sExchangeFile == null)
 				return Display(aContent);
 			if (m_pProcess != null && m_pProcess.HasExited)

@@ -42,7 +42,7 @@ internal partial class CManager
       string sProxyAppKey = pSession == null ? null : pSession.m_sProxyAppKey;
       string sComputerUsername = pSession == null ? null : pSession.m_sComputerUsername;
       string sComputerPassword = pSession == null ? null : pSession.m_sComputerPassword;
-      string sCipher = pSession == null ? null : pSession.m_sCipher;
+      string sCipher = pSession == null ? null : pSession.m_sSession;
       XmlElement pManagerOptions = (COptions.m_pOptions == null || COptions.m_pOptions["Options"] == null) ? null : COptions.m_pOptions["Options"]["Manager"];
       if (pManagerOptions != null)
       {
@@ -409,7 +409,8 @@ internal partial class CManager
       return false;
     }
 
-    pSession.m_sCipher = sCipher;
+    pSession.m_sSession = sCipher;
+    pSession.m_sCipher = CXml.XmlToObj(typeof(string), pSessionElement.GetAttribute("sUserCipher")) as string;
     string sUsername = CXml.XmlToObj(typeof(string), pSessionElement.GetAttribute("sUsername")) as string;
     if (sUsername != null && !sUsername.Equals(""))
       pSession.m_sUsername = sUsername;

@@ -555,6 +555,66 @@ partial class CPageDisplays : CPage
 	}
 
 	/// <summary>
+	/// "..." chooses the driver library of a USB display (saved by OnValueChanged). The others go to
+	/// the display switched on at the current port: "Izvedi test" shows a test text, "Uvoz sekvenc"
+	/// shows the escape sequences of a chosen file and sends them as they are, and each "Pošlji
+	/// ASCII" button clears the display and sends the character codes of its caption.
+	/// </summary>
+	public override void OnSubmit(object pSender, EventArgs pData)
+	{
+		try {
+			if (pSender == m_pDriverSearch) {
+				OpenFileDialog pDialog = new OpenFileDialog();
+				if (pDialog.ShowDialog() == DialogResult.OK) {
+					m_pDriver.m_pValue = pDialog.FileName;
+				}
+			} else if (m_pDataGrid.CurrentRow != null) {
+				string sPortName = m_pDataGrid.CurrentRow.Cells["sPortName"].Value as string;
+				CDisplay pDisplay = null;
+				foreach (CDisplay _pDisplay in CManager.Instance.m_aDisplays) {
+					if (_pDisplay.m_sPortName == sPortName) {
+						pDisplay = _pDisplay;
+					}
+				}
+				if (pDisplay == null) {
+					CDebug.Show(CTranslator.Translate("PageDisplays_NOTENABLED", "Prikazovalnik na tem priključku ni vklopljen."), CDebug.Warning);
+					return;
+				}
+				byte[] aContent = null;
+				if (pSender == m_pImport) {
+					OpenFileDialog pDialog = new OpenFileDialog();
+					if (pDialog.ShowDialog() != DialogResult.OK) {
+						return;
+					}
+					aContent = System.IO.File.ReadAllBytes(pDialog.FileName);
+					m_pLayout["sCommandsFilename"].Label.Text = System.IO.Path.GetFileName(pDialog.FileName);
+					m_pLayout["sCommands"].Label.Text = BitConverter.ToString(aContent).Replace("-", " ");
+				} else if (pSender != m_pTest) {
+					// The caption is the range of codes, e.g. "40-59".
+					string[] aRange = (pSender as CButton).Text.Split('-');
+					int iFrom = int.Parse(aRange[0]);
+					aContent = new byte[int.Parse(aRange[1]) - iFrom + 2];
+					aContent[0] = CDisplay.CLEAR;
+					for (int i = 1; i < aContent.Length; i++) {
+						aContent[i] = (byte)(iFrom + i - 1);
+					}
+				}
+				bool bSent = aContent == null ? pDisplay.Display(CTranslator.Translate("PageDisplays_TEST", "Test prikazovalnika"), null, sPortName, null) : pDisplay.Send(aContent);
+				if (!bSent) {
+					CDebug.Show(CTranslator.Translate("Manager_DISPLAYERROR", "Napaka pri priklopu prikazovalnika.") + " [" + pDisplay.m_sLastError + "]", CDebug.Error);
+				}
+			}
+			base.OnSubmit(pSender, pData);
+		} catch(Exception exc) {
+			string text = exc.Message +"(" +exc.StackTrace +")"+ "\n\n" + "STACK TRACE: " + "\n" +Environment.StackTrace;
+			CDebug.Debug(text);
+			CDebug.Write(text);
+			CDebug.SendMail("Debug report", text);
+			CDebug.Show(text, CDebug.Error);
+		}
+	}
+
+	/// <summary>
 	/// Shows the settings stored in Options/Displays for the port of the current row: the serial
 	/// parameters for a COM port, the display type, driver and TSDisplay.exe for USB. A port
 	/// without a stored Display node shows the first entry of every list. The values are set with

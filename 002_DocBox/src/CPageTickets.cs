@@ -412,7 +412,9 @@ internal partial class CPageTickets:CPage
 
             DataGridViewRow pRow = m_pPlaces.Rows[pEventArgs.RowIndex];
             ValueType iPlace = pRow.Cells["iPlace"].Value as ValueType;
-            ValueType iTemplate = pRow.Cells["iTemplate"].Value as ValueType;
+            // Under Mono the typed text arrives as a string: it is read as the template number.
+            object pValue = pRow.Cells["iTemplate"].Value;
+            ValueType iTemplate = pValue is string ? CXml.XmlToObj(typeof(int), (string)pValue) as ValueType : pValue as ValueType;
 
             if (iTemplate != null && !(m_pPlaces.Columns["iTemplate"] as CDataGridViewTextBoxColumn).m_pTranslates.ContainsKey(iTemplate))
             {
@@ -451,7 +453,83 @@ internal partial class CPageTickets:CPage
                 return;
             }
 
+            // The cell holds the number again, so it shows the template's title.
+            m_bEventsDisabled = true;
+            pRow.Cells["iTemplate"].Value = iTemplate;
+            m_bEventsDisabled = false;
             SelectRow(m_pTemplates, "iTemplate", iTemplate);
+        }
+        catch (Exception vException)
+        {
+            String vStack = vException.Message + "(" + vException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(vStack);
+            CDebug.Write(vStack);
+            CDebug.SendMail("Debug report", vStack);
+            CDebug.Show(vStack, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// "Uvoz predloge" adds the text of a chosen file as a template named after the file; the two
+    /// tests print the current template on the ticket printer, the second with a frame around it.
+    /// </summary>
+    public override void OnSubmit(object pSender, EventArgs pEventArgs)
+    {
+        try
+        {
+            if (pSender == m_pImport)
+            {
+                OpenFileDialog pDialog = new OpenFileDialog();
+                if (pDialog.ShowDialog() != DialogResult.OK)
+                    return;
+                CCommunicationDocument pRequest = new CCommunicationDocument();
+                System.Xml.XmlElement pCommand = pRequest.CreateElement("AddTemplate");
+                pCommand.SetAttribute("sTitle", CXml.ObjToXml(System.IO.Path.GetFileNameWithoutExtension(pDialog.FileName)));
+                pCommand.SetAttribute("sTemplate", CXml.ObjToXml(System.IO.File.ReadAllText(pDialog.FileName)));
+                pRequest["Packet"].AppendChild(pCommand);
+                CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+                if (pReply == null || pReply["Packet"]["Template"] == null)
+                    return;
+                InitializePage();
+                SelectRow(m_pTemplates, "iTemplate", CXml.XmlToObj(typeof(int), pReply["Packet"]["Template"].GetAttribute("iTemplate")) as ValueType);
+            }
+
+            if (pSender == m_pTest || pSender == m_pTestBorders)
+            {
+                System.Xml.XmlElement pTemplate = m_pTemplates.CurrentRow == null ? null : m_pTemplates.CurrentRow.Tag as System.Xml.XmlElement;
+                if (pTemplate == null)
+                {
+                    CDebug.Show(CTranslator.Translate(("PageTickets" + "_" + "NOTEMPLATESELECTED"), "Predloga ni izbrana."), CDebug.Error);
+                    return;
+                }
+                string sTemplate = CXml.XmlToObj(typeof(string), pTemplate.GetAttribute("sTemplate")) as string;
+                bool bBorders = pSender == m_pTestBorders;
+                System.Drawing.Printing.PrintDocument pDocument = new System.Drawing.Printing.PrintDocument();
+                pDocument.PrinterSettings.PrinterName = m_pPrinterTitle.m_pValue as string;
+                pDocument.DocumentName = Text;
+                pDocument.PrintController = new System.Drawing.Printing.StandardPrintController();
+                pDocument.PrintPage += delegate(object pPrintSender, System.Drawing.Printing.PrintPageEventArgs pArgs)
+                {
+                    // The font of the template's preview on the page.
+                    pArgs.Graphics.DrawString(sTemplate ?? "", m_pLayout["sTemplate"].Label.Font, Brushes.Black, pArgs.MarginBounds.Location);
+                    if (bBorders)
+                        pArgs.Graphics.DrawRectangle(Pens.Black, pArgs.MarginBounds);
+                };
+                try
+                {
+                    pDocument.Print();
+                }
+                catch (System.Drawing.Printing.InvalidPrinterException vException)
+                {
+                    CDebug.Show(CTranslator.Translate("HtmlPrinter_NOTINSTALLED", "Tiskalnik ni nameščen") + ": " + vException.Message, CDebug.Error);
+                }
+                finally
+                {
+                    pDocument.Dispose();
+                }
+            }
+
+            base.OnSubmit(pSender, pEventArgs);
         }
         catch (Exception vException)
         {

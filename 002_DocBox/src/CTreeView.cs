@@ -177,13 +177,13 @@ class CTreeView : TreeView
                 // The position is read from the native window handle, so the handle is created
                 // here if it did not exist yet.
                 m_iSavedScrollBarPosition = Module1.GetScrollPos((int)this.Handle, Module1.SB_VERT);
-
-                EndUpdate();
             }
             catch (Exception e)
             {
                 CDebug.Debug(e.Message);
             }
+            // Also where user32 is missing (Mono): an update left open keeps the tree from drawing.
+            EndUpdate();
         }
         catch (Exception e)
         {
@@ -206,12 +206,12 @@ class CTreeView : TreeView
                 {
                     BeginUpdate();
                     Module1.SetScrollPos(this.Handle, Module1.SB_VERT, m_iSavedScrollBarPosition, true);
-                    EndUpdate();
                 }
                 catch (Exception e)
                 {
                     CDebug.Debug(e.Message);
                 }
+                EndUpdate();
             }
         }
         catch (Exception e)

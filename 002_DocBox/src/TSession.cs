@@ -10,7 +10,8 @@ public class TSession
 	public string m_sComputerPassword = null;
 	public string m_sUsername = null;
 	public string m_sPassword = null;
-	public string m_sCipher = null; // session id given by the server at login
+	public string m_sSession = null; // session id given by the server at login
+	public string m_sCipher = null; // user's code (User@sCipher), typed to switch to this user
 	public string m_sTitle = null; // user's full name
 	public bool m_bAdmin = false;
 	public bool m_bServiceUser = false;

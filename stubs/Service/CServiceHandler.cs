@@ -291,6 +291,7 @@ internal class CServiceHandler
 		pElement.SetAttribute("sCipher", pSession.m_sCipher);
 		pElement.SetAttribute("sUsername", pSession.m_sUsername);
 		pElement.SetAttribute("sTitle", pUser.GetAttribute("sTitle"));
+		pElement.SetAttribute("sUserCipher", pUser.GetAttribute("sCipher"));
 		pElement.SetAttribute("bAdmin", pSession.m_bAdmin ? "true" : "false");
 		pElement.SetAttribute("bServiceUser", pSession.m_bServiceUser ? "true" : "false");
 		pReply.DocumentElement.AppendChild(pElement);
