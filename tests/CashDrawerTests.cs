@@ -85,19 +85,35 @@ public class CashDrawerTests : MainTests
             Assert.Equal(sPort, pCashDrawer.GetAttribute("sSpecificPrinterName"));
 
             // the test button opens the drawer: its bytes arrive at the other end of the pty
-            using (FileStream pDevice = new FileStream(sB, FileMode.Open, FileAccess.Read))
+            Action pTest = () =>
             {
-                pPage.BeginInvoke((Action)(() => pPage.m_pTest.RaiseSubmit()));
-                byte[] aBuffer = new byte[aKick.Length];
-                int iRead = 0;
-                while (iRead < aBuffer.Length)
+                using (FileStream pDevice = new FileStream(sB, FileMode.Open, FileAccess.Read))
                 {
-                    System.Threading.Tasks.Task<int> pRead = pDevice.ReadAsync(aBuffer, iRead, aBuffer.Length - iRead);
-                    Assert.True(pRead.Wait(10000), "drawer bytes");
-                    iRead += pRead.Result;
+                    pPage.BeginInvoke((Action)(() => pPage.m_pTest.RaiseSubmit()));
+                    byte[] aBuffer = new byte[aKick.Length];
+                    int iRead = 0;
+                    while (iRead < aBuffer.Length)
+                    {
+                        System.Threading.Tasks.Task<int> pRead = pDevice.ReadAsync(aBuffer, iRead, aBuffer.Length - iRead);
+                        Assert.True(pRead.Wait(10000), "drawer bytes");
+                        iRead += pRead.Result;
+                    }
+                    Assert.Equal(aKick, aBuffer);
                 }
-                Assert.Equal(aKick, aBuffer);
-            }
+            };
+            pTest();
+
+            // "Trenutni tiskalnik v blagajni": the receipt printer chosen at the cash register
+            m_pMain.On(() =>
+            {
+                CPageCashier pCashier = m_pMain.Window.m_pPageCashier;
+                pCashier.InitializePrinters();
+                pCashier.m_pPrinter.m_pValue = CHtmlPrinters.Instance.m_pPrinters[sPort];
+                pPage.m_pCashierPrinter.Checked = true;
+                return true;
+            });
+            pTest();
+            m_pMain.On(() => { pPage.m_pSpecificPrinter.Checked = true; return true; });
 
             // the port is gone: the drawer can't be opened and the reason is shown
             pSocat.Kill();
@@ -112,6 +128,7 @@ public class CashDrawerTests : MainTests
         }
         finally
         {
+            m_pMain.On(() => m_pMain.Window.m_pPageCashier.m_pPrinter.m_pValue = null);
             if (!pSocat.HasExited)
                 pSocat.Kill();
             StandIns.Delete(sDir);

@@ -135,6 +135,14 @@ public class InventoryTests : MainTests
         return CWndImportInventory.m_pInstance;
     }
 
+    // Once the scanner has stopped after its error, "prekliči" (Escape) closes the window.
+    static void Escape(CWndImportInventory pWnd)
+    {
+        System.Reflection.FieldInfo pRun = typeof(CInventoryScanner).GetField("m_bRun", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        MainSession.WaitFor(() => !(bool)pRun.GetValue(pWnd.m_pInventoryScanner), "scanner stopped");
+        MainSession.SubmitShortcut(pWnd, Keys.Escape);
+    }
+
     static string Messages(CWndImportInventory pWnd)
     {
         return MainSession.On(pWnd, () => pWnd.m_pMessages.Text);
@@ -226,9 +234,9 @@ public class InventoryTests : MainTests
                 MainSession.WaitFor(() => Row(pForm.m_pDataGrid, "sCipher", "INV2", "iAmount")?[0] == "15" && MainSession.Shown(pWnd), "second count");
                 pBlock("\u0004");
                 pAck();
-                MainSession.WaitFor(() => Messages(pWnd).Contains("Prenos je uspešno zaključen."), "transfer finished");
-                m_pMain.On(() => { pWnd.Close(); return true; });
+                // the finished transfer closes the window
                 MainSession.WaitFor(() => !MainSession.Shown(pWnd), "import window closed");
+                Assert.EndsWith("Prenos je uspešno zaključen.\r\n", Messages(pWnd));
 
                 string sSequence = Submit(pForm);
                 XmlElement pStored = m_pMain.Send("<GetDocuments iComputer=\"1\" iSequence=\"" + sSequence + "\"/>")["Document"];
@@ -250,7 +258,7 @@ public class InventoryTests : MainTests
         ScannerPort(Path.Combine(Path.GetTempPath(), "InventoryTests_NoPort_" + Guid.NewGuid().ToString("N")));
         CWndImportInventory pWnd = Import(pForm, InventoryScannerType.InterTechnology);
         MainSession.WaitFor(() => Messages(pWnd).Contains("Napaka pri inicializaciji čitalca."), "port error shown");
-        m_pMain.On(() => { pWnd.Close(); return true; });
+        Escape(pWnd);
         Assert.StartsWith("Napaka pri inicializaciji čitalca.", MessageBox());
 
         // the Denso scanner never sends its ENQ
@@ -259,7 +267,7 @@ public class InventoryTests : MainTests
             ScannerPort(sPort);
             pWnd = Import(pForm, InventoryScannerType.NipponDenso);
             MainSession.WaitFor(() => Messages(pWnd).Contains("Čas čakanja na odgovor čitalca je potekel."), "time out shown");
-            m_pMain.On(() => { pWnd.Close(); return true; });
+            Escape(pWnd);
             Assert.Equal("Čas čakanja na odgovor čitalca je potekel.", MessageBox());
         });
         Assert.Equal(0, m_pMain.On(() => pForm.m_pDataGrid.Rows.Count));

@@ -196,6 +196,14 @@ public class PacketsTests : MainTests
         MainSession.WaitFor(() => !MainSession.Shown(pNormatives), "normatives window closed");
         Assert.Equal(2m, decimal.Parse(Row(pDialog.m_pTargets[CWndAddPacket.TargetType.Made].m_pDataGrid, "sCipher", "PP2", "iAmount")[0]));
         Assert.Equal(0.5m, decimal.Parse(Row(pDialog.m_pTargets[CWndAddPacket.TargetType.SpentByItems].m_pDataGrid, "sCipher", "PM2", "iAmount")[0]));
+
+        // F5 again: the product of the order comes back whole and stays on the order
+        Press(pDialog, Keys.F5);
+        MainSession.WaitFor(() => MainSession.Shown(pNormatives) && m_pMain.On(() => pNormatives.m_pDataGrid.Rows.Count) > 1, "normatives window again");
+        Assert.Equal(new[] { "Piškot", "2" }, Row(pNormatives.m_pDataGrid, "sCipher", "PP2", "sTitle", "iAmount"));
+        Press(pNormatives, Keys.F12);
+        MainSession.WaitFor(() => !MainSession.Shown(pNormatives), "normatives window closed again");
+        Assert.Equal(2m, decimal.Parse(Row(pDialog.m_pTargets[CWndAddPacket.TargetType.Made].m_pDataGrid, "sCipher", "PP2", "iAmount")[0]));
         m_pMain.On(() => { pDialog.Close(); return true; });
         MainSession.WaitFor(() => !MainSession.Shown(pDialog), "order dialog closed");
     }

@@ -183,6 +183,9 @@ public class PrestigeTests : MainTests
             CPageRelaxPrestige pPage = Assert.IsType<CPageRelaxPrestige>(m_pMain.OpenMenu("Settings", "Relax Prestige"));
             m_pMain.On(() => { pPage.m_pEnabled.Checked = true; pPage.m_pAddress.Text = sAddress; return true; });
             Assert.Equal("true", m_pMain.On(() => COptions.m_pOptions["Options"]["RelaxPrestige"].GetAttribute("bEnabled")));
+            // "Test povezave": the stand-in answers the empty request with an error, which is reported
+            pPage.BeginInvoke((Action)(() => pPage.m_pTestConnection.RaiseSubmit()));
+            Assert.Equal("Napaka pri povezavi na Relax Prestige servis.\r\n\r\nOpis napake: Prazna zahteva.", MessageBox());
 
             CPageCashier pCashier = Cashier();
             CWndCashier pWndCashier = m_pMain.On(() => new CWndCashier());

@@ -67,12 +67,12 @@ public class ReceptionTests : MainTests
     // Nastavitve → Recepcija: His Unikum on this machine's database, bound to the payment method.
     CPageReceptions Settings(int iPort, string sPassword)
     {
-        m_pMain.On(() => { COptions.m_pOptions["Options"]["Reception"]["HisUnikum"].SetAttribute("sDbDriver", "PostgreSQL Unicode"); return true; });
         CPageReceptions pPage = Assert.IsType<CPageReceptions>(m_pMain.OpenMenu("Settings", "Recepcija"));
         m_pMain.On(() =>
         {
             pPage.m_pHisUnikum.m_pValue = true;
             pPage.m_pHisUnikumCostCenter.m_pValue = "BAR1";
+            pPage.m_pHisUnikumDriver.m_pValue = "PostgreSQL Unicode";
             pPage.m_pHisUnikumAddress.m_pValue = "127.0.0.1:" + iPort;
             pPage.m_pHisUnikumUsername.m_pValue = "reception";
             pPage.m_pHisUnikumPassword.m_pValue = sPassword;

@@ -67,11 +67,6 @@ public class WndCashierTests : MainTests
         });
     }
 
-    static void F12(CWindow pWindow)
-    {
-        pWindow.BeginInvoke((Action)(() => pWindow.ForceOnKeyUp(new KeyEventArgs(Keys.F12))));
-    }
-
     [Fact]
     public void OtherProgramSellsThroughDialogAndStornoesReceipt()
     {
@@ -87,8 +82,8 @@ public class WndCashierTests : MainTests
         CPageCashier pPage = pWindow.m_pPageCashier;
         Assert.Equal(6.15m, m_pMain.On(() => (decimal)pPage.m_pTotal.m_pValue));
 
-        // The calling program shows the cash register as its dialog; the receipt paid in the
-        // payment window ends it with the receipt's key.
+        // The calling program shows the cash register as its dialog; the user's keys (F12, F12 in
+        // the payment window, Escape in the receipt's preview) end it with the receipt's key.
         string sText = m_pMain.On(() => pWindow.Text);
         int[] aKey = null;
         bool bReturned = false;
@@ -100,22 +95,24 @@ public class WndCashierTests : MainTests
             pWindow.WindowState = FormWindowState.Maximized;
             pWindow.Show();
         }));
-        MainSession.WaitFor(() => m_pMain.On(() => pWindow.Modal && pWindow.Visible && pWindow.Text == "Blagajna spletne trgovine"), "cash register dialog");
-        F12(pWindow);
-        MainSession.WaitFor(() => MainSession.Shown(CWndPayment.m_pInstance), "payment window");
-        CWndPayment pPayment = CWndPayment.m_pInstance;
-        m_pMain.On(() =>
+        try
         {
-            pPayment.m_pDataGrid.CurrentCell = pPayment.m_pDataGrid.Rows[0].Cells["iAmount"];
-            pPayment.m_pDataGrid.BeginEdit(true);
-            pPayment.m_pDataGrid.EditingControl.Text = "10";
-            return pPayment.m_pDataGrid.EndEdit();
-        });
-        F12(pPayment);
-        CWndPrintPreview pPreview = null;
-        MainSession.WaitFor(() => MainSession.Shown(pPreview = CWndPrintPreview.m_pInstance), "receipt preview");
-        pPreview.BeginInvoke((Action)(() => pPreview.ForceOnKeyDown(new KeyEventArgs(Keys.Escape))));
-        MainSession.WaitFor(() => bReturned, "dialog ended");
+            MainSession.WaitFor(() => m_pMain.On(() => pWindow.Modal && pWindow.Visible && pWindow.Text == "Blagajna spletne trgovine"), "cash register dialog");
+            System.Drawing.Rectangle pBounds = m_pMain.On(() => pWindow.Bounds);
+            ModeTests.Keyboard.Press(0xffc9, new System.Drawing.Point(pBounds.X + pBounds.Width / 2, pBounds.Y + pBounds.Height / 2));
+            MainSession.WaitFor(() => MainSession.Shown(CWndPayment.m_pInstance), "payment window");
+            ModeTests.Keyboard.Press(0xffc9, null);
+            CWndPrintPreview pPreview = null;
+            MainSession.WaitFor(() => MainSession.Shown(pPreview = CWndPrintPreview.m_pInstance), "receipt preview");
+            ModeTests.Keyboard.Press(0xff1b, null);
+            MainSession.WaitFor(() => bReturned, "dialog ended");
+        }
+        finally
+        {
+            // a dialog the keys did not end is ended here, so the following tests run
+            m_pMain.CloseDialogs();
+            m_pMain.On(() => { if (!bReturned) pWindow.DialogResult = DialogResult.Cancel; return true; });
+        }
         MainSession.WaitFor(() => MainSession.Shown(pWindow), "main window back");
 
         Assert.NotNull(aKey);

@@ -471,7 +471,8 @@ internal partial class CManager : IDisposable
         CHtmlPrinter pPrinter = null;
         if (iType == (int)COptions.CashDrawerType.Cashier)
         {
-          pPrinter = CWndPrintPreview.Instance.GetPrinter();
+          CPageCashier pPageCashier = CWndManager.Instance.m_pPageCashier;
+          pPrinter = pPageCashier == null ? null : pPageCashier.m_pPrinter.m_pValue as CHtmlPrinter;
         }
         else
         {

@@ -223,7 +223,7 @@ partial class CPageReceptions : CPage
 
 			m_pHisUnikumDriver = new CComboBox();
 			{
-				string[] sItems = COdbc.GetSystemOdbcDrivers();
+				string[] sItems = CPageGisPrestige.GetOdbcDrivers().ToArray();
 
 				for (int i = 0; i < sItems.Length; i++)
 				{

@@ -211,7 +211,8 @@ partial class CPageRelaxPrestige : CPage
 	}
 
 	/// <summary>
-	/// Test povezave: Relax Prestige must answer a request (any Relax_Prestige reply) at the address.
+	/// Test povezave: Relax Prestige must answer a request at the address; an answer with an error
+	/// code is reported with its message.
 	/// </summary>
 	public void OnSubmit(object sender, EventArgs e)
 	{
@@ -224,6 +225,12 @@ partial class CPageRelaxPrestige : CPage
 				if(pResult == null || pResult["Relax_Prestige"] == null)
 				{
 					CDebug.Show(CTranslator.Translate("PageRelaxPrestige"+"_"+"CONNECTIONERROR","Napaka pri povezavi na Relax Prestige servis."), CDebug.Error);
+					return;
+				}
+				System.Xml.XmlElement pAnswer = pResult["Relax_Prestige"];
+				if(((CXml.XmlToObj(typeof(int), pAnswer.GetAttribute("iErrorCode")) as int?) ?? (int)CRelaxPrestige.Error.Successful) != (int)CRelaxPrestige.Error.Successful)
+				{
+					CDebug.Show(CTranslator.Translate("PageRelaxPrestige"+"_"+"CONNECTIONERROR","Napaka pri povezavi na Relax Prestige servis.")+"\r\n\r\n"+CTranslator.Translate("PageRelaxPrestige"+"_"+"ERRORDESCRIPTION","Opis napake")+": "+pAnswer.GetAttribute("sErrorMessage"), CDebug.Error);
 					return;
 				}
 				CDebug.Show(CTranslator.Translate("PageRelaxPrestige"+"_"+"TESTOK","Test povezave je uspel."), CDebug.Notice);

@@ -868,8 +868,8 @@ partial class CWndAddInventory: CWindow
 	/// <summary>
 	/// Takes the counted amounts from the stock-counting scanner in CWndImportInventory. The window
 	/// closes with OK for every barcode read; its amount is added to the item's line and the window
-	/// is shown again for the next one, until the transfer ends and the window is closed. Barcodes
-	/// of no item, a refused line and the scanner's errors are reported afterwards.
+	/// is shown again for the next one, until the transfer ends (or Escape stops it) and the window
+	/// closes. Barcodes of no item, a refused line and the scanner's errors are reported afterwards.
 	/// </summary>
 	public void Import()
 	{
@@ -893,15 +893,17 @@ partial class CWndAddInventory: CWindow
 			// The OK of the last barcode would end the next showing at once, so it is cleared
 			// before every showing; the window comes back with its messages from the top (the caret
 			// at the end of the text would have to be scrolled to while the window is created).
+			// A response that came while the window was hidden (the next barcode, the end of the
+			// transfer or an error; not a mere progress message) is taken without showing it again.
 			StringBuilder pErrors = new StringBuilder();
-			DialogResult iResult;
+			InventoryScannerEventArgs pTaken = null;
 			pWnd.DialogResult = DialogResult.None;
 			pWnd.m_pMessages.Select(0, 0);
-			while ((iResult = pWnd.ShowDialog()) == DialogResult.OK && pWnd.m_pResponse != null && pWnd.m_pResponse.m_iStatus == InventoryScannerStatus.BarcodeReadSuccessful)
+			while (((pWnd.m_pResponse != pTaken && pWnd.m_pResponse.m_iStatus != InventoryScannerStatus.Ok) || pWnd.ShowDialog() == DialogResult.OK) && pWnd.m_pResponse != null && pWnd.m_pResponse.m_iStatus == InventoryScannerStatus.BarcodeReadSuccessful)
 			{
 				pWnd.DialogResult = DialogResult.None;
 				pWnd.m_pMessages.Select(0, 0);
-				InventoryScannerEventArgs pResponse = pWnd.m_pResponse;
+				InventoryScannerEventArgs pResponse = pTaken = pWnd.m_pResponse;
 				XmlElement pItem = FindItem(pResponse.m_sBarcode);
 				if (pItem == null)
 				{
@@ -915,7 +917,7 @@ partial class CWndAddInventory: CWindow
 			}
 
 			// A refused line ends the import with Abort; the scanner's own errors are in its buffer.
-			if (iResult == DialogResult.Abort && pWnd.m_pResponse != null)
+			if (pWnd.m_pResponse != null && pWnd.m_pResponse.m_iStatus == InventoryScannerStatus.BarcodeReadError)
 			{
 				pErrors.Append(pWnd.m_pResponse.m_sMessage + "\r\n");
 			}

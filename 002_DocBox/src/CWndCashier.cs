@@ -567,6 +567,11 @@ partial class CWndCashier
 			pPageCashier.DocumentAdded += new CPageCashier.DocumentEventHandler(OnDocumentAdded);
 			pWndManager.FormClosed -= new FormClosedEventHandler(pWndManager.OnClosed);
 
+			// Mono's ShowDialog disables every open form, this hidden one among them, so once its
+			// modal loop runs the window is enabled again and the cursor put into the basket's entry
+			// row (selected while hidden): it takes the user's keys and clicks.
+			pWndManager.BeginInvoke(new MethodInvoker(delegate { pWndManager.Enabled = true; pPageCashier.LastRow(); }));
+
 			try
 			{
 				if(pWndManager.ShowDialog() != DialogResult.OK)

@@ -42,7 +42,8 @@ internal partial class CWndImportInventory : CWindow
             this.Load += new EventHandler(this.OnLoad);
             this.Shown += new EventHandler(this.OnShown);
             this.KeyDown += new KeyEventHandler(this.OnKeyDown);
-            // There is no title-bar close button, so Escape is the way to stop the import.
+            // There is no title-bar close button: the window closes when the transfer ends, and
+            // Escape stops the import.
             this.ControlBox = false;
 
             // The buffer exists before the Response handler is attached, so even the first
@@ -157,7 +158,8 @@ internal partial class CWndImportInventory : CWindow
             switch (pEventArgs.KeyCode)
             {
                 case Keys.Escape:
-                    // This handler only stops the scanner. It does not close the window itself.
+                    // This handler only stops the scanner: a scanner that no longer runs answers
+                    // Aborted, which closes the window.
                     m_pInventoryScanner.Die();
                     pEventArgs.Handled = true;
                     break;
@@ -275,8 +277,14 @@ internal partial class CWndImportInventory : CWindow
 					m_aBuffer = new ArrayList();
 					this.DialogResult = DialogResult.Abort;
 					break;
+				case InventoryScannerStatus.Successful:
+				case InventoryScannerStatus.Aborted:
+					// The transfer has ended (EOT, or Escape once the scanner stopped): the window
+					// closes and the caller takes the counts read.
+					this.DialogResult = pResponse.m_iStatus == InventoryScannerStatus.Successful ? DialogResult.OK : DialogResult.Cancel;
+					break;
 				case InventoryScannerStatus.Error:
-				// Error and Ok responses are collected. Any other status is only logged.
+				// Error and Ok responses are collected.
 				case InventoryScannerStatus.Ok:
 					m_aBuffer.Add(pResponse);
 					break;

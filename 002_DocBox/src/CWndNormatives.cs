@@ -980,10 +980,11 @@ internal partial class CWndNormatives : CWindow
   /// </summary>
   private void AddItem(ValueType iItem, ValueType iAmount)
   {
-    // The cipher being typed in the entry row is dropped, or ending its edit would empty the row.
+    DataGridViewRow pRow = AddRow(false);
+    // The cipher being typed in the entry row (or the edit a first row starts as it becomes the
+    // current cell) is dropped, or ending its edit would empty the row.
     m_pDataGrid.CancelEdit();
     m_pDataGrid.EndEdit();
-    DataGridViewRow pRow = AddRow(false);
     SetRowByItem(pRow, iItem, false);
     if (iAmount != null && pRow.Cells["iItem"].Value != null)
     {
