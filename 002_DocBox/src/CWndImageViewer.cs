@@ -252,6 +252,84 @@ partial class CWndImageViewer : CWindow
             CDebug.Show(sException, CDebug.Error);
         }
     }
+    /// <summary>
+    /// Shows the images: the title, one thumbnail panel per image (made from the image where the
+    /// caller gave none), the image area at the size limits, and the first image.
+    /// </summary>
+    public void OnLoad(object pSender, EventArgs pArgs)
+    {
+        try
+        {
+            Text = m_sTitle;
+
+            m_pThumbnails.Controls.Clear();
+            m_pThumbnailsPanels.Clear();
+
+            foreach (TImage pImage in m_aImages)
+            {
+                if (pImage.m_pThumbnail == null)
+                {
+                    double dScale = Math.Min(1.0, Math.Min((double)m_iMaxThumbnailWidth / pImage.m_pImage.Width, (double)m_iMaxThumbnailHeight / pImage.m_pImage.Height));
+                    pImage.m_pThumbnail = new Bitmap(pImage.m_pImage, Math.Max(1, (int)(pImage.m_pImage.Width * dScale)), Math.Max(1, (int)(pImage.m_pImage.Height * dScale)));
+                }
+
+                Panel pPanel = new Panel();
+                pPanel.Size = pImage.m_pThumbnail.Size;
+                pPanel.BackgroundImage = pImage.m_pThumbnail;
+                pPanel.BackgroundImageLayout = ImageLayout.Center;
+                pPanel.Cursor = Cursors.Hand;
+                pPanel.MouseDown += OnMouseDown;
+                m_pThumbnails.Controls.Add(pPanel);
+                m_pThumbnailsPanels[pPanel] = pImage;
+            }
+
+            ClientSize = new Size(m_iMaxImageWidth + 100, m_iMaxImageHeight + 30);
+
+            m_pTarget.m_pPanel.BackgroundImage = m_aImages.Count > 0 ? m_aImages[0].m_pImage : null;
+        }
+        catch (Exception pException)
+        {
+            string sException = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// A thumbnail shows its image; on the image itself the left button shows the next image and
+    /// the right button the previous one.
+    /// </summary>
+    public void OnMouseDown(object pSender, MouseEventArgs pArgs)
+    {
+        try
+        {
+            TImage pImage = m_pThumbnailsPanels[pSender] as TImage;
+
+            if (pImage == null && m_aImages.Count > 0)
+            {
+                int iIndex = m_aImages.FindIndex(delegate(TImage pOther) { return pOther.m_pImage == m_pTarget.m_pPanel.BackgroundImage; });
+
+                iIndex += pArgs.Button == MouseButtons.Right ? -1 : 1;
+                pImage = m_aImages[(iIndex + m_aImages.Count) % m_aImages.Count];
+            }
+
+            if (pImage != null)
+                m_pTarget.m_pPanel.BackgroundImage = pImage.m_pImage;
+        }
+        catch (Exception pException)
+        {
+            string sException = pException.Message + "(" + pException.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+
     public void OnShown(object pSender, EventArgs pArgs)
     {
         try

@@ -461,6 +461,98 @@ internal partial class CWndMultiInput : CWindow
 		}
 	}
 
+	/// <summary>
+	/// Builds the item tree: "all items" when m_bItemsAllowAll, "specific groups" when
+	/// m_bItemsAllowSpecificGroups, with the service's groups under it while that node is checked.
+	/// Checks already made in the tree are kept.
+	/// </summary>
+	public void InitializeItems()
+	{
+		try
+		{
+			m_bEventsDisabled = true;
+
+			if (m_pAllItemsNode != null && m_pAllItemsNode.TreeView == m_pItems)
+			{
+				m_bAllItems = m_pAllItemsNode.Checked;
+			}
+
+			if (m_pGroupsNode != null && m_pGroupsNode.TreeView == m_pItems)
+			{
+				m_bSpecificGroups = m_pGroupsNode.Checked;
+			}
+
+			if (m_pGroupsNodes != null)
+			{
+				foreach (DictionaryEntry pEntry in m_pGroupsNodes)
+				{
+					m_pSpecificGroups[(int)pEntry.Key] = ((TreeNode)pEntry.Value).Checked;
+				}
+			}
+
+			m_pItems.Nodes.Clear();
+			m_pGroupsNodes = new Hashtable();
+			m_pAllItemsNode = null;
+			m_pGroupsNode = null;
+
+			if (m_bItemsAllowAll)
+			{
+				m_pAllItemsNode = new CTreeNode("AllItems", CTranslator.Translate("WndMultiInput_ALLITEMS", "Vsi artikli"));
+				m_pAllItemsNode.Checked = m_bAllItems;
+				m_pItems.Nodes.Add(m_pAllItemsNode);
+			}
+
+			if (m_bItemsAllowSpecificGroups)
+			{
+				m_pGroupsNode = new CTreeNode("Groups", CTranslator.Translate("WndMultiInput_GROUPS", "Določene skupine"));
+				m_pGroupsNode.Checked = m_bSpecificGroups;
+				m_pItems.Nodes.Add(m_pGroupsNode);
+
+				if (m_bSpecificGroups)
+				{
+					CCommunicationDocument pCommunicationIn = new CCommunicationDocument();
+
+					pCommunicationIn["Packet"].AppendChild(pCommunicationIn.CreateElement("GetGroups"));
+
+					CCommunicationDocument pCommunicationOut = CManager.Send(CManager.m_pSession, pCommunicationIn, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
+
+					if (pCommunicationOut != null)
+					{
+						foreach (XmlElement pGroup in pCommunicationOut["Packet"].SelectNodes("Group"))
+						{
+							object iGroup = CXml.XmlToObj(typeof(int), pGroup.GetAttribute("iGroup"));
+
+							if (iGroup == null)
+							{
+								continue;
+							}
+
+							CTreeNode pNode = new CTreeNode("Group" + CXml.ObjToXml(iGroup), CXml.XmlToObj(typeof(string), pGroup.GetAttribute("sTitle")) as string);
+							pNode.m_pData = iGroup;
+							pNode.Checked = m_pSpecificGroups.ContainsKey((int)iGroup) && m_pSpecificGroups[(int)iGroup];
+							m_pGroupsNode.Nodes.Add(pNode);
+							m_pGroupsNodes[(int)iGroup] = pNode;
+						}
+					}
+
+					m_pGroupsNode.Expand();
+				}
+			}
+		}
+		catch (Exception e)
+		{
+			string Exception = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(Exception);
+			CDebug.Write(Exception);
+			CDebug.SendMail("Debug report", Exception);
+			CDebug.Show(Exception, CDebug.Error);
+		}
+		finally
+		{
+			m_bEventsDisabled = false;
+		}
+	}
+
 	public void OnShown(object sender, EventArgs e)
 	{
 		try
