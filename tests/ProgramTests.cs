@@ -129,6 +129,44 @@ public class ProgramTests : MainTests
         Assert.Equal("admin", CManager.m_pSession.m_sUsername);
     }
 
+    // The menu groups shown, by name.
+    string Groups()
+    {
+        return m_pMain.On(() =>
+        {
+            string sGroups = "";
+            foreach (ToolStripItem pGroup in m_pMain.Window.m_pMenu.Items)
+                if (pGroup.Available)
+                    sGroups += (sGroups == "" ? "" : ",") + pGroup.Name;
+            return sGroups;
+        });
+    }
+
+    [Fact]
+    public void MenuFollowsTheUsersMenuAccess()
+    {
+        // no administrator, with menu access to Šifranti only, as Nastavitve → Uporabniki stores it
+        string sUser = m_pMain.Send("<AddUser sUsername=\"vodja\" sPassword=\"vodja\" sTitle=\"Vodja\" bAdmin=\"false\" bMenu=\"true\"><Menu sMenu=\"Registries\"/></AddUser>")["User"].GetAttribute("iUser");
+        Program("Zamenjava uporabnika");
+        MainSession.WaitFor(() => MainSession.Shown(CWndSwitchUser.m_pInstance), "switch user dialog");
+        CWndSwitchUser pDialog = CWndSwitchUser.m_pInstance;
+        try
+        {
+            CWndLogin pLogin = LogInAnother(pDialog, "vodja", "vodja");
+            MainSession.WaitFor(() => !MainSession.Shown(pLogin), "login dialog closed");
+            ChooseKey(pDialog, pDialog.m_pSessions, k => k.Text == "Vodja", pDialog.SelectKey);
+            Assert.Equal("Program,Registries", Groups());
+        }
+        finally
+        {
+            m_pMain.CloseDialogs();
+            SwitchTo("admin");
+            m_pMain.On(() => { CManager.Instance.Logout(CManager.m_pSessions.ContainsKey("vodja") ? CManager.m_pSessions["vodja"] : null); return true; });
+            m_pMain.Send("<DeleteUser iUser=\"" + sUser + "\"/>");
+        }
+        Assert.Equal("Program,Cashier,Registries,Stock,Settings", Groups());
+    }
+
     [Fact]
     public void SwitchLanguageTranslatesTheMenu()
     {

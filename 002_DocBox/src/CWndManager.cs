@@ -376,12 +376,43 @@ partial class CWndManager : CWindow
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_RELAXPRESTIGE","Relax Prestige"),delegate { return CPageRelaxPrestige.Instance; });
 			AddMenuPage(pSettings,CTranslator.Translate("WndManager_DOCBOX","e-Dokumenti"),delegate { return CPageDocBoxSettings.Instance; });
 
+			// A user who is no administrator and has menu access set (CWndAddUser: bMenu with Menu{sMenu}
+			// children naming a group, or "group.item" for entries of it) sees only what it names; a group
+			// named without any of its entries shows them all. Program stays. Entries are hidden, not
+			// left out, so that CWndAddUser still lists every one.
+			ArrayList aMenus=null;
+			if(CManager.m_pSession!=null && !CManager.m_pSession.m_bAdmin)
+			{
+				CCommunicationDocument pRequest=new CCommunicationDocument();
+				pRequest["Packet"].AppendChild(pRequest.CreateElement("GetUsers"));
+				pRequest["Packet"]["GetUsers"].SetAttribute("sUsername",CXml.ObjToXml(CManager.m_pSession.m_sUsername));
+				CCommunicationDocument pResult=CManager.Send(CManager.m_pSession,pRequest,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+				System.Xml.XmlElement pUser=pResult==null ? null : pResult["Packet"]["User"];
+				if(pUser!=null && pUser.GetAttribute("bMenu")==CXml.ObjToXml(true))
+				{
+					aMenus=new ArrayList();
+					foreach(System.Xml.XmlElement pMenu in pUser.SelectNodes("Menu"))
+						aMenus.Add(CXml.XmlToObj(typeof(String),pMenu.GetAttribute("sMenu")));
+				}
+			}
+
 			// A group without entries is not shown.
 			for(int i=0;i<m_pMenu.Items.Count;i++)
 			{
 				ToolStripMenuItem pGroup=m_pMenu.Items[i] as ToolStripMenuItem;
-				if(pGroup!=null)
-					pGroup.Visible=pGroup.DropDownItems.Count>0;
+				if(pGroup==null)
+					continue;
+				bool bItems=false;
+				foreach(ToolStripItem pItem in pGroup.DropDownItems)
+					bItems|=aMenus!=null && aMenus.Contains(pGroup.Name+"."+pItem.Text);
+				bool bVisible=false;
+				foreach(ToolStripItem pItem in pGroup.DropDownItems)
+				{
+					if(aMenus!=null && pGroup!=pProgram)
+						pItem.Available=aMenus.Contains(pGroup.Name+"."+pItem.Text) || (!bItems && aMenus.Contains(pGroup.Name));
+					bVisible|=pItem.Available;
+				}
+				pGroup.Visible=bVisible;
 			}
 
 			m_pMenu.ResumeLayout();

@@ -73,12 +73,12 @@ internal class CServiceStore
 	/// </summary>
 	private void Seed()
 	{
-		AddRow("TComputers", "Computer", "iComputer", "1", "sComputer", "POS1", "sUsername", "pos1", "sPassword", "pos1pass", "sActivationCode", "");
+		AddRow("TComputers", "Computer", "iComputer", "1", "sComputer", "POS1", "sTitle", "POS1", "sUsername", "pos1", "sPassword", "pos1pass", "sActivationCode", "");
 		AddRow("TUsers", "User", "iUser", "1", "sUser", "admin", "sUsername", "admin", "sPassword", "admin", "sTitle", "Administrator", "bAdmin", "true");
 		AddRow("TUsers", "User", "iUser", "2", "sUser", "service", "sUsername", "service", "sPassword", "service", "sTitle", "Service", "bServiceUser", "true");
 		// sId (tax number) and sCountry are read by the client from Company elements
-		// (CManager.ServicePassword, CWndAddPartnersCostCenter).
-		AddRow("TCompanies", "Company", "iCompany", "1", "sTitle", "Podjetje d.o.o.", "sId", "12345678", "sCountry", "SI");
+		// (CManager.ServicePassword, CWndAddPartnersCostCenter); iStatus 1 (VAT payer) as CWndAddCompany stores it.
+		AddRow("TCompanies", "Company", "iCompany", "1", "sTitle", "Podjetje d.o.o.", "iStatus", "1", "sId", "12345678", "sCountry", "SI");
 		AddRow("TOffices", "Office", "iOffice", "1", "iCompany", "1", "sTitle", "Poslovalnica 1");
 	}
 
