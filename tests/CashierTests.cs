@@ -37,6 +37,7 @@ public class CashierTests : MainTests
             string sTouchKeyboard = Add("<AddTouchKeyboard sTitle=\"Bar\" iRows=\"1\" iColumns=\"2\"><Key iRow=\"0\" iColumn=\"0\" iKeyType=\"1\" iItem=\"" + m_sItem1 + "\" iAmount=\"2\" sTitle=\"2x Kava\"/></AddTouchKeyboard>", "TouchKeyboard");
             m_sCashier = Add("<AddCashier sTitle=\"Blagajna 1\" iCompany=\"" + sCompany + "\" iOffice=\"" + sOffice + "\" iTouchKeyboard=\"" + sTouchKeyboard + "\"><Storage iStorage=\"" + sStorage + "\"/></AddCashier>", "Cashier");
             Add("<AddPayment sTitle=\"Gotovina\" iType=\"0\" iRegion=\"" + sRegion + "\" bDefault=\"true\" bCashierVisible=\"true\"/>", "Payment");
+            Add("<AddPayment sTitle=\"Kartica\" iType=\"7\" iRegion=\"" + sRegion + "\" bCashierVisible=\"true\"/>", "Payment");
             XmlElement pComputer = m_pMain.Send("<GetComputers iComputer=\"" + CManager.Computer + "\"/>")["Computer"];
             XmlDocument pDocument = new XmlDocument();
             XmlElement pUpdate = pDocument.CreateElement("UpdateComputer");
@@ -106,6 +107,16 @@ public class CashierTests : MainTests
         Finish(pPayment);
     }
 
+    // The control is shown whole in the form's client area, large enough to be clicked.
+    internal static bool Inside(Form pForm, Control pControl)
+    {
+        return MainSession.On(pForm, () =>
+        {
+            System.Drawing.Rectangle pBounds = pForm.RectangleToClient(pControl.RectangleToScreen(pControl.ClientRectangle));
+            return pControl.Visible && pBounds.Width > 10 && pBounds.Height > 10 && pForm.ClientRectangle.Contains(pBounds);
+        });
+    }
+
     [Fact]
     public void SaleOfTwoItemsPaidInCashIsStoredAndPrinted()
     {
@@ -117,6 +128,9 @@ public class CashierTests : MainTests
 
         Finish(m_pMain.Window);
         CWndPayment pPayment = Payment();
+        // The window's markup lays out the payments, the keypad, the buttons and the amounts in it.
+        foreach (Control pControl in m_pMain.On(() => new Control[] { pPayment.m_pDataGrid, pPayment.m_pLayout["pNumericKeypadContainer"].Controls[0], pPayment.m_pFinish, pPayment.m_pNotice, pPayment.m_pLayout["pPayback"].Label }))
+            Assert.True(Inside(pPayment, pControl), pControl.GetType().Name + " " + pControl.Text + " in the payment window");
         Pay(pPayment, "10");
 
         CWndPrintPreview pPreview = null;
@@ -207,6 +221,8 @@ public class CashierTests : MainTests
         CPageCashier pPage = Page();
         Finish(m_pMain.Window);
         Assert.Equal("Dokument je prazen.", MessageBox());
+        // After a message box the keys go to the window again.
+        MainSession.WaitFor(() => m_pMain.On(() => pPage.m_pDataGrid.ContainsFocus), "cash register focused");
 
         Type(pPage, "sCipher", "S1");
         Finish(m_pMain.Window);
@@ -214,8 +230,22 @@ public class CashierTests : MainTests
         Pay(pPayment, "4");
         Assert.Equal("Znesek plačila je manjši od zneska za plačilo.", MessageBox());
         Assert.True(MainSession.Shown(pPayment));
-        pPayment.BeginInvoke((Action)(() => pPayment.DialogResult = DialogResult.Cancel));
-        MainSession.WaitFor(() => !MainSession.Shown(pPayment), "payment window closed");
-        Assert.False(m_pMain.On(() => pPage.TableIsEmpty()));
+        MainSession.WaitFor(() => MainSession.On(pPayment, () => pPayment.m_pDataGrid.ContainsFocus), "payment window focused");
+
+        // The rest is paid with the next payment method: the grid's new row proposes it.
+        m_pMain.On(() =>
+        {
+            pPayment.m_pDataGrid.CurrentCell = pPayment.m_pDataGrid.Rows[pPayment.m_pDataGrid.NewRowIndex].Cells["iAmount"];
+            pPayment.m_pDataGrid.BeginEdit(true);
+            pPayment.m_pDataGrid.EditingControl.Text = "1";
+            return pPayment.m_pDataGrid.EndEdit();
+        });
+        Finish(pPayment);
+        MainSession.WaitFor(() => MainSession.Shown(CWndPrintPreview.m_pInstance), "receipt preview");
+        CWndPrintPreview.m_pInstance.BeginInvoke((Action)(() => CWndPrintPreview.m_pInstance.ForceOnKeyDown(new KeyEventArgs(Keys.Escape))));
+        MainSession.WaitFor(() => !MainSession.Shown(CWndPrintPreview.m_pInstance), "receipt preview closed");
+        XmlNodeList aDocuments = m_pMain.Send("<GetDocuments iType=\"1\" iCashier=\"" + m_sCashier + "\"/>").SelectNodes("Document");
+        XmlNodeList aPayments = aDocuments[aDocuments.Count - 1].SelectNodes("Payment");
+        Assert.Equal(new[] { "Gotovina 3.2", "Kartica 1" }, new[] { ((XmlElement)aPayments[0]).GetAttribute("sTitle") + " " + ((XmlElement)aPayments[0]).GetAttribute("iValue").TrimEnd('0'), ((XmlElement)aPayments[1]).GetAttribute("sTitle") + " " + ((XmlElement)aPayments[1]).GetAttribute("iValue").TrimEnd('0').TrimEnd('.') });
     }
 }

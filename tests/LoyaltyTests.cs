@@ -103,6 +103,7 @@ public class LoyaltyTests : MainTests
             pOptions.SetAttribute("sTerminal", "T1");
             pOptions.SetAttribute("bSmartCard", "true");
             pOptions.SetAttribute("sReaderName", READER);
+            pOptions.SetAttribute("bCardNumber", "true");
             if (!bEnabled && CWndManager.Instance.m_pPageCashier != null)
                 CWndManager.Instance.m_pPageCashier.InitializeLoyaltESystem();
             return true;
@@ -173,6 +174,24 @@ public class LoyaltyTests : MainTests
 
             CSmartCard.Remove(READER);
             MainSession.WaitFor(() => m_pMain.On(() => pPage.m_pLoyaltESystemAnswer == null), "card removed");
+        });
+    }
+
+    [Fact]
+    public void CardGivenByNumberAtTheLoginButton()
+    {
+        WithLoyaltE(true, (sData, pPage) =>
+        {
+            MainSession.WaitFor(() => m_pMain.On(() => pPage.m_pLoyaltESystemLogin != null && pPage.m_pLoyaltESystemLogin.Visible), "Loyalt.e login button");
+            Assert.True(CashierTests.Inside(m_pMain.Window, pPage.m_pLoyaltESystemLogin), "Loyalt.e login button in the window");
+            pPage.BeginInvoke((Action)(() => pPage.m_pLoyaltESystemLogin.RaiseSubmit()));
+            MainSession.WaitFor(() => MainSession.Shown(CWndInput.m_pInstance), "card number");
+            CWndInput pInput = CWndInput.m_pInstance;
+            MainSession.On(pInput, () => { pInput.m_pInput.m_pValue = "4711"; pInput.Submit(); return true; });
+            MainSession.WaitFor(() => m_pMain.On(() => pPage.m_pLoyaltESystemAnswer is CLoyaltESystem.TCardData && pPage.m_pLoyaltESystemLogout.Visible), "card read");
+            Assert.Equal(12.50m, m_pMain.On(() => ((CLoyaltESystem.TCardData)pPage.m_pLoyaltESystemAnswer).m_iBalance));
+            m_pMain.On(() => { pPage.m_pLoyaltESystemLogout.RaiseSubmit(); return true; });
+            Assert.True(m_pMain.On(() => pPage.m_pLoyaltESystemAnswer == null && pPage.m_pLoyaltESystemLogin.Visible));
         });
     }
 

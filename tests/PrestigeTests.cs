@@ -136,7 +136,8 @@ public class PrestigeTests : MainTests
             // The card is logged in on the cash register, then the lunch is paid with its credit.
             CPageCashier pPage = Cashier();
             MainSession.WaitFor(() => m_pMain.On(() => pPage.m_pKSPrestigeLogin != null && pPage.m_pKSPrestigeLogin.Visible), "KS Prestige login button");
-            pPage.BeginInvoke((Action)(() => pPage.OnKSPrestigeSubmit(pPage.m_pKSPrestigeLogin, EventArgs.Empty)));
+            Assert.True(CashierTests.Inside(m_pMain.Window, pPage.m_pKSPrestigeLogin), "KS Prestige login button in the window");
+            pPage.BeginInvoke((Action)(() => pPage.m_pKSPrestigeLogin.RaiseSubmit()));
             Form pCard = OpenForm(p => p.Text == "KS Prestige", "card number");
             m_pMain.On(() => { pCard.Controls["sCardNumber"].Text = "9001"; ((Button)pCard.AcceptButton).PerformClick(); return true; });
             MainSession.WaitFor(() => m_pMain.On(() => pPage.m_pKSPrestigeAnswer != null && pPage.m_pKSPrestigeLogout.Visible), "card logged in");

@@ -488,6 +488,36 @@ internal partial class CManager
     }
 
     /// <summary>
+    /// The control that has the keyboard, the innermost active control of the form of the UI
+    /// thread that holds the focus (null when none).
+    /// </summary>
+    private static Control Focused()
+    {
+      foreach (Form pForm in Application.OpenForms)
+      {
+        if (pForm.InvokeRequired || !pForm.ContainsFocus)
+          continue;
+        Control pActive = pForm;
+        while (pActive is ContainerControl && ((ContainerControl)pActive).ActiveControl != null)
+          pActive = ((ContainerControl)pActive).ActiveControl;
+        return pActive;
+      }
+      return null;
+    }
+
+    /// <summary>
+    /// Mono gives the keyboard to no window when a box closes: the control that had it before the
+    /// box gets it back, with its form.
+    /// </summary>
+    private static void Refocus(Control pFocused)
+    {
+      if (pFocused == null || pFocused.IsDisposed || !pFocused.CanFocus)
+        return;
+      pFocused.FindForm().Activate();
+      pFocused.Focus();
+    }
+
+    /// <summary>
     /// aArguments: message, type (CDebug.Error/Warning/Notice), CDebug.CallBack run after the
     /// dialog is closed (or null).
     /// </summary>
@@ -503,10 +533,12 @@ internal partial class CManager
       CDebug.CallBack pCallBack = aArguments.Length > 2 ? aArguments[2] as CDebug.CallBack : null;
 
       IWin32Window pOwner = Owner();
+      Control pFocused = Focused();
       if (pOwner != null)
         MessageBox.Show(pOwner, sMessage, Caption(iType), MessageBoxButtons.OK, Icon(iType, false));
       else
         MessageBox.Show(sMessage, Caption(iType), MessageBoxButtons.OK, Icon(iType, false));
+      Refocus(pFocused);
 
       if (pCallBack != null)
         pCallBack();
@@ -529,10 +561,12 @@ internal partial class CManager
 
       DialogResult iResult;
       IWin32Window pOwner = Owner();
+      Control pFocused = Focused();
       if (pOwner != null)
         iResult = MessageBox.Show(pOwner, sMessage, Caption(iType), MessageBoxButtons.YesNo, Icon(iType, true), iDefaultButton);
       else
         iResult = MessageBox.Show(sMessage, Caption(iType), MessageBoxButtons.YesNo, Icon(iType, true), iDefaultButton);
+      Refocus(pFocused);
       bool bYes = iResult == DialogResult.Yes;
 
       if (aArguments.Length >= 6)

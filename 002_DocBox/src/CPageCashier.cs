@@ -89,6 +89,7 @@ partial class CPageCashier : CPage {
     public CButton m_pLoyaltESystemLogout;
     public System.ValueType m_pLoyaltESystemAnswer;
     public System.ValueType m_pLoyaltESystemTransaction;
+    private bool m_bLoyaltESystemReader;
     public bool m_bStaticPartner;
     public bool m_bDisplayRelaxPrestigeCustomersCredit;
     public CRelaxPrestige.Answer m_pRelaxPrestigeAnswer;
@@ -2198,16 +2199,11 @@ partial class CPageCashier : CPage {
         System.Xml.XmlElement pXmlOptions = COptions.m_pOptions["Options"]["KSPrestige"];
         bool bEnabled = pXmlOptions != null && CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bEnabled")) as bool? == true;
         if (m_pKSPrestigeLogin == null && bEnabled && m_pShortcutsRight != null) {
-            m_pKSPrestigeLogin = new CButton();
-            m_pKSPrestigeLogin.Text = CTranslator.Translate("PageCashier_KSPRESTIGELOGIN", "KS Prestige prijava");
-            m_pKSPrestigeLogin.AutoSize = true;
+            // Shortcut buttons without a key, sized like the others of the bar.
+            m_pKSPrestigeLogin = CWndManager.Instance.AddShortcutButton(m_pShortcutsRight, null, CTranslator.Translate("PageCashier_KSPRESTIGELOGIN", "KS Prestige prijava"));
             m_pKSPrestigeLogin.Submit += new System.EventHandler(OnKSPrestigeSubmit);
-            m_pShortcutsRight.Controls.Add(m_pKSPrestigeLogin);
-            m_pKSPrestigeLogout = new CButton();
-            m_pKSPrestigeLogout.Text = CTranslator.Translate("PageCashier_KSPRESTIGELOGOUT", "KS Prestige odjava");
-            m_pKSPrestigeLogout.AutoSize = true;
+            m_pKSPrestigeLogout = CWndManager.Instance.AddShortcutButton(m_pShortcutsRight, null, CTranslator.Translate("PageCashier_KSPRESTIGELOGOUT", "KS Prestige odjava"));
             m_pKSPrestigeLogout.Submit += new System.EventHandler(OnKSPrestigeSubmit);
-            m_pShortcutsRight.Controls.Add(m_pKSPrestigeLogout);
         }
         if (m_pKSPrestigeLogin != null) {
             m_pKSPrestigeLogin.Visible = bEnabled && m_pKSPrestigeAnswer == null;
@@ -2215,35 +2211,50 @@ partial class CPageCashier : CPage {
         }
     }
     /// <summary>
-    /// The loyalty card buttons show while Loyalt.e is on (Options/LoyaltESystem@bEnabled): login
-    /// without a card's data, logout with it.
+    /// The loyalty card buttons show while Loyalt.e is on (Options/LoyaltESystem@bEnabled) with
+    /// the card given by its number or barcode (bCardNumber, bBarcode): login without a card's
+    /// data, logout with it.
     /// </summary>
     public void InitializeLoyaltESystem() {
         System.Xml.XmlElement pXmlOptions = COptions.m_pOptions["Options"]["LoyaltESystem"];
         bool bEnabled = pXmlOptions != null && CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bEnabled")) as bool? == true;
+        bool bByHand = bEnabled && (CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bCardNumber")) as bool? == true || CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bBarcode")) as bool? == true);
+        if (m_pLoyaltESystemLogin == null && bByHand && m_pShortcutsRight != null) {
+            m_pLoyaltESystemLogin = CWndManager.Instance.AddShortcutButton(m_pShortcutsRight, null, CTranslator.Translate("PageCashier_LOYALTESYSTEMLOGIN", "Loyalt.e prijava"));
+            m_pLoyaltESystemLogin.Submit += new System.EventHandler(OnLoyaltESystemSubmit);
+            m_pLoyaltESystemLogout = CWndManager.Instance.AddShortcutButton(m_pShortcutsRight, null, CTranslator.Translate("PageCashier_LOYALTESYSTEMLOGOUT", "Loyalt.e odjava"));
+            m_pLoyaltESystemLogout.Submit += new System.EventHandler(OnLoyaltESystemSubmit);
+        }
         if (m_pLoyaltESystemLogin != null) {
-            m_pLoyaltESystemLogin.Visible = bEnabled && m_pLoyaltESystemAnswer == null;
-            m_pLoyaltESystemLogout.Visible = bEnabled && m_pLoyaltESystemAnswer != null;
+            m_pLoyaltESystemLogin.Visible = bByHand && m_pLoyaltESystemAnswer == null;
+            m_pLoyaltESystemLogout.Visible = bByHand && m_pLoyaltESystemAnswer != null;
         }
         // With the smart card on (bSmartCard), the card reader sReaderName reports its cards to
-        // this page.
-        CLoyaltESystem.CardInserted -= OnCardInserted;
-        CLoyaltESystem.CardProjectSettings -= OnCardProjectSettings;
-        CLoyaltESystem.CardDataReceived -= OnCardDataReceived;
-        CLoyaltESystem.CardRemoved -= OnCardRemoved;
+        // this page. The page's handlers go on once and stay while the reader runs: this runs at
+        // each card event too, and handlers taken off and put on again would miss what the
+        // reader's thread raises meanwhile.
+        bool bReader = false;
         if (bEnabled && CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bSmartCard")) as bool? == true) {
             CLoyaltESystem.m_bLog = CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bLog")) as bool? == true;
-            if (CLoyaltESystem.InitializeSmartCard(CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sReaderName")) as string)) {
-                CLoyaltESystem.CardInserted += OnCardInserted;
-                CLoyaltESystem.CardProjectSettings += OnCardProjectSettings;
-                CLoyaltESystem.CardDataReceived += OnCardDataReceived;
-                CLoyaltESystem.CardRemoved += OnCardRemoved;
-            } else {
+            bReader = CLoyaltESystem.InitializeSmartCard(CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sReaderName")) as string);
+            if (!bReader) {
                 CDebug.Debug("CPageCashier::InitializeLoyaltESystem: " + CLoyaltESystem.m_sLastError);
             }
         } else {
             CLoyaltESystem.Die();
         }
+        if (bReader && !m_bLoyaltESystemReader) {
+            CLoyaltESystem.CardInserted += OnCardInserted;
+            CLoyaltESystem.CardProjectSettings += OnCardProjectSettings;
+            CLoyaltESystem.CardDataReceived += OnCardDataReceived;
+            CLoyaltESystem.CardRemoved += OnCardRemoved;
+        } else if (!bReader && m_bLoyaltESystemReader) {
+            CLoyaltESystem.CardInserted -= OnCardInserted;
+            CLoyaltESystem.CardProjectSettings -= OnCardProjectSettings;
+            CLoyaltESystem.CardDataReceived -= OnCardDataReceived;
+            CLoyaltESystem.CardRemoved -= OnCardRemoved;
+        }
+        m_bLoyaltESystemReader = bReader;
     }
     /// <summary>
     /// A card is in the reader: its data is asked for (the reader then raises CardProjectSettings
@@ -2406,6 +2417,39 @@ partial class CPageCashier : CPage {
                 }
             }
             InitializeKSPrestige();
+        } catch (System.Exception pException) {
+            string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
+            CDebug.Debug(sLog);
+            CDebug.Write(sLog);
+            CDebug.SendMail("Debug report", sLog);
+            CDebug.Show(sLog, CDebug.Error);
+        }
+    }
+    /// <summary>
+    /// Loyalt.e login asks for the card's number (bCardNumber) or barcode (bBarcode), reads the
+    /// card from Loyalt.e and keeps it as a card put in the reader is kept; logout forgets it as
+    /// a card taken out of the reader is forgotten.
+    /// </summary>
+    public void OnLoyaltESystemSubmit(object pSender, System.EventArgs pArgs) {
+        try {
+            if (pSender == m_pLoyaltESystemLogout) {
+                CardRemovedProcess();
+            } else if (pSender == m_pLoyaltESystemLogin) {
+                CWndInput.Instance.SetDefaults();
+                CWndInput.Instance.m_pType = typeof(string);
+                CWndInput.Instance.m_sDescription = CTranslator.Translate("PageCashier_LOYALTESYSTEMCARD", "Številka ali črtna koda kartice");
+                CWndInput.Instance.m_pValue = null;
+                if (CWndInput.Instance.ShowDialog() != System.Windows.Forms.DialogResult.OK || string.IsNullOrEmpty(CWndInput.Instance.m_pValue as string)) {
+                    return;
+                }
+                string sCard = ((string)CWndInput.Instance.m_pValue).Trim();
+                System.Xml.XmlElement pXmlOptions = COptions.m_pOptions["Options"]["LoyaltESystem"];
+                int iCardNumber = 0;
+                bool bNumber = CXml.XmlToObj(typeof(bool), pXmlOptions.GetAttribute("bCardNumber")) as bool? == true && int.TryParse(sCard, out iCardNumber);
+                CLoyaltESystem.CardDataEventArgs pCardArgs = new CLoyaltESystem.CardDataEventArgs();
+                pCardArgs.m_pCardData = CLoyaltESystem.CardDataAsync(CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sProjectCode")) as string, CXml.XmlToObj(typeof(string), pXmlOptions.GetAttribute("sProjectPassword")) as string, bNumber ? (System.ValueType)iCardNumber : null, bNumber ? null : sCard);
+                CardDataReceivedProcess(pCardArgs);
+            }
         } catch (System.Exception pException) {
             string sLog = pException.Message + "("+pException.StackTrace+")\n\nSTACK TRACE: \n"+System.Environment.StackTrace;
             CDebug.Debug(sLog);

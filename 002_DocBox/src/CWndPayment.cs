@@ -108,78 +108,76 @@ internal partial class CWndPayment : CWindow
                 sCurrency = CTranslator.Translate("WndPayment_4EF45AB1", "dolar");
             }
 
+            // The markup is in CPanel's units: an em of the design is the height of the window's
+            // font, in pixels. The side cells of the payments (keypad over the buttons) are a
+            // nested table, and rows that share the height are given in percent.
+            int iEm = this.Font.Height;
+            string sLine = (int)(1.1 * iEm) + "px";
+            string sMargin = (int)(3.5 * iEm) + "px";
+            string sColumn = (int)(4.5 * iEm) + "px";
+            string sEmptyRow = "  <tr height=\"" + sLine + "\"><td width=\"" + sMargin + "\">&#160;</td><td width=\"*\">&#160;</td><td width=\"" + sMargin + "\">&#160;</td><td width=\"" + sColumn + "\">&#160;</td><td width=\"" + sColumn + "\">&#160;</td></tr>";
+            string sTitle = (int)(14 * iEm) + "px";
+            string sAmount = (int)(9.2 * iEm) + "px";
+
             m_pLayout.Initialize(
                 "<table color=\"Gainsboro\" style=\"border-color: Silver; border-width: 1px\">" +
 
-                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
-                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
-                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
-                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
-                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
+                sEmptyRow + sEmptyRow + sEmptyRow + sEmptyRow + sEmptyRow +
 
                 "  <tr height=\"50px\">" +
-                "   <td width=\"3.5em\">&#160;</td>" +
+                "   <td width=\"" + sMargin + "\">&#160;</td>" +
                 "   <td width=\"*\">" +
-                "    <table><tr><td width=\"14em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\">" + CXml.Escape(CTranslator.Translate("WndPayment_4EF456FD", "Znesek za plačilo:")) + "</a></font></td>" +
-                "    <td width=\"9.2em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\" id=\"pPaymentAmount\" horizontalalignment=\"right\">" + m_pPageCashier.m_pTotal.Text.Replace(" ", "&#160;") + "</a></font></td>" +
+                "    <table><tr height=\"33%\"><td width=\"" + sTitle + "\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\">" + CXml.Escape(CTranslator.Translate("WndPayment_4EF456FD", "Znesek za plačilo:")) + "</a></font></td>" +
+                "    <td width=\"" + sAmount + "\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\" id=\"pPaymentAmount\" horizontalalignment=\"right\">" + m_pPageCashier.m_pTotal.Text.Replace(" ", "&#160;") + "</a></font></td>" +
                 "    <td width=\"*\"></td></tr>" +
 
-                "    <tr><td width=\"14em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\">" + CXml.Escape(CTranslator.Translate("WndPayment_4EF457BF", "Znesek plačila:")) + "</a></font></td>" +
-                "    <td width=\"9.2em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\" id=\"pPayment\" horizontalalignment=\"right\">0.00</a></font></td>" +
+                "    <tr height=\"33%\"><td width=\"" + sTitle + "\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\">" + CXml.Escape(CTranslator.Translate("WndPayment_4EF457BF", "Znesek plačila:")) + "</a></font></td>" +
+                "    <td width=\"" + sAmount + "\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\" id=\"pPayment\" horizontalalignment=\"right\">0.00</a></font></td>" +
                 "    <td width=\"*\"></td></tr>" +
 
-                "    <tr><td width=\"14em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\">" + CXml.Escape(CTranslator.Translate("WndPayment_4EF456C9", "Vračilo:")) + "</a></font></td>" +
-                "    <td width=\"9.2em\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\" id=\"pPayback\" horizontalalignment=\"right\">0.00&#160;" + sCurrency + "</a></font></td>" +
+                "    <tr height=\"33%\"><td width=\"" + sTitle + "\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\">" + CXml.Escape(CTranslator.Translate("WndPayment_4EF456C9", "Vračilo:")) + "</a></font></td>" +
+                "    <td width=\"" + sAmount + "\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a margin=\"0px\" id=\"pPayback\" horizontalalignment=\"right\">0.00&#160;" + sCurrency + "</a></font></td>" +
                 "    <td width=\"*\"></td></tr></table>" +
                 "   </td>" +
-                "   <td width=\"3.5em\">&#160;</td>" +
-                "   <td width=\"4.5em\">&#160;</td>" +
-                "   <td width=\"4.5em\">&#160;</td>" +
+                "   <td width=\"" + sMargin + "\">&#160;</td>" +
+                "   <td width=\"" + sColumn + "\">&#160;</td>" +
+                "   <td width=\"" + sColumn + "\">&#160;</td>" +
                 "  </tr>" +
 
-                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
-                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
-                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
-                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
-                "  <tr height=\"1.1em\"><td width=\"3.5em\">&#160;</td><td width=\"*\">&#160;</td><td width=\"3.5em\">&#160;</td><td width=\"4.5em\">&#160;</td><td width=\"4.5em\">&#160;</td></tr>" +
+                sEmptyRow + sEmptyRow + sEmptyRow + sEmptyRow + sEmptyRow +
 
-                "  <tr height=\"1.1em\">" +
-                "   <td width=\"3.5em\">&#160;</td>" +
+                "  <tr height=\"" + sLine + "\">" +
+                "   <td width=\"" + sMargin + "\">&#160;</td>" +
                 "   <td width=\"*\"><font size=\"" + (CTranslator.DefaultFontSize() * 1.5f) + "pt\"><a color=\"Blue\"><u>" + CXml.Escape(m_pPageCashier.m_pTotal.ReadOnly == true ? CTranslator.Translate("WndPayment_4EF45A69", "Opis vrste plačila") : CTranslator.Translate("WndPayment_4EF45B34", "Opis vrste plačila (kliknite tukaj za potrjevanje plačila in zaključitev)")) + "</u></a></font></td>" +
-                "   <td width=\"3.5em\">&#160;</td>" +
-                "   <td width=\"4.5em\">&#160;</td>" +
-                "   <td width=\"4.5em\">&#160;</td>" +
+                "   <td width=\"" + sMargin + "\">&#160;</td>" +
+                "   <td width=\"" + sColumn + "\">&#160;</td>" +
+                "   <td width=\"" + sColumn + "\">&#160;</td>" +
                 "  </tr>" +
 
                 "  <tr height=\"*\" id=\"pBody\">" +
-                "   <td width=\"*\" colspan=\"4\" rowspan=\"2\">" +
+                "   <td width=\"*\" id=\"pPaymentsContainer\"></td>" +
+                "   <td width=\"" + ((int)(4.2 * iEm) + 5) + "px\" style=\"padding-left: 5px\">" +
                 "    <table>" +
-                "     <tr height=\"*\"><td width=\"*\"></td></tr>" +
-                "     <tr height=\"*\"><td width=\"*\" id=\"pPaymentsContainer\"></td></tr>" +
-                "     <tr height=\"*\"><td width=\"*\"></td></tr>" +
-                "    </table>" +
-                "   </td>" +
-                "   <td width=\"4.2em\" style=\"padding-left: 5px\" id=\"pNumericKeypadContainer\"></td>" +
-                "  </tr>" +
-
-                "  <tr height=\"*\" id=\"pRightColumn\">" +
-                "   <td width=\"4.2em\" style=\"padding-left: 5px\">" +
-                "    <table height=\"*\" width=\"100%\">" +
-                "     <tr height=\"*\"><td width=\"*\" id=\"pFinish\"></td></tr>" +
-                "     <tr height=\"*\"><td width=\"*\" id=\"pCashDrawer\"></td></tr>" +
-                "     <tr height=\"*\"><td width=\"*\" id=\"pDiscount\"></td></tr>" +
-                "     <tr height=\"*\"><td width=\"*\" id=\"pSourceDocument\"></td></tr>" +
-                "     <tr height=\"*\"><td width=\"*\" id=\"pNotice\"></td></tr>" +
+                "     <tr height=\"50%\"><td width=\"*\" id=\"pNumericKeypadContainer\"></td></tr>" +
+                "     <tr height=\"50%\" id=\"pRightColumn\"><td width=\"*\">" +
+                "      <table>" +
+                "       <tr height=\"20%\"><td width=\"*\" id=\"pFinish\"></td></tr>" +
+                "       <tr height=\"20%\"><td width=\"*\" id=\"pCashDrawer\"></td></tr>" +
+                "       <tr height=\"20%\"><td width=\"*\" id=\"pDiscount\"></td></tr>" +
+                "       <tr height=\"20%\"><td width=\"*\" id=\"pSourceDocument\"></td></tr>" +
+                "       <tr height=\"20%\"><td width=\"*\" id=\"pNotice\"></td></tr>" +
+                "      </table>" +
+                "     </td></tr>" +
                 "    </table>" +
                 "   </td>" +
                 "  </tr>" +
 
-                "  <tr height=\"0.33em\">" +
-                "    <td colspan=\"5\" height=\"0.1em\"></td>" +
+                "  <tr height=\"" + (int)(0.33 * iEm) + "px\">" +
+                "    <td width=\"*\"></td>" +
                 "  </tr>" +
 
                 "  <tr height=\"4px\">" +
-                "    <td width=\"*\" colspan=\"5\" height=\"4px\"></td>" +
+                "    <td width=\"*\"></td>" +
                 "  </tr>" +
 
                 "</table>"
@@ -262,6 +260,7 @@ internal partial class CWndPayment : CWindow
             m_pDataGrid.CellValueChanged += OnValueChanged;
             m_pDataGrid.CellEnter += OnCellEnter;
             m_pDataGrid.DefaultValuesNeeded += OnDefaultValuesNeeded;
+            m_pDataGrid.UserAddedRow += OnUserAddedRow;
 
             // Row 0 always exists and starts with the cashier's payment term and the full amount
             // due. SelectDefaultPayment depends on this row being there.
@@ -1265,6 +1264,31 @@ internal partial class CWndPayment : CWindow
                 }
             }
             SetAmount(pArgs.Row, Math.Max(0, (decimal)m_pPageCashier.m_pTotal.m_pValue - iPaid));
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The row the user adds, his current one, gets a new row's payment method and amount unless
+    /// DefaultValuesNeeded gave them already: Mono does not raise it (it raises this one as the
+    /// new row is entered).
+    /// </summary>
+    public void OnUserAddedRow(object pSource, DataGridViewRowEventArgs pArgs)
+    {
+        try
+        {
+            DataGridViewRow pRow = m_pDataGrid.CurrentRow;
+            if (pRow != null && pRow.Cells["iPaymentTerm"].Tag == null)
+            {
+                OnDefaultValuesNeeded(pSource, new DataGridViewRowEventArgs(pRow));
+            }
         }
         catch (Exception pException)
         {

@@ -335,6 +335,23 @@ internal class CEditPayment : DataGridViewTextBoxCell, CBase
 {
     public PaymentTerms.TReceiptPaymentTerm m_pReceiptPaymentTerm;
 
+    /// <summary>
+    /// The amount is a decimal in every row: under Mono the new row's cells take their type from
+    /// the cell, not from the column.
+    /// </summary>
+    public CEditPayment()
+    {
+        ValueType = typeof(decimal);
+    }
+
+    /// <summary>An emptied amount is none, as the framework reads an empty text.</summary>
+    public override object ParseFormattedValue(object pFormattedValue, DataGridViewCellStyle pCellStyle, System.ComponentModel.TypeConverter pFormattedValueTypeConverter, System.ComponentModel.TypeConverter pValueTypeConverter)
+    {
+        if (pFormattedValue is string && ((string)pFormattedValue).Trim() == "")
+            return null;
+        return base.ParseFormattedValue(pFormattedValue, pCellStyle, pFormattedValueTypeConverter, pValueTypeConverter);
+    }
+
     public static float DefaultFontSizeS()
     {
         return CTranslator.DefaultFontSize() * 1.2f;
@@ -388,6 +405,11 @@ internal class CNumericKeypad : TableLayoutPanel
         Dock = DockStyle.Fill;
         ColumnCount = 3;
         RowCount = 5;
+        // The keys share the keypad's cell equally, however narrow the window's markup makes it.
+        for (int i = 0; i < ColumnCount; i++)
+            ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f / ColumnCount));
+        for (int i = 0; i < RowCount; i++)
+            RowStyles.Add(new RowStyle(SizeType.Percent, 100f / RowCount));
         Keys[] aKeys = { Keys.D7, Keys.D8, Keys.D9, Keys.D4, Keys.D5, Keys.D6, Keys.D1, Keys.D2, Keys.D3, Keys.D0, Keys.Oemcomma, Keys.Back, Keys.Enter };
         string[] aTitles = { "7", "8", "9", "4", "5", "6", "1", "2", "3", "0", ",", "<", "OK" };
         for (int i = 0; i < aKeys.Length; i++)
@@ -396,6 +418,7 @@ internal class CNumericKeypad : TableLayoutPanel
             pButton.Text = aTitles[i];
             pButton.Tag = aKeys[i];
             pButton.Dock = DockStyle.Fill;
+            pButton.Margin = new Padding(1);
             pButton.Click += delegate(object pSender, EventArgs pArgs)
             {
                 KeyEventHandler pHandler = OnKeyDown;
