@@ -158,6 +158,79 @@ public class CashierTests : MainTests
         Assert.True(m_pMain.On(() => pPage.TableIsEmpty()));
     }
 
+    [Fact]
+    public void KeypadTypesTheAmountAndItsKeysShowWhole()
+    {
+        CPageCashier pPage = Page();
+        Type(pPage, "sCipher", "S1");
+        Finish(m_pMain.Window);
+        CWndPayment pPayment = Payment();
+        Control pKeypad = m_pMain.On(() => pPayment.m_pLayout["pNumericKeypadContainer"].Controls[0]);
+        // Every key and button of the right column shows each word of its label whole.
+        foreach (Control pControl in m_pMain.On(() =>
+        {
+            System.Collections.Generic.List<Control> aControls = new System.Collections.Generic.List<Control>();
+            foreach (Control pKey in pKeypad.Controls)
+                aControls.Add(pKey);
+            foreach (string sCell in new[] { "pFinish", "pCashDrawer", "pDiscount", "pSourceDocument", "pNotice" })
+                if (pPayment.m_pLayout[sCell].Controls[0].Visible)
+                    aControls.Add(pPayment.m_pLayout[sCell].Controls[0]);
+            return aControls;
+        }))
+            foreach (string sWord in pControl.Text.Split(' '))
+                Assert.True(m_pMain.On(() => TextRenderer.MeasureText(sWord, pControl.Font, System.Drawing.Size.Empty, TextFormatFlags.NoPadding).Width + 8 <= pControl.Width && pControl.Font.Height <= pControl.Height), "\"" + sWord + "\" whole on its " + pControl.Width + " px key");
+
+        // The proposed 4.20 is in the amount being edited; the keypad's 1 and 0 replace it, as typed keys do, and OK ends the sale.
+        MainSession.WaitFor(() => m_pMain.On(() => pPayment.m_pDataGrid.IsCurrentCellInEditMode && pPayment.m_pDataGrid.EditingControl.ContainsFocus), "amount edited");
+        Func<string, Control> pKeyOf = sTitle => m_pMain.On(() => { foreach (Control pKey in pKeypad.Controls) if (pKey.Text == sTitle) return pKey; return null; });
+        ModeTests.Keyboard.Click(pKeyOf("1"));
+        MainSession.WaitFor(() => m_pMain.On(() => pPayment.m_pDataGrid.EditingControl.Text == "1"), "1 typed");
+        ModeTests.Keyboard.Click(pKeyOf("0"));
+        MainSession.WaitFor(() => m_pMain.On(() => pPayment.m_pDataGrid.EditingControl.Text == "10"), "10 typed");
+        ModeTests.Keyboard.Click(pKeyOf("OK"));
+        MainSession.WaitFor(() => MainSession.Shown(CWndPrintPreview.m_pInstance), "receipt preview");
+        CWndPrintPreview.m_pInstance.BeginInvoke((Action)(() => CWndPrintPreview.m_pInstance.ForceOnKeyDown(new KeyEventArgs(Keys.Escape))));
+        MainSession.WaitFor(() => !MainSession.Shown(CWndPrintPreview.m_pInstance), "receipt preview closed");
+        XmlNodeList aDocuments = m_pMain.Send("<GetDocuments iType=\"1\" iCashier=\"" + m_sCashier + "\"/>").SelectNodes("Document");
+        Assert.Equal("10", ((XmlElement)aDocuments[aDocuments.Count - 1]).GetAttribute("iPayment"));
+        Assert.Equal("5.8", ((XmlElement)aDocuments[aDocuments.Count - 1]).GetAttribute("iPayback").TrimEnd('0'));
+    }
+
+    [Fact]
+    public void ChosenReceiptPrinterStaysWhenThePageIsSelectedAgain()
+    {
+        m_pMain.On(() =>
+        {
+            XmlElement pPrinter = COptions.m_pOptions.CreateElement("Printer");
+            pPrinter.SetAttribute("sTitle", "Blagajniški tiskalnik");
+            pPrinter.SetAttribute("sType", "Raw");
+            pPrinter.SetAttribute("bEnabled", "true");
+            COptions.m_pOptions["Options"]["Printers"].AppendChild(pPrinter);
+            CHtmlPrinters.Instance.InitializePrinters();
+            return true;
+        });
+        CPageCashier pPage = Page();
+        try
+        {
+            m_pMain.On(() =>
+            {
+                foreach (CComboBoxItem pItem in pPage.m_pPrinter.Items)
+                    if (pItem.ToString() == "Blagajniški tiskalnik")
+                        pPage.m_pPrinter.SelectedItem = pItem;
+                return true;
+            });
+            object pChosen = m_pMain.On(() => pPage.m_pPrinter.m_pValue);
+            Assert.NotNull(pChosen);
+            Assert.IsType<CPageCashDrawer>(m_pMain.OpenMenu("Settings", "Predalnik"));
+            pPage = Page();
+            Assert.Same(pChosen, m_pMain.On(() => pPage.m_pPrinter.m_pValue));
+        }
+        finally
+        {
+            m_pMain.On(() => pPage.m_pPrinter.m_pValue = null);
+        }
+    }
+
     // Chooses the row titled sTitle in a selector's grid and confirms it with Return.
     void Choose(CWindow pSelector, DataGridView pGrid, string sTitle, string sWhat)
     {

@@ -184,9 +184,9 @@ public class PrestigeTests : MainTests
             CPageRelaxPrestige pPage = Assert.IsType<CPageRelaxPrestige>(m_pMain.OpenMenu("Settings", "Relax Prestige"));
             m_pMain.On(() => { pPage.m_pEnabled.Checked = true; pPage.m_pAddress.Text = sAddress; return true; });
             Assert.Equal("true", m_pMain.On(() => COptions.m_pOptions["Options"]["RelaxPrestige"].GetAttribute("bEnabled")));
-            // "Test povezave": the stand-in answers the empty request with an error, which is reported
+            // "Test povezave" succeeds against the running server
             pPage.BeginInvoke((Action)(() => pPage.m_pTestConnection.RaiseSubmit()));
-            Assert.Equal("Napaka pri povezavi na Relax Prestige servis.\r\n\r\nOpis napake: Prazna zahteva.", MessageBox());
+            Assert.Equal("Test povezave je uspel.", MessageBox());
 
             CPageCashier pCashier = Cashier();
             CWndCashier pWndCashier = m_pMain.On(() => new CWndCashier());
@@ -222,6 +222,10 @@ public class PrestigeTests : MainTests
         {
             Settings("http://127.0.0.1:" + iPort);
             Assert.Contains("Napaka pri povezavi na KS Prestige servis.", MessageBox());
+            CPageRelaxPrestige pPage = Assert.IsType<CPageRelaxPrestige>(m_pMain.OpenMenu("Settings", "Relax Prestige"));
+            m_pMain.On(() => pPage.m_pAddress.Text = "http://127.0.0.1:" + iPort);
+            pPage.BeginInvoke((Action)(() => pPage.m_pTestConnection.RaiseSubmit()));
+            Assert.Equal("Napaka pri povezavi na Relax Prestige servis.", MessageBox());
         }
         finally
         {

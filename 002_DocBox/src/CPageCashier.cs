@@ -1248,8 +1248,12 @@ partial class CPageCashier : CPage {
                 return;
             }
             InitializeTouchMenus();
-            InitializePrinters();
-            SelectPrinter();
+            // A printer the cashier chose stays when the page is selected again (CPagePrinters
+            // rebuilds the list when the printers change); until then the default is chosen.
+            if (m_pPrinter.m_pValue == null) {
+                InitializePrinters();
+                SelectPrinter();
+            }
             if (TableIsEmpty()) {
                 OpenDocument((int)CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iCashier")), m_iDocumentType, true, false, false);
             }

@@ -110,7 +110,8 @@ internal partial class CWndPayment : CWindow
 
             // The markup is in CPanel's units: an em of the design is the height of the window's
             // font, in pixels. The side cells of the payments (keypad over the buttons) are a
-            // nested table, and rows that share the height are given in percent.
+            // nested table, and rows that share the height are given in percent. The side column's
+            // em is the height of the markup's own font, so its keys and buttons show their labels.
             int iEm = this.Font.Height;
             string sLine = (int)(1.1 * iEm) + "px";
             string sMargin = (int)(3.5 * iEm) + "px";
@@ -156,7 +157,7 @@ internal partial class CWndPayment : CWindow
 
                 "  <tr height=\"*\" id=\"pBody\">" +
                 "   <td width=\"*\" id=\"pPaymentsContainer\"></td>" +
-                "   <td width=\"" + ((int)(4.2 * iEm) + 5) + "px\" style=\"padding-left: 5px\">" +
+                "   <td width=\"" + ((int)(4.2 * CTranslator.Font(CTranslator.DefaultFontSize() * 1.5f).Height) + 5) + "px\" style=\"padding-left: 5px\">" +
                 "    <table>" +
                 "     <tr height=\"50%\"><td width=\"*\" id=\"pNumericKeypadContainer\"></td></tr>" +
                 "     <tr height=\"50%\" id=\"pRightColumn\"><td width=\"*\">" +
@@ -1317,7 +1318,9 @@ internal partial class CWndPayment : CWindow
             {
                 return;
             }
-            m_pDataGrid.BeginEdit(false);
+            // As a typed key: a key that starts the edit replaces the proposed amount (all of it
+            // selected), later keys go where the caret is.
+            m_pDataGrid.BeginEdit(true);
             TextBox pEditor = m_pDataGrid.EditingControl as TextBox;
             if (pEditor == null)
             {
@@ -1325,13 +1328,16 @@ internal partial class CWndPayment : CWindow
             }
             if (pArgs.KeyCode == Keys.Back)
             {
-                pEditor.Text = pEditor.Text.Length > 0 ? pEditor.Text.Substring(0, pEditor.Text.Length - 1) : "";
+                if (pEditor.SelectionLength == 0 && pEditor.SelectionStart > 0)
+                {
+                    pEditor.Select(pEditor.SelectionStart - 1, 1);
+                }
+                pEditor.SelectedText = "";
             }
             else
             {
-                pEditor.Text += pArgs.KeyCode == Keys.Oemcomma ? System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator : ((int)(pArgs.KeyCode - Keys.D0)).ToString();
+                pEditor.SelectedText = pArgs.KeyCode == Keys.Oemcomma ? System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator : ((int)(pArgs.KeyCode - Keys.D0)).ToString();
             }
-            pEditor.SelectionStart = pEditor.Text.Length;
         }
         catch (Exception pException)
         {

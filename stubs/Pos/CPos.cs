@@ -414,7 +414,7 @@ internal class CNumericKeypad : TableLayoutPanel
         string[] aTitles = { "7", "8", "9", "4", "5", "6", "1", "2", "3", "0", ",", "<", "OK" };
         for (int i = 0; i < aKeys.Length; i++)
         {
-            Button pButton = new Button();
+            Button pButton = new TKey();
             pButton.Text = aTitles[i];
             pButton.Tag = aKeys[i];
             pButton.Dock = DockStyle.Fill;
@@ -426,6 +426,15 @@ internal class CNumericKeypad : TableLayoutPanel
                     pHandler(this, new KeyEventArgs((Keys)((Button)pSender).Tag));
             };
             Controls.Add(pButton);
+        }
+    }
+
+    /// <summary>A key takes no focus, as a touch keypad's: the amount being edited keeps it, with its caret.</summary>
+    class TKey : Button
+    {
+        public TKey()
+        {
+            SetStyle(ControlStyles.Selectable, false);
         }
     }
 }

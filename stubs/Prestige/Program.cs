@@ -27,7 +27,8 @@
 //   Relax_Prestige/CustomersCredit{.., iCustomer1, iCustomer2} -> <Relax_Prestige><CustomersCredit
 //       iErrorCode ..the Customer's attributes..> its CreditItem copies </CustomersCredit></Relax_Prestige>;
 //       an unknown customer: iErrorCode="1" sErrorMessage
-//   any other request -> the root with iErrorCode="1" sErrorMessage (so a connection test gets an answer)
+//   the root alone (a connection check) -> the root with iErrorCode="0"
+//   any other request -> <name iErrorCode="1" sErrorMessage/> under the root
 // Every request is logged to stdout as "<request name> -> <iErrorCode>".
 using System;
 using System.Collections.Generic;
@@ -236,8 +237,8 @@ internal static class CPrestige
 		pReply.AppendChild(pRoot);
 		if (pAsk == null)
 		{
-			pRoot.SetAttribute("iErrorCode", "1");
-			pRoot.SetAttribute("sErrorMessage", "Prazna zahteva.");
+			// a root with no request checks the connection (CPageRelaxPrestige's "Test povezave")
+			pRoot.SetAttribute("iErrorCode", "0");
 			return pReply;
 		}
 		XmlElement pAnswer = pReply.CreateElement(pAsk.Name);
