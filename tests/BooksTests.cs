@@ -195,6 +195,22 @@ public class BooksTests : MainTests
         MainSession.On(pBook, () => { pBook.m_pCompany.m_pValue = int.Parse(sCompany); pBook.m_pOffice.m_pValue = int.Parse(sOffice); pBook.m_pRefresh.RaiseSubmit(); return true; });
         MainSession.WaitFor(() => MainSession.On(pBook, () => pBook.m_pDataGrid.Rows.Count == 1), "service in the book");
         Assert.Equal(new object[] { 24.40m }, Cells(pBook.m_pDataGrid, sNumber, "iTotal"));
+
+        // Zaloga art.: the goods sold leave the cash register's storage, the service moves no stock
+        Sale(sCashier, "ST2", 1.00m, 22m, null);
+        string sStorage = m_pMain.Send("<GetCashiers iCashier=\"" + sCashier + "\"/>").SelectSingleNode("Cashier/Storage/@iStorage").Value;
+        CPageStock pStock = Assert.IsType<CPageStock>(m_pMain.OpenMenu("Stock", "Zaloga art."));
+        MainSession.On(pStock, () => { pStock.m_iItem = null; pStock.m_pItemSearch.m_pValue = null; pStock.m_pStorage.m_pValue = int.Parse(sStorage); pStock.OnSubmit(pStock.m_pRefresh, EventArgs.Empty); return true; });
+        Func<string, object> pAmount = sCipher => MainSession.On(pStock, () =>
+        {
+            foreach (DataGridViewRow pRow in pStock.m_pDataGrid.Rows)
+                if (sCipher.Equals(pRow.Cells["sCipher"].Value))
+                    return pRow.Cells["iAmount"].Value;
+            return null;
+        });
+        MainSession.WaitFor(() => pAmount("ST2") != null, "goods in the stock list");
+        Assert.Equal(-2m, pAmount("ST2"));
+        Assert.Null(pAmount("ST1"));
     }
 
     [Fact]

@@ -86,7 +86,12 @@ public class PacketsTests : MainTests
             pDialog.m_pSourceStorage.m_pValue = int.Parse(sStorage);
             return true;
         });
-        pDialog.BeginInvoke((Action)(() => pMade.m_pItemSearch.m_pValue = "PP1"));
+        // "pp1" typed into Proizvedeno, then Return, opens the item selector with it
+        ModeTests.Keyboard.Click(pMade.m_pItemSearch);
+        foreach (int iKeysym in new[] { 'p', 'p', '1' })
+            ModeTests.Keyboard.Press(iKeysym, null);
+        MainSession.WaitFor(() => m_pMain.On(() => pMade.m_pItemSearch.Text.ToLower() == "pp1"), "search text typed");
+        ModeTests.Keyboard.PressReturn();
         MainSession.WaitFor(() => MainSession.Shown(CWndItems.m_pInstance), "item selector");
         CWndItems pItems = CWndItems.m_pInstance;
         MainSession.WaitFor(() => Row(pItems.m_pDataGrid, "sCipher", "PP1") != null, "product in the selector");

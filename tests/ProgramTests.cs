@@ -187,6 +187,8 @@ public class ProgramTests : MainTests
     {
         // no administrator, with menu access to Šifranti only, as Nastavitve → Uporabniki stores it
         string sUser = m_pMain.Send("<AddUser sUsername=\"vodja\" sPassword=\"vodja\" sTitle=\"Vodja\" bAdmin=\"false\" bMenu=\"true\"><Menu sMenu=\"Registries\"/></AddUser>")["User"].GetAttribute("iUser");
+        // the administrator's pages: one of Šifranti stays for vodja, the users' page is closed
+        CPage pUnits = m_pMain.OpenMenu("Registries", "Enote"), pUsers = m_pMain.OpenMenu("Settings", "Uporabniki");
         Program("Zamenjava uporabnika");
         MainSession.WaitFor(() => MainSession.Shown(CWndSwitchUser.m_pInstance), "switch user dialog");
         CWndSwitchUser pDialog = CWndSwitchUser.m_pInstance;
@@ -196,6 +198,7 @@ public class ProgramTests : MainTests
             MainSession.WaitFor(() => !MainSession.Shown(pLogin), "login dialog closed");
             ChooseKey(pDialog, pDialog.m_pSessions, k => k.Text == "Vodja", pDialog.SelectKey);
             Assert.Equal("Program,Registries", Groups());
+            Assert.Equal(new[] { true, false }, m_pMain.On(() => new[] { m_pMain.Window.m_pTabControl.ContainsPage(pUnits), m_pMain.Window.m_pTabControl.ContainsPage(pUsers) }));
         }
         finally
         {

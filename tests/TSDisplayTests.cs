@@ -29,9 +29,9 @@ public class TSDisplayTests
         return Process.Start(pInfo);
     }
 
-    static int Run(string sArguments, out string sOutput)
+    static int Run(string sArguments, out string sOutput, string sFolder = null)
     {
-        Process pProcess = Start("mono", Path.Combine(Bin, "TSDisplay.exe") + " " + sArguments);
+        Process pProcess = Start("mono", Path.Combine(sFolder ?? Bin, "TSDisplay.exe") + " " + sArguments);
         sOutput = pProcess.StandardOutput.ReadToEnd();
         pProcess.WaitForExit();
         return pProcess.ExitCode;
@@ -96,6 +96,15 @@ public class TSDisplayTests
     {
         string sOutput;
         Assert.Equal(1, Run(sArguments, out sOutput));
+        Assert.StartsWith("Usage: display.exe", sOutput);
+    }
+
+    // The build puts TSDisplay.exe beside WellaRix.exe, where CDisplay starts it for a USB display.
+    [Fact]
+    public void BuildPutsTSDisplayBesideWellaRix()
+    {
+        string sOutput;
+        Assert.Equal(1, Run("--type=PartnerCD7220", out sOutput, Path.Combine(Root, "002_DocBox/bin", Path.GetFileName(Path.GetDirectoryName(Bin.TrimEnd('/'))), "net48")));
         Assert.StartsWith("Usage: display.exe", sOutput);
     }
 

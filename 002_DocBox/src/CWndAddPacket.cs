@@ -1029,10 +1029,10 @@ internal partial class CWndAddPacket : CWindow {
             } else if(pSender == (Object)m_pTargetOffice) {
                 InitializeTargetStorages();
             }
-            // Text typed in an item search box is looked up in the item list.
+            // A changed text in an item search box no longer names the chosen item (Return looks it up).
             foreach(Target pTarget in m_pTargets.Values) {
-                if(pSender == (Object)pTarget.m_pItemSearch && pTarget.m_pItemSearch.m_pValue != null && !pTarget.m_pItemSearch.m_pValue.Equals("")) {
-                    AddItem(pTarget);
+                if(pSender == (Object)pTarget.m_pItemSearch) {
+                    pTarget.m_iItem = null;
                 }
             }
         } catch(Exception pException) {
@@ -1046,6 +1046,15 @@ internal partial class CWndAddPacket : CWindow {
     public void OnKeyDown(Object pSender, KeyEventArgs pArguments) {
         try {
             switch(pArguments.KeyCode) {
+                case Keys.Return:
+                    // Return in an item search box opens the item selector with its text.
+                    foreach(Target pTarget in m_pTargets.Values) {
+                        if(ActiveControl == pTarget.m_pItemSearch) {
+                            AddItem(pTarget);
+                            pArguments.Handled = true;
+                        }
+                    }
+                    break;
                 case Keys.F3:
                     FinishItem();
                     pArguments.Handled = true;

@@ -22,6 +22,8 @@ partial class CWndManager : CWindow
 	public CPanel m_pLayout;
 	public MenuStrip m_pMenu;
 	public CTabControl m_pTabControl;
+	// The menu entry each page was opened from: its group's name and its place in the group.
+	public Hashtable m_pPageEntries=new Hashtable();
 
 	/// <summary>
 	/// True while the window covers the whole screen without a border. Pages keep separate
@@ -517,7 +519,10 @@ partial class CWndManager : CWindow
 			{
 				CPage pPage=(pItem.m_pData as PageCreator)();
 				if(pPage!=null)
+				{
+					m_pPageEntries[pPage]=new DictionaryEntry(pItem.OwnerItem.Name,((ToolStripMenuItem)pItem.OwnerItem).DropDownItems.IndexOf(pItem));
 					SelectPage(pPage);
+				}
 				return;
 			}
 
@@ -827,6 +832,7 @@ partial class CWndManager : CWindow
 			(m_pLayout["pUsername"].Label as Label).Text=CManager.m_pSession.m_sTitle;
 
 			InitializeMenu(true);
+			ClosePagesOutsideMenu();
 
 			if(!Visible)
 				Show();
@@ -853,7 +859,8 @@ partial class CWndManager : CWindow
 	/// <summary>
 	/// Program → Zamenjava uporabnika: CWndSwitchUser lists the users logged in on this
 	/// workstation (its "Prijava" logs in another one through Login); the chosen one becomes the
-	/// current session, the status bar shows it and the menu and the open page are loaded for it.
+	/// current session, the status bar shows it, the menu and the open page are loaded for it and
+	/// the pages its menu access does not name are closed.
 	/// </summary>
 	public void SwitchUser()
 	{
@@ -871,10 +878,38 @@ partial class CWndManager : CWindow
 			(m_pLayout["pUsername"].Label as Label).Text=CManager.m_pSession.m_sTitle;
 
 			InitializeMenu(true);
+			ClosePagesOutsideMenu();
 
 			CPage pPage=m_pTabControl.SelectedPage as CPage;
 			if(pPage!=null)
 				SelectPage(pPage);
+		}
+		catch(Exception e)
+		{
+			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(__st);
+			CDebug.Write(__st);
+			CDebug.SendMail("Debug report",__st);
+			CDebug.Show(__st,CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// After a switch of user, the pages opened from menu entries that the user's menu access does
+	/// not name (InitializeMenu hides them) are closed.
+	/// </summary>
+	public void ClosePagesOutsideMenu()
+	{
+		String __st = "";
+		try
+		{
+			foreach(DictionaryEntry pPage in new ArrayList(m_pPageEntries))
+			{
+				DictionaryEntry pEntry=(DictionaryEntry)pPage.Value;
+				ToolStripMenuItem pGroup=m_pMenu.Items[(String)pEntry.Key] as ToolStripMenuItem;
+				if(pGroup!=null && !pGroup.DropDownItems[(int)pEntry.Value].Available && m_pTabControl.ContainsPage((CPage)pPage.Key))
+					m_pTabControl.RemovePage((CPage)pPage.Key);
+			}
 		}
 		catch(Exception e)
 		{

@@ -697,6 +697,19 @@ internal class CServiceHandler
 	/// Booking a change record (8 Zap. o sprem. MP cen, 36 Zap. o sprem. DDV) gives each item (TItems)
 	/// the value of this attribute of its Item line: the new retail price, the new VAT rate.
 	/// </summary>
+	/// <summary>
+	/// The sign of the stock a document line moves: a service line (bService, as CPageItemsCards sets it)
+	/// moves none; an exchange (29) takes its removed items (Item iType 28) out and brings the added ones
+	/// in; a production order (12) brings in its products (iTargetType 1) and takes out the materials
+	/// spent by their normatives (2) and the other spent items (3).
+	/// </summary>
+	private static int LineSign(int iType, XmlElement pItem)
+	{
+		if (CServiceStore.SameValue(pItem.GetAttribute("bService"), "true"))
+			return 0;
+		return (iType == 29 && pItem.GetAttribute("iType") == "28") || (iType == 12 && pItem.GetAttribute("iTargetType") != "1") ? -1 : m_pStockSigns[iType];
+	}
+
 	private static readonly Dictionary<int, string> m_pItemChanges = new Dictionary<int, string>()
 	{
 		{ 8, "iValue" },
@@ -706,7 +719,7 @@ internal class CServiceHandler
 	/// <summary>
 	/// BookDocument{iComputer, iSequence}: marks the document booked (bBooked) and moves the stock
 	/// (TStock rows Stock{iItem, iStorage, iAmount}) by the amounts of its Item children and its
-	/// TDocumentsItems rows; a change record (m_pItemChanges) gives its items the new value of its
+	/// TDocumentsItems rows, but for service lines (LineSign); a change record (m_pItemChanges) gives its items the new value of its
 	/// Item lines; sign 0 of a stock taking (14): the amounts become the stock. A booked document
 	/// can't be booked again.
 	/// </summary>
@@ -730,13 +743,9 @@ internal class CServiceHandler
 			foreach (XmlElement pItem in aItems)
 			{
 				decimal iAmount;
-				if (pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
+				if (pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount) || CServiceStore.SameValue(pItem.GetAttribute("bService"), "true"))
 					continue;
-				// An exchange (29) takes its removed items (Item iType 28) out and brings the added ones in; a
-				// production order (12) brings in its products (iTargetType 1) and takes out the materials
-				// spent by their normatives (2) and the other spent items (3).
-				int iItemSign = (iType == 29 && pItem.GetAttribute("iType") == "28") || (iType == 12 && pItem.GetAttribute("iTargetType") != "1") ? -1 : iSign;
-				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), iItemSign * iAmount, iType == 14 ? (decimal?)iAmount : null);
+				MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), LineSign(iType, pItem) * iAmount, iType == 14 ? (decimal?)iAmount : null);
 			}
 		}
 
@@ -810,10 +819,9 @@ internal class CServiceHandler
 				decimal iAmount;
 				if (pItem.Name != "Item" || !CServiceStore.SameValue(pItem.GetAttribute("iItem"), sItem) || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
 					continue;
-				int iSign = (iType == 29 && pItem.GetAttribute("iType") == "28") || (iType == 12 && pItem.GetAttribute("iTargetType") != "1") ? -1 : m_pStockSigns[iType];
 				decimal iOld;
 				aStock.TryGetValue(sDocumentStorage, out iOld);
-				decimal iDiff = iType == 14 ? iAmount - iOld : iSign * iAmount;
+				decimal iDiff = iType == 14 && !CServiceStore.SameValue(pItem.GetAttribute("bService"), "true") ? iAmount - iOld : LineSign(iType, pItem) * iAmount;
 				aStock[sDocumentStorage] = iOld + iDiff;
 				aLines.Add(new KeyValuePair<XmlElement, decimal>(pItem, iDiff));
 			}
@@ -899,14 +907,16 @@ internal class CServiceHandler
 						decimal iAmount;
 						if (pItem.Name != "Item" || pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
 							continue;
-						int iItemSign = (iType == 29 && pItem.GetAttribute("iType") == "28") || (iType == 12 && pItem.GetAttribute("iTargetType") != "1") ? -1 : iSign;
-						MoveStock(pItem.GetAttribute("iItem"), sOld, -iItemSign * iAmount);
-						MoveStock(pItem.GetAttribute("iItem"), sNew, iItemSign * iAmount);
+						MoveStock(pItem.GetAttribute("iItem"), sOld, -LineSign(iType, pItem) * iAmount);
+						MoveStock(pItem.GetAttribute("iItem"), sNew, LineSign(iType, pItem) * iAmount);
 					}
 			}
 			pDocument.SetAttribute("iStorage", sNew);
 		}
 
+		// a booked line that becomes a service gives back the stock it moved, one that becomes material again moves it
+		int iDocumentType = 0;
+		bool bBooked = CServiceStore.SameValue(pDocument.GetAttribute("bBooked"), "true") && int.TryParse(pDocument.GetAttribute("iType"), NumberStyles.Integer, CultureInfo.InvariantCulture, out iDocumentType) && iDocumentType != 14 && m_pStockSigns.ContainsKey(iDocumentType);
 		foreach (string sAttribute in new string[] { "iUpdateStockOrder", "bService" })
 		{
 			if (!pCommand.HasAttribute(sAttribute))
@@ -918,7 +928,11 @@ internal class CServiceHandler
 					continue;
 				if (pCommand.GetAttribute("iDocumentItem") != "" ? !CServiceStore.SameValue(pItem.GetAttribute("iDocumentItem"), pCommand.GetAttribute("iDocumentItem")) : !CServiceStore.SameValue(pItem.GetAttribute("iItem"), pCommand.GetAttribute("iItem")))
 					continue;
+				int iSign = bBooked ? LineSign(iDocumentType, pItem) : 0;
 				pItem.SetAttribute(sAttribute, pCommand.GetAttribute(sAttribute));
+				decimal iAmount;
+				if (bBooked && decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
+					MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), (LineSign(iDocumentType, pItem) - iSign) * iAmount);
 				iLines++;
 			}
 			if (iLines == 0)
