@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml;
 using Xunit;
@@ -154,6 +155,50 @@ public class BooksTests : MainTests
         string sHtml = Preview();
         Assert.Contains("<td>" + sFirst + "</td><td>" + DateTime.Parse(pFirst.GetAttribute("pCreated"), CultureInfo.InvariantCulture).ToString("dd.MM.yyyy") + "</td><td>Račun</td><td>P9</td><td>Kupec Trak</td><td>SI99999999</td>", sHtml);
         Assert.Contains(12.20m.ToString("N2"), sHtml);
+
+        // printed on a page printer (stubs/Cups): every column on the paper, the sums under their headings
+        string sCups = StandIns.TempFolder("wrxcups");
+        PrintingTests.RunScript("stubs/Cups/start.sh", sCups + " WellaRixBooks");
+        try
+        {
+            m_pMain.On(() =>
+            {
+                System.Xml.XmlElement pPrinter = COptions.m_pOptions.CreateElement("Printer");
+                pPrinter.SetAttribute("sTitle", "WellaRixBooks");
+                pPrinter.SetAttribute("sType", "Html");
+                pPrinter.SetAttribute("bEnabled", "true");
+                COptions.m_pOptions["Options"]["Printers"].AppendChild(pPrinter);
+                CHtmlPrinters.Instance.InitializePrinters();
+                return true;
+            });
+            m_pMain.Toolbar("Print");
+            CWndPrintPreview pWnd = null;
+            MainSession.WaitFor(() => MainSession.Shown(pWnd = CWndPrintPreview.m_pInstance), "print preview");
+            MainSession.On(pWnd, () => { pWnd.m_pPrinter.m_pValue = CHtmlPrinters.Instance.m_pPrinters["WellaRixBooks"]; return true; });
+            pWnd.BeginInvoke((Action)(() => pWnd.ForceOnKeyDown(new KeyEventArgs(Keys.Enter))));
+            string sJob = null;
+            MainSession.WaitFor(() => (sJob = Array.Find(Directory.GetFiles(Path.Combine(sCups, "out")), s => s.EndsWith(".ps"))) != null && File.ReadAllText(sJob).Contains("%%EOF"), "printed job");
+            System.Collections.Generic.List<Tuple<string, int[]>> aPrinted = PrintingTests.PrintedLines(sJob);
+            Tuple<string, int[]> pHeader = aPrinted.Find(p => p.Item1.Contains("Osnova")), pTotal = aPrinted.Find(p => p.Item1.StartsWith("Skupaj"));
+            Assert.True(pHeader != null && pTotal != null, string.Join("\n", aPrinted.ConvertAll(p => p.Item1)));
+            foreach (string sColumn in new[] { "Osnova", "DDV", "Vrednost", "Popust" })
+                Assert.Contains(sColumn, pHeader.Item1);
+            Assert.EndsWith("popust", pHeader.Item1);
+            // the sum of each column starts where its heading does
+            int iBase = pHeader.Item1.IndexOf("Osnova");
+            foreach (int iHeading in new[] { iBase, pHeader.Item1.IndexOf("DDV", iBase), pHeader.Item1.IndexOf("Vrednost", iBase) })
+            {
+                int iSum = Array.FindIndex(pTotal.Item2, x => Math.Abs(x - pHeader.Item2[iHeading]) <= 3);
+                Assert.True(iSum > 0 && char.IsDigit(pTotal.Item1[iSum]), pTotal.Item1 + " under " + pHeader.Item1);
+            }
+            Assert.Contains(m_pMain.On(() => 15.80m.ToString("N2")), pTotal.Item1);
+        }
+        finally
+        {
+            m_pMain.On(() => { COptions.m_pOptions["Options"]["Documents"].SetAttribute("sDefaultPrinter", ""); return true; });
+            PrintingTests.RunScript("stubs/Cups/stop.sh", sCups);
+            StandIns.Delete(sCups);
+        }
     }
 
     [Fact]

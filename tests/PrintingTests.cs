@@ -150,7 +150,40 @@ public class PrintingTests : MainTests
         }
     }
 
-    static void RunScript(string sScript, string sArguments)
+    // The lines of text a PostScript job prints, as Ghostscript reads them: each line's text and the
+    // left edge (in points) of each of its characters.
+    internal static System.Collections.Generic.List<Tuple<string, int[]>> PrintedLines(string sFile)
+    {
+        ProcessStartInfo pStart = new ProcessStartInfo("gs", "-q -dNOPAUSE -dBATCH -sDEVICE=txtwrite -dTextFormat=0 -sOutputFile=- \"" + sFile + "\"");
+        pStart.UseShellExecute = false;
+        pStart.RedirectStandardOutput = true;
+        pStart.StandardOutputEncoding = Encoding.UTF8;
+        string sChars;
+        using (Process pProcess = Process.Start(pStart))
+        {
+            sChars = pProcess.StandardOutput.ReadToEnd();
+            pProcess.WaitForExit();
+        }
+        System.Collections.Generic.List<Tuple<string, int[]>> aLines = new System.Collections.Generic.List<Tuple<string, int[]>>();
+        string sY = null;
+        StringBuilder pLine = new StringBuilder();
+        System.Collections.Generic.List<int> aX = new System.Collections.Generic.List<int>();
+        foreach (Match pChar in Regex.Matches(sChars + "<char bbox=\"0 -1 0 0\" c=\"\"/>", "<char bbox=\"(-?\\d+) (-?\\d+) [^\"]*\" c=\"([^\"]*)\"/>"))
+        {
+            if (pChar.Groups[2].Value != sY && sY != null)
+            {
+                aLines.Add(Tuple.Create(pLine.ToString(), aX.ToArray()));
+                pLine.Clear();
+                aX.Clear();
+            }
+            sY = pChar.Groups[2].Value;
+            pLine.Append(System.Net.WebUtility.HtmlDecode(pChar.Groups[3].Value));
+            aX.Add(int.Parse(pChar.Groups[1].Value));
+        }
+        return aLines;
+    }
+
+    internal static void RunScript(string sScript, string sArguments)
     {
         ProcessStartInfo pStart = new ProcessStartInfo("bash", Path.Combine(StandIns.Root, sScript) + " " + sArguments);
         pStart.UseShellExecute = false;

@@ -72,11 +72,35 @@ public class TicketsTests : MainTests
         Assert.Equal("Bazen vstopnice", pPlace.GetAttribute("sTitle"));
         Assert.Equal("BZV", pPlace.GetAttribute("sCipher"));
 
-        // a number that is no template is refused, and the place keeps its template
-        pPage.BeginInvoke((Action)(() => Type(pPage, sPlace, "987654")));
-        CloseMessageBox("unknown template refused");
-        MainSession.WaitFor(() => MainSession.On(pPage, () => Convert.ToString(FindRow(pPage.m_pPlaces, "iPlace", sPlace).Cells["iTemplate"].Value) == sTemplate), "place shows its stored template again");
-        Assert.Equal(sTemplate, m_pMain.Send("<GetPlaces iPlace=\"" + sPlace + "\"/>")["Place"].GetAttribute("iTemplate"));
+        // a number that is no template, typed and entered in the first and in the last row, is refused;
+        // the places keep their templates and the grid takes the next number
+        m_pMain.Send("<AddPlace sTitle=\"Savna vstopnice\" sCipher=\"SVV\"/>");
+        m_pMain.On(() => { pPage.InitializePage(); return true; });
+        // the places show while tickets are switched on
+        ModeTests.Keyboard.Click(pPage.m_pEnabled);
+        MainSession.WaitFor(() => MainSession.On(pPage, () => pPage.m_pPlaces.Visible), "places shown");
+        try
+        {
+            foreach (bool bLast in new[] { false, true })
+            {
+                DataGridViewRow pRow = MainSession.On(pPage, () => pPage.m_pPlaces.Rows[bLast ? pPage.m_pPlaces.Rows.Count - 1 : 0]);
+                string sRowPlace = MainSession.On(pPage, () => Convert.ToString(pRow.Cells["iPlace"].Value));
+                string sStored = m_pMain.Send("<GetPlaces iPlace=\"" + sRowPlace + "\"/>")["Place"].GetAttribute("iTemplate");
+                ModeTests.Keyboard.Click(pPage.m_pPlaces, MainSession.On(pPage, () => pPage.m_pPlaces.GetCellDisplayRectangle(pPage.m_pPlaces.Columns["iTemplate"].Index, pRow.Index, false)));
+                foreach (int iKeysym in new[] { '9', '8', '7' })
+                    ModeTests.Keyboard.Press(iKeysym, null);
+                ModeTests.Keyboard.PressReturn();
+                CloseMessageBox("unknown template refused");
+                MainSession.WaitFor(() => MainSession.On(pPage, () => Convert.ToString(FindRow(pPage.m_pPlaces, "iPlace", sRowPlace).Cells["iTemplate"].Value) == sStored), "place shows its stored template again");
+                Assert.Equal(sStored, m_pMain.Send("<GetPlaces iPlace=\"" + sRowPlace + "\"/>")["Place"].GetAttribute("iTemplate"));
+            }
+            Assert.True(MainSession.Shown(m_pMain.Window));
+            MainSession.On(pPage, () => Type(pPage, sPlace, sTemplate));
+        }
+        finally
+        {
+            m_pMain.On(() => pPage.m_pEnabled.Checked = false);
+        }
     }
 
     [Fact]

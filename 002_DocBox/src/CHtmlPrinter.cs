@@ -359,8 +359,8 @@ public class CHtmlPrinter
 
     /// <summary>
     /// The text of an HTML document, one printed line per line: head, style and script are left
-    /// out, line breaks, paragraphs, rows and blocks end a line, table cells are separated by tabs,
-    /// entities are decoded.
+    /// out, line breaks, paragraphs, rows and blocks end a line, a table cell ends with a tab (a cell
+    /// spanning columns with one for each), entities are decoded.
     /// </summary>
     public static string HtmlToText(string sHtml)
     {
@@ -368,6 +368,7 @@ public class CHtmlPrinter
         sText = Regex.Replace(sText, "<(head|style|script)[^>]*>.*?</\\1\\s*>", "", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         sText = sText.Replace("\r", " ").Replace("\n", " ");
         sText = Regex.Replace(sText, "<br\\s*/?>|</p\\s*>|</tr\\s*>|</div\\s*>|</h[1-6]\\s*>|</li\\s*>|</table\\s*>|</thead\\s*>", "\n", RegexOptions.IgnoreCase);
+        sText = Regex.Replace(sText, "<t([dh])\\b([^>]*)>(.*?)</t\\1\\s*>", pCell => pCell.Groups[3].Value + new string('\t', ColumnSpan(pCell.Groups[2].Value)), RegexOptions.IgnoreCase | RegexOptions.Singleline);
         sText = Regex.Replace(sText, "</t[dh]\\s*>", "\t", RegexOptions.IgnoreCase);
         sText = Regex.Replace(sText, "<[^>]*>", "");
         sText = System.Net.WebUtility.HtmlDecode(sText).Replace('\u00A0', ' ');
@@ -385,6 +386,15 @@ public class CHtmlPrinter
             bEmpty = sClean.Length == 0;
         }
         return pText.ToString().TrimEnd('\n');
+    }
+
+    /// <summary>
+    /// The columns a table cell with these attributes spans: its colspan, else one.
+    /// </summary>
+    private static int ColumnSpan(string sAttributes)
+    {
+        Match pSpan = Regex.Match(sAttributes, "colspan\\s*=\\s*[\"']?(\\d+)", RegexOptions.IgnoreCase);
+        return pSpan.Success ? Math.Max(1, int.Parse(pSpan.Groups[1].Value)) : 1;
     }
 
     /// <summary>
@@ -443,8 +453,10 @@ public class CHtmlPrinter
 
         string[] aLines = HtmlToText(pOutput == null ? "" : pOutput.ToString()).Split('\n');
         Font pFont = new Font("Arial", 10, FontStyle.Regular, GraphicsUnit.Point);
-        StringFormat pFormat = new StringFormat();
-        pFormat.SetTabStops(0, new float[] { 80 });
+        StringFormat pFormat = new StringFormat(StringFormatFlags.NoWrap | StringFormatFlags.NoClip);
+        // each line's font and the left edges of its table cells (null for a line of text)
+        Font[] aFonts = null;
+        float[][] aColumns = null;
 
         PrintDocument pDocument = new PrintDocument();
         try
@@ -476,15 +488,43 @@ public class CHtmlPrinter
                 Graphics pGraphics = pArgs.Graphics;
                 float fLineHeight = pFont.GetHeight(pGraphics);
                 Rectangle pBounds = pArgs.MarginBounds;
+                // Mono's printing draws in points, its page settings are in hundredths of an inch
+                if (CSystem.Target == CSystem.OS.Mono)
+                {
+                    pBounds = new Rectangle((int)(pBounds.X * 0.72f), (int)(pBounds.Y * 0.72f), (int)(pBounds.Width * 0.72f), (int)(pBounds.Height * 0.72f));
+                }
                 // the last line of the page is the footer's
                 int iLinesPerPage = Math.Max(1, (int)(pBounds.Height / fLineHeight) - (sFooter == null ? 0 : 2));
                 iPages = Math.Max(1, (aLines.Length + iLinesPerPage - 1) / iLinesPerPage);
                 iPage++;
+                if (aColumns == null)
+                {
+                    LayoutTables(pGraphics, aLines, pFont, pBounds.Width, out aFonts, out aColumns);
+                }
 
                 float fY = pBounds.Top;
                 for (int iI = 0; iI < iLinesPerPage && iLine < aLines.Length; iI++, iLine++)
                 {
-                    pGraphics.DrawString(aLines[iLine], pFont, Brushes.Black, pBounds.Left, fY, pFormat);
+                    if (aColumns[iLine] == null)
+                    {
+                        pGraphics.DrawString(aLines[iLine], pFont, Brushes.Black, pBounds.Left, fY, pFormat);
+                    }
+                    else
+                    {
+                        // a cell runs to the next cell with text, or to the page's right margin
+                        string[] aCells = aLines[iLine].Split('\t');
+                        for (int iCell = 0; iCell < aCells.Length; iCell++)
+                        {
+                            int iNext = iCell + 1;
+                            while (iNext < aCells.Length && aCells[iNext].Trim().Length == 0)
+                            {
+                                iNext++;
+                            }
+                            float fLeft = pBounds.Left + aColumns[iLine][iCell];
+                            float fRight = iNext < aCells.Length ? pBounds.Left + aColumns[iLine][iNext] : pBounds.Right;
+                            pGraphics.DrawString(aCells[iCell].Trim(), aFonts[iLine], Brushes.Black, new RectangleF(fLeft, fY, fRight - fLeft, fLineHeight), pFormat);
+                        }
+                    }
                     fY += fLineHeight;
                 }
 
@@ -514,8 +554,94 @@ public class CHtmlPrinter
         finally
         {
             pDocument.Dispose();
+            if (aFonts != null)
+            {
+                foreach (Font pTableFont in aFonts)
+                {
+                    if (pTableFont != null && pTableFont != pFont)
+                    {
+                        pTableFont.Dispose();
+                    }
+                }
+            }
             pFont.Dispose();
             pFormat.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// A run of lines with tabs (HtmlToText's table rows) is a table: each column is as wide as the
+    /// widest of its cells; a cell followed by empty ones runs over them, and the last of them is
+    /// widened where they are too narrow for it. A table wider than fWidth is set in a smaller font,
+    /// so all its columns are inside the page. Lines without tabs get no columns.
+    /// </summary>
+    private static void LayoutTables(Graphics pGraphics, string[] aLines, Font pFont, float fWidth, out Font[] aFonts, out float[][] aColumns)
+    {
+        aFonts = new Font[aLines.Length];
+        aColumns = new float[aLines.Length][];
+        int iStart = 0;
+        while (iStart < aLines.Length)
+        {
+            int iEnd = iStart;
+            while (iEnd < aLines.Length && aLines[iEnd].IndexOf('\t') >= 0)
+            {
+                iEnd++;
+            }
+            if (iEnd == iStart)
+            {
+                iStart++;
+                continue;
+            }
+            List<float> aWidths = new List<float>();
+            float fPadding = pFont.GetHeight(pGraphics) / 2;
+            // the cells of one column first, then those running over empty ones
+            for (int iPass = 0; iPass < 2; iPass++)
+            {
+                for (int iLine = iStart; iLine < iEnd; iLine++)
+                {
+                    string[] aCells = aLines[iLine].Split('\t');
+                    while (aWidths.Count < aCells.Length)
+                    {
+                        aWidths.Add(0);
+                    }
+                    for (int iCell = 0; iCell < aCells.Length; iCell++)
+                    {
+                        int iSpan = 1;
+                        while (iCell + iSpan < aCells.Length && aCells[iCell + iSpan].Trim().Length == 0)
+                        {
+                            iSpan++;
+                        }
+                        if ((iSpan == 1) != (iPass == 0) || aCells[iCell].Trim().Length == 0)
+                        {
+                            continue;
+                        }
+                        float fSpanned = 0;
+                        for (int iColumn = iCell; iColumn < iCell + iSpan; iColumn++)
+                        {
+                            fSpanned += aWidths[iColumn];
+                        }
+                        aWidths[iCell + iSpan - 1] += Math.Max(0, pGraphics.MeasureString(aCells[iCell].Trim(), pFont).Width + fPadding - fSpanned);
+                    }
+                }
+            }
+            float fTotal = 0;
+            foreach (float fColumn in aWidths)
+            {
+                fTotal += fColumn;
+            }
+            float fScale = fTotal > fWidth ? fWidth / fTotal : 1;
+            Font pTableFont = fScale < 1 ? new Font(pFont.FontFamily, pFont.Size * fScale, pFont.Style, pFont.Unit) : pFont;
+            float[] aLefts = new float[aWidths.Count];
+            for (int iColumn = 1; iColumn < aWidths.Count; iColumn++)
+            {
+                aLefts[iColumn] = aLefts[iColumn - 1] + aWidths[iColumn - 1] * fScale;
+            }
+            for (int iLine = iStart; iLine < iEnd; iLine++)
+            {
+                aFonts[iLine] = pTableFont;
+                aColumns[iLine] = aLefts;
+            }
+            iStart = iEnd;
         }
     }
 

@@ -419,7 +419,8 @@ internal partial class CPageTickets:CPage
             if (iTemplate != null && !(m_pPlaces.Columns["iTemplate"] as CDataGridViewTextBoxColumn).m_pTranslates.ContainsKey(iTemplate))
             {
                 CDebug.Show(CTranslator.Translate(("PageTickets" + "_" + "NOTEMPLATE"), "Predloga s to številko ne obstaja."), CDebug.Error);
-                InitializePage();
+                // The grid is built again once it has ended the edit (and its key): not inside it.
+                BeginInvoke(new MethodInvoker(InitializePage));
                 return;
             }
 
@@ -429,14 +430,14 @@ internal partial class CPageTickets:CPage
             CCommunicationDocument pReply = CManager.Send(CManager.m_pSession, pRequest, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) as CCommunicationDocument;
             if (pReply == null)
             {
-                InitializePage();
+                BeginInvoke(new MethodInvoker(InitializePage));
                 return;
             }
             System.Xml.XmlElement pPlace = pReply["Packet"]["Place"];
             if (pPlace == null)
             {
                 CDebug.Show(CTranslator.Translate(("PageTickets" + "_" + "NOPLACE"), "Prostor ne obstaja več."), CDebug.Error);
-                InitializePage();
+                BeginInvoke(new MethodInvoker(InitializePage));
                 return;
             }
 
@@ -449,7 +450,7 @@ internal partial class CPageTickets:CPage
             // A refused write has been reported by Send; the grid goes back to what is stored.
             if (CManager.Send(CManager.m_pSession, pUpdate, CManager.m_iTimeoutConnection, CManager.m_iTimeoutSendHeaderAndContent, CManager.m_iTimeoutReceiveOneBuffer, true, false, true, false) == null)
             {
-                InitializePage();
+                BeginInvoke(new MethodInvoker(InitializePage));
                 return;
             }
 
