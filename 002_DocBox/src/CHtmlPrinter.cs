@@ -487,12 +487,7 @@ public class CHtmlPrinter
             {
                 Graphics pGraphics = pArgs.Graphics;
                 float fLineHeight = pFont.GetHeight(pGraphics);
-                Rectangle pBounds = pArgs.MarginBounds;
-                // Mono's printing draws in points, its page settings are in hundredths of an inch
-                if (CSystem.Target == CSystem.OS.Mono)
-                {
-                    pBounds = new Rectangle((int)(pBounds.X * 0.72f), (int)(pBounds.Y * 0.72f), (int)(pBounds.Width * 0.72f), (int)(pBounds.Height * 0.72f));
-                }
+                Rectangle pBounds = MarginBounds(pArgs);
                 // the last line of the page is the footer's
                 int iLinesPerPage = Math.Max(1, (int)(pBounds.Height / fLineHeight) - (sFooter == null ? 0 : 2));
                 iPages = Math.Max(1, (aLines.Length + iLinesPerPage - 1) / iLinesPerPage);
@@ -567,6 +562,20 @@ public class CHtmlPrinter
             pFont.Dispose();
             pFormat.Dispose();
         }
+    }
+
+    /// <summary>
+    /// The page's margin bounds in the units text is placed in: Mono's printing places text in
+    /// points, while its page settings (and the lines it draws) are in hundredths of an inch.
+    /// </summary>
+    public static Rectangle MarginBounds(PrintPageEventArgs pArgs)
+    {
+        Rectangle pBounds = pArgs.MarginBounds;
+        if (CSystem.Target == CSystem.OS.Mono)
+        {
+            pBounds = new Rectangle((int)(pBounds.X * 0.72f), (int)(pBounds.Y * 0.72f), (int)(pBounds.Width * 0.72f), (int)(pBounds.Height * 0.72f));
+        }
+        return pBounds;
     }
 
     /// <summary>

@@ -512,7 +512,7 @@ internal partial class CPageTickets:CPage
                 pDocument.PrintPage += delegate(object pPrintSender, System.Drawing.Printing.PrintPageEventArgs pArgs)
                 {
                     // The font of the template's preview on the page.
-                    pArgs.Graphics.DrawString(sTemplate ?? "", m_pLayout["sTemplate"].Label.Font, Brushes.Black, pArgs.MarginBounds.Location);
+                    pArgs.Graphics.DrawString(sTemplate ?? "", m_pLayout["sTemplate"].Label.Font, Brushes.Black, CHtmlPrinter.MarginBounds(pArgs).Location);
                     if (bBorders)
                         pArgs.Graphics.DrawRectangle(Pens.Black, pArgs.MarginBounds);
                 };

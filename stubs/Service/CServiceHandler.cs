@@ -889,6 +889,9 @@ internal class CServiceHandler
 		if (aFound.Count == 0)
 			throw new ArgumentException("Document " + pCommand.GetAttribute("iComputer") + "/" + pCommand.GetAttribute("iSequence") + " not found.");
 		XmlElement pDocument = aFound[0];
+		// a booked document whose lines moved stock by their amounts (not a stock taking)
+		int iType = 0;
+		bool bBooked = CServiceStore.SameValue(pDocument.GetAttribute("bBooked"), "true") && int.TryParse(pDocument.GetAttribute("iType"), NumberStyles.Integer, CultureInfo.InvariantCulture, out iType) && iType != 14 && m_pStockSigns.ContainsKey(iType);
 
 		if (pCommand.GetAttribute("iStorage") != "")
 		{
@@ -896,27 +899,19 @@ internal class CServiceHandler
 			string sNew = pCommand.GetAttribute("iStorage");
 			if (FindRow("TStorages", "iStorage", sNew) == null)
 				throw new ArgumentException("Storage iStorage=\"" + sNew + "\" not found.");
-			if (!CServiceStore.SameValue(sOld, sNew) && CServiceStore.SameValue(pDocument.GetAttribute("bBooked"), "true"))
-			{
-				int iType;
-				int.TryParse(pDocument.GetAttribute("iType"), NumberStyles.Integer, CultureInfo.InvariantCulture, out iType);
-				int iSign;
-				if (iType != 14 && m_pStockSigns.TryGetValue(iType, out iSign))
-					foreach (XmlElement pItem in ChildElements(pDocument))
-					{
-						decimal iAmount;
-						if (pItem.Name != "Item" || pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
-							continue;
-						MoveStock(pItem.GetAttribute("iItem"), sOld, -LineSign(iType, pItem) * iAmount);
-						MoveStock(pItem.GetAttribute("iItem"), sNew, LineSign(iType, pItem) * iAmount);
-					}
-			}
+			if (!CServiceStore.SameValue(sOld, sNew) && bBooked)
+				foreach (XmlElement pItem in ChildElements(pDocument))
+				{
+					decimal iAmount;
+					if (pItem.Name != "Item" || pItem.GetAttribute("iItem") == "" || !decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
+						continue;
+					MoveStock(pItem.GetAttribute("iItem"), sOld, -LineSign(iType, pItem) * iAmount);
+					MoveStock(pItem.GetAttribute("iItem"), sNew, LineSign(iType, pItem) * iAmount);
+				}
 			pDocument.SetAttribute("iStorage", sNew);
 		}
 
 		// a booked line that becomes a service gives back the stock it moved, one that becomes material again moves it
-		int iDocumentType = 0;
-		bool bBooked = CServiceStore.SameValue(pDocument.GetAttribute("bBooked"), "true") && int.TryParse(pDocument.GetAttribute("iType"), NumberStyles.Integer, CultureInfo.InvariantCulture, out iDocumentType) && iDocumentType != 14 && m_pStockSigns.ContainsKey(iDocumentType);
 		foreach (string sAttribute in new string[] { "iUpdateStockOrder", "bService" })
 		{
 			if (!pCommand.HasAttribute(sAttribute))
@@ -928,11 +923,11 @@ internal class CServiceHandler
 					continue;
 				if (pCommand.GetAttribute("iDocumentItem") != "" ? !CServiceStore.SameValue(pItem.GetAttribute("iDocumentItem"), pCommand.GetAttribute("iDocumentItem")) : !CServiceStore.SameValue(pItem.GetAttribute("iItem"), pCommand.GetAttribute("iItem")))
 					continue;
-				int iSign = bBooked ? LineSign(iDocumentType, pItem) : 0;
+				int iSign = bBooked ? LineSign(iType, pItem) : 0;
 				pItem.SetAttribute(sAttribute, pCommand.GetAttribute(sAttribute));
 				decimal iAmount;
 				if (bBooked && decimal.TryParse(pItem.GetAttribute("iAmount"), NumberStyles.Number, CultureInfo.InvariantCulture, out iAmount))
-					MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), (LineSign(iDocumentType, pItem) - iSign) * iAmount);
+					MoveStock(pItem.GetAttribute("iItem"), pDocument.GetAttribute("iStorage"), (LineSign(iType, pItem) - iSign) * iAmount);
 				iLines++;
 			}
 			if (iLines == 0)
