@@ -13,6 +13,8 @@ public class MainCollection : ICollectionFixture<MainSession> { }
 // CManager.Main(--username=admin --password=admin) on an STA thread against the service stand-in.
 // Closing the main window at the end must end Main with 0. (Main runs once per process, so every
 // test that needs the running program joins this collection; copy ClientTests.cs and StandIns.cs with it.)
+// No test outside it uses Windows Forms: the thread that first does owns Mono's X11 driver, and Main's
+// Application.Exit posts its quit to that thread.
 public class MainSession : IDisposable
 {
     public readonly string m_sData = StandIns.TempFolder("wrxdata");
