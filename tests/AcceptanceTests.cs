@@ -173,14 +173,22 @@ public class AcceptanceTests : MainTests
         string sItem = Add("<AddItem sCipher=\"PRV1\" sTitle=\"Prevzeti sok\" sUnit=\"KOS\" iValue=\"2.44\" iOutputTaxPercent=\"22\"/>", "Item");
 
         CPageAcceptance pPage = Page();
-        CWndAddAcceptance pDialog = AddDialog(sOffice, sStorage, sPartner);
+        CWndAddAcceptance pDialog = AddDialog(sOffice, sStorage, null);
         m_pMain.On(() => { pDialog.m_pSourceDocument.m_pValue = "DOB-7"; return true; });
 
-        // typing in the item box opens the item selector
-        Post(pDialog, () => pDialog.m_pItemSearch.m_pValue = "PRV1");
+        // the supplier's name typed with Return opens the partner selector with it
+        ModeTests.Keyboard.Type(pDialog.m_pPartnerSearch, "dobavitelj a1");
+        MainSession.WaitFor(() => MainSession.Shown(CWndPartners.m_pInstance) && Row(CWndPartners.m_pInstance.m_pDataGrid, "iPartner", sPartner) != null, "partner selector");
+        Assert.Equal("dobavitelj a1", m_pMain.On(() => CWndPartners.m_pInstance.m_pInput.Text.ToLower()));
+        Confirm(CWndPartners.m_pInstance, Keys.Return, "partner selector");
+        MainSession.WaitFor(() => m_pMain.On(() => sPartner.Equals(Convert.ToString(pDialog.m_iPartner))), "supplier chosen");
+
+        // "prv1" typed with Return in the item box opens the item selector with it
+        ModeTests.Keyboard.Type(pDialog.m_pItemSearch, "prv1");
         MainSession.WaitFor(() => MainSession.Shown(CWndItems.m_pInstance), "item selector");
         CWndItems pItems = CWndItems.m_pInstance;
         MainSession.WaitFor(() => Row(pItems.m_pDataGrid, "iItem", sItem) != null, "item in the selector");
+        Assert.Equal("prv1", m_pMain.On(() => pItems.m_pInput.Text.ToLower()));
         m_pMain.On(() =>
         {
             foreach (DataGridViewRow pRow in pItems.m_pDataGrid.Rows)

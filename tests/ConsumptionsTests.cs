@@ -72,7 +72,7 @@ public class ConsumptionsTests : MainTests
             pDialog.m_pStorage.m_pValue = int.Parse(sStorage);
             return true;
         });
-        pDialog.BeginInvoke((Action)(() => pDialog.m_pItemSearch.m_pValue = sCipher));
+        ModeTests.Keyboard.Type(pDialog.m_pItemSearch, sCipher.ToLower());
         MainSession.WaitFor(() => MainSession.Shown(CWndItems.m_pInstance), "item selector");
         CWndItems pItems = CWndItems.m_pInstance;
         MainSession.WaitFor(() => Row(pItems.m_pDataGrid, "sCipher", sCipher) != null, "item in the selector");

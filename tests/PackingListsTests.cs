@@ -113,6 +113,25 @@ public class PackingListsTests : MainTests
             return false;
         }), "invoice in the list");
 
+        // the partner's name typed with Return in the page's partner box opens the partner
+        // selector with it
+        CPagePackingLists pPage = CPagePackingLists.m_pInstance;
+        ModeTests.Keyboard.Type(pPage.m_pPartnerSearch, "kupec dobavnic");
+        MainSession.WaitFor(() => MainSession.Shown(CWndPartners.m_pInstance) && MainSession.On(pPartners, () =>
+        {
+            foreach (DataGridViewRow pRow in pPartners.Rows)
+                if (Convert.ToString(pRow.Cells["sTitle"].Value) == "Kupec dobavnic")
+                {
+                    pPartners.CurrentCell = pRow.Cells["sTitle"];
+                    return true;
+                }
+            return false;
+        }), "partner selector");
+        Assert.Equal("kupec dobavnic", MainSession.On(CWndPartners.m_pInstance, () => CWndPartners.m_pInstance.m_pInput.Text.ToLower()));
+        Press(CWndPartners.m_pInstance, Keys.Return);
+        MainSession.WaitFor(() => m_pMain.On(() => sPartner.Equals(Convert.ToString(pPage.m_iPartner)) && pPage.m_pPartnerSearch.Text == "Kupec dobavnic"), "partner chosen");
+        m_pMain.On(() => { pPage.m_iPartner = null; pPage.InitializePartner(); return true; });
+
         XmlElement pInvoice = m_pMain.Send("<GetDocuments iType=\"13\" iPartner=\"" + sPartner + "\"/>")["Document"];
         Assert.Equal(3, pInvoice.SelectNodes("Item").Count);
         Assert.Equal("1296000", pInvoice.GetAttribute("iPaymentTerm"));

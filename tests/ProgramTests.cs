@@ -189,6 +189,26 @@ public class ProgramTests : MainTests
         string sUser = m_pMain.Send("<AddUser sUsername=\"vodja\" sPassword=\"vodja\" sTitle=\"Vodja\" bAdmin=\"false\" bMenu=\"true\"><Menu sMenu=\"Registries\"/></AddUser>")["User"].GetAttribute("iUser");
         // the administrator's pages: one of Šifranti stays for vodja, the users' page is closed
         CPage pUnits = m_pMain.OpenMenu("Registries", "Enote"), pUsers = m_pMain.OpenMenu("Settings", "Uporabniki");
+        // and Kartice art., opened (as in a program that has not opened it from the menu) by Zaloga
+        // art.'s context menu from a row of its list, is closed too
+        string sItem = m_pMain.Send("<AddItem sCipher=\"ZU1\" sTitle=\"Artikel ZU1\" sUnit=\"kos\"/>")["Item"].GetAttribute("iItem");
+        string sStorage = m_pMain.Send("<AddStorage iCompany=\"1\" iOffice=\"1\" sTitle=\"Skladišče ZU1\"/>")["Storage"].GetAttribute("iStorage");
+        m_pMain.Send("<AddStock iItem=\"" + sItem + "\" iStorage=\"" + sStorage + "\" iAmount=\"2\"/>");
+        CPageStock pStock = Assert.IsType<CPageStock>(m_pMain.OpenMenu("Stock", "Zaloga art."));
+        m_pMain.On(() =>
+        {
+            m_pMain.Window.m_pPageEntries.Remove(CPageItemsCards.Instance);
+            if (m_pMain.Window.m_pTabControl.ContainsPage(CPageItemsCards.Instance))
+                m_pMain.Window.m_pTabControl.RemovePage(CPageItemsCards.Instance);
+            pStock.m_iItem = null;
+            pStock.m_pItemSearch.m_pValue = null;
+            pStock.m_pStorage.m_pValue = int.Parse(sStorage);
+            pStock.OnSubmit(pStock.m_pRefresh, EventArgs.Empty);
+            return true;
+        });
+        MainSession.WaitFor(() => m_pMain.On(() => pStock.m_pDataGrid.Rows.Count == 1), "item in Zaloga art.");
+        m_pMain.Window.BeginInvoke((Action)(() => pStock.OnSubmit(pStock.m_pMenu.Items["ItemsCard"], EventArgs.Empty)));
+        MainSession.WaitFor(() => m_pMain.On(() => m_pMain.Window.m_pTabControl.SelectedPage == CPageItemsCards.Instance), "Kartice art. opened");
         Program("Zamenjava uporabnika");
         MainSession.WaitFor(() => MainSession.Shown(CWndSwitchUser.m_pInstance), "switch user dialog");
         CWndSwitchUser pDialog = CWndSwitchUser.m_pInstance;
@@ -198,7 +218,7 @@ public class ProgramTests : MainTests
             MainSession.WaitFor(() => !MainSession.Shown(pLogin), "login dialog closed");
             ChooseKey(pDialog, pDialog.m_pSessions, k => k.Text == "Vodja", pDialog.SelectKey);
             Assert.Equal("Program,Registries", Groups());
-            Assert.Equal(new[] { true, false }, m_pMain.On(() => new[] { m_pMain.Window.m_pTabControl.ContainsPage(pUnits), m_pMain.Window.m_pTabControl.ContainsPage(pUsers) }));
+            Assert.Equal(new[] { true, false, false, false }, m_pMain.On(() => Array.ConvertAll(new CPage[] { pUnits, pUsers, pStock, CPageItemsCards.Instance }, p => m_pMain.Window.m_pTabControl.ContainsPage(p))));
         }
         finally
         {

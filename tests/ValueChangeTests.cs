@@ -70,10 +70,10 @@ public class ValueChangeTests : MainTests
         return sItem;
     }
 
-    // The item sCipher typed in the search box and chosen in the item selector.
+    // The item sCipher typed with Return in the search box and chosen in the item selector.
     void Choose(CWindow pDialog, CTextBox pSearch, string sCipher)
     {
-        pDialog.BeginInvoke((Action)(() => pSearch.m_pValue = sCipher));
+        ModeTests.Keyboard.Type(pSearch, sCipher.ToLower());
         MainSession.WaitFor(() => MainSession.Shown(CWndItems.m_pInstance), "item selector");
         CWndItems pItems = CWndItems.m_pInstance;
         MainSession.WaitFor(() => Row(pItems.m_pDataGrid, "sCipher", sCipher) != null, "item in the selector");

@@ -514,6 +514,19 @@ partial class CPagePackingLists : CPage {
         this.Add();
         pEventArgs.Handled = true;
       }
+      // Return in the partner box opens the partner selector with the text typed; InitializePartner
+      // shows the chosen partner and reloads the list.
+      if (pEventArgs.KeyCode == Keys.Return && this.m_pPartnerSearch.Focused) {
+        CWndPartners pPartners = CWndPartners.Instance;
+        pPartners.m_pInput.m_bEventsDisabled = true;
+        pPartners.m_pInput.m_pValue = this.m_pPartnerSearch.m_pValue;
+        pPartners.m_pInput.m_bEventsDisabled = false;
+        if (pPartners.ShowDialog() == DialogResult.OK) {
+          this.m_iPartner = pPartners.m_iPartner;
+        }
+        this.InitializePartner();
+        pEventArgs.Handled = true;
+      }
     } catch (Exception exception1) {
       Exception exception = exception1;
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
@@ -534,22 +547,17 @@ partial class CPagePackingLists : CPage {
       if (pSender == this.m_pOffice || pSender == this.m_pFromDate || pSender == this.m_pToDate) {
         this.InitializeDataGrid();
       }
-      // Typed partner text opens the partner selector with it; an emptied box lists the invoices
-      // of every partner. InitializePartner shows the chosen partner and reloads the list.
+      // A changed partner text no longer names the chosen partner, and the list shows the invoices
+      // of every partner; an emptied box is cleared.
       if (pSender == this.m_pPartnerSearch) {
         string sSearch = this.m_pPartnerSearch.m_pValue as string;
-        if (sSearch != null && sSearch.Trim() != "") {
-          CWndPartners pPartners = CWndPartners.Instance;
-          pPartners.m_pInput.m_bEventsDisabled = true;
-          pPartners.m_pInput.m_pValue = sSearch;
-          pPartners.m_pInput.m_bEventsDisabled = false;
-          if (pPartners.ShowDialog() == DialogResult.OK) {
-            this.m_iPartner = pPartners.m_iPartner;
-          }
-        } else {
+        if (sSearch == null || sSearch.Trim() == "") {
           this.m_iPartner = null;
+          this.InitializePartner();
+        } else if (this.m_iPartner != null) {
+          this.m_iPartner = null;
+          this.InitializeDataGrid();
         }
-        this.InitializePartner();
       }
     } catch (Exception exception1) {
       Exception exception = exception1;

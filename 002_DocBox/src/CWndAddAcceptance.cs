@@ -2094,6 +2094,16 @@ internal partial class CWndAddAcceptance : CWindow {
   public void OnKeyDown(object a, KeyEventArgs b) {
     try {
       switch (b.KeyCode) {
+        case Keys.Return:
+          // Return in a search box opens its selector with the text typed.
+          if (ActiveControl == m_pItemSearch) {
+            SelectItem();
+            b.Handled = true;
+          } else if (ActiveControl == m_pPartnerSearch) {
+            SelectPartner();
+            b.Handled = true;
+          }
+          break;
         case Keys.F2:
           EditItem();
           b.Handled = true;
@@ -2136,18 +2146,16 @@ internal partial class CWndAddAcceptance : CWindow {
         InitializeScreen();
       }
 
-      // Typing in a search box opens the selector with the text typed so far; an emptied supplier
-      // box drops the supplier.
+      // A changed text in a search box no longer names the chosen supplier or item (Return looks
+      // it up); an emptied supplier box drops the supplier.
       if (a == m_pPartnerSearch) {
+        m_iPartner = null;
         if (m_pPartnerSearch.m_pValue == null || (m_pPartnerSearch.m_pValue as string).Trim() == "") {
-          m_iPartner = null;
           InitializePartner();
-        } else {
-          SelectPartner();
         }
       }
-      if (a == m_pItemSearch && m_pItemSearch.m_pValue != null && (m_pItemSearch.m_pValue as string).Trim() != "") {
-        SelectItem();
+      if (a == m_pItemSearch) {
+        m_iItem = null;
       }
 
       if (a == m_pSuperDiscount || a == m_pDocumentExpenses || a == m_pDocumentInputTotalNett) {

@@ -962,10 +962,10 @@ internal partial class CWndAddOwnConsumption : CWindow
 				InitializeItem();
 				InitializeScreen();
 			}
-			// Text typed in the item search box is looked up in the item list.
-			if(oSource == m_pItemSearch && m_pItemSearch.m_pValue != null && !m_pItemSearch.m_pValue.Equals(""))
+			// A changed text in the item search box no longer names the chosen item (Return looks it up).
+			if(oSource == m_pItemSearch)
 			{
-				AddItem();
+				m_iItem = null;
 			}
 		}
 		catch(System.Exception exc)
@@ -984,6 +984,14 @@ internal partial class CWndAddOwnConsumption : CWindow
 		{
 			switch(oEvent.KeyCode)
 			{
+				case System.Windows.Forms.Keys.Return:
+					// Return in the item search box opens the item selector with its text.
+					if(ActiveControl == m_pItemSearch)
+					{
+						AddItem();
+						oEvent.Handled = true;
+					}
+					break;
 				case System.Windows.Forms.Keys.F2:
 					UpdateItem();
 					oEvent.Handled = true;

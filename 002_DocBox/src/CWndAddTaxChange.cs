@@ -893,6 +893,13 @@ partial class CWndAddTaxChange : CWindow
 		{
 			switch( oArg.KeyCode )
 			{
+				case Keys.Return:
+					if( ActiveControl == m_pItemSearch )
+					{
+						AddItem();
+						oArg.Handled = true;
+					}
+					break;
 				case Keys.F2:
 					UpdateItem();
 					oArg.Handled = true;
@@ -982,9 +989,9 @@ partial class CWndAddTaxChange : CWindow
 				InitializeOffices();
 			if( oSource == m_pCompany || oSource == m_pOffice )
 				InitializeScreen();
-			// Text typed in the item search box is looked up in the item list.
-			if( oSource == m_pItemSearch && m_pItemSearch.m_pValue != null && !m_pItemSearch.m_pValue.Equals( "" ) )
-				AddItem();
+			// A changed text in the item search box no longer names the chosen item (Return looks it up).
+			if( oSource == m_pItemSearch )
+				m_iItem = null;
 		}
 		catch( Exception oException )
 		{

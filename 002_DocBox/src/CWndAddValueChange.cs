@@ -1321,6 +1321,13 @@ partial class CWndAddValueChange : CWindow
         {
             switch (e.KeyCode)
             {
+                case Keys.Return:
+                    if (ActiveControl == m_pItemSearch)
+                    {
+                        AddItem();
+                        e.Handled = true;
+                    }
+                    break;
                 case Keys.F2:
                     UpdateItem();
                     e.Handled = true;
@@ -1425,9 +1432,9 @@ partial class CWndAddValueChange : CWindow
                 InitializeOffices();
             if (sender == m_pCompany || sender == m_pOffice || sender == m_pValueChange || sender == m_pCloseout || sender == m_pAllItemsAll || sender == m_pAllItemsFilter)
                 InitializeScreen();
-            // Text typed in the item search box is looked up in the item list.
-            if (sender == m_pItemSearch && m_pItemSearch.m_pValue != null && !m_pItemSearch.m_pValue.Equals(""))
-                AddItem();
+            // A changed text in the item search box no longer names the chosen item (Return looks it up).
+            if (sender == m_pItemSearch)
+                m_iItem = null;
         }
         catch (Exception ex)
         {

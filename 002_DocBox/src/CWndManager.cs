@@ -22,7 +22,7 @@ partial class CWndManager : CWindow
 	public CPanel m_pLayout;
 	public MenuStrip m_pMenu;
 	public CTabControl m_pTabControl;
-	// The menu entry each page was opened from: its group's name and its place in the group.
+	// The menu entry each page counts as (OnSubmit, SelectPage): its group's name and its place in the group.
 	public Hashtable m_pPageEntries=new Hashtable();
 
 	/// <summary>
@@ -549,7 +549,8 @@ partial class CWndManager : CWindow
 
 	/// <summary>
 	/// Opens pPage in a tab if it is not open yet and selects it. OnPageSelected then initializes
-	/// it.
+	/// it. A page the program opens from another page counts, for ClosePagesOutsideMenu, as the
+	/// menu entry of its title, else as the entry of the page it is opened from.
 	/// </summary>
 	public void SelectPage(CPage pPage)
 	{
@@ -558,6 +559,16 @@ partial class CWndManager : CWindow
 		{
 			if(pPage==null)
 				return;
+
+			if(!m_pPageEntries.ContainsKey(pPage))
+			{
+				foreach(ToolStripMenuItem pGroup in m_pMenu.Items)
+					foreach(ToolStripItem pItem in pGroup.DropDownItems)
+						if(pItem is CToolStripMenuItem && ((CToolStripMenuItem)pItem).m_pData is PageCreator && pItem.Text==pPage.Text)
+							m_pPageEntries[pPage]=new DictionaryEntry(pGroup.Name,pGroup.DropDownItems.IndexOf(pItem));
+				if(!m_pPageEntries.ContainsKey(pPage) && m_pTabControl.SelectedPage!=null && m_pPageEntries.ContainsKey(m_pTabControl.SelectedPage))
+					m_pPageEntries[pPage]=m_pPageEntries[m_pTabControl.SelectedPage];
+			}
 
 			if(!m_pTabControl.ContainsPage(pPage))
 				m_pTabControl.AddPage(pPage,false);
@@ -895,8 +906,8 @@ partial class CWndManager : CWindow
 	}
 
 	/// <summary>
-	/// After a switch of user, the pages opened from menu entries that the user's menu access does
-	/// not name (InitializeMenu hides them) are closed.
+	/// After a switch of user, the pages whose menu entries (m_pPageEntries) the user's menu access
+	/// does not name (InitializeMenu hides them) are closed.
 	/// </summary>
 	public void ClosePagesOutsideMenu()
 	{
