@@ -58,6 +58,23 @@ public class PackingListsTests : MainTests
             "\" iCompany=\"1\" iOffice=\"1\" iPartner=\"" + sPartner + "\"><Partner iPartner=\"" + sPartner + "\" sTitle=\"" + sTitle + "\"/>" + sItems + "</AddDocument>")["Document"].GetAttribute("iSequence");
     }
 
+    // Waits for the partner selector to list sTitle and makes that row the current one.
+    static void ListedPartner(string sTitle)
+    {
+        MainSession.WaitFor(() => MainSession.Shown(CWndPartners.m_pInstance), "partner selector");
+        DataGridView pPartners = CWndPartners.m_pInstance.m_pDataGrid;
+        MainSession.WaitFor(() => MainSession.On(pPartners, () =>
+        {
+            foreach (DataGridViewRow pRow in pPartners.Rows)
+                if (Convert.ToString(pRow.Cells["sTitle"].Value) == sTitle)
+                {
+                    pPartners.CurrentCell = pRow.Cells["sTitle"];
+                    return true;
+                }
+            return false;
+        }), "partner listed");
+    }
+
     CWndAddPackingList OpenDialog()
     {
         m_pMain.OpenMenu("Cashier", "Fakt. dobav.");
@@ -82,18 +99,7 @@ public class PackingListsTests : MainTests
         m_pMain.On(() => { pForm.m_pPayment.m_pValue = int.Parse(sPayment); return true; });
         m_pMain.On(() => { pForm.m_pPartnerSearch.Text = "dobavnic"; pForm.ActiveControl = pForm.m_pPartnerSearch; return true; });
         Press(pForm, Keys.Return);
-        MainSession.WaitFor(() => MainSession.Shown(CWndPartners.m_pInstance), "partner selector");
-        DataGridView pPartners = CWndPartners.m_pInstance.m_pDataGrid;
-        MainSession.WaitFor(() => MainSession.On(pPartners, () =>
-        {
-            foreach (DataGridViewRow pRow in pPartners.Rows)
-                if (Convert.ToString(pRow.Cells["sTitle"].Value) == "Kupec dobavnic")
-                {
-                    pPartners.CurrentCell = pRow.Cells["sTitle"];
-                    return true;
-                }
-            return false;
-        }), "partner listed");
+        ListedPartner("Kupec dobavnic");
         Press(CWndPartners.m_pInstance, Keys.Return);
 
         // the partner's two notes are offered; all chosen, their three items are listed
@@ -117,16 +123,7 @@ public class PackingListsTests : MainTests
         // selector with it
         CPagePackingLists pPage = CPagePackingLists.m_pInstance;
         ModeTests.Keyboard.Type(pPage.m_pPartnerSearch, "kupec dobavnic");
-        MainSession.WaitFor(() => MainSession.Shown(CWndPartners.m_pInstance) && MainSession.On(pPartners, () =>
-        {
-            foreach (DataGridViewRow pRow in pPartners.Rows)
-                if (Convert.ToString(pRow.Cells["sTitle"].Value) == "Kupec dobavnic")
-                {
-                    pPartners.CurrentCell = pRow.Cells["sTitle"];
-                    return true;
-                }
-            return false;
-        }), "partner selector");
+        ListedPartner("Kupec dobavnic");
         Assert.Equal("kupec dobavnic", MainSession.On(CWndPartners.m_pInstance, () => CWndPartners.m_pInstance.m_pInput.Text.ToLower()));
         Press(CWndPartners.m_pInstance, Keys.Return);
         MainSession.WaitFor(() => m_pMain.On(() => sPartner.Equals(Convert.ToString(pPage.m_iPartner)) && pPage.m_pPartnerSearch.Text == "Kupec dobavnic"), "partner chosen");
