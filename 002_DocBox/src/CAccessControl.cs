@@ -73,9 +73,15 @@ internal partial class CAccessControl
             string sMessage;
             try
             {
-                // A stream idle for more than 10 seconds is dropped and a new connection is made.
+                // A stream idle for more than 10 seconds is closed, which also closes its socket,
+                // and a new connection is made.
                 if (m_pNetworkStreamLastUsed == null || (DateTime.Now - (DateTime)m_pNetworkStreamLastUsed).TotalSeconds > 10.0)
                 {
+                    if (m_pNetworkStream != null)
+                    {
+                        m_pNetworkStream.Close();
+                    }
+
                     m_pNetworkStream = null;
                 }
 
@@ -264,9 +270,14 @@ internal partial class CAccessControl
             try
             {
                 // A stream idle for more than 10 seconds is dropped and a new connection is made.
-                // The old stream is only dereferenced, not closed.
+                // The old stream is closed, which also closes its socket.
                 if (m_pNetworkStreamLastUsed == null || (DateTime.Now - (DateTime)m_pNetworkStreamLastUsed).TotalSeconds > 10.0)
                 {
+                    if (m_pNetworkStream != null)
+                    {
+                        m_pNetworkStream.Close();
+                    }
+
                     m_pNetworkStream = null;
                 }
 
