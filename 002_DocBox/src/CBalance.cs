@@ -1314,6 +1314,7 @@ internal class CBalance
                     else
                     {
                         // Simulator
+                        pBuffer.AddRange(new byte[] { 0x02, 0x53, 0x50, 0x20, 0x30, 0x30, 0x30, 0x30, 0x39, 0x39, 0x36, 0x36, 0x20, 0x47, 0x0d, 0x0a });
                         bStop = true;
                     }
                     if (bStop == true) break;
@@ -1358,7 +1359,7 @@ internal class CBalance
                     if (m_bLog) CDebug.Write(sLog);
                     continue;
                 }
-                if ((cByteX & (char)0x04) == (char)0x01) // underload
+                if ((cByteX & (char)0x04) != 0x00) // underload
                 {
                     BalanceEventArgs pEventArgs3 = new BalanceEventArgs();
                     pEventArgs3.m_sMessage = "Negativna teža.";
@@ -1371,7 +1372,7 @@ internal class CBalance
                     if (m_bLog) CDebug.Write(sLog);
                     continue;
                 }
-                if ((cByteX & (char)0x8) == (char)0x01) // overload
+                if ((cByteX & (char)0x8) != 0x00) // overload
                 {
                     BalanceEventArgs pEventArgs3 = new BalanceEventArgs();
                     pEventArgs3.m_sMessage = "Teža na tehtnici je prevelika.";
