@@ -1025,7 +1025,7 @@ internal class CButton:Control
   		if(p_pSolidBrush==null)
   			p_pSolidBrush=new SolidBrush(pColor);
   		else
-  			p_pSolidBrush=new SolidBrush(pColor);
+  			p_pSolidBrush.Color=pColor;
   		
   		rt=p_pSolidBrush;
   		return rt;
@@ -1073,6 +1073,8 @@ internal class CButton:Control
 	protected override void OnKeyDown(KeyEventArgs a)
 	{
 		try{
+			base.OnKeyDown(a);
+			
 			if(p_bSelectable)
 				this.Focus();
 			
@@ -1491,6 +1493,7 @@ internal class CButton:Control
 	protected override void OnResize(System.EventArgs a)
 	{
 		try{
+			base.OnResize(a);
 			this.Invalidate();
 		}catch(Exception ex)
 		{
