@@ -352,9 +352,13 @@ internal class CXmlComparer : CComparer
 				pXmlNodeParent = pXmlNode.ParentNode;
 			}
 
-			// Nodes are detached first and then appended in sorted order, so they end up after any
-			// siblings that were not in the list.
-			pXmlNodeParent.RemoveChild(pXmlNode);
+		}
+
+		// Nodes are detached first and then appended in sorted order, so they end up after any
+		// siblings that were not in the list.
+		for (I = 0; I < pArrayList.Count; I ++)
+		{
+			pXmlNodeParent.RemoveChild(pArrayList[I] as XmlNode);
 		}
 
 		pArrayList.Sort(pXmlComparer);
@@ -374,11 +378,18 @@ internal class CXmlComparer : CComparer
 
 		XmlNode pNode = pObject as XmlNode;
 
-		// A missing attribute makes Attributes[...] null and reading Value throws; m_pType must be
+		// A missing attribute gives null and is handled by the null rules; m_pType must be
 		// set, using the three argument Column constructor.
+		XmlAttribute pXmlAttribute = pNode.Attributes[pColumn.m_sColumn];
+
+		if (pXmlAttribute == null)
+		{
+			return null;
+		}
+
 		pValue = CXml.XmlToObj(
 			pColumn.m_pType,
-			pNode.Attributes[pColumn.m_sColumn].Value
+			pXmlAttribute.Value
 			);
 		
 		return pValue;
