@@ -40,6 +40,19 @@ partial class CDataGridView : System.Windows.Forms.DataGridView
     private readonly Dictionary<KeyEventArgs, bool> m_pArrowDefaultMoves;
     private int p_iSummaryHeight;
 
+    private class KeyEventArgsComparer : IEqualityComparer<KeyEventArgs>
+    {
+        public bool Equals(KeyEventArgs pA, KeyEventArgs pB)
+        {
+            return pA.KeyData == pB.KeyData;
+        }
+
+        public int GetHashCode(KeyEventArgs pEventArgs)
+        {
+            return pEventArgs.KeyData.GetHashCode();
+        }
+    }
+
     public delegate void SelectCellDelegate(
         int iColumnIndex, 
         int iRrowIndex
@@ -88,7 +101,7 @@ partial class CDataGridView : System.Windows.Forms.DataGridView
         {
             m_aSummaryColumns = new List<string>();
             m_pSummary = new Dictionary<string, CLabel>();
-            m_pArrowDefaultMoves = new Dictionary<KeyEventArgs, bool>();
+            m_pArrowDefaultMoves = new Dictionary<KeyEventArgs, bool>(new KeyEventArgsComparer());
 
             m_pLayout = new CPanel();
             m_pLayout.Initialize("<table>"+
