@@ -253,6 +253,7 @@ internal class CDataGridViewControlCell: DataGridViewCell
 				if (Container.Parent != null)
 					Container.Parent.Controls.Remove(Container);
 				p_pContainer.m_pCell = null;
+				p_pContainer.Dispose();
 				p_pContainer = null;
 				m_pDataGridView = null;
 			}
