@@ -198,7 +198,16 @@ internal class CDebug
         }
         catch (Exception ex)
         {
-            Debug("CDebug::Write: Unable to write debug file.  [" + ex.Message + "]");
+            try
+            {
+                if (m_pMessageProcessor != null)
+                {
+                    m_pMessageProcessor.Debug("CDebug::Write: Unable to write debug file.  [" + ex.Message + "]");
+                }
+            }
+            catch (Exception)
+            {
+            }
             if (m_pWriteMutex != null)
             {
                 m_pWriteMutex.ReleaseMutex();
