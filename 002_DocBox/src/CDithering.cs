@@ -177,7 +177,7 @@ class CDithering
                 {
                     int weight = this._matrix[row, col];
                     int horizontalOffset = x + (col - this._startingOffset);
-                    if ((weight != 0) && ((horizontalOffset > 0) && (horizontalOffset < width)) && ((verticalOffset > 0) && (verticalOffset < height)))
+                    if ((weight != 0) && ((horizontalOffset >= 0) && (horizontalOffset < width)) && ((verticalOffset >= 0) && (verticalOffset < height)))
                     {
                         Color pixel = new Color();
 
