@@ -133,16 +133,19 @@ public class EftTests : MainTests
     }
 
     // A result frame (10) with the flag (02 accepted, 04 refused), the transaction number and the
-    // terminal's message; the program acknowledges it.
-    static void Result(FileStream pIn, FileStream pOut, string sFlag, string sNumber, string sAmount, string sMessage)
+    // terminal's message; the program acknowledges it, or answers NAK when its LRC is off by bLrcOff.
+    static void Result(FileStream pIn, FileStream pOut, string sFlag, string sNumber, string sAmount, string sMessage, bool bLrcOff = false)
     {
-        string sFrame = "\x02" + "10" + "00" + "00" + "0001" + "01" + sFlag + sNumber + "0003" + "141226" + "101500" +
+        string sBody = "10" + "00" + "00" + "0001" + "01" + sFlag + sNumber + "0003" + "141226" + "101500" +
             "\u001C" + sAmount + "\u001C\u001C+0\u001C978\u001CM\u001C\u001C\u001C\u001C\u001C777074\u001C00008611\u001C005000000086035\u001CVISA\u001C NAKUP\u001C\u001C" +
-            "TRGOVINA\u001CBLAGAJNA 1\u001CNAKUP\u001C\u001C" + sMessage + "\u001C\u001C" + "\x03" + "x";
-        byte[] aFrame = Encoding.ASCII.GetBytes(sFrame);
+            "TRGOVINA\u001CBLAGAJNA 1\u001CNAKUP\u001C\u001C" + sMessage + "\u001C\u001C" + "\x03";
+        byte iXor = 0;
+        foreach (char c in sBody)
+            iXor ^= (byte)c;
+        byte[] aFrame = Encoding.ASCII.GetBytes("\x02" + sBody + (char)(bLrcOff ? iXor ^ 1 : iXor));
         pOut.Write(aFrame, 0, aFrame.Length);
         pOut.Flush();
-        Assert.Equal(0x06, Read(pIn));
+        Assert.Equal(bLrcOff ? 0x15 : 0x06, Read(pIn));
     }
 
     string MessageBox()
@@ -181,6 +184,7 @@ public class EftTests : MainTests
             Assert.Equal("240", aRequest[1]);
             Assert.Equal("978", aRequest[4]);
             MainSession.WaitFor(() => MainSession.Shown(CWndEft.m_pInstance), "EFT window");
+            Result(pIn, pOut, "02", "105037", "240", "AVTORIZACIJA ZAKLJUCENA", true);
             Result(pIn, pOut, "02", "105037", "240", "AVTORIZACIJA ZAKLJUCENA");
             MainSession.WaitFor(() => !MainSession.Shown(CWndEft.m_pInstance), "EFT window closed");
         });

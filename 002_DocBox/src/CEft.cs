@@ -1214,6 +1214,43 @@ class CEft : IDisposable
                     CDebug.Write(sMsg);
                 }
                 //CUT OFF STX, ETX AND CRC
+                byte bCrc = 0;
+                for (int iCrc = 1; iCrc <= iIndex; iCrc++)
+                    bCrc ^= (byte)s[iCrc];
+                if (bCrc != (byte)s[iIndex + 1])
+                {
+                    sMsg = "CEft: Got message with invalid checksum. Sending NAK.";
+                    CDebug.Debug(sMsg);
+                    if (m_bLog)
+                    {
+                        CDebug.Write(sMsg);
+                    }
+                    if (!m_bSimulator)
+                    {
+                        try
+                        {
+                            m_pSerialPort.Write("\x15");
+                        }
+                        catch (System.Exception exX)
+                        {
+                            pArgs = new EftEventArgs();
+                            pArgs.m_pResponse.m_iType = m_iType;
+                            pArgs.m_pResponse.m_sMessage = "Napaka pri pošiljanju zahtevka na terminal. [" + exX.Message + "]";
+                            pArgs.m_pResponse.m_iStatus = EftStatus.Error;
+
+                            sMsg = "CEft: Error writing to serial port. [" + pArgs.m_pResponse.m_sMessage + "]";
+                            CDebug.Debug(sMsg);
+                            if (m_bLog)
+                            {
+                                CDebug.Write(sMsg);
+                            }
+
+                            raise_Response(this, pArgs);
+                            goto exit;
+                        }
+                    }
+                    continue;
+                }
                 s = s.Substring(1, iIndex - 1);
 
                 //PROCESS COMMAND
@@ -2118,7 +2155,34 @@ class CEft : IDisposable
                     s = s.Replace("&#232;", "č");
 
                     pProtocol = new System.Xml.XmlDocument();
-                    pProtocol.LoadXml(s);
+                    try
+                    {
+                        pProtocol.LoadXml(s);
+                    }
+                    catch (System.Xml.XmlException ex)
+                    {
+                        try
+                        {
+                            m_pNetworkStream.Close();
+                        }
+                        catch (System.Exception) { }
+                        m_pNetworkStream = null;
+
+                        EftEventArgs pArgsInvalidXml = new EftEventArgs();
+                        pArgsInvalidXml.m_pResponse.m_iType = m_iType;
+                        pArgsInvalidXml.m_pResponse.m_sMessage = "Napaka v paketu iz servisa terminala. [" + ex.Message + "]";
+                        pArgsInvalidXml.m_pResponse.m_iStatus = EftStatus.Error;
+
+                        sMsg = "CEft: Error parsing packet from terminal service. [" + ex.Message + "]";
+                        CDebug.Debug(sMsg);
+                        if (m_bLog)
+                        {
+                            CDebug.Write(sMsg);
+                        }
+
+                        raise_Response(this, pArgsInvalidXml);
+                        goto exit;
+                    }
                 }
             }
 
@@ -2241,7 +2305,7 @@ class CEft : IDisposable
                             !sData.Equals(""))
                         {
                             //Format: MMYY
-                            System.DateTime pDateTime = new DateTime(int.Parse(sData.Substring(2, 2)), int.Parse(sData.Substring(0, 2)), 1);
+                            System.DateTime pDateTime = new DateTime(int.Parse(sData.Substring(2, 2)) + 2000, int.Parse(sData.Substring(0, 2)), 1);
                             pArgs.m_pResponse.m_pCardExpiration = pDateTime;
                         }
                         //CARD NUMBER
