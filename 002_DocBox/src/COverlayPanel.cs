@@ -100,7 +100,7 @@ class COverlayPanel : Panel
             // and 100 gives 255, fully black. Values outside 0 to 100 make FromArgb throw, which
             // ends in the catch.
             int iAlpha = m_iShadePercent * 255 / 100;
-            // A new bitmap the size of the parent is built on every paint.
+            // A new bitmap the size of the parent is built on every paint and disposed once drawn.
             Bitmap pImage = new Bitmap(Parent.Width, Parent.Height);
             foreach (System.Windows.Forms.Control pControl in Parent.Controls)
             {
@@ -118,11 +118,15 @@ class COverlayPanel : Panel
             // Shifting by -Left and -Top maps parent coordinates onto this panel's client area, so
             // the copy lines up with what lies underneath.
             e.Graphics.DrawImage(pImage, -Left, -Top);
+            pImage.Dispose();
             Rectangle pClientRectangle = ClientRectangle;
             Color pBackColor = System.Drawing.Color.Black;
             Color pShadingColor = Color.FromArgb(iAlpha, pBackColor);
             // The shade is drawn after the copied image, so it darkens the copy.
-            e.Graphics.FillRectangle(new SolidBrush(pShadingColor), pClientRectangle);
+            using (SolidBrush pShadingBrush = new SolidBrush(pShadingColor))
+            {
+                e.Graphics.FillRectangle(pShadingBrush, pClientRectangle);
+            }
         }
         catch (Exception ex)
         {
