@@ -30,7 +30,7 @@ partial class CPageControllingTrack : CPage
 	public enum PrintType
 	{
 		DataGrid = 1,
-		ExportTXT = 4,
+		ExportTXT = 3,
 		ExportCSV = 4,
 		Printer = 2
 	};
