@@ -42,6 +42,10 @@ public class LoginsTests : MainTests
             Assert.Equal(new DateTime(2026, 3, 2, 12, 30, 0), pLog.m_pLogout);
             return true;
         });
+        // the waiting window of the refresh is put away: neither shown nor about to show
+        CWndProgress pProgress = CWndProgress.Instance;
+        Assert.False(MainSession.On(pProgress, () => pProgress.Visible ||
+            ((Timer)typeof(CWndProgress).GetField("m_pDelayTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(pProgress)).Enabled));
 
         // Print fetches the log again and the preview shows it
         m_pMain.Toolbar("Print");

@@ -402,10 +402,12 @@ partial class CPageBookReceipts : CPage
 				StringBuilder pHtml = null;
 
 				Print(pPrintType, pResponse, ref pHtml);
+				CWndProgress.Hide();
 			}
 		}
 		catch (Exception pException)
 		{
+			CWndProgress.Hide();
 			string sError = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
 
 			CDebug.Debug(sError);

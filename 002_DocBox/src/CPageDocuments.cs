@@ -648,6 +648,7 @@ public void GetArchive(int iComputer, int iSequence)
   }
   catch(Exception pException)
   {
+    CWndProgress.Hide();
     string sFatalExceptionMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
     CDebug.Debug(sFatalExceptionMessage);
     CDebug.Write(sFatalExceptionMessage);

@@ -359,6 +359,7 @@ partial class CPageLogins : CPage
                 // preveri izbrane uporabnike
                 if (m_iUser == null)
                 {
+                    CWndProgress.Hide();
                     CDebug.Show(CTranslator.Translate(
                         "PageLogins" + "_" + "516D0401", "Uporabnik ni izbran."),
                         CDebug.Error);
@@ -413,10 +414,12 @@ partial class CPageLogins : CPage
 			{
 				StringBuilder sbText = null;
 				Print(pType, pDocument, ref sbText);
+				CWndProgress.Hide();
 			}
         } 
         catch (Exception pException)
         {
+            CWndProgress.Hide();
             string sDebug;
 			sDebug = pException.Message+"("+pException.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
 			CDebug.Debug(sDebug);
