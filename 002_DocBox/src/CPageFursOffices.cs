@@ -551,6 +551,8 @@ partial class CPageFursOffices : CPage
 			finally
 			{
 				// The finally block lets base disposal run even if the release step throws.
+				if(m_pInstance == this)
+					m_pInstance				= null;
 				base.Dispose(true);
 			}
 		}
