@@ -194,7 +194,7 @@ partial class CPageGisPrestige : CPage
 				return;
 			}
 
-			if (! CDatabase.TableExists(pDatabaseGis, CTranslator.Translate("PageGisPrestige" + "_" + "5379DC7A", @"PoslovneEnote")))
+			if (! CDatabase.TableExists(pDatabaseGis, @"PoslovneEnote"))
 			{
 				CDebug.Show(CTranslator.Translate("PageGisPrestige" + "_" + "5379DC94", @"Napačna baza. V bazi ne najdem podatkov Gis Prestige."), CDebug.Error);
 				return;
