@@ -562,6 +562,7 @@ internal partial class CPageItemsCards : CPage
 		}
 		catch (Exception exception1)
 		{
+			CWndProgress.Hide();
 			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
