@@ -1307,7 +1307,7 @@ partial class CPageItemsTraffic : CPage
             // ignored.
             if (pSender == m_pLayout["pContainer"].m_pPanel) 
             {
-                Int32 iTotalHeight = ((CPanel)m_pLayout["pContainer"].m_pOwner).m_iTotalHeight;
+                Int32 iTotalHeight = ((CPanel)m_pLayout["pContainer"].m_pPanel).m_iTotalHeight;
                 // m_iHeight takes a Decimal, so the Int32 total is widened first.
                 Decimal iHeight = iTotalHeight;
                 m_pLayout["pMainContainer"].m_iHeight = iHeight;
