@@ -732,6 +732,9 @@ partial class CPageLogins : CPage
             {
                 Graphics pGraphics = oEvent.Graphics;
 
+                // privzeti izris celice pred izrisom oznak ur
+                oEvent.Paint(oEvent.ClipBounds, DataGridViewPaintParts.All);
+
                 // Stolpec "Tarča ure"
                 int iColumn =  m_pDataGrid.Columns["pLogins"].Index;
                 Rectangle pCellBounds = m_pDataGrid.GetCellDisplayRectangle(iColumn, -1, true);
@@ -770,9 +773,8 @@ partial class CPageLogins : CPage
                         new SolidBrush(pTextColor), pTextPointF);
                 }
                 
-                // pustimo da povratni klic nadaljuje z izrisom ostalih stvari
-                // celice
-                oEvent.Handled = false; 
+                // celica je v celoti izrisana
+                oEvent.Handled = true; 
             }
         } 
         catch (Exception pException)
