@@ -123,6 +123,7 @@ internal partial class CPagePartners : CPage
 			CToolStripMenuItem displayOffice = new CToolStripMenuItem();
 			displayOffice.Name = "DisplayOffice";
 			displayOffice.Text = CTranslator.Translate("PagePartners_4FF03C24", "Vklopi prikaz na poslovalnici");
+			displayOffice.Submit += new MenuEventHandler(this.OnSubmit);
 			m_pMenu.Items.Add(displayOffice);
 
 			CToolStripMenuItem hideOffice = new CToolStripMenuItem();
