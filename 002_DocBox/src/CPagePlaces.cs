@@ -455,6 +455,9 @@ partial class CPagePlaces : CPage
             }
             finally
             {
+                if (CPagePlaces.m_pInstance == this)
+                    CPagePlaces.m_pInstance = null;
+
                 base.Dispose(true);
             }
         }
