@@ -602,6 +602,8 @@ partial class CPageServices : CPage
 		{
 			// This runs on the UI thread, through Invoke.
 			Cursor = Cursors.WaitCursor;
+			try
+			{
 
 			// Throw error if it happened
 			if(pRServices != null && pRServices.SelectSingleNode("Packet/Error") != null)
@@ -652,9 +654,13 @@ partial class CPageServices : CPage
 
 			// Restart time
 			m_pTimer.Start();
-
-			// The cursor goes back to normal only when the method gets this far.
+			}
+			finally
+			{
+			// The cursor goes back to normal also after an error reply, which leaves the timer
+			// stopped.
 			Cursor = Cursors.Default;
+			}
 		}
 
 
