@@ -157,6 +157,9 @@ partial class CPageTaxChange : CPage
     private void Destroy()
     {
         try {
+            if (m_pInstance == this) {
+                m_pInstance = null;
+            }
         }
         catch(Exception ex) {
             String sMessage = ex.Message+"("+ex.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
