@@ -73,7 +73,7 @@ partial class CPageUnits : CPage
             {
                 CDataGridViewTextBoxColumn cColumn = new CDataGridViewTextBoxColumn("sTitle",
                                                                                     CTranslator.Translate("PageUnits" + "_" + "4BBF2626", "Naziv"),
-                                                                                     typeof(System.Int32),
+                                                                                     typeof(System.String),
                                                                                      null);
                 cColumn.Width = 120;
                 m_pDataGrid.Columns.Add(cColumn);
