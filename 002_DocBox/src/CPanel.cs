@@ -791,7 +791,7 @@ class CPanel : Panel {
                                 // alignment read above, so the style must be parsed before the
                                 // text.
                                 CLabel pCLabel = pTdPanel.m_pElement.Label;
-                                pCLabel.Text = pXmlText2.Value;
+                                if(null != pCLabel) pCLabel.Text = pXmlText2.Value;
                             } else if(pXmlNode2 is XmlElement) {
                                 // Inline markup around a cell's text (font, a, u): the text is
                                 // the cell's label, and an id on it names the cell as well.
@@ -841,6 +841,8 @@ class CPanel : Panel {
     /// </summary>
     public void PositionPanel() {
         int dY = 0;
+        int iAutoRows = 0;
+        int iAutoSpacing = 0;
         try {
             // A table colour set in the markup wins; otherwise the panel copies its parent's
             // colour at layout time, so a later change to the parent shows only after the next
@@ -896,10 +898,13 @@ class CPanel : Panel {
                             p_iTotalHeight += m_pTr.Height;
                         } else {
                             if(m_pTr.m_iHeightUnit == Unit.AutoSize) {
-                                // Auto rows are not counted in the first pass. Their height is
-                                // filled in later from what the other rows leave over, and any
-                                // auto row also suppresses the vertical scroll bar.
+                                // Auto rows add no height in the first pass; only their number
+                                // and spacing are kept. Their height is filled in later from what
+                                // the other rows leave over, and any auto row also suppresses the
+                                // vertical scroll bar.
                                 m_bAutoHeight = true;
+                                iAutoRows++;
+                                if(m_iChildNodes > 0) iAutoSpacing += m_iCellSpacing;
                             };
                         };
                     };
@@ -1003,20 +1008,13 @@ class CPanel : Panel {
                     // the next row still gets spacing before it.
                     if(m_iCellSpacing > 0 && m_iChildNodes > 0) m_iCurrentTop += m_iCellSpacing;
                     if(m_pTr.m_iHeightUnit == Unit.AutoSize) {
-                        int iFixedCellSpacing;
-                        if(m_iChildNodes > 0) {
-                            iFixedCellSpacing = m_iCellSpacing;
-                        } else
-                            iFixedCellSpacing = 0
-                                    ;
-                        // An auto row gets the panel height minus the fixed total from the first
-                        // pass, minus the table borders and its own cell spacing. The first pass
-                        // already counted the table borders in the total, so they are taken off
-                        // twice here. Example: height 500, borders 1+1, fixed rows totalling 302,
-                        // second row spacing 2 gives 500 - 302 - 1 - 1 - 2 = 194. Several auto
-                        // rows in one table each get this full amount, and the result can be zero
-                        // or negative when fixed rows overflow.
-                        m_iNewHeight = Height - p_iTotalHeight - m_iBorderTopSize - m_iBorderBottomSize - iFixedCellSpacing;
+                        // An auto row gets an equal share of the panel height minus the fixed
+                        // total from the first pass (which already holds the table borders) and
+                        // the cell spacing before every auto row. Example: height 500, a total of
+                        // 302 with borders, one auto second row with spacing 2 gives
+                        // 500 - 302 - 2 = 196. The result can be zero or negative when fixed rows
+                        // overflow.
+                        m_iNewHeight = (Height - p_iTotalHeight - iAutoSpacing) / iAutoRows;
                         if(m_pTr.m_iMaxHeight > dY && (decimal) m_iNewHeight > m_pTr.m_iMaxHeight)
                             m_iNewHeight = (int) m_pTr.m_iMaxHeight;
                         m_pTr.Height = m_iNewHeight;
@@ -1349,12 +1347,11 @@ class CPanel : Panel {
     //[/PRIVATE]
 
     private SolidBrush GetSolidBrush(Color pColor) {
-        // A new brush is created on every call, whichever branch runs, and the field keeps only
-        // the last one.
+        // One brush is created on first use and only its colour is changed on later calls.
         if(null == p_pSolidBrush) {
             p_pSolidBrush = new SolidBrush(pColor);
         } else {
-            p_pSolidBrush = new SolidBrush(pColor);
+            p_pSolidBrush.Color = pColor;
         }
 
         return p_pSolidBrush;
