@@ -120,6 +120,9 @@ internal class CPaymentTerm : CButton
     {
       if(!m_bAllowNull)
         p_iPaymentTerm = (ValueType) 691200;
+      else
+        p_iPaymentTerm = null;
+      InitializePaymentTerm();
     }
     catch(Exception eException)
     {
