@@ -212,26 +212,41 @@ class CRelaxPrestige : IDisposable
 
                 CHttpWebResponse pResponse = pRequest.GetResponse();
                 System.IO.Stream pInputStream = pResponse.GetResponseStream();
-                char[] delimiters = { ';' };
-                // Parameters are dropped before the comparison, so "text/xml; charset=utf-8"
-                // becomes "text/xml".
-                string sContentType = pResponse.ContentType.Split(delimiters)[0].Trim();
-                if (sContentType == "text/xml")
+                try
                 {
-                    XmlTextReader pReader = new XmlTextReader(pInputStream);
-                    // With no resolver, the reader fetches nothing the reply references, such as
-                    // an external DTD.
-                    pReader.XmlResolver = null;
-                    try
+                    char[] delimiters = { ';' };
+                    // Parameters are dropped before the comparison, so "text/xml; charset=utf-8"
+                    // becomes "text/xml".
+                    string sContentType = pResponse.ContentType.Split(delimiters)[0].Trim();
+                    if (sContentType == "text/xml")
                     {
-                        XmlDocument pDocumentResult = new XmlDocument();
-                        pDocumentResult.Load(pReader);
-                        return pDocumentResult;
+                        XmlTextReader pReader = new XmlTextReader(pInputStream);
+                        // With no resolver, the reader fetches nothing the reply references, such as
+                        // an external DTD.
+                        pReader.XmlResolver = null;
+                        try
+                        {
+                            XmlDocument pDocumentResult = new XmlDocument();
+                            pDocumentResult.Load(pReader);
+                            return pDocumentResult;
+                        }
+                        catch (Exception)
+                        {
+                            return null;
+                        }
+                        finally
+                        {
+                            pReader.Close();
+                        }
                     }
-                    catch (Exception)
+                }
+                finally
+                {
+                    if (pInputStream != null)
                     {
-                        return null;
+                        pInputStream.Close();
                     }
+                    pResponse.Dispose();
                 }
             }
             catch (Exception)
