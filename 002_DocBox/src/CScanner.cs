@@ -294,10 +294,10 @@ internal partial class CScanner : IMessageFilter
 
         // Add prefix and suffix.
         if (m_iPrefix != null)
-            sBarcode = (char)(byte)m_iPrefix + sBarcode;
+            sBarcode = (char)Convert.ToByte(m_iPrefix) + sBarcode;
 
         if (m_iSuffix != null)
-            sBarcode = sBarcode + (char)(byte)m_iSuffix;
+            sBarcode = sBarcode + (char)Convert.ToByte(m_iSuffix);
 
         // Send barcode.
         switch (m_iType)
@@ -345,7 +345,7 @@ internal partial class CScanner : IMessageFilter
 
         if (m_sBuffer == null)
         {
-            if (m_iPrefix == null || c != (char)(byte)m_iPrefix)
+            if (m_iPrefix == null || c != (char)Convert.ToByte(m_iPrefix))
                 return false;
             m_sBuffer = "";
         }
@@ -353,7 +353,7 @@ internal partial class CScanner : IMessageFilter
         m_pLastRead = pNow;
         m_sBuffer += c;
 
-        if ((m_iSuffix != null && c == (char)(byte)m_iSuffix) || (m_iSuffix == null && c == VK_ENTER))
+        if ((m_iSuffix != null && c == (char)Convert.ToByte(m_iSuffix)) || (m_iSuffix == null && c == VK_ENTER))
             OnDataReceived(this, null);
 
         return true;
@@ -399,7 +399,7 @@ internal partial class CScanner : IMessageFilter
             }
             // Only the first character is checked. Data in front of the prefix makes the whole
             // buffer rejected, not skipped.
-            if (sBuffer[0] != (byte)m_iPrefix)
+            if (sBuffer[0] != Convert.ToByte(m_iPrefix))
             {
                 sReport = "CScanner: Wrong prefix.";
                 CDebug.Debug(sReport);
@@ -431,7 +431,7 @@ internal partial class CScanner : IMessageFilter
 
                 return null;
             }
-            int iIndex = sBuffer.IndexOf((char)(byte)m_iSuffix);
+            int iIndex = sBuffer.IndexOf((char)Convert.ToByte(m_iSuffix));
             if (iIndex < 0)
             {
                 sReport = "CScanner: Cannot find suffix. Still waiting.";
@@ -492,22 +492,22 @@ internal partial class CScanner : IMessageFilter
         if (m_bDebug)
             CDebug.Write(sReport);
 
+        if (m_pBarcodeTranslator != null)
+        {
+            // The translation runs once, so every handler gets the same translated barcode.
+            // A translator may return null, and the handlers then receive null.
+            sBarcode = m_pBarcodeTranslator.Translate(sBarcode);
+
+            CDebug.Debug("CScanner: Translated barcode to [" + sBarcode + "].");
+
+            if (m_bDebug)
+                CDebug.Write("CScanner: Translated barcode to [" + sBarcode + "].");
+        }
+
         // Call all delegates.
         foreach (DictionaryEntry pEntry in m_pDelegates)
         {
             var pDelegate = (pEntry.Key as ScannerDelegate);
-            if (m_pBarcodeTranslator != null)
-            {
-                // The translation sits inside the loop, so with several handlers each later
-                // handler gets a barcode translated once more. A translator may also return null,
-                // and the next handler then receives null.
-                sBarcode = m_pBarcodeTranslator.Translate(sBarcode);
-
-                CDebug.Debug("CScanner: Translated barcode to [" + sBarcode + "].");
-
-                if (m_bDebug)
-                    CDebug.Write("CScanner: Translated barcode to [" + sBarcode + "].");
-            }
 
             if (pDelegate(this, sBarcode, sOriginalBuffer))
             {
@@ -565,7 +565,7 @@ internal partial class CScanner : IMessageFilter
             if (sBarcode == null)
             {
                 // A buffer that does not start with the prefix is rejected whole.
-                if (m_sBuffer != null && m_iPrefix != null && m_sBuffer.Length > 0 && m_sBuffer[0] != (char)(byte)m_iPrefix)
+                if (m_sBuffer != null && m_iPrefix != null && m_sBuffer.Length > 0 && m_sBuffer[0] != (char)Convert.ToByte(m_iPrefix))
                     m_sBuffer = null;
                 return;
             }
