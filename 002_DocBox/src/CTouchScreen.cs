@@ -315,7 +315,9 @@ partial class CTouchScreen : Control
 
       // The key objects remain referenced from aValues and stay in Controls. Only their cell
       // positions are reassigned below.
-      p_pKeys.Clear();
+      for (int iRow = 0; iRow < m_iRows; iRow++)
+        for (int iColumn = 0; iColumn < m_iColumns; iColumn++)
+          p_pKeys.Remove(Hash(iRow, iColumn));
 
       if (pSortType == SortType.Horizontal)
       {
