@@ -12,6 +12,8 @@ class CTreeView : TreeView
     public bool m_bCheckChilds;
     public bool m_bEventsDisabled;
     public int m_iSavedScrollBarPosition;
+    private const int WM_VSCROLL = 0x0115;
+    private const int SB_THUMBPOSITION = 4;
 
     public CTreeView()
     {
@@ -206,6 +208,8 @@ class CTreeView : TreeView
                 {
                     BeginUpdate();
                     Module1.SetScrollPos(this.Handle, Module1.SB_VERT, m_iSavedScrollBarPosition, true);
+                    Message pScrollMessage = Message.Create(this.Handle, WM_VSCROLL, (IntPtr)(SB_THUMBPOSITION | (m_iSavedScrollBarPosition << 16)), IntPtr.Zero);
+                    DefWndProc(ref pScrollMessage);
                 }
                 catch (Exception e)
                 {
