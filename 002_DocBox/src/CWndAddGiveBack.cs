@@ -455,9 +455,9 @@ partial class CWndAddGiveBack : CWindow
 				else
 				{
 					this.m_pItemSearch.Enabled = true;
-					// This block runs after the grid block, so the supplier search state set here
-					// replaces the one chosen there.
-					this.m_pPartnerSearch.Enabled = true;
+					// This block runs after the grid block, so the supplier search stays enabled
+					// only while the grid holds no rows.
+					this.m_pPartnerSearch.Enabled = this.m_pDataGrid.Rows.Count == 0;
 					this.m_pSourceDocument.Enabled = true;
 					this.m_pCreated.Enabled = true;
 					this.m_pNotice.Enabled = true;
