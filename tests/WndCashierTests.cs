@@ -127,8 +127,8 @@ public class WndCashierTests : MainTests
         // The storno: the same receipt with negative amounts, referring to it.
         int[] aStorno = m_pMain.On(() => pCashier.Storno(aKey[0], aKey[1]));
         Assert.NotNull(aStorno);
-        XmlElement pStorno = m_pMain.Send("<GetDocuments iComputer=\"" + aStorno[1] + "\" iSequence=\"" + aStorno[0] + "\"/>")["Document"];
-        Assert.NotEqual(aKey[1].ToString(), aStorno[0].ToString());
+        XmlElement pStorno = m_pMain.Send("<GetDocuments iComputer=\"" + aStorno[0] + "\" iSequence=\"" + aStorno[1] + "\"/>")["Document"];
+        Assert.NotEqual(aKey[1].ToString(), aStorno[1].ToString());
         Assert.Equal("-6.15", pStorno.GetAttribute("iTotal").TrimEnd('0'));
         Assert.Equal("1", pStorno.GetAttribute("iType"));
         Assert.Equal(aKey[1].ToString(), pStorno.GetAttribute("iSourceSequence"));

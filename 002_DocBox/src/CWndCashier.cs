@@ -638,8 +638,8 @@ partial class CWndCashier
 		{
 			if(CPageDocuments.Storno(iComputer, iSequence, null, ref iNewSequence, ref iNewComputer) == true)
 			{
-				// Element 0 is the new sequence and element 1 is the new computer.
-				return new int[]{iNewSequence, iNewComputer};
+				// Element 0 is the new computer and element 1 is the new sequence.
+				return new int[]{iNewComputer, iNewSequence};
 			}
 		}
 
