@@ -104,6 +104,7 @@ public class DocForwardTests : MainTests
     public void DocForwardImportsInvoiceAsGoodsReceipt()
     {
         m_pMain.Send("<AddStorage sTitle=\"Prevzem DF\" iOffice=\"1\" sId=\"DF1\"/>");
+        m_pMain.Send("<AddStorage sTitle=\"Prevzem DF konec\" iOffice=\"1\"/>");
         string sStorage = m_pMain.Send("<GetStorages sTitle=\"Prevzem DF\"/>")["Storage"].GetAttribute("iStorage");
         m_pMain.Send("<AddItem sCipher=\"DF100\" sTitle=\"Moka T-500\" sUnit=\"KG\"/>");
         string sItem = m_pMain.Send("<GetItems sCipher=\"DF100\"/>")["Item"].GetAttribute("iItem");
@@ -111,7 +112,15 @@ public class DocForwardTests : MainTests
         WithDocForward(sFolder => File.WriteAllText(Path.Combine(sFolder, "1.xml"),
             "<Document sReceiptNumber=\"DF-2024-17\" pCreated=\"2024-05-06T00:00:00\"><Item sCipher=\"DF100\" iAmount=\"25\" iInputPrice=\"0.8\"/></Document>"), () =>
         {
-            Choose(Open(), "Prevzem DF");
+            // End and Home move to the last and the first listed storage
+            CWndDocForward pWnd = Open();
+            foreach (Keys eKey in new[] { Keys.End, Keys.Home })
+            {
+                pWnd.BeginInvoke((Action)(() => pWnd.OnKeyDown(pWnd, new KeyEventArgs(eKey))));
+                MainSession.WaitFor(() => MainSession.On(pWnd, () => pWnd.m_pDataGrid.CurrentCell != null &&
+                    pWnd.m_pDataGrid.CurrentCell.RowIndex == (eKey == Keys.Home ? 0 : pWnd.m_pDataGrid.Rows.Count - 1)), eKey + " in the storages");
+            }
+            Choose(pWnd, "Prevzem DF");
             MainSession.WaitFor(() => m_pMain.Send("<GetDocuments iType=\"2\" sReceiptNumber=\"DF-2024-17\"/>")["Document"] != null, "import");
         });
 

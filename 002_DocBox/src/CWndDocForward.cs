@@ -311,7 +311,8 @@ partial class CWndDocForward : CWindow
             
             XmlDocument xml = new XmlDocument();
             xml.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns:soap=\"http://schemas.xmlsoap.org/soap/envelope/\"><soap:Body><LogIn xmlns=\"http://docforward.com\"><taxID>"+tax_id+"</taxID><password>"+password+"</password></LogIn></soap:Body></soap:Envelope>");
-            CWndDocForward.Send(xml, false, false, true);
+            if(CWndDocForward.Send(xml, false, false, true) == null)
+                return false;
             
             return true;
         }
@@ -396,12 +397,12 @@ partial class CWndDocForward : CWindow
                     break;
                 case Keys.Home:
                     if(m_pDataGrid.Rows.Count > 0)
-                        m_pDataGrid.CurrentCell = m_pDataGrid["sCipher", 0];
+                        m_pDataGrid.CurrentCell = m_pDataGrid["sCompany", 0];
                     e.Handled = true;
                     break;
                 case Keys.End:
                     if(m_pDataGrid.Rows.Count > 0)
-                        m_pDataGrid.CurrentCell = m_pDataGrid["sCipher", m_pDataGrid.Rows.Count - 1];
+                        m_pDataGrid.CurrentCell = m_pDataGrid["sCompany", m_pDataGrid.Rows.Count - 1];
                     e.Handled = true;
                     break;
             }
