@@ -430,7 +430,7 @@ partial class CWndPrintPreview : CWindow
                     pHtml.Append(GetHtmlContent(HtmlPrinterType.Html, pOutput));
                     pHtml.Append("</body></html>");
 
-                    if (pPrinter.Print(pHtml, sFile, sDocumentName, 1, 10, 10, 10, 10, m_sFooter) == false)
+                    if (pPrinter.Print(pHtml, sFile, sDocumentName, 1, m_iMarginTop, m_iMarginLeft, m_iMarginRight, m_iMarginBottom, m_sFooter) == false)
                     {
                         m_sLastError = pPrinter.m_sLastError;
                         if (bAlert) CDebug.Show(m_sLastError, CDebug.Error);
