@@ -514,7 +514,7 @@ class CWndProgress : CWindow
                 // shown as "01:00".
                 if (a_iMs > 10000 && iPercent > 0)
                 {
-                    var total = a_iMs * 100 / iPercent;
+                    var total = (int)Math.Min((long)a_iMs * 100 / iPercent, int.MaxValue);
                     var remaining = total - a_iMs;
                     if (m_iProgressToEnd == null) m_iProgressToEnd = remaining;
                     // Damps small upward jumps. If 60000 was shown and the new estimate is 65000,
