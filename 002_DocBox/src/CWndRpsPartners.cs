@@ -286,6 +286,7 @@ partial class CWndRpsPartners : CWindow {
             pWriter.Close();
             CHttpWebResponse pWebResponse=pWebRequest.GetResponse();
             Stream pResponseStream=pWebResponse.GetResponseStream();
+            try {
             // Parameters after ';' are dropped, so "text/xml; charset=utf-8" counts as "text/xml".
             // Any other media type, or none, yields null.
             string sMediaType=(pWebResponse.ContentType==null ? null : pWebResponse.ContentType.Split(';')[0].Trim());
@@ -298,6 +299,9 @@ partial class CWndRpsPartners : CWindow {
                 } catch(Exception) {
                     return null;
                 }
+            }
+            } finally {
+                pResponseStream.Close();
             }
         } catch(Exception) {
             return null;
