@@ -262,6 +262,7 @@ class CWndSync : CWindow
 	{
 		try
 		{
+			if(m_pInstance == this) m_pInstance = null;
 		}
 		catch(Exception pException)
 		{
