@@ -207,10 +207,9 @@ namespace DocBox
 			if( Description == null || Description.Equals( "" ) )
 			{
 				SetError( CTranslator.Translate( "AODocBox_5489C8D9", "Dodatni podatki o nakazilu niso podani." ), "TUjpEnvelope.Description" );
-				// This branch records an error but returns true, so every check after it (purpose
-				// code and all four parties) is skipped while LastError is still set. Callers
-				// cannot rely on the return value alone.
-				return true;
+				// This branch records an error and returns false, so every check after it (purpose
+				// code and all four parties) is skipped and LastError is set.
+				return false;
 			}
 
 			#endregion
