@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// Field order and the fixed 260 and 80 character buffers must match the native structure.
 /// </summary>
-[StructLayout(LayoutKind.Sequential)]
+[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 class SHFILEINFO
 {
 	public IntPtr hIcon;
