@@ -433,7 +433,7 @@ internal partial class CDbQuery
 		{
 			bool bResult = false;
 
-			if(m_pDataReader == null)
+			if(m_pDataReader == null || m_pDataReader.IsClosed)
 				return false;
 			else
 				bResult = m_pDataReader.HasRows;
@@ -610,7 +610,7 @@ internal partial class CDbQuery
 
 		try
 		{
-            aValues = new Object[m_pColumnIndexes.Count];
+            aValues = new Object[m_aColumnIndexes.Length];
 
             System.Diagnostics.Stopwatch fetchStopwatch = new System.Diagnostics.Stopwatch();
 
