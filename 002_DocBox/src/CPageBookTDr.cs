@@ -46,7 +46,7 @@ class TBookTDrRow : TBookTDrPeriodRow
 }
 
 /// <summary>
-/// The loaders and renderers of the TDr book; the page itself is built in CPageBookTDr.2.cs.
+/// The loaders and renderers of the TDr book; the page itself is built in CPageBookTDr.Screen.cs.
 /// </summary>
 internal partial class CPageBookTDr : CPage
 {
