@@ -104,7 +104,7 @@ public class TSDisplayTests
     public void BuildPutsTSDisplayBesideWellaRix()
     {
         string sOutput;
-        Assert.Equal(1, Run("--type=PartnerCD7220", out sOutput, Path.Combine(Root, "002_DocBox/bin", Path.GetFileName(Path.GetDirectoryName(Bin.TrimEnd('/'))), "net48")));
+        Assert.Equal(1, Run("--type=PartnerCD7220", out sOutput, Path.Combine(Root, "WellaRix/bin", Path.GetFileName(Path.GetDirectoryName(Bin.TrimEnd('/'))), "net48")));
         Assert.StartsWith("Usage: display.exe", sOutput);
     }
 

@@ -1,5 +1,5 @@
 // Stands in for Microsoft.JScript.JScriptCodeProvider of the framework's Microsoft.JScript.dll (JScript
-// .NET), which Mono does not ship. CJScript (002_DocBox/src/CJScript.cs) compiles a small JScript .NET
+// .NET), which Mono does not ship. CJScript (WellaRix/src/CJScript.cs) compiles a small JScript .NET
 // package with CompileAssemblyFromSource and calls its class through reflection; only that member is
 // here. The source is turned into plain JavaScript and run on the Jint engine: each class becomes a
 // constructor whose functions see each other (as class members do in JScript .NET, so that eval'd text

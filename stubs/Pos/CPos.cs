@@ -1,4 +1,4 @@
-// Stand-in for the classes of the other POS code base that CWndPayment (002_DocBox/src) was written
+// Stand-in for the classes of the other POS code base that CWndPayment (WellaRix/src) was written
 // against (its Pos, CCashier, CProforms, LoyaltESystem, PaymentTerms, CEditPayment, CNumericKeypad,
 // CBase, CGraphics, CEventHandler and CToolStripDropDownMenu). That code is not in this tree; these
 // replacements carry only the members CWndPayment calls and compute them from this program's own

@@ -1,6 +1,6 @@
 // Stand-in for the Internet Explorer COM interop assembly Interop.SHDocVw.dll ("Microsoft Internet
 // Controls", shdocvw.dll), which does not exist outside Windows. It declares only what
-// 002_DocBox/src/CWebBrowser.cs uses: the WebBrowser interface that WebBrowser.ActiveXInstance is
+// WellaRix/src/CWebBrowser.cs uses: the WebBrowser interface that WebBrowser.ActiveXInstance is
 // cast to, and its PrintTemplateTeardown event with the event's delegate. Nothing implements the
 // interface here: under Mono WebBrowser.ActiveXInstance is not available (NotSupportedException), so
 // the cast never yields an object and no print template teardown is ever raised.

@@ -1,4 +1,4 @@
-// Stands in for the application server of WellaRix.exe (002_DocBox); the original server is not in
+// Stands in for the application server of WellaRix.exe (WellaRix/); the original server is not in
 // the tree. This file is the console program and its HTTP side (README.md, "Service protocol"): it listens
 // on 127.0.0.1 only, takes one POST per request (plain, chunked and/or gzip/deflate body holding one
 // Packet) and answers 200 with the reply Packet (gzipped when the request accepts gzip).

@@ -1,4 +1,4 @@
-// Stands in for the application server of WellaRix.exe (002_DocBox); the original server is not in
+// Stands in for the application server of WellaRix.exe (WellaRix/); the original server is not in
 // the tree. This file answers one request Packet (README.md, "Service protocol"): it checks the session,
 // runs each command element in order and puts the answers of all of them in the reply Packet.
 using System;

@@ -1,4 +1,4 @@
-// Stands in for the application server of WellaRix.exe (002_DocBox); the original server is not in
+// Stands in for the application server of WellaRix.exe (WellaRix/); the original server is not in
 // the tree. This file keeps the stand-in's data: one XML file <Data> in the data folder, one element
 // per table (named like CCommon.m_aTables) holding one element per stored row. The file is written
 // back after every change.
@@ -13,7 +13,7 @@ using System.Xml;
 internal class CServiceStore
 {
 	/// <summary>
-	/// The tables of CCommon.m_aTables (002_DocBox/src/CCommon.cs), plus TServices for GetServices
+	/// The tables of CCommon.m_aTables (WellaRix/src/CCommon.cs), plus TServices for GetServices
 	/// and TTaxClauses for the tax clauses page. A tax clause is keyed by iTaxClause: its sTaxClause is the clause text.
 	/// TTemplates holds the ticket templates (CPageTickets), keyed by iTemplate: sTemplate is the template text.
 	/// TDeletedDocuments holds the documents EndOfStudy deleted (DeletedDocument rows, their items in Items).
