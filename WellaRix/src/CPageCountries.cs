@@ -118,7 +118,7 @@ partial class CPageCountries : CPage
 	{
 		get
 		{
-			String __st = "";
+			String sError = "";
 
 			//instance
 
@@ -129,11 +129,11 @@ partial class CPageCountries : CPage
 			}
 			catch(Exception e)
 			{
-				__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-				CDebug.Debug(__st);
-				CDebug.Write(__st);
-				CDebug.SendMail("Debug report",__st);
-				CDebug.Show(__st,CDebug.Error);
+				sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report",sError);
+				CDebug.Show(sError,CDebug.Error);
 			}
 
 			return m_pInstance;
@@ -142,7 +142,7 @@ partial class CPageCountries : CPage
 
 	public override void InitializePage()
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			System.Xml.XmlElement pElement;
@@ -185,17 +185,17 @@ partial class CPageCountries : CPage
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
 	public override void InitializeButtons()
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			// The base call runs first so that the three buttons shown here are applied on top of
@@ -207,17 +207,17 @@ partial class CPageCountries : CPage
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
 	public void Add()
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			// A null code opens the dialog in add mode, which lists catalogue countries not yet on
@@ -239,17 +239,17 @@ partial class CPageCountries : CPage
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
 	public void Update()
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			if(m_pDataGrid.CurrentRow==null)
@@ -274,17 +274,17 @@ partial class CPageCountries : CPage
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
 	public void Delete()
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			if(m_pDataGrid.CurrentRow==null)
@@ -317,17 +317,17 @@ partial class CPageCountries : CPage
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
 	public void OnKeyDown(Object pSender,KeyEventArgs pArguments)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			// Keys reach every page through the shared hook. Only the selected page acts, and an
@@ -343,17 +343,17 @@ partial class CPageCountries : CPage
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
 	public override void OnSubmit(Object pSender,EventArgs pArguments)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			// The toolbar buttons are shared between pages, so only the selected page responds.
@@ -371,17 +371,17 @@ partial class CPageCountries : CPage
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
 	public void OnDoubleClick(Object pSender,EventArgs pArguments)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			// A double-click on the grid edits the current row, the same as F2 and the Update
@@ -391,11 +391,11 @@ partial class CPageCountries : CPage
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 }

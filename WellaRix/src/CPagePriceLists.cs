@@ -23,7 +23,7 @@ public CPagePriceLists()
 bool globalBreak=false;
  try{
       int i;
-      string str__;
+      string sError;
       try{
 
       if(m_pInstance!=null){
@@ -35,8 +35,8 @@ bool globalBreak=false;
       ((Panel)this).Text=CTranslator.Translate(
         "PagePriceLists"+"_"+"53B54116","Posebni ceniki");
       m_pLayout=new CPanel();
-      StringBuilder pBuilder__=new StringBuilder();
-      pBuilder__.Append((
+      StringBuilder pBuilder=new StringBuilder();
+      pBuilder.Append((
              "<table>"+
              @"<tr height=""22px""><td width=""*"" style=""font-weight: bold"">"+
              CTranslator.Translate(
@@ -44,7 +44,7 @@ bool globalBreak=false;
       // Cell ids built here, such as "pPriceListTitle[3]", must match the lookups that add the
       // text boxes further down.
       for(i=1;i<=5;i++){
-          pBuilder__.Append(
+          pBuilder.Append(
              @"<tr height=""22px""><td width=""130px"">"+
              String.Format(CTranslator.Translate(
         "PagePriceLists"+"_"+"53B549B2","Cenik {0}"),
@@ -53,12 +53,12 @@ bool globalBreak=false;
              i+
              @"]""></td></tr>");
       }
-      pBuilder__.Append(@"<tr height=""10px""></tr><tr height=""22px""><td width=""*"" style=""font-weight: bold"">"+
+      pBuilder.Append(@"<tr height=""10px""></tr><tr height=""22px""><td width=""*"" style=""font-weight: bold"">"+
             CTranslator.Translate(
         "PagePriceLists"+"_"+"53B5470D","Nazivi posebnih cen")+@"</td></tr>");
       // Price columns start at 2, and each one gets two rows: the net title and the plain title.
       for(i=2;i<=5;i++){
-          pBuilder__.Append(
+          pBuilder.Append(
           @"<tr height=""22px""><td width=""130px"">"+
             String.Format(CTranslator.Translate(
         "PagePriceLists"+"_"+"53B54222","Cena {0} brez DDV"),i)+
@@ -72,47 +72,47 @@ bool globalBreak=false;
             i+
             @"]""></td></tr>");
       }
-      pBuilder__.Append("</table>");
-      m_pLayout.Initialize(pBuilder__.ToString());
+      pBuilder.Append("</table>");
+      m_pLayout.Initialize(pBuilder.ToString());
 
       Controls.Add(m_pLayout);
 
       m_pPriceListsTitles=new Hashtable();
       for(i=1;i<=5;i++){
-          CTextBox pPriceListTitle__=new CTextBox(typeof(string));
-          pPriceListTitle__.m_bCapsLock=false;
-          pPriceListTitle__.ValueChanged+=new EventHandler(OnValueChanged);
+          CTextBox pPriceListTitle=new CTextBox(typeof(string));
+          pPriceListTitle.m_bCapsLock=false;
+          pPriceListTitle.ValueChanged+=new EventHandler(OnValueChanged);
           m_pLayout["pPriceListTitle["+i+"]"].Controls.Add(
-            pPriceListTitle__);
+            pPriceListTitle);
 
           // The key doubles as the XML attribute name used by InitializePage and OnValueChanged,
           // for example "sPriceListTitle1".
-          m_pPriceListsTitles["sPriceListTitle"+i]=pPriceListTitle__;
+          m_pPriceListsTitles["sPriceListTitle"+i]=pPriceListTitle;
       }
       m_pValuesTitles=new Hashtable();
       for(i=2;i<=5;i++){
-          CTextBox pValueNettTitle__=new CTextBox(typeof(string));
-          pValueNettTitle__.m_bCapsLock=false;
-          pValueNettTitle__.ValueChanged+=new EventHandler(OnValueChanged);
+          CTextBox pValueNettTitle=new CTextBox(typeof(string));
+          pValueNettTitle.m_bCapsLock=false;
+          pValueNettTitle.ValueChanged+=new EventHandler(OnValueChanged);
           m_pLayout["pValueNettTitle["+i+"]"].Controls.Add(
-            pValueNettTitle__);
-          m_pValuesTitles["sValueNettTitle"+i]=pValueNettTitle__;
+            pValueNettTitle);
+          m_pValuesTitles["sValueNettTitle"+i]=pValueNettTitle;
 
-          CTextBox pValueTitle__=new CTextBox(typeof(string));
-          pValueTitle__.m_bCapsLock=false;
-          pValueTitle__.ValueChanged+=new EventHandler(OnValueChanged);
-          m_pLayout["pValueTitle["+i+"]"].Controls.Add(pValueTitle__);
-          m_pValuesTitles["sValueTitle"+i]=pValueTitle__;
+          CTextBox pValueTitle=new CTextBox(typeof(string));
+          pValueTitle.m_bCapsLock=false;
+          pValueTitle.ValueChanged+=new EventHandler(OnValueChanged);
+          m_pLayout["pValueTitle["+i+"]"].Controls.Add(pValueTitle);
+          m_pValuesTitles["sValueTitle"+i]=pValueTitle;
       }
         globalBreak=true;
         return;
-      }catch(Exception exception__){
-          str__=exception__.Message+"("+exception__.StackTrace+
+      }catch(Exception pException){
+          sError=pException.Message+"("+pException.StackTrace+
              ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-          CDebug.Debug(str__);
-          CDebug.Write(str__);
-          CDebug.SendMail("Debug report",str__);
-          CDebug.Show(str__,CDebug.Error);
+          CDebug.Debug(sError);
+          CDebug.Write(sError);
+          CDebug.SendMail("Debug report",sError);
+          CDebug.Show(sError,CDebug.Error);
           globalBreak=true;
           return;
       }
@@ -127,16 +127,16 @@ bool globalBreak=false;
 
 private void ReleaseResources()
 {
-string str__;
+string sError;
   try{
 
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
@@ -145,18 +145,18 @@ string str__;
 public static CPagePriceLists Instance
 {
     get
-    {string str__;
+    {string sError;
       try{
             if(m_pInstance==null){
                 m_pInstance=new CPagePriceLists();
             }
-      }catch(Exception exception__){
-          str__=exception__.Message+"("+exception__.StackTrace+
+      }catch(Exception pException){
+          sError=pException.Message+"("+pException.StackTrace+
              ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
       }
       return m_pInstance;
     }
@@ -170,62 +170,62 @@ public static CPagePriceLists Instance
 public override void InitializePage()
 {
 int i;
-string str__;
+string sError;
   try{
 
       for(i=1;i<=5;i++){
-          CTextBox pPriceListTitle__=m_pPriceListsTitles[
+          CTextBox pPriceListTitle=m_pPriceListsTitles[
             "sPriceListTitle"+i] as CTextBox;
 
           // Events are disabled so that loading a value does not raise OnValueChanged and write it
           // straight back to the file.
-          pPriceListTitle__.m_bEventsDisabled=true;
-          pPriceListTitle__.m_pValue=CXml.XmlToObj(typeof(string),
+          pPriceListTitle.m_bEventsDisabled=true;
+          pPriceListTitle.m_pValue=CXml.XmlToObj(typeof(string),
             COptions.m_pOptions["Options"]["PriceLists"]["PriceListsTitles"].
             GetAttribute("sPriceListTitle"+i))
             as string;
-          pPriceListTitle__.m_bEventsDisabled=false;
+          pPriceListTitle.m_bEventsDisabled=false;
       }
       for(i=2;i<=5;i++){
-          CTextBox pValueNettTitle__=m_pValuesTitles[
+          CTextBox pValueNettTitle=m_pValuesTitles[
             "sValueNettTitle"+i] as CTextBox;
-          pValueNettTitle__.m_bEventsDisabled=true;
-          pValueNettTitle__.m_pValue=CXml.XmlToObj(typeof(string),
+          pValueNettTitle.m_bEventsDisabled=true;
+          pValueNettTitle.m_pValue=CXml.XmlToObj(typeof(string),
             COptions.m_pOptions["Options"]["PriceLists"]["ValuesTitles"].
             GetAttribute("sValueNettTitle"+i))
             as string;
-          pValueNettTitle__.m_bEventsDisabled=false;
+          pValueNettTitle.m_bEventsDisabled=false;
 
-          CTextBox pValueTitle__=m_pValuesTitles[
+          CTextBox pValueTitle=m_pValuesTitles[
             "sValueTitle"+i] as CTextBox;
-          pValueTitle__.m_bEventsDisabled=true;
-          pValueTitle__.m_pValue=CXml.XmlToObj(typeof(string),
+          pValueTitle.m_bEventsDisabled=true;
+          pValueTitle.m_pValue=CXml.XmlToObj(typeof(string),
             COptions.m_pOptions["Options"]["PriceLists"]["ValuesTitles"].
             GetAttribute("sValueTitle"+i))
             as string;
-          pValueTitle__.m_bEventsDisabled=false;
+          pValueTitle.m_bEventsDisabled=false;
       }
       InitializeScreen();
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 public void InitializeScreen()
-{string str__;
+{string sError;
   try{
 
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 
@@ -235,53 +235,53 @@ public void InitializeScreen()
 /// </summary>
 public void OnValueChanged(object a,EventArgs b)
 {
-string str__;
-string sKey__;
+string sError;
+string sKey;
   try{
-      foreach(DictionaryEntry pDictionaryEntry__ in m_pPriceListsTitles){
-          sKey__=pDictionaryEntry__.Key as string;
-          CTextBox pValue__=pDictionaryEntry__.Value as CTextBox;
-          if(a==pValue__){
+      foreach(DictionaryEntry pDictionaryEntry in m_pPriceListsTitles){
+          sKey=pDictionaryEntry.Key as string;
+          CTextBox pValue=pDictionaryEntry.Value as CTextBox;
+          if(a==pValue){
               COptions.m_pOptions["Options"]["PriceLists"]["PriceListsTitles"].
-                SetAttribute(sKey__,
-                CXml.ObjToXml(pValue__.m_pValue));
+                SetAttribute(sKey,
+                CXml.ObjToXml(pValue.m_pValue));
 
               COptions.SaveOptions();
           }
       }
-      foreach(DictionaryEntry pDictionaryEntry__ in m_pValuesTitles){
-          sKey__=pDictionaryEntry__.Key as string;
-          CTextBox pValue__=pDictionaryEntry__.Value as CTextBox;
-          if(a==pValue__){
+      foreach(DictionaryEntry pDictionaryEntry in m_pValuesTitles){
+          sKey=pDictionaryEntry.Key as string;
+          CTextBox pValue=pDictionaryEntry.Value as CTextBox;
+          if(a==pValue){
               COptions.m_pOptions["Options"]["PriceLists"]["ValuesTitles"].
-                SetAttribute(sKey__,
-                CXml.ObjToXml(pValue__.m_pValue));
+                SetAttribute(sKey,
+                CXml.ObjToXml(pValue.m_pValue));
 
               COptions.SaveOptions();
           }
       }
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 
 public override void OnSubmit(object a,EventArgs b)
 {
-string str__;
+string sError;
   try{
 
-  }catch(Exception exception__){
-      str__=exception__.Message.ToString()+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message.ToString()+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 protected override void Dispose(bool a)

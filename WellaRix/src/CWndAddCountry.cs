@@ -121,7 +121,7 @@ partial class CWndAddCountry : CWindow
 	{
 		get
 		{
-			String __st = "";
+			String sError = "";
 
 			//instance
 
@@ -132,11 +132,11 @@ partial class CWndAddCountry : CWindow
 			}
 			catch(Exception e)
 			{
-				__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-				CDebug.Debug(__st);
-				CDebug.Write(__st);
-				CDebug.SendMail("Debug report",__st);
-				CDebug.Show(__st,CDebug.Error);
+				sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report",sError);
+				CDebug.Show(sError,CDebug.Error);
 			}
 
 			return m_pInstance;
@@ -309,24 +309,24 @@ partial class CWndAddCountry : CWindow
 
 	public void OnShown(Object pSender,EventArgs pArguments)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			m_pCountry.Focus();
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
 	public void OnValueChanged(Object pSender,EventArgs pArguments)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			if(pSender==m_pCountry)
@@ -356,17 +356,17 @@ partial class CWndAddCountry : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
 	public void OnKeyDown(Object pSender,KeyEventArgs pArguments)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			// The "potrdi" shortcut button reaches this handler as F12 through CWindow.OnSubmit.
@@ -378,11 +378,11 @@ partial class CWndAddCountry : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -393,7 +393,7 @@ partial class CWndAddCountry : CWindow
 	/// </summary>
 	public void Submit()
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			String sCountry=m_pCountry.m_pValue as string;
@@ -433,11 +433,11 @@ partial class CWndAddCountry : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 }

@@ -52,7 +52,7 @@ public readonly Dictionary<int,Hashtable> m_pAmountActions;
 public CButton m_pAllDays;
 
 public CWndAddPriceAction()
-{string str__;
+{string sError;
   try{
       // A second construction returns early with nothing built, so callers use Instance.
       if(m_pInstance!=null){
@@ -71,14 +71,14 @@ public CWndAddPriceAction()
       Resize+=OnResize;
       Closing+=OnClosing;
       KeyPreview=true;
-      XmlElement pOptions__=COptions.m_pOptions["Options"]["WndAddPriceAction"];
-      if(pOptions__!=null&&pOptions__.GetAttribute("iWidth")!=""&&pOptions__.GetAttribute("iHeight")!=""){
-          Size=new Size((int)CXml.XmlToObj(typeof(int),pOptions__.GetAttribute("iWidth")),(int)CXml.XmlToObj(typeof(int),pOptions__.GetAttribute("iHeight")));
+      XmlElement pOptions=COptions.m_pOptions["Options"]["WndAddPriceAction"];
+      if(pOptions!=null&&pOptions.GetAttribute("iWidth")!=""&&pOptions.GetAttribute("iHeight")!=""){
+          Size=new Size((int)CXml.XmlToObj(typeof(int),pOptions.GetAttribute("iWidth")),(int)CXml.XmlToObj(typeof(int),pOptions.GetAttribute("iHeight")));
       }
 
-      string sDays__="";
+      string sDays="";
       for(int i=0;i<=6;i++){
-          sDays__+="<td width=\"50px\" id=\"pDays["+i+"]\"></td>";
+          sDays+="<td width=\"50px\" id=\"pDays["+i+"]\"></td>";
       }
       m_pLayout=new CPanel();
       m_pLayout.Initialize(
@@ -102,7 +102,7 @@ public CWndAddPriceAction()
         "</tr>"+
         "<tr height=\"22px\">"+
           "<td width=\"100px\">"+CXml.Escape(CTranslator.Translate("WndAddPriceAction"+"_"+"4BBF2595","Dnevi"))+"</td>"+
-          sDays__+
+          sDays+
           "<td width=\"80px\" id=\"pAllDays\"></td>"+
         "</tr>"+
         "<tr height=\"22px\" id=\"pPartnersPanel\">"+
@@ -163,24 +163,24 @@ public CWndAddPriceAction()
         "</table>");
       Controls.Add(m_pLayout);
 
-      CPanel pButtons__=new CPanel();
-      pButtons__.Initialize(
+      CPanel pButtons=new CPanel();
+      pButtons.Initialize(
         "<table bgcolor=\"#808080\">"+
         "<tr height=\"*\">"+
         "<td width=\"*\" id=\"pShortcutsLeft\"></td>"+
         "<td width=\"200px\" id=\"pShortcutsRight\"></td>"+
         "</tr>"+
         "</table>");
-      m_pLayout["pShortcuts"].Controls.Add(pButtons__);
-      FlowLayoutPanel pShortcutsLeft__=new FlowLayoutPanel();
-      pShortcutsLeft__.Dock=DockStyle.Fill;
-      pButtons__["pShortcutsLeft"].Controls.Add(pShortcutsLeft__);
-      FlowLayoutPanel pShortcutsRight__=new FlowLayoutPanel();
-      pShortcutsRight__.Dock=DockStyle.Fill;
-      pShortcutsRight__.FlowDirection=FlowDirection.RightToLeft;
-      pButtons__["pShortcutsRight"].Controls.Add(pShortcutsRight__);
-      AddShortcutButton(pShortcutsLeft__,Keys.Escape,CTranslator.Translate("WndAddPriceAction"+"_"+"CANCELLOWER","prekliči"));
-      m_pSubmit=AddShortcutButton(pShortcutsRight__,Keys.F12,CTranslator.Translate("WndAddPriceAction"+"_"+"SUBMITLOWER","potrdi"));
+      m_pLayout["pShortcuts"].Controls.Add(pButtons);
+      FlowLayoutPanel pShortcutsLeft=new FlowLayoutPanel();
+      pShortcutsLeft.Dock=DockStyle.Fill;
+      pButtons["pShortcutsLeft"].Controls.Add(pShortcutsLeft);
+      FlowLayoutPanel pShortcutsRight=new FlowLayoutPanel();
+      pShortcutsRight.Dock=DockStyle.Fill;
+      pShortcutsRight.FlowDirection=FlowDirection.RightToLeft;
+      pButtons["pShortcutsRight"].Controls.Add(pShortcutsRight);
+      AddShortcutButton(pShortcutsLeft,Keys.Escape,CTranslator.Translate("WndAddPriceAction"+"_"+"CANCELLOWER","prekliči"));
+      m_pSubmit=AddShortcutButton(pShortcutsRight,Keys.F12,CTranslator.Translate("WndAddPriceAction"+"_"+"SUBMITLOWER","potrdi"));
       m_pSubmit.BackColor=ColorTranslator.FromHtml("#16D535");
       m_pSubmit.m_pBorderColor=ColorTranslator.FromHtml("#565656");
 
@@ -210,7 +210,7 @@ public CWndAddPriceAction()
       m_pLayout["pTimeEnd"].Controls.Add(m_pTimeEnd);
 
       // The seven weekday boxes, keyed 0 (Monday) to 6 (Sunday).
-      string[] aDays__=new string[]{
+      string[] aDays=new string[]{
         CTranslator.Translate("WndAddPriceAction"+"_"+"MONDAY","Pon"),
         CTranslator.Translate("WndAddPriceAction"+"_"+"TUESDAY","Tor"),
         CTranslator.Translate("WndAddPriceAction"+"_"+"WEDNESDAY","Sre"),
@@ -220,10 +220,10 @@ public CWndAddPriceAction()
         CTranslator.Translate("WndAddPriceAction"+"_"+"SUNDAY","Ned")};
       m_pDays=new Hashtable();
       for(int i=0;i<=6;i++){
-          CCheckBox pDay__=new CCheckBox();
-          pDay__.Text=aDays__[i];
-          m_pDays[i]=pDay__;
-          m_pLayout["pDays["+i+"]"].Controls.Add(pDay__);
+          CCheckBox pDay=new CCheckBox();
+          pDay.Text=aDays[i];
+          m_pDays[i]=pDay;
+          m_pLayout["pDays["+i+"]"].Controls.Add(pDay);
       }
       m_pAllDays=new CButton();
       m_pAllDays.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"ALLDAYS","Vsi dnevi");
@@ -316,27 +316,27 @@ public CWndAddPriceAction()
       m_pItemDelete.Text=CTranslator.Translate("WndAddPriceAction"+"_"+"DELETELOWER","odstrani");
       m_pItemDelete.Submit+=OnSubmit;
       m_pLayout["pItemDelete"].Controls.Add(m_pItemDelete);
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 private void ReleaseResources()
 {
-string str__;
+string sError;
   try{
 
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
@@ -346,18 +346,18 @@ string str__;
 public static CWndAddPriceAction Instance
 {
     get
-    {string str__;
+    {string sError;
       try{
             if(m_pInstance==null){
                 m_pInstance=new CWndAddPriceAction();
             }
-      }catch(Exception exception__){
-          str__=exception__.Message+"("+exception__.StackTrace+
+      }catch(Exception pException){
+          sError=pException.Message+"("+pException.StackTrace+
              ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
       }
       return m_pInstance;
     }
@@ -370,67 +370,67 @@ public static CWndAddPriceAction Instance
 public void PositionPanel()
 {
 // Pixel heights used for a section that is not in specific mode.
-int iMaxRowsPanel__=22;
-int iMaxRowsGrid__=44;
-string str__;
+int iMaxRowsPanel=22;
+int iMaxRowsGrid=44;
+string sError;
   try{
-      int iChecked__=0;
+      int iChecked=0;
       if(m_pPartnersSpecific.Checked){
-        iChecked__++;
+        iChecked++;
       }
       if(m_pItemsSpecific.Checked){
-        iChecked__++;
+        iChecked++;
       }
-      decimal iValue__;
-      if(iChecked__==0){
-        CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeight=iMaxRowsPanel__;
+      decimal iValue;
+      if(iChecked==0){
+        CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeight=iMaxRowsPanel;
         CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeightUnit=CPanel.Unit.Pixel;
-        CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeight=iMaxRowsGrid__;
+        CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeight=iMaxRowsGrid;
         CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeightUnit=CPanel.Unit.Pixel;
       }else{
-        int iMax__=0;
-        if(iChecked__==1){
-          iMax__=50;
+        int iMax=0;
+        if(iChecked==1){
+          iMax=50;
         }
-        if(iChecked__==2){
-          iMax__=50;
+        if(iChecked==2){
+          iMax=50;
         }
-        if(iChecked__==3){
-          iMax__=33;
+        if(iChecked==3){
+          iMax=33;
         }
         if(m_pPartnersSpecific.Checked){
-          iValue__=iMax__;
-          CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeight=iValue__;
+          iValue=iMax;
+          CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeight=iValue;
           CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeightUnit=CPanel.Unit.Percent;
         }else{
-          iValue__=iMaxRowsPanel__;
-          CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeight=iValue__;
+          iValue=iMaxRowsPanel;
+          CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeight=iValue;
           CPanel.Container(m_pLayout["pPartnersPanel"]).m_iHeightUnit=CPanel.Unit.Pixel;
         }
         if(m_pItemsSpecific.Checked){
-          iValue__=iMax__;
-          CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeight=iValue__;
+          iValue=iMax;
+          CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeight=iValue;
           CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeightUnit=CPanel.Unit.Percent;
         }else{
-          iValue__=iMaxRowsGrid__;
-          CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeight=iValue__;
+          iValue=iMaxRowsGrid;
+          CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeight=iValue;
           CPanel.Container(m_pLayout["pItemsPanel"]).m_iHeightUnit=CPanel.Unit.Pixel;
         }
       }
 
       // The heights set above take effect only when the layout is recomputed here.
       m_pLayout.PositionPanel();
-  }catch(Exception exception__){
-      str__=exception__.Message.ToString()+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message.ToString()+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 public void DeletePartner()
-{string str__;
+{string sError;
   try{
       // When no row is selected, nothing is removed and the user is told instead.
       if(m_pPartnersGrid.CurrentRow==null){
@@ -440,13 +440,13 @@ public void DeletePartner()
           return;
       }
       m_pPartnersGrid.Rows.Remove(m_pPartnersGrid.CurrentRow);
-  }catch(Exception exception__){
-      str__=exception__.Message.ToString()+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message.ToString()+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
@@ -455,7 +455,7 @@ public void DeletePartner()
 /// </summary>
 public void InitializePartner()
 {
-string str__;
+string sError;
   try{
       // Events are disabled around each programmatic write so the search box does not react as if
       // the user had typed.
@@ -463,27 +463,27 @@ string str__;
       m_pPartnerSearch.m_pValue=null;
       m_pPartnerSearch.m_bEventsDisabled=false;
       if(m_iPartner!=null){
-          CCommunicationDocument pReq__=new CCommunicationDocument();
-          pReq__["Packet"].AppendChild(pReq__.CreateElement("GetPartners"));
-          pReq__["Packet"]["GetPartners"].SetAttribute("iPartner",CXml.ObjToXml(m_iPartner));
-          CCommunicationDocument pRes__=CManager.Send(CManager.m_pSession,pReq__,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false, true, false) as CCommunicationDocument;
-          XmlElement pPartner__=pRes__["Packet"]["Partner"];
-          string sTitle__=CXml.XmlToObj(typeof(string),pPartner__.Attributes["sTitle"].Value) as string;
+          CCommunicationDocument pReq=new CCommunicationDocument();
+          pReq["Packet"].AppendChild(pReq.CreateElement("GetPartners"));
+          pReq["Packet"]["GetPartners"].SetAttribute("iPartner",CXml.ObjToXml(m_iPartner));
+          CCommunicationDocument pRes=CManager.Send(CManager.m_pSession,pReq,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false, true, false) as CCommunicationDocument;
+          XmlElement pPartner=pRes["Packet"]["Partner"];
+          string sTitle=CXml.XmlToObj(typeof(string),pPartner.Attributes["sTitle"].Value) as string;
           m_pPartnerSearch.m_bEventsDisabled=true;
-          m_pPartnerSearch.m_pValue=sTitle__;
+          m_pPartnerSearch.m_pValue=sTitle;
           m_pPartnerSearch.m_bEventsDisabled=false;
       }
-  }catch(Exception exception__){
-      str__=exception__.Message.ToString()+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message.ToString()+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 public void DeleteItem()
-{string str__;
+{string sError;
   try{
       if(m_pItemsGrid.CurrentRow==null){
           CDebug.Show(CTranslator.Translate(
@@ -492,39 +492,39 @@ public void DeleteItem()
           return;
       }
       m_pItemsGrid.Rows.Remove(m_pItemsGrid.CurrentRow);
-  }catch(Exception exception__){
-      str__=exception__.Message.ToString()+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message.ToString()+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
 /// Works like InitializePartner for m_iItem, except that a missing item is reported to the user.
 /// </summary>
 public void InitializeItem()
-{CCommunicationDocument pReq__;
-string str__;
+{CCommunicationDocument pReq;
+string sError;
    try{m_pItemSearch.m_bEventsDisabled=true;
       m_pItemSearch.m_pValue=null;
       m_pItemSearch.m_bEventsDisabled=false;
       if(m_iItem!=null){
-          pReq__=new CCommunicationDocument();
-          pReq__["Packet"].AppendChild(pReq__.CreateElement("GetItems"));
-          pReq__["Packet"]["GetItems"].SetAttribute("iRegion",CXml.ObjToXml(CManager.Region));
-          pReq__["Packet"]["GetItems"].SetAttribute("bEmptyRegions",CXml.ObjToXml(true));
-          pReq__["Packet"]["GetItems"].SetAttribute("bEmptyLanguages",CXml.ObjToXml(true));
-          pReq__["Packet"]["GetItems"].SetAttribute("sLanguage",CXml.ObjToXml(CManager.RegistryLanguage));
-          pReq__["Packet"]["GetItems"].SetAttribute("iItem",CXml.ObjToXml(m_iItem));
-          CCommunicationDocument pRes__;
-          pRes__=CManager.Send(CManager.m_pSession,pReq__,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
-          XmlElement pItem__;
-          pItem__=pRes__["Packet"]["Item"];
-          if(pItem__!=null){
+          pReq=new CCommunicationDocument();
+          pReq["Packet"].AppendChild(pReq.CreateElement("GetItems"));
+          pReq["Packet"]["GetItems"].SetAttribute("iRegion",CXml.ObjToXml(CManager.Region));
+          pReq["Packet"]["GetItems"].SetAttribute("bEmptyRegions",CXml.ObjToXml(true));
+          pReq["Packet"]["GetItems"].SetAttribute("bEmptyLanguages",CXml.ObjToXml(true));
+          pReq["Packet"]["GetItems"].SetAttribute("sLanguage",CXml.ObjToXml(CManager.RegistryLanguage));
+          pReq["Packet"]["GetItems"].SetAttribute("iItem",CXml.ObjToXml(m_iItem));
+          CCommunicationDocument pRes;
+          pRes=CManager.Send(CManager.m_pSession,pReq,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+          XmlElement pItem;
+          pItem=pRes["Packet"]["Item"];
+          if(pItem!=null){
               m_pItemSearch.m_bEventsDisabled=true;
-              m_pItemSearch.m_pValue=CXml.XmlToObj(typeof(string),pItem__.Attributes["sTitle"].Value) as string;
+              m_pItemSearch.m_pValue=CXml.XmlToObj(typeof(string),pItem.Attributes["sTitle"].Value) as string;
               m_pItemSearch.m_bEventsDisabled=false;
           }else{
               CDebug.Show(CTranslator.Translate(
@@ -534,13 +534,13 @@ string str__;
                 m_iItem=null;
           }
       }
-  }catch(Exception exception__){
-      str__=exception__.Message.ToString()+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message.ToString()+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
@@ -548,7 +548,7 @@ string str__;
 /// today, the whole day, every weekday, everyone, every item.
 /// </summary>
 public void OnLoad(object a,EventArgs b)
-{string str__;
+{string sError;
   try{
       // The rows of the previous showing go; the current cell first, so the grid checks no cell
       // of a row that is being removed.
@@ -561,19 +561,19 @@ public void OnLoad(object a,EventArgs b)
       m_iItem=null;
       m_pPartnerSearch.m_pValue=null;
       m_pItemSearch.m_pValue=null;
-      XmlElement pPriceAction__=null;
+      XmlElement pPriceAction=null;
       if(m_iPriceAction!=null){
-          CCommunicationDocument pReq__=new CCommunicationDocument();
-          pReq__["Packet"].AppendChild(pReq__.CreateElement("GetPriceActions"));
-          pReq__["Packet"]["GetPriceActions"].SetAttribute("iPriceAction",CXml.ObjToXml(m_iPriceAction));
-          CCommunicationDocument pRes__=CManager.Send(CManager.m_pSession,pReq__,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
-          if(pRes__==null){
+          CCommunicationDocument pReq=new CCommunicationDocument();
+          pReq["Packet"].AppendChild(pReq.CreateElement("GetPriceActions"));
+          pReq["Packet"]["GetPriceActions"].SetAttribute("iPriceAction",CXml.ObjToXml(m_iPriceAction));
+          CCommunicationDocument pRes=CManager.Send(CManager.m_pSession,pReq,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+          if(pRes==null){
               DialogResult=DialogResult.Abort;
               return;
           }
-          pPriceAction__=pRes__["Packet"]["PriceAction"];
+          pPriceAction=pRes["Packet"]["PriceAction"];
       }
-      if(pPriceAction__==null){
+      if(pPriceAction==null){
           m_pTitle.m_pValue=null;
           m_pActive.Checked=true;
           m_pDateBegin.Value=DateTime.Today;
@@ -587,101 +587,101 @@ public void OnLoad(object a,EventArgs b)
           m_pItemsAll.Checked=true;
           m_pItemDiscount.m_pValue=null;
       }else{
-          m_pTitle.m_pValue=CXml.XmlToObj(typeof(string),pPriceAction__.GetAttribute("sTitle"));
-          m_pActive.Checked=pPriceAction__.GetAttribute("bActive")!=""&&(bool)CXml.XmlToObj(typeof(bool),pPriceAction__.GetAttribute("bActive"));
-          if(pPriceAction__.GetAttribute("pDateBegin")!=""){
-              m_pDateBegin.Value=(DateTime)CXml.XmlToObj(typeof(DateTime),pPriceAction__.GetAttribute("pDateBegin"));
+          m_pTitle.m_pValue=CXml.XmlToObj(typeof(string),pPriceAction.GetAttribute("sTitle"));
+          m_pActive.Checked=pPriceAction.GetAttribute("bActive")!=""&&(bool)CXml.XmlToObj(typeof(bool),pPriceAction.GetAttribute("bActive"));
+          if(pPriceAction.GetAttribute("pDateBegin")!=""){
+              m_pDateBegin.Value=(DateTime)CXml.XmlToObj(typeof(DateTime),pPriceAction.GetAttribute("pDateBegin"));
           }
-          if(pPriceAction__.GetAttribute("pDateEnd")!=""){
-              m_pDateEnd.Value=(DateTime)CXml.XmlToObj(typeof(DateTime),pPriceAction__.GetAttribute("pDateEnd"));
+          if(pPriceAction.GetAttribute("pDateEnd")!=""){
+              m_pDateEnd.Value=(DateTime)CXml.XmlToObj(typeof(DateTime),pPriceAction.GetAttribute("pDateEnd"));
           }
-          if(pPriceAction__.GetAttribute("pTimeBegin")!=""){
-              m_pTimeBegin.Value=(DateTime)CXml.XmlToObj(typeof(DateTime),pPriceAction__.GetAttribute("pTimeBegin"));
+          if(pPriceAction.GetAttribute("pTimeBegin")!=""){
+              m_pTimeBegin.Value=(DateTime)CXml.XmlToObj(typeof(DateTime),pPriceAction.GetAttribute("pTimeBegin"));
           }
-          if(pPriceAction__.GetAttribute("pTimeEnd")!=""){
-              m_pTimeEnd.Value=(DateTime)CXml.XmlToObj(typeof(DateTime),pPriceAction__.GetAttribute("pTimeEnd"));
+          if(pPriceAction.GetAttribute("pTimeEnd")!=""){
+              m_pTimeEnd.Value=(DateTime)CXml.XmlToObj(typeof(DateTime),pPriceAction.GetAttribute("pTimeEnd"));
           }
           // sDays lists the titles of the checked weekdays, as the page shows them.
-          List<string> aDays__=new List<string>(pPriceAction__.GetAttribute("sDays").Split(new string[]{", "},StringSplitOptions.RemoveEmptyEntries));
+          List<string> aDays=new List<string>(pPriceAction.GetAttribute("sDays").Split(new string[]{", "},StringSplitOptions.RemoveEmptyEntries));
           for(int i=0;i<=6;i++){
-              CCheckBox pDay__=m_pDays[i] as CCheckBox;
-              pDay__.Checked=aDays__.Contains(pDay__.Text);
+              CCheckBox pDay=m_pDays[i] as CCheckBox;
+              pDay.Checked=aDays.Contains(pDay.Text);
           }
-          string iPartners__=pPriceAction__.GetAttribute("iPartnersType");
-          m_pPartnersEveryone.Checked=iPartners__==""||iPartners__=="0";
-          m_pPartnersSpecific.Checked=iPartners__=="1";
-          m_pPartnersAllPartners.Checked=iPartners__=="2";
-          m_pItemsAll.Checked=pPriceAction__.GetAttribute("iItemsType")!="1";
-          m_pItemsSpecific.Checked=pPriceAction__.GetAttribute("iItemsType")=="1";
-          m_pItemDiscount.m_pValue=pPriceAction__.GetAttribute("iDiscount")==""?null:CXml.XmlToObj(typeof(decimal),pPriceAction__.GetAttribute("iDiscount"));
+          string iPartners=pPriceAction.GetAttribute("iPartnersType");
+          m_pPartnersEveryone.Checked=iPartners==""||iPartners=="0";
+          m_pPartnersSpecific.Checked=iPartners=="1";
+          m_pPartnersAllPartners.Checked=iPartners=="2";
+          m_pItemsAll.Checked=pPriceAction.GetAttribute("iItemsType")!="1";
+          m_pItemsSpecific.Checked=pPriceAction.GetAttribute("iItemsType")=="1";
+          m_pItemDiscount.m_pValue=pPriceAction.GetAttribute("iDiscount")==""?null:CXml.XmlToObj(typeof(decimal),pPriceAction.GetAttribute("iDiscount"));
 
           // the titles of the chosen partners and items come from their registries
-          CCommunicationDocument pReq__=new CCommunicationDocument();
-          foreach(XmlNode pNode__ in pPriceAction__.ChildNodes){
-              XmlElement pChild__=pNode__ as XmlElement;
-              if(pChild__==null){
+          CCommunicationDocument pReq=new CCommunicationDocument();
+          foreach(XmlNode pNode in pPriceAction.ChildNodes){
+              XmlElement pChild=pNode as XmlElement;
+              if(pChild==null){
                   continue;
               }
-              if(pChild__.Name=="Partner"){
-                  XmlElement pGet__=pReq__.CreateElement("GetPartners");
-                  pGet__.SetAttribute("iPartner",pChild__.GetAttribute("iPartner"));
-                  pReq__["Packet"].AppendChild(pGet__);
+              if(pChild.Name=="Partner"){
+                  XmlElement pGet=pReq.CreateElement("GetPartners");
+                  pGet.SetAttribute("iPartner",pChild.GetAttribute("iPartner"));
+                  pReq["Packet"].AppendChild(pGet);
               }
-              if(pChild__.Name=="Item"){
-                  XmlElement pGet__=pReq__.CreateElement("GetItems");
-                  pGet__.SetAttribute("iRegion",CXml.ObjToXml(CManager.Region));
-                  pGet__.SetAttribute("bEmptyRegions",CXml.ObjToXml(true));
-                  pGet__.SetAttribute("bEmptyLanguages",CXml.ObjToXml(true));
-                  pGet__.SetAttribute("sLanguage",CXml.ObjToXml(CManager.RegistryLanguage));
-                  pGet__.SetAttribute("iItem",pChild__.GetAttribute("iItem"));
-                  pReq__["Packet"].AppendChild(pGet__);
+              if(pChild.Name=="Item"){
+                  XmlElement pGet=pReq.CreateElement("GetItems");
+                  pGet.SetAttribute("iRegion",CXml.ObjToXml(CManager.Region));
+                  pGet.SetAttribute("bEmptyRegions",CXml.ObjToXml(true));
+                  pGet.SetAttribute("bEmptyLanguages",CXml.ObjToXml(true));
+                  pGet.SetAttribute("sLanguage",CXml.ObjToXml(CManager.RegistryLanguage));
+                  pGet.SetAttribute("iItem",pChild.GetAttribute("iItem"));
+                  pReq["Packet"].AppendChild(pGet);
               }
           }
-          Hashtable pTitles__=new Hashtable();
-          if(pReq__["Packet"].HasChildNodes){
-              CCommunicationDocument pRes__=CManager.Send(CManager.m_pSession,pReq__,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
-              if(pRes__!=null){
-                  foreach(XmlNode pNode__ in pRes__["Packet"].ChildNodes){
-                      XmlElement pRow__=pNode__ as XmlElement;
-                      if(pRow__!=null&&(pRow__.Name=="Partner"||pRow__.Name=="Item")){
-                          pTitles__[pRow__.Name+pRow__.GetAttribute("i"+pRow__.Name)]=pRow__;
+          Hashtable pTitles=new Hashtable();
+          if(pReq["Packet"].HasChildNodes){
+              CCommunicationDocument pRes=CManager.Send(CManager.m_pSession,pReq,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+              if(pRes!=null){
+                  foreach(XmlNode pNode in pRes["Packet"].ChildNodes){
+                      XmlElement pRow=pNode as XmlElement;
+                      if(pRow!=null&&(pRow.Name=="Partner"||pRow.Name=="Item")){
+                          pTitles[pRow.Name+pRow.GetAttribute("i"+pRow.Name)]=pRow;
                       }
                   }
               }
           }
-          foreach(XmlNode pNode__ in pPriceAction__.ChildNodes){
-              XmlElement pChild__=pNode__ as XmlElement;
-              if(pChild__==null){
+          foreach(XmlNode pNode in pPriceAction.ChildNodes){
+              XmlElement pChild=pNode as XmlElement;
+              if(pChild==null){
                   continue;
               }
-              if(pChild__.Name=="Partner"){
-                  XmlElement pPartner__=pTitles__["Partner"+pChild__.GetAttribute("iPartner")] as XmlElement;
-                  m_pPartnersGrid.Rows.Add(CXml.XmlToObj(typeof(int),pChild__.GetAttribute("iPartner")),pPartner__==null?null:pPartner__.GetAttribute("sTitle"));
+              if(pChild.Name=="Partner"){
+                  XmlElement pPartner=pTitles["Partner"+pChild.GetAttribute("iPartner")] as XmlElement;
+                  m_pPartnersGrid.Rows.Add(CXml.XmlToObj(typeof(int),pChild.GetAttribute("iPartner")),pPartner==null?null:pPartner.GetAttribute("sTitle"));
               }
-              if(pChild__.Name=="Item"){
-                  XmlElement pItem__=pTitles__["Item"+pChild__.GetAttribute("iItem")] as XmlElement;
+              if(pChild.Name=="Item"){
+                  XmlElement pItem=pTitles["Item"+pChild.GetAttribute("iItem")] as XmlElement;
                   m_pItemsGrid.Rows.Add(
-                    CXml.XmlToObj(typeof(int),pChild__.GetAttribute("iItem")),
-                    pItem__==null?null:pItem__.GetAttribute("sCipher"),
-                    pItem__==null?null:pItem__.GetAttribute("sTitle"),
-                    pItem__==null||pItem__.GetAttribute("iValueNett")==""?null:CXml.XmlToObj(typeof(decimal),pItem__.GetAttribute("iValueNett")),
-                    pItem__==null||pItem__.GetAttribute("iValue")==""?null:CXml.XmlToObj(typeof(decimal),pItem__.GetAttribute("iValue")),
-                    pChild__.GetAttribute("iDiscount")==""?null:CXml.XmlToObj(typeof(decimal),pChild__.GetAttribute("iDiscount")),
-                    pChild__.GetAttribute("iValueNett")==""?null:CXml.XmlToObj(typeof(decimal),pChild__.GetAttribute("iValueNett")),
-                    pChild__.GetAttribute("iValue")==""?null:CXml.XmlToObj(typeof(decimal),pChild__.GetAttribute("iValue")));
+                    CXml.XmlToObj(typeof(int),pChild.GetAttribute("iItem")),
+                    pItem==null?null:pItem.GetAttribute("sCipher"),
+                    pItem==null?null:pItem.GetAttribute("sTitle"),
+                    pItem==null||pItem.GetAttribute("iValueNett")==""?null:CXml.XmlToObj(typeof(decimal),pItem.GetAttribute("iValueNett")),
+                    pItem==null||pItem.GetAttribute("iValue")==""?null:CXml.XmlToObj(typeof(decimal),pItem.GetAttribute("iValue")),
+                    pChild.GetAttribute("iDiscount")==""?null:CXml.XmlToObj(typeof(decimal),pChild.GetAttribute("iDiscount")),
+                    pChild.GetAttribute("iValueNett")==""?null:CXml.XmlToObj(typeof(decimal),pChild.GetAttribute("iValueNett")),
+                    pChild.GetAttribute("iValue")==""?null:CXml.XmlToObj(typeof(decimal),pChild.GetAttribute("iValue")));
               }
           }
       }
       // the radio buttons' handler shows the sections that belong to the choices
       OnCheckedChanged(m_pPartnersEveryone,EventArgs.Empty);
       OnCheckedChanged(m_pItemsAll,EventArgs.Empty);
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
@@ -689,22 +689,22 @@ public void OnLoad(object a,EventArgs b)
 /// commits its current cell then, before OnLoad has put the new rows in.
 /// </summary>
 public void OnClosing(object a,System.ComponentModel.CancelEventArgs b)
-{string str__;
+{string sError;
   try{
       m_pItemsGrid.CancelEdit();
       m_pItemsGrid.CurrentCell=null;
       m_pPartnersGrid.CurrentCell=null;
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 public void OnKeyDown(object a,KeyEventArgs b)
-{string str__;
+{string sError;
   try{
       switch(b.KeyCode){
           case Keys.Escape:
@@ -716,13 +716,13 @@ public void OnKeyDown(object a,KeyEventArgs b)
               b.Handled=true;
               break;
       }
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
@@ -731,14 +731,14 @@ public void OnKeyDown(object a,KeyEventArgs b)
 /// dialog closes with OK and m_iPriceAction holds the stored key.
 /// </summary>
 public void Submit()
-{string str__;
+{string sError;
   try{
       // A price being typed is taken over; a cell only entered keeps its value.
       if(m_pItemsGrid.IsCurrentCellDirty){
           m_pItemsGrid.EndEdit();
       }
-      string sTitle__=m_pTitle.m_pValue as string;
-      if(sTitle__==null||sTitle__.Trim()==""){
+      string sTitle=m_pTitle.m_pValue as string;
+      if(sTitle==null||sTitle.Trim()==""){
           CDebug.Show(CTranslator.Translate(
             "WndAddPriceAction"+"_"+"TITLEEMPTY","Opis akcije ni vnesen."),
             CDebug.Error);
@@ -763,61 +763,61 @@ public void Submit()
             CDebug.Error);
           return;
       }
-      string sDays__="";
+      string sDays="";
       for(int i=0;i<=6;i++){
-          CCheckBox pDay__=m_pDays[i] as CCheckBox;
-          if(pDay__.Checked){
-              sDays__+=(sDays__==""?"":", ")+pDay__.Text;
+          CCheckBox pDay=m_pDays[i] as CCheckBox;
+          if(pDay.Checked){
+              sDays+=(sDays==""?"":", ")+pDay.Text;
           }
       }
-      string sCommand__=m_iPriceAction==null?"AddPriceAction":"UpdatePriceAction";
-      CCommunicationDocument pReq__=new CCommunicationDocument();
-      XmlElement pPriceAction__=pReq__.CreateElement(sCommand__);
-      pReq__["Packet"].AppendChild(pPriceAction__);
+      string sCommand=m_iPriceAction==null?"AddPriceAction":"UpdatePriceAction";
+      CCommunicationDocument pReq=new CCommunicationDocument();
+      XmlElement pPriceAction=pReq.CreateElement(sCommand);
+      pReq["Packet"].AppendChild(pPriceAction);
       if(m_iPriceAction!=null){
-          pPriceAction__.SetAttribute("iPriceAction",CXml.ObjToXml(m_iPriceAction));
+          pPriceAction.SetAttribute("iPriceAction",CXml.ObjToXml(m_iPriceAction));
       }
-      pPriceAction__.SetAttribute("sTitle",CXml.ObjToXml(sTitle__.Trim()));
-      pPriceAction__.SetAttribute("bActive",CXml.ObjToXml(m_pActive.Checked));
-      pPriceAction__.SetAttribute("pDateBegin",CXml.ObjToXml(m_pDateBegin.Value.Date));
-      pPriceAction__.SetAttribute("pDateEnd",CXml.ObjToXml(m_pDateEnd.Value.Date));
-      pPriceAction__.SetAttribute("pTimeBegin",CXml.ObjToXml(m_pTimeBegin.Value));
-      pPriceAction__.SetAttribute("pTimeEnd",CXml.ObjToXml(m_pTimeEnd.Value));
-      pPriceAction__.SetAttribute("sDays",CXml.ObjToXml(sDays__));
-      pPriceAction__.SetAttribute("iPartnersType",CXml.ObjToXml(m_pPartnersSpecific.Checked?1:m_pPartnersAllPartners.Checked?2:0));
-      pPriceAction__.SetAttribute("iItemsType",CXml.ObjToXml(m_pItemsSpecific.Checked?1:0));
-      pPriceAction__.SetAttribute("iDiscount",CXml.ObjToXml(m_pItemsAll.Checked?m_pItemDiscount.m_pValue:null));
+      pPriceAction.SetAttribute("sTitle",CXml.ObjToXml(sTitle.Trim()));
+      pPriceAction.SetAttribute("bActive",CXml.ObjToXml(m_pActive.Checked));
+      pPriceAction.SetAttribute("pDateBegin",CXml.ObjToXml(m_pDateBegin.Value.Date));
+      pPriceAction.SetAttribute("pDateEnd",CXml.ObjToXml(m_pDateEnd.Value.Date));
+      pPriceAction.SetAttribute("pTimeBegin",CXml.ObjToXml(m_pTimeBegin.Value));
+      pPriceAction.SetAttribute("pTimeEnd",CXml.ObjToXml(m_pTimeEnd.Value));
+      pPriceAction.SetAttribute("sDays",CXml.ObjToXml(sDays));
+      pPriceAction.SetAttribute("iPartnersType",CXml.ObjToXml(m_pPartnersSpecific.Checked?1:m_pPartnersAllPartners.Checked?2:0));
+      pPriceAction.SetAttribute("iItemsType",CXml.ObjToXml(m_pItemsSpecific.Checked?1:0));
+      pPriceAction.SetAttribute("iDiscount",CXml.ObjToXml(m_pItemsAll.Checked?m_pItemDiscount.m_pValue:null));
       if(m_pPartnersSpecific.Checked){
-          foreach(DataGridViewRow pRow__ in m_pPartnersGrid.Rows){
-              XmlElement pPartner__=pReq__.CreateElement("Partner");
-              pPartner__.SetAttribute("iPartner",CXml.ObjToXml(pRow__.Cells["iPartner"].Value));
-              pPriceAction__.AppendChild(pPartner__);
+          foreach(DataGridViewRow pRow in m_pPartnersGrid.Rows){
+              XmlElement pPartner=pReq.CreateElement("Partner");
+              pPartner.SetAttribute("iPartner",CXml.ObjToXml(pRow.Cells["iPartner"].Value));
+              pPriceAction.AppendChild(pPartner);
           }
       }
       if(m_pItemsSpecific.Checked){
-          foreach(DataGridViewRow pRow__ in m_pItemsGrid.Rows){
-              XmlElement pItem__=pReq__.CreateElement("Item");
-              pItem__.SetAttribute("iItem",CXml.ObjToXml(pRow__.Cells["iItem"].Value));
-              pItem__.SetAttribute("iDiscount",CXml.ObjToXml(pRow__.Cells["iDiscount"].Value));
-              pItem__.SetAttribute("iValueNett",CXml.ObjToXml(pRow__.Cells["iValueNett"].Value));
-              pItem__.SetAttribute("iValue",CXml.ObjToXml(pRow__.Cells["iValue"].Value));
-              pPriceAction__.AppendChild(pItem__);
+          foreach(DataGridViewRow pRow in m_pItemsGrid.Rows){
+              XmlElement pItem=pReq.CreateElement("Item");
+              pItem.SetAttribute("iItem",CXml.ObjToXml(pRow.Cells["iItem"].Value));
+              pItem.SetAttribute("iDiscount",CXml.ObjToXml(pRow.Cells["iDiscount"].Value));
+              pItem.SetAttribute("iValueNett",CXml.ObjToXml(pRow.Cells["iValueNett"].Value));
+              pItem.SetAttribute("iValue",CXml.ObjToXml(pRow.Cells["iValue"].Value));
+              pPriceAction.AppendChild(pItem);
           }
       }
-      CCommunicationDocument pRes__=CManager.Send(CManager.m_pSession,pReq__,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+      CCommunicationDocument pRes=CManager.Send(CManager.m_pSession,pReq,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
       // Send has already reported a refused write; the dialog stays open.
-      if(pRes__==null||pRes__["Packet"]["PriceAction"]==null){
+      if(pRes==null||pRes["Packet"]["PriceAction"]==null){
           return;
       }
-      m_iPriceAction=CXml.XmlToObj(typeof(int),pRes__["Packet"]["PriceAction"].GetAttribute("iPriceAction")) as ValueType;
+      m_iPriceAction=CXml.XmlToObj(typeof(int),pRes["Packet"]["PriceAction"].GetAttribute("iPriceAction")) as ValueType;
       DialogResult=DialogResult.OK;
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
@@ -826,56 +826,56 @@ public void Submit()
 /// and not added; one already in the list is only selected.
 /// </summary>
 public void AddItem(ValueType iItem)
-{string str__;
+{string sError;
   try{
       if(iItem==null){
-          CWndItems pItems__=CWndItems.Instance;
-          pItems__.m_pInput.m_bEventsDisabled=true;
-          pItems__.m_pInput.m_pValue=m_pItemSearch.m_pValue;
-          pItems__.m_pInput.m_bEventsDisabled=false;
-          if(pItems__.ShowDialog()!=DialogResult.OK||pItems__.m_pDataGrid.CurrentRow==null){
+          CWndItems pItems=CWndItems.Instance;
+          pItems.m_pInput.m_bEventsDisabled=true;
+          pItems.m_pInput.m_pValue=m_pItemSearch.m_pValue;
+          pItems.m_pInput.m_bEventsDisabled=false;
+          if(pItems.ShowDialog()!=DialogResult.OK||pItems.m_pDataGrid.CurrentRow==null){
               return;
           }
-          iItem=pItems__.m_pDataGrid.CurrentRow.Cells["iItem"].Value as ValueType;
+          iItem=pItems.m_pDataGrid.CurrentRow.Cells["iItem"].Value as ValueType;
       }
       m_iItem=iItem;
       InitializeItem();
       if(m_iItem==null){
           return;
       }
-      foreach(DataGridViewRow pRow__ in m_pItemsGrid.Rows){
-          if(m_iItem.Equals(pRow__.Cells["iItem"].Value)){
-              m_pItemsGrid.CurrentCell=pRow__.Cells["sCipher"];
+      foreach(DataGridViewRow pRow in m_pItemsGrid.Rows){
+          if(m_iItem.Equals(pRow.Cells["iItem"].Value)){
+              m_pItemsGrid.CurrentCell=pRow.Cells["sCipher"];
               return;
           }
       }
-      CCommunicationDocument pReq__=new CCommunicationDocument();
-      pReq__["Packet"].AppendChild(pReq__.CreateElement("GetItems"));
-      pReq__["Packet"]["GetItems"].SetAttribute("iRegion",CXml.ObjToXml(CManager.Region));
-      pReq__["Packet"]["GetItems"].SetAttribute("bEmptyRegions",CXml.ObjToXml(true));
-      pReq__["Packet"]["GetItems"].SetAttribute("bEmptyLanguages",CXml.ObjToXml(true));
-      pReq__["Packet"]["GetItems"].SetAttribute("sLanguage",CXml.ObjToXml(CManager.RegistryLanguage));
-      pReq__["Packet"]["GetItems"].SetAttribute("iItem",CXml.ObjToXml(m_iItem));
-      CCommunicationDocument pRes__=CManager.Send(CManager.m_pSession,pReq__,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
-      if(pRes__==null||pRes__["Packet"]["Item"]==null){
+      CCommunicationDocument pReq=new CCommunicationDocument();
+      pReq["Packet"].AppendChild(pReq.CreateElement("GetItems"));
+      pReq["Packet"]["GetItems"].SetAttribute("iRegion",CXml.ObjToXml(CManager.Region));
+      pReq["Packet"]["GetItems"].SetAttribute("bEmptyRegions",CXml.ObjToXml(true));
+      pReq["Packet"]["GetItems"].SetAttribute("bEmptyLanguages",CXml.ObjToXml(true));
+      pReq["Packet"]["GetItems"].SetAttribute("sLanguage",CXml.ObjToXml(CManager.RegistryLanguage));
+      pReq["Packet"]["GetItems"].SetAttribute("iItem",CXml.ObjToXml(m_iItem));
+      CCommunicationDocument pRes=CManager.Send(CManager.m_pSession,pReq,CManager.m_iTimeoutConnection,CManager.m_iTimeoutSendHeaderAndContent,CManager.m_iTimeoutReceiveOneBuffer,true,false,true,false) as CCommunicationDocument;
+      if(pRes==null||pRes["Packet"]["Item"]==null){
           return;
       }
-      XmlElement pItem__=pRes__["Packet"]["Item"];
-      int iIndex__=m_pItemsGrid.Rows.Add(
+      XmlElement pItem=pRes["Packet"]["Item"];
+      int iIndex=m_pItemsGrid.Rows.Add(
         m_iItem,
-        pItem__.GetAttribute("sCipher"),
-        pItem__.GetAttribute("sTitle"),
-        pItem__.GetAttribute("iValueNett")==""?null:CXml.XmlToObj(typeof(decimal),pItem__.GetAttribute("iValueNett")),
-        pItem__.GetAttribute("iValue")==""?null:CXml.XmlToObj(typeof(decimal),pItem__.GetAttribute("iValue")),
+        pItem.GetAttribute("sCipher"),
+        pItem.GetAttribute("sTitle"),
+        pItem.GetAttribute("iValueNett")==""?null:CXml.XmlToObj(typeof(decimal),pItem.GetAttribute("iValueNett")),
+        pItem.GetAttribute("iValue")==""?null:CXml.XmlToObj(typeof(decimal),pItem.GetAttribute("iValue")),
         null,null,null);
-      m_pItemsGrid.CurrentCell=m_pItemsGrid.Rows[iIndex__].Cells["iDiscount"];
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+      m_pItemsGrid.CurrentCell=m_pItemsGrid.Rows[iIndex].Cells["iDiscount"];
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
@@ -883,35 +883,35 @@ public void AddItem(ValueType iItem)
 /// already in the list is only selected.
 /// </summary>
 public void AddPartner()
-{string str__;
+{string sError;
   try{
-      CWndPartners pPartners__=CWndPartners.Instance;
-      pPartners__.m_pInput.m_bEventsDisabled=true;
-      pPartners__.m_pInput.m_pValue=m_pPartnerSearch.m_pValue;
-      pPartners__.m_pInput.m_bEventsDisabled=false;
-      if(pPartners__.ShowDialog()!=DialogResult.OK){
+      CWndPartners pPartners=CWndPartners.Instance;
+      pPartners.m_pInput.m_bEventsDisabled=true;
+      pPartners.m_pInput.m_pValue=m_pPartnerSearch.m_pValue;
+      pPartners.m_pInput.m_bEventsDisabled=false;
+      if(pPartners.ShowDialog()!=DialogResult.OK){
           return;
       }
-      m_iPartner=pPartners__.m_iPartner;
+      m_iPartner=pPartners.m_iPartner;
       InitializePartner();
       if(m_iPartner==null){
           return;
       }
-      foreach(DataGridViewRow pRow__ in m_pPartnersGrid.Rows){
-          if(m_iPartner.Equals(pRow__.Cells["iPartner"].Value)){
-              m_pPartnersGrid.CurrentCell=pRow__.Cells["sTitle"];
+      foreach(DataGridViewRow pRow in m_pPartnersGrid.Rows){
+          if(m_iPartner.Equals(pRow.Cells["iPartner"].Value)){
+              m_pPartnersGrid.CurrentCell=pRow.Cells["sTitle"];
               return;
           }
       }
-      int iIndex__=m_pPartnersGrid.Rows.Add(m_iPartner,m_pPartnerSearch.m_pValue);
-      m_pPartnersGrid.CurrentCell=m_pPartnersGrid.Rows[iIndex__].Cells["sTitle"];
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+      int iIndex=m_pPartnersGrid.Rows.Add(m_iPartner,m_pPartnerSearch.m_pValue);
+      m_pPartnersGrid.CurrentCell=m_pPartnersGrid.Rows[iIndex].Cells["sTitle"];
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
@@ -919,46 +919,46 @@ public void AddPartner()
 /// starting after the current row, and makes the next match current.
 /// </summary>
 public void SearchItemInside()
-{string str__;
+{string sError;
   try{
-      string sSearch__=m_pItemSearch.m_pValue as string;
-      if(sSearch__==null||sSearch__.Trim()==""){
+      string sSearch=m_pItemSearch.m_pValue as string;
+      if(sSearch==null||sSearch.Trim()==""){
           return;
       }
-      sSearch__=sSearch__.Trim().ToLower();
-      int iCount__=m_pItemsGrid.Rows.Count;
-      int iStart__=m_pItemsGrid.CurrentRow==null?0:m_pItemsGrid.CurrentRow.Index+1;
-      for(int i=0;i<iCount__;i++){
-          DataGridViewRow pRow__=m_pItemsGrid.Rows[(iStart__+i)%iCount__];
-          if(Convert.ToString(pRow__.Cells["sCipher"].Value).ToLower().Contains(sSearch__)||
-             Convert.ToString(pRow__.Cells["sTitle"].Value).ToLower().Contains(sSearch__)){
-              m_pItemsGrid.CurrentCell=pRow__.Cells["sCipher"];
+      sSearch=sSearch.Trim().ToLower();
+      int iCount=m_pItemsGrid.Rows.Count;
+      int iStart=m_pItemsGrid.CurrentRow==null?0:m_pItemsGrid.CurrentRow.Index+1;
+      for(int i=0;i<iCount;i++){
+          DataGridViewRow pRow=m_pItemsGrid.Rows[(iStart+i)%iCount];
+          if(Convert.ToString(pRow.Cells["sCipher"].Value).ToLower().Contains(sSearch)||
+             Convert.ToString(pRow.Cells["sTitle"].Value).ToLower().Contains(sSearch)){
+              m_pItemsGrid.CurrentCell=pRow.Cells["sCipher"];
               return;
           }
       }
       CDebug.Show(CTranslator.Translate(
         "WndAddPriceAction"+"_"+"ITEMNOTINLIST","Artikla ni v seznamu."),
         CDebug.Error);
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 public void OnShown(object a,EventArgs b)
-{string str__;
+{string sError;
   try{
     Activate();
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
@@ -966,14 +966,14 @@ public void OnShown(object a,EventArgs b)
 /// the ones handled here.
 /// </summary>
 public override void OnSubmit(object a,EventArgs b)
-{string str__;
+{string sError;
   try{
       if(a==m_pAllDays){
         // m_pDays holds the seven weekday check boxes keyed 0 to 6. This button only checks them
         // and never clears them.
         for(int i=0;i<=6;i++){
-            CCheckBox pCheckBox__=m_pDays[i] as CCheckBox;
-            pCheckBox__.Checked=true;
+            CCheckBox pCheckBox=m_pDays[i] as CCheckBox;
+            pCheckBox.Checked=true;
         }
       }
       if(a==m_pPartnerAdd){
@@ -992,35 +992,35 @@ public override void OnSubmit(object a,EventArgs b)
           DeleteItem();
       }
       base.OnSubmit(a,b);
-  }catch(Exception exception__){
-      str__=exception__.Message.ToString()+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message.ToString()+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 public void OnCheckedChanged(object a,EventArgs b)
-{string str__;
+{string sError;
   try{
-    IDictionaryEnumerator pEnum__;
-     pEnum__=m_pAmountActions.GetEnumerator();
-      while(pEnum__.MoveNext()){
-          Hashtable pInfo__=pEnum__.Value as Hashtable;
-          CheckBox pAmountEnabled__=
-            pInfo__["pEnabled"] as CheckBox;
+    IDictionaryEnumerator pEnum;
+     pEnum=m_pAmountActions.GetEnumerator();
+      while(pEnum.MoveNext()){
+          Hashtable pInfo=pEnum.Value as Hashtable;
+          CheckBox pAmountEnabled=
+            pInfo["pEnabled"] as CheckBox;
           // Amount actions behave as a radio group: checking one clears all the others. Unchecking
           // changes nothing else, so all of them may end up cleared.
-          if(a==pAmountEnabled__){
-              if(pAmountEnabled__.Checked){
-                  IDictionaryEnumerator pEnum2__=m_pAmountActions.GetEnumerator();
-                  while(pEnum2__.MoveNext()){
-                      Hashtable pInfo2__=pEnum2__.Value as Hashtable;
-                      CheckBox pAmountEnabled2__=
-                        pInfo2__["pEnabled"] as CheckBox;
-                      if(a!=pAmountEnabled2__){
-                          pAmountEnabled2__.Checked=false;
+          if(a==pAmountEnabled){
+              if(pAmountEnabled.Checked){
+                  IDictionaryEnumerator pEnum2=m_pAmountActions.GetEnumerator();
+                  while(pEnum2.MoveNext()){
+                      Hashtable pInfo2=pEnum2.Value as Hashtable;
+                      CheckBox pAmountEnabled2=
+                        pInfo2["pEnabled"] as CheckBox;
+                      if(a!=pAmountEnabled2){
+                          pAmountEnabled2.Checked=false;
                       }
                   }
                   // The sender has been found, so the outer scan can stop.
@@ -1054,13 +1054,13 @@ public void OnCheckedChanged(object a,EventArgs b)
           }
           PositionPanel();
       }
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
@@ -1068,25 +1068,25 @@ public void OnCheckedChanged(object a,EventArgs b)
 /// maximized, so the remembered normal size survives a maximized session.
 /// </summary>
 public void OnResize(object a,EventArgs b)
-{string str__;
+{string sError;
   try{
-      bool bMaximized__=WindowState==FormWindowState.Maximized;
+      bool bMaximized=WindowState==FormWindowState.Maximized;
       COptions.m_pOptions["Options"]["WndAddPriceAction"].SetAttribute(
-        "bMaximized",CXml.ObjToXml(bMaximized__));
-      if(!bMaximized__){
+        "bMaximized",CXml.ObjToXml(bMaximized));
+      if(!bMaximized){
           COptions.m_pOptions["Options"]["WndAddPriceAction"].SetAttribute(
             "iWidth",CXml.ObjToXml(Width));
           COptions.m_pOptions["Options"]["WndAddPriceAction"].SetAttribute(
             "iHeight",CXml.ObjToXml(Height));
       }
       COptions.SaveOptions();
-  }catch(Exception exception__){
-      str__=exception__.Message+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message+"("+pException.StackTrace+
      ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 /// <summary>
@@ -1095,7 +1095,7 @@ public void OnResize(object a,EventArgs b)
 /// </summary>
 public void OnCellEnter(object a,DataGridViewCellEventArgs b)
 {
-string str__;
+string sError;
   try{
       if(a==m_pItemsGrid){
         if(m_pItemsGrid.m_bEventsDisabled)
@@ -1103,46 +1103,46 @@ string str__;
         // Header cells report negative indexes.
         if(b.ColumnIndex<0||b.RowIndex<0)
           return;
-        DataGridViewRow pRow__=m_pItemsGrid.Rows[b.RowIndex];
-        if(pRow__==null)
+        DataGridViewRow pRow=m_pItemsGrid.Rows[b.RowIndex];
+        if(pRow==null)
           return;
-        DataGridViewCell pCell__=pRow__.Cells[b.ColumnIndex];
-        if(pCell__==null)
+        DataGridViewCell pCell=pRow.Cells[b.ColumnIndex];
+        if(pCell==null)
           return;
-         if(pCell__.ColumnIndex!=m_pItemsGrid.Columns["iOriginalValueNett"].Index&&
-         pCell__.ColumnIndex!=m_pItemsGrid.Columns["iOriginalValue"].Index&&
-            pCell__.ColumnIndex!=m_pItemsGrid.Columns["iValue"].Index&&
-            pCell__.ColumnIndex!=m_pItemsGrid.Columns["iValueNett"].Index&&
-            pCell__.ColumnIndex!=m_pItemsGrid.Columns["iDiscount"].Index){
+         if(pCell.ColumnIndex!=m_pItemsGrid.Columns["iOriginalValueNett"].Index&&
+         pCell.ColumnIndex!=m_pItemsGrid.Columns["iOriginalValue"].Index&&
+            pCell.ColumnIndex!=m_pItemsGrid.Columns["iValue"].Index&&
+            pCell.ColumnIndex!=m_pItemsGrid.Columns["iValueNett"].Index&&
+            pCell.ColumnIndex!=m_pItemsGrid.Columns["iDiscount"].Index){
             // Later checks override earlier ones. The first column holding a decimal, in the order
             // iValue, iValueNett, iOriginalValue, iOriginalValueNett, is chosen; when none holds
             // one, iDiscount is used.
-            DataGridViewCell pCell2__=pRow__.Cells["iDiscount"];
-            if(pRow__.Cells["iOriginalValueNett"].Value is decimal){
-                pCell2__=pRow__.Cells["iOriginalValueNett"];
+            DataGridViewCell pCell2=pRow.Cells["iDiscount"];
+            if(pRow.Cells["iOriginalValueNett"].Value is decimal){
+                pCell2=pRow.Cells["iOriginalValueNett"];
             }
-            if(pRow__.Cells["iOriginalValue"].Value is decimal){
-                pCell2__=pRow__.Cells["iOriginalValue"];
+            if(pRow.Cells["iOriginalValue"].Value is decimal){
+                pCell2=pRow.Cells["iOriginalValue"];
             }
-            if(pRow__.Cells["iValueNett"].Value is decimal){
-                pCell2__=pRow__.Cells["iValueNett"];
+            if(pRow.Cells["iValueNett"].Value is decimal){
+                pCell2=pRow.Cells["iValueNett"];
             }
-            if(pRow__.Cells["iValue"].Value is decimal){
-                pCell2__=pRow__.Cells["iValue"];
+            if(pRow.Cells["iValue"].Value is decimal){
+                pCell2=pRow.Cells["iValue"];
             }
             // Setting CurrentCell from inside a cell-enter handler is a reentrant call that
             // DataGridView rejects. The change is therefore queued to run after this event
             // finishes.
-            m_pItemsGrid.BeginInvoke(new SetCurrentCellDelegate(SetCurrentCell),pCell2__);
+            m_pItemsGrid.BeginInvoke(new SetCurrentCellDelegate(SetCurrentCell),pCell2);
         }
     }
-  }catch(Exception exception__){
-      str__=exception__.Message.ToString()+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message.ToString()+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 public delegate void SetCurrentCellDelegate(DataGridViewCell pCell);
@@ -1151,18 +1151,18 @@ public delegate void SetCurrentCellDelegate(DataGridViewCell pCell);
 /// while setting the cell is ignored.
 /// </summary>
 public void SetCurrentCell(DataGridViewCell pCell)
-{string str__;
+{string sError;
   try{
       try{
       m_pItemsGrid.CurrentCell=pCell;
       }catch(Exception){}
-  }catch(Exception exception__){
-      str__=exception__.Message.ToString()+"("+exception__.StackTrace+
+  }catch(Exception pException){
+      sError=pException.Message.ToString()+"("+pException.StackTrace+
          ")\n\nSTACK TRACE: \n"+Environment.StackTrace;
-      CDebug.Debug(str__);
-      CDebug.Write(str__);
-      CDebug.SendMail("Debug report",str__);
-      CDebug.Show(str__,CDebug.Error);
+      CDebug.Debug(sError);
+      CDebug.Write(sError);
+      CDebug.SendMail("Debug report",sError);
+      CDebug.Show(sError,CDebug.Error);
   }
 }
 

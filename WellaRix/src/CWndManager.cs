@@ -171,7 +171,7 @@ partial class CWndManager : CWindow
 	{
 		get
 		{
-			String __st = "";
+			String sError = "";
 
 			try
 			{
@@ -180,11 +180,11 @@ partial class CWndManager : CWindow
 			}
 			catch(Exception e)
 			{
-				__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-				CDebug.Debug(__st);
-				CDebug.Write(__st);
-				CDebug.SendMail("Debug report",__st);
-				CDebug.Show(__st,CDebug.Error);
+				sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+				CDebug.Debug(sError);
+				CDebug.Write(sError);
+				CDebug.SendMail("Debug report",sError);
+				CDebug.Show(sError,CDebug.Error);
 			}
 
 			return m_pInstance;
@@ -198,7 +198,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public void CreateToolbarButton(String sId,String sResource,String sTitle,String sShortcut)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			Image pIcon=null;
@@ -244,11 +244,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -262,7 +262,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public void InitializeMenu(bool bReload)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			m_pMenu.SuspendLayout();
@@ -421,11 +421,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -434,7 +434,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public ToolStripMenuItem AddMenuGroup(String sName,String sTitle)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			CToolStripMenuItem pItem=new CToolStripMenuItem();
@@ -445,11 +445,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 		return null;
 	}
@@ -459,7 +459,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public ToolStripMenuItem AddMenuPage(ToolStripMenuItem pGroup,String sTitle,PageCreator pCreator)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			CToolStripMenuItem pItem=new CToolStripMenuItem();
@@ -471,11 +471,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 		return null;
 	}
@@ -485,7 +485,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public ToolStripMenuItem AddMenuCommand(ToolStripMenuItem pGroup,String sName,String sTitle)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			CToolStripMenuItem pItem=new CToolStripMenuItem();
@@ -497,18 +497,18 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 		return null;
 	}
 
 	public void OnSubmit(Object pSender,MenuEventArgs pArguments)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			CToolStripMenuItem pItem=pArguments.m_pItem;
@@ -537,11 +537,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -554,7 +554,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public void SelectPage(CPage pPage)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			if(pPage==null)
@@ -576,11 +576,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -590,7 +590,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public void OnPageSelected(Object pSender,EventArgs pArguments)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			CPage pPage=pSender as CPage;
@@ -603,11 +603,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -617,7 +617,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public void OnPageRemoved(Object pSender,EventArgs pArguments)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			if(m_pTabControl.SelectedPage!=null)
@@ -635,11 +635,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -648,7 +648,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public void ShowShortcuts(Control pShortcutsContainer)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			if(pShortcutsContainer!=null)
@@ -663,11 +663,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -676,7 +676,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public void HideButtons()
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			for(int i=0;i<m_pToolbarButtons.Controls.Count;i++)
@@ -684,11 +684,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -700,7 +700,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public override void OnSubmit(Object pSender,EventArgs pArguments)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			base.OnSubmit(pSender,pArguments);
@@ -711,11 +711,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -723,7 +723,7 @@ partial class CWndManager : CWindow
 
 	public void SetFullScreen(bool bFullScreen)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			m_bFullScreen=bFullScreen;
@@ -742,17 +742,17 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
 	public void OnTick(Object pSender,EventArgs pArguments)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			if(DateTime.Today==m_pDate)
@@ -764,11 +764,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -778,7 +778,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public void OnClosed(Object pSender,FormClosedEventArgs pArguments)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			m_pDateTimer.Enabled=false;
@@ -791,11 +791,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -810,7 +810,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public bool Login(bool bUpgrade,bool bSwitchUser)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			TSession pSession=null;
@@ -858,11 +858,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 		return false;
 	}
@@ -875,7 +875,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public void SwitchUser()
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			CWndSwitchUser.Instance.m_bAllowClose=true;
@@ -897,11 +897,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -911,7 +911,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public void ClosePagesOutsideMenu()
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			foreach(DictionaryEntry pPage in new ArrayList(m_pPageEntries))
@@ -924,11 +924,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -939,7 +939,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public void SwitchLanguage()
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			CWndSwitchLanguage.Instance.m_bAllowClose=true;
@@ -959,11 +959,11 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
-			CDebug.SendMail("Debug report",__st);
-			CDebug.Show(__st,CDebug.Error);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report",sError);
+			CDebug.Show(sError,CDebug.Error);
 		}
 	}
 
@@ -976,7 +976,7 @@ partial class CWndManager : CWindow
 	/// </summary>
 	public static bool Upgrade(bool bSilent)
 	{
-		String __st = "";
+		String sError = "";
 		try
 		{
 			m_bUpgraded=false;
@@ -1000,13 +1000,13 @@ partial class CWndManager : CWindow
 		}
 		catch(Exception e)
 		{
-			__st=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
-			CDebug.Debug(__st);
-			CDebug.Write(__st);
+			sError=e.Message+"("+e.StackTrace+")"+"\n\nSTACK TRACE: \n"+Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
 			if(!bSilent)
 			{
-				CDebug.SendMail("Debug report",__st);
-				CDebug.Show(__st,CDebug.Error);
+				CDebug.SendMail("Debug report",sError);
+				CDebug.Show(sError,CDebug.Error);
 			}
 		}
 		return m_bUpgraded;
