@@ -309,9 +309,8 @@ internal partial class CPageItemsCards : CPage
 				flag = true;
 			}
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			// The report joins the exception message, its own stack trace and the current call
 			// stack. It is then logged, written, mailed and shown to the user. Every method here
 			// repeats this handler.
@@ -340,9 +339,8 @@ internal partial class CPageItemsCards : CPage
 		try
 		{
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message + "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -369,9 +367,8 @@ internal partial class CPageItemsCards : CPage
 					CPageItemsCards.m_pInstance = new CPageItemsCards();
 				}
 			}
-			catch (Exception exception1)
+			catch (Exception exception)
 			{
-				Exception exception = exception1;
 				string[] message = new string[] { exception.Message + "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 				str = string.Concat(message);
 				CDebug.Debug(str);
@@ -431,9 +428,8 @@ internal partial class CPageItemsCards : CPage
 			// Resets the grid from an empty document without a server request.
 			this.Print(CPageItemsCards.PrintType.DataGrid, false);
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -452,9 +448,8 @@ internal partial class CPageItemsCards : CPage
 			// Shows the shared Print button; OnSubmit routes its clicks to printing this card.
 			CWndManager.Instance.m_pToolbarButtons.Controls["Print"].Show();
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -509,9 +504,8 @@ internal partial class CPageItemsCards : CPage
 			// Runs after every item change. Rows for the new item only arrive on Refresh or Print.
 			this.Print(CPageItemsCards.PrintType.DataGrid, false);
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -560,10 +554,9 @@ internal partial class CPageItemsCards : CPage
 				process.Start();
 			}
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
 			CWndProgress.Hide();
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -589,9 +582,8 @@ internal partial class CPageItemsCards : CPage
 			CPageItemsCards.Instance.Print(CPageItemsCards.PrintType.Printer, item, ref stringBuilder1);
 			stringBuilder = stringBuilder1;
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -617,9 +609,8 @@ internal partial class CPageItemsCards : CPage
 			CDocument.GetDocumentString(item, null, CWndPrintPreview.Instance.GetPrinter(), stringBuilder1);
 			stringBuilder = stringBuilder1;
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -701,9 +692,8 @@ internal partial class CPageItemsCards : CPage
 				CWndPrintPreview.Instance.ShowDialog();
 			}
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -749,9 +739,8 @@ internal partial class CPageItemsCards : CPage
 				this.PrintDocument();
 			}
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -788,9 +777,8 @@ internal partial class CPageItemsCards : CPage
 				base.OnSubmit(pSender, pArgs);
 			}
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -810,9 +798,8 @@ internal partial class CPageItemsCards : CPage
 				this.PrintDocument();
 			}
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message + "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -834,9 +821,8 @@ internal partial class CPageItemsCards : CPage
 				pArgs.Cancel = true;
 			}
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -852,9 +838,8 @@ internal partial class CPageItemsCards : CPage
 		try
 		{
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message + "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -921,9 +906,8 @@ internal partial class CPageItemsCards : CPage
 			}
 			this.m_pCompany.m_bEventsDisabled = mBEventsDisabled;
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -972,9 +956,8 @@ internal partial class CPageItemsCards : CPage
 			}
 			this.m_pOffice.m_bEventsDisabled = mBEventsDisabled;
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -1023,9 +1006,8 @@ internal partial class CPageItemsCards : CPage
 			}
 			this.m_pStorage.m_bEventsDisabled = mBEventsDisabled;
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -1163,9 +1145,8 @@ internal partial class CPageItemsCards : CPage
 				pStream.Append("</table>");
 			}
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -1202,9 +1183,8 @@ internal partial class CPageItemsCards : CPage
 			CCommon.SetPrintPreviewDefaults(null, 1, valueType, str1);
 			CWndPrintPreview.Instance.ShowDialog();
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -1288,9 +1268,8 @@ internal partial class CPageItemsCards : CPage
 			}
 			this.Print(CPageItemsCards.PrintType.DataGrid, true);
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -1331,9 +1310,8 @@ internal partial class CPageItemsCards : CPage
 			}
 			this.Print(CPageItemsCards.PrintType.DataGrid, true);
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -1361,9 +1339,8 @@ internal partial class CPageItemsCards : CPage
 			}
 			this.Print(CPageItemsCards.PrintType.DataGrid, true);
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -1416,9 +1393,8 @@ internal partial class CPageItemsCards : CPage
 				}
 			}
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);
@@ -1447,9 +1423,8 @@ internal partial class CPageItemsCards : CPage
 				this.Print(CPageItemsCards.PrintType.DataGrid, true);
 			}
 		}
-		catch (Exception exception1)
+		catch (Exception exception)
 		{
-			Exception exception = exception1;
 			string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
 			str = string.Concat(message);
 			CDebug.Debug(str);

@@ -135,8 +135,7 @@ partial class CPagePackingLists : CPage {
       cPanel["pShortcuts"].Controls.Add((Control) flowLayoutPanel);
       CWndManager.Instance.AddShortcutButton((Control) flowLayoutPanel, Keys.F1, CTranslator.Translate("PagePackingLists" + "_" + "ADDLOWER", "dodaj"));
       return;
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       // Every handler in this class reports errors the same way: the message, its stack trace,
       // then the current stack. The report is logged, mailed and shown, and the exception is
       // swallowed so the caller continues.
@@ -150,8 +149,7 @@ partial class CPagePackingLists : CPage {
   }
   void Cleanup() {
     try {
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -170,8 +168,7 @@ partial class CPagePackingLists : CPage {
         if (CPagePackingLists.m_pInstance == null) {
           CPagePackingLists.m_pInstance = new CPagePackingLists();
         }
-      } catch (Exception exception1) {
-        Exception exception = exception1;
+      } catch (Exception exception) {
         string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
         string str = string.Concat(message);
         CDebug.Debug(str);
@@ -197,8 +194,7 @@ partial class CPagePackingLists : CPage {
       this.m_pFromDate.m_bEventsDisabled = false;
       this.m_pToDate.m_bEventsDisabled = false;
       this.InitializeDataGrid();
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -214,8 +210,7 @@ partial class CPagePackingLists : CPage {
       // names.
       CWndManager.Instance.m_pToolbarButtons.Controls["Add"].Show();
       CWndManager.Instance.m_pToolbarButtons.Controls["Print"].Show();
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -230,8 +225,7 @@ partial class CPagePackingLists : CPage {
       // returned, so a newly added packing list appears.
       CWndAddPackingList.Instance.ShowDialog();
       this.InitializeDataGrid();
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -266,8 +260,7 @@ partial class CPagePackingLists : CPage {
         this.m_pPartnerSearch.m_bEventsDisabled = false;
       }
       this.InitializeDataGrid();
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str1 = string.Concat(message);
       CDebug.Debug(str1);
@@ -292,8 +285,7 @@ partial class CPagePackingLists : CPage {
         this.PrintDocument();
       }
       base.OnSubmit(pSender, pEventArgs);
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -308,8 +300,7 @@ partial class CPagePackingLists : CPage {
       if (pSender == this.m_pDataGrid) {
         this.PrintDocument();
       }
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -333,8 +324,7 @@ partial class CPagePackingLists : CPage {
         (this.m_pMenu.Items["PrintDocument"] as CToolStripMenuItem).Visible = visible;
         (this.m_pMenu.Items["SendMail"] as CToolStripMenuItem).Visible = flag;
       }
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -359,8 +349,7 @@ partial class CPagePackingLists : CPage {
       if (pPrevious != null) {
         this.m_pCompany.m_pValue = pPrevious;
       }
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -390,8 +379,7 @@ partial class CPagePackingLists : CPage {
         this.m_pOffice.m_pValue = pPrevious;
       }
       this.m_pOffice.m_bEventsDisabled = bEventsDisabled;
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -473,8 +461,7 @@ partial class CPagePackingLists : CPage {
           this.m_pDataGrid.CurrentCell = this.m_pDataGrid.Rows[iIndex].Cells["sDocument"];
         }
       }
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -493,8 +480,7 @@ partial class CPagePackingLists : CPage {
         return;
       }
       CDocument.PrintDocument((int) this.m_pDataGrid.CurrentRow.Cells["iComputer"].Value, (int) this.m_pDataGrid.CurrentRow.Cells["iSequence"].Value, null);
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -527,8 +513,7 @@ partial class CPagePackingLists : CPage {
         this.InitializePartner();
         pEventArgs.Handled = true;
       }
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -559,8 +544,7 @@ partial class CPagePackingLists : CPage {
           this.InitializeDataGrid();
         }
       }
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);
@@ -587,8 +571,7 @@ partial class CPagePackingLists : CPage {
       CDocument.GetDocumentString(cCommunicationDocument, null, null, pData);
       string sDocumentName = (CTranslator.Translate("PagePackingLists" + "_" + "TYPE13", "Faktura dobavnic") + " " + pXmlDocument.GetAttribute("sDocument")).Trim();
       CManager.SendMailMenu((pSender as ToolStripMenuItem).DropDownItems, pData, null, null, iPartner, sDocumentName, null);
-    } catch (Exception exception1) {
-      Exception exception = exception1;
+    } catch (Exception exception) {
       string[] message = new string[] { exception.Message, "(", exception.StackTrace, ")\n\nSTACK TRACE: \n", Environment.StackTrace };
       string str = string.Concat(message);
       CDebug.Debug(str);

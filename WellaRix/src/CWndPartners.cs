@@ -566,11 +566,9 @@ internal partial class CWndPartners : CWindow
         InitializeScreen();
       }
     }
-    catch (Exception exception1)
+    catch (Exception exception)
     {
-      string message = exception1.Message;
-      string stackTrace = exception1.StackTrace;
-      string str = message + "(" + stackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      string str = exception.Message + "(" + exception.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
       CDebug.Debug(str);
       CDebug.Write(str);
       CDebug.SendMail("Debug report", str);
