@@ -115,6 +115,15 @@ public class EftTests : MainTests
         return aByte[0];
     }
 
+    // A frame's LRC: the XOR of its body's characters, ETX included.
+    static byte Lrc(string sBody)
+    {
+        byte iXor = 0;
+        foreach (char c in sBody)
+            iXor ^= (byte)c;
+        return iXor;
+    }
+
     // The program's request <STX><STX>body<ETX><LRC>, acknowledged; its fields split at FS.
     static string[] Request(FileStream pIn, FileStream pOut)
     {
@@ -123,10 +132,7 @@ public class EftTests : MainTests
             sFrame.Append((char)Read(pIn));
         byte iLrc = Read(pIn);
         string sBody = sFrame.ToString().TrimStart('\x02');
-        byte iXor = 0;
-        foreach (char c in sBody)
-            iXor ^= (byte)c;
-        Assert.Equal(iXor, iLrc);
+        Assert.Equal(Lrc(sBody), iLrc);
         pOut.WriteByte(0x06);
         pOut.Flush();
         return sBody.Split('\x1C');
@@ -139,9 +145,7 @@ public class EftTests : MainTests
         string sBody = "10" + "00" + "00" + "0001" + "01" + sFlag + sNumber + "0003" + "141226" + "101500" +
             "\u001C" + sAmount + "\u001C\u001C+0\u001C978\u001CM\u001C\u001C\u001C\u001C\u001C777074\u001C00008611\u001C005000000086035\u001CVISA\u001C NAKUP\u001C\u001C" +
             "TRGOVINA\u001CBLAGAJNA 1\u001CNAKUP\u001C\u001C" + sMessage + "\u001C\u001C" + "\x03";
-        byte iXor = 0;
-        foreach (char c in sBody)
-            iXor ^= (byte)c;
+        byte iXor = Lrc(sBody);
         byte[] aFrame = Encoding.ASCII.GetBytes("\x02" + sBody + (char)(bLrcOff ? iXor ^ 1 : iXor));
         pOut.Write(aFrame, 0, aFrame.Length);
         pOut.Flush();
