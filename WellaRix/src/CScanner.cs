@@ -148,8 +148,10 @@ internal partial class CScanner : IMessageFilter
                            bool bSimulator)
     {
         m_bSimulator = bSimulator;
-        m_iPrefix = iPrefix;
-        m_iSuffix = iSuffix;
+        // Stored as boxed bytes, whatever integer type the caller boxed, for the (byte) unboxing
+        // where they are read.
+        m_iPrefix = (iPrefix == null) ? null : (ValueType)Convert.ToByte(iPrefix);
+        m_iSuffix = (iSuffix == null) ? null : (ValueType)Convert.ToByte(iSuffix);
         m_iType = ScannerType.Keyboard;
         // A non-null wait time must box an int, or the unboxing cast throws InvalidCastException.
         m_iWaitTime = (iWaitTime == null) ? DefaultWaitTime : (int)iWaitTime;
@@ -182,8 +184,10 @@ internal partial class CScanner : IMessageFilter
         // attached in that case, and the port object stays unopened.
         p_sPortName = sPortName;
         m_bSimulator = bSimulator;
-        m_iPrefix = iPrefix;
-        m_iSuffix = iSuffix;
+        // Stored as boxed bytes, whatever integer type the caller boxed, for the (byte) unboxing
+        // where they are read.
+        m_iPrefix = (iPrefix == null) ? null : (ValueType)Convert.ToByte(iPrefix);
+        m_iSuffix = (iSuffix == null) ? null : (ValueType)Convert.ToByte(iSuffix);
         m_sBuffer = null;
         m_iType = ScannerType.Serial;
         m_iWaitTime = (iWaitTime == null) ? DefaultWaitTime : (int)iWaitTime;
@@ -294,10 +298,10 @@ internal partial class CScanner : IMessageFilter
 
         // Add prefix and suffix.
         if (m_iPrefix != null)
-            sBarcode = (char)Convert.ToByte(m_iPrefix) + sBarcode;
+            sBarcode = (char)(byte)m_iPrefix + sBarcode;
 
         if (m_iSuffix != null)
-            sBarcode = sBarcode + (char)Convert.ToByte(m_iSuffix);
+            sBarcode = sBarcode + (char)(byte)m_iSuffix;
 
         // Send barcode.
         switch (m_iType)
@@ -345,7 +349,7 @@ internal partial class CScanner : IMessageFilter
 
         if (m_sBuffer == null)
         {
-            if (m_iPrefix == null || c != (char)Convert.ToByte(m_iPrefix))
+            if (m_iPrefix == null || c != (char)(byte)m_iPrefix)
                 return false;
             m_sBuffer = "";
         }
@@ -353,7 +357,7 @@ internal partial class CScanner : IMessageFilter
         m_pLastRead = pNow;
         m_sBuffer += c;
 
-        if ((m_iSuffix != null && c == (char)Convert.ToByte(m_iSuffix)) || (m_iSuffix == null && c == VK_ENTER))
+        if ((m_iSuffix != null && c == (char)(byte)m_iSuffix) || (m_iSuffix == null && c == VK_ENTER))
             OnDataReceived(this, null);
 
         return true;
@@ -399,7 +403,7 @@ internal partial class CScanner : IMessageFilter
             }
             // Only the first character is checked. Data in front of the prefix makes the whole
             // buffer rejected, not skipped.
-            if (sBuffer[0] != Convert.ToByte(m_iPrefix))
+            if (sBuffer[0] != (byte)m_iPrefix)
             {
                 sReport = "CScanner: Wrong prefix.";
                 CDebug.Debug(sReport);
@@ -431,7 +435,7 @@ internal partial class CScanner : IMessageFilter
 
                 return null;
             }
-            int iIndex = sBuffer.IndexOf((char)Convert.ToByte(m_iSuffix));
+            int iIndex = sBuffer.IndexOf((char)(byte)m_iSuffix);
             if (iIndex < 0)
             {
                 sReport = "CScanner: Cannot find suffix. Still waiting.";
@@ -565,7 +569,7 @@ internal partial class CScanner : IMessageFilter
             if (sBarcode == null)
             {
                 // A buffer that does not start with the prefix is rejected whole.
-                if (m_sBuffer != null && m_iPrefix != null && m_sBuffer.Length > 0 && m_sBuffer[0] != (char)Convert.ToByte(m_iPrefix))
+                if (m_sBuffer != null && m_iPrefix != null && m_sBuffer.Length > 0 && m_sBuffer[0] != (char)(byte)m_iPrefix)
                     m_sBuffer = null;
                 return;
             }
