@@ -242,10 +242,7 @@ class CRelaxPrestige : IDisposable
                 }
                 finally
                 {
-                    if (pInputStream != null)
-                    {
-                        pInputStream.Close();
-                    }
+                    pInputStream.Close();
                     pResponse.Dispose();
                 }
             }
