@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
@@ -71,7 +72,8 @@ public class CashierTests : MainTests
         pWindow.BeginInvoke((Action)(() => pWindow.ForceOnKeyUp(new KeyEventArgs(Keys.F12))));
     }
 
-    string MessageBox()
+    // The text of the message box shown; pWhileShown runs before it is closed.
+    string MessageBox(Action pWhileShown = null)
     {
         Form pBox = null;
         MainSession.WaitFor(() => (pBox = m_pMain.On(() =>
@@ -81,6 +83,8 @@ public class CashierTests : MainTests
                     return p;
             return (Form)null;
         })) != null, "message box");
+        if (pWhileShown != null)
+            pWhileShown();
         return m_pMain.On(() =>
         {
             string sText = pBox.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pBox) as string;
@@ -268,6 +272,53 @@ public class CashierTests : MainTests
 
         XmlElement pDocument = m_pMain.Send("<GetDocuments iType=\"1\" iPartner=\"" + sPartner + "\"/>")["Document"];
         Assert.Equal(sCostCenter, pDocument.GetAttribute("iPartnersCostCenter"));
+    }
+
+    // A search typed in a selector whose reload the service refuses (the session has run out):
+    // the error is shown once, with the search timer off, and not again on every tick.
+    void SearchIsRefused(Form pSelector, CTextBox pInput, Timer pTimer)
+    {
+        string sSession = m_pMain.On(() => CManager.m_pSession.m_sSession);
+        try
+        {
+            m_pMain.On(() => { CManager.m_pSession.m_sSession = "expired"; pInput.m_pValue = "x"; return true; });
+            Assert.Equal("Seja ni veljavna. Prijavite se ponovno.", MessageBox(() => Assert.False(MainSession.On(pSelector, () => pTimer.Enabled), "search timer off while the error is shown")));
+        }
+        finally
+        {
+            m_pMain.On(() => CManager.m_pSession.m_sSession = sSession);
+        }
+        m_pMain.On(() => pInput.m_pValue = "");
+        MainSession.WaitFor(() => !MainSession.On(pSelector, () => pTimer.Enabled), "search emptied");
+    }
+
+    [Fact]
+    public void SelectorsReportARefusedSearchOnce()
+    {
+        string sPartner = Add("<AddPartner sTitle=\"Kupec iskanja\"/>", "Partner");
+        Add("<AddPartnersCostCenter iPartner=\"" + sPartner + "\" sCipher=\"SM3\" sTitle=\"Skladišče iskanja\"/>", "PartnersCostCenter");
+        CPageCashier pPage = Page();
+        Add("<AddItem sCipher=\"ČI1\" sTitle=\"Čaj iskanja\" sUnit=\"kos\" iValue=\"1.20\" iOutputTaxPercent=\"22\"/>", "Item");
+
+        // F1: the item selector
+        Func<int> pTeas = () => m_pMain.On(() => pPage.m_pDataGrid.Rows.Cast<DataGridViewRow>().Count(r => Convert.ToString(r.Cells["sCipher"].Value) == "ČI1"));
+        int iTeas = pTeas();
+        m_pMain.Key(Keys.F1);
+        MainSession.WaitFor(() => MainSession.Shown(CWndItems.m_pInstance), "item selector");
+        CWndItems pItems = CWndItems.m_pInstance;
+        SearchIsRefused(pItems, pItems.m_pInput, pItems.m_pTimer);
+        Choose(pItems, pItems.m_pDataGrid, "Čaj iskanja", "item selector");
+        MainSession.WaitFor(() => pTeas() == iTeas + 1, "chosen item in the basket");
+
+        pPage.BeginInvoke((Action)(() => pPage.OnSubmit(pPage.m_pPartner, EventArgs.Empty)));
+        MainSession.WaitFor(() => MainSession.Shown(CWndPartners.m_pInstance), "partner selector");
+        CWndPartners pPartners = CWndPartners.m_pInstance;
+        SearchIsRefused(pPartners, pPartners.m_pInput, pPartners.m_pTimer);
+        Choose(pPartners, pPartners.m_pDataGrid, "Kupec iskanja", "partner selector");
+        MainSession.WaitFor(() => MainSession.Shown(CWndPartnersCostCenters.m_pInstance), "cost centres");
+        CWndPartnersCostCenters pCostCenters = CWndPartnersCostCenters.m_pInstance;
+        SearchIsRefused(pCostCenters, pCostCenters.m_pInput, pCostCenters.m_pTimer);
+        Choose(pCostCenters, pCostCenters.m_pDataGrid, "Skladišče iskanja", "cost centres");
     }
 
     [Fact]

@@ -270,6 +270,23 @@ public class InventoryTests : MainTests
             Escape(pWnd);
             Assert.Equal("Čas čakanja na odgovor čitalca je potekel.", MessageBox());
         });
+        // a data block shorter than its fields is not read: the wait for a whole block times out
+        WithPty("Short", (sPort, sDevice) =>
+        {
+            ScannerPort(sPort);
+            using (FileStream pIn = new FileStream(sDevice, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (FileStream pOut = new FileStream(sDevice, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+            {
+                pWnd = Import(pForm, InventoryScannerType.InterTechnology);
+                Assert.True(pIn.ReadAsync(new byte[1], 0, 1).Wait(10000), "ACK from the program");
+                byte[] aBlock = Encoding.ASCII.GetBytes("\u000200001383\u0003X");
+                pOut.Write(aBlock, 0, aBlock.Length);
+                pOut.Flush();
+                MainSession.WaitFor(() => Messages(pWnd).Contains("Čas čakanja na odgovor čitalca je potekel. Postopek prekinjen."), "time out shown");
+                Escape(pWnd);
+                Assert.Equal("Čas čakanja na odgovor čitalca je potekel. Postopek prekinjen.", MessageBox());
+            }
+        });
         Assert.Equal(0, m_pMain.On(() => pForm.m_pDataGrid.Rows.Count));
         m_pMain.On(() => { pForm.Close(); return true; });
         MainSession.WaitFor(() => !MainSession.Shown(pForm), "dialog closed");

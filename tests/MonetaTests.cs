@@ -21,6 +21,7 @@ public class MonetaTests : MainTests
     }
 
     static string m_sCashier, m_sMonetaPayment;
+    Process m_pGateway;
 
     string Add(string sCommand, string sRow)
     {
@@ -105,7 +106,7 @@ public class MonetaTests : MainTests
         Process pMoneta = null;
         try
         {
-            pMoneta = Process.Start(pInfo);
+            m_pGateway = pMoneta = Process.Start(pInfo);
             string sLine = pMoneta.StandardOutput.ReadLine();
             Assert.True(sLine != null && sLine.Contains("listening on"), "Moneta stand-in: " + sLine);
             string sGateway = "http://127.0.0.1:" + iPort;
@@ -134,7 +135,8 @@ public class MonetaTests : MainTests
         return pWnd.m_sTransactionId;
     }
 
-    string MessageBox()
+    // The text of the message box shown; pWhileShown runs before it is closed.
+    string MessageBox(Action pWhileShown = null)
     {
         Form pBox = null;
         MainSession.WaitFor(() => (pBox = m_pMain.On(() =>
@@ -144,6 +146,8 @@ public class MonetaTests : MainTests
                     return p;
             return (Form)null;
         })) != null, "message box");
+        if (pWhileShown != null)
+            pWhileShown();
         return m_pMain.On(() =>
         {
             string sText = pBox.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pBox) as string;
@@ -221,6 +225,20 @@ public class MonetaTests : MainTests
             Assert.StartsWith("Napaka pri pridobivanju žetona. [", sMessage);
             Assert.Contains("ConnectFailure", sMessage);
             MainSession.WaitFor(() => !MainSession.Shown(CWndMoneta.m_pInstance), "Moneta window closed");
+        });
+        Refused(pPage, iDocuments);
+
+        // the gateway goes away while the window waits for the payment: the status poll fails,
+        // and the polling stops before the error is shown, so it is shown once
+        WithGateway(sGateway =>
+        {
+            PayByMoneta(pPage);
+            Token();
+            CWndMoneta pWnd = CWndMoneta.m_pInstance;
+            StandIns.Stop(m_pGateway);
+            string sMessage = MessageBox(() => Assert.False(MainSession.On(pWnd, () => pWnd.m_pTimer.Enabled), "polling stopped while the error is shown"));
+            Assert.StartsWith("Napaka pri pridobivanju statusa žetona. [", sMessage);
+            MainSession.WaitFor(() => !MainSession.Shown(pWnd), "Moneta window closed");
         });
         Refused(pPage, iDocuments);
     }

@@ -201,6 +201,48 @@ public class PartnersTests : MainTests
     }
 
     [Fact]
+    public void CostCenterKeepsItsCityWhenUpdated()
+    {
+        // a postcode table in which 2000 is Maribor, and another country as the dialog's default
+        foreach (string sCountry in new[] { "SI", "AT" })
+            if (m_pMain.Send("<GetCountries sCountry=\"" + sCountry + "\"/>")["Country"] == null)
+                m_pMain.Send("<AddCountry sCountry=\"" + sCountry + "\" sTitle=\"" + sCountry + "\"/>");
+        string sPostNumbers = Path.Combine(CManager.m_sAppFolder, "packets", "PostNumbers.xml");
+        File.WriteAllText(sPostNumbers, "<PostNumbers><PostNumber sCountry=\"SI\" sPostNumber=\"2000\" sCity=\"Maribor\"/></PostNumbers>");
+        m_pMain.On(() => { COptions.m_pOptions["Options"]["WndAddPartner"].SetAttribute("sDefaultCountry", "AT"); return true; });
+        try
+        {
+            string sPartner = m_pMain.Send("<AddPartner sCipher=\"P400\" sTitle=\"Trgovina Tezno\" bActive=\"true\"/>")["Partner"].GetAttribute("iPartner");
+            m_pMain.Send("<AddPartnersCostCenter iPartner=\"" + sPartner + "\" sCipher=\"ST1\" sTitle=\"Skladišče Tezno\" sPost=\"2000\" sCity=\"Maribor - Tezno\" sCountry=\"SI\"/>");
+            CPagePartners pPage = Page();
+            MainSession.WaitFor(() => Row(pPage, "P400") != null, "partner in the list");
+            m_pMain.On(() =>
+            {
+                foreach (DataGridViewRow pRow in pPage.m_pDataGrid.Rows)
+                    if (Convert.ToString(pRow.Cells["sCipher"].Value) == "P400")
+                        pPage.m_pDataGrid.CurrentCell = pRow.Cells["sCipher"];
+                return true;
+            });
+            m_pMain.Toolbar("Update");
+            CWndAddPartner pWnd = Open(() => CWndAddPartner.m_pInstance, "partner dialog", d =>
+            {
+                Assert.Equal(1, d.m_pCostCenters.Rows.Count);
+                d.m_pCostCenters.CurrentCell = d.m_pCostCenters.Rows[0].Cells["sTitle"];
+            });
+            Post(() => pWnd.m_pCostCenterUpdate.RaiseSubmit());
+            Confirm(Open(() => CWndAddPartnersCostCenter.m_pInstance, "cost centre dialog", c =>
+                Assert.Equal(new[] { "SI", "2000", "Maribor - Tezno" }, new[] { ((CComboBox)Field(c, "m_pCountry")).m_pValue as string, ((CTextBox)Field(c, "m_pPost")).m_pValue as string, ((CTextBox)Field(c, "m_pCity")).m_pValue as string })),
+                Keys.Escape, "cost centre dialog");
+            Confirm(pWnd, Keys.Escape, "partner dialog");
+        }
+        finally
+        {
+            File.Delete(sPostNumbers);
+            m_pMain.On(() => { CManager.m_pPostNumbers = null; COptions.m_pOptions["Options"]["WndAddPartner"].RemoveAttribute("sDefaultCountry"); return true; });
+        }
+    }
+
+    [Fact]
     public void RegisterSearchFillsPartnerDialog()
     {
         WithRegister(() =>

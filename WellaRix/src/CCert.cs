@@ -30,25 +30,25 @@ internal class CCert
   /// <returns></returns>
   public static X509CertificateCollection GetMyX509Certificates()
   {
-    uint pEnumerator, pCertStore;
+    IntPtr pEnumerator, pCertStore;
 
     X509CertificateCollection pResult = new X509CertificateCollection();
 
     try
     {
-      pCertStore = CCertExternalInvokes.CertOpenSystemStore( 0, "My" );
+      pCertStore = CCertExternalInvokes.CertOpenSystemStore( IntPtr.Zero, "My" );
 
-      if( pCertStore == 0 )
+      if( pCertStore == IntPtr.Zero )
       {
         return pResult;
       }
 
       // Passing the previous context back advances the enumeration and releases it, so each
       // certificate is wrapped before the next call. A result of 0 ends the walk.
-      pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, 0 );
-      while( pEnumerator != 0 )
+      pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, IntPtr.Zero );
+      while( pEnumerator != IntPtr.Zero )
       {
-        System.IntPtr pintptrPointer = new System.IntPtr( (int) pEnumerator );
+        System.IntPtr pintptrPointer = pEnumerator;
         pResult.Add( new X509Certificate( pintptrPointer ) );
         pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, pEnumerator );
       }
@@ -101,23 +101,23 @@ internal class CCert
   /// <returns></returns>
   public static X509Certificate2Collection GetMyX509Certificates2()
   {
-    uint pEnumerator, pCertStore;
+    IntPtr pEnumerator, pCertStore;
 
     X509Certificate2Collection pResult = new X509Certificate2Collection();
 
     try
     {
-      pCertStore = CCertExternalInvokes.CertOpenSystemStore( 0, "My" );
+      pCertStore = CCertExternalInvokes.CertOpenSystemStore( IntPtr.Zero, "My" );
 
-      if( pCertStore == 0 )
+      if( pCertStore == IntPtr.Zero )
       {
         return pResult;
       }
 
-      pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, 0 );
-      while( pEnumerator != 0 )
+      pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, IntPtr.Zero );
+      while( pEnumerator != IntPtr.Zero )
       {
-        System.IntPtr pintptrPointer = new System.IntPtr( (int) pEnumerator );
+        System.IntPtr pintptrPointer = pEnumerator;
         pResult.Add( new X509Certificate2( pintptrPointer ) );
         pEnumerator = CCertExternalInvokes.CertEnumCertificatesInStore( pCertStore, pEnumerator );
       }

@@ -473,8 +473,9 @@ using System.IO.Ports;
                         OnResponse(this, startMessage);
                         break;
                     }
-                    // Check for data blocks
-                    if (s.Length > 2 && s[0] == (char)2 && s[s.Length - 2] == (char)3)
+                    // Check for data blocks; one shorter than its three fields is not taken, and
+                    // the wait for a whole block times out.
+                    if (s.Length >= 29 && s[0] == (char)2 && s[s.Length - 2] == (char)3)
                     {
                         string xsl = s.Substring(1, 5).Trim();
                         string sl = s.Substring(6, 13).Trim();

@@ -1899,14 +1899,16 @@ partial class CPageCashier : CPage {
         m_pDataGrid.CancelEdit();
         CWndItems.Instance.m_iOffice = m_pXmlCashier == null ? null : CXml.XmlToObj(typeof(int), m_pXmlCashier.GetAttribute("iOffice")) as System.ValueType;
         CWndItems.Instance.m_iPartner = m_pXmlPartner == null ? null : CXml.XmlToObj(typeof(int), m_pXmlPartner.GetAttribute("iPartner")) as System.ValueType;
-        if (CWndItems.Instance.ShowDialog() != System.Windows.Forms.DialogResult.OK || CWndItems.Instance.m_iItem == null) {
+        // The chosen item is the selector's current row, as CWndItems clears its m_iItem on closing.
+        if (CWndItems.Instance.ShowDialog() != System.Windows.Forms.DialogResult.OK || CWndItems.Instance.m_pDataGrid.CurrentRow == null) {
             LastRow();
             return;
         }
+        System.ValueType iItem = CWndItems.Instance.m_pDataGrid.CurrentRow.Cells["iItem"].Value as System.ValueType;
         if (pRow == null || RowIsEmpty(pRow)) {
-            AddItem(CWndItems.Instance.m_iItem, null);
+            AddItem(iItem, null);
         } else if (!pRow.Cells["sCipher"].ReadOnly) {
-            SetRowByItem(pRow, CWndItems.Instance.m_iItem, false, true, null);
+            SetRowByItem(pRow, iItem, false, true, null);
             LastRow();
         }
     }

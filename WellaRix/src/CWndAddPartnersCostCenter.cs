@@ -344,16 +344,16 @@ class CWndAddPartnersCostCenter : CWindow {
                     }
                 }
             }
+            // A preset m_sCountry overrides whichever default was chosen above.
+            if (m_sCountry!=null && !m_sCountry.Equals("")) m_pCountry.m_pValue=m_sCountry;
             m_pCipher.m_pValue=m_sCipher;
             m_pTitle.m_pValue=m_sTitle;
             m_pAddress.m_pValue=m_sAddress;
             m_pPost.m_pValue=m_sPost;
-            // Set after the postcode so that any city filled in by a postcode lookup is replaced
-            // with the stored value.
+            // Set after the country and the postcode so that any city filled in by a postcode
+            // lookup is replaced with the stored value.
             m_pCity.m_pValue=m_sCity;
             m_pNotice.m_pValue=m_sNotice;
-            // A preset m_sCountry overrides whichever default was chosen above.
-            if (m_sCountry!=null && !m_sCountry.Equals("")) m_pCountry.m_pValue=m_sCountry;
         } catch (Exception ex) {
             string sTrace=ex.Message+ "("+ex.StackTrace+")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
             CDebug.Debug(sTrace);

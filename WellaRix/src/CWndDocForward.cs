@@ -165,8 +165,8 @@ partial class CWndDocForward : CWindow
         {
             CHttpWebRequest hRequest;
             string sAdministrator = @"service.docforward.com";
-            string sProtocol = "http";
-            int iPort = 80;
+            string sProtocol = "https";
+            int iPort = 443;
             string sHost = "service.docforward.com";
             string sString;
             CCommunicationDocument pCommunicationDocument;
@@ -196,6 +196,7 @@ partial class CWndDocForward : CWindow
                         return null;
                     }
                     sAdministrator = sAdministrator.Remove(0, iPrefixIndex + "://".Length);
+                    iPort = sProtocol == "https" ? 443 : 80;
                 }
                 if(iPrefixIndex >= 0)
                     iPortIndex = sAdministrator.IndexOf(":", iPrefixIndex);

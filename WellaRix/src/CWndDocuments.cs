@@ -534,10 +534,9 @@ partial class CWndDocuments : CWindow
     {
         try
         {
-            // Disabled only after the load succeeds. If InitializeDataGrid throws, the timer stays
-            // on and tries again on the next tick.
-            InitializeDataGrid();
+            // Disabled before the load, so a load that fails is not tried again on every tick.
             m_pTimer.Enabled = false;
+            InitializeDataGrid();
         }
         catch (Exception pException)
         {

@@ -571,9 +571,10 @@ internal partial class CWndItems : CWindow
   {
     try
     {
-      // The timer is stopped after the reload, so each burst of changes causes only one reload.
-      InitializeDataGrid();
+      // The timer is stopped before the reload, so each burst of changes causes only one reload,
+      // also when the reload shows an error.
       m_pTimer.Enabled = false;
+      InitializeDataGrid();
     }
     catch (Exception c)
     {

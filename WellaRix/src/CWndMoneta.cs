@@ -348,18 +348,18 @@ partial class CWndMoneta : CWindow
       }
       catch(Exception e)
       {
+        m_pTimer.Stop();
         CDebug.Show(CTranslator.Translate(CT.T("WndMoneta") + "_" + "4BBF2F68", "Napaka pri pridobivanju statusa žetona.") + " [" + e.Message + "]", CDebug.Error);
         
-        m_pTimer.Stop();
         DialogResult = System.Windows.Forms.DialogResult.Abort;
         return;
       }
 
       if(pStatus.m_iErrorCode != 0)
       {
+        m_pTimer.Stop();
         CDebug.Show(CTranslator.Translate(CT.T("WndMoneta") + "_" + "4BBF2F6D", "Napaka pri pridobivanju statusa žetona.") + " [" + pStatus.m_sErrorDescription + "]", CDebug.Error);
         
-        m_pTimer.Stop();
         DialogResult = System.Windows.Forms.DialogResult.Abort;
         return;
       }

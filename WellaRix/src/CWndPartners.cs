@@ -530,9 +530,10 @@ internal partial class CWndPartners : CWindow
   {
     try
     {
-      // Reload first, then stop the timer, so one burst of changes gives one reload.
-      InitializeDataGrid();
+      // Stop the timer, then reload, so one burst of changes gives one reload, also when the
+      // reload shows an error.
       m_pTimer.Enabled = false;
+      InitializeDataGrid();
     }
     catch (Exception c)
     {

@@ -687,8 +687,8 @@ partial class CWndPartnersCostCenters : CWindow {
 
 		try {
 
-			InitializeDataGrid();
 			m_pTimer.Enabled = false;
+			InitializeDataGrid();
 
 		} catch (Exception pException) {
 
