@@ -24,6 +24,18 @@ public class PartnersTests : MainTests
     }
 
     // The row of the page's grid with the cipher sCipher, as the values of aColumns; null when there is none.
+    // Makes the partner of sCipher the list's current row, as a click on it does.
+    static void Select(CPagePartners pPage, string sCipher)
+    {
+        MainSession.On(pPage, () =>
+        {
+            foreach (DataGridViewRow pRow in pPage.m_pDataGrid.Rows)
+                if (Convert.ToString(pRow.Cells["sCipher"].Value) == sCipher)
+                    pPage.m_pDataGrid.CurrentCell = pRow.Cells["sCipher"];
+            return true;
+        });
+    }
+
     static string[] Row(CPagePartners pPage, string sCipher, params string[] aColumns)
     {
         return MainSession.On(pPage, () =>
@@ -157,13 +169,7 @@ public class PartnersTests : MainTests
         string sPartner = m_pMain.Send("<AddPartner sCipher=\"P200\" sTitle=\"Za brisanje\" bActive=\"true\"/>")["Partner"].GetAttribute("iPartner");
         CPagePartners pPage = Page();
         MainSession.WaitFor(() => Row(pPage, "P200") != null, "partner in the list");
-        m_pMain.On(() =>
-        {
-            foreach (DataGridViewRow pRow in pPage.m_pDataGrid.Rows)
-                if (Convert.ToString(pRow.Cells["sCipher"].Value) == "P200")
-                    pPage.m_pDataGrid.CurrentCell = pRow.Cells["sCipher"];
-            return true;
-        });
+        Select(pPage, "P200");
         m_pMain.Toolbar("Delete");
         MessageBox(DialogResult.Yes);
         MainSession.WaitFor(() => Row(pPage, "P200") == null, "partner gone from the list");
@@ -176,13 +182,7 @@ public class PartnersTests : MainTests
         string sPartner = m_pMain.Send("<AddPartner sCipher=\"P300\" sTitle=\"Trgovina Hrast\" bActive=\"true\"/>")["Partner"].GetAttribute("iPartner");
         CPagePartners pPage = Page();
         MainSession.WaitFor(() => Row(pPage, "P300") != null, "partner in the list");
-        m_pMain.On(() =>
-        {
-            foreach (DataGridViewRow pRow in pPage.m_pDataGrid.Rows)
-                if (Convert.ToString(pRow.Cells["sCipher"].Value) == "P300")
-                    pPage.m_pDataGrid.CurrentCell = pRow.Cells["sCipher"];
-            return true;
-        });
+        Select(pPage, "P300");
         m_pMain.Toolbar("Update");
         CWndAddPartner pWnd = Open(() => CWndAddPartner.m_pInstance, "partner dialog", d => { });
         Post(() => pWnd.m_pCostCenterAdd.RaiseSubmit());
@@ -216,13 +216,7 @@ public class PartnersTests : MainTests
             m_pMain.Send("<AddPartnersCostCenter iPartner=\"" + sPartner + "\" sCipher=\"ST1\" sTitle=\"Skladišče Tezno\" sPost=\"2000\" sCity=\"Maribor - Tezno\" sCountry=\"SI\"/>");
             CPagePartners pPage = Page();
             MainSession.WaitFor(() => Row(pPage, "P400") != null, "partner in the list");
-            m_pMain.On(() =>
-            {
-                foreach (DataGridViewRow pRow in pPage.m_pDataGrid.Rows)
-                    if (Convert.ToString(pRow.Cells["sCipher"].Value) == "P400")
-                        pPage.m_pDataGrid.CurrentCell = pRow.Cells["sCipher"];
-                return true;
-            });
+            Select(pPage, "P400");
             m_pMain.Toolbar("Update");
             CWndAddPartner pWnd = Open(() => CWndAddPartner.m_pInstance, "partner dialog", d =>
             {
