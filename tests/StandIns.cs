@@ -31,13 +31,22 @@ internal static class StandIns
         get { return Path.GetFileName(Path.GetDirectoryName(Path.GetFullPath(Bin).TrimEnd('/', '\\'))); }
     }
 
+    // A port is handed out once a run: the system may give a just-released port again (a test's
+    // second stand-in would then find its port taken by the first).
+    static readonly System.Collections.Generic.HashSet<int> m_aPorts = new System.Collections.Generic.HashSet<int>();
+
     public static int FreePort()
     {
-        TcpListener pListener = new TcpListener(IPAddress.Loopback, 0);
-        pListener.Start();
-        int iPort = ((IPEndPoint)pListener.LocalEndpoint).Port;
-        pListener.Stop();
-        return iPort;
+        while (true)
+        {
+            TcpListener pListener = new TcpListener(IPAddress.Loopback, 0);
+            pListener.Start();
+            int iPort = ((IPEndPoint)pListener.LocalEndpoint).Port;
+            pListener.Stop();
+            lock (m_aPorts)
+                if (m_aPorts.Add(iPort))
+                    return iPort;
+        }
     }
 
     // Stand-ins still running when the test process ends (a test that crashed it) are stopped then.
