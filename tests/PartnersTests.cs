@@ -23,7 +23,6 @@ public class PartnersTests : MainTests
         return Assert.IsType<CPagePartners>(m_pMain.OpenMenu("Registries", "Partnerji"));
     }
 
-    // The row of the page's grid with the cipher sCipher, as the values of aColumns; null when there is none.
     // Makes the partner of sCipher the list's current row, as a click on it does.
     static void Select(CPagePartners pPage, string sCipher)
     {
@@ -36,6 +35,7 @@ public class PartnersTests : MainTests
         });
     }
 
+    // The row of the page's grid with the cipher sCipher, as the values of aColumns; null when there is none.
     static string[] Row(CPagePartners pPage, string sCipher, params string[] aColumns)
     {
         return MainSession.On(pPage, () =>
